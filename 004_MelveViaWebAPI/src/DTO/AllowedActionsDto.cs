@@ -1,0 +1,53 @@
+namespace MelveVia.Web.API.DTO
+{
+    /// <summary>
+    /// Flags that tell the client which migrate and add actions to offer. Any flag that is not set
+    /// stays false, so that action is hidden.
+    /// </summary>
+    public class AllowedActionsDto
+    {
+        public bool MigrateSelectedAsGoogleGroup { get; set; }
+
+        public bool MigrateSelectedAsPublicFolder { get; set; }
+
+        public bool MigrateSelectedAsResource { get; set; }
+
+        public bool MigrateSelectedAsTeamSite { get; set; }
+
+        public bool MigrateSelectedAsUser { get; set; }
+
+        public bool MigrateSelectedAsUnifiedGroup { get; set; }
+
+        public bool MigrateSelectedAsMicrosoftTeam { get; set; }
+
+        public bool MigrateSelectedAsGoogleSpace { get; set; }
+
+        public bool AddResource { get; set; }
+
+        public bool MigrateSelectedToSharedDrive { get; set; }
+
+        public bool MigrateSelectedToMicrosoftTeam { get; set; }
+
+        public bool AddPublicFolder { get; set; }
+
+        public bool AddUnifiedGroup { get; set; }
+
+        public bool AddMicrosoftTeam { get; set; }
+
+        public bool AddTeamSite { get; set; }
+
+        public bool AddSharedDrive { get; set; }
+
+        public bool AddGroup { get; set; }
+
+        /// <summary>
+        /// Separate from the Add and Migrate flags. It only controls whether batch items may be
+        /// imported automatically.
+        /// </summary>
+        public bool AllowAutoImportBatchItems { get; set; }
+
+        public bool AddDropboxTeamFolder { get; set; }
+
+        public bool AddGoogleSpace { get; set; }
+    }
+}

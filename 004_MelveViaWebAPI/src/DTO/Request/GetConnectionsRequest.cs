@@ -1,0 +1,17 @@
+using MelveVia.Migrate.Migration.Core;
+using FluentValidation;
+
+namespace MelveVia.Web.API.DTO.Request;
+
+public class GetConnectionsRequest
+{
+    public PlatformConnectionType ConnectionType { get; set; }
+}
+
+public class GetConnectionsRequestValidator : AbstractValidator<GetPlatformsRequest>
+{
+    public GetConnectionsRequestValidator()
+    {
+        RuleFor(x => x.ConnectionType).IsInEnum().WithMessage("Invalid platform type");
+    }
+}

@@ -1,0 +1,125 @@
+using Azure.Core;
+using Azure.Storage;
+using Azure.Storage.Blobs;
+using Azure.Storage.Blobs.Models;
+using Azure.Storage.Blobs.Specialized;
+using Azure.Storage.Sas;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.AzureUtils;
+using NLog;
+using System;
+
+namespace MelveVia.Migrate.Migration.Azure
+{
+    /// <summary>
+    /// Provides the import-side blob container used for logs and issues account-level access links
+    /// for it.
+    /// </summary>
+    public class AzureLoggingStorageService : ILoggingStorageService
+    {
+        private static readonly Logger Log = LogManager.GetLogger(nameof(AzureLoggingStorageService));
+
+        private readonly string _accountKey;
+        private readonly string _accountName;
+        private readonly BlobContainerClient _container;
+        private readonly BlobServiceClient _blobServiceClient;
+        private readonly string _containerName;
+        private readonly AzureEnvironment _azureEnvironment;
+        private readonly IRetryExecuter _retryExecuter;
+
+        public AzureLoggingStorageService(Configuration configuration, IRetryExecuter retryExecuter)
+        {
+            ThrowIf.Argument.IsNull(configuration, nameof(configuration));
+            ThrowIf.Argument.IsNull(retryExecuter, nameof(retryExecuter));
+
+            // Name, container and key are all required; an empty value throws before any client is
+            // built.
+            _accountName = configuration.AzureStorageAccountNameImport;
+            if (string.IsNullOrEmpty(_accountName))
+            {
+                throw new CentralisedLoggingException("Azure Storage Account Name cannot be empty");
+            }
+
+            _containerName = configuration.AzureStorageContainerNameImport;
+            if (string.IsNullOrEmpty(_containerName))
+            {
+                throw new CentralisedLoggingException("Azure Storage Container Name cannot be empty");
+            }
+
+            _accountKey = configuration.AzureStorageAccountKeyImport;
+            if (string.IsNullOrEmpty(_accountKey))
+            {
+                throw new CentralisedLoggingException("Aure Storage Account Key cannot not be empty");
+            }
+
+            _azureEnvironment = configuration.AzureStorageEnvironmentImport;
+
+            // The client retries up to three times with exponential backoff, starting at two
+            // seconds and capped at ten seconds.
+            var options = new BlobClientOptions()
+            {
+                Retry =
+                {
+                    MaxRetries = 3,
+                    Delay = TimeSpan.FromSeconds(2),
+                    MaxDelay = TimeSpan.FromSeconds(10),
+                    Mode = RetryMode.Exponential
+                }
+            };
+            _blobServiceClient = AzureClientHelper.GetBlobServiceClient(_azureEnvironment, _accountName, _accountKey, 3, options);
+            // The container is created during construction, so building this service needs network
+            // access and valid credentials.
+            _container = CreateContainer();
+
+            _retryExecuter = retryExecuter;
+        }
+
+        /// <summary>
+        /// Returns a link for the whole account's blob service, valid for 31 days from now, with
+        /// read, write and list rights on the service, its containers and blobs. It is not limited
+        /// to this container.
+        /// </summary>
+        public string AddPolicy()
+        {
+            Log.Trace("Add Policy  to blob {0}", _containerName);
+            var credential = new StorageSharedKeyCredential(_accountName, _accountKey);
+
+            var sasBuilder = new AccountSasBuilder
+            {
+                Services = AccountSasServices.Blobs,
+                ExpiresOn = DateTimeOffset.UtcNow.AddDays(31),
+                ResourceTypes = AccountSasResourceTypes.Service |
+                                AccountSasResourceTypes.Container |
+                                AccountSasResourceTypes.Object
+            };
+
+            sasBuilder.SetPermissions(AccountSasPermissions.Read |
+                                      AccountSasPermissions.Write |
+                                      AccountSasPermissions.List);
+
+
+            var sasQueryParameters = sasBuilder.ToSasQueryParameters(credential);
+            var sasUri = new Uri($"{AzureClientHelper.BuildBlobEndpoint(_azureEnvironment, _accountName)}?{sasQueryParameters}");
+
+            Log.Trace("Policy added for Blob {0}", _containerName);
+            return sasUri.ToString();
+        }
+
+        /// <summary>
+        /// Intentionally empty; account links cannot be revoked individually and simply expire.
+        /// </summary>
+        public void RemoveSupportPolicy()
+        {
+        }
+
+        public BlobContainerClient CreateContainer()
+        {
+            var container = _blobServiceClient.GetBlobContainerClient(_containerName);
+
+            container.CreateIfNotExists();
+            return container;
+        }
+
+    }
+}

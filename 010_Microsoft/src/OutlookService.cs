@@ -1,0 +1,11 @@
+#pragma warning disable
+using MelveVia.Migrate.Common;using MelveVia.Migrate.Migration.Microsoft.Interfaces;using MelveVia.Migrate.Migration.Microsoft.Service;using Microsoft.Graph;using Microsoft.Graph.Models;using Microsoft.Kiota.Abstractions;using System;using System.Collections.Generic;using System.Linq;using System.Threading;using System.Threading.Tasks;using Microsoft.Graph.Users.Item.Outlook.MasterCategories;
+/// <summary>Service for accessing Outlook data associated with a user via the Microsoft Graph API.</summary>
+internal sealed class OutlookService:GraphBaseService,IOutlookService{/// <summary>Initializes a new instance of the OutlookService class.</summary>
+/// <param name="configurationResolver"> The configuration resolver.</param>
+/// <param name="GraphService"> The GraphService.</param>
+public OutlookService(IGraphConfigurationResolver configurationResolver,GraphService GraphService):base(configurationResolver,GraphService){}
+/// <summary>Retrieves all master categories for a specified user by paging through the results from the Microsoft Graph API.</summary>
+/// <param name="userEmailAddress"> the email address of the user whose master categories are to be fetched.</param>
+public async Task<List<OutlookCategory>> GetAllMasterCategories(string userEmailAddress){ThrowIf.Argument.IsEmpty(userEmailAddress,StringResourceTable.GetString(1600180050));List<OutlookCategory> items=new List<OutlookCategory>();OutlookCategoryCollectionResponse orNoneResponse=await GraphService.Application.Users[userEmailAddress].Outlook.MasterCategories.GetAsync(delegate(RequestConfiguration<MasterCategoriesRequestBuilder.MasterCategoriesRequestBuilderGetQueryParameters>x){x.Options=new List<IRequestOption>{GraphService.RetryHandlerOption(StringResourceTable.GetString(1600150992)+userEmailAddress,10)};x.QueryParameters.Top=ConfigurationResolver.MicrosoftGraphPageSize;});PageIterator<OutlookCategory,OutlookCategoryCollectionResponse> pageIterator=PageIterator<OutlookCategory,OutlookCategoryCollectionResponse>.CreatePageIterator(GraphService.Application,orNoneResponse,delegate(OutlookCategory message){items.Add(message);return true;});await pageIterator.IterateAsync();return items;}}
+#pragma warning restore

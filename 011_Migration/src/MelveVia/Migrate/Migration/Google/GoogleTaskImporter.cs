@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Enums;
+using Google.Apis.Tasks.v1;
+using Google.Apis.Tasks.v1.Data;
+using Newtonsoft.Json;
+using NLog;
+using Task = Google.Apis.Tasks.v1.Data.Task;
+
+namespace MelveVia.Migrate.Migration.Google;
+
+/// <summary>
+/// Recreates exported tasks in the import account, creating missing task lists by title and
+/// rebuilding the parent/child nesting.
+/// </summary>
+internal sealed class GoogleTaskImporter : GoogleTaskListExporter
+{
+	private static readonly Logger logger = LogManager.GetLogger("GoogleTaskImporter");
+
+	private Dictionary<string, TaskList> taskListsByTitle;
+
+	public GoogleTaskImporter(Configuration configuration, UserConfiguration user)
+		: base(configuration, user.ImportName)
+	{
+		_user = user;
+		_userId = user.ImportName;
+		tasksService = new GoogleServiceFactory(_configuration).Tasks(GoogleAddressUtil.GetEmail(_user, _configuration, Direction.Import), impersonate: false);
+	}
+
+	private void CreateTaskList(string title)
+	{
+		TasklistsResource.InsertRequest val = tasksService.Tasklists.Insert(new TaskList
+		{
+			Title = title
+		});
+		TaskList value = GoogleExtensions.ExecuteWithRetry<TaskList>(val, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "CreateList");
+		// Add throws if the returned title is already a key, for example when the server alters
+		// the title.
+		taskListsByTitle.Add(value.Title, value);
+	}
+
+	private Task CreateTask(InternalTask task)
+	{
+		// Tasks without a list name go to the account's default list; a named list must already be
+		// in taskListsByTitle or this throws.
+		string value = ((!string.IsNullOrEmpty(task.CalendarName)) ? taskListsByTitle[task.CalendarName].Id : "@default");
+		string text = ((InternalRepeatingItem)task).TextContent;
+		if (string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(((InternalRepeatingItem)task).HtmlContent))
+		{
+			text = StringUtil.StripHtmlAgility(((InternalRepeatingItem)task).HtmlContent, false);
+		}
+		string due = null;
+		DateTime endDate = ((InternalRepeatingItem)task).EndDate;
+		// EpochTime is the marker for "no date", so such dates are left unset rather than sent as
+		// the epoch.
+		if (!endDate.Equals(DateTimeUtility.EpochTime))
+		{
+			due = DateTimeUtility.GetRFC3339StringForGoogleTasks(((InternalRepeatingItem)task).EndDate);
+		}
+		string value2 = null;
+		DateTime completedDate = task.CompletedDate;
+		if (!completedDate.Equals(DateTimeUtility.EpochTime))
+		{
+			value2 = DateTimeUtility.GetRFC3339StringForGoogleTasks(task.CompletedDate);
+		}
+		Task val = new Task
+		{
+			Title = ((InternalRepeatingItem)task).Title,
+			Notes = (string.IsNullOrEmpty(text) ? null : text),
+			Due = due,
+			Completed = value2
+		};
+		completedDate = task.CompletedDate;
+		// Marked completed if either a completion date exists or the flag is set.
+		val.Status = ((!completedDate.Equals(DateTimeUtility.EpochTime) || task.Completed) ? "completed" : "needsAction");
+		Task val2 = val;
+		return GoogleExtensions.ExecuteWithRetry<Task>(tasksService.Tasks.Insert(val2, value), _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "CreateTask");
+	}
+
+	/// <summary>
+	/// Tasks are always inserted at top level first, then moved under the parent, since insertion
+	/// here sets no parent.
+	/// </summary>
+	private Task MoveTask(InternalTask task, string taskId, string parentId)
+	{
+		string taskListId = (string.IsNullOrEmpty(((InternalRepeatingItem)task).CalendarName) ? "@default" : taskListsByTitle[((InternalRepeatingItem)task).CalendarName].Id);
+		TasksResource.MoveRequest val = tasksService.Tasks.Move(taskListId, taskId);
+		val.Parent = parentId;
+		return GoogleExtensions.ExecuteWithRetry<Task>(val, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "MoveTask");
+	}
+
+	public void ImportTasks(IUserStatistics userStatistics)
+	{
+		try
+		{
+			taskListsByTitle = GetTaskListsByTitle();
+			IDbAccess dbAccess = DbAccessFactory.Create(_configuration, typeof(InternalTask), _userId, true, false, false);
+			List<string> list = new List<string>(from entry in dbAccess.GetEntries("UserId", _userId)
+				select entry.Id);
+			List<InternalTask> list2 = new List<InternalTask>();
+			foreach (string item in list)
+			{
+				InternalTask internalTask = new InternalTask(_configuration, _userId);
+				internalTask.Load(item);
+				list2.Add(internalTask);
+			}
+			logger.Debug("Building task tree");
+			list2 = BuildTaskTree(list2, string.Empty);
+			logger.Debug("Processing {IdsCount} items by ID", list.Count);
+			// The stop flag is checked only once, before any task is sent.
+			if (Controller.Stop)
+			{
+				throw new GoogleImporterException("Import stopped");
+			}
+			ImportTaskLevel(dbAccess, userStatistics, taskListsByTitle, list2, null);
+		}
+		catch (Exception ex)
+		{
+			logger.Error(ex, "Unexpected exception processing task import. Message is: {ExMessage}", ex.Message);
+			throw;
+		}
+	}
+
+	private void ImportTaskLevel(IDbAccess dbAccess, IUserStatistics userStatistics, Dictionary<string, TaskList> taskLists, List<InternalTask> tasks, Task parentTask)
+	{
+		string text = string.Empty;
+		foreach (InternalTask item in tasks)
+		{
+			Task val = null;
+			try
+			{
+				logger.Debug("Processing Task: {TaskId}", ((InternalBase)item).Id);
+				text = $"Title: {((InternalRepeatingItem)item).Title}";
+				if (!string.IsNullOrEmpty(((InternalRepeatingItem)item).CalendarName) && !taskLists.ContainsKey(((InternalRepeatingItem)item).CalendarName))
+				{
+					logger.Debug("Creating new task list with name: {TaskCalendarName}", ((InternalRepeatingItem)item).CalendarName);
+					CreateTaskList(((InternalRepeatingItem)item).CalendarName);
+				}
+				val = CreateTask(item);
+				logger.Debug("Created task: {Task}", JsonConvert.SerializeObject(val));
+				// When the parent failed to import, parentTask is null and the child stays at top
+				// level instead of failing.
+				if (!string.IsNullOrEmpty(item.ParentId) && parentTask != null)
+				{
+					val = MoveTask(item, val.Id, parentTask.Id);
+				}
+				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
+				{
+					new BatchResult(((InternalBase)item).Id, 200, "Created", text, null, null)
+				}, MessageType.Tasks, new IImportMessage[1]
+				{
+					new ImportMessageBase(((InternalBase)item).Id, 0L)
+				}, _userId, false, false, true);
+			}
+			catch (Exception ex2)
+			{
+				logger.Warn(ex2, "Unable to migrate task. The message was: {ExMessage}", ex2.Message);
+				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
+				{
+					new BatchResult(((InternalBase)item).Id, 500, ex2.Message, text, null, null)
+				}, MessageType.Tasks, _userId);
+			}
+			// Children are still processed after their parent fails, with val null, so they land
+			// at top level.
+			if (item.Children != null && item.Children.Count > 0)
+			{
+				ImportTaskLevel(dbAccess, userStatistics, taskLists, item.Children, val);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Returns tasks whose ParentId equals parentId, with descendants attached; roots need ParentId
+	/// equal to the empty string, so a null ParentId makes a task unreachable. Ordered by Position
+	/// descending, presumably since each insert lands first and reverses the order.
+	/// </summary>
+	private List<InternalTask> BuildTaskTree(List<InternalTask> tasks, string parentId)
+	{
+		List<InternalTask> list = (from item in tasks.Where((InternalTask task) => parentId.Equals(task.ParentId))
+			orderby item.Position descending
+			select item).ToList();
+		foreach (InternalTask item in list)
+		{
+			item.Children = BuildTaskTree(tasks, ((InternalBase)item).Id);
+		}
+		return list;
+	}
+}

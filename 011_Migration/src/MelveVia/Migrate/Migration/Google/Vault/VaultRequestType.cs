@@ -1,0 +1,7 @@
+namespace MelveVia.Migrate.Migration.Google.Vault
+{
+    public enum VaultRequestType
+    {
+        CreateMatter, CloseMatter, DeleteMatter, CreateExport, DeleteExport, CreateHold, DeleteHold
+    }
+}

@@ -1,0 +1,13 @@
+namespace MelveVia.Migrate.Migration.GroupWise
+{
+    /// <summary>
+    /// Kinds of calendar a calendar folder can be; None is listed last, after the three real kinds.
+    /// </summary>
+    internal enum CalendarType
+    {
+        MainCalendar,
+        SubCalendar,
+        ResourceCalendar,
+        None
+    }
+}

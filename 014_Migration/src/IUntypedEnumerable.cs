@@ -1,0 +1,4 @@
+internal interface IUntypedEnumerable
+{
+    IUntypedEnumerator GetUntypedEnumerator();
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace MelveVia.Grpc.Common.Models.Enums
+{
+    /// <summary>
+    /// All is -1, which sets every bit, so it also matches flags added later.
+    /// </summary>
+    [Flags]
+    public enum LogType
+    {
+        None, 
+        UserTrace = 1,
+        Service = 2,
+        ServiceTrace = 4,
+        All = -1
+    }
+}

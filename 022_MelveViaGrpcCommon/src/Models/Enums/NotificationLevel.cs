@@ -1,0 +1,11 @@
+namespace MelveVia.Grpc.Common.Models.Enums;
+
+/// <summary>
+/// The values widen in reach from User to Customer to System.
+/// </summary>
+public enum NotificationLevel
+{
+    System = 0,
+    Customer = 1,
+    User = 2,
+}

@@ -1,0 +1,11 @@
+namespace MelveVia.Grpc.Common.Models.Enums
+{
+    /// <summary>
+    /// EmbeddedResource is 0, so it is the default source.
+    /// </summary>
+    public enum ScriptType
+    {
+        EmbeddedResource,
+        Script
+    }
+}

@@ -1,0 +1,13 @@
+namespace MelveVia.Grpc.Common.Models.Enums
+{
+    /// <summary>
+    /// None is 0 and means no stop has occurred.
+    /// </summary>
+    public enum StopReason
+    {
+        None,
+        UserStopMigration,
+        ErrorCapLimitExceeded,
+        ErrorRedisConnectionFailure
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace MelveVia.Grpc.Common.Models
+{
+    /// <summary>
+    /// CleanupContacts is off by default.
+    /// </summary>
+    public class StartOfficeCoExistence
+    {
+        public string Id { get; set; }
+
+        public Guid CustomerId { get; set; }
+
+        public Guid ProjectId { get; set; }
+
+        public Guid UserId { get; set; }
+
+        public Guid ConfigurationId { get; set; }
+
+        public bool CleanupContacts { get; set; }
+    }
+}

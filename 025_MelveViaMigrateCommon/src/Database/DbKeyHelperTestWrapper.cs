@@ -1,0 +1,14 @@
+namespace MelveVia.Migrate.Common.Database
+{
+    public class DbKeyHelperTestWrapper
+    {
+        public DbKeyHelperTestWrapper()
+        {
+        }
+
+        public static string GetKey()
+        {
+            return DbKeyHelper.GetDbContextKey();
+        }
+    }
+}

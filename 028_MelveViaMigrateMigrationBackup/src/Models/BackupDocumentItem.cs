@@ -1,0 +1,19 @@
+namespace MelveVia.Migrate.Migration.Backup.Models
+{
+    /// <summary>
+    /// One backed-up document row; the document payload is found through BlobReference and its
+    /// details are held as JSON text in JsonMetadata.
+    /// </summary>
+    public sealed class BackupDocumentItem
+    {
+		public string? Id { get; set; }
+		public string? RestoreId { get; set; }
+		public string? UserId { get; set; }
+		public string? DriveItemId { get; set; }
+		public bool IsFolder { get; set; }
+		public string? MimeGroup { get; set; }
+		public bool AclChangedItemSpecific { get; set; }
+		public string? BlobReference { get; set; }
+		public string? JsonMetadata { get; set; }
+	}
+}

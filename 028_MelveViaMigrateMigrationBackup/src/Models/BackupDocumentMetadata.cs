@@ -1,0 +1,25 @@
+using MelveVia.Migrate.Migration.Core;
+using System.Collections.Generic;
+
+namespace MelveVia.Migrate.Migration.Backup.Models
+{
+    public sealed class BackupDocumentMetadata
+    {
+		/// <summary>
+		/// Metadata of a backed-up document; list and string members default to empty so they are
+		/// never null.
+		/// </summary>
+		public string? Title { get; set; }
+		public List<AclItem> AclList { get; set; } = new List<AclItem>();
+		public string MimeType { get; set; } = string.Empty;
+		public string Description { get; set; } = string.Empty;
+		public string FileName { get; set; } = string.Empty;
+		public long FileSize { get; set; }
+		public string SourceMd5Hash { get; set; } = string.Empty;
+		public bool IsStarred { get; set; }
+		public bool WritersCanInvite { get; set; }
+		public string Extension { get; set; } = string.Empty;
+		public List<string> ParentFolders { get; set; } = new List<string>();
+		public bool? InheritedPermissionsDisabled { get; set; }
+	}
+}

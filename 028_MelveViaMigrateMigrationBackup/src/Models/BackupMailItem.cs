@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+
+
+
+
+
+namespace MelveVia.Migrate.Migration.Backup.Models
+
+{
+    /// <summary>
+    /// One backed-up mail item; Labels starts empty and is never null unless replaced.
+    /// </summary>
+    public sealed class BackupMailItem
+
+    {
+
+        public string? Id { get; set; }
+
+        public string? RestoreId { get; set; }
+
+        public string? UserId { get; set; }
+
+        public string? MailItemId { get; set; }
+
+        public List<string> Labels { get; set; } = new List<string>();
+
+        public string? BlobReference { get; set; }
+
+        public string? MetadataReference { get; set; }
+
+    }
+
+}

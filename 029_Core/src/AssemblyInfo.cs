@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+using MelveVia.Migrate.Migration.Core;
+
+[assembly: InternalsVisibleTo("MelveVia.Migration.EMailArchive.UnitTests")]

@@ -1,0 +1,467 @@
+using System;
+using System.Collections.Generic;
+using System.Xml;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Common.DI;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Interfaces;
+using MelveVia.Migrate.Migration.Scalix;
+using NLog;
+
+/// <summary>
+/// Exports one listed folder of a user's mailbox, paging through its items and recording a result
+/// per item; itemsProcessed is shared across folders so an item seen in one folder is skipped in
+/// the rest.
+/// </summary>
+internal sealed class ScalixFolderExporter
+{
+	private MailboxInfo currentFolder;
+
+	private UserConfiguration user;
+
+	private HybridSet<string> itemsProcessed;
+
+	private string userId;
+
+	private WebRequestHelper webRequestHelper;
+
+	private IImportMonitor importMonitor;
+
+	private Configuration configuration;
+
+	private readonly IMigrationHistoryWorkerManager historyManager;
+
+	private static Logger logger;
+
+	static ScalixFolderExporter()
+	{
+		logger = LogManager.GetLogger(StringTable.GetString(1591311760));
+	}
+
+	/// <summary>
+	/// itemsProcessed is kept as the caller's instance, so Add calls here are seen by every
+	/// exporter given the same set.
+	/// </summary>
+	public ScalixFolderExporter(Configuration configuration, MailboxInfo currentFolder, UserConfiguration user, ref HybridSet<string> itemsProcessed, IImportMonitor importMonitor)
+	{
+		this.configuration = configuration;
+		this.currentFolder = currentFolder;
+		this.user = user;
+		this.itemsProcessed = itemsProcessed;
+		userId = user.ImportName;
+		webRequestHelper = new WebRequestHelper(configuration);
+		this.importMonitor = importMonitor;
+		historyManager = DIProvider.Resolve<IMigrationHistoryWorkerManager>();
+	}
+
+	public void ExportMailFolder(IUserStatistics userStats)
+	{
+		// Only inbox, personal mail and sent folders are exported here; deleted-items and other
+		// kinds are logged and skipped.
+		if (currentFolder.GetFolderType() != CalendarKind.InboxMail && currentFolder.GetFolderType() != CalendarKind.PersonalMail && currentFolder.GetFolderType() != CalendarKind.SentItems)
+		{
+			logger.Debug(StringTable.GetString(1591311863));
+		}
+		else
+		{
+			ExportItems(userStats);
+		}
+	}
+
+	public void ExportCalendarFolder(IUserStatistics userStats)
+	{
+		if (currentFolder.GetFolderType() != CalendarKind.Calendar && currentFolder.GetFolderType() != CalendarKind.CalendarMain)
+		{
+			logger.Debug(StringTable.GetString(1591311670));
+			return;
+		}
+		// The calendar is saved before its items are exported, once per calendar folder.
+		new CalendarImporter(configuration, currentFolder, userId).SaveCalendar();
+		ExportItems(userStats);
+	}
+
+	private List<string> GetItemElements(string responseXML)
+	{
+		List<string> list = new List<string>();
+		XmlReader xmlReader = StringUtil.GetReader(responseXML);
+		xmlReader.MoveToContent();
+		while (xmlReader.Read())
+		{
+			if (xmlReader.NodeType != XmlNodeType.Element)
+			{
+				continue;
+			}
+			// ReadOuterXml moves the reader past the element, so this loop keeps consuming
+			// consecutive matching siblings; the outer Read would otherwise skip the one that
+			// follows each match.
+			while (xmlReader.Name.Equals(StringTable.GetString(1591308640)))
+			{
+				list.Add(xmlReader.ReadOuterXml());
+			}
+		}
+		return list;
+	}
+
+	public void ExportTasks(IUserStatistics userStats)
+	{
+		if (currentFolder.GetFolderType() != CalendarKind.Tasks)
+		{
+			logger.Debug(StringTable.GetString(1591311730));
+			return;
+		}
+		// Items are requested in pages of ten with 1-based inclusive bounds: for 25 items the
+		// ranges are 1-10, 11-20 and 21-30, the last page asking past the end.
+		for (int num = 1; num < currentFolder.GetItemCount() + 1; num += 10)
+		{
+			string text = currentFolder.GetUserName() + StringTable.GetString(1591311540) + num.ToString() + StringTable.GetString(1591311533) + (num + 9).ToString();
+			logger.Debug<string>(StringTable.GetString(1591311505), text);
+			List<string> list = null;
+			string tempResult;
+			try
+			{
+				tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword);
+				// The task items are parsed and logged but not converted or recorded.
+				list = GetItemElements(tempResult);
+				logger.Debug<List<string>>(list);
+			}
+			catch (Exception ex)
+			{
+				// A page that fails to download is recorded as a folder-level failure and the loop
+				// moves on to the next page.
+				ItemResult.RecordItemExportFailure(configuration, text, userId, MessageType.Folder, ex.Message, userStats);
+				logger.Warn<string, string>(StringTable.GetString(1591311580), text, ex.Message);
+			}
+		}
+	}
+
+	public void ExportContacts(IUserStatistics userStats, bool isContact)
+	{
+		// Pages are requested the same way as in ExportItems, ten items per request.
+		List<string> list = default(List<string>);
+		for (int i = 1; i < currentFolder.GetItemCount() + 1; i += 10)
+		{
+			string text = currentFolder.GetUserName() + StringTable.GetString(1591311540) + i + StringTable.GetString(1591311533) + (i + 9);
+			logger.Debug<string>(StringTable.GetString(1591311505), text);
+			try
+			{
+				string tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword);
+				list = GetItemElements(tempResult);
+			}
+			catch (Exception ex)
+			{
+				ItemResult.RecordItemExportFailure(configuration, text, userId, MessageType.Folder, ex.Message, userStats);
+				logger.Warn<string, string>(StringTable.GetString(1591311580), text, ex.Message);
+				continue;
+			}
+			foreach (string item in list)
+			{
+				// Memory is flushed and the stop flag checked before every item, so a stop request
+				// ends the export between items by throwing.
+				MemoryUtils.FlushMemory();
+				if (Controller.Stop)
+				{
+					throw new Exception(StringTable.GetString(1591308584));
+				}
+				ScalixUserExporter2 contactExporter = new ScalixUserExporter2(configuration, item, user, webRequestHelper);
+				try
+				{
+					contactExporter.InitializeMessageType();
+				}
+				catch (Exception ex2)
+				{
+					logger.Error<string>(StringTable.GetString(1591311478), ex2.Message);
+					continue;
+				}
+				if (contactExporter.MessageType == MessageType.Unknown)
+				{
+					logger.Debug(StringTable.GetString(1591311273));
+				}
+				else if ((isContact && contactExporter.MessageType != MessageType.Group) || (!isContact && contactExporter.MessageType != MessageType.Contact))
+				{
+					ItemResultExport itemResult = new ItemResultExport(configuration, userId);
+					try
+					{
+						if (contactExporter.MessageId == null)
+						{
+							continue;
+						}
+						string messageId = contactExporter.MessageId;
+						// Add returns false for an ID already seen in this run, so duplicates
+						// across pages or folders are skipped without a result.
+						if (!itemsProcessed.Add(messageId))
+						{
+							continue;
+						}
+						// Items with a stored history result are recorded as already migrated
+						// instead of being exported again.
+						if (historyManager.HadHistoryResult(configuration, userId, messageId))
+						{
+							logger.Debug<string>(StringTable.GetString(1591311345), messageId);
+							ItemResult.SaveAlreadyMigratedResult(configuration, userStats, messageId, userId, contactExporter.MessageType, true, true, StringTable.GetString(1591311162));
+						}
+						else
+						{
+							itemResult.Id = messageId;
+							itemResult.UserId = userId;
+							if (contactExporter.MessageType == MessageType.Contact)
+							{
+								itemResult.DetailedType = MessageType.Contact.ToString();
+							}
+							else if (contactExporter.MessageType == MessageType.Group)
+							{
+								itemResult.DetailedType = MessageType.Group.ToString();
+							}
+							bool flag = true;
+							if (contactExporter.MessageType == MessageType.Contact && user.ProcessContacts && isContact)
+							{
+								if (!contactExporter.ItemHasBeenProcessed(userId))
+								{
+									if (contactExporter.ExportContacts())
+									{
+										itemResult.Details = string.Format(StringTable.GetString(1591311125), contactExporter.Contact.DisplayName);
+										contactExporter.Save(createFolder: true);
+									}
+									else
+									{
+										// A failed conversion saves no result and adds no success
+										// count.
+										flag = false;
+									}
+								}
+								else
+								{
+									// Code 201 marks an item the exporter reports as already
+									// processed; it still counts as a success.
+									itemResult.Code = 201;
+									itemResult.Reason = StringTable.GetString(1591311106);
+								}
+								if (flag)
+								{
+									itemResult.Save(true);
+									userStats.ContactExportSuccess++;
+								}
+							}
+							else if (contactExporter.MessageType == MessageType.Group && user.ProcessContacts && !isContact)
+							{
+								if (!contactExporter.ItemHasBeenProcessed(userId))
+								{
+									if (contactExporter.ExportGroups())
+									{
+										itemResult.Details = string.Format(StringTable.GetString(1591311125), contactExporter.Group.Name);
+										contactExporter.Save(createFolder: true);
+									}
+									else
+									{
+										flag = false;
+									}
+								}
+								else
+								{
+									itemResult.Code = 201;
+									itemResult.Reason = StringTable.GetString(1591311207);
+								}
+								if (flag)
+								{
+									itemResult.Save(true);
+									userStats.GroupExportSuccess++;
+								}
+							}
+						}
+					}
+					catch (ImportThreadException)
+					{
+						throw;
+					}
+					catch (Exception ex3)
+					{
+						if (contactExporter.MessageType == MessageType.Contact)
+						{
+							userStats.ContactExportFailure++;
+						}
+						else if (contactExporter.MessageType == MessageType.Group)
+						{
+							userStats.GroupExportFailure++;
+						}
+						itemResult.Code = 500;
+						itemResult.Reason = ex3.Message;
+						itemResult.Save(true);
+						logger.Warn(ex3, StringTable.GetString(1591311194), contactExporter.MessageId);
+					}
+				}
+			}
+		}
+	}
+
+	private void ExportItems(IUserStatistics userStats)
+	{
+		// Pages of ten, 1-based inclusive: item counts 1 to 10 need one request, 11 to 20 two.
+		for (int num = 1; num < currentFolder.GetItemCount() + 1; num += 10)
+		{
+			string text = currentFolder.GetUserName() + StringTable.GetString(1591311540) + num + StringTable.GetString(1591311533) + (num + 9);
+			// Checked per page and again per item before any work is done.
+			MemoryUtils.CheckMemoryAvailableToPerformOperation(configuration, logger, text);
+			logger.Debug<string>(StringTable.GetString(1591311505), text);
+			string text2 = null;
+			List<string> list;
+			try
+			{
+				text2 = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword);
+				if (configuration.TraceScalixFolderRequests)
+				{
+					logger.Debug<string>(StringTable.GetString(1591311077), text2);
+				}
+				list = GetItemElements(text2);
+			}
+			catch (Exception ex)
+			{
+				ItemResult.RecordItemExportFailure(configuration, text, userId, MessageType.Folder, ex.Message, userStats);
+				logger.Warn<string, string>(StringTable.GetString(1591311053), text, ex.Message);
+				continue;
+			}
+			foreach (string item in list)
+			{
+				MemoryUtils.FlushMemory();
+				if (Controller.Stop)
+				{
+					throw new Exception(StringTable.GetString(1591308584));
+				}
+				ScalixMessageExporter2 messageExporter = new ScalixMessageExporter2(configuration, item, user, currentFolder.GetSourceId(), currentFolder.GetFolderType(), webRequestHelper);
+				try
+				{
+					messageExporter.InitializeMessage();
+				}
+				catch (Exception ex2)
+				{
+					logger.Error<string>(StringTable.GetString(1591311478), ex2.Message);
+					continue;
+				}
+				if (messageExporter.MessageType == MessageType.Unknown)
+				{
+					logger.Debug(StringTable.GetString(1591310968));
+					continue;
+				}
+				string text3 = messageExporter.MessageId;
+				MemoryUtils.CheckMemoryAvailableToPerformOperation(configuration, logger, text3);
+				ItemResultExport itemResultExport = new ItemResultExport(configuration, userId);
+				try
+				{
+					if (messageExporter.MessageId == null)
+					{
+						continue;
+					}
+					// Add returns false for an ID already seen in this run, so the item is skipped
+					// without a result.
+					if (!itemsProcessed.Add(text3))
+					{
+						continue;
+					}
+					if (historyManager.HadHistoryResult(configuration, userId, text3))
+					{
+						logger.Debug<string>(StringTable.GetString(1591311345), text3);
+						ItemResult.SaveAlreadyMigratedResult(configuration, userStats, text3, userId, messageExporter.MessageType, true, true, StringTable.GetString(1591311162));
+						continue;
+					}
+					itemResultExport.Id = text3;
+					itemResultExport.UserId = userId;
+					if (messageExporter.MessageType == MessageType.Email)
+					{
+						itemResultExport.DetailedType = MessageType.Email.ToString();
+					}
+					else if (messageExporter.MessageType == MessageType.Appointment)
+					{
+						itemResultExport.DetailedType = MessageType.Appointment.ToString();
+					}
+					bool flag = true;
+					if (messageExporter.MessageType == MessageType.Email && user.ProcessMail)
+					{
+						if (!messageExporter.ItemHasBeenProcessed(userId))
+						{
+							if (messageExporter.ValidateEmail(userStats))
+							{
+								if (messageExporter.EmailMessage != null)
+								{
+									itemResultExport.Details = string.Format(StringTable.GetString(1591310927), messageExporter.EmailMessage.EmailDate, messageExporter.EmailMessage.Subject);
+								}
+								// A failed save for mail is treated like a failed validation: no
+								// result and no success count.
+								if (!messageExporter.Save(createFolder: true))
+								{
+									flag = false;
+								}
+							}
+							else
+							{
+								flag = false;
+							}
+						}
+						else
+						{
+							itemResultExport.Code = 201;
+							itemResultExport.Reason = StringTable.GetString(1591310753);
+						}
+						if (flag)
+						{
+							itemResultExport.Save(true);
+							userStats.EmailExportSuccess++;
+							// The import monitor is optional and only sees successful email
+							// exports.
+							if (importMonitor != null)
+							{
+								importMonitor.CheckImport(text3, messageExporter.OriginalSize, userStats, MessageType.Email);
+							}
+						}
+						continue;
+					}
+					if (messageExporter.MessageType == MessageType.Appointment && user.ProcessCalendar)
+					{
+						if (!messageExporter.ItemHasBeenProcessed(userId))
+						{
+							if (messageExporter.ValidateAppointment())
+							{
+								if (messageExporter.AppointmentMessage != null)
+								{
+									itemResultExport.Details = string.Format(StringTable.GetString(1591310927), messageExporter.AppointmentMessage.StartDate, messageExporter.AppointmentMessage.Title);
+								}
+								// For appointments the Save return value is not checked, so a
+								// validated appointment is always counted as a success.
+								messageExporter.Save(createFolder: true);
+							}
+							else
+							{
+								flag = false;
+							}
+						}
+						else
+						{
+							itemResultExport.Code = 201;
+							itemResultExport.Reason = StringTable.GetString(1591310724);
+						}
+						if (flag)
+						{
+							itemResultExport.Save(true);
+							userStats.AppointmentExportSuccess++;
+						}
+						continue;
+					}
+				}
+				catch (ImportThreadException)
+				{
+					throw;
+				}
+				catch (Exception ex3)
+				{
+					if (messageExporter.MessageType == MessageType.Email)
+					{
+						userStats.EmailExportFailure++;
+					}
+					else if (messageExporter.MessageType == MessageType.Appointment)
+					{
+						userStats.AppointmentExportFailure++;
+					}
+					// Unknown types are never counted here because they continue before this try.
+					ItemExporterBase.SaveItemError(itemResultExport, text3, messageExporter.MessageType, ex3);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// Defines the <see cref="Configuration" />
+    /// </summary>
+    public partial class Configuration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelveVia.Migrate.Migration.Core;
+
+/// <summary>
+/// Marks configuration properties that belong to the Dropbox import side.
+/// </summary>
+public class DropboxImportSettingAttribute : ConfigurationAttribute
+{
+    public DropboxImportSettingAttribute()
+    {
+    }
+}

@@ -1,0 +1,516 @@
+using MelveVia.Migrate.Migration.Core.Attributes;
+using System.ComponentModel;
+using System;
+
+namespace MelveVia.Migrate.Migration.Core;
+
+/// <summary>
+/// Using this delegate, event subscribers can receive event notifications for the MigrationPlatformExport enum type.
+/// </summary>
+public delegate void MethodInvokerMigrationPlatformExport(MigrationPlatformExport exportPlatform);
+
+/// <summary>
+/// Using this delegate, event subscribers can receive event notifications for the MigrationPlatformImport enum type.
+/// </summary>
+public delegate void MethodInvokerMigrationPlatformImport(MigrationPlatformImport importPlatform);
+
+/// <summary>
+/// Description texts are the labels shown for each option.
+/// </summary>
+public enum ImapAuthentication
+{
+    [Description("Admin Credentials")]
+    AdminCredentials,
+
+    [Description("User Credentials")]
+    UserCredentials,
+
+    [Description("Proxy Auth")]
+    ProxyAuth
+}
+
+/// <summary>
+/// None means the folder is not special; All appears to stand for a combined view rather than a
+/// single folder.
+/// </summary>
+public enum ImapSpecialFolderType
+{
+    None,
+    Inbox,
+    SentItems,
+    Drafts,
+    Junk,
+    Deleted,
+    Archive,
+    Flagged,
+    All
+}
+
+/// <summary>
+/// None comes last, so its numeric value is 3 and not 0.
+/// </summary>
+public enum Importance
+{
+    Low,
+    Normal,
+    High,
+    None
+}
+
+public enum LanguagePreference
+{
+    English,
+    German,
+    Swedish,
+    Finnish,
+    Custom1,
+}
+
+public enum LicenseState
+{
+    Demo,
+    Valid,
+    Expired,
+    InvalidVersion,
+    InvalidPlatform,
+    InvalidDomain
+}
+
+/// <summary>
+/// The explicit values 2 and 3 are kept, so do not renumber them.
+/// </summary>
+public enum LogonType
+{
+    [Description("Interactive")]
+    Interactive = 2,
+
+    [Description("Network")]
+    Network = 3
+}
+
+public enum MailFlagStatus
+{
+    None,
+    Complete,
+    Marked
+}
+
+public enum MailProcessingMode
+{
+    Mail,
+    Chat
+}
+
+/// <summary>
+/// Values are explicit and may be stored, so add new filters at the end and never renumber.
+/// </summary>
+public enum MigrationFolders
+{
+    [Description("All Folders")]
+    All = 0,
+
+    [Description("Specified Only")]
+    SpecifiedOnly = 1,
+
+    [Description("Inbox")]
+    InboxOnly = 2,
+
+    [Description("All except Inbox")]
+    NoInbox = 3,
+
+    [Description("Sent Items")]
+    SentOnly = 4,
+
+    [Description("All except Sent Items")]
+    NoSent = 5,
+
+    [Description("Inbox and Sent Items")]
+    InboxAndSent = 6,
+
+    /// <summary>
+    /// The trailing space in this Description is part of the text shown.
+    /// </summary>
+    [Description("All except Inbox and Sent Items ")]
+    NoInboxAndSent = 7,
+
+    [Description("All except Deleted Items")]
+    NoDeleted = 8
+}
+
+public enum MigrationMethod
+{
+    [Description("Staged Migration (Using Database)")]
+    Staged,
+
+    /// <summary>
+    /// The name PassThrough is shown as "Immediate".
+    /// </summary>
+    [Description("Immediate")]
+    PassThrough
+}
+
+public enum MigrationPhase
+{
+    [Description(nameof(Test))]
+    Test,
+
+    [Description(nameof(Bulk))]
+    Bulk,
+
+    [Description(nameof(Delta))]
+    Delta,
+
+    [Description(nameof(Troubleshooting))]
+    Troubleshooting
+}
+
+/// <summary>
+/// The attribute marks 1, GoogleAppsMigration, as the default; there is no member with value 0, so
+/// a default enum variable is not a named platform.
+/// </summary>
+[DefaultValue(1)]
+public enum MigrationPlatformExport
+{
+    [Description("Google Workspace")]
+    [PlatformGroup(name: "Google Workspace", category: "Cloud Platforms", detailsAttributeId: "connDetailsGoogleApps")]
+    [PlatformIcon(iconString: "/Content/icons/gmail-hi.png")]
+    GoogleAppsMigration = 1,
+
+    /// <summary>
+    /// Obsolete members keep their numbers so stored values still map to the same platform; they
+    /// are hidden from selection lists.
+    /// </summary>
+    [Browsable(false)]
+    [Obsolete]
+    LotusNotes = 2,
+
+    [Browsable(false)]
+    [Obsolete]
+    GroupWise65 = 3,
+
+    [Browsable(false)]
+    [Obsolete]
+    GroupWise70 = 4,
+
+    [Browsable(false)]
+    [Obsolete]
+    GroupWise80 = 5,
+
+    [Browsable(false)]
+    [Obsolete]
+    GroupWise2014 = 6,
+
+    [Description("PST Archive")]
+    [PlatformGroup(name: "PST Archive", category: "Archives", detailsAttributeId: "connDetailsPstArchive")]
+    [PlatformIcon(iconString: "/Content/icons/pst-hi.png")]
+    Pst = 7,
+
+    /// <summary>
+    /// This entry holds the Exchange group for the whole version family; sortids list the other
+    /// versions that appear under it.
+    /// </summary>
+    [Description("Microsoft Exchange 2000/2003 Pre SP1")]
+    [Browsable(false)]
+    [PlatformGroup(name: "Microsoft Exchange", category: "Legacy Platforms", detailsAttributeId: "connDetailsExchange", sortids:[(int) Exchange2003,(int) Exchange2007,(int)Exchange2010,(int) Exchange2013,(int) Exchange2016,(int)Exchange2019])]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2000 = 8,
+
+    [Description("Microsoft Exchange 2003 SP1+")]
+    [Browsable(false)]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2003 = 9,
+
+    [Description("Microsoft Exchange 2007 SP1+/BPOS")]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2007 = 10,
+
+    [Description("Microsoft Exchange 2010 SP2+")]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2010 = 11,
+
+    [Description("Microsoft Exchange 2013")]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2013 = 12,
+
+    [Description("Microsoft Exchange 2016")]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2016 = 13,
+
+    [Description("Microsoft Exchange 2019 or Higher")]
+    [PlatformIcon(iconString: "/Content/icons/exchange-hi.png")]
+    Exchange2019 = 14,
+
+    [Description("Microsoft 365 Online Archive")]
+    [PlatformGroup(name: "Microsoft 365 Online Archive", category: "Archives", detailsAttributeId: "connDetailsOffice")]
+    [PlatformIcon(iconString: "/Content/icons/365archive-hi.png")]
+    ExchangeOnlineArchive = 15,
+
+    [Description("Microsoft 365")]
+    [PlatformGroup(name: "Microsoft 365", category: "Cloud Platforms", detailsAttributeId: "connDetailsOffice")]
+    [PlatformIcon(iconString: "/Content/icons/office365-hi.png")]
+    Office365 = 16,
+
+    [Browsable(false)]
+    [Obsolete]
+    [Description("Scalix 11.0+")]
+    [PlatformGroup(name: "Scalix", category: "Legacy Platforms", detailsAttributeId: "connDetailsScalix")]
+    [PlatformIcon(iconString: "/Content/icons/scalix-hi.png")]
+    Scalix = 17,
+
+    [Description("Generic IMAP")]
+    [PlatformGroup(name: "IMAP", category: "Legacy Platforms", detailsAttributeId: "connDetailsImap")]
+    [PlatformIcon(iconString: "/Content/icons/imap-hi.png")]
+    Imap = 18,
+
+    [Description("Zimbra")]
+    [PlatformGroup(name: "Zimbra", category: "Legacy Platforms", detailsAttributeId: "connDetailsZimbra")]
+    [PlatformIcon(iconString: "/Content/icons/zimbra-hi.png")]
+    Zimbra = 19,
+
+    [Description("File System")]
+    [PlatformGroup(name: "File System", category: "File Platforms", detailsAttributeId: "connDetailsFileSystem")]
+    [PlatformIcon(iconString: "/Content/icons/filesystem-hi.png")]
+    FileSystem = 20,
+
+    [Description("Box")]
+    [PlatformGroup(name: "Box", category: "File Platforms", detailsAttributeId: "connDetailsBox")]
+    [PlatformIcon(iconString: "/Content/icons/box-hi.png")]
+    Box = 21,
+
+    [Description("Dropbox")]
+    [PlatformGroup(name: "Dropbox", category: "File Platforms", detailsAttributeId: "connDetailsDropbox")]
+    [PlatformIcon(iconString: "/Content/icons/dropbox-hi.png")]
+    Dropbox = 22,
+
+    [Description("Mail Archive")]
+    [PlatformGroup(name: "Mail Archive", category: "Archives", detailsAttributeId: "connDetailsMailArchive")]
+    [PlatformIcon(iconString: "/Content/icons/mbox-hi.png")]
+    MailArchive = 23,
+
+    [Browsable(false)]
+    [Obsolete]
+    SharePoint2007 = 24,
+
+    [Browsable(false)]
+    [Obsolete]
+    SharePoint2010 = 25,
+
+    /// <summary>
+    /// SharePoint 2016 and 2019 appear under this group by way of sortids, which is why they have
+    /// no PlatformGroup of their own.
+    /// </summary>
+    [Description("SharePoint 2013")]
+    [PlatformGroup(name: "SharePoint", category: "File Platforms", detailsAttributeId: "connDetailsSharePoint", sortids: [(int)SharePoint2016,(int)SharePoint2019])]
+    [PlatformIcon(iconString: "/Content/icons/sharepoint-hi.png")]
+    SharePoint2013 = 26,
+
+    [Description("SharePoint 2016")]
+    [PlatformIcon(iconString: "/Content/icons/sharepoint-hi.png")]
+    SharePoint2016 = 27,
+
+    [Browsable(false)]
+    [Obsolete]
+    ConsumerGmail = 28,
+
+    [Description("Hosted Exchange")]
+    [PlatformGroup(name: "Hosted Microsoft Exchange", category: "Cloud Platforms", detailsAttributeId: "connDetailsHostedExchange")]
+    [PlatformIcon(iconString: "/Content/icons/hosted-exchange-hi.png")]
+    HostedExchange = 29,
+
+    [Browsable(false)]
+    [Obsolete]
+    ConsumerOutlook = 30,
+
+    [Browsable(false)]
+    [Obsolete]
+    ConsumerYahoo = 31,
+
+    [Description("Google Vault")]
+    [PlatformGroup(name:"Google Vault", category: "Archives", detailsAttributeId:"connDetailsGoogleVault")]
+    [PlatformIcon(iconString: "/Content/icons/vault-hi.png")]
+    GoogleVault = 32,
+
+    [Description("Azure Storage")]
+    [PlatformGroup(name: "Azure Storage", category: "Archives", detailsAttributeId: "connDetailsAzureStorage")]
+    [PlatformIcon(iconString: "/Content/icons/azurestorage-hi.png")]
+    AzureStorage = 33,
+
+    [Description("Google Cloud Storage")]
+    [PlatformGroup(name: "Google Cloud Storage", category: "Archives", detailsAttributeId: "connDetailsGoogleCloudStorage")]
+    [PlatformIcon(iconString: "/Content/icons/googlecloudstorage-hi.png")]
+    GoogleCloudStorage = 34,
+
+    [Browsable(false)]
+    [Obsolete]
+    [Description("Oracle Communications")]
+    [PlatformGroup(name: "Oracle Communications", category: "Legacy Platforms", detailsAttributeId: "connDetailsOracleCommunications")]
+    [PlatformIcon(iconString: "/Content/icons/oracleCommunications-hi.png")]
+    OracleCommunications = 35,
+
+    [Browsable(false)]
+    [Obsolete]
+    GroupWiseSystemAddressBook = 36,
+
+    [Description("Google Takeout")]
+    [PlatformGroup(name: "Google Takeout", category: "Archives", detailsAttributeId: "connDetailsGoogleTakeout")]
+    [PlatformIcon(iconString: "/Content/icons/googletakeout-hi.png")]
+    GoogleTakeout = 37,
+
+    /// <summary>
+    /// Backup targets are hidden and have no icon or group, so they are not offered as a source.
+    /// </summary>
+    [Description("Backup GCS")]
+    [Browsable(false)]
+    BackupGoogleCloudStorage = 38,
+
+    [Description("Amazon S3")]
+    [PlatformGroup(name: "Amazon S3", category: "Archives", detailsAttributeId: "connDetailsAmazonStorage")]
+    [PlatformIcon(iconString: "/Content/icons/amazonstorage-hi.png")]
+    AmazonStorage = 39,
+
+    [Description("Backup Amazon Storage")]
+    [Browsable(false)]
+    BackupAmazonStorage = 40,
+
+    [Description("SharePoint 2019")]
+    [PlatformIcon(iconString: "/Content/icons/sharepoint-hi.png")]
+    SharePoint2019 = 41,
+
+    /// <summary>
+    /// The value 999 sits far from the real platforms, so it cannot clash with new entries.
+    /// </summary>
+    [Description("Test Platform")]
+    [PlatformGroup(name: "Test", category: "Test Platforms", detailsAttributeId: "connDetailsDummyPlatform")]
+    [PlatformIcon(iconString: "/Content/icons/dummyplatform-hi.png")]
+    DummyPlatform = 999
+}
+
+/// <summary>
+/// None is the default value 0 and means there is no failure.
+/// </summary>
+public enum MigrationFailureReason
+{
+    None,
+    Unknown,
+    Unlicensed,
+    VaultNotInstalled
+}
+
+/// <summary>
+/// Defines mailbox message types.
+/// </summary>
+public enum MessageType
+{
+    /// <summary>
+    /// Email message.
+    /// </summary>
+    Mail = 0,
+
+    /// <summary>
+    /// Appointment. An appointment has a date, time, 
+    /// and location, and may have attendees. Example
+    /// appointments include meetings and conference calls.
+    /// </summary>
+    Appointment = 1,
+
+    /// <summary>
+    /// Contact.
+    /// </summary>
+    Contact = 2,
+
+    /// <summary>
+    /// Group.
+    /// </summary>
+    Group = 3,
+
+    /// <summary>
+    /// Information buffer. This type is used for other types of mailbox items that are 
+    /// generation and storage mechanisms for transient information.
+    /// </summary>
+    Other = 4,
+
+    /// <summary>
+    /// Container for mailbox messages or other folders.
+    /// </summary>
+    Folder = 5,
+
+    /// <summary>
+    /// Task. A task is an object that contains a series of steps or procedures 
+    /// that a user wants to follow to reach a goal. It can be assigned, recur, 
+    /// or be broken down into subtasks. Collectively, these properties allow the 
+    /// user or the system to track the progress of a task.
+    /// </summary>
+    Task = 6,
+
+
+    /// <summary>
+    /// Document
+    /// </summary>
+    Document = 7,
+
+    /// <summary>
+    /// Note.
+    /// </summary>
+    Note = 8,
+
+    /// <summary>
+    /// Group Member.
+    /// </summary>
+    GroupMember = 9,
+
+    /// <summary>
+    /// Chat Message.
+    /// </summary>
+    ChatMessage = 10,
+
+    /// <summary>
+    /// Team Plan.
+    /// </summary>
+    TeamPlan = 11,
+
+    /// <summary>
+    /// Mail rule.
+    /// </summary>
+    MailRule = 12,
+
+    /// <summary>
+    /// Channel Tab.
+    /// </summary>
+    ChannelTab = 13,
+
+    /// <summary>
+    /// Private chat rehydration message.
+    /// </summary>
+    PrivateChatRehydrationMessage = 14,
+
+
+    /// <summary>
+    /// Site Metadata.
+    /// </summary>
+    SiteMetadata = 15,
+
+    /// <summary>
+    /// Google Space.
+    /// </summary>
+    GoogleSpace = 16,
+
+    /// <summary>
+    /// Calendar.
+    /// </summary>
+    Calendar = 17,
+
+    /// <summary>
+    /// Document folder.
+    /// </summary>
+    DocumentFolder = 18,
+
+    /// <summary>
+    /// Google Chat Attachments.
+    /// </summary>
+    GoogleChatAttachment = 19,
+
+    /// <summary>
+    /// Link Parser.
+    /// </summary>
+    LinkParser = 20,
+}

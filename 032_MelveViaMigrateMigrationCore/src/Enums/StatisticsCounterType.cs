@@ -1,0 +1,12 @@
+namespace MelveVia.Migrate.Migration.Core.Enums
+{
+    /// <summary>
+    /// Whether a statistics counter counts export or import.
+    /// </summary>
+    public enum StatisticsCounterType
+    {
+        None,
+        Export,
+        Import
+    }
+}

@@ -1,0 +1,6 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    public class ExchangeWsExportSettingAttribute : ConfigurationAttribute
+    {
+    }
+}

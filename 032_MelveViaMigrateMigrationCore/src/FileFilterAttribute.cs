@@ -1,0 +1,8 @@
+namespace MelveVia.Migrate.Migration.Core;
+
+/// <summary>
+/// Marker attribute that adds no members to ConfigurationAttribute.
+/// </summary>
+public class FileFilterAttribute : ConfigurationAttribute
+{
+}

@@ -1,0 +1,8 @@
+namespace MelveVia.Migrate.Migration.Core;
+
+/// <summary>
+/// Reporting layout category that adds no members.
+/// </summary>
+public class FileSystem : ReportingLayoutCategoryAttribute
+{
+}

@@ -1,0 +1,9 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// A Gmail setting attribute.
+    /// </summary>
+    public class GMailSettingAttribute : ConfigurationAttribute
+    {
+    }
+}

@@ -1,0 +1,40 @@
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Grpc.Client.RemoteObjects;
+
+namespace MelveVia.Migrate.Migration.Core.InternalObjects
+{
+    public class InternalTeamChannelTab : InternalBase
+    {
+        /// <summary>
+        /// Passes null explicitly for database access, so the base decides how records are stored.
+        /// </summary>
+        public InternalTeamChannelTab(Configuration configuration, string userId) : base(configuration, userId, null)
+        {
+
+        }
+
+        public InternalTeamChannelTab()
+        {
+        }
+
+        /// <summary>
+        /// Auto-increment primary key, assigned by the database on insert.
+        /// </summary>
+        [PrimaryKey(autoIncrement: true)]
+        public override string Id { get; set; }
+
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The tab's app configuration is kept as an object alongside TeamsAppId, so the tab can be
+        /// recreated.
+        /// </summary>
+        public TabConfiguration TabConfiguration { get; set; }
+
+        public string TeamsAppId { get; set; }
+
+        public string ChannelName { get; set; }
+    }
+
+
+}

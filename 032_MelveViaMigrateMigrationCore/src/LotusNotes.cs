@@ -1,0 +1,18 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    using MelveVia.Grpc.Common.Models;
+    using MelveVia.Grpc.Common.Models.Enums;
+
+    /// <summary>
+    /// Summary report layout to display environment scan results for lotus notes.
+    /// </summary>
+    public class LotusNotes : ReportingLayoutCategoryAttribute
+    {
+        /// <summary>
+        /// Empty marker. All of its behaviour comes from ReportingLayoutCategoryAttribute.
+        /// </summary>
+        public LotusNotes()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace MelveVia.Migrate.Migration.Core.MaaS
+{
+    /// <summary>
+    /// Explicit values keep the serialized purpose stable.
+    /// </summary>
+    public enum Purpose
+    {
+        DEFAULT = 0,
+        FILE_EXPORT = 1,
+    }
+}

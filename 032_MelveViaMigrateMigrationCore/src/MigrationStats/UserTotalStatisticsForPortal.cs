@@ -1,0 +1,11 @@
+namespace MelveVia.Migrate.Migration.Core.MigrationStats;
+
+public class UserTotalStatisticsForPortal : StatisticsForPortalBase
+{
+    public UserTotalStatisticsForPortal()
+    {
+        Items = [];
+    }
+
+    public List<UserTotalStatistics> Items { get; set; }
+}

@@ -1,0 +1,17 @@
+using System.ComponentModel;
+
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// Which Microsoft 365 environment to connect to.
+    /// </summary>
+    public enum O365Plan
+    {
+        [Description("Office 365")]
+        Default,
+        [Description("Office 365 Germany")]
+        Germany,
+        [Description("Custom")]
+        Custom
+    }
+}

@@ -1,0 +1,12 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// Destination is fixed at 10, so code that reads the number must not assume the values run on
+    /// from each other.
+    /// </summary>
+    public enum PlatformType
+    {
+        Source,
+        Destination = 10
+    }
+}

@@ -1,0 +1,15 @@
+using System.ComponentModel;
+
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// Where recoverable items end up in the destination.
+    /// </summary>
+    public enum RecoverableItemsDestination
+    {
+        [Description("Recoverable Items")]
+        RecoverableItems,
+        [Description("Mailbox")]
+        Mailbox
+    }
+}

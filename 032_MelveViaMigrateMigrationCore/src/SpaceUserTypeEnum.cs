@@ -1,0 +1,12 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// Despite the file name, this holds the type of a space member, not of the space.
+    /// </summary>
+    public enum SpaceUserTypeEnum
+    {
+        TYPE_UNSPECIFIED,
+        HUMAN,
+        BOT
+    }
+}

@@ -1,0 +1,15 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// None comes last and marks a missing status, not a state of progress.
+    /// </summary>
+    public enum TaskStatus
+    {
+        NotStarted,
+        InProgress,
+        Completed,
+        WaitingOnOthers,
+        Deferred,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+using System.Security.Cryptography;
+#pragma warning disable 1591
+
+interface IBlockTransform
+{
+    int GetBlockSize();
+    int GetOutputSize();
+    int TransformBlock(byte[] input, int inputOffset, int inputCount, byte[] output, int outputOffset, RandomNumberGenerator random);
+}

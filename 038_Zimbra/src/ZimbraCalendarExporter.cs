@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Linq;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Zimbra;
+using NLog;
+
+/// <summary>
+/// Exports one calendar item. When the exception number is 0 it handles the series and appends the
+/// exception rules; any other value exports one exception as its own appointment.
+/// </summary>
+internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigrationStep
+{
+	private ZimbraService _zimbraService;
+	private List<ItemAttachment> _itemAttachments;
+	private List<ZimbraItem> _zimbraItems;
+	private ZimbraUser _zimbraUser;
+	private readonly int _repeatingExceptionNumberExporting;
+	private bool _missesRepeatingRecurrenceFile;
+
+	public ZimbraCalendarExporter(Configuration configuration, ZimbraItem item, ZimbraUser zimbraUser, UserConfiguration user, ZimbraFolder zimbrafolder, ZimbraRestClient client, int repeatingExceptionNumberExporting) : base(configuration, item, user, zimbrafolder, client)
+	{
+		this._zimbraUser = zimbraUser;
+		this._repeatingExceptionNumberExporting = repeatingExceptionNumberExporting;
+	}
+
+	private static readonly Logger Logger = LogManager.GetLogger(ResourceStrings.aqt(844191777));
+
+	internal List<ZimbraItem> GetItems()
+	{
+		return this._zimbraItems;
+	}
+
+	internal void SetItems(List<ZimbraItem> value)
+	{
+		this._zimbraItems = value;
+	}
+
+	public bool HasRecurrenceConflict()
+	{
+		return this._missesRepeatingRecurrenceFile;
+	}
+
+	public void Migrate(ZimbraService zimbraService, string messageId)
+	{
+		this._zimbraService = zimbraService;
+		base.MessageType = MessageType.Appointment;
+		base.AppointmentMessage = new InternalAppointment(this._configuration, this._userId);
+		base.AppointmentMessage.Id = messageId;
+		base.AppointmentMessage.MessageId = messageId;
+		base.AppointmentMessage.UserId = this._userId;
+		this._messageId = messageId;
+	}
+
+	public bool TryReport(IUserStatistics userStatistics)
+	{
+		ZimbraCalendarExporter.Logger.Debug(ResourceStrings.aqt(844191809), this._messageId);
+		// The user's main calendar maps to the shared main-calendar name, and any other calendar
+		// keeps its folder name.
+		base.AppointmentMessage.CalendarName = (this.Folder.FolderType.Equals(BasicFolderType.CalendarUserCalendar) ? InternalCalendar.MAIN_CALENDAR : this.Folder.Name);
+		bool result;
+		try
+		{
+			bool flag = this._repeatingExceptionNumberExporting == 0;
+			if (flag)
+			{
+				this._zimbraItems = this.FetchCalendarItems();
+				bool flag2 = true;
+				foreach (ZimbraItem zimbraItem in this._zimbraItems)
+				{
+					// Only the first event fills AppointmentMessage. Later events are parsed into
+					// throwaway appointments, and only their exception rules are kept.
+					ICalParser iCalParser = new ICalParser(this._configuration, this._user, flag2 ? base.AppointmentMessage : new InternalAppointment(this._configuration, this._userId), this._messageId);
+					bool flag3 = !flag2;
+					if (flag3)
+					{
+						string text = iCalParser.ParseRecurrenceExceptions(zimbraItem.Content);
+						bool flag4 = !string.IsNullOrEmpty(text);
+						if (flag4)
+						{
+							InternalAppointment appointmentMessage = base.AppointmentMessage;
+							appointmentMessage.RecurranceRule = appointmentMessage.RecurranceRule + text;
+						}
+					}
+					else
+					{
+						bool flag5 = !this.SetOwner(iCalParser, zimbraItem.Content);
+						if (flag5)
+						{
+							return false;
+						}
+						// Several events without a recurrence rule on the first one cannot be
+						// merged, so the item is flagged as a conflict and rejected.
+						bool flag6 = this._zimbraItems.Count > 1 && string.IsNullOrEmpty(base.AppointmentMessage.RecurranceRule);
+						if (flag6)
+						{
+							this._missesRepeatingRecurrenceFile = true;
+							return false;
+						}
+					}
+					flag2 = false;
+				}
+				result = true;
+			}
+			else
+			{
+				bool flag7 = this.SetOwner(new ICalParser(this._configuration, this._user, base.AppointmentMessage, this._messageId), this.Item.Content);
+				InternalAppointment appointmentMessage2 = base.AppointmentMessage;
+				// The exception number suffix keeps each exported exception's common id separate
+				// from the series and from the other exceptions.
+				appointmentMessage2.CommonId = appointmentMessage2.CommonId + ResourceStrings.aqt(844191850) + this._repeatingExceptionNumberExporting.ToString();
+				result = flag7;
+			}
+		}
+		catch (Exception ex)
+		{
+			ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192146), this._messageId, ex.Message);
+			throw;
+		}
+		return result;
+	}
+
+	private bool SetOwner(ICalParser parser, string calendarContent)
+	{
+		bool flag = !parser.ParseICalEvent(calendarContent);
+		bool result;
+		if (flag)
+		{
+			result = false;
+		}
+		else
+		{
+			bool flag2 = !AppointmentFilter.CheckAppointmentDateIsInRange(this._configuration, base.AppointmentMessage);
+			if (flag2)
+			{
+				result = false;
+			}
+			else
+			{
+				bool flag3 = this._itemAttachments != null;
+				if (flag3)
+				{
+					foreach (ItemAttachment itemAttachment in this._itemAttachments)
+					{
+						base.AppointmentMessage.Attachments.Add(itemAttachment);
+					}
+				}
+				// An appointment counts as owned when it has no organizer, or when the organizer
+				// matches one of the user's addresses (lowercased) or the export name.
+				base.AppointmentMessage.IsOwner = (string.IsNullOrEmpty(base.AppointmentMessage.FromAddress) || this._zimbraUser.MailAddresses.Contains(base.AppointmentMessage.FromAddress.ToLowerInvariant()) || this._zimbraUser.ExportUserName.Equals(base.AppointmentMessage.FromAddress, StringComparison.OrdinalIgnoreCase));
+				result = true;
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The MIME part is tried only if the SOAP reply contains the matching element; a SOAP failure
+	/// is only logged, and an empty or failed MIME read falls back to a plain text download.
+	/// </summary>
+	public List<ZimbraItem> FetchCalendarItems()
+	{
+		string text = null;
+		bool flag = false;
+		try
+		{
+			foreach (XElement xelement in XDocument.Parse(this._zimbraService.RequestSoapWithId(ZimbraSoap.GetSoapUrl(this._configuration, this._configuration.ZimbraServerAddress), this.Item.Id)).Descendants(ZimbraFolder.ZimbraXmlNamespace + ResourceStrings.aqt(844192245)))
+			{
+				flag = true;
+				break;
+			}
+		}
+		catch (Exception ex)
+		{
+			ZimbraCalendarExporter.Logger.Warn(string.Concat(new string[]
+			{
+				ResourceStrings.aqt(844192252),
+				this._messageId,
+				ResourceStrings.aqt(844192056),
+				ex.Message,
+				ResourceStrings.aqt(844192087)
+			}));
+		}
+		bool flag2 = flag;
+		if (flag2)
+		{
+			try
+			{
+				Chilkat.Mime mimeObject = MimeUtils.GetMimeObject(this.DownloadMimePart(1));
+				text = MimeUtils.GetAppointmentContent(mimeObject);
+				bool flag3 = string.IsNullOrEmpty(text);
+				if (flag3)
+				{
+					throw new ZimbraExporterException(ResourceStrings.aqt(844192099));
+				}
+				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, text);
+				// Attachments come only from the MIME path, so the text fallback leaves
+				// _itemAttachments unset and SetOwner adds none.
+				this._itemAttachments = MimeUtils.GetAttachments(mimeObject);
+			}
+			catch (Exception ex2)
+			{
+				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192463), this._messageId, ex2.Message);
+			}
+		}
+		bool flag4 = string.IsNullOrEmpty(text);
+		if (flag4)
+		{
+			try
+			{
+				text = this.DownloadText(null);
+				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, text);
+			}
+			catch (Exception ex3)
+			{
+				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192146), this._messageId, ex3.Message);
+				throw;
+			}
+		}
+		bool flag5 = string.IsNullOrEmpty(text);
+		if (flag5)
+		{
+			throw new ZimbraExporterException(ResourceStrings.aqt(844192375));
+		}
+		return this.ParseZimbraRepeatingAppointments(text);
+	}
+
+	/// <summary>
+	/// Splits the content into one item per event, copying the parent's metadata. Ids get a suffix
+	/// counted from 1, for example item 42 gives ids ending in 1, 2 and 3.
+	/// </summary>
+	private List<ZimbraItem> ParseZimbraRepeatingAppointments(string content)
+	{
+		ICalParser iCalParser = new ICalParser();
+		List<ZimbraItem> zimbraItems = new List<ZimbraItem>();
+		List<ICalEvent> list = iCalParser.ParseICalEvents(content);
+		string text = string.Empty;
+		int num = 1;
+		foreach (ICalEvent icalEvent in list)
+		{
+			string text2 = ResourceStrings.aqt(844192671);
+			int num2 = num++;
+			text = text2 + num2.ToString();
+			zimbraItems.Add(new ZimbraItem
+			{
+				Date = this.Item.Date,
+				Id = this.Item.Id + text,
+				IsRead = this.Item.IsRead,
+				MessageType = this.Item.MessageType,
+				Subject = this.Item.Subject,
+				Tags = this.Item.Tags,
+				Uid = this.Item.Uid,
+				Content = icalEvent.Content
+			});
+		}
+		return zimbraItems;
+	}
+
+	bool IMigrationStep.CanHandle(string messageId)
+	{
+		return base.ItemHasBeenProcessed(messageId);
+	}
+
+	bool IMigrationStep.Verify(bool discover, IDbAccess db)
+	{
+		return base.Save(discover, db);
+	}
+
+	string IMigrationStep.GetName()
+	{
+		return base.GetItemDetails();
+	}
+
+	long IMigrationStep.GetOriginalSize()
+	{
+		return base.OriginalSize;
+	}
+
+	string IMigrationStep.GetMessageId()
+	{
+		return base.MessageId;
+	}
+}

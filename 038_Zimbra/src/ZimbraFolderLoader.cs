@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Zimbra;
+using NLog;
+
+/// <summary>
+/// Parses the folder tree XML into a flat list of folders with path, kind and sharing rights, then
+/// serves filtered views by kind.
+/// </summary>
+internal sealed class ZimbraFolderLoader
+{
+	private string _url;
+	private Configuration _configuration;
+	private List<ZimbraFolder> _zimbraFolders = new List<ZimbraFolder>();
+
+	public ZimbraFolderLoader(Configuration config, string url)
+	{
+		this._configuration = config;
+		this._url = url;
+	}
+
+	private static Logger Logger = LogManager.GetLogger(ResourceStrings.aqt(844188949));
+
+	public List<ZimbraFolder> GetMailFolders()
+	{
+		return this.ListSystemFolders(new List<BasicFolderType>
+		{
+			BasicFolderType.Inbox,
+			BasicFolderType.VirtualSpamItems,
+			BasicFolderType.UserFolder,
+			BasicFolderType.VirtualTray,
+			BasicFolderType.SentItems,
+			BasicFolderType.HiddenSentItems,
+			BasicFolderType.DeletedItems,
+			BasicFolderType.VirtualTrash,
+			BasicFolderType.DraftItems
+		});
+	}
+
+	public List<ZimbraFolder> GetCalendarFolders()
+	{
+		return this.ListSystemFolders(new List<BasicFolderType>
+		{
+			BasicFolderType.CalendarUserCalendar,
+			BasicFolderType.VirtualSharedCalendarItems
+		});
+	}
+
+	public List<ZimbraFolder> GetContactFolders()
+	{
+		return this.ListSystemFolders(new List<BasicFolderType>
+		{
+			BasicFolderType.ContactsAddress,
+			BasicFolderType.VirtualSharedContactItems
+		});
+	}
+
+	public List<ZimbraFolder> GetTaskFolders()
+	{
+		return this.ListSystemFolders(new List<BasicFolderType>
+		{
+			BasicFolderType.TaskContainer,
+			BasicFolderType.VirtualSharedTaskItems
+		});
+	}
+
+	public List<ZimbraFolder> GetFolders()
+	{
+		return this._zimbraFolders;
+	}
+
+	public void SetFolders(List<ZimbraFolder> zimbraFolders)
+	{
+		this._zimbraFolders = zimbraFolders;
+	}
+
+	/// <summary>
+	/// Each child of every matching root element starts a walk with no parent path and no parent
+	/// kind.
+	/// </summary>
+	public void LoadFolders(string xmlFolders)
+	{
+		XNamespace xnamespace = ResourceStrings.aqt(844185836);
+		foreach (XElement xelement in XDocument.Parse(xmlFolders).Descendants(xnamespace + ResourceStrings.aqt(844188942)))
+		{
+			foreach (XElement element in xelement.Elements())
+			{
+				this.LoadSubFolders(element, string.Empty, BasicFolderType.Unknown);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Recursively walks folder and link elements. An Unknown folder is not added, and its children
+	/// are walked with an empty path, so its name never prefixes theirs; an Ignored folder drops
+	/// its whole subtree.
+	/// </summary>
+	private void LoadSubFolders(XElement key, string parentPath, BasicFolderType parentBasicFolderType)
+	{
+		bool flag = key.Name.LocalName.Equals(ResourceStrings.aqt(844188966)) || key.Name.LocalName.Equals(ResourceStrings.aqt(844189013));
+		if (flag)
+		{
+			string text = key.GetStringAttribute(ResourceStrings.aqt(844187600));
+			string stringAttribute = key.GetStringAttribute(ResourceStrings.aqt(844189022));
+			// The plain path is used for classifying and naming, while the escaped form below is
+			// used only for the URL.
+			string path = (string.IsNullOrEmpty(parentPath) ? string.Empty : (parentPath + ResourceStrings.aqt(844188995))) + text;
+			BasicFolderType basicFolderType = this.GetBasicFolderType(path, stringAttribute, parentBasicFolderType);
+			bool flag2 = basicFolderType.Equals(BasicFolderType.Unknown);
+			if (flag2)
+			{
+				bool hasElements = key.HasElements;
+				if (hasElements)
+				{
+					foreach (XElement key2 in key.Elements())
+					{
+						this.LoadSubFolders(key2, string.Empty, parentBasicFolderType);
+					}
+				}
+			}
+			else
+			{
+				bool flag3 = !basicFolderType.Equals(BasicFolderType.Ignored);
+				if (flag3)
+				{
+					// Only the last segment is escaped here; the parent part is the unescaped path
+					// passed down by the recursion.
+					string text2 = (string.IsNullOrEmpty(parentPath) ? string.Empty : (parentPath + ResourceStrings.aqt(844188995))) + Uri.EscapeDataString(text);
+					ZimbraFolder item = new ZimbraFolder(this._configuration)
+					{
+						BasePath = this._url,
+						Path = path,
+						EncodedPath = text2,
+						Name = this.BuildFolderName(path),
+						FolderType = basicFolderType,
+						Url = this._url + text2,
+						FolderId = key.GetStringAttribute(ResourceStrings.aqt(844187463)),
+						Owner = key.GetStringAttribute(ResourceStrings.aqt(844189003)),
+						UuId = key.GetStringAttribute(ResourceStrings.aqt(844189055)),
+						Acls = this.GetAcls(key.RemoveNs())
+					};
+					this._zimbraFolders.Add(item);
+					bool hasElements2 = key.HasElements;
+					if (hasElements2)
+					{
+						foreach (XElement key3 in key.Elements())
+						{
+							this.LoadSubFolders(key3, path, basicFolderType);
+						}
+					}
+				}
+			}
+		}
+	}
+
+	private List<ZimbraAcl> GetAcls(XElement key)
+	{
+		return (from x in key.Descendants(ResourceStrings.aqt(844189024))
+		select new ZimbraAcl
+		{
+			UserId = x.GetStringAttribute(ResourceStrings.aqt(844191769)),
+			Permission = ZimbraAcl.GetPermissions(x.GetStringAttribute(ResourceStrings.aqt(844189152)))
+		}).ToList<ZimbraAcl>();
+	}
+
+	/// <summary>
+	/// Well-known root folders get an empty name, and a few fixed prefixes are cut off by length.
+	/// Each Substring length must match its prefix, including the separator.
+	/// </summary>
+	private string BuildFolderName(string path)
+	{
+		bool flag = path.Equals(ResourceStrings.aqt(844189332)) || path.Equals(ResourceStrings.aqt(844189336)) || path.Equals(ResourceStrings.aqt(844189325)) || path.Equals(ResourceStrings.aqt(844189361)) || path.Equals(ResourceStrings.aqt(844189348));
+		string result;
+		if (flag)
+		{
+			result = string.Empty;
+		}
+		else
+		{
+			bool flag2 = path.StartsWith(ResourceStrings.aqt(844189352));
+			if (flag2)
+			{
+				path = path.Substring(6);
+			}
+			else
+			{
+				bool flag3 = path.StartsWith(ResourceStrings.aqt(844189407));
+				if (flag3)
+				{
+					path = path.Substring(5);
+				}
+				else
+				{
+					bool flag4 = path.StartsWith(ResourceStrings.aqt(844189379));
+					if (flag4)
+					{
+						path = path.Substring(6);
+					}
+					else
+					{
+						bool flag5 = path.StartsWith(ResourceStrings.aqt(844189430));
+						if (flag5)
+						{
+							path = path.Substring(6);
+						}
+					}
+				}
+			}
+			result = path;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Order matters: exact path matches come first, then the parent's kind is inherited, so a
+	/// child of Inbox becomes VirtualSpamItems and a child of Sent becomes HiddenSentItems, and
+	/// only then do view values apply. A view that matches nothing is Ignored, and an empty view
+	/// counts as a user folder.
+	/// </summary>
+	private BasicFolderType GetBasicFolderType(string path, string view, BasicFolderType dlBasicFolderType)
+	{
+		bool flag = path.Equals(ResourceStrings.aqt(844189413));
+		BasicFolderType result;
+		if (flag)
+		{
+			result = BasicFolderType.Unknown;
+		}
+		else
+		{
+			bool flag2 = path.Equals(ResourceStrings.aqt(844189205));
+			if (flag2)
+			{
+				result = BasicFolderType.Ignored;
+			}
+			else
+			{
+				bool flag3 = path.Equals(ResourceStrings.aqt(844189332));
+				if (flag3)
+				{
+					result = BasicFolderType.Inbox;
+				}
+				else
+				{
+					bool flag4 = path.Equals(ResourceStrings.aqt(844189348));
+					if (flag4)
+					{
+						result = BasicFolderType.TaskContainer;
+					}
+					else
+					{
+						bool flag5 = dlBasicFolderType.Equals(BasicFolderType.Inbox);
+						if (flag5)
+						{
+							result = BasicFolderType.VirtualSpamItems;
+						}
+						else
+						{
+							bool flag6 = dlBasicFolderType.Equals(BasicFolderType.VirtualSpamItems);
+							if (flag6)
+							{
+								result = BasicFolderType.VirtualSpamItems;
+							}
+							else
+							{
+								bool flag7 = path.Equals(ResourceStrings.aqt(844189214));
+								if (flag7)
+								{
+									result = BasicFolderType.ContactsAddress;
+								}
+								else
+								{
+									bool flag8 = view.Equals(ResourceStrings.aqt(844186139));
+									if (flag8)
+									{
+										result = BasicFolderType.VirtualSharedContactItems;
+									}
+									else
+									{
+										bool flag9 = view.Equals(ResourceStrings.aqt(844186340));
+										if (flag9)
+										{
+											result = BasicFolderType.VirtualSharedTaskItems;
+										}
+										else
+										{
+											bool flag10 = path.Equals(ResourceStrings.aqt(844189361));
+											if (flag10)
+											{
+												result = BasicFolderType.DraftItems;
+											}
+											else
+											{
+												bool flag11 = path.Equals(ResourceStrings.aqt(844189325));
+												if (flag11)
+												{
+													result = BasicFolderType.DeletedItems;
+												}
+												else
+												{
+													bool flag12 = dlBasicFolderType.Equals(BasicFolderType.DeletedItems);
+													if (flag12)
+													{
+														result = BasicFolderType.VirtualTrash;
+													}
+													else
+													{
+														bool flag13 = dlBasicFolderType.Equals(BasicFolderType.VirtualTrash);
+														if (flag13)
+														{
+															result = BasicFolderType.VirtualTrash;
+														}
+														else
+														{
+															bool flag14 = path.Equals(ResourceStrings.aqt(844189336));
+															if (flag14)
+															{
+																result = BasicFolderType.SentItems;
+															}
+															else
+															{
+																bool flag15 = dlBasicFolderType.Equals(BasicFolderType.SentItems);
+																if (flag15)
+																{
+																	result = BasicFolderType.HiddenSentItems;
+																}
+																else
+																{
+																	bool flag16 = dlBasicFolderType.Equals(BasicFolderType.HiddenSentItems);
+																	if (flag16)
+																	{
+																		result = BasicFolderType.HiddenSentItems;
+																	}
+																	else
+																	{
+																		bool flag17 = path.Equals(ResourceStrings.aqt(844189199));
+																		if (flag17)
+																		{
+																			result = BasicFolderType.CalendarUserCalendar;
+																		}
+																		else
+																		{
+																			bool flag18 = view.Equals(ResourceStrings.aqt(844186345));
+																			if (flag18)
+																			{
+																				result = BasicFolderType.VirtualSharedCalendarItems;
+																			}
+																			else
+																			{
+																				bool flag19 = view.Equals(ResourceStrings.aqt(844186121)) || view.Equals(ResourceStrings.aqt(844189244)) || string.IsNullOrEmpty(view);
+																				if (flag19)
+																				{
+																					result = BasicFolderType.UserFolder;
+																				}
+																				else
+																				{
+																					result = BasicFolderType.Ignored;
+																				}
+																			}
+																		}
+																	}
+																}
+															}
+														}
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	private List<ZimbraFolder> ListSystemFolders(List<BasicFolderType> systemTypes)
+	{
+		// Keeps the loaded order and returns a new list, so changes to the result do not alter the
+		// stored folders.
+		return this._zimbraFolders.Where((ZimbraFolder x) => systemTypes.Contains(x.FolderType)).ToList<ZimbraFolder>();
+	}
+
+	public bool IsMigrationAllowed(ZimbraFolder folder)
+	{
+		return FolderNameUtils.AllowFolderMigration(this._configuration, folder.Name, FolderNameUtils.GetFolderLocationFromBasicFolderType(folder.FolderType));
+	}
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Interfaces;
+using NLog;
+
+namespace MelveVia.Migrate.Migration.Imap
+{
+    /// <summary>
+    /// Exporter for a generic IMAP server. It connects to the configured address and picks the
+    /// sign-in mode from the configuration.
+    /// </summary>
+    public class GenericImapExporter : ImapBaseExporter
+    {
+        private static readonly Logger _logger = LogManager.GetLogger(nameof(GenericImapExporter));
+
+        public GenericImapExporter(Configuration configuration, UserConfiguration userConfiguration, IUserStatistics statistics, IImportMonitor monitor)
+            : base(configuration, userConfiguration, statistics, monitor, new ImapSpecialFolderService(configuration), true)
+        {
+        }
+
+        /// <summary>
+        /// Connects first, because the special folders are filled in during the connection test.
+        /// </summary>
+        public Dictionary<ImapSpecialFolderType, string> GetSpecialFolders()
+        {
+            TestConnection();
+            return _specialFolders;
+        }
+
+        protected override string ImapHostName => _configuration.ImapServerAddress;
+        protected override int MaxRetryCount => 10;
+
+        protected override Exception GetExporterException(string errorMessage)
+        {
+            return new ImapExporterException(errorMessage);
+        }
+
+        protected override void ConnectImap()
+        {
+            ConnectImap(ImapHostName);
+        }
+
+        /// <summary>
+        /// Returns the login result; an unknown authentication mode throws instead of returning
+        /// false.
+        /// </summary>
+        protected override bool AuthenticateImap(string user)
+        {
+            bool success = false;
+
+            switch (_configuration.ImapAuthentication)
+            {
+                // SASL PLAIN with an authorization id signs in with the admin credentials and asks
+                // the server to act as the given user.
+                case ImapAuthentication.LoginImpersonate:
+                    // Login using admin account
+                    ((Chilkat.Imap)_imap).AuthMethod = "PLAIN";
+                    ((Chilkat.Imap)_imap).AuthzId = user;
+                    success = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
+                    break;
+                case ImapAuthentication.LoginUser:
+                    // Login using user account
+                    success = _imap.Login(user, _userConfiguration.Password);
+                    break;
+                case ImapAuthentication.LoginMaster:
+                    // Login using admin account, then PROXYAUTH to impersonate the user
+                    success = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
+                    // The PROXYAUTH reply is only logged; success reflects only the admin login,
+                    // so a refused PROXYAUTH still returns true.
+                    if (success)
+                    {
+                        // PROXYAUTH <user>
+                        ((Chilkat.Imap)_imap).SendRawCommand("PROXYAUTH " + QuoteImapString(user));
+                        _logger.Debug(@"PROXYAUTH response {result}", ((Chilkat.Imap)_imap).LastResponse);
+                    }
+                    break;
+                default:
+                    throw new ImapExporterException("Unknown authentication method");
+            }
+
+            return success;
+
+        }
+
+        /// <summary>
+        /// Removes CR and LF so the value cannot end the command line, then escapes backslash
+        /// before quote so the quote escapes are not doubled. Null becomes "".
+        /// </summary>
+        private static string QuoteImapString(string value)
+        {
+            var escaped = (value ?? string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"");
+            return "\"" + escaped + "\"";
+        }
+
+        protected override IImapItemExporter GetItemExporter(Configuration configuration, UserConfiguration userConfiguration, string itemId, MessageType messageType)
+        {
+            return new ImapItemExporter(configuration, userConfiguration, itemId, messageType);
+        }
+    }
+}
