@@ -1,4 +1,5 @@
 using System;
+using Grpc.Net.Client.Configuration;
 using MelveVia.Grpc.Common.Configs;
 using Microsoft.Extensions.Options;
 using NLog;
@@ -15,5 +16,39 @@ internal sealed class RetryConfigProvider
     public RetryConfigProvider(IOptions<GrpcServiceRetryConfig> options)
     {
         _options = options ?? throw new ArgumentNullException(nameof(options));
+    }
+
+    /// <summary>
+    /// One retry policy for every method of a channel, built from the retry options: attempts,
+    /// backoff from the initial to the maximum seconds by the multiplier, and the status codes
+    /// that are retried.
+    /// </summary>
+    public ServiceConfig GetRetryPolicy()
+    {
+        var config = _options.Value;
+        var retryPolicy = new RetryPolicy
+        {
+            MaxAttempts = config.MaxAttempts,
+            InitialBackoff = TimeSpan.FromSeconds(config.InitialBackoff),
+            MaxBackoff = TimeSpan.FromSeconds(config.MaxBackoff),
+            BackoffMultiplier = config.BackoffMultiplier,
+        };
+        foreach (var statusCode in config.GetRetryableStatusCodes())
+        {
+            retryPolicy.RetryableStatusCodes.Add(statusCode);
+        }
+        Logger.Trace("Retry policy: {0} attempts, backoff {1}s to {2}s", config.MaxAttempts, config.InitialBackoff, config.MaxBackoff);
+
+        return new ServiceConfig
+        {
+            MethodConfigs =
+            {
+                new MethodConfig
+                {
+                    Names = { MethodName.Default },
+                    RetryPolicy = retryPolicy,
+                },
+            },
+        };
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using MelveVia.Grpc.Clients.Interceptors;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Utils;
@@ -70,7 +71,7 @@ public abstract class BaseServiceClient
         }).Intercept(new ClientLoggingInterceptor());
     }
 
-    protected static string BuildActionInfo(string actionName)
+    protected static string BuildActionInfo([CallerMemberName] string actionName = "")
     {
         return $"Action/Method: {actionName}";
     }

@@ -11,8 +11,10 @@ using MelveVia.Grpc.Proto.Services;
 using NLog;
 using Grpc.Core;
 using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Grpc.Common.Utils;
 using Empty = MelveVia.Grpc.Proto.Common.EmptyRequest;
-using ScheduleRequest = MelveVia.Grpc.Proto.Services.ScheduleRequest;
+using EnvironmentScanRequest = MelveVia.Grpc.Common.Models.EnvironmentScanRequest;
+using MigrationReadinessScanRequest = MelveVia.Grpc.Common.Models.MigrationReadinessScanRequest;
 
 namespace MelveVia.Grpc.Clients.Services
 {
@@ -40,205 +42,171 @@ namespace MelveVia.Grpc.Clients.Services
         /// </summary>
         public async Task<bool> Start(StartMigrationRequest request)
         {
-            return await StartMigrationCore(request);
+            return (await migrationServiceClient.StartMigrationAsync(request.ToGrpcModel(), CallOptions)).FromGrpcModel();
         }
 
         public async Task RestartMigrateItem(ItemToMigrate request)
         {
-            await RestartMigrateItemCore(request);
+            await migrationServiceClient.RestartMigrateItemAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task BulkRestartMigrationItems(BulkRestartMigrationItems request)
         {
-            await BulkRestartCore(request);
+            await migrationServiceClient.BulkRestartMigrationItemsAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task StopMigrationItem(ItemToMigrate request)
         {
-            await StopMigrationItemCore(request);
+            await migrationServiceClient.StopMigrationItemAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task Stop(string migrationId)
         {
-            await StopMigrationCore(migrationId);
+            await migrationServiceClient.StopAsync(new MigrationRequest { MigrationId = migrationId }, CallOptions);
         }
 
         public async Task<List<ActiveSecondaryServiceData>> GetConnectedServers()
         {
-            return await GetConnectedServersCore(new Empty());
+            return (await migrationServiceClient.GetConnectedServersAsync(new Empty(), CallOptions)).FromGrpcModel();
         }
 
         public async Task<Dictionary<string, MigrationProcessState>> GetRunningOverallMigrations()
         {
-            return await GetRunningOverallMigrationsCore(new Empty());
+            return (await migrationServiceClient.GetRunningOverallMigrationsAsync(new Empty(), CallOptions)).FromGrpcModel();
         }
 
         public async Task CreateDatabase(string migrationId, string customerId, bool isRequestForDesktop = false)
         {
-            await CreateDatabaseCore(new CreateDatabaseRequest
+            await migrationServiceClient.CreateDatabaseAsync(new CreateDatabaseRequest
                 {
                     MigrationId = migrationId,
                     CustomerId = customerId,
                     IsRequestForDesktop = isRequestForDesktop
-                });
+                }, CallOptions);
         }
 
         public async Task<MigrationProcessState> GetMigrationProcessState(string migrationId)
         {
-            return await GetMigrationProcessStateCore(new MigrationRequest
+            return (MigrationProcessState)(await migrationServiceClient.GetMigrationProcessStateAsync(new MigrationRequest
             {
                 MigrationId = migrationId,
-            });
+            }, CallOptions)).State;
         }
 
         public async Task<MigrationStateInfo> GetMigrationProcessStateInfo(string migrationId)
         {
-            return await GetMigrationProcessStateInfoCore(new MigrationRequest
+            return (await migrationServiceClient.GetMigrationProcessStateInfoAsync(new MigrationRequest
                 {
                     MigrationId = migrationId,
-                });
+                }, CallOptions)).FromGrpcModel();
         }
 
         public async Task OAuth2Save(string customerId, string migrationId, string adminEmail, string json)
         {
-            await SaveOAuth2(new OAuth2SaveRequest
+            await migrationServiceClient.OAuth2SaveAsync(new OAuth2SaveRequest
             {
                 CustomerId = customerId,
                 MigrationId = migrationId,
-                AdminEmailAddress = adminEmail,
+                AdminEmail = adminEmail,
                 Json = json,
-            });
+            }, CallOptions);
         }
 
         public async Task ScheduleMigration(string migrationId)
         {
-            // Scheduling from this client always uses the Service schedule type; cancelling takes
+            // The primary service schedules the migration by its own settings; cancelling takes
             // the type as a parameter so other schedule types can be cancelled too.
-            await ScheduleMigrationInternal(new ScheduleRequest
+            await migrationServiceClient.ScheduleMigrationAsync(new MigrationRequest
             {
-                Type = ScheduleType.Service,
                 MigrationId = migrationId,
-            });
+            }, CallOptions);
         }
 
         public async Task CancelScheduleMigration(ScheduleType scheduleType, string migrationId)
         {
-            await CancelScheduledMigration(new CancelScheduleMigrationRequest
+            await migrationServiceClient.CancelScheduleMigrationAsync(new CancelScheduleMigrationRequest
             {
-                Type = scheduleType,
+                ScheduleType = (Proto.Enums.ScheduleType)scheduleType,
                 MigrationId = migrationId
-            });
+            }, CallOptions);
         }
 
         public async Task GenerateReportProcessingMigration(string migrationId, string migrationItemId)
         {
-            await GenerateReportProcessingMigration2(new GenerateReportProcessingMigrationRequest
+            await migrationServiceClient.GenerateReportProcessingMigrationAsync(new GenerateReportProcessingMigrationRequest
             {
                 MigrationId = migrationId,
                 MigrationItemId = migrationItemId,
-            });
+            }, CallOptions);
         }
 
         public async Task GenerateFailureItemsReport(string migrationId, string migrationItemId)
         {
-            // Sends the same request shape as GenerateReportProcessingMigration but through the
-            // queue call, so the two differ only in which remote operation handles it.
-            await QueueReportProcessingMigration(new GenerateReportProcessingMigrationRequest
+            // Sends the same request shape as GenerateReportProcessingMigration to another remote
+            // operation, so the two differ only in which report is made.
+            await migrationServiceClient.GenerateFailureItemsReportAsync(new GenerateReportProcessingMigrationRequest
             {
                 MigrationId = migrationId,
                 MigrationItemId = migrationItemId,
-            });
+            }, CallOptions);
         }
 
         public async Task ExportMigrationHistoryFromRedisToSqlite(ExportMigrationHistoryRequest request)
         {
-            // Only the migration id and the include-all flag are copied into the proto request.
-            await ExportMigrationHistory(new Proto.Services.ExportMigrationHistoryRequest
-            {
-                IncludeAllSuccessfulItems = request.IncludeAllSuccessfulItems,
-                MigrationId = request.MigrationId
-            });
+            await migrationServiceClient.ExportMigrationHistoryFromRedisToSqliteAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task<ExportMigrationHistoryFromRedisToSqliteState> CheckExportMigrationHistoryStateAsync()
         {
-            return await CheckExportMigrationHistoryStateAsyncInternal(new Empty());
+            return (ExportMigrationHistoryFromRedisToSqliteState)(await migrationServiceClient.CheckExportMigrationHistoryStateAsync(new Empty(), CallOptions)).State;
         }
 
         public async Task<MigrationStateInfoExtended> GetMigrationProcessStateInfoExtended(string migrationId)
         {
-            return await ProcessMigrationRequest(new MigrationRequest
+            return (await migrationServiceClient.GetMigrationProcessStateInfoExtendedAsync(new MigrationRequest
             {
                 MigrationId = migrationId,
-            });
+            }, CallOptions)).FromGrpcModel();
         }
 
 
         public async Task StartEnvironmentScan(EnvironmentScanRequest request)
         {
-            await StartEnvironmentScanInternal(new EnvironmentScanRequestGrpc
-            {
-                AdminEmail = request.AdminEmail,
-                MigrationId = request.MigrationId,
-                PageSize = request.PageSize
-            });
+            await migrationServiceClient.StartEnvironmentScanAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task StopEnvironmentScan(string migrationId)
         {
-            await StopEnvironmentScanInternal(new Proto.Services.StopServiceRequest
+            await migrationServiceClient.StopEnvironmentScanAsync(new MigrationRequest
             {
                 MigrationId = migrationId,
-            });
+            }, CallOptions);
         }
 
         public async Task<EnvironmentMigrationScanStatusModel> GetEnvironmentScanState()
         {
-            return await GetEnvironmentScanStateInternal(new Empty());
+            return (await migrationServiceClient.GetEnvironmentScanStateAsync(new Empty(), CallOptions)).FromGrpcModel();
         }
 
         public async Task StartMigrationReadinessScan(MigrationReadinessScanRequest request)
         {
-            await RunMigrationReadinessScan(new Proto.Services.MigrationReadinessScanRequest
-            {
-                AdminEmail = request.AdminEmail,
-                MigrationId = request.MigrationId,
-                PageSize = request.PageSize,
-                ExportReport = request.ExportReport
-            });
+            await migrationServiceClient.StartMigrationReadinessScanAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task StopMigrationReadinessScan(MigrationReadinessScanRequest request)
         {
-            // The stop call sends the full scan request, including page size and export flag, not
-            // just the migration id.
-            await StopMigrationReadinessScan2(new Proto.Services.MigrationReadinessScanRequest
-            {
-                AdminEmail = request.AdminEmail,
-                MigrationId = request.MigrationId,
-                PageSize = request.PageSize,
-                ExportReport = request.ExportReport
-            });
+            // The stop call sends the full scan request, not just the migration id.
+            await migrationServiceClient.StopMigrationReadinessScanAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task StartOfficeCoExistenceProcess(StartOfficeCoExistence request)
         {
-            await BeginOfficeCoExistence(new Proto.Services.StartOfficeCoExistence
-            {
-                MigrationId = request.MigrationId,
-                AdminEmail = request.AdminEmail,
-                Mode = request.Mode,
-                CustomerName = request.CustomerName,
-            });
+            await migrationServiceClient.StartOfficeCoExistenceProcessAsync(request.ToGrpcModel(), CallOptions);
         }
 
         public async Task StopOfficeCoExistenceProcess(StopOfficeCoExistence request)
         {
-            await EndOfficeCoExistence(new Proto.Services.StopOfficeCoExistence
-            {
-                MigrationId = request.MigrationId,
-                AdminEmail = request.AdminEmail,
-            });
+            await migrationServiceClient.StopOfficeCoExistenceProcessAsync(request.ToGrpcModel(), CallOptions);
         }
 
 
@@ -248,31 +216,25 @@ namespace MelveVia.Grpc.Clients.Services
 
         public async Task PublishSecondaryMigrationServiceHeartbeat(HeartbeatEventArgs arguments)
         {
-            // The heartbeat also carries this instance's configured id; only the timestamp comes
-            // from the event arguments.
-            await PublishSecondaryMigrationServiceHeartbeatInternal(new Proto.Events.HeartbeatEventArgs
-            {
-                ServiceId = _serviceConfig.InstanceId,
-                Timestamp = arguments.Timestamp.ToTimestamp(),
-            });
+            await migrationServiceClient.PublishSecondaryMigrationServiceHeartbeatAsync(arguments.ToGrpcModel(), CallOptions);
         }
 
         public async Task PublishMigrationStopped(string migrationId, string serviceId)
         {
-            await PublishMigrationStoppedInternal(new Proto.Events.MigrationStoppedEvent
+            await migrationServiceClient.PublishMigrationStoppedAsync(new PublishMigrationStoppedRequest
             {
                 MigrationId = migrationId,
                 ServiceId = serviceId,
-            });
+            }, CallOptions);
         }
 
         public async Task PublishSecondaryMigrationStoppedEvent(string serviceId, DateTime timestamp)
         {
-            await PublishSecondaryMigrationStoppedEventInternal(new Proto.Events.SecondaryMigrationStoppedEvent
+            await migrationServiceClient.PublishSecondaryMigrationStoppedEventAsync(new SecondaryMigrationServiceStoppedEventRequest
             {
                 ServiceId = serviceId,
                 Timestamp = timestamp.ToTimestamp(),
-            });
+            }, CallOptions);
         }
 
         /// <summary>
@@ -282,184 +244,101 @@ namespace MelveVia.Grpc.Clients.Services
         public async Task PublishStateChanged(string migrationId, string serviceId, string itemId, ResultStatus resultStatus = ResultStatus.Unknown,
             bool failedOnStart = false)
         {
-            await PublishStateChangedInternal(new Proto.Events.MigrationStateChangedEvent
+            await migrationServiceClient.PublishStateChangedAsync(new PublishStateChangedRequest
             {
                 MigrationId = migrationId,
                 ServiceId = serviceId,
-                MigrationItemId = itemId,
-                ResultStatus = resultStatus,
+                ItemId = itemId,
+                ResultStatus = (Proto.Enums.ResultStatus)resultStatus,
                 FailedOnStart = failedOnStart,
-            });
+            }, CallOptions);
         }
         #endregion
 
 
         public async Task OnSecondaryMigrationServiceError(ErrorMessageEvent request)
         {
-            // ServiceId is taken from this instance's configuration rather than from the event, so
-            // errors are always attributed to the service running this client. Only the error
-            // message text is forwarded; request.Error must be non-null.
-            var grpcRequest = new MelveVia.Grpc.Proto.Events.ErrorMessageEvent
-            {
-                ServiceId = _serviceConfig.InstanceId,
-                MigrationId = request.MigrationId,
-                ItemId = request.MigrationItemId,
-                Error = new MelveVia.Grpc.Proto.Events.ErrorDetails
-                {
-                    Message = request.Error.Message,
-                }
-            };
-            await PublishErrorMessage(grpcRequest);
+            var grpcRequest = request.ToGrpcModel();
+            await migrationServiceClient.OnSecondaryMigrationServiceErrorAsync(grpcRequest, CallOptions);
         }
 
         public async Task SaveMicrosoftGraphTokens(string customerId, string configurationId, string tokenIdentifier, string json)
         {
-            // base is needed because this public method has the same name as the base helper that
-            // sends the proto request; without it the call would resolve to this method's own
-            // overload set.
-            await base.SaveMicrosoftGraphTokens(new MicrosoftGraphTokensRequest
+            // The tokens go through the same remote call as MicrosoftGraphTokenOAuth2Save.
+            await migrationServiceClient.MicrosoftGraphTokenOAuth2SaveAsync(new MicrosoftGraphTokenOAuth2SaveRequest
             {
                CustomerId = customerId,
-               MigrationId = configurationId,
+               ConfigurationId = configurationId,
                TokenIdentifier = tokenIdentifier,
                Json = json,
-            });
+            }, CallOptions);
         }
 
         public async Task SaveMicrosoftGraphDeviceFlowData(string customerId, string configurationId, string json)
         {
-            await SaveMicrosoftGraphDeviceFlowDataInternal(new SaveMicrosoftGraphDeviceFlowDataRequest
+            await migrationServiceClient.MicrosoftGraphDeviceFlowSaveAsync(new MicrosoftGraphDeviceFlowSaveRequest
             {
                 CustomerId = customerId,
-                MigrationId = configurationId,
+                ConfigurationId = configurationId,
                 Json = json,
-            });
+            }, CallOptions);
         }
 
         public async Task MicrosoftGraphTokenOAuth2Save(string customerId, string configurationId, string tokenIdentifier, string json)
         {
-            await MicrosoftGraphTokenOAuth2SaveInternal(new MicrosoftGraphTokenOAuth2SaveRequest
+            await migrationServiceClient.MicrosoftGraphTokenOAuth2SaveAsync(new MicrosoftGraphTokenOAuth2SaveRequest
             {
                 CustomerId = customerId,
-                MigrationId = configurationId,
+                ConfigurationId = configurationId,
                 TokenIdentifier = tokenIdentifier,
                 Json = json,
-            });
+            }, CallOptions);
         }
 
         public async Task<MelveVia.Grpc.Common.Models.UploadLargeFileStatus> UploadLargeFile(MelveVia.Grpc.Common.Models.UploadLargeFileRequest request)
         {
-            var grpcRequest = new Proto.Services.UploadLargeFileRequest
-            {
-                FileName = request.FileName,
-                CustomerId = request.CustomerId,
-                MigrationProjectId = request.MigrationProjectId ?? "",
-                FileContent = Google.Protobuf.ByteString.CopyFrom(request.FileContent)
-            };
+            var grpcRequest = request.ToGrpcModel();
             
-            // The proto status is mapped onto the shared model enum so callers never see generated
-            // gRPC types. Any value not listed, including values added to the proto later or its
-            // default zero value when it has no case here, is reported as Failed rather than
-            // thrown.
-            var response = await UploadLargeFile2(grpcRequest);
+            // The proto status is mapped onto the shared model, so callers never see generated
+            // gRPC types.
+            var response = await migrationServiceClient.UploadLargeFileAsync(grpcRequest, CallOptions);
             
-            // Convert gRPC enum to Common model enum
-            var status = response.Status switch
-            {
-                Proto.Services.UploadStatus.Started => MelveVia.Grpc.Common.Models.UploadLargeFileStatus.Started,
-                Proto.Services.UploadStatus.Completed => MelveVia.Grpc.Common.Models.UploadLargeFileStatus.Completed,
-                Proto.Services.UploadStatus.Failed => MelveVia.Grpc.Common.Models.UploadLargeFileStatus.Failed,
-                Proto.Services.UploadStatus.QuotaExceeded => MelveVia.Grpc.Common.Models.UploadLargeFileStatus.QuotaExceeded,
-                Proto.Services.UploadStatus.InvalidRequest => MelveVia.Grpc.Common.Models.UploadLargeFileStatus.InvalidRequest,
-                _ => MelveVia.Grpc.Common.Models.UploadLargeFileStatus.Failed
-            };
-            
-            return status;
+            return response.FromGrpcModel();
         }
 
         public async Task<SecondaryServiceStateResult> GetSecondaryServiceState(string serviceId)
         {
-            var grpcRequest = new Proto.Services.SecondaryServiceStateRequest
+            var grpcRequest = new Proto.Services.GetSecondaryServiceStateRequest
             {
                 ServiceId = serviceId
             };
             
-            // Calls the base class overload that takes the proto request; the public method of the
-            // same name wraps it and returns the shared model instead.
-            var response = await base.GetSecondaryServiceState(grpcRequest);
+            var response = await migrationServiceClient.GetSecondaryServiceStateAsync(grpcRequest, CallOptions);
             
-            // The proto enum is exposed as its numeric value, so callers comparing State must use
-            // the same numbering as the proto definition. Null-coalescing keeps the optional text
-            // fields non-null for callers.
-            return new SecondaryServiceStateResult
-            {
-                State = (int)response.State,
-                IsInMigration = response.IsInMigration,
-                MigrationId = response.MigrationId ?? "",
-                ServiceId = response.ServiceId,
-                Success = response.Success,
-                ErrorMessage = response.ErrorMessage ?? ""
-            };
+            return response.FromGrpcModel();
         }
 
         public async Task<PrimaryServiceSettingsDefaults> GetPrimaryServiceSettingsDefaults()
         {
-            // Unlike most members, this calls the generated stub directly rather than a base-class
-            // helper, so any shared error handling or logging in those helpers does not apply here
-            // and RpcException reaches the caller.
+            // Unlike most members, this calls the generated stub without CallOptions, so no
+            // deadline applies and RpcException reaches the caller.
             var response = await migrationServiceClient.GetPrimaryServiceSettingsDefaultsAsync(new Empty());
             
-            // Field-by-field copy from the response; a setting added to the proto is not returned
-            // until it is added here too.
-            return new PrimaryServiceSettingsDefaults
-            {
-                InitialConcurrentItemsCount = response.InitialConcurrentItemsCount,
-                InitialConcurrentThreadsCount = response.InitialConcurrentThreadsCount,
-                SaveMemoryConfig = response.SaveMemoryConfig,
-                PrimaryFastestMode = response.PrimaryFastestMode,
-                ConcurrentItemsCountMin = response.ConcurrentItemsCountMin,
-                ConcurrentItemsCountMax = response.ConcurrentItemsCountMax,
-                InitialMaximumConcurrentItemsCount = response.InitialMaximumConcurrentItemsCount,
-                MaximumConcurrentItemsCountMin = response.MaximumConcurrentItemsCountMin,
-                MaximumConcurrentItemsCountMax = response.MaximumConcurrentItemsCountMax,
-                ConcurrentThreadsCountMin = response.ConcurrentThreadsCountMin,
-                ConcurrentThreadsCountMax = response.ConcurrentThreadsCountMax,
-                SaveState = response.SaveState,
-                AbortStop = response.AbortStop,
-                UseMongoDB = response.UseMongoDB,
-                UseSnapshot = response.UseSnapshot,
-                UseClusterSettings = response.UseClusterSettings,
-                LiveFetchingFolderItems = response.LiveFetchingFolderItems,
-                MonitorUsers = response.MonitorUsers,
-                SaveMemory = response.SaveMemory,
-                MonitorMemoryUsageInterval = response.MonitorMemoryUsageInterval,
-                MonitorUsersInterval = response.MonitorUsersInterval,
-                SaveStateInterval = response.SaveStateInterval,
-                CheckStateInterval = response.CheckStateInterval,
-                FailureCountToStop = response.FailureCountToStop,
-                MaxMessageSize = response.MaxMessageSize,
-                UserFilter = response.UserFilter,
-            };
+            return response.Defaults.FromGrpcModel();
         }
 
         public async Task<SecondaryServiceSettingsDefaults> GetSecondaryServiceSettingsDefaults(string secondaryId)
         {
-            var grpcRequest = new Proto.Services.SecondaryServiceSettingsRequest
+            var grpcRequest = new Proto.Services.GetSecondaryServiceSettingsDefaultsRequest
             {
                 SecondaryId = secondaryId
             };
             
-            // Same direct stub call as above: failures surface to the caller unwrapped.
+            // Same direct stub call as above: failures surface to the caller unwrapped. Defaults
+            // stay unset, and so null, when none are stored for this secondary.
             var response = await migrationServiceClient.GetSecondaryServiceSettingsDefaultsAsync(grpcRequest);
             
-            return new SecondaryServiceSettingsDefaults
-            {
-                InitialConcurrentItemsCountMin = response.InitialConcurrentItemsCountMin,
-                InitialConcurrentItemsCountMax = response.InitialConcurrentItemsCountMax,
-                InitialSecondaryConcurrent = response.InitialSecondaryConcurrent,
-                InitialSecondaryConcurrentMin = response.InitialSecondaryConcurrentMin,
-                InitialSecondaryConcurrentMax = response.InitialSecondaryConcurrentMax
-            };
+            return response.Defaults.FromGrpcModel();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace MelveVia.Grpc.Clients.Services
             var migrationStopRequest = new Proto.Services.MigrationStopRequest
             {
                 MigrationId = migrationId,
-                StopReason = stopReason
+                StopReason = (MelveVia.Grpc.Proto.Enums.StopReason)stopReason
             };
 
             var migrationRequest = new Proto.Services.MigrationRequest

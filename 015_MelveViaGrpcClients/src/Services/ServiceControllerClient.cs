@@ -62,7 +62,7 @@ public class ServiceControllerClient : BaseServiceClient, IServiceControllerClie
         var latestEventLogRequest = new GetLatestEventLogEntriesRequest()
         {
             NextPageToken = nextPageToken ?? string.Empty,
-            MinLevel = minLevel,
+            MinLevel = (MelveVia.Grpc.Proto.Enums.EventLogLevel)minLevel,
             MaxRecords = maxRecords
         };
         return await

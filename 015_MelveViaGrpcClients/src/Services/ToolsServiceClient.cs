@@ -7,6 +7,9 @@ using Ensure.That;
 using System;
 using System.Collections.Generic;
 using NLog;
+using ClearConnectionDropboxTokensRequest = MelveVia.Grpc.Common.Models.ClearConnectionDropboxTokensRequest;
+using DeleteMigrationReportRequest = MelveVia.Grpc.Common.Models.DeleteMigrationReportRequest;
+using ImportMigrationItemsFromSourceRequest = MelveVia.Grpc.Common.Models.ImportMigrationItemsFromSourceRequest;
 
 namespace MelveVia.Grpc.Clients.Services
 {

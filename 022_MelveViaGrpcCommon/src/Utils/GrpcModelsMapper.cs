@@ -23,7 +23,7 @@ public static partial class GrpcModelsMapper
     /// Results are copied in their original order. TotalCount is passed separately because it can
     /// be larger than the number of items in this page.
     /// </summary>
-    public static ResultsResponse ToGrpcModel (ItemResultWrapper model)
+    public static ResultsResponse ToGrpcModel (this ItemResultWrapper model)
     {
         var result = new ResultsResponse ();
         // ToList takes a snapshot, so the loop runs over a fixed copy of Items.
@@ -36,7 +36,7 @@ public static partial class GrpcModelsMapper
     /// Enum members are sent as plain integers, so the reader must cast them back using the same
     /// numbering.
     /// </summary>
-    public static FileRequest ToGrpcModel (GetLogsParameters model)
+    public static FileRequest ToGrpcModel (this GetLogsParameters model)
     {
         return new FileRequest ()
         {
@@ -56,7 +56,7 @@ public static partial class GrpcModelsMapper
     /// wire as integers.
     /// </summary>
     public static ResultsRequest ToGrpcModel (
-        GetResultsParameters model,
+        this GetResultsParameters model,
         bool isExport)
     {
         return new ()
@@ -77,7 +77,7 @@ public static partial class GrpcModelsMapper
     /// "null", which comes back as a null dictionary. A missing Output gives Success = false and an
     /// empty message and value.
     /// </summary>
-    public static StopPowerShellFunctionRequest ToGrpcModel (StopPowerShellFunction model)
+    public static StopPowerShellFunctionRequest ToGrpcModel (this StopPowerShellFunction model)
     {
         return new ()
         {
@@ -99,7 +99,7 @@ public static partial class GrpcModelsMapper
     /// A null Value is sent as "". The reverse mapper always creates a Value wrapper, so null does
     /// not survive the round trip.
     /// </summary>
-    public static RunPowerShellFunctionResponse ToGrpcModel (ActionResult<PowerShellReturnOutput> model)
+    public static RunPowerShellFunctionResponse ToGrpcModel (this ActionResult<PowerShellReturnOutput> model)
     {
         return new ()
         {
@@ -111,7 +111,7 @@ public static partial class GrpcModelsMapper
             Value = ToGrpcString (model.Value?.Value),
         };
     }
-    public static GetImapFoldersResponse ToGrpcModel (ActionResult<List<string>> model)
+    public static GetImapFoldersResponse ToGrpcModel (this ActionResult<List<string>> model)
     {
         var result = new GetImapFoldersResponse ()
         {
@@ -132,7 +132,7 @@ public static partial class GrpcModelsMapper
     /// Only Status.Success is sent; model.Success and model.Value are not. The reader rebuilds
     /// Value from this same flag.
     /// </summary>
-    public static ToolResponseStatus ToGrpcModel (ActionResult<bool> model)
+    public static ToolResponseStatus ToGrpcModel (this ActionResult<bool> model)
     {
         return new ()
         {
@@ -141,7 +141,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static CheckImportMigrationStateResponse ToGrpcModel (ActionResult<ImportMigrationItemsState> model)
+    public static CheckImportMigrationStateResponse ToGrpcModel (this ActionResult<ImportMigrationItemsState> model)
     {
         return new ()
         {
@@ -150,11 +150,11 @@ public static partial class GrpcModelsMapper
                 Success = model.Success,
                 Message = ToGrpcString (model.Status.Message),
             },
-            State = model.Value,
+            State = (MelveVia.Grpc.Proto.Enums.ImportMigrationItemsState)model.Value,
         };
     }
 
-    public static ClearMigrationHistoryResponse ToGrpcModel (ActionResult<DeleteMigrationHistoryResult> model)
+    public static ClearMigrationHistoryResponse ToGrpcModel (this ActionResult<DeleteMigrationHistoryResult> model)
     {
         var result = new ClearMigrationHistoryResponse ()
         {
@@ -170,7 +170,7 @@ public static partial class GrpcModelsMapper
         return result;
     }
 
-    public static DeleteGoogleSpaceResponse ToGrpcModel (ActionResult<DeleteGoogleSpaceResult> model)
+    public static DeleteGoogleSpaceResponse ToGrpcModel (this ActionResult<DeleteGoogleSpaceResult> model)
     {
         var result = new DeleteGoogleSpaceResponse ()
         {
@@ -190,7 +190,7 @@ public static partial class GrpcModelsMapper
     /// ContextParameters is sent as JSON for the same reason as in the stop request. A null Id is
     /// sent as "".
     /// </summary>
-    public static StartPowerShellFunctionRequest ToGrpcModel (StartPowerShellFunction model)
+    public static StartPowerShellFunctionRequest ToGrpcModel (this StartPowerShellFunction model)
     {
         return new ()
         {
@@ -210,7 +210,7 @@ public static partial class GrpcModelsMapper
     /// The replacement variables keep their original order in the repeated field. Values go through
     /// ToGrpcString. Keys are assigned directly.
     /// </summary>
-    public static RunPowerShellScriptRequest ToGrpcModel (ExecutePowershellParametersDto model)
+    public static RunPowerShellScriptRequest ToGrpcModel (this ExecutePowershellParametersDto model)
     {
         var result = new RunPowerShellScriptRequest ()
         {
@@ -239,7 +239,7 @@ public static partial class GrpcModelsMapper
     /// Parameters go as JSON. Script and module references are added in order, because load order
     /// may matter to the executing side. Null lists simply add nothing.
     /// </summary>
-    public static RunPowerShellFunctionRequest ToGrpcModel (PowerShellFunctionContext model)
+    public static RunPowerShellFunctionRequest ToGrpcModel (this PowerShellFunctionContext model)
     {
         var result = new RunPowerShellFunctionRequest ()
         {
@@ -272,7 +272,7 @@ public static partial class GrpcModelsMapper
     /// Every request that carries a UserContext flattens the caller's identity fields into it.
     /// Guids are sent as strings, and null IP address or user agent become "".
     /// </summary>
-    public static Proto.Services.ImportMigrationItemsFromSourceRequest ToGrpcModel (Common.Models.ImportMigrationItemsFromSourceRequest model)
+    public static Proto.Services.ImportMigrationItemsFromSourceRequest ToGrpcModel (this Common.Models.ImportMigrationItemsFromSourceRequest model)
     {
         return new ()
         {
@@ -290,7 +290,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static GetImapFoldersRequest ToGrpcModel (BaseToolsRequest model)
+    public static GetImapFoldersRequest ToGrpcModel (this BaseToolsRequest model)
     {
         return new ()
         {
@@ -311,7 +311,7 @@ public static partial class GrpcModelsMapper
     /// Ids are copied in order. A null list sends no ids, and the reader then gets an empty list,
     /// not null.
     /// </summary>
-    public static ClearMigrationHistoryRequest ToGrpcModel (ClearHistoryRequest model)
+    public static ClearMigrationHistoryRequest ToGrpcModel (this ClearHistoryRequest model)
     {
         var result = new ClearMigrationHistoryRequest ()
         {
@@ -330,7 +330,7 @@ public static partial class GrpcModelsMapper
         return result;
     }
 
-    public static DeleteGoogleSpacesRequest ToGrpcModel (DeleteGoogleSpaceRequest model)
+    public static DeleteGoogleSpacesRequest ToGrpcModel (this DeleteGoogleSpaceRequest model)
     {
         var result = new DeleteGoogleSpacesRequest ()
         {
@@ -352,14 +352,14 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// A null Results list sends no results. The reverse mapper then gives an empty list.
     /// </summary>
-    public static GetProgressResponse ToGrpcModel (ConnectionTestResultModel model)
+    public static GetProgressResponse ToGrpcModel (this ConnectionTestResultModel model)
     {
         var result = new GetProgressResponse ()
         {
             Completed = model.Completed,
             Status = ToGrpcModel (model.Status),
             TestNotFound = model.TestNotFound,
-            TestConnectionType = model.TestConnectionType,
+            TestConnectionType = (MelveVia.Grpc.Proto.Enums.TestConnectionType)model.TestConnectionType,
         };
         if (model.Results != null)
         {
@@ -368,7 +368,7 @@ public static partial class GrpcModelsMapper
         return result;
     }
 
-    public static StartTestResponse ToGrpcModel (TestStartModel model)
+    public static StartTestResponse ToGrpcModel (this TestStartModel model)
     {
         return new ()
         {
@@ -376,14 +376,14 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StartTestRequest ToGrpcModel (TestConnectionRequest model)
+    public static StartTestRequest ToGrpcModel (this TestConnectionRequest model)
     {
         return new ()
         {
             ApplicationName = ToGrpcString (model.ApplicationName),
             ConfigurationId = model.ConfigurationId.ToString (),
             EmailSendTestConnection = model.EmailSendTestConnnection,
-            TestType = model.TestType,
+            TestType = (MelveVia.Grpc.Proto.Enums.TestConnectionType)model.TestType,
             UserContext = new ()
             {
                 CustomerId = model.CustomerId.ToString (),
@@ -396,7 +396,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static GetProgressRequest ToGrpcModel (TestConnectionProgressRequest model)
+    public static GetProgressRequest ToGrpcModel (this TestConnectionProgressRequest model)
     {
         return new ()
         {
@@ -412,7 +412,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StopTestRequest ToGrpcModel (TestConnectionStopRequest model)
+    public static StopTestRequest ToGrpcModel (this TestConnectionStopRequest model)
     {
         return new ()
         {
@@ -431,7 +431,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Plain Guid-to-string copies. The reader turns unparseable or empty strings into Guid.Empty.
     /// </summary>
-    public static DeleteArchivedProjectRequest ToGrpcModel (DeleteArchivedProjectEvent model)
+    public static DeleteArchivedProjectRequest ToGrpcModel (this DeleteArchivedProjectEvent model)
     {
         return new ()
         {
@@ -441,7 +441,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static DeleteConfigBatchRequest ToGrpcModel (DeleteConfigBatchEvent model)
+    public static DeleteConfigBatchRequest ToGrpcModel (this DeleteConfigBatchEvent model)
     {
         return new ()
         {
@@ -451,7 +451,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Proto.Services.DeleteMigrationReportRequest ToGrpcModel(Common.Models.DeleteMigrationReportRequest model)
+    public static Proto.Services.DeleteMigrationReportRequest ToGrpcModel(this Common.Models.DeleteMigrationReportRequest model)
     {
         return new()
         {
@@ -459,7 +459,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Common.Models.DeleteMigrationReportRequest FromGrpcModel(Proto.Services.DeleteMigrationReportRequest model)
+    public static Common.Models.DeleteMigrationReportRequest FromGrpcModel(this Proto.Services.DeleteMigrationReportRequest model)
     {
         return new()
         {
@@ -472,7 +472,7 @@ public static partial class GrpcModelsMapper
     /// Guid.Empty.
     /// </summary>
     public static Common.Models.DeleteGoogleSpaceRequest FromGrpcModel(
-        DeleteGoogleSpacesRequest model)
+        this DeleteGoogleSpacesRequest model)
     {
         return new Common.Models.DeleteGoogleSpaceRequest ()
         {
@@ -487,56 +487,56 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static PublishOverallStateChangedRequest ToGrpcModel (OverallMigrationStateInfo model)
+    public static PublishOverallStateChangedRequest ToGrpcModel (this OverallMigrationStateInfo model)
     {
         return new ()
         {
             MigrationId = ToGrpcString (model.MigrationId),
-            State = model.State,
+            State = (MelveVia.Grpc.Proto.Enums.MigrationProcessState)model.State,
         };
     }
 
-    public static PublishNewNotificationRequest ToGrpcModel (NewNotificationInfo model)
+    public static PublishNewNotificationRequest ToGrpcModel (this NewNotificationInfo model)
     {
         return new ()
         {
             CustmerId = ToGrpcString (model.CustomerId?.ToString()),
-            Level = model.Level,
+            Level = (MelveVia.Grpc.Proto.Enums.NotificationLevel)model.Level,
             UserId = ToGrpcString (model.UserId?.ToString()),
         };
     }
 
-    public static PublishGenerateReportCompletedRequest ToGrpcModel (GenerateReportCompletedInfo model)
+    public static PublishGenerateReportCompletedRequest ToGrpcModel (this GenerateReportCompletedInfo model)
     {
         return new ()
         {
             GeneratedOn = ToGrpcModel (model.GeneratedOn ?? default (DateTime)),
             MigrationId = model.ConfigurationId.ToString (),
             MigrationItemId = ToGrpcString (model.MigrationItemId),
-            State = model.GenerateReportState,
+            State = (MelveVia.Grpc.Proto.Enums.GenerateReportState)model.GenerateReportState,
         };
     }
 
-    public static PublishExportRedisMigrationHistoryCompletedRequest ToGrpcModel (ExportRedisMigrationHistoryCompletedInfo model)
+    public static PublishExportRedisMigrationHistoryCompletedRequest ToGrpcModel (this ExportRedisMigrationHistoryCompletedInfo model)
     {
         return new ()
         {
-            State = model.State,
+            State = (MelveVia.Grpc.Proto.Enums.ExportMigrationHistoryFromRedisToSqliteState)model.State,
         };
     }
 
-    public static PublishEnvironmentScanStateChangedRequest ToGrpcModel (EnvironmentScanStateChangedInfo model)
+    public static PublishEnvironmentScanStateChangedRequest ToGrpcModel (this EnvironmentScanStateChangedInfo model)
     {
         return new ()
         {
             MigrationId = model.ConfigurationId.ToString (),
-            State = model.State,
+            State = (MelveVia.Grpc.Proto.Enums.EnvironmentScannerStatus)model.State,
             ProjectId = model.ProjectId.ToString (),
             SourceConnectionId = model.SourceConnectionId ?? default(int),
         };
     }
 
-    public static PublishArchivedProjectDeletedRequest ToGrpcModel (ArchivedProjectDeletedInfo model)
+    public static PublishArchivedProjectDeletedRequest ToGrpcModel (this ArchivedProjectDeletedInfo model)
     {
         return new ()
         {
@@ -544,7 +544,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static OnSecondaryMigrationServiceErrorRequest ToGrpcModel (ErrorMessageEvent model)
+    public static OnSecondaryMigrationServiceErrorRequest ToGrpcModel (this ErrorMessageEvent model)
     {
         return new ()
         {
@@ -560,7 +560,7 @@ public static partial class GrpcModelsMapper
     /// StartTimeUtc goes through the UTC-only mapper, so it must already have Kind Utc or be
     /// MinValue.
     /// </summary>
-    public static Proto.Services.SecondaryServiceProcessingItem ToGrpcModel (Common.Models.SecondaryServiceProcessingItem model)
+    public static Proto.Services.SecondaryServiceProcessingItem ToGrpcModel (this Common.Models.SecondaryServiceProcessingItem model)
     {
         return new()
         {
@@ -575,7 +575,7 @@ public static partial class GrpcModelsMapper
     /// so it does not guard a null model. The fallback is the default scanner status, numeric 0,
     /// which is cast by number into the proto enum.
     /// </summary>
-    public static EnvironmentMigrationScanStatusResponse ToGrpcModel (EnvironmentMigrationScanStatusModel model)
+    public static EnvironmentMigrationScanStatusResponse ToGrpcModel (this EnvironmentMigrationScanStatusModel model)
     {
         return new ()
         {
@@ -589,7 +589,7 @@ public static partial class GrpcModelsMapper
     /// keep matching numbers. The dictionary keys are unique, so MapField.Add cannot see a
     /// duplicate.
     /// </summary>
-    public static RunningMigrationsResponse ToGrpcModel (Dictionary<string, MigrationProcessState> model)
+    public static RunningMigrationsResponse ToGrpcModel (this Dictionary<string, MigrationProcessState> model)
     {
         var result = new RunningMigrationsResponse ();
         foreach (var s in model)
@@ -603,7 +603,7 @@ public static partial class GrpcModelsMapper
     /// Servers are added in list order. Each one's dates must be UTC or MinValue for the Timestamp
     /// mapper.
     /// </summary>
-    public static ActiveSecondaryServersDataResponse ToGrpcModel (List<ActiveSecondaryServiceData> model)
+    public static ActiveSecondaryServersDataResponse ToGrpcModel (this List<ActiveSecondaryServiceData> model)
     {
         var result = new ActiveSecondaryServersDataResponse ();
         model.ForEach (x => result.Servers.Add (ToGrpcModel (x)));
@@ -615,7 +615,7 @@ public static partial class GrpcModelsMapper
     /// otherwise, so callers must pass UTC times. DateTime.MinValue is the one exception handled
     /// here, because it is the "no date" value used across these models.
     /// </summary>
-    public static Timestamp ToGrpcModel (DateTime model)
+    public static Timestamp ToGrpcModel (this DateTime model)
     {
         // DateTime.MinValue has Kind Unspecified. ToUniversalTime gives back a value with Kind
         // Utc, clamped to the minimum, so FromDateTime accepts it instead of throwing. Without
@@ -632,7 +632,7 @@ public static partial class GrpcModelsMapper
     /// the target field, because repeated fields on a message cannot be replaced. Entries are only
     /// added and never cleared, so the field should be empty on entry.
     /// </summary>
-    public static void ToGrpcModel (PendingOperation pendingOperation, RepeatedField<MelveVia.Grpc.Proto.Enums.PendingOperation> result)
+    public static void ToGrpcModel (this PendingOperation pendingOperation, RepeatedField<MelveVia.Grpc.Proto.Enums.PendingOperation> result)
     {
         if (pendingOperation.HasFlag (PendingOperation.UnmoveableMigration))
         {
@@ -668,7 +668,7 @@ public static partial class GrpcModelsMapper
     /// Both parts are mapped with the helpers below. The nested MigrationStateInfo times must have
     /// Kind Utc or be MinValue.
     /// </summary>
-    public static MigrationStateInfoExtendedResponse ToGrpcModel (MigrationStateInfoExtended model)
+    public static MigrationStateInfoExtendedResponse ToGrpcModel (this MigrationStateInfoExtended model)
     {
         return new MigrationStateInfoExtendedResponse ()
         {
@@ -680,7 +680,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// All three times go through the UTC-only Timestamp mapper. Null strings become "".
     /// </summary>
-    public static MigrationStateInfoResponse ToGrpcModel (MigrationStateInfo model)
+    public static MigrationStateInfoResponse ToGrpcModel (this MigrationStateInfo model)
     {
         return new MigrationStateInfoResponse ()
         {
@@ -693,15 +693,15 @@ public static partial class GrpcModelsMapper
             Message = ToGrpcString (model.Message),
             Source = ToGrpcString (model.Source),
             StartTime = ToGrpcModel (model.StartTime),
-            State = model.State,
-            StopReason = model.StopReason,
+            State = (MelveVia.Grpc.Proto.Enums.MigrationProcessState)model.State,
+            StopReason = (MelveVia.Grpc.Proto.Enums.StopReason)model.StopReason,
         };
     }
 
     /// <summary>
     /// ConfigurationId goes into the field named MigrationId. The reader maps it back the same way.
     /// </summary>
-    public static StopOfficeCoExistenceRequest ToGrpcModel (StopOfficeCoExistence model)
+    public static StopOfficeCoExistenceRequest ToGrpcModel (this StopOfficeCoExistence model)
     {
         return new ()
         {
@@ -710,7 +710,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StartOfficeCoExistenceRequest ToGrpcModel (StartOfficeCoExistence model)
+    public static StartOfficeCoExistenceRequest ToGrpcModel (this StartOfficeCoExistence model)
     {
         return new ()
         {
@@ -723,7 +723,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Proto.Services.PublishPollingMigrationReadinessScanRequest ToGrpcModel (Common.Models.PublishPollingMigrationReadinessScanRequest model)
+    public static Proto.Services.PublishPollingMigrationReadinessScanRequest ToGrpcModel (this Common.Models.PublishPollingMigrationReadinessScanRequest model)
     {
         return new ()
         {
@@ -734,7 +734,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Proto.Services.PublishCompleteMigrationReadinessScanRequest ToGrpcModel (Common.Models.PublishCompleteMigrationReadinessScanRequest model)
+    public static Proto.Services.PublishCompleteMigrationReadinessScanRequest ToGrpcModel (this Common.Models.PublishCompleteMigrationReadinessScanRequest model)
     {
         return new ()
         {
@@ -745,7 +745,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Proto.Services.MigrationReadinessScanRequest ToGrpcModel (Common.Models.MigrationReadinessScanRequest model)
+    public static Proto.Services.MigrationReadinessScanRequest ToGrpcModel (this Common.Models.MigrationReadinessScanRequest model)
     {
         return new ()
         {
@@ -761,7 +761,7 @@ public static partial class GrpcModelsMapper
     /// date fields go through the UTC-only Timestamp mapper, so they must have Kind Utc or be
     /// MinValue.
     /// </summary>
-    public static Proto.Services.EnvironmentScanRequest ToGrpcModel (Common.Models.EnvironmentScanRequest model)
+    public static Proto.Services.EnvironmentScanRequest ToGrpcModel (this Common.Models.EnvironmentScanRequest model)
     {
         var result = new Proto.Services.EnvironmentScanRequest ()
         {
@@ -770,11 +770,11 @@ public static partial class GrpcModelsMapper
             MaxThreads = model.Options?.MaxThreads ?? default (int),
             MigrationId = model.ConfigurationId.ToString (),
             ReportOnFilePermissions = model.Options?.ReportOnFilePermissions ?? default (bool),
-            ScanSourceOption = model.Options.ScanSourceOption,
-            ScanType = model.Options.ScanType,
+            ScanSourceOption = (MelveVia.Grpc.Proto.Enums.ScanSourceOption)model.Options.ScanSourceOption,
+            ScanType = (MelveVia.Grpc.Proto.Enums.EnvironmentScanType)model.Options.ScanType,
             UserId = model.UserId.ToString (),
             UseScaDataForEstimate = model.Options?.UseScanDataForEstimate ?? default (bool),
-            ReportType = model.Options.ReportType,
+            ReportType = (MelveVia.Grpc.Proto.Enums.EnvironmentScanReportType)model.Options.ReportType,
             IsTrial = model.Options.IsTrial,
             RetryFailedUsers = model.Options.RetryFailedUsers,
             DomainLevelScan = model.Options.DomainLevelScan,
@@ -789,7 +789,7 @@ public static partial class GrpcModelsMapper
         return result;
     }
 
-    public static MigrationRequest ToGrpcModel (StartMigrationRequest model)
+    public static MigrationRequest ToGrpcModel (this StartMigrationRequest model)
     {
         return new ()
         {
@@ -800,7 +800,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// ParallelMigrationType is sent as an integer and cast back by number when read.
     /// </summary>
-    public static ItemToMigrateRequest ToGrpcModel (ItemToMigrate model)
+    public static ItemToMigrateRequest ToGrpcModel (this ItemToMigrate model)
     {
         return new ()
         {
@@ -816,7 +816,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Items are mapped one by one in order. The reader rebuilds them in the same order.
     /// </summary>
-    public static BulkRestartMigrationItemsRequest ToGrpcModel (BulkRestartMigrationItems model)
+    public static BulkRestartMigrationItemsRequest ToGrpcModel (this BulkRestartMigrationItems model)
     {
         var result = new BulkRestartMigrationItemsRequest ()
         {
@@ -832,7 +832,7 @@ public static partial class GrpcModelsMapper
     /// The IDs go through ToString, so they are never null. An empty Guid goes as the all-zero Guid
     /// text, not as "".
     /// </summary>
-    public static ExportMigrationHistoryFromRedisToSqliteRequest ToGrpcModel (ExportMigrationHistoryRequest model)
+    public static ExportMigrationHistoryFromRedisToSqliteRequest ToGrpcModel (this ExportMigrationHistoryRequest model)
     {
         var result = new ExportMigrationHistoryFromRedisToSqliteRequest ()
         {
@@ -851,14 +851,14 @@ public static partial class GrpcModelsMapper
     /// lacks. So renaming a property on either side silently drops that field instead of failing to
     /// compile.
     /// </summary>
-    public static T ToGrpcModel<T>(DomainToolsRequest model) where T : class
+    public static T ToGrpcModel<T>(this DomainToolsRequest model) where T : class
     {
         return JsonConvert.DeserializeObject<T> (JsonConvert.SerializeObject (new
         {
             ApplicationName = ToGrpcString (model.ApplicationName),
             ProjectId = model.ProjectId.ToString(),
 
-            UserContext = new UserContext ()
+            UserContext = new Proto.Common.UserContext ()
             {
                 CustomerId = model.CustomerId.ToString (),
                 IpAddress = ToGrpcString (model.IpAddress),
@@ -869,7 +869,7 @@ public static partial class GrpcModelsMapper
         }));
     }
 
-    public static Proto.Services.ClearConnectionDropboxTokensRequest ToGrpcModel (Common.Models.ClearConnectionDropboxTokensRequest model)
+    public static Proto.Services.ClearConnectionDropboxTokensRequest ToGrpcModel (this Common.Models.ClearConnectionDropboxTokensRequest model)
     {
         return new ()
         {
@@ -890,7 +890,7 @@ public static partial class GrpcModelsMapper
     /// null and not an empty list. On a parsed message, 0 comes back as 0, not null, so "unset"
     /// from the sender arrives as 0.
     /// </summary>
-    public static Paging FromGrpcModel (ProtoPaging model)
+    public static Paging FromGrpcModel (this ProtoPaging model)
     {
         return new ()
         {
@@ -900,7 +900,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Common.Models.ClearConnectionDropboxTokensRequest FromGrpcModel (Proto.Services.ClearConnectionDropboxTokensRequest model)
+    public static Common.Models.ClearConnectionDropboxTokensRequest FromGrpcModel (this Proto.Services.ClearConnectionDropboxTokensRequest model)
     {
         return new ()
         {
@@ -917,7 +917,7 @@ public static partial class GrpcModelsMapper
     /// Items are rebuilt in wire order. Repeated fields on a parsed message are never null, so
     /// Items is always a list.
     /// </summary>
-    public static ItemResultWrapper FromGrpcModel (ResultsResponse model)
+    public static ItemResultWrapper FromGrpcModel (this ResultsResponse model)
     {
         return new ()
         {
@@ -930,7 +930,7 @@ public static partial class GrpcModelsMapper
     /// Output, its Status and its Value are always built, even when the sender had no output. So a
     /// false Success with an empty message is what "no output" looks like on this side.
     /// </summary>
-    public static StopPowerShellFunction FromGrpcModel (StopPowerShellFunctionRequest model)
+    public static StopPowerShellFunction FromGrpcModel (this StopPowerShellFunctionRequest model)
     {
         return new ()
         {
@@ -956,7 +956,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static ErrorMessageEventArgs FromGrpcModel (OnSecondaryMigrationServiceErrorRequest model)
+    public static ErrorMessageEventArgs FromGrpcModel (this OnSecondaryMigrationServiceErrorRequest model)
     {
         return new ()
         {
@@ -969,7 +969,7 @@ public static partial class GrpcModelsMapper
     }
 
     public static Common.Models.PublishPollingMigrationReadinessScanRequest FromGrpcModel (
-        Proto.Services.PublishPollingMigrationReadinessScanRequest model)
+        this Proto.Services.PublishPollingMigrationReadinessScanRequest model)
     {
         return new ()
         {
@@ -981,7 +981,7 @@ public static partial class GrpcModelsMapper
     }
 
     public static Common.Models.PublishCompleteMigrationReadinessScanRequest FromGrpcModel (
-        Proto.Services.PublishCompleteMigrationReadinessScanRequest model)
+        this Proto.Services.PublishCompleteMigrationReadinessScanRequest model)
     {
         return new()
         {
@@ -995,7 +995,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// ReplacementVars is always a list here, empty when the sender had none, and not null.
     /// </summary>
-    public static ExecutePowershellParametersDto FromGrpcModel (RunPowerShellScriptRequest model)
+    public static ExecutePowershellParametersDto FromGrpcModel (this RunPowerShellScriptRequest model)
     {
         return new ()
         {
@@ -1009,7 +1009,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StartPowerShellFunction FromGrpcModel (StartPowerShellFunctionRequest model)
+    public static StartPowerShellFunction FromGrpcModel (this StartPowerShellFunctionRequest model)
     {
         var result = new StartPowerShellFunction()
         {
@@ -1036,7 +1036,7 @@ public static partial class GrpcModelsMapper
     /// Repeated fields are never null on a parsed message, so LoadScripts and LoadModules always
     /// come back as lists, possibly empty.
     /// </summary>
-    public static PowerShellFunctionContext FromGrpcModel (RunPowerShellFunctionRequest model)
+    public static PowerShellFunctionContext FromGrpcModel (this RunPowerShellFunctionRequest model)
     {
         return new ()
         {
@@ -1056,7 +1056,7 @@ public static partial class GrpcModelsMapper
     /// Each UserContext Guid that does not parse becomes Guid.Empty and does not throw. UserContext
     /// is read directly, so the message must carry one.
     /// </summary>
-    public static Common.Models.ImportMigrationItemsFromSourceRequest FromGrpcModel (Proto.Services.ImportMigrationItemsFromSourceRequest model)
+    public static Common.Models.ImportMigrationItemsFromSourceRequest FromGrpcModel (this Proto.Services.ImportMigrationItemsFromSourceRequest model)
     {
         return new ()
         {
@@ -1075,7 +1075,7 @@ public static partial class GrpcModelsMapper
     /// ApplicationName is already a string on the message; calling ToString on it returns the same
     /// text.
     /// </summary>
-    public static BaseToolsRequest FromGrpcModel (GetImapFoldersRequest model)
+    public static BaseToolsRequest FromGrpcModel (this GetImapFoldersRequest model)
     {
         return new ()
         {
@@ -1089,7 +1089,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static DomainToolsRequest FromGrpcModel (ClearGoogleVaultMappingsRequest model)
+    public static DomainToolsRequest FromGrpcModel (this ClearGoogleVaultMappingsRequest model)
     {
         return new ()
         {
@@ -1103,7 +1103,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static DomainToolsRequest FromGrpcModel (ClearGoogleDriveMappingsRequest model)
+    public static DomainToolsRequest FromGrpcModel (this ClearGoogleDriveMappingsRequest model)
     {
         return new ()
         {
@@ -1117,7 +1117,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static DomainToolsRequest FromGrpcModel (ClearCacheMicrosoftOfficeTokenRequest model)
+    public static DomainToolsRequest FromGrpcModel (this ClearCacheMicrosoftOfficeTokenRequest model)
     {
         return new ()
         {
@@ -1130,21 +1130,7 @@ public static partial class GrpcModelsMapper
             UserId = FromGrpcModel (model.UserContext.UserId),
         };
     }
-    public static DomainToolsRequest FromGrpcModel (ClearCacheGoogleTokenRequest model)
-    {
-        return new ()
-        {
-            ApplicationName = model.ApplicationName,
-            ProjectId = FromGrpcModel (model.ProjectId),
-            CustomerId = FromGrpcModel (model.UserContext.CustomerId),
-            IpAddress = model.UserContext.IpAddress,
-            SessionId = FromGrpcModel (model.UserContext.SessionId),
-            UserAgent = model.UserContext.UserAgent,
-            UserId = FromGrpcModel (model.UserContext.UserId),
-        };
-    }
-
-    public static DomainToolsRequest FromGrpcModel (ClearCacheDropboxTokenRequest model)
+    public static DomainToolsRequest FromGrpcModel (this ClearCacheGoogleTokenRequest model)
     {
         return new ()
         {
@@ -1158,7 +1144,21 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static DomainToolsRequest FromGrpcModel (ClearCacheBoxTokenRequest model)
+    public static DomainToolsRequest FromGrpcModel (this ClearCacheDropboxTokenRequest model)
+    {
+        return new ()
+        {
+            ApplicationName = model.ApplicationName,
+            ProjectId = FromGrpcModel (model.ProjectId),
+            CustomerId = FromGrpcModel (model.UserContext.CustomerId),
+            IpAddress = model.UserContext.IpAddress,
+            SessionId = FromGrpcModel (model.UserContext.SessionId),
+            UserAgent = model.UserContext.UserAgent,
+            UserId = FromGrpcModel (model.UserContext.UserId),
+        };
+    }
+
+    public static DomainToolsRequest FromGrpcModel (this ClearCacheBoxTokenRequest model)
     {
         return new ()
         {
@@ -1176,12 +1176,12 @@ public static partial class GrpcModelsMapper
     /// Only the configuration ID is used from this request. It is returned as the raw string, not
     /// parsed into a Guid.
     /// </summary>
-    public static string FromGrpcModel (CheckImportMigrationStateRequest model)
+    public static string FromGrpcModel (this CheckImportMigrationStateRequest model)
     {
         return model.ConfigurationId;
     }
 
-    public static string FromGrpcModel (CancelImportMigrationItemsRequest model)
+    public static string FromGrpcModel (this CancelImportMigrationItemsRequest model)
     {
         return model.ConfigurationId;
     }
@@ -1190,7 +1190,7 @@ public static partial class GrpcModelsMapper
     /// Select(ss =&gt; ss).ToList() copies the repeated field into a new List, so the model does
     /// not share the message's collection.
     /// </summary>
-    public static ClearHistoryRequest FromGrpcModel (ClearMigrationHistoryRequest model)
+    public static ClearHistoryRequest FromGrpcModel (this ClearMigrationHistoryRequest model)
     {
         return new ()
         {
@@ -1208,7 +1208,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Value is always created, holding "" when the sender had none.
     /// </summary>
-    public static ActionResult<PowerShellReturnOutput> FromGrpcModel (RunPowerShellFunctionResponse model)
+    public static ActionResult<PowerShellReturnOutput> FromGrpcModel (this RunPowerShellFunctionResponse model)
     {
         return new ()
         {
@@ -1223,7 +1223,7 @@ public static partial class GrpcModelsMapper
             },
         };
     }
-    public static ActionResult<ImportMigrationItemsState> FromGrpcModel (CheckImportMigrationStateResponse model)
+    public static ActionResult<ImportMigrationItemsState> FromGrpcModel (this CheckImportMigrationStateResponse model)
     {
         return new ()
         {
@@ -1232,14 +1232,14 @@ public static partial class GrpcModelsMapper
                 Message = model.Status.Message,
                 Success = model.Status.Success,
             },
-            Value = model.State,
+            Value = (ImportMigrationItemsState)model.State,
         };
     }
     /// <summary>
     /// Repeated fields are never null on a parsed message, so Value is always a list here, possibly
     /// empty.
     /// </summary>
-    public static ActionResult<List<string>> FromGrpcModel (GetImapFoldersResponse model)
+    public static ActionResult<List<string>> FromGrpcModel (this GetImapFoldersResponse model)
     {
         return new ()
         {
@@ -1252,7 +1252,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static ActionResult<DeleteMigrationHistoryResult> FromGrpcModel (ClearMigrationHistoryResponse model)
+    public static ActionResult<DeleteMigrationHistoryResult> FromGrpcModel (this ClearMigrationHistoryResponse model)
     {
         return new ()
         {
@@ -1268,7 +1268,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static ActionResult<DeleteGoogleSpaceResult> FromGrpcModel (DeleteGoogleSpaceResponse model)
+    public static ActionResult<DeleteGoogleSpaceResult> FromGrpcModel (this DeleteGoogleSpaceResponse model)
     {
         return new ()
         {
@@ -1288,7 +1288,7 @@ public static partial class GrpcModelsMapper
     /// The result's Value is copied from the success flag. The reverse mapper sends only
     /// Status.Success, so a separate Value never crosses the wire.
     /// </summary>
-    public static ActionResult<bool> FromGrpcModel (ToolResponseStatus model)
+    public static ActionResult<bool> FromGrpcModel (this ToolResponseStatus model)
     {
         return new ()
         {
@@ -1304,16 +1304,16 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// A ProjectId that does not parse gives Guid.Empty, not an exception.
     /// </summary>
-    public static Guid FromGrpcModel (ProjectScheduleSummarySendEmailRequest model)
+    public static Guid FromGrpcModel (this ProjectScheduleSummarySendEmailRequest model)
     {
         return FromGrpcModel (model.ProjectId);
     }
-    public static int FromGrpcModel (ReloadEmailTemplateRequest model)
+    public static int FromGrpcModel (this ReloadEmailTemplateRequest model)
     {
         return model.Id;
     }
 
-    public static TestConnectionProgressRequest FromGrpcModel (GetProgressRequest model)
+    public static TestConnectionProgressRequest FromGrpcModel (this GetProgressRequest model)
     {
         return new ()
         {
@@ -1326,7 +1326,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static TestConnectionStopRequest FromGrpcModel (StopTestRequest model)
+    public static TestConnectionStopRequest FromGrpcModel (this StopTestRequest model)
     {
         return new ()
         {
@@ -1339,7 +1339,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static TestConnectionRequest FromGrpcModel (StartTestRequest model)
+    public static TestConnectionRequest FromGrpcModel (this StartTestRequest model)
     {
         return new ()
         {
@@ -1349,14 +1349,14 @@ public static partial class GrpcModelsMapper
             EmailSendTestConnnection = model.EmailSendTestConnection,
             IpAddress = model.UserContext.IpAddress,
             SessionId = FromGrpcModel (model.UserContext.SessionId),
-            TestType = model.TestType,
+            TestType = (TestConnnectionType)model.TestType,
             UserAgent = model.UserContext.UserAgent,
             UserId = FromGrpcModel (model.UserContext.UserId),
             PlatformConnectionId = model.PlatformConnectionId,
         };
     }
 
-    public static TestStartModel FromGrpcModel (StartTestResponse model)
+    public static TestStartModel FromGrpcModel (this StartTestResponse model)
     {
         return new ()
         {
@@ -1368,19 +1368,19 @@ public static partial class GrpcModelsMapper
     /// Results is mapped without a null check, which relies on repeated fields never being null on
     /// a parsed message.
     /// </summary>
-    public static ConnectionTestResultModel FromGrpcModel (GetProgressResponse model)
+    public static ConnectionTestResultModel FromGrpcModel (this GetProgressResponse model)
     {
         return new ()
         {
             Completed = model.Completed,
             Results = model.Results.Select (FromGrpcModel).ToList (),
             Status = FromGrpcModel (model.Status),
-            TestConnectionType = model.TestConnectionType,
+            TestConnectionType = (TestConnnectionType)model.TestConnectionType,
             TestNotFound = model.TestNotFound,
         };
     }
 
-    public static DeleteArchivedProjectEvent FromGrpcModel (DeleteArchivedProjectRequest model)
+    public static DeleteArchivedProjectEvent FromGrpcModel (this DeleteArchivedProjectRequest model)
     {
         return new ()
         {
@@ -1390,7 +1390,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static DeleteConfigBatchEvent FromGrpcModel (DeleteConfigBatchRequest model)
+    public static DeleteConfigBatchEvent FromGrpcModel (this DeleteConfigBatchRequest model)
     {
         return new ()
         {
@@ -1400,12 +1400,12 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static OverallMigrationStateInfo FromGrpcModel (PublishOverallStateChangedRequest model)
+    public static OverallMigrationStateInfo FromGrpcModel (this PublishOverallStateChangedRequest model)
     {
         return new ()
         {
             MigrationId = model.MigrationId,
-            State = model.State,
+            State = (MigrationProcessState)model.State,
         };
     }
 
@@ -1413,12 +1413,12 @@ public static partial class GrpcModelsMapper
     /// The customer and user IDs come back as Guid.Empty when the sender had null, because "" does
     /// not parse.
     /// </summary>
-    public static NewNotificationInfo FromGrpcModel (PublishNewNotificationRequest model)
+    public static NewNotificationInfo FromGrpcModel (this PublishNewNotificationRequest model)
     {
         return new ()
         {
             CustomerId = FromGrpcModel (model.CustmerId),
-            Level = model.Level,
+            Level = (NotificationLevel)model.Level,
             UserId = FromGrpcModel (model.UserId),
         };
     }
@@ -1426,13 +1426,13 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// GeneratedOn always arrives with Kind Utc. MinValue means the sender had no date.
     /// </summary>
-    public static GenerateReportCompletedInfo FromGrpcModel (PublishGenerateReportCompletedRequest model)
+    public static GenerateReportCompletedInfo FromGrpcModel (this PublishGenerateReportCompletedRequest model)
     {
         return new ()
         {
             ConfigurationId = FromGrpcModel (model.MigrationId),
             GeneratedOn = model.GeneratedOn.ToDateTime (),
-            GenerateReportState = model.State,
+            GenerateReportState = (GenerateReportState)model.State,
             MigrationItemId = model.MigrationItemId,
         };
     }
@@ -1441,19 +1441,19 @@ public static partial class GrpcModelsMapper
     /// DomainScanEnvironment is read here, but the writer above does not set it, so it arrives with
     /// its proto default unless another sender fills it.
     /// </summary>
-    public static EnvironmentScanStateChangedInfo FromGrpcModel (PublishEnvironmentScanStateChangedRequest model)
+    public static EnvironmentScanStateChangedInfo FromGrpcModel (this PublishEnvironmentScanStateChangedRequest model)
     {
         return new ()
         {
             ConfigurationId = FromGrpcModel (model.MigrationId),
-            State = model.State,
+            State = (EnvironmentScannerStatus)model.State,
             ProjectId = FromGrpcModel (model.ProjectId),
             SourceConnectionId = model.SourceConnectionId,
             DomainScanEnvironment = model.DomainScanEnvironment,
         };
     }
 
-    public static ArchivedProjectDeletedInfo FromGrpcModel (PublishArchivedProjectDeletedRequest model)
+    public static ArchivedProjectDeletedInfo FromGrpcModel (this PublishArchivedProjectDeletedRequest model)
     {
         return new ()
         {
@@ -1461,18 +1461,18 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static ExportRedisMigrationHistoryCompletedInfo FromGrpcModel (PublishExportRedisMigrationHistoryCompletedRequest model)
+    public static ExportRedisMigrationHistoryCompletedInfo FromGrpcModel (this PublishExportRedisMigrationHistoryCompletedRequest model)
     {
         return new ()
         {
-            State = model.State,
+            State = (ExportMigrationHistoryFromRedisToSqliteState)model.State,
         };
     }
 
     /// <summary>
     /// Timestamp.ToDateTime always returns Kind Utc, whatever Kind the sender used.
     /// </summary>
-    public static SecondaryMigrationServiceStoppedEventArgs FromGrpcModel (SecondaryMigrationServiceStoppedEventRequest model)
+    public static SecondaryMigrationServiceStoppedEventArgs FromGrpcModel (this SecondaryMigrationServiceStoppedEventRequest model)
     {
         return new ()
         {
@@ -1481,7 +1481,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static MigrationStoppedEventArgs FromGrpcModel (PublishMigrationStoppedRequest model)
+    public static MigrationStoppedEventArgs FromGrpcModel (this PublishMigrationStoppedRequest model)
     {
         return new ()
         {
@@ -1490,14 +1490,14 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StateChangedEventArgs FromGrpcModel (PublishStateChangedRequest model)
+    public static StateChangedEventArgs FromGrpcModel (this PublishStateChangedRequest model)
     {
         return new ()
         {
             FailedOnStart = model.FailedOnStart,
             ItemId = model.ItemId,
             MigrationId = model.MigrationId,
-            ResultStatus = model.ResultStatus,
+            ResultStatus = (ResultStatus)model.ResultStatus,
             ServiceId = model.ServiceId,
         };
     }
@@ -1505,7 +1505,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// SlaveName and HostName are both filled from the same HostName field.
     /// </summary>
-    public static HeartbeatEventArgs FromGrpcModel (PublishSecondaryMigrationServiceHeartbeatRequest model)
+    public static HeartbeatEventArgs FromGrpcModel (this PublishSecondaryMigrationServiceHeartbeatRequest model)
     {
         return new HeartbeatEventArgs ()
         {
@@ -1529,7 +1529,7 @@ public static partial class GrpcModelsMapper
     /// An unset message field reads as null, so a heartbeat without settings gives null settings
     /// here.
     /// </summary>
-    public static Common.Models.SecondaryServiceSettingsDefaults FromGrpcModel (SecondaryServiceSettingsDefaultsPayload model)
+    public static Common.Models.SecondaryServiceSettingsDefaults FromGrpcModel (this SecondaryServiceSettingsDefaultsPayload model)
     {
         if (model == null) { return null; }
         return new MelveVia.Grpc.Common.Models.SecondaryServiceSettingsDefaults ()
@@ -1544,7 +1544,7 @@ public static partial class GrpcModelsMapper
     /// null check then gives null back.
     /// </summary>
     public static MelveVia.Grpc.Proto.Services.SecondaryServiceSettingsDefaultsPayload ToGrpcModel (
-        MelveVia.Grpc.Common.Models.SecondaryServiceSettingsDefaults model)
+        this MelveVia.Grpc.Common.Models.SecondaryServiceSettingsDefaults model)
     {
         if (model == null) { return null; }
         return new ()
@@ -1554,7 +1554,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Common.Models.PrimaryServiceSettingsDefaults FromGrpcModel (PrimaryServiceSettingsDefaultsPayload model)
+    public static Common.Models.PrimaryServiceSettingsDefaults FromGrpcModel (this PrimaryServiceSettingsDefaultsPayload model)
     {
         if (model == null) { return null; }
         return new MelveVia.Grpc.Common.Models.PrimaryServiceSettingsDefaults ()
@@ -1574,7 +1574,7 @@ public static partial class GrpcModelsMapper
     /// rejects null. The reader keeps "" and does not restore null.
     /// </summary>
     public static MelveVia.Grpc.Proto.Services.PrimaryServiceSettingsDefaultsPayload ToGrpcModel (
-        MelveVia.Grpc.Common.Models.PrimaryServiceSettingsDefaults model)
+        this MelveVia.Grpc.Common.Models.PrimaryServiceSettingsDefaults model)
     {
         if (model == null) { return null; }
         return new ()
@@ -1589,7 +1589,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StopOfficeCoExistence FromGrpcModel (StopOfficeCoExistenceRequest model)
+    public static StopOfficeCoExistence FromGrpcModel (this StopOfficeCoExistenceRequest model)
     {
         return new ()
         {
@@ -1598,7 +1598,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static StartOfficeCoExistence FromGrpcModel (StartOfficeCoExistenceRequest model)
+    public static StartOfficeCoExistence FromGrpcModel (this StartOfficeCoExistenceRequest model)
     {
         return new ()
         {
@@ -1611,7 +1611,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Common.Models.MigrationReadinessScanRequest FromGrpcModel (Proto.Services.MigrationReadinessScanRequest model)
+    public static Common.Models.MigrationReadinessScanRequest FromGrpcModel (this Proto.Services.MigrationReadinessScanRequest model)
     {
         return new ()
         {
@@ -1625,7 +1625,7 @@ public static partial class GrpcModelsMapper
     /// Options is always created here. Each date comes back with Kind Utc, and an unset date comes
     /// back as the Unix epoch, which is the default Timestamp value.
     /// </summary>
-    public static Common.Models.EnvironmentScanRequest FromGrpcModel (Proto.Services.EnvironmentScanRequest model)
+    public static Common.Models.EnvironmentScanRequest FromGrpcModel (this Proto.Services.EnvironmentScanRequest model)
     {
         return new ()
         {
@@ -1635,12 +1635,12 @@ public static partial class GrpcModelsMapper
             ExportDomainName = model.ExportDomainName,
             Options = new ()
             {
-                ScanType = model.ScanType,
+                ScanType = (EnvironmentScanType)model.ScanType,
                 MaxThreads = model.MaxThreads,
-                ScanSourceOption = model.ScanSourceOption,
+                ScanSourceOption = (ScanSourceOption)model.ScanSourceOption,
                 UseScanDataForEstimate = model.UseScaDataForEstimate,
                 ReportOnFilePermissions = model.ReportOnFilePermissions,
-                ReportType = model.ReportType,
+                ReportType = (EnvironmentScanReportType)model.ReportType,
                 IsTrial = model.IsTrial,
                 RetryFailedUsers = model.RetryFailedUsers,
                 DomainLevelScan = model.DomainLevelScan,
@@ -1657,7 +1657,7 @@ public static partial class GrpcModelsMapper
     /// A CustomerId or ProjectId that does not parse becomes Guid.Empty. IdItems is copied into a
     /// new List.
     /// </summary>
-    public static ExportMigrationHistoryRequest FromGrpcModel (ExportMigrationHistoryFromRedisToSqliteRequest model)
+    public static ExportMigrationHistoryRequest FromGrpcModel (this ExportMigrationHistoryFromRedisToSqliteRequest model)
     {
         return new ()
         {
@@ -1668,7 +1668,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static BulkRestartMigrationItems FromGrpcModel (BulkRestartMigrationItemsRequest model)
+    public static BulkRestartMigrationItems FromGrpcModel (this BulkRestartMigrationItemsRequest model)
     {
         return new ()
         {
@@ -1683,7 +1683,7 @@ public static partial class GrpcModelsMapper
     /// The integer ParallelMigrationType is cast by number. A value with no matching member passes
     /// through unnamed.
     /// </summary>
-    public static ItemToMigrate FromGrpcModel (ItemToMigrateRequest model)
+    public static ItemToMigrate FromGrpcModel (this ItemToMigrateRequest model)
     {
         return new ()
         {
@@ -1700,7 +1700,7 @@ public static partial class GrpcModelsMapper
     /// A MigrationId that does not parse gives Guid.Empty. The status is cast by number from the
     /// proto enum.
     /// </summary>
-    public static EnvironmentMigrationScanStatusModel FromGrpcModel (EnvironmentMigrationScanStatusResponse model)
+    public static EnvironmentMigrationScanStatusModel FromGrpcModel (this EnvironmentMigrationScanStatusResponse model)
     {
         return new ()
         {
@@ -1713,7 +1713,7 @@ public static partial class GrpcModelsMapper
     /// Only the Success enum value counts as true. Any other status, including ones added to the
     /// enum later, maps to false.
     /// </summary>
-    public static bool FromGrpcModel (ResponseStatus model)
+    public static bool FromGrpcModel (this ResponseStatus model)
     {
         return model.Status == MelveVia.Grpc.Proto.Enums.Status.Success;
     }
@@ -1721,7 +1721,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Servers are read in wire order into a new list. An empty response gives an empty list.
     /// </summary>
-    public static List<ActiveSecondaryServiceData> FromGrpcModel (ActiveSecondaryServersDataResponse model)
+    public static List<ActiveSecondaryServiceData> FromGrpcModel (this ActiveSecondaryServersDataResponse model)
     {
         var result = new List<ActiveSecondaryServiceData> ();
         foreach (var x in model.Servers)
@@ -1735,7 +1735,7 @@ public static partial class GrpcModelsMapper
     /// Inverse of the running-migrations mapper. Values are cast by number, so a value unknown to
     /// the local enum passes through as an unnamed number.
     /// </summary>
-    public static Dictionary<string, MigrationProcessState> FromGrpcModel (RunningMigrationsResponse model)
+    public static Dictionary<string, MigrationProcessState> FromGrpcModel (this RunningMigrationsResponse model)
     {
         return model.Migrations.ToDictionary (x => x.Key, x => (MigrationProcessState)x.Value);
     }
@@ -1744,7 +1744,7 @@ public static partial class GrpcModelsMapper
     /// The times come back with Kind Utc. A MinValue sent by the writer comes back as the earliest
     /// Timestamp value in UTC, and any unset timestamp comes back as the epoch.
     /// </summary>
-    public static MigrationStateInfo FromGrpcModel (MigrationStateInfoResponse model)
+    public static MigrationStateInfo FromGrpcModel (this MigrationStateInfoResponse model)
     {
         return new ()
         {
@@ -1757,8 +1757,8 @@ public static partial class GrpcModelsMapper
             Message = model.Message,
             Source = model.Source,
             StartTime = model.StartTime.ToDateTime (),
-            State = model.State,
-            StopReason = model.StopReason,
+            State = (MigrationProcessState)model.State,
+            StopReason = (StopReason)model.StopReason,
         };
     }
 
@@ -1766,7 +1766,7 @@ public static partial class GrpcModelsMapper
     /// Turns a message string back into a Guid. Null, "" and any text that does not parse all give
     /// Guid.Empty and never throw. So a missing ID and a malformed ID look the same to the caller.
     /// </summary>
-    public static Guid FromGrpcModel (string model)
+    public static Guid FromGrpcModel (this string model)
     {
         // The TryParse result is ignored on purpose: on failure the out value is already
         // Guid.Empty, which is what gets returned.
@@ -1774,20 +1774,20 @@ public static partial class GrpcModelsMapper
         return result;
     }
 
-    public static Common.Models.VolumeCapState FromGrpcModel (MelveVia.Grpc.Proto.Services.VolumeCapState model)
+    public static Common.Models.VolumeCapState FromGrpcModel (this MelveVia.Grpc.Proto.Services.VolumeCapState model)
     {
         return new ()
         {
             Capped = model.Capped,
             CapSize = model.CapSize,
-            LicenseType = model.LicenseType,
+            LicenseType = (LicenseType)model.LicenseType,
             SizeDocuments = model.SizeDocuments,
-            Status = model.Status,
+            Status = (VolumeCapStatus)model.Status,
             UsedPercentage = model.UsedPercentage,
         };
     }
 
-    public static Common.Models.MigrationStateInfoExtended FromGrpcModel (MigrationStateInfoExtendedResponse model)
+    public static Common.Models.MigrationStateInfoExtended FromGrpcModel (this MigrationStateInfoExtendedResponse model)
     {
         return new Common.Models.MigrationStateInfoExtended ()
         {
@@ -1801,7 +1801,7 @@ public static partial class GrpcModelsMapper
     /// inside a non-null Paging also become 0, because proto3 ints have no null.
     /// </summary>
     private static ProtoPaging ToGrpcModel (
-        Paging paging)
+        this Paging paging)
     {
         var result = new ProtoPaging ();
         if (paging != null)
@@ -1820,22 +1820,22 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Host on the wire maps to MachineName here. The two dates come back with Kind Utc.
     /// </summary>
-    private static ActiveSecondaryServiceData FromGrpcModel (ActiveSecondaryServerData model)
+    private static ActiveSecondaryServiceData FromGrpcModel (this ActiveSecondaryServerData model)
     {
         return new ()
         {
             MachineName = model.Host,
-            Status = model.Status,
+            Status = (SecondaryServiceStatus)model.Status,
             RunningMigrationsCount = model.RunningMigrationsCount,
             ActiveProcessWorkers = model.ActiveProcessWorkers,
             Version = model.Version,
             LastMigrationStartTimeUtc = model.LastMigrationStartTimeUtc.ToDateTime (),
             StartTime = model.StartTime.ToDateTime (),
-            PendingOperation = model.PendingOperation,
+            PendingOperation = (PendingOperation)model.PendingOperation,
         };
     }
 
-    private static Common.Models.SecondaryServiceProcessingItem FromGrpcModel (Proto.Services.SecondaryServiceProcessingItem model)
+    private static Common.Models.SecondaryServiceProcessingItem FromGrpcModel (this Proto.Services.SecondaryServiceProcessingItem model)
     {
         return new ()
         {
@@ -1849,7 +1849,7 @@ public static partial class GrpcModelsMapper
     /// The wire field is named Messgage; the name must match the generated message class as it
     /// stands.
     /// </summary>
-    private static Status FromGrpcModel (TestStatus model)
+    private static Status FromGrpcModel (this Proto.Services.TestStatus model)
     {
         return new ()
         {
@@ -1862,19 +1862,19 @@ public static partial class GrpcModelsMapper
     /// A null extra-information message stays null here, so "no extra information" survives the
     /// round trip.
     /// </summary>
-    private static Common.Models.TestConnection.TestExtraInformationModel FromGrpcModel (MelveVia.Grpc.Proto.Services.TestExtraInformationModel model)
+    private static Common.Models.TestConnection.TestExtraInformationModel FromGrpcModel (this MelveVia.Grpc.Proto.Services.TestExtraInformationModel model)
     {
         if (model == null) { return null; }
         return new ()
         {
             AppPasswordSet = model.AppPasswordSet,
             Domain = model.Domain,
-            InformationType = model.InformationType,
+            InformationType = (InformationType)model.InformationType,
             MfaEnabled = model.MfaEnabled,
         };
     }
 
-    private static Common.Models.TestConnection.TestResultModel FromGrpcModel (MelveVia.Grpc.Proto.Services.TestResultModel model)
+    private static Common.Models.TestConnection.TestResultModel FromGrpcModel (this MelveVia.Grpc.Proto.Services.TestResultModel model)
     {
         return new ()
         {
@@ -1882,11 +1882,11 @@ public static partial class GrpcModelsMapper
             Id = model.Id,
             Message = model.Message,
             Name = model.Name,
-            Status = model.Status,
+            Status = (TestConnectionStatus)model.Status,
         };
     }
 
-    private static DeleteMigrationHistoryItemResult FromGrpcModel (ClearMigrationHistoryItemResult model)
+    private static DeleteMigrationHistoryItemResult FromGrpcModel (this ClearMigrationHistoryItemResult model)
     {
         return new ()
         {
@@ -1896,7 +1896,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    private static Common.Models.DeleteGoogleSpaceItemResult FromGrpcModel (Proto.Services.DeleteGoogleSpaceItemResult model)
+    private static Common.Models.DeleteGoogleSpaceItemResult FromGrpcModel (this Proto.Services.DeleteGoogleSpaceItemResult model)
     {
         return new ()
         {
@@ -1906,16 +1906,16 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    private static Common.Models.ScriptReference FromGrpcModel (MelveVia.Grpc.Proto.Services.ScriptReference model)
+    private static Common.Models.ScriptReference FromGrpcModel (this MelveVia.Grpc.Proto.Services.ScriptReference model)
     {
         return new ()
         {
             Script = model.Script,
-            Type = model.Type,
+            Type = (ScriptType)model.Type,
         };
     }
 
-    private static ItemResultModel FromGrpcModel (ResultsItem model)
+    private static ItemResultModel FromGrpcModel (this ResultsItem model)
     {
         return new ()
         {
@@ -1933,7 +1933,7 @@ public static partial class GrpcModelsMapper
     /// The wire value is cast to the local SortDirection by number, so both enums must keep the
     /// same numeric values.
     /// </summary>
-    private static SortColumn FromGrpcModel (ProtoSortColumn model)
+    private static SortColumn FromGrpcModel (this ProtoSortColumn model)
     {
         return new ()
         {
@@ -1942,25 +1942,25 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    private static MelveVia.Grpc.Proto.Services.VolumeCapState ToGrpcModel (Common.Models.VolumeCapState model)
+    private static MelveVia.Grpc.Proto.Services.VolumeCapState ToGrpcModel (this Common.Models.VolumeCapState model)
     {
         return new ()
         {
             Capped = model.Capped,
             CapSize = model.CapSize,
-            LicenseType = model.LicenseType,
+            LicenseType = (MelveVia.Grpc.Proto.Enums.LicenceType)model.LicenseType,
             SizeDocuments = model.SizeDocuments,
-            Status = model.Status,
+            Status = (MelveVia.Grpc.Proto.Enums.VolumeCapStatus)model.Status,
             UsedPercentage = model.UsedPercentage,
         };
     }
 
-    private static Duration ToGrpcModel (TimeSpan duration)
+    private static Duration ToGrpcModel (this TimeSpan duration)
     {
         return Duration.FromTimeSpan (duration);
     }
 
-    private static ActiveSecondaryServerData ToGrpcModel (ActiveSecondaryServiceData model)
+    private static ActiveSecondaryServerData ToGrpcModel (this ActiveSecondaryServiceData model)
     {
         return new ()
         {
@@ -1969,16 +1969,16 @@ public static partial class GrpcModelsMapper
             RunningMigrationsCount = model.RunningMigrationsCount,
             ActiveProcessWorkers = model.ActiveProcessWorkers,
             StartTime = ToGrpcModel (model.StartTime),
-            Status = model.Status,
+            Status = (MelveVia.Grpc.Proto.Enums.SecondaryServerStatus)model.Status,
             Version = ToGrpcString (model.Version),
-            PendingOperation = model.PendingOperation,
+            PendingOperation = (MelveVia.Grpc.Proto.Enums.PendingOperation)model.PendingOperation,
         };
     }
 
     /// <summary>
     /// Mirror of the reader: the message goes into the field named Messgage.
     /// </summary>
-    private static TestStatus ToGrpcModel (Status model)
+    private static Proto.Services.TestStatus ToGrpcModel (this Status model)
     {
         return new ()
         {
@@ -1991,14 +1991,14 @@ public static partial class GrpcModelsMapper
     /// Returns null for a null model. Assigning null to a message-typed field leaves it unset and
     /// does not throw.
     /// </summary>
-    private static MelveVia.Grpc.Proto.Services.TestExtraInformationModel ToGrpcModel (Common.Models.TestConnection.TestExtraInformationModel model)
+    private static MelveVia.Grpc.Proto.Services.TestExtraInformationModel ToGrpcModel (this Common.Models.TestConnection.TestExtraInformationModel model)
     {
         if (model == null) { return null; }
         return new ()
         {
             AppPasswordSet = model.AppPasswordSet,
             Domain = ToGrpcString (model.Domain),
-            InformationType = model.InformationType,
+            InformationType = (MelveVia.Grpc.Proto.Enums.InformationType)model.InformationType,
             MfaEnabled = model.MfaEnabled,
         };
     }
@@ -2008,12 +2008,12 @@ public static partial class GrpcModelsMapper
     /// string going into a message passes through here. Null becomes "", so the receiving side sees
     /// "" and never null.
     /// </summary>
-    public static string ToGrpcString (string model)
+    public static string ToGrpcString (this string model)
     {
         return model ?? string.Empty;
     }
 
-    public static Proto.Services.EnableCentralLoggingRequest ToGrpcModel(EnableCentralisedLoggingRequest model)
+    public static Proto.Services.EnableCentralLoggingRequest ToGrpcModel(this EnableCentralisedLoggingRequest model)
     {
         return new()
         {
@@ -2026,7 +2026,7 @@ public static partial class GrpcModelsMapper
     /// Unlike the other readers, new Guid(string) throws FormatException on null, "" or malformed
     /// text, and does not fall back to Guid.Empty.
     /// </summary>
-    public static EnableCentralisedLoggingRequest FromGrpcModel(Proto.Services.EnableCentralLoggingRequest model)
+    public static EnableCentralisedLoggingRequest FromGrpcModel(this Proto.Services.EnableCentralLoggingRequest model)
     {
         return new()
         {
@@ -2039,7 +2039,7 @@ public static partial class GrpcModelsMapper
     /// ToGrpcString is used here even though this is the reading direction. Any null becomes "",
     /// and a parsed message never holds null anyway.
     /// </summary>
-    public static EnableCentralisedLoggingResponse FromGrpcModel(Proto.Services.EnableCentralLoggingResponse model)
+    public static EnableCentralisedLoggingResponse FromGrpcModel(this Proto.Services.EnableCentralLoggingResponse model)
     {
         return new()
         {
@@ -2047,7 +2047,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Proto.Services.EnableCentralLoggingResponse ToGrpcModel (EnableCentralisedLoggingResponse model)
+    public static Proto.Services.EnableCentralLoggingResponse ToGrpcModel (this EnableCentralisedLoggingResponse model)
     {
         return new()
         {
@@ -2059,7 +2059,7 @@ public static partial class GrpcModelsMapper
     /// Strings are taken as they are. A parsed message never holds null strings, so they are ""
     /// when unset.
     /// </summary>
-    public static Common.Models.UploadLargeFileRequest FromGrpcModel (Proto.Services.UploadLargeFileRequest model)
+    public static Common.Models.UploadLargeFileRequest FromGrpcModel (this Proto.Services.UploadLargeFileRequest model)
     {
         return new ()
         {
@@ -2070,7 +2070,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static Proto.Services.UploadLargeFileRequest ToGrpcModel (Common.Models.UploadLargeFileRequest model)
+    public static Proto.Services.UploadLargeFileRequest ToGrpcModel (this Common.Models.UploadLargeFileRequest model)
     {
         return new ()
         {
@@ -2085,24 +2085,24 @@ public static partial class GrpcModelsMapper
     /// The Guid goes as its standard text form. The reader parses it back and gets Guid.Empty if it
     /// does not parse.
     /// </summary>
-    public static Proto.Services.UploadLargeFileStatusResponse ToGrpcModel (UploadLargeFileStatus model)
+    public static Proto.Services.UploadLargeFileStatusResponse ToGrpcModel (this UploadLargeFileStatus model)
     {
         return new ()
         {
             Id = model.Id.ToString (),
             SignedUrl = ToGrpcString(model.SignedUrl),
-            State = model.State,
+            State = (MelveVia.Grpc.Proto.Enums.LargeFileUploadState)model.State,
             FileName = ToGrpcString(model.FileName),
         };
     }
 
-    public static UploadLargeFileStatus FromGrpcModel (Proto.Services.UploadLargeFileStatusResponse model)
+    public static UploadLargeFileStatus FromGrpcModel (this Proto.Services.UploadLargeFileStatusResponse model)
     {
         return new ()
         {
             Id = FromGrpcModel(model.Id),
             SignedUrl = model.SignedUrl,
-            State = model.State,
+            State = (LargeFileUploadState)model.State,
             FileName = model.FileName,
         };
     }
@@ -2110,7 +2110,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Timestamp.ToDateTime always returns Kind Utc, whatever Kind the sender started with.
     /// </summary>
-    public static SecondaryServiceStateResult FromGrpcModel(GetSecondaryServiceStateResponse model)
+    public static SecondaryServiceStateResult FromGrpcModel(this GetSecondaryServiceStateResponse model)
     {
         return new()
         {
@@ -2128,7 +2128,7 @@ public static partial class GrpcModelsMapper
     /// Each list of processing items must be wrapped in a SecondaryServiceProcessingItemsList,
     /// because a protobuf map value cannot be a repeated field directly.
     /// </summary>
-    public static GetSecondaryServiceStateResponse ToGrpcModel(SecondaryServiceStateResult model)
+    public static GetSecondaryServiceStateResponse ToGrpcModel(this SecondaryServiceStateResult model)
     {
         var response = new GetSecondaryServiceStateResponse
         {
@@ -2152,7 +2152,7 @@ public static partial class GrpcModelsMapper
         return response;
     }
 
-    private static ResultsItem ToGrpcModel (ItemResultModel model)
+    private static ResultsItem ToGrpcModel (this ItemResultModel model)
     {
         return new ()
         {
@@ -2169,7 +2169,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// SortDirection is sent as its integer value; the reader casts it back by number.
     /// </summary>
-    private static ProtoSortColumn ToGrpcModel (SortColumn model)
+    private static ProtoSortColumn ToGrpcModel (this SortColumn model)
     {
         return new ()
         {
@@ -2178,16 +2178,16 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    private static Proto.Services.ScriptReference ToGrpcModel (MelveVia.Grpc.Common.Models.ScriptReference model)
+    private static Proto.Services.ScriptReference ToGrpcModel (this MelveVia.Grpc.Common.Models.ScriptReference model)
     {
         return new ()
         {
             Script = ToGrpcString (model.Script),
-            Type = model.Type,
+            Type = (MelveVia.Grpc.Proto.Enums.ScriptType)model.Type,
         };
     }
 
-    private static Proto.Services.TestResultModel ToGrpcModel (MelveVia.Grpc.Common.Models.TestConnection.TestResultModel model)
+    private static Proto.Services.TestResultModel ToGrpcModel (this MelveVia.Grpc.Common.Models.TestConnection.TestResultModel model)
     {
         return new ()
         {
@@ -2195,11 +2195,11 @@ public static partial class GrpcModelsMapper
             Id = model.Id,
             Message = ToGrpcString (model.Message),
             Name = ToGrpcString (model.Name),
-            Status = model.Status,
+            Status = (MelveVia.Grpc.Proto.Enums.TestConnectionStatus)model.Status,
         };
     }
 
-    private static ClearMigrationHistoryItemResult ToGrpcModel (DeleteMigrationHistoryItemResult model)
+    private static ClearMigrationHistoryItemResult ToGrpcModel (this DeleteMigrationHistoryItemResult model)
     {
         return new ()
         {
@@ -2209,7 +2209,7 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    private static Proto.Services.DeleteGoogleSpaceItemResult ToGrpcModel (Common.Models.DeleteGoogleSpaceItemResult model)
+    private static Proto.Services.DeleteGoogleSpaceItemResult ToGrpcModel (this Common.Models.DeleteGoogleSpaceItemResult model)
     {
         return new ()
         {
@@ -2224,7 +2224,7 @@ public static partial class GrpcModelsMapper
     /// default value with no flags set. Duplicate entries are harmless because the flags are OR-ed
     /// together.
     /// </summary>
-    private static PendingOperation FromGrpcModel (RepeatedField<MelveVia.Grpc.Proto.Enums.PendingOperation> model)
+    private static PendingOperation FromGrpcModel (this RepeatedField<MelveVia.Grpc.Proto.Enums.PendingOperation> model)
     {
         var result = new PendingOperation ();
         if (model.Contains (MelveVia.Grpc.Proto.Enums.PendingOperation.UnmoveableMigration))
@@ -2256,7 +2256,7 @@ public static partial class GrpcModelsMapper
     /// their order.
     /// </summary>
     public static GetLatestEventLogEntriesResponse ToGrpcModel (
-        EventLogsPage model)
+        this EventLogsPage model)
     {
         var response = new GetLatestEventLogEntriesResponse ();
         response.NextPageToken = model.NextPageToken ?? string.Empty;
@@ -2268,12 +2268,12 @@ public static partial class GrpcModelsMapper
     /// Message is assigned directly, so it must not be null; the protobuf setter throws on null.
     /// DateTime must have Kind Utc or be MinValue.
     /// </summary>
-    public static Proto.Services.EventLogEntry ToGrpcModel (Common.Models.EventLogEntry model)
+    public static Proto.Services.EventLogEntry ToGrpcModel (this Common.Models.EventLogEntry model)
     {
         return new Proto.Services.EventLogEntry
         {
             DateTime = ToGrpcModel (model.DateTime),
-            Level = model.Level,
+            Level = (MelveVia.Grpc.Proto.Enums.EventLogLevel)model.Level,
             Message = model.Message
         };
     }
@@ -2281,7 +2281,7 @@ public static partial class GrpcModelsMapper
     /// <summary>
     /// Entries are read in order, and each DateTime comes back with Kind Utc.
     /// </summary>
-    public static EventLogsPage FromGrpcModel (GetLatestEventLogEntriesResponse model)
+    public static EventLogsPage FromGrpcModel (this GetLatestEventLogEntriesResponse model)
     {
         return new ()
         {
@@ -2290,12 +2290,12 @@ public static partial class GrpcModelsMapper
         };
     }
 
-    public static MelveVia.Grpc.Common.Models.EventLogEntry FromGrpcModel (Proto.Services.EventLogEntry model)
+    public static MelveVia.Grpc.Common.Models.EventLogEntry FromGrpcModel (this Proto.Services.EventLogEntry model)
     {
         return new ()
         {
             DateTime = model.DateTime.ToDateTime (),
-            Level = model.Level,
+            Level = (EventLogLevel)model.Level,
             Message = model.Message
         };
     }

@@ -17,7 +17,7 @@ public class EmailNotificationServiceImplementation : EmailNotificationService.E
     /// One executer is shared by every call on this instance; the meaning of its numeric arguments
     /// is not visible from here.
     /// </summary>
-    private GrpcServiceExecuter _executer = new GrpcServiceExecuter(useScheduler: false, 3600, 5);
+    private GrpcServiceExecuter _executer = new GrpcServiceExecuter(keepTrackDeadlineTimeoutErrors: false, 3600, 5);
 
     /// <summary>
     /// Initializes a new instance of the <see cref="EmailNotificationServiceImplementation"/> class.

@@ -45,29 +45,11 @@ namespace MelveVia.Grpc.Services.Services
 
         public override async Task<ResponseStatus> StartMigration(MigrationRequest request, ServerCallContext context)
         {
-            // Only the migration id and the properties go to ExecuteAsync, not the whole request
-            // object.
-            var requestObj = new
+            // Only the migration id goes to the primary service, not the whole request object. A
+            // start the service declines is reported as Failed.
+            return await ExecuteAsync(request, async () =>
             {
-                request.MigrationId,
-                request.Properties
-            };
-
-            return await ExecuteAsync(requestObj, async () =>
-            {
-                var verbose = false;
-                // A missing "verbose" key falls back to "false". A value that bool.TryParse cannot
-                // read turns verbose on: "yes" or "1" give true, while "False" or "TRUE" parse
-                // case-insensitively to false or true.
-                var messages = request.Properties.AdditionalData.ContainsKey("verbose") ? request.Properties.AdditionalData["verbose"] : "false";
-                // TryParse sets verbose to false before returning false, so the true below must be
-                // assigned explicitly.
-                if (!Boolean.TryParse(messages, out verbose))
-                {
-                    verbose = true;
-                }
-
-                var result = await primaryMigrationService.StartMigration(request.MigrationId, request.Properties, verbose);
+                var result = primaryMigrationService.Start(new Common.Models.StartMigrationRequest { MigrationId = request.MigrationId });
 
                 return result.ToResponseStatus();
             });
@@ -77,7 +59,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await primaryMigrationService.RestartMigrateItem(request.MigrationId, request.ItemToMigrateDalId, request.SyncingMode);
+                primaryMigrationService.RestartMigrateItem(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -87,7 +69,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await primaryMigrationService.BulkRestartMigrationItems(request.MigrationId, request.ActionToRestart);
+                primaryMigrationService.BulkRestartMigrationItems(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -97,7 +79,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await primaryMigrationService.StopMigrateItem(request.MigrationId, request.ItemToMigrateDalId);
+                primaryMigrationService.StopMigrateItem(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -107,9 +89,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // Properties may be absent on the wire. The service then gets a null
-                // GeneralStateData and ForceReset false, so a plain stop never forces a reset.
-                await primaryMigrationService.Stop(request.MigrationId, request.Properties?.GeneralStateData, request.Properties?.ForceReset ?? false);
+                primaryMigrationService.Stop(request.MigrationId);
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
@@ -120,10 +100,10 @@ namespace MelveVia.Grpc.Services.Services
             // executer for these read-only queries.
             return await ExecuteAsync(() =>
             {
-                // GetState is synchronous, so the result is wrapped in a completed task for the
-                // executer.
+                // GetMigrationProcessState is synchronous, so the result is wrapped in a completed
+                // task for the executer. The two enums share their numbers.
                 var response = new MigrationProcessStateResponse();
-                response.State = primaryMigrationService.GetState(request.MigrationId);
+                response.State = (Proto.Enums.MigrationProcessState)primaryMigrationService.GetMigrationProcessState(request.MigrationId);
                 return Task.FromResult(response);
             });
         }
@@ -132,12 +112,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(async () =>
             {
-                var response = new MigrationStateInfoResponse();
-                // The stage filter and the item range from ItemsStartFrom to ItemsEndTo all come
-                // from Properties and are passed on unchanged. Any paging or range checks are left
-                // to the primary service.
-                var state = await primaryMigrationService.GetMigrationProcessStateInfo(request.MigrationId, request.Properties.StageOnlyStage, request.Properties.ItemsStartFrom, request.Properties.ItemsEndTo);
-                response.StateInfo = state;
+                var state = primaryMigrationService.GetMigrationProcessStateInfo(request.MigrationId);
+                var response = state.ToGrpcModel();
                 return response;
             });
         }
@@ -146,9 +122,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(async () =>
             {
-                var response = new MigrationStateInfoExtendedResponse();
-                var state = await primaryMigrationService.GetMigrationProcessStateExtendedInfo(request.MigrationId);
-                response.StateExtendedInfo = state;
+                var state = primaryMigrationService.GetMigrationProcessStateInfoExtended(request.MigrationId);
+                var response = state.ToGrpcModel();
                 return response;
             });
         }
@@ -157,11 +132,10 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(async () =>
             {
-                var response = new ActiveSecondaryServersDataResponse();
-                var servers = await primaryMigrationService.GetSecondaryServers();
+                var servers = primaryMigrationService.GetConnectedServers();
                 // Protobuf repeated fields reject null elements, so a null entry in the list
                 // aborts the whole response.
-                response.SecondaryServers.AddRange(servers);
+                var response = servers.ToGrpcModel();
                 return response;
             });
         }
@@ -170,11 +144,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(async () =>
             {
-                var response = new RunningMigrationsResponse();
-                var runningItems = await primaryMigrationService.GetRunningOverallMigrations();
-                // Same repeated-field rule applies: a null element among the running migrations
-                // makes AddRange throw.
-                response.RunningMigrations.AddRange(runningItems);
+                var runningItems = primaryMigrationService.GetRunningOverallMigrations();
+                var response = runningItems.ToGrpcModel();
                 return response;
             });
         }
@@ -183,7 +154,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await primaryMigrationService.CreateDatabase(request.DatabaseName, request.PrimaryDesignPath, request.DatabaseId);
+                primaryMigrationService.CreateDatabase(request.MigrationId.FromGrpcModel(), request.CustomerId.FromGrpcModel(), request.IsRequestForDesktop);
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
@@ -192,29 +163,24 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // The token fields are copied into the service's own data type, so the proto
-                // request does not cross into the service layer.
-                await primaryMigrationService.OAuth2Save(new OAuth2SaveRequestData
-                {
-                    AccessToken = request.AccessToken,
-                    RefreshToken = request.RefreshToken,
-                    Key = request.Key
-                });
+                // The fields are passed as plain values, so the proto request does not cross into
+                // the service layer.
+                primaryMigrationService.OAuth2Save(request.CustomerId.FromGrpcModel(), request.MigrationId.FromGrpcModel(), request.AdminEmail, request.Json);
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
         public override async Task<ResponseStatus> ScheduleMigration(MigrationRequest request, ServerCallContext context)
         {
-            var result = await primaryMigrationService.ScheduleMigration(request.MigrationId, request.Properties);
-            return result.ToResponseStatus();
+            primaryMigrationService.ScheduleMigration(request.MigrationId.FromGrpcModel());
+            return StatusCodeTypeEx.OK.ToResponseStatus();
         }
 
         public override async Task<ResponseStatus> CancelScheduleMigration(CancelScheduleMigrationRequest request, ServerCallContext context)
         {
             return await ExecuteAsync(request, async () =>
             {
-                await primaryMigrationService.CancelScheduleMigration(request.MigrationId);
+                primaryMigrationService.CancelScheduleMigration((Common.Models.Enums.ScheduleType)request.ScheduleType, request.MigrationId.FromGrpcModel());
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
@@ -223,8 +189,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.GenerateReportProcessingMigration(request.MigrationId);
-                return result.ToResponseStatus();
+                primaryMigrationService.GenerateReportProcessingMigration(request.MigrationId.FromGrpcModel(), request.MigrationItemId);
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -232,8 +198,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.GenerateFailureItemsReport(request.MigrationId);
-                return result.ToResponseStatus();
+                primaryMigrationService.GenerateFailureItemsReport(request.MigrationId.FromGrpcModel(), request.MigrationItemId);
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -241,8 +207,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.ExportMigrationHistoryFromRedisToSqlite(request.UseOnDemandExport);
-                return result.ToResponseStatus();
+                primaryMigrationService.ExportMigrationHistoryFromRedisToSqlite(request.FromGrpcModel());
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -251,13 +217,9 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(request, async () =>
             {
                 var response = new CheckExportMigrationHistoryStateResponse();
-                var result = await primaryMigrationService.CheckExportMigrationHistoryState();
-                // The export check returns both a status and a value, and both are copied into the
-                // response.
-                response.ExportInfoStatus = result.ToResponseStatus();
-                // RetVal travels separately from the status so callers can read the export state
-                // even when the status is not OK.
-                response.RetVal = result.RetVal;
+                var result = primaryMigrationService.CheckExportMigrationHistoryState();
+                // The export state is copied into the response by number.
+                response.State = (Proto.Enums.ExportMigrationHistoryFromRedisToSqliteState)result;
                 return response;
             });
         }
@@ -266,8 +228,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.StartEnvironmentScan(request.JobId, request.Properties);
-                return result.ToResponseStatus();
+                primaryMigrationService.StartEnvironmentScan(request.FromGrpcModel());
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -275,7 +237,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await primaryMigrationService.StopEnvironmentScan(request.MigrationId);
+                primaryMigrationService.StopEnvironmentScan(request.MigrationId.FromGrpcModel());
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
@@ -284,19 +246,10 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var response = new EnvironmentMigrationScanStatusResponse();
-                // GetEnvironmentScanState is called synchronously. The async lambda only serves
+                // GetEnvironmentScanStatus is called synchronously. The async lambda only serves
                 // ExecuteAsync's signature.
-                var state = primaryMigrationService.GetEnvironmentScanState();
-                response.JobId = state.JobId;
-                response.StateId = state.StateId;
-                response.IsRunning = state.IsRunning;
-                // Leave LastRunResult unset when no scan has produced a result yet, so clients can
-                // tell "no result" from an empty one.
-                if (state.LastRunResult != null)
-                {
-                    response.LastRunResult = state.LastRunResult;
-                }
+                var state = primaryMigrationService.GetEnvironmentScanStatus();
+                var response = state.ToGrpcModel();
 
                 return response;
             });
@@ -306,8 +259,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.StartMigrationReadinessScan(request.JobId, request.MigrationId);
-                return result.ToResponseStatus();
+                primaryMigrationService.StartMigrationReadinessScan(request.FromGrpcModel());
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -315,8 +268,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.StopMigrationReadinessScan(request.JobId, request.MigrationId);
-                return result.ToResponseStatus();
+                primaryMigrationService.StopMigrationReadinessScan(request.FromGrpcModel());
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -324,10 +277,9 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // This variant returns the status reported by the service. StopMigrateItem above
-                // discards it and answers OK.
-                var result = await primaryMigrationService.StopMigrateItem(request.MigrationId, request.ItemToMigrateDalId);
-                return result.ToResponseStatus();
+                // The stop of one item, under the name the primary client calls.
+                primaryMigrationService.StopMigrateItem(request.FromGrpcModel());
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -336,21 +288,10 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(request, async () =>
             {
                 // Every co-existence option is copied one-to-one into the model. An option added
-                // to the request is ignored until it is mapped here.
-                var model = new StartOfficeCoExistenceRequestModel
-                {
-                    GroupId = request.GroupId,
-                    MigrationId = request.MigrationId,
-                    JobId = request.JobId,
-                    StartOnDate = request.StartOnDate,
-                    UpdateZone = request.UpdateZone,
-                    UpdateCustomField = request.UpdateCustomField,
-                    CustomFieldName = request.CustomFieldName,
-                    RetainSourceSmtpAddress = request.RetainSourceSmtpAddress,
-                    RemoveSourceMailBoxAfterLicenseRemoval = request.RemoveSourceMailBoxAfterLicenseRemoval
-                };
-                var result = await primaryMigrationService.StartOfficeCoExistenceProcess(model);
-                return result.ToResponseStatus();
+                // to the request is ignored until it is mapped.
+                var model = request.FromGrpcModel();
+                primaryMigrationService.StartOfficeCoExistenceProcess(model);
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -358,8 +299,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var result = await primaryMigrationService.StopOfficeCoExistenceProcess();
-                return result.ToResponseStatus();
+                primaryMigrationService.StopOfficeCoExistenceProcess(request.FromGrpcModel());
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -367,21 +308,9 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // A heartbeat carries the sender's identity, state, busy flag, load and stats in
-                // one message, so subscribers see a full snapshot each time.
-                await eventsSubscriber.PublishSecondaryMigrationServiceHeartbeat(new Protos.SecondaryMigrationServiceHeartbeatProtoData
-                {
-                    RegistrationInfo = request.RegistrationInfo,
-                    Type = (ServerType)request.Type,
-                    ServerName = request.ServerName,
-                    Port = request.Port,
-                    CurrentState = (MigrationProcessState)request.CurrentState,
-                    IsBusy = request.IsBusy,
-                    ActiveMigrationId = request.ActiveMigrationId,
-                    ProcessingLoadPercentage = request.ProcessingLoadPercentage,
-                    PerformanceStats = request.PerformanceStats,
-                    System = request.System
-                });
+                // A heartbeat carries the sender's identity, state, pending operations and settings
+                // in one message, so subscribers see a full snapshot each time.
+                eventsSubscriber.OnSecondaryMigrationServiceHeartbeat(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -391,12 +320,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await eventsSubscriber.PublishMigrationStateChanged(new Protos.MigrationStateProtoData
-                {
-                    State = (MigrationProcessState)request.State,
-                    MigrationId = request.MigrationId,
-                    MigrationStateInfo = request.MigrationStateInfoProtoData.FromProto()
-                });
+                eventsSubscriber.OnStateChanged(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -406,11 +330,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await eventsSubscriber.PublishMigrationStoppedEvent(new MigrationProcessStateProtoData
-                {
-                    MigrationId = request.MigrationId,
-                    State = (MigrationProcessState)request.State
-                });
+                eventsSubscriber.OnSlaveMigrationStopped(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -420,12 +340,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                await eventsSubscriber.PublishSecondaryMigrationServiceStopped(new SecondaryMigrationServiceStoppedEventProtoData
-                {
-                    ServerName = request.ServerName,
-                    Port = request.Port,
-                    State = (MigrationProcessState)request.State
-                });
+                eventsSubscriber.OnSecondaryMigrationServiceStopped(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -435,12 +350,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // The secondary's exception text and active migration id are relayed as received.
-                await eventsSubscriber.SecondaryMigrationServiceError(new Protos.OnSecondaryMigrationServiceErrorProtoData
-                {
-                    Exception = request.Exception,
-                    ActiveMigrationId = request.ActiveMigrationId
-                });
+                // The secondary's exception type, text and stack trace are relayed as received.
+                eventsSubscriber.OnSecondaryMigrationServiceError(request.FromGrpcModel());
 
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
@@ -450,16 +361,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // The Graph variant also carries the tenant and client ids along with the tokens
-                // and key.
-                await primaryMigrationService.MicrosoftGraphTokenOAuth2Save(new MicrosoftGraphTokenAuthSaveRequestData
-                {
-                    AccessToken = request.AccessToken,
-                    RefreshToken = request.RefreshToken,
-                    Key = request.Key,
-                    TenantId = request.TenantId,
-                    ClientId = request.ClientId,
-                });
+                // The Graph tokens arrive as JSON and are stored under their token identifier.
+                primaryMigrationService.MicrosoftGraphTokenOAuth2Save(request.CustomerId.FromGrpcModel(), request.ConfigurationId.FromGrpcModel(), request.TokenIdentifier, request.Json);
                 return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
@@ -468,7 +371,8 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                return await primaryMigrationService.SaveDeviceFlowData(request.DeviceCode, request.UserCode, request.VerificationUri, request.ExpiresInSeconds, request.Interval);
+                primaryMigrationService.MicrosoftGraphDeviceFlowDataSave(request.ConfigurationId.FromGrpcModel(), request.Json);
+                return StatusCodeTypeEx.OK.ToResponseStatus();
             });
         }
 
@@ -476,12 +380,10 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var response = new UploadLargeFileStatusResponse();
-                // UploadLargeFile returns a pair. Item1 is the status and Item2 is the bare file
-                // name sent back to the client.
-                var status = primaryMigrationService.UploadLargeFile(request.FileName, request.FilePath);
-                response.FileNameOnly = status.Item2;
-                response.FileStatus = status.Item1.ToResponseStatus();
+                // The upload status carries its id, state, signed URL and file name back to the
+                // client.
+                var status = primaryMigrationService.UploadLargeFile(request.FromGrpcModel());
+                var response = status.ToGrpcModel();
                 return response;
             });
         }
@@ -490,9 +392,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                // The proto request is handed straight to the service, which builds the response
-                // itself.
-                var response = await primaryMigrationService.GetSecondaryServiceState(request);
+                var response = primaryMigrationService.GetSecondaryServiceState(request.ServiceId).ToGrpcModel();
                 return response;
             });
         }
@@ -502,7 +402,7 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(request, async () =>
             {
                 // Defaults are produced synchronously and returned unchanged.
-                var response = primaryMigrationService.GetPrimaryServiceConfigurationDefaults(request);
+                var response = new GetPrimaryServiceSettingsDefaultsResponse { Defaults = primaryMigrationService.GetPrimaryServiceSettingsDefaults().ToGrpcModel() };
                 return response;
             });
         }
@@ -511,7 +411,9 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var response = primaryMigrationService.GetSecondaryServiceConfigurationDefaults(request);
+                // Defaults stays unset when none are stored for this secondary.
+                var defaults = primaryMigrationService.GetSecondaryServiceSettingsDefaults(request.SecondaryId);
+                var response = new GetSecondaryServiceSettingsDefaultsResponse { Found = defaults != null, Defaults = defaults.ToGrpcModel() };
                 return response;
             });
         }
@@ -528,9 +430,9 @@ namespace MelveVia.Grpc.Services.Services
 
         private async Task<ResponseStatus> ExecuteMigrationRequestAsync(MigrationRequest request)
         {
-            Ensure.That(request.MigrationId).IsGt(1);
+            EnsureArg.IsNotNullOrEmpty(request.MigrationId, nameof(request.MigrationId));
 
-            await primaryMigrationService.Stop(request.MigrationId);
+            primaryMigrationService.Stop(request.MigrationId);
 
             return StatusCodeTypeEx.OK.ToResponseStatus();
         }

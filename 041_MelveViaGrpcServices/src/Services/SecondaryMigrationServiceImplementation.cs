@@ -140,7 +140,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             // MigrationId and StopReason are passed through as received, with no checks at this
             // level.
-            _secondaryMigrationService.Stop(request.MigrationId, request.StopReason);
+            _secondaryMigrationService.Stop(request.MigrationId, (Common.Models.Enums.StopReason)request.StopReason);
 
             return await new ValueTask<ResponseStatus>(new ResponseStatus { Status = Status.Ok });
         }

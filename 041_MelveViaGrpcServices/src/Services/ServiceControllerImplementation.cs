@@ -120,7 +120,7 @@ namespace MelveVia.Grpc.Services.Services
             GetLatestEventLogEntriesRequest request)
         {
             return await new ValueTask<GetLatestEventLogEntriesResponse>(
-                serviceController.GetEventLogs(request.NextPageToken, request.MaxRecords, request.MinLevel)
+                serviceController.GetEventLogs(request.NextPageToken, request.MaxRecords, (Common.Models.Enums.EventLogLevel)request.MinLevel)
                     .ToGrpcModel());
         }
     }

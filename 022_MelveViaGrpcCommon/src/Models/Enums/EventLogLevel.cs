@@ -9,6 +9,7 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Info,
         Warning,
         Error,
-        Fatal
+        Fatal,
+        Information = Info
     }
 }

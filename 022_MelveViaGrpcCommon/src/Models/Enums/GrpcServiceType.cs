@@ -9,6 +9,12 @@ namespace MelveVia.Grpc.Common.Models.Enums
         SecondaryService,
         WebService = 3,
         ResultsLogsService,
-        ServiceController
+        ServiceController,
+        // The names the factories use for the same services.
+        Primary = PrimaryService,
+        PrimaryMigrator = PrimaryService,
+        Secondary = SecondaryService,
+        ResultsLogs = ResultsLogsService,
+        Interop = WebService
     }
 }

@@ -16,5 +16,6 @@ public enum ResultStatus
     [Description("Warning")]
     NonFatalErrors,
     [Description("Failed")]
-    Failed
+    Failed,
+    Unknown = None
 }

@@ -8,6 +8,9 @@ namespace MelveVia.Grpc.Common.Models.Enums
         None,
         UserStopMigration,
         ErrorCapLimitExceeded,
-        ErrorRedisConnectionFailure
+        ErrorRedisConnectionFailure,
+        // The names the clients give the "no reason" default.
+        Default = None,
+        NotDefined = None
     }
 }
