@@ -1022,12 +1022,13 @@ public static partial class GrpcModelsMapper
             ContextParameters = JsonConvert.DeserializeObject<Dictionary<string, object>> (model.ContexParametersJson),
             PlatformConnectionId = model.PlatformConnectionId,
         };
-        // Reads back the MinValue sentinel written by the sender. Only a real value is assigned,
-        // so a missing timeout stays null on the model.
-        var requestTimeout = model.Timeout.ToTimeSpan();
-        if (requestTimeout != TimeSpan.MinValue)
+        // Reads back the MinValue sentinel written by the sender. The sentinel lies outside the
+        // range a Duration converts back from, so it is compared before converting. Only a real
+        // value is assigned, so a missing timeout stays null on the model.
+        var requestTimeout = model.Timeout;
+        if (!requestTimeout.Equals (ToGrpcModel (TimeSpan.MinValue)))
         {
-            result.Timeout = requestTimeout;
+            result.Timeout = requestTimeout.ToTimeSpan();
         }
         return result;
     }
