@@ -4,7 +4,6 @@ using System.Reflection;
 
 using NpgsqlTypes;
 
-using MelveVia.Migrate.Objects.Helpers.SyncService;
 
 namespace MelveVia.Migrate.Common
 {

@@ -11,9 +11,6 @@ namespace MelveVia.Migrate.Common
     using System.Reflection;
     using System.Text;
 
-    using MelveVia.Migrate.Common.BrightstarDB;
-    using MelveVia.Migrate.Common.BrightstarDB.Storage;
-    using MelveVia.Migrate.Common.BrightstarDB.Storage.TransactionData;
     using MelveVia.Migrate.Common.Database;
     using MelveVia.Migrate.Common.Extensions;
     using MelveVia.Grpc.Common.Models;

@@ -642,13 +642,13 @@ namespace MelveVia.Migrate.Common
             (string whereStatement, List<IDbDataParameter> parameters) = GetWhere(constraints, true, useOrOperator);
             query.Append(whereStatement);
 
-            // SQLite reads "LIMIT a, b" as offset a and count b. For example, StartIndex 20 with
-            // MaximumNumberOfResults 10 returns the 21st through 30th matching rows. There is no
+            // SQLite reads "LIMIT a, b" as offset a and count b. Pages count from zero, so
+            // PageNumber 2 with PageSize 10 returns the 21st through 30th matching rows. There is no
             // ORDER BY, so which rows fall in a page depends on SQLite's scan order.
-            if (paging != null)
+            if (paging?.PageSize != null && paging.PageNumber != null)
             {
                 query.Append(
-                    $" LIMIT {paging.StartIndex}, {paging.MaximumNumberOfResults}");
+                    $" LIMIT {paging.PageNumber * paging.PageSize}, {paging.PageSize}");
             }
 
             using IDbConnection conn = GetConnection();
@@ -1510,7 +1510,7 @@ namespace MelveVia.Migrate.Common
 
         #region Where statements
 
-        private (string, List<IDbDataParameter>) GetWhere(IEnumerable<DbConstraint> constraints, bool isFirstStatement)
+        private (string, List<IDbDataParameter>) GetWhere(IEnumerable<DbConstraint> constraints, bool isFirstStatement, bool useOrOperator = false)
         {
             StringBuilder where = new StringBuilder();
             List<IDbDataParameter> parameters = new List<IDbDataParameter>();
@@ -1524,7 +1524,7 @@ namespace MelveVia.Migrate.Common
                 {
                     where.Append(separator);
                     where.AppendFormat("{0}{1}@value{2}", constraint.Name, constraint.Operator, count);
-                    separator = " AND ";
+                    separator = useOrOperator ? " OR " : " AND ";
                     parameters.Add(_typeHelper.GetParameter(string.Format("@value{0}", count), constraint.Value));
                     count++;
                 }

@@ -478,7 +478,7 @@ namespace MelveVia.Migrate.Common
         }
 
         protected int ExecuteCommand(IDbConnection? sqlConnection, IDbTransaction transaction, string command,
-            List<IDbDataParameter> pc)
+            List<IDbDataParameter> pc = null)
         {
             return RetryExecuter.Execute(() =>
                 {
@@ -509,8 +509,7 @@ namespace MelveVia.Migrate.Common
                         }
                     }
                 }, "Database command execution",
-                errorsData: null,
-                autocloseConnections: _dbType == CmtDbType.Sqlite);
+                retryResult: null);
         }
 
         public void Clear()
@@ -581,8 +580,7 @@ namespace MelveVia.Migrate.Common
                             e.StackTrace + new StackTrace());
                     }
                 }, "Database command execution",
-                errorsData: null,
-                autocloseConnections: _dbType == CmtDbType.Sqlite);
+                retryResult: null);
         }
 
         private int ExecuteCommandInternal(string command, List<IDbDataParameter> pc, IDbConnection sqlConnection)

@@ -66,7 +66,13 @@ namespace MelveVia.Migrate.Common
         Sha1 = 1,
         DropBoxSha256 = 2,
         QuickXor = 3,
-        None = 4
+        None = 4,
+        SHA256 = 5,
+        EWSItemId = 6,
+        MD5 = Md5, md5 = Md5,
+        SHA1 = Sha1,
+        Dropbox = DropBoxSha256,
+        Unknown = None
     }
 
     /// <summary>
@@ -305,7 +311,9 @@ namespace MelveVia.Migrate.Common
         /// Hexadecimal
         /// </summary>
         ByteArrayString = 0,
-        Base64 = 1
+        Base64 = 1,
+        ToStringBytes = ByteArrayString, HashHex = ByteArrayString, None = ByteArrayString,
+        Base64String = Base64
     }
 
     public enum CmtDbType
@@ -313,7 +321,11 @@ namespace MelveVia.Migrate.Common
         /// <summary>
         /// Unknown is last, so a default CmtDbType is Sqlite rather than Unknown.
         /// </summary>
-        Sqlite, Postgre, Unknown
+        Sqlite, Postgre, Unknown,
+        SqlServer,
+        SQLite = Sqlite, SQLITE = Sqlite, SQLiteStandard = Sqlite,
+        PostgreSQL = Postgre,
+        MsSql = SqlServer, MSSQL = SqlServer
     }
 
     public enum DatabaseProvider
@@ -322,6 +334,11 @@ namespace MelveVia.Migrate.Common
         /// <summary>
         /// Postgre is first, so a default DatabaseProvider is Postgre rather than NotSet.
         /// </summary>
-        NotSet
+        NotSet,
+        Local,
+        SQLServer,
+        PGSQL = Postgre, PostgreSQL = Postgre, Postgres = Postgre,
+        SQLite3 = Local, TypeSqlLite = Local,
+        sqlserver = SQLServer
     }
 }

@@ -27,6 +27,9 @@ public class FileHashTypeFactory
                 hashAlgorithm = SHA1.Create();
                 hashAlgorithm.Initialize();
                 break;
+            case FileHashType.SHA256:
+                hashAlgorithm = SHA256.Create();
+                break;
             case FileHashType.DropBoxSha256:
                 hashAlgorithm = DropboxContentHasher.Create();
                 hashAlgorithm.Initialize();

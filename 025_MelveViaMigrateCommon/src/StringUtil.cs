@@ -1672,6 +1672,11 @@ public static partial class StringUtil
         try
         {
             var s = Encoding.UTF8.GetString(rtfBytes);
+#if !WPF
+            // WPF's RichTextBox is not available here: RtfPipe turns the RTF into HTML instead.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            return RtfPipe.Rtf.ToHtml(s);
+#else
 
             var richTextBox = new System.Windows.Controls.RichTextBox();
             var textRange = new System.Windows.Documents.TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
@@ -1701,6 +1706,7 @@ public static partial class StringUtil
                     return HtmlFromXamlConverter.ConvertXamlToHtml(memoryReader.ReadToEnd(), false);
                 }
             }
+#endif
         }
         catch (Exception ex)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace MelveVia.Migrate.Common;
 
@@ -16,7 +17,7 @@ public static class ThrowIf
 		/// Throws ArgumentNullException naming the argument when it is null.
 		/// </summary>
 		[DebuggerStepThrough]
-		public static void IsNull(object argument, string argumentName)
+		public static void IsNull(object argument, [CallerArgumentExpression(nameof(argument))] string argumentName = null)
 		{
 			if (argument == null)
 			{
@@ -100,7 +101,7 @@ public static class ThrowIf
 		}
 
 		[DebuggerStepThrough]
-		public static void IsEmpty(Guid argument, string argumentName)
+		public static void IsEmpty(Guid argument, [CallerArgumentExpression(nameof(argument))] string argumentName = null)
 		{
 			if (argument == Guid.Empty)
 			{
@@ -112,7 +113,7 @@ public static class ThrowIf
 		/// Null, empty and whitespace-only strings are all treated as blank.
 		/// </summary>
 		[DebuggerStepThrough]
-		public static void IsEmpty(string? argument, string argumentName)
+		public static void IsEmpty(string? argument, [CallerArgumentExpression(nameof(argument))] string argumentName = null)
 		{
 			if (string.IsNullOrEmpty((argument ?? string.Empty).Trim()))
 			{
@@ -124,7 +125,7 @@ public static class ThrowIf
 		/// Null is reported as ArgumentNullException before emptiness is checked.
 		/// </summary>
 		[DebuggerStepThrough]
-		public static void IsEmpty<T>(ICollection<T> argument, string argumentName)
+		public static void IsEmpty<T>(ICollection<T> argument, [CallerArgumentExpression(nameof(argument))] string argumentName = null)
 		{
 			IsNull(argument, argumentName);
 			if (argument.Count == 0)
@@ -137,7 +138,7 @@ public static class ThrowIf
 		/// Any() only pulls the first element, but a lazy sequence is still started once here.
 		/// </summary>
 		[DebuggerStepThrough]
-		public static void IsEmpty<T>(IEnumerable<T> argument, string argumentName)
+		public static void IsEmpty<T>(IEnumerable<T> argument, [CallerArgumentExpression(nameof(argument))] string argumentName = null)
 		{
 			IsNull(argument, argumentName);
 			if (!argument.Any())

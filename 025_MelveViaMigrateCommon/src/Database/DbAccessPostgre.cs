@@ -399,6 +399,69 @@ public class DbAccessPostgre : DbBase, IDbAccess
         return entries;
     }
 
+    public TableEntry[] GetEntries(string name, string value, string name2, string value2)
+    {
+        ThrowIf.Argument.IsEmpty(name, nameof(name));
+        ThrowIf.Argument.IsEmpty(name2, nameof(name2));
+
+        var query = string.Format(DbQueries.PostgreSql.GET_ENTRIES_BY_PARAMETERS_QUERY, _normalizedPrimaryKeyName, _tableName, name, name2);
+        using IDbConnection connection = GetConnection();
+        return connection.Query<string>(query, new { value1 = value, value2 })
+            .Select(i => new TableEntry { Id = i })
+            .ToArray();
+    }
+
+    /// <summary>
+    /// Returns the ids and the value of the messageSize column (read into Size) of the rows where name equals value.
+    /// </summary>
+    public TableEntry[] GetEntries(string name, string messageSize, string value)
+    {
+        ThrowIf.Argument.IsEmpty(name, nameof(name));
+        ThrowIf.Argument.IsEmpty(messageSize, nameof(messageSize));
+
+        var query = string.Format(DbQueries.PostgreSql.GET_ENTRIES_QUERY, _normalizedPrimaryKeyName, messageSize, _tableName, name);
+        using IDbConnection connection = GetConnection();
+        return connection.Query<(string Id, int Size)>(query, new { value })
+            .Select(i => new TableEntry { Id = i.Id, Size = i.Size })
+            .ToArray();
+    }
+
+    /// <summary>
+    /// Deletes the rows whose primary key is one of ids and that match the constraints, batchSize ids a
+    /// statement, all in one transaction.
+    /// </summary>
+    public void BulkDelete(IEnumerable<DbConstraint> constraints, IEnumerable<string> ids, int batchSize = 1000)
+    {
+        ThrowIf.Argument.IsEmpty(constraints, nameof(constraints));
+        ThrowIf.Argument.IsEmpty(ids, nameof(ids));
+
+        (string? whereClause, List<IDbDataParameter>? constraintParams) = BuildSelectClause(constraints, false);
+        var query = $"DELETE FROM \"{_tableName}\" WHERE \"{_normalizedPrimaryKeyName}\" = ANY(@ids){whereClause}";
+
+        using IDbConnection connection = GetConnection();
+        using var transaction = connection.BeginTransaction();
+        foreach (var chunk in ids.ChunkItems(batchSize))
+        {
+            var parameters = constraintParams.ToDictionary(i => i.ParameterName, i => i.Value);
+            parameters["ids"] = chunk;
+            connection.Execute(query, parameters, transaction);
+        }
+
+        transaction.Commit();
+    }
+
+    /// <summary>
+    /// Checks whether any table of the public schema holds at least one row.
+    /// </summary>
+    public bool DoExistingTablesHaveData()
+    {
+        return RetryExecuter.Execute(() =>
+        {
+            using IDbConnection connection = GetConnection();
+            return connection.ExecuteScalar<long?>(DbQueries.PostgreSql.TABLES_ROW_COUNT) ?? 0;
+        }, "All Tables Row Count") > 0;
+    }
+
     /// <summary>
     /// Returns the entries that match the specified name/value constraints.
     /// </summary>
@@ -502,27 +565,27 @@ public class DbAccessPostgre : DbBase, IDbAccess
         bool useOrOperator = false, int commandTimeout = -1) where T : new()
     {
         if (constraints == null)
-            return base.GetObjects<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
+            return GetObjects<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
 
         IEnumerable<DbConstraint> finalConstraints = constraints.Keys.Select(i => new DbConstraint
         {
             Name = i,
             Value = constraints[i]
         });
-        return base.GetObjects<T>(finalConstraints.ToList(), paging, useOrOperator, commandTimeout);
+        return GetObjects<T>(finalConstraints.ToList(), paging, useOrOperator, commandTimeout);
     }
 
     public List<T> GetObjects<T>(List<KeyValuePair<string, object>>? constraints, Paging? paging = null,
         bool useOrOperator = false, int commandTimeout = -1) where T : new()
     {
         if (constraints == null)
-            return base.GetObjects<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
+            return GetObjects<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
 
         List<DbConstraint> constraints2 = new();
         foreach (KeyValuePair<string, object> valuePair in constraints)
             constraints2.Add(new DbConstraint { Name = valuePair.Key, Value = valuePair.Value });
 
-        return base.GetObjects<T>(constraints2, paging, useOrOperator, commandTimeout);
+        return GetObjects<T>(constraints2, paging, useOrOperator, commandTimeout);
     }
 
     public List<T> GetObjects<T>(List<DbConstraint> constraints, Paging? paging = null,
@@ -558,7 +621,7 @@ public class DbAccessPostgre : DbBase, IDbAccess
         Paging? paging = null, bool useOrOperator = false, int commandTimeout = -1) where T : new()
     {
         if (constraints == null)
-            return base.GetObjectsDeferred<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
+            return GetObjectsDeferred<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
 
         IEnumerable<DbConstraint> finalConstraints = constraints.Keys.Select(i => new DbConstraint
         {
@@ -566,21 +629,21 @@ public class DbAccessPostgre : DbBase, IDbAccess
             Value = constraints[i]
         });
         // The caller's commandTimeout is not passed through here; -1 always goes to the base call.
-        return base.GetObjectsDeferred<T>(finalConstraints.ToList(), paging, useOrOperator, -1);
+        return GetObjectsDeferred<T>(finalConstraints.ToList(), paging, useOrOperator, -1);
     }
 
     public IEnumerable<T> GetObjectsDeferred<T>(List<KeyValuePair<string, object>>? constraints,
         Paging? paging = null, bool useOrOperator = false, int commandTimeout = -1) where T : new()
     {
         if (constraints == null)
-            return base.GetObjectsDeferred<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
+            return GetObjectsDeferred<T>(new List<DbConstraint>(), paging, useOrOperator, commandTimeout);
 
         List<DbConstraint> constraints2 = new();
         foreach (KeyValuePair<string, object> valuePair in constraints)
             constraints2.Add(new DbConstraint { Name = valuePair.Key, Value = valuePair.Value });
 
         // The caller's commandTimeout is not passed through here; -1 always goes to the base call.
-        return base.GetObjectsDeferred<T>(constraints2, paging, useOrOperator, -1);
+        return GetObjectsDeferred<T>(constraints2, paging, useOrOperator, -1);
     }
 
     #region GetObjectsDeferred

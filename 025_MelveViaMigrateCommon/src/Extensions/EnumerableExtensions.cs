@@ -2,6 +2,11 @@ namespace MelveVia.Migrate.Common.Extensions;
 
 public static class EnumerableExtensions
 {
+    public static IEnumerable<T[]> ChunkItems<T>(this IEnumerable<T> items, int chunkSize)
+    {
+        return Chunk(items, chunkSize);
+    }
+
     /// <summary>
     /// Splits items into arrays of at most chunkSize; only the last array may be shorter. Empty
     /// input yields nothing. The enumerator is read lazily, once.
