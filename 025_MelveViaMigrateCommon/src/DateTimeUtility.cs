@@ -150,6 +150,26 @@ namespace MelveVia.Migrate.Common
         }
 
         /// <summary>
+        /// Converts a wall-clock time of the source time zone to the destination time zone; both
+        /// identifiers can be IANA or Windows ids. If either zone is unknown, the time is returned
+        /// unchanged.
+        /// </summary>
+        public static DateTime ConvertTime(DateTime time, string sourceTimeZoneId, string destinationTimeZoneId)
+        {
+            try
+            {
+                TimeZoneInfo sourceTimeZone = TZConvert.GetTimeZoneInfo(sourceTimeZoneId);
+                TimeZoneInfo destinationTimeZone = TZConvert.GetTimeZoneInfo(destinationTimeZoneId);
+                return TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(time, DateTimeKind.Unspecified), sourceTimeZone, destinationTimeZone);
+            }
+            catch (Exception ex)
+            {
+                logger.Trace(ex, "Could not convert time from {SourceTimeZoneId} to {DestinationTimeZoneId}", sourceTimeZoneId, destinationTimeZoneId);
+                return time;
+            }
+        }
+
+        /// <summary>
         /// Converts a DateTime from UTC to a target time zone identifier.
         /// Unlike ConvertTime, this method assumes the input time is already in UTC.
         /// </summary>

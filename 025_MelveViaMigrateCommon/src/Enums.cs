@@ -69,6 +69,8 @@ namespace MelveVia.Migrate.Common
         None = 4,
         SHA256 = 5,
         EWSItemId = 6,
+        Outlook = 7,
+        All = 8,
         MD5 = Md5, md5 = Md5,
         SHA1 = Sha1,
         Dropbox = DropBoxSha256,
@@ -246,6 +248,10 @@ namespace MelveVia.Migrate.Common
     {
         Delete = 0,
         Persist = 1,
+        DeleteOnDispose = Delete, DeleteOnClose = Delete, DeleteAfterHashing = Delete,
+        CreateCryptoStreamThatDeletesOnDispose = Delete,
+        None = Persist, Read = Persist, Open = Persist, OpenOrCreate = Persist, CreateNew = Persist,
+        CopyToFile = Persist, CreateRetreivedTempFile = Persist,
     }
 
     public enum RecipientType

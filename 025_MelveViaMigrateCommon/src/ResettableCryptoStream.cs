@@ -186,7 +186,7 @@ namespace MelveVia.Migrate.Common
 			}
 		}
 
-		public virtual string GetSourceHash(HashConversion hashConversion = HashConversion.ByteArrayString)
+		public virtual string GetSourceHash(HashConversion resultType = HashConversion.ByteArrayString)
 		{
 			// No hash type configured means the algorithm is null and the hash is reported as
 			// empty.
@@ -198,11 +198,11 @@ namespace MelveVia.Migrate.Common
 			lock(m_sourceLock)
 			{
 				// The first call finalizes and fixes the format; later calls return that cached
-				// string whatever hashConversion they pass.
+				// string whatever resultType they pass.
 				if (m_sourceHash == null)
 				{
 					m_sourceHashAlgorithm.TransformFinalBlock(new byte[] { }, 0, 0);
-					switch (hashConversion)
+					switch (resultType)
 					{
 						case HashConversion.Base64:
 							m_sourceHash = Convert.ToBase64String(m_sourceHashAlgorithm.Hash);
@@ -217,7 +217,7 @@ namespace MelveVia.Migrate.Common
 			return m_sourceHash;
 		}
 
-		public virtual string GetDestinationHash(HashConversion hashConversion = HashConversion.ByteArrayString)
+		public virtual string GetDestinationHash(HashConversion resultType = HashConversion.ByteArrayString)
 		{
 			if (m_destinationHashAlgorithm == null)
 			{
@@ -229,7 +229,7 @@ namespace MelveVia.Migrate.Common
 				if (m_destinationHash == null)
 				{
 					m_destinationHashAlgorithm.TransformFinalBlock(new byte[] { }, 0, 0);
-					switch (hashConversion)
+					switch (resultType)
 					{
 						case HashConversion.Base64:
 							m_destinationHash = Convert.ToBase64String(m_destinationHashAlgorithm.Hash);
