@@ -1,0 +1,70 @@
+using System.IO;
+using System.Text;
+using MelveVia.Migrate.Common;
+using Xunit;
+
+namespace MelveVia.Tests.Common
+{
+    // The text formats the jobs read: connection strings (every database), Base64 (cloud storage
+    // hashes, attachments), iCalendar recurrence rules (Exchange calendar import) and the Windows/IANA
+    // time-zone table (calendar migration).
+    public class ParserTests
+    {
+        [Fact]
+        public void Connection_string_keeps_quoted_semicolons_and_edits_keys_in_place()
+        {
+            var helper = ConnectionStringHelper.Get("Host=db;Password=\"a;b\";Database=main");
+
+            Assert.True(helper.TryGetValue("password", out var password));
+            Assert.Equal("\"a;b\"", password);
+
+            helper.AddOrUpdate("DATABASE", "other");
+            helper.Remove("Host");
+            helper.AddOrUpdate("Port", "5433");
+            Assert.Equal("Password=\"a;b\";Database=other;Port=5433", helper.GetConnectionString());
+            Assert.False(helper.TryGetValue("host", out _));
+        }
+
+        [Fact]
+        public void Base64_decodes_padding_and_rejects_bad_length_or_characters()
+        {
+            Assert.Equal("Ma", Encoding.ASCII.GetString(Base64.Decode("TWE=")));
+            Assert.Equal("Man", Encoding.ASCII.GetString(Base64.Decode("TWFu")));
+            Assert.Throws<BadLengthException>(() => Base64.Decode("TWE"));
+            Assert.Throws<BadCharacterException>(() => Base64.Decode("TW*="));
+            Assert.Throws<BadCharacterException>(() => Base64.Decode("T=Fu"));
+        }
+
+        [Fact]
+        public void Streamed_base64_matches_the_framework_encoding_across_chunks()
+        {
+            var data = new byte[7000];
+            new System.Random(7).NextBytes(data);
+            using var output = new MemoryStream();
+
+            output.WriteAsAsciiBase64(new MemoryStream(data));
+
+            Assert.Equal(System.Convert.ToBase64String(data), Encoding.ASCII.GetString(output.ToArray()));
+        }
+
+        [Fact]
+        public void Recurrence_parts_give_null_for_missing_keys_and_drop_malformed_parts()
+        {
+            var parts = ICalHelper.GetRecurrenceParts("FREQ=WEEKLY;BYDAY=MO,WE;COUNT=3;BROKEN", ';');
+
+            Assert.Equal("WEEKLY", parts["FREQ"]);
+            Assert.Equal("MO,WE", parts["BYDAY"]);
+            Assert.Null(parts["INTERVAL"]);
+            Assert.False(parts.ContainsKey("BROKEN"));
+        }
+
+        [Fact]
+        public void Time_zone_table_maps_iana_ids_to_windows_ids_both_ways()
+        {
+            Assert.Equal("Eastern Standard Time", TimeZoneUtil.OlsonMap["America/New_York"].WindowsName);
+            Assert.Equal("America/New_York", TimeZoneUtil.WindowsMap["Eastern Standard Time"]);
+            Assert.Equal("W. Europe Standard Time", TimeZoneUtil.ResolveSeriesTimeZoneId(null, "Europe/Berlin", null, "UTC"));
+            Assert.Equal("Tokyo Standard Time", TimeZoneUtil.ResolveSeriesTimeZoneId(null, "Nowhere/Else", "Asia/Tokyo", "UTC"));
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using MelveVia.Migrate.Common;
+using Xunit;
+
+namespace MelveVia.Tests.Common
+{
+    // Mail and file content is staged in encrypted temp files whose hashes are compared with the
+    // source's, and stored secrets are kept encrypted.
+    public class StreamTests
+    {
+        [Fact]
+        public void Encrypted_backing_file_reads_back_with_the_stored_key_and_hashes_the_plaintext()
+        {
+            string file = Path.GetTempFileName();
+            byte[] content = Encoding.UTF8.GetBytes(new string('x', 5000) + "end");
+            byte[] key, iv;
+            int block;
+            string hash;
+            using (var stream = new ResettableCryptoStream(file, FileHashType.MD5, FileHashType.None, BackingFileOperation.Persist))
+            {
+                stream.Write((byte[])content.Clone(), 0, content.Length);
+                key = stream.Aes.Key;
+                iv = stream.Aes.IV;
+                block = stream.RandomBlock;
+                hash = stream.GetSourceHash();
+            }
+
+            Assert.NotEqual(content, File.ReadAllBytes(file));
+            Assert.Equal(Convert.ToHexString(MD5.HashData(content)), hash, ignoreCase: true);
+            using (var reader = new ResettableCryptoStream(file, ResettableCryptoStream.GetAes(key, iv), block, BackingFileOperation.Delete))
+            {
+                Assert.Equal(content, reader.CopyAsByteArray());
+            }
+
+            Assert.False(File.Exists(file));
+        }
+
+        [Fact]
+        public void Rfc822_stream_collects_top_level_headers_and_attachments_and_completes_on_CompleteWrite()
+        {
+            string file = Path.GetTempFileName();
+            string message = "Subject: =?utf-8?B?SGVsbG8=?=\r\n world\r\nMessage-ID: <1@x>\r\nContent-Type: multipart/mixed; boundary=b\r\n\r\n" +
+                             "--b\r\nContent-Type: text/plain\r\n\r\nSubject: not a header\r\n--b\r\nContent-Disposition: attachment; filename=a.txt\r\n\r\nzz\r\n--b--";
+            byte[] bytes = Encoding.UTF8.GetBytes(message);
+            var stream = new Rfc822CryptoStream(file, FileHashType.Md5, FileHashType.SHA1, BackingFileOperation.Delete);
+
+            for (int i = 0; i < bytes.Length; i += 7)
+            {
+                stream.Write(bytes, i, Math.Min(7, bytes.Length - i));
+            }
+            stream.CompleteWrite();
+
+            Assert.Equal("Hello world", Header(stream, "subject"));
+            Assert.Equal("<1@x>", Header(stream, "Message-Id"));
+            Assert.True(stream.HasAttachments);
+            Assert.Equal(bytes.Length, stream.Length);
+            Assert.Equal(Convert.ToHexString(MD5.HashData(bytes)), stream.GetSourceHash(), ignoreCase: true);
+            Assert.Equal(Convert.ToHexString(SHA1.HashData(bytes)), stream.GetDestinationHash(resultType: HashConversion.HashHex), ignoreCase: true);
+            stream.Dispose();
+            Assert.False(File.Exists(file));
+        }
+
+        private static string Header(Rfc822CryptoStream stream, string name) => Assert.Single(stream.Headers[name]);
+
+        [Fact]
+        public void Stored_secrets_decrypt_only_with_their_key()
+        {
+            string protectedText = StringUtil.EncStr("token-123", "key1" + Guid.Empty);
+
+            Assert.StartsWith(StringUtil.StrEncryptDefaultVersion, protectedText);
+            Assert.Equal("token-123", StringUtil.DeStr(protectedText, "key1" + Guid.Empty));
+            Assert.ThrowsAny<CryptographicException>(() => StringUtil.DeStr(protectedText, "key2"));
+        }
+    }
+}
