@@ -12,7 +12,7 @@ namespace MelveVia.Migrate.Migration.Core
     /// Base for stored records: holds the user id, primary key and a database accessor created on
     /// first use.
     /// </summary>
-    public class InternalBase : IPersistable
+    public partial class InternalBase : IPersistable
     {
         protected IDbAccess _dbAccess;
         string _userId;

@@ -64,7 +64,7 @@ namespace MelveVia.Migrate.Migration.Core.Coop
             // object.
             return ExecutePublishWithRetry(async () =>
             {
-                var folderMapping = FolderMapping.Create(
+                var folderMapping = MailFolderMapping.Create(
                     userId: userId,
                     sourceFolderId: sourceFolderId,
                     destLabelId: destinationLabelId,
@@ -237,7 +237,7 @@ namespace MelveVia.Migrate.Migration.Core.Coop
             {
                 // A failed folder is recorded as a folder mapping with no destination label and an
                 // empty destination path.
-                var folderMapping = FolderMapping.Create(
+                var folderMapping = MailFolderMapping.Create(
                     userId: userId,
                     sourceFolderId: folderId,
                     displayName: displayName,
@@ -275,7 +275,7 @@ namespace MelveVia.Migrate.Migration.Core.Coop
 
             return ExecutePublishWithRetry(async () =>
             {
-                var categoryMapping = CategoryMapping.Create(
+                var categoryMapping = MailCategoryLabelMapping.Create(
                     userId: userId,
                     sourceCategoryId: sourceCategoryId,
                     categoryName: categoryName,

@@ -9,6 +9,10 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 {
     public abstract class CloudStorageExporter
     {
+        protected const string StopMessage = "Migration stopped.";
+
+        protected const string CalendarMigrationStatus = "Migrating calendars";
+
         protected readonly Configuration _configuration;
 
         protected readonly UserConfiguration _userConfiguration;

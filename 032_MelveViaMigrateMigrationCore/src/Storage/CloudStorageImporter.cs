@@ -17,6 +17,8 @@ namespace MelveVia.Migrate.Migration.Core.Storage
     /// </summary>
     public abstract class CloudStorageImporter
     {
+        protected const string CalendarMigrationStatus = "Migrating calendars";
+
         protected readonly string _userId;
         protected readonly string _userSourceId;
         protected readonly UserType _sourceItemType;

@@ -106,4 +106,33 @@ public class CalendarMapping
 
         return $"{userId}_{sourceCalendarId}";
     }
+
+    /// <summary>
+    /// Builds a mapping with its composite id and the current time as LastUpdated; null texts
+    /// are kept as empty strings.
+    /// </summary>
+    public static CalendarMapping Create(
+        string userId,
+        string sourceCalendarId,
+        string destinationCalendarId,
+        bool isPrimary = false,
+        string deltaLink = null,
+        string tokenValue = null,
+        string permissions = null,
+        DateTime? deltaWindowEnd = null)
+    {
+        return new CalendarMapping
+        {
+            Id = GenerateId(userId, sourceCalendarId),
+            UserId = userId,
+            SourceCalendarId = sourceCalendarId,
+            DestinationCalendarId = destinationCalendarId,
+            IsPrimary = isPrimary,
+            DeltaLink = deltaLink ?? string.Empty,
+            TokenValue = tokenValue ?? string.Empty,
+            Permissions = permissions ?? string.Empty,
+            DeltaWindowEnd = deltaWindowEnd,
+            LastUpdated = DateTime.UtcNow
+        };
+    }
 }

@@ -88,4 +88,28 @@ public class MailCategoryLabelMapping
     {
         return $"{userId}_{categoryName}";
     }
+
+    /// <summary>
+    /// Builds a mapping with its composite id and the current time as LastUpdated.
+    /// </summary>
+    public static MailCategoryLabelMapping Create(
+        string userId,
+        string sourceCategoryId,
+        string categoryName,
+        string destinationLabelId,
+        bool isVirtual = false,
+        int priorityScore = 0)
+    {
+        return new MailCategoryLabelMapping
+        {
+            Id = GenerateId(userId, categoryName),
+            UserId = userId,
+            SourceCategoryId = sourceCategoryId,
+            CategoryName = categoryName,
+            DestinationLabelId = destinationLabelId,
+            IsVirtual = isVirtual,
+            PriorityScore = priorityScore,
+            LastUpdated = DateTime.UtcNow
+        };
+    }
 }

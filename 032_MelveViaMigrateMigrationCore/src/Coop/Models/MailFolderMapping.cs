@@ -113,4 +113,38 @@ public class MailFolderMapping
     {
         return $"{userId}_{sourceFolderId}";
     }
+
+    /// <summary>
+    /// Builds a mapping with its composite id and the current time as LastUpdated.
+    /// </summary>
+    public static MailFolderMapping Create(
+        string userId,
+        string sourceFolderId,
+        string destLabelId = null,
+        string parentFolderId = null,
+        string displayName = null,
+        string destinationPath = null,
+        bool isInDeletedItems = false,
+        bool isVirtual = false,
+        string virtualParentFolderId = null,
+        int priorityScore = 0,
+        int wellKnownFolderType = 0)
+    {
+        return new MailFolderMapping
+        {
+            Id = GenerateId(userId, sourceFolderId),
+            UserId = userId,
+            SourceFolderId = sourceFolderId,
+            DestinationLabelId = destLabelId,
+            ParentFolderId = parentFolderId,
+            DisplayName = displayName,
+            FolderPath = destinationPath,
+            IsInDeletedItems = isInDeletedItems,
+            IsVirtual = isVirtual,
+            VirtualParentFolderId = virtualParentFolderId,
+            PriorityScore = priorityScore,
+            WellKnownFolderType = wellKnownFolderType,
+            LastUpdated = DateTime.UtcNow
+        };
+    }
 }

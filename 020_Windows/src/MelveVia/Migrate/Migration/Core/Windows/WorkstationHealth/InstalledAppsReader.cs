@@ -85,7 +85,7 @@ public class InstalledAppsReader : IAppsReader, ISystemInfoReader<List<Installed
         var filteredProperties = props.Where(x => systemInfoProperties.Contains(x.Name));
 
         var installedApps = new List<InstalledAppInfoModel>();
-        using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryPaths.UninstallAppsPath64))
+        using (var key = global::Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryPaths.UninstallAppsPath64))
         {
             if (key != null)
             {
@@ -96,7 +96,7 @@ public class InstalledAppsReader : IAppsReader, ISystemInfoReader<List<Installed
             }
         }
 
-        using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryPaths.UninstallAppsPath32))
+        using (var key = global::Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryPaths.UninstallAppsPath32))
         {
             if (key != null)
             {
@@ -107,7 +107,7 @@ public class InstalledAppsReader : IAppsReader, ISystemInfoReader<List<Installed
         }
 
         // The current user is read only under the 64-bit path; no 32-bit user path is read.
-        using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegistryPaths.UninstallAppsPath64))
+        using (var key = global::Microsoft.Win32.Registry.CurrentUser.OpenSubKey(RegistryPaths.UninstallAppsPath64))
         {
             if (key != null)
             {

@@ -1,0 +1,9 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// The partition size of a Google Vault export.
+    /// </summary>
+    public enum GoogleVaultExportPartitionSizes
+    {
+    }
+}

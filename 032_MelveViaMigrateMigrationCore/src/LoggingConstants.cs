@@ -1,0 +1,10 @@
+namespace MelveVia.Migrate.Migration.Core
+{
+    /// <summary>
+    /// Logger names of the engine.
+    /// </summary>
+    public static class LoggingConstants
+    {
+        public const string ITEM_EXPORTER_BASE = "Migration.Core.ItemExporterBase";
+    }
+}
