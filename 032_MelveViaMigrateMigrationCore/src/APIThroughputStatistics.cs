@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.MigrationHistoryInterfaces;
 using NLog;
 
 

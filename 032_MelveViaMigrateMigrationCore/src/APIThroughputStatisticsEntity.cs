@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.MigrationHistoryInterfaces;
 using System;
 
 namespace MelveVia.Migrate.Migration.Core

@@ -1,7 +1,6 @@
 namespace MelveVia.Migrate.Migration.Core
 {
     using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Common.Reporting;
 
     /// <summary>
     /// A marker attribute with no members of its own. It only acts as a category tag.

@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.HelperClasses;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using NLog;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.HelperClasses;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Core

@@ -1,5 +1,4 @@
 using System;
-using MelveVia.Migrate.Migration.Core.HelperClasses;
 
 namespace MelveVia.Migrate.Migration.Core
 {

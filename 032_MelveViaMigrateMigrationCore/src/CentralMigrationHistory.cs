@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Migration.Core.HelperClasses;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -1,7 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Database;
-using MelveVia.Migrate.Migration.Core.HelperClasses;
 using NLog;
 using System;
 using System.Collections.Concurrent;

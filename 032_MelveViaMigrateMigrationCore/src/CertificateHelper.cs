@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Migration.Core.HelperClasses;
 using NLog;
 using System.Collections.Generic;
 using System.IO;

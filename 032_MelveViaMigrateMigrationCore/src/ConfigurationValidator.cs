@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Authentication;
-using MelveVia.Common.Data;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Core

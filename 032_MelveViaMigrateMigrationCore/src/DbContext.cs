@@ -5,7 +5,6 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics.Mail;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics.File;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics.Generic;
 using MelveVia.Migrate.Migration.Core.HiddenConfigSettings;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.Metrics;
@@ -17,10 +16,8 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
 using Npgsql;
-using MelveVia.Migrate.Migration.Core.InternalObjects.CentralisedObjects;
 using MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules;
 using MelveVia.Migrate.Migration.Core.InternalObjects.TeamPlanner;
-using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftDeviceFlow;
 using NLog;
 
 

@@ -2,7 +2,6 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Database;
 using MelveVia.Migrate.Migration.Core.Attributes;
-using MelveVia.Migrate.Migration.Core.Shared;
 
 namespace MelveVia.Migrate.Migration.Core;
 

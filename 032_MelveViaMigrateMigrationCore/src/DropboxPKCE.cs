@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Migration.Core.Attributes;
-using MelveVia.Migrate.Migration.Core.Shared;
 
 namespace MelveVia.Migrate.Migration.Core;
 

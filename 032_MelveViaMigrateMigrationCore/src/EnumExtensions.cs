@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using MelveVia.Migrate.Migration.Core.Attributes;
-using MelveVia.Migrate.Migration.Core.Shared;
 
 namespace MelveVia.Migrate.Migration.Core;
 

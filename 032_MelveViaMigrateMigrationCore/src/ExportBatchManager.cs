@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Common.Messaging;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using NLog;
 using System;

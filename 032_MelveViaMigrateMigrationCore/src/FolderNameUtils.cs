@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.Model;
 using NLog;
 using System;
 using System.Collections.Generic;

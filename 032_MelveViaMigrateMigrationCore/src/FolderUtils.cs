@@ -1,8 +1,6 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Google.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Office365.MigrationService.Core;
 using NLog;
 using System;
 using System.Collections.Generic;

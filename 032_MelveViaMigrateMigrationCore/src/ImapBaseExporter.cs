@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using Configuration = MelveVia.Migrate.Common.Configuration;
 
 namespace MelveVia.Migrate.Migration.Core
 {

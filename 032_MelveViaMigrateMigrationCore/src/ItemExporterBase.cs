@@ -7,7 +7,6 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Exceptions;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
-using MelveVia.Migrate.Migration.Core.History;
 using NLog;
 using System.Globalization;
 using System.Net;

@@ -1,6 +1,5 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Migrate.Common.Migration.Exceptions;
 using MelveVia.Migrate.Common.ThrowIf;
 using NLog;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using MelveVia.Migrate.Common.Enums;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Common.Enums;
 
 namespace MelveVia.Migrate.Migration.Core
 {

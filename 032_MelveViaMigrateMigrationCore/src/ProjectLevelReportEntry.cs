@@ -1,6 +1,4 @@
-using MelveVia.AI;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.Enums.v1;
 using LinkDev.Enrich.ExchangeTool.ExtendedMAPI.Models;
 using System;
 

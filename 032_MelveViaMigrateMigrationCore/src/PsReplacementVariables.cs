@@ -1,6 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Administration;
-using MelveVia.Migrate.Common.Content;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using StackExchange.Redis;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using MelveVia.Migrate.Common.Administration;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -9,7 +9,6 @@ using System.Threading;
 using System.IO;
 using System.IO.Pipes;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Administration;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Logging;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using NLog;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Configs;
 using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Common.Helpers;
 
 namespace MelveVia.Migrate.Migration.Core
 {

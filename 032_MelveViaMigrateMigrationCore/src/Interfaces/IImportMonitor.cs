@@ -1,7 +1,5 @@
-using MelveVia.Migrate.Migration.Core.Action;
 using MelveVia.Migrate.Migration.Core.Coop;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
-using MelveVia.Migrate.Migration.Core.Synchronization;
 using System;
 using System.Collections.Generic;
 using System.IO;

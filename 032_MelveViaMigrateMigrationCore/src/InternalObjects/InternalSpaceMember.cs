@@ -1,8 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Grpc.Client.RemoteObjects;
-using MelveVia.Migrate.Migration.Core.enums;
-using MelveVia.Migrate.Migration.Core.InternalObjects.GroupMail;
-using MelveVia.Migrate.Migration.Core.InternalObjects.OneDrive;
 using Newtonsoft.Json;
 
 namespace MelveVia.Migrate.Migration.Core.InternalObjects

@@ -1,7 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Grpc.Client.RemoteObjects;
-using MelveVia.Migrate.Migration.Core.enums;
-using MelveVia.Migrate.Migration.Core.InternalObjects.OneDrive;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

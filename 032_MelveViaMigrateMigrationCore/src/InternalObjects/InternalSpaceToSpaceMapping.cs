@@ -1,6 +1,5 @@
 using System;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Grpc.Client.RemoteObjects;
 using Newtonsoft.Json;
 
 namespace MelveVia.Migrate.Migration.Core.InternalObjects

@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Grpc.Client.RemoteObjects;
 
 namespace MelveVia.Migrate.Migration.Core.InternalObjects
 {

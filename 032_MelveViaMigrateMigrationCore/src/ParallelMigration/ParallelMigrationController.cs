@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.Statistics;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Core.ParallelMigration

@@ -1,6 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.LinkParser.Interfaces;
 
 namespace MelveVia.Migrate.Migration.Core.ParallelMigration
 {

@@ -1,5 +1,4 @@
 using System;
-using MelveVia.Migrate.Common.Utility;
 
 namespace MelveVia.Migrate.Migration.Core.PowerShell
 {

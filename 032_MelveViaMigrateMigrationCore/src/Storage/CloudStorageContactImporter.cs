@@ -1,7 +1,5 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Migrate.Contracts.Services;
-using MelveVia.Grpc.Common.Storage;
 using MelveVia.Grpc.Common.Constants;
 using NLog;
 using vCards;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Migrate.Migration.Core.Importers;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using NLog;
 using MelveVia.Migrate.Migration.Core.Storage.Export;

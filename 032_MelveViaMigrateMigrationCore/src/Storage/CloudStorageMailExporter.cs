@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Compression;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Common.Exceptions;
 using MelveVia.Migrate.Common.Mappers;

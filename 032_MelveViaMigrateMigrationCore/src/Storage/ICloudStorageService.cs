@@ -1,7 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Mimecast;
-using MelveVia.Migrate.Model.Storage.Model;
-using Google.Apis.Drive.v3.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using MelveVia.Migrate.Migration.Core.Interfaces;

@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Models;
 using System;
 using System.IO;
 using MelveVia.Grpc.Common.Interfaces;

@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Units;
 using CsvHelper.Configuration;
 
 namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.CsvMapping;

@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Migration.Core.Models.EnvironmentScan;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;

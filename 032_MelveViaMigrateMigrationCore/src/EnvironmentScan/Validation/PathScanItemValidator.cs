@@ -1,7 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.FileSystem;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailForwarding;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

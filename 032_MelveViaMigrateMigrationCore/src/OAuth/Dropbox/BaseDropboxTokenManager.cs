@@ -6,7 +6,6 @@ using NLog;
 using RestSharp;
 using System;
 using System.Net;
-using MelveVia.Migrate.Migration.Core.Metering;
 
 namespace MelveVia.Migrate.Migration.Core.OAuth.Dropbox
 {

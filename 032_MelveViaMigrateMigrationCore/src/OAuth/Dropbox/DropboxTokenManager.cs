@@ -1,6 +1,5 @@
 using cloud.solutions.Migration.Core.OAuth.Dropbox;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Logging;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Interfaces;

@@ -3,7 +3,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-using MelveVia.Migrate.Migration.Core.Platforms.Containers.Table;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Core.OAuth.Microsoft

@@ -43,7 +43,7 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph
             int connectionId = GetConnectionId(configuration, platformType);
             if (!configuration.MultiServerMigration || connectionId == 0)
             {
-                return JobLauncher.GetTokenContents(configuration, tokenIdentifier);
+                return MicrosoftGraphTokenHelper.GetToken(configuration, tokenIdentifier);
             }
 
             return GetToken(configuration.SqlConnectionString, connectionId, tokenIdentifier, configuration.Key);
@@ -90,7 +90,7 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph
             int connectionId = GetConnectionId(configuration, platformType);
             if (!configuration.MultiServerMigration || connectionId == 0)
             {
-                JobLauncher.SaveTokenContents(configuration, tokenIdentifier, microsoftGraphToken);
+                MicrosoftGraphTokenHelper.OAuth2TokenSave(configuration, tokenIdentifier, microsoftGraphToken);
                 return;
             }
 
@@ -136,15 +136,15 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph
             ThrowIf.Argument.IsEmpty(tokenIdentifier, nameof(tokenIdentifier));
             ThrowIf.Argument.IsNull(microsoftGraphToken, nameof(microsoftGraphToken));
 
-            JobLauncher.SaveTokenContents(configuration, tokenIdentifier, microsoftGraphToken);
+            MicrosoftGraphTokenHelper.OAuth2TokenSave(configuration, tokenIdentifier, microsoftGraphToken);
         }
 
         /// <summary>
-        /// Forwards delegated scope validation to the JobLauncher implementation.
+        /// Forwards delegated scope validation to MicrosoftGraphTokenHelper.
         /// </summary>
         public string ValidateDelegatedScopes(string validateScopes, HashSet<string> requiredScopes = null)
         {
-            return JobLauncher.ValidateDelegatedScopes(validateScopes, requiredScopes);
+            return MicrosoftGraphTokenHelper.ValidateDelegatedScopes(validateScopes, requiredScopes);
         }
 
         private static int GetConnectionId(Configuration configuration, PlatformType platformType)

@@ -60,7 +60,7 @@ namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces
         /// </summary>
         void CreateGroup(InternalO365Group group, Dictionary<string, object> ownersMembers);
 
-        Microsoft.Graph.Models.Team CreateTeamFromGroup(Guid groupId, List<HttpStatusCode> nonRetryableStatusCodes);
+        global::Microsoft.Graph.Models.Team CreateTeamFromGroup(Guid groupId, List<HttpStatusCode> nonRetryableStatusCodes);
         Group UpdateGroup(Guid groupId, Group group, List<HttpStatusCode> nonRetryableStatusCodes = null);
     }
 }

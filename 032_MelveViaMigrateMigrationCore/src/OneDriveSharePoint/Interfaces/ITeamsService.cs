@@ -36,7 +36,7 @@ public interface ITeamsService
         DateTime to,
         int batchSize = 0);
 
-    Microsoft.Graph.Models.Channel GetPrimaryChannel(Guid teamId);
+    global::Microsoft.Graph.Models.Channel GetPrimaryChannel(Guid teamId);
 
     TeamsPrivateChatDetails GetPrivateChatDetails(string userId, string chatId);
 
@@ -76,7 +76,7 @@ public interface ITeamsService
     ChatMessage CreateChannelMessage(Guid groupId, string channelId, ChatMessage channelMessage);
     TeamsTab UpdateTeamChannelTab(TeamsTab tab, string groupId, string channelId);
 
-    Microsoft.Graph.Models.Channel GetChannelByName(string groupId, string name);
+    global::Microsoft.Graph.Models.Channel GetChannelByName(string groupId, string name);
 
     /// <summary>
     /// Pass the odataLink from a previous response to read the next page.

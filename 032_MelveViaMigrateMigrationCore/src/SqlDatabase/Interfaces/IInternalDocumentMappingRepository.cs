@@ -3,7 +3,6 @@ using MelveVia.Migrate.Migration.Core.SqlDatabase.Entries;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Models;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using MelveVia.Migrate.DataWarehouse.Services;
 using MelveVia.Migrate.Common;
 
 namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces

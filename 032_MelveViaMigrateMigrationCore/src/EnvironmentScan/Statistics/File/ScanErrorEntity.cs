@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.EnvironmentScan.Local;
 
 namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics.File;
 

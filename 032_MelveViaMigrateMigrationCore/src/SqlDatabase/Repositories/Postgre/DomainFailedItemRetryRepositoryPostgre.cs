@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Logging;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Entries;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Entries.Types;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;

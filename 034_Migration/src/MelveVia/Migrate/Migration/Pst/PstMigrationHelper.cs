@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.FolderSelections;
 using MelveVia.Migrate.Migration.Pst.Wrappers;
 using Independentsoft.Pst;
 using Item = Independentsoft.Pst.Item;

@@ -4,7 +4,6 @@ using System.IO;
 using MelveVia.Migrate.Migration.Core;
 using System.Linq;
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.FolderSelections;
 using MelveVia.Migrate.Common.Extensions;
 using MelveVia.Migrate.Migration.Core.Windows;
 

@@ -3,7 +3,6 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.MigrationHistory;
-using MelveVia.Migrate.Migration.Core.OperationResult;
 using NLog;
 using System;
 using System.Collections.Generic;
