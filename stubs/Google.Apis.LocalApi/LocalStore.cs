@@ -1,0 +1,127 @@
+// Shared by the Google API stand-ins (see LocalApiService.cs): the local folder that holds one API host's data.
+// Its place is the folder named by the GOOGLE_APIS_LOCAL_ROOT environment variable (else the user's local
+// application data folder), then the host of the service's BaseUri, so a BaseUri set in an initializer picks
+// another folder. Each resource is a JSON file at its REST path; media content sits beside it.
+using Newtonsoft.Json.Linq;
+
+namespace Stubs.GoogleApis;
+
+public sealed class LocalStore
+{
+    private static readonly object Sync = new();
+    private static long _counter;
+    private readonly string _folder;
+
+    private LocalStore(string folder)
+    {
+        _folder = folder;
+    }
+
+    public static string Root => Environment.GetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT") is { Length: > 0 } root
+        ? root
+        : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GoogleApisLocal");
+
+    public static LocalStore For(Uri uri) => new(System.IO.Path.Combine(Root, uri.IsDefaultPort ? uri.Host : uri.Host + "_" + uri.Port));
+
+    /// <summary>A new id; ids sort in the order they were made.</summary>
+    public string NewId() => $"{DateTime.UtcNow.Ticks:x15}{Interlocked.Increment(ref _counter) % 0x1000:x3}";
+
+    public JObject Read(IEnumerable<string> path)
+    {
+        var file = FileOf(path, ".json");
+        lock (Sync)
+        {
+            return File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : null;
+        }
+    }
+
+    public void Write(IEnumerable<string> path, JObject item)
+    {
+        var file = FileOf(path, ".json");
+        lock (Sync)
+        {
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file)!);
+            File.WriteAllText(file, item.ToString());
+        }
+    }
+
+    public bool Delete(IEnumerable<string> path)
+    {
+        var file = FileOf(path, ".json");
+        lock (Sync)
+        {
+            var existed = File.Exists(file);
+            File.Delete(file);
+            File.Delete(FileOf(path, ".media"));
+            var children = FileOf(path, "");
+            if (Directory.Exists(children))
+            {
+                Directory.Delete(children, true);
+            }
+            return existed;
+        }
+    }
+
+    public List<JObject> List(IEnumerable<string> collection)
+    {
+        var folder = FileOf(collection, "");
+        lock (Sync)
+        {
+            return Directory.Exists(folder)
+                ? Directory.GetFiles(folder, "*.json").OrderBy(f => f, StringComparer.Ordinal).Select(f => JObject.Parse(File.ReadAllText(f))).ToList()
+                : new List<JObject>();
+        }
+    }
+
+    public byte[] ReadMedia(IEnumerable<string> path)
+    {
+        var file = FileOf(path, ".media");
+        lock (Sync)
+        {
+            return File.Exists(file) ? File.ReadAllBytes(file) : null;
+        }
+    }
+
+    public void WriteMedia(IEnumerable<string> path, byte[] content)
+    {
+        var file = FileOf(path, ".media");
+        lock (Sync)
+        {
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file)!);
+            File.WriteAllBytes(file, content);
+        }
+    }
+
+    internal void WriteUpload(string id, JObject session) => Write(new[] { ".uploads", id }, session);
+
+    internal JObject ReadUpload(string id) => Read(new[] { ".uploads", id });
+
+    internal long AppendUpload(string id, byte[] chunk)
+    {
+        var file = FileOf(new[] { ".uploads", id }, ".part");
+        lock (Sync)
+        {
+            using var stream = new FileStream(file, FileMode.Append);
+            stream.Write(chunk);
+            return stream.Length;
+        }
+    }
+
+    internal byte[] TakeUpload(string id)
+    {
+        var file = FileOf(new[] { ".uploads", id }, ".part");
+        lock (Sync)
+        {
+            var content = File.Exists(file) ? File.ReadAllBytes(file) : Array.Empty<byte>();
+            File.Delete(file);
+            Delete(new[] { ".uploads", id });
+            return content;
+        }
+    }
+
+    private string FileOf(IEnumerable<string> path, string extension)
+    {
+        var parts = path.Select(p => Uri.EscapeDataString(p).Replace("*", "%2A")).ToArray();
+        return System.IO.Path.Combine(_folder, System.IO.Path.Combine(parts)) + extension;
+    }
+}
