@@ -42,7 +42,7 @@ public class LicenseAssignmentsResource(IClientService service)
         [RequestParameter("productId", RequestParameterType.Path)]
         public virtual string ProductId { get; } = productId;
 
-        [RequestParameter("customerId", RequestParameterType.Path)]
+        [RequestParameter("customerId", RequestParameterType.Query)]
         public virtual string CustomerId { get; } = customerId;
 
         [RequestParameter("maxResults", RequestParameterType.Query)]

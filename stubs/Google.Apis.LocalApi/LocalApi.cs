@@ -6,8 +6,11 @@ using Newtonsoft.Json.Linq;
 
 namespace Stubs.GoogleApis;
 
-public class LocalApi(string prefix)
+public class LocalApi(string prefix, string name)
 {
+    /// <summary>The API's name, which names its folder in the store.</summary>
+    public string Name { get; } = name;
+
     public string[] Route(string path)
     {
         if (path.StartsWith(prefix, StringComparison.Ordinal))

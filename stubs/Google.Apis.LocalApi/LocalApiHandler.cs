@@ -19,17 +19,25 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         var body = request.Content == null ? Array.Empty<byte>() : await request.Content.ReadAsByteArrayAsync(cancellationToken);
+        if (request.Content?.Headers.ContentEncoding.Contains("gzip") == true)
+        {
+            using var unzipped = new MemoryStream();
+            await new System.IO.Compression.GZipStream(new MemoryStream(body), System.IO.Compression.CompressionMode.Decompress).CopyToAsync(unzipped, cancellationToken);
+            body = unzipped.ToArray();
+        }
         var contentType = request.Content?.Headers.ContentType;
         if (contentType?.MediaType == "multipart/mixed")
         {
             return Batch(request.RequestUri, contentType, body);
         }
-        return Send(request.Method.Method, request.RequestUri, request.Headers, contentType?.ToString(), body);
+        var headers = request.Headers.Concat(request.Content?.Headers ?? Enumerable.Empty<KeyValuePair<string, IEnumerable<string>>>())
+            .ToDictionary(h => h.Key, h => string.Join(",", h.Value), StringComparer.OrdinalIgnoreCase);
+        return Send(request.Method.Method, request.RequestUri, headers, contentType?.ToString(), body);
     }
 
-    private HttpResponseMessage Send(string method, Uri uri, HttpHeaders headers, string contentType, byte[] body)
+    private HttpResponseMessage Send(string method, Uri uri, Dictionary<string, string> headers, string contentType, byte[] body)
     {
-        var store = LocalStore.For(uri);
+        var store = LocalStore.For(uri, api.Name);
         try
         {
             var query = LocalCall.ParseQuery(uri.Query);
@@ -51,13 +59,19 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
                     ["method"] = method,
                     ["uri"] = uri.ToString(),
                     ["body"] = body.Length == 0 ? null : Encoding.UTF8.GetString(body),
-                    ["contentType"] = headers.TryGetValues("X-Upload-Content-Type", out var types) ? types.First() : null,
+                    ["contentType"] = headers.GetValueOrDefault("X-Upload-Content-Type"),
                 });
                 var response = new HttpResponseMessage(HttpStatusCode.OK);
                 response.Headers.Location = new Uri(uri + (uri.Query.Length > 0 ? "&" : "?") + "upload_id=" + id);
                 return response;
             }
-            var call = new LocalCall(method, api.Route(path), query, store, contentType, body, null, null)
+            byte[] media = null;
+            string mediaType = null;
+            if (contentType?.StartsWith("multipart/related", StringComparison.OrdinalIgnoreCase) == true)
+            {
+                (contentType, body, mediaType, media) = SplitRelated(contentType, body);
+            }
+            var call = new LocalCall(method, api.Route(path), query, store, contentType, body, media, mediaType)
             {
                 Range = LocalCall.ParseRange(headers),
             };
@@ -69,14 +83,31 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
         }
     }
 
-    private HttpResponseMessage ContinueUpload(LocalStore store, string id, HttpHeaders headers, byte[] chunk)
+    /// <summary>A multipart/related upload: its first part is the JSON metadata, its second the media.</summary>
+    private static (string, byte[], string, byte[]) SplitRelated(string contentType, byte[] body)
+    {
+        var boundary = MediaTypeHeaderValue.Parse(contentType).Parameters.First(p => p.Name == "boundary").Value.Trim('"');
+        var latin = Encoding.Latin1.GetString(body);
+        var parts = latin.Split("--" + boundary).Skip(1).TakeWhile(p => !p.StartsWith("--")).Select(p =>
+        {
+            var split = p.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+            var head = p.Substring(0, split);
+            var type = head.Split("\r\n").Select(l => l.Split(':', 2)).Where(l => l.Length == 2 && l[0].Trim().Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
+                .Select(l => l[1].Trim()).FirstOrDefault();
+            var content = p.Substring(split + 4);
+            content = content.EndsWith("\r\n") ? content[..^2] : content;
+            return (type, Encoding.Latin1.GetBytes(content));
+        }).ToList();
+        return (parts[0].type, parts[0].Item2, parts.Count > 1 ? parts[1].type : null, parts.Count > 1 ? parts[1].Item2 : null);
+    }
+
+    private HttpResponseMessage ContinueUpload(LocalStore store, string id, Dictionary<string, string> headers, byte[] chunk)
     {
         var session = store.ReadUpload(id) ?? throw new LocalApiException(HttpStatusCode.NotFound, "No upload session " + id);
         var received = store.AppendUpload(id, chunk);
         long? total = null;
-        if (headers.TryGetValues("Content-Range", out var ranges))
+        if (headers.TryGetValue("Content-Range", out var range))
         {
-            var range = ranges.First();
             var slash = range.LastIndexOf('/');
             if (slash >= 0 && long.TryParse(range.Substring(slash + 1), out var t))
             {
@@ -181,7 +212,8 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
             var contentId = sections[0].Split("\r\n").Select(l => l.Split(':', 2)).Where(l => l.Length == 2 && l[0].Trim().Equals("Content-ID", StringComparison.OrdinalIgnoreCase)).Select(l => l[1].Trim()).FirstOrDefault();
             var requestLines = sections[1].Split("\r\n");
             var start = requestLines[0].Split(' ');
-            var inner = new HttpRequestMessage(new HttpMethod(start[0]), new Uri(uri, start[1]));
+            var innerUri = new Uri(uri, start[1]);
+            var innerHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             string innerType = null;
             foreach (var header in requestLines.Skip(1).Select(l => l.Split(':', 2)).Where(l => l.Length == 2))
             {
@@ -191,11 +223,11 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
                 }
                 else
                 {
-                    inner.Headers.TryAddWithoutValidation(header[0].Trim(), header[1].Trim());
+                    innerHeaders[header[0].Trim()] = header[1].Trim();
                 }
             }
             var innerBody = sections.Length > 2 ? Encoding.UTF8.GetBytes(sections[2].TrimEnd('\r', '\n')) : Array.Empty<byte>();
-            var response = Send(inner.Method.Method, inner.RequestUri, inner.Headers, innerType, innerBody);
+            var response = Send(start[0], innerUri, innerHeaders, innerType, innerBody);
             var responseText = response.Content?.ReadAsStringAsync().GetAwaiter().GetResult() ?? "";
             answer.Append("--").Append(responseBoundary).Append("\r\n")
                 .Append("Content-Type: application/http\r\n");

@@ -34,7 +34,7 @@ public abstract class LocalApiService : BaseClientService
     {
         initializer ??= new Initializer();
         initializer.HttpClientFactory = new LocalApiHttpClientFactory(api);
-        initializer.Serializer ??= CamelCaseSerializer;
+        initializer.Serializer = CamelCaseSerializer;
         return initializer;
     }
 }

@@ -54,15 +54,18 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
         return result;
     }
 
-    public static (long from, long? to)? ParseRange(HttpHeaders headers)
+    public static (long from, long? to)? ParseRange(Dictionary<string, string> headers)
     {
-        if (!headers.TryGetValues("Range", out var values))
+        if (!headers.TryGetValue("Range", out var value))
         {
             return null;
         }
-        var range = RangeHeaderValue.Parse(values.First()).Ranges.First();
+        var range = RangeHeaderValue.Parse(value).Ranges.First();
         return (range.From ?? 0, range.To);
     }
+
+    /// <summary>The same call on other path segments (an API that keeps a resource elsewhere than its path says).</summary>
+    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range };
 
     public LocalApiException NotFound() => new(HttpStatusCode.NotFound, "Not found: " + Path);
 }

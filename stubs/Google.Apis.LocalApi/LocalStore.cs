@@ -1,7 +1,7 @@
 // Shared by the Google API stand-ins (see LocalApiService.cs): the local folder that holds one API host's data.
 // Its place is the folder named by the GOOGLE_APIS_LOCAL_ROOT environment variable (else the user's local
-// application data folder), then the host of the service's BaseUri, so a BaseUri set in an initializer picks
-// another folder. Each resource is a JSON file at its REST path; media content sits beside it.
+// application data folder), then the API's name; a BaseUri set in an initializer to a host other than Google's
+// picks the folder of that host instead. Each resource is a JSON file at its REST path; media content sits beside it.
 using Newtonsoft.Json.Linq;
 
 namespace Stubs.GoogleApis;
@@ -21,7 +21,10 @@ public sealed class LocalStore
         ? root
         : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GoogleApisLocal");
 
-    public static LocalStore For(Uri uri) => new(System.IO.Path.Combine(Root, uri.IsDefaultPort ? uri.Host : uri.Host + "_" + uri.Port));
+    public static LocalStore For(Uri uri, string api) => new(System.IO.Path.Combine(Root,
+        uri.Host.EndsWith(".googleapis.com", StringComparison.OrdinalIgnoreCase) || uri.Host.EndsWith(".google.com", StringComparison.OrdinalIgnoreCase)
+            ? api
+            : uri.IsDefaultPort ? uri.Host : uri.Host + "_" + uri.Port));
 
     /// <summary>A new id; ids sort in the order they were made.</summary>
     public string NewId() => $"{DateTime.UtcNow.Ticks:x15}{Interlocked.Increment(ref _counter) % 0x1000:x3}";
