@@ -147,8 +147,7 @@ public class Domains : IDirectResponseSchema
 
 public class Domains2 : IDirectResponseSchema
 {
-    [Newtonsoft.Json.JsonProperty("domains")]
-    public virtual IList<Domains> DomainsValue { get; set; }
+    public virtual IList<Domains> Domains { get; set; }
 
     public virtual string ETag { get; set; }
 }
