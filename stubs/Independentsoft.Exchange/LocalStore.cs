@@ -259,7 +259,7 @@ namespace Independentsoft.Exchange
 
         private static string SafeName(string name) => Convert.ToBase64String(Encoding.UTF8.GetBytes(name)).Replace('/', '_').Replace('+', '-');
 
-        internal static T Clone<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value, JsonSettings), JsonSettings);
+        internal static T Clone<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value, typeof(T), JsonSettings), JsonSettings);
 
         private static T Read<T>(string path) where T : class
         {

@@ -81,13 +81,22 @@ namespace Independentsoft.Msg
                 var list = recipient.Type == "Cc" ? mime.Cc : recipient.Type == "Bcc" ? mime.Bcc : mime.To;
                 list.Add(Address(recipient.DisplayName, recipient.EmailAddress));
             }
+            // A new MimeKit message carries a date and an id of its own; the message keeps only its own.
             if (SentTime != DateTime.MinValue)
             {
                 mime.Date = new DateTimeOffset(SentTime, TimeSpan.Zero);
             }
+            else
+            {
+                mime.Headers.Remove(HeaderId.Date);
+            }
             if (!string.IsNullOrEmpty(InternetMessageId))
             {
                 mime.MessageId = InternetMessageId.Trim('<', '>');
+            }
+            else
+            {
+                mime.Headers.Remove(HeaderId.MessageId);
             }
             var builder = new BodyBuilder { HtmlBody = BodyHtmlText, TextBody = BodyText };
             foreach (var attachment in Attachments.Where(a => a.Data != null))
