@@ -22,8 +22,6 @@ public class User : IDirectResponseSchema
 
     public virtual UserName Name { get; set; }
 
-    public virtual string OrgUnitPath { get; set; }
-
     public virtual string ETag { get; set; }
 }
 

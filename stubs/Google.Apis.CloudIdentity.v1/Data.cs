@@ -36,8 +36,6 @@ public class PolicyQuery : IDirectResponseSchema
 
     public virtual string Query { get; set; }
 
-    public virtual double? SortOrder { get; set; }
-
     public virtual string ETag { get; set; }
 }
 

@@ -88,8 +88,6 @@ public class StructuralElement : IDirectResponseSchema
 {
     public virtual int? StartIndex { get; set; }
 
-    public virtual int? EndIndex { get; set; }
-
     public virtual Paragraph Paragraph { get; set; }
 
     public virtual Table Table { get; set; }
@@ -107,8 +105,6 @@ public class Paragraph : IDirectResponseSchema
 public class ParagraphElement : IDirectResponseSchema
 {
     public virtual int? StartIndex { get; set; }
-
-    public virtual int? EndIndex { get; set; }
 
     public virtual TextRun TextRun { get; set; }
 
@@ -163,8 +159,6 @@ public class Request : IDirectResponseSchema
 {
     public virtual ReplaceAllTextRequest ReplaceAllText { get; set; }
 
-    public virtual UpdateTextStyleRequest UpdateTextStyle { get; set; }
-
     public virtual DeleteContentRangeRequest DeleteContentRange { get; set; }
 
     public virtual InsertTextRequest InsertText { get; set; }
@@ -190,54 +184,13 @@ public class SubstringMatchCriteria : IDirectResponseSchema
     public virtual string ETag { get; set; }
 }
 
-public class UpdateTextStyleRequest : IDirectResponseSchema
-{
-    public virtual Range Range { get; set; }
-
-    public virtual TextStyle TextStyle { get; set; }
-
-    public virtual string Fields { get; set; }
-
-    public virtual string ETag { get; set; }
-}
-
 public class DeleteContentRangeRequest : IDirectResponseSchema
 {
-    public virtual Range Range { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
 public class InsertTextRequest : IDirectResponseSchema
 {
-    public virtual Location Location { get; set; }
-
-    public virtual string Text { get; set; }
-
-    public virtual string ETag { get; set; }
-}
-
-public class Range : IDirectResponseSchema
-{
-    public virtual int? StartIndex { get; set; }
-
-    public virtual int? EndIndex { get; set; }
-
-    public virtual string SegmentId { get; set; }
-
-    public virtual string TabId { get; set; }
-
-    public virtual string ETag { get; set; }
-}
-
-public class Location : IDirectResponseSchema
-{
-    public virtual int? Index { get; set; }
-
-    public virtual string SegmentId { get; set; }
-
-    public virtual string TabId { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
@@ -257,14 +210,5 @@ public class BatchUpdateDocumentResponse : IDirectResponseSchema
 
 public class Response : IDirectResponseSchema
 {
-    public virtual ReplaceAllTextResponse ReplaceAllText { get; set; }
-
-    public virtual string ETag { get; set; }
-}
-
-public class ReplaceAllTextResponse : IDirectResponseSchema
-{
-    public virtual int? OccurrencesChanged { get; set; }
-
     public virtual string ETag { get; set; }
 }

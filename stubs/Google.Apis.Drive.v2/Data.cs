@@ -149,8 +149,6 @@ public class Permission : IDirectResponseSchema
         public virtual string Role { get; set; }
 
         public virtual string PermissionType { get; set; }
-
-        public virtual string InheritedFrom { get; set; }
     }
 
     public class TeamDrivePermissionDetailsData
@@ -158,10 +156,6 @@ public class Permission : IDirectResponseSchema
         public virtual bool? Inherited { get; set; }
 
         public virtual string Role { get; set; }
-
-        public virtual string TeamDrivePermissionType { get; set; }
-
-        public virtual string InheritedFrom { get; set; }
     }
 
     public virtual string ETag { get; set; }

@@ -222,9 +222,6 @@ public class PermissionsResource(IClientService service)
         [RequestParameter("sendNotificationEmails", RequestParameterType.Query)]
         public virtual bool? SendNotificationEmails { get; set; }
 
-        [RequestParameter("emailMessage", RequestParameterType.Query)]
-        public virtual string EmailMessage { get; set; }
-
         [RequestParameter("useDomainAdminAccess", RequestParameterType.Query)]
         public virtual bool? UseDomainAdminAccess { get; set; }
 
@@ -294,9 +291,6 @@ public class CommentsResource(IClientService service)
 
         [RequestParameter("pageToken", RequestParameterType.Query)]
         public virtual string PageToken { get; set; }
-
-        [RequestParameter("includeDeleted", RequestParameterType.Query)]
-        public virtual bool? IncludeDeleted { get; set; }
     }
 
     public class InsertRequest(IClientService service, Comment body, string fileId)

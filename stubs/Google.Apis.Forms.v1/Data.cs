@@ -28,8 +28,6 @@ public class Info : IDirectResponseSchema
 
 public class Item : IDirectResponseSchema
 {
-    public virtual string ItemId { get; set; }
-
     public virtual string Title { get; set; }
 
     public virtual string Description { get; set; }
@@ -61,8 +59,6 @@ public class QuestionItem : IDirectResponseSchema
 public class Question : IDirectResponseSchema
 {
     public virtual string QuestionId { get; set; }
-
-    public virtual bool? Required { get; set; }
 
     public virtual ChoiceQuestion ChoiceQuestion { get; set; }
 
@@ -121,17 +117,11 @@ public class TextQuestion : IDirectResponseSchema
 
 public class DateQuestion : IDirectResponseSchema
 {
-    public virtual bool? IncludeTime { get; set; }
-
-    public virtual bool? IncludeYear { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
 public class TimeQuestion : IDirectResponseSchema
 {
-    public virtual bool? Duration { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
@@ -178,8 +168,6 @@ public class Image : IDirectResponseSchema
 
     public virtual string AltText { get; set; }
 
-    public virtual string SourceUri { get; set; }
-
     public virtual MediaProperties Properties { get; set; }
 
     public virtual string ETag { get; set; }
@@ -189,16 +177,12 @@ public class MediaProperties : IDirectResponseSchema
 {
     public virtual int? Width { get; set; }
 
-    public virtual string Alignment { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
 public class VideoItem : IDirectResponseSchema
 {
     public virtual Video Video { get; set; }
-
-    public virtual string Caption { get; set; }
 
     public virtual string ETag { get; set; }
 }
@@ -233,8 +217,6 @@ public class ListFormResponsesResponse : IDirectResponseSchema
 
 public class FormResponse : IDirectResponseSchema
 {
-    public virtual string ResponseId { get; set; }
-
     public virtual string RespondentEmail { get; set; }
 
     [Newtonsoft.Json.JsonProperty("createTime")]

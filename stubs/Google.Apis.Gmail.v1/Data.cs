@@ -100,8 +100,6 @@ public class VacationSettings : IDirectResponseSchema
 
 public class SendAs : IDirectResponseSchema
 {
-    public virtual string SendAsEmail { get; set; }
-
     public virtual string Signature { get; set; }
 
     public virtual string ETag { get; set; }
@@ -174,8 +172,6 @@ public class FilterAction : IDirectResponseSchema
 
     public virtual IList<string> RemoveLabelIds { get; set; }
 
-    public virtual string Forward { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
@@ -183,16 +179,12 @@ public class ForwardingAddress : IDirectResponseSchema
 {
     public virtual string ForwardingEmail { get; set; }
 
-    public virtual string VerificationStatus { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
 public class Delegate : IDirectResponseSchema
 {
     public virtual string DelegateEmail { get; set; }
-
-    public virtual string VerificationStatus { get; set; }
 
     public virtual string ETag { get; set; }
 }

@@ -52,9 +52,6 @@ public class UsersResource(IClientService service)
             [RequestParameter("q", RequestParameterType.Query)]
             public virtual string Q { get; set; }
 
-            [RequestParameter("labelIds", RequestParameterType.Query)]
-            public virtual Repeatable<string> LabelIds { get; set; }
-
             [RequestParameter("maxResults", RequestParameterType.Query)]
             public virtual long? MaxResults { get; set; }
 

@@ -166,8 +166,6 @@ public class AttachmentDataRef : IDirectResponseSchema
 {
     public virtual string ResourceName { get; set; }
 
-    public virtual string AttachmentUploadToken { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
@@ -266,8 +264,6 @@ public class GoogleAppsCardV1DecoratedText : IDirectResponseSchema
 {
     public virtual string Text { get; set; }
 
-    public virtual string TopLabel { get; set; }
-
     public virtual string BottomLabel { get; set; }
 
     public virtual string ETag { get; set; }
@@ -283,8 +279,6 @@ public class GoogleAppsCardV1TextParagraph : IDirectResponseSchema
 public class EmojiReactionSummary : IDirectResponseSchema
 {
     public virtual Emoji Emoji { get; set; }
-
-    public virtual int? ReactionCount { get; set; }
 
     public virtual string ETag { get; set; }
 }

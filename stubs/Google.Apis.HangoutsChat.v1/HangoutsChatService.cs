@@ -74,8 +74,6 @@ public class SpacesResource(IClientService service)
     public class CreateRequest(IClientService service, Space body)
         : LocalApiRequest<Space>(service, "POST", "v1/spaces", body)
     {
-        [RequestParameter("requestId", RequestParameterType.Query)]
-        public virtual string RequestId { get; set; }
     }
 
     public class SetupRequest(IClientService service, SetUpSpaceRequest body)

@@ -12,8 +12,6 @@ public class LicenseAssignment : IDirectResponseSchema
 
     public virtual string SkuId { get; set; }
 
-    public virtual string SkuName { get; set; }
-
     public virtual string ETag { get; set; }
 }
 

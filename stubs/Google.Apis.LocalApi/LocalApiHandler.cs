@@ -204,19 +204,27 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
             {
                 break;
             }
-            var sections = part.Split("\r\n\r\n", 3);
-            if (sections.Length < 2)
+            // A part: its own headers, a blank line, then the embedded request (request line, headers, blank line, body).
+            var lines = part.Replace("\r\n", "\n").Split('\n').ToList();
+            var blank = lines.FindIndex(1, l => l.Length == 0);
+            if (blank < 0 || blank + 1 >= lines.Count)
             {
                 continue;
             }
-            var contentId = sections[0].Split("\r\n").Select(l => l.Split(':', 2)).Where(l => l.Length == 2 && l[0].Trim().Equals("Content-ID", StringComparison.OrdinalIgnoreCase)).Select(l => l[1].Trim()).FirstOrDefault();
-            var requestLines = sections[1].Split("\r\n");
-            var start = requestLines[0].Split(' ');
+            var contentId = lines.Take(blank).Select(l => l.Split(':', 2)).Where(l => l.Length == 2 && l[0].Trim().Equals("Content-ID", StringComparison.OrdinalIgnoreCase))
+                .Select(l => l[1].Trim()).FirstOrDefault();
+            var start = lines[blank + 1].Split(' ');
             var innerUri = new Uri(uri, start[1]);
             var innerHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             string innerType = null;
-            foreach (var header in requestLines.Skip(1).Select(l => l.Split(':', 2)).Where(l => l.Length == 2))
+            var at = blank + 2;
+            for (; at < lines.Count && lines[at].Length > 0; at++)
             {
+                var header = lines[at].Split(':', 2);
+                if (header.Length < 2)
+                {
+                    continue;
+                }
                 if (header[0].Trim().Equals("Content-Type", StringComparison.OrdinalIgnoreCase))
                 {
                     innerType = header[1].Trim();
@@ -226,7 +234,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
                     innerHeaders[header[0].Trim()] = header[1].Trim();
                 }
             }
-            var innerBody = sections.Length > 2 ? Encoding.UTF8.GetBytes(sections[2].TrimEnd('\r', '\n')) : Array.Empty<byte>();
+            var innerBody = Encoding.UTF8.GetBytes(string.Join("\n", lines.Skip(at + 1)).Trim());
             var response = Send(start[0], innerUri, innerHeaders, innerType, innerBody);
             var responseText = response.Content?.ReadAsStringAsync().GetAwaiter().GetResult() ?? "";
             answer.Append("--").Append(responseBoundary).Append("\r\n")

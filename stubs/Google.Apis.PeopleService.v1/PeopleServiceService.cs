@@ -129,9 +129,6 @@ public class PeopleResource(IClientService service)
             [RequestParameter("requestSyncToken", RequestParameterType.Query)]
             public virtual bool? RequestSyncToken { get; set; }
 
-            [RequestParameter("syncToken", RequestParameterType.Query)]
-            public virtual string SyncToken { get; set; }
-
             [RequestParameter("pageSize", RequestParameterType.Query)]
             public virtual int? PageSize { get; set; }
 

@@ -33,10 +33,6 @@ public class SheetProperties : IDirectResponseSchema
 
 public class GridData : IDirectResponseSchema
 {
-    public virtual int? StartRow { get; set; }
-
-    public virtual int? StartColumn { get; set; }
-
     public virtual IList<RowData> RowData { get; set; }
 
     public virtual string ETag { get; set; }
@@ -58,8 +54,6 @@ public class CellData : IDirectResponseSchema
     public virtual CellFormat UserEnteredFormat { get; set; }
 
     public virtual IList<TextFormatRun> TextFormatRuns { get; set; }
-
-    public virtual string Hyperlink { get; set; }
 
     public virtual string ETag { get; set; }
 }

@@ -79,9 +79,6 @@ public class TasksResource(IClientService service)
         [RequestParameter("showHidden", RequestParameterType.Query)]
         public virtual bool? ShowHidden { get; set; }
 
-        [RequestParameter("showCompleted", RequestParameterType.Query)]
-        public virtual bool? ShowCompleted { get; set; }
-
         [RequestParameter("showDeleted", RequestParameterType.Query)]
         public virtual bool? ShowDeleted { get; set; }
 
@@ -100,9 +97,6 @@ public class TasksResource(IClientService service)
 
         [RequestParameter("parent", RequestParameterType.Query)]
         public virtual string Parent { get; set; }
-
-        [RequestParameter("previous", RequestParameterType.Query)]
-        public virtual string Previous { get; set; }
     }
 
     public class MoveRequest(IClientService service, string tasklist, string task)
@@ -116,8 +110,5 @@ public class TasksResource(IClientService service)
 
         [RequestParameter("parent", RequestParameterType.Query)]
         public virtual string Parent { get; set; }
-
-        [RequestParameter("previous", RequestParameterType.Query)]
-        public virtual string Previous { get; set; }
     }
 }

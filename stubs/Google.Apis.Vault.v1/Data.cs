@@ -96,15 +96,6 @@ public class Export : IDirectResponseSchema
 
     public virtual ExportOptions ExportOptions { get; set; }
 
-    public virtual CloudStorageSink CloudStorageSink { get; set; }
-
-    public virtual string ETag { get; set; }
-}
-
-public class CloudStorageSink : IDirectResponseSchema
-{
-    public virtual IList<CloudStorageFile> Files { get; set; }
-
     public virtual string ETag { get; set; }
 }
 
@@ -152,10 +143,6 @@ public class Query : IDirectResponseSchema
 {
     public virtual string Corpus { get; set; }
 
-    public virtual string DataScope { get; set; }
-
-    public virtual string SearchMethod { get; set; }
-
     public virtual string Terms { get; set; }
 
     public virtual MailOptions MailOptions { get; set; }
@@ -174,8 +161,6 @@ public class MailOptions : IDirectResponseSchema
 
 public class DriveOptions : IDirectResponseSchema
 {
-    public virtual bool? IncludeSharedDrives { get; set; }
-
     public virtual string ETag { get; set; }
 }
 

@@ -26,7 +26,7 @@ namespace Google.GData.Extensions.Apps
 {
     public static class AppsMigrationNameTable
     {
-        public const string AppsNamespace = "http://schemas.google.com/apps/2006";
+        internal const string AppsNamespace = "http://schemas.google.com/apps/2006";
 
         public static string AppsMigrationBaseFeedUri { get; set; }
     }
@@ -58,10 +58,6 @@ namespace Google.GData.Extensions.Apps
         public static readonly MailItemPropertyElement VAULT = new(MailItemProperty.IS_VAULT);
 
         public MailItemProperty Value { get; } = value;
-
-        public override bool Equals(object obj) => obj is MailItemPropertyElement other && other.Value == Value;
-
-        public override int GetHashCode() => (int)Value;
     }
 
     public class Rfc822MsgElement(string message, Rfc822MsgElement.EncodingMethod encoding)

@@ -18,17 +18,10 @@ namespace Google.GData.Client
         public virtual int Timeout { get; set; } = 100000;
     }
 
+    /// <summary>The request settings of a GData service that signs in as a service account; nothing here sends requests.</summary>
     public class GOAuth2ServiceAccountRequestFactory(string service, string applicationName, OAuth2Parameters parameters, OAuth2TokenObtained notifier)
         : GDataRequestFactory
     {
-        public string Service { get; } = service;
-
-        public string ApplicationName { get; } = applicationName;
-
-        public OAuth2Parameters Parameters { get; } = parameters;
-
-        public OAuth2TokenObtained Notifier { get; } = notifier;
-
         public bool UseGZip { get; set; }
 
         public bool UseSSL { get; set; }
@@ -102,7 +95,7 @@ namespace Google.GData.Client
     /// <summary>An Atom entry; subclasses write their own elements into it.</summary>
     public class AtomEntry
     {
-        public const string AtomNamespace = "http://www.w3.org/2005/Atom";
+        protected const string AtomNamespace = "http://www.w3.org/2005/Atom";
 
         public void SaveToXml(Stream stream)
         {
@@ -139,6 +132,5 @@ namespace Google.GData.Contacts
 {
     public class ContactsService(string applicationName) : Client.Service
     {
-        public string ApplicationName { get; } = applicationName;
     }
 }
