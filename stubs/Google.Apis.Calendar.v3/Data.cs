@@ -90,8 +90,13 @@ public class EventDateTime : IDirectResponseSchema
     [Newtonsoft.Json.JsonProperty("dateTime")]
     public virtual string DateTimeRaw { get; set; }
 
-    [Newtonsoft.Json.JsonProperty("dateTimeOffset")]
-    public virtual DateTimeOffset? DateTimeDateTimeOffset { get; set; }
+    /// <summary>DateTimeRaw read and written as a time.</summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public virtual DateTimeOffset? DateTimeDateTimeOffset
+    {
+        get => DateTimeOffset.TryParse(DateTimeRaw, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var value) ? value : null;
+        set => DateTimeRaw = value?.ToString("yyyy-MM-ddTHH:mm:ss.fffK", System.Globalization.CultureInfo.InvariantCulture);
+    }
 
     public virtual string TimeZone { get; set; }
 

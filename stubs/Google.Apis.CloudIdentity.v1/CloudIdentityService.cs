@@ -21,7 +21,6 @@ public class CloudIdentityService : LocalApiService
     protected override string DefaultBaseUri => "https://cloudidentity.googleapis.com/";
 
     public virtual PoliciesResource Policies { get; }
-
 }
 
 public class PoliciesResource(IClientService service)

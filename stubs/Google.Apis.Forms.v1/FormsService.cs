@@ -21,7 +21,6 @@ public class FormsService : LocalApiService
     protected override string DefaultBaseUri => "https://forms.googleapis.com/";
 
     public virtual FormsResource Forms { get; }
-
 }
 
 public class FormsResource(IClientService service)

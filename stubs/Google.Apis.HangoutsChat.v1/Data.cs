@@ -95,8 +95,13 @@ public class Message : IDirectResponseSchema
     [Newtonsoft.Json.JsonProperty("createTime")]
     public virtual string CreateTimeRaw { get; set; }
 
-    [Newtonsoft.Json.JsonProperty("createTimeOffset")]
-    public virtual DateTimeOffset? CreateTimeDateTimeOffset { get; set; }
+    /// <summary>CreateTimeRaw read and written as a time.</summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public virtual DateTimeOffset? CreateTimeDateTimeOffset
+    {
+        get => DateTimeOffset.TryParse(CreateTimeRaw, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var value) ? value : null;
+        set => CreateTimeRaw = value?.ToString("yyyy-MM-ddTHH:mm:ss.fffK", System.Globalization.CultureInfo.InvariantCulture);
+    }
 
     [Newtonsoft.Json.JsonProperty("lastUpdateTime")]
     public virtual DateTimeOffset? LastUpdateTimeDateTimeOffset { get; set; }

@@ -27,7 +27,6 @@ public class HangoutsChatService : LocalApiService
     public virtual MediaResource Media { get; }
 
     public virtual CustomEmojisResource CustomEmojis { get; }
-
 }
 
 public class SpacesResource(IClientService service)

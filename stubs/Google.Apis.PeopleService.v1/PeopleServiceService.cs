@@ -27,7 +27,6 @@ public class PeopleServiceService : LocalApiService
     public virtual ContactGroupsResource ContactGroups { get; }
 
     public virtual OtherContactsResource OtherContacts { get; }
-
 }
 
 public class PeopleResource(IClientService service)
