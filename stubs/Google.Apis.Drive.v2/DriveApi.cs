@@ -76,6 +76,7 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
             item["quotaBytesUsed"] = call.Media.Length;
             item["md5Checksum"] = Convert.ToHexString(MD5.HashData(call.Media)).ToLowerInvariant();
             item["mimeType"] ??= call.MediaType;
+            item["downloadUrl"] = new Uri(call.Origin, $"drive/v2/files/{item["id"]}?alt=media").ToString();
         }
     }
 

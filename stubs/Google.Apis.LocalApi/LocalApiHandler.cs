@@ -74,6 +74,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
             var call = new LocalCall(method, api.Route(path), query, store, contentType, body, media, mediaType)
             {
                 Range = LocalCall.ParseRange(headers),
+                Origin = new Uri(uri.GetLeftPart(UriPartial.Authority)),
             };
             return Respond(call);
         }
@@ -128,7 +129,10 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
         var path = Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/').Substring("upload/".Length);
         var bodyText = (string)session["body"];
         var call = new LocalCall((string)session["method"], api.Route(path), LocalCall.ParseQuery(uri.Query), store,
-            "application/json", bodyText == null ? Array.Empty<byte>() : Encoding.UTF8.GetBytes(bodyText), media, (string)session["contentType"]);
+            "application/json", bodyText == null ? Array.Empty<byte>() : Encoding.UTF8.GetBytes(bodyText), media, (string)session["contentType"])
+        {
+            Origin = new Uri(uri.GetLeftPart(UriPartial.Authority)),
+        };
         try
         {
             return Respond(call);

@@ -24,6 +24,9 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
 
     public (long from, long? to)? Range { get; init; }
 
+    /// <summary>The scheme and host that the call was sent to.</summary>
+    public Uri Origin { get; init; }
+
     public string Path => string.Join("/", Segments);
 
     public string this[string name] => First(Query, name);
@@ -65,7 +68,7 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
     }
 
     /// <summary>The same call on other path segments (an API that keeps a resource elsewhere than its path says).</summary>
-    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range };
+    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range, Origin = Origin };
 
     public LocalApiException NotFound() => new(HttpStatusCode.NotFound, "Not found: " + Path);
 }
