@@ -39,6 +39,15 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
                 {
                     permission["emailAddress"] ??= holder;
                 }
+                if ((string)permission["role"] == "owner")
+                {
+                    // Making someone the owner hands the file over to them.
+                    Merge(call.With(s[..2]), s[..2], new JObject
+                    {
+                        ["owners"] = new JArray(new JObject { ["emailAddress"] = holder, ["displayName"] = permission["name"] ?? holder }),
+                        ["ownedByMe"] = false,
+                    });
+                }
                 return Create(call, s, permission);
         }
         return Rest(call);
