@@ -39,6 +39,15 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
                 {
                     permission["emailAddress"] ??= holder;
                 }
+                if ((string)permission["role"] == "owner")
+                {
+                    // Making someone the owner hands the file over to them.
+                    Merge(call.With(s[..2]), s[..2], new JObject
+                    {
+                        ["owners"] = new JArray(new JObject { ["emailAddress"] = holder, ["displayName"] = permission["name"] ?? holder }),
+                        ["ownedByMe"] = false,
+                    });
+                }
                 return Create(call, s, permission);
         }
         return Rest(call);
@@ -76,6 +85,7 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
             item["quotaBytesUsed"] = call.Media.Length;
             item["md5Checksum"] = Convert.ToHexString(MD5.HashData(call.Media)).ToLowerInvariant();
             item["mimeType"] ??= call.MediaType;
+            item["downloadUrl"] = new Uri(call.Origin, $"drive/v2/files/{item["id"]}?alt=media").ToString();
         }
     }
 

@@ -27,7 +27,6 @@ public class HangoutsChatService : LocalApiService
     public virtual MediaResource Media { get; }
 
     public virtual CustomEmojisResource CustomEmojis { get; }
-
 }
 
 public class SpacesResource(IClientService service)
@@ -74,8 +73,6 @@ public class SpacesResource(IClientService service)
     public class CreateRequest(IClientService service, Space body)
         : LocalApiRequest<Space>(service, "POST", "v1/spaces", body)
     {
-        [RequestParameter("requestId", RequestParameterType.Query)]
-        public virtual string RequestId { get; set; }
     }
 
     public class SetupRequest(IClientService service, SetUpSpaceRequest body)
