@@ -29,6 +29,14 @@ namespace MelveVia.Migrate.Migration.Core
         DarkOlive = 21,
         DarkBlue = 22,
         DarkPurple = 23,
-        DarkMaroon = 24
+        DarkMaroon = 24,
+        // No colour, and the names the Graph category helper gives some presets.
+        None = -1,
+        Brown = Peach,
+        Cranberry = Maroon,
+        Grey = Gray,
+        DarkBrown = DarkPeach,
+        DarkCranberry = DarkMaroon,
+        DarkGrey = DarkGray
     }
 }
