@@ -1,3 +1,7 @@
+using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using MoreLinq;
+using Constants = MelveVia.Migrate.Migration.Microsoft.Constants;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Service;
 using Interfaces = MelveVia.Migrate.Migration.Microsoft.Interfaces;
@@ -27,7 +31,7 @@ internal sealed class CalendarEventsService : GraphBaseService, Interfaces.IEven
                 [
                     GraphService.RetryHandlerOption(
                         $"GetCalendarEvents {nameof(userId)} {nameof(calendarId)} {userId} {calendarId}",
-                        retryCount: 10)
+                        maxRetry: 10)
                 ];
 
                 // The range is inclusive: events starting at or after startDate and ending at or
@@ -87,7 +91,7 @@ internal sealed class CalendarEventsService : GraphBaseService, Interfaces.IEven
                 requestConfiguration.Options =
                 [
                     GraphService.RetryHandlerOption($"GetEvent {nameof(userId)} {nameof(calendarId)} {userId} {calendarId} {eventId}",
-                        retryCount: 10)
+                        maxRetry: 10)
                 ];
             }, cancellationToken: cancellationToken);
     }
@@ -101,7 +105,7 @@ internal sealed class CalendarEventsService : GraphBaseService, Interfaces.IEven
             requestConfiguration.Options =
             [
                 GraphService.RetryHandlerOption($"GetEventInstances {nameof(userId)} {nameof(calendarId)} {nameof(eventId)} {userId} {calendarId} {eventId}",
-                    retryCount: 10)
+                    maxRetry: 10)
             ];
             // Only these fields are requested for each occurrence, so other properties on the
             // returned events stay unset.
@@ -198,7 +202,7 @@ internal sealed class CalendarEventsService : GraphBaseService, Interfaces.IEven
                     requestConfiguration.Options =
                     [
                         GraphService.RetryHandlerOption($"GetCancelledOccurrencesBatch {nameof(userId)} {userId}",
-                            retryCount: 10)
+                            maxRetry: 10)
                     ];
                 });
 

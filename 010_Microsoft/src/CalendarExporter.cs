@@ -9,8 +9,11 @@ using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 
 using Microsoft.Graph.Models;
+using Sensitivity = Microsoft.Graph.Models.Sensitivity;
 
 using NLog;
+
+namespace MelveVia.Migrate.Migration.Microsoft;
 
 /// <summary>
 /// Exports calendar data from Microsoft 365/Exchange Online mailboxes to standardized InternalAppointment format.
@@ -859,7 +862,7 @@ internal sealed partial class CalendarExporter : ItemExporterBase
                 // End by date
                 if (range.EndDate != null)
                 {
-                    Microsoft.Kiota.Abstractions.Date graphEndDate = range.EndDate.Value;
+                    global::Microsoft.Kiota.Abstractions.Date graphEndDate = range.EndDate.Value;
                     // The Date's parts build a DateTime of unspecified kind, which ToUniversalTime
                     // below treats as local time.
                     DateTime endDate = new DateTime(graphEndDate.Year, graphEndDate.Month, graphEndDate.Day);

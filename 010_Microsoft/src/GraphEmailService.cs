@@ -1,6 +1,3 @@
-using MelveVia.Migrate.Common.Args;
-using MelveVia.Migrate.Migration.Core.Models.Statistics;
-using MelveVia.Migrate.Migration.Microsoft.Endpoints.Email;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.Microsoft.Models.Args;
@@ -46,7 +43,7 @@ internal sealed class GraphEmailService(IGraphConfigurationResolver configuratio
             // specific item.
             requestConfiguration.Options = [
                 GraphService.RetryHandlerOption(
-                    reason: $"{nameof(GraphEmailService)}::{nameof(GetMessage)}("+userId+","+messageId+")")
+                    context: $"{nameof(GraphEmailService)}::{nameof(GetMessage)}("+userId+","+messageId+")")
             ];
         });
         return new MsGraphMessage(graphMsg);
@@ -63,7 +60,7 @@ internal sealed class GraphEmailService(IGraphConfigurationResolver configuratio
                 requestConfiguration.Headers.Add("Prefer", "MsgPlain");
                 requestConfiguration.Options = [
                     GraphService.RetryHandlerOption(
-                    reason: $"{nameof(GraphEmailService)}::{nameof(GetMailFolderMessagesAsync)}"
+                    context: $"{nameof(GraphEmailService)}::{nameof(GetMailFolderMessagesAsync)}"
                     )
                  ];
 
@@ -120,7 +117,7 @@ internal sealed class GraphEmailService(IGraphConfigurationResolver configuratio
                 requestConfiguration.Headers.Add("Prefer", "MsgPlain");
                 requestConfiguration.Options = [
                     GraphService.RetryHandlerOption(
-                    reason: $"{nameof(GraphEmailService)}::{nameof(GetMailboxMessagesAsync)}"
+                    context: $"{nameof(GraphEmailService)}::{nameof(GetMailboxMessagesAsync)}"
                     )
                 ];
 
@@ -168,7 +165,7 @@ internal sealed class GraphEmailService(IGraphConfigurationResolver configuratio
 
             requestConfiguration.Options = [
                 GraphService.RetryHandlerOption(
-                    reason: $"{nameof(GraphEmailService)}::{nameof(GetMessageMimeContent)}(" + userId + "," + graphMsg.Id)
+                    context: $"{nameof(GraphEmailService)}::{nameof(GetMessageMimeContent)}(" + userId + "," + graphMsg.Id)
             ];
         });
 

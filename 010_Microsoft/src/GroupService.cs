@@ -12,10 +12,17 @@ using MelveVia.Migrate.Migration.Microsoft.Service;
 using Microsoft.Graph.Models;
 using NLog;
 using PageIterator = Microsoft.Graph.PageIterator<Microsoft.Graph.Models.Group, Microsoft.Graph.Models.GroupCollectionResponse>;
+using Group = Microsoft.Graph.Models.Group;
+using Team = Microsoft.Graph.Models.Team;
+using UserType = MelveVia.Migrate.Migration.Core.UserType;
+using IGroupsService = MelveVia.Migrate.Migration.Microsoft.Interfaces.IGroupsService;
+using IGraphConfigurationResolver = MelveVia.Migrate.Migration.Microsoft.Interfaces.IGraphConfigurationResolver;
 
 internal sealed class GroupService : GraphBaseService, IGroupsService
 {
     private static readonly Logger Logger = LogManager.GetLogger(nameof(GroupService));
+    // The group's root site, as Graph names it under /groups/{id}/sites.
+    private const string SharePointSiteId = "root";
     private IDictionary<string, UserGroupDetailed> _allGroups;
 
     /// <summary>

@@ -4,6 +4,7 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Models.Email;
+using MessageIdHelper = MelveVia.Migrate.Migration.Microsoft.Helpers.MessageIdHelper;
 using NLog;
 
 // ReSharper disable LocalizableElement

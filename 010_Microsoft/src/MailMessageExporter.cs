@@ -12,6 +12,8 @@ using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models.Email;
 using NLog;
+using MessageIdHelper = MelveVia.Migrate.Migration.Core.MessageIdHelper;
+using CustomExceptions = MelveVia.Migrate.Migration.Core.CustomExceptions;
 
 /// <summary>
 /// Implements the Microsoft mail message exporter
@@ -444,7 +446,7 @@ internal sealed class MailMessageExporter : ItemExporterBase
 
             bool success = true;
             long fullSize = 0;
-            var exporter = new IncrementalMessageDataExporter(_configuration, _user, id, msGraphMailFolder, exportStartedAt, _graphCategoryHelper);
+            var exporter = new ItemExporter(_configuration, _user, id, msGraphMailFolder, exportStartedAt, _graphCategoryHelper);
 
             try
             {

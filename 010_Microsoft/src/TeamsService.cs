@@ -16,8 +16,10 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using Message = MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.Message;
+using Team = Microsoft.Graph.Models.Team;
+using Channel = Microsoft.Graph.Models.Channel;
 
-internal sealed class TeamsService : GraphBaseService, ITeamsService
+internal sealed partial class TeamsService : GraphBaseService, ITeamsService
 {
     /// <summary>
     /// The logger
@@ -564,7 +566,7 @@ internal sealed class TeamsService : GraphBaseService, ITeamsService
             {
                 requestConfiguration.Options = new List<IRequestOption>()
                 {
-                    GraphService.RetryHandlerOption(nameof(CreateChannel),excludeStatusCodes: ignoreCode)
+                    GraphService.RetryHandlerOption(nameof(CreateChannel),nonRetryableStatusCodes: ignoreCode)
                 };
             })));
     }
@@ -591,7 +593,7 @@ internal sealed class TeamsService : GraphBaseService, ITeamsService
             {
                 requestConfiguration.Options = new List<IRequestOption>()
                 {
-                    GraphService.RetryHandlerOption(nameof(UpdateChannelMember),excludeStatusCodes: ignoreCode)
+                    GraphService.RetryHandlerOption(nameof(UpdateChannelMember),nonRetryableStatusCodes: ignoreCode)
                 };
             }));
 
@@ -712,7 +714,7 @@ internal sealed class TeamsService : GraphBaseService, ITeamsService
             {
                 requestConfiguration.Options = new List<IRequestOption>()
                 {
-                     GraphService.RetryHandlerOption(nameof(CreateTeamInMigrationMode), excludeStatusCodes: new List<HttpStatusCode>() { HttpStatusCode.BadRequest, HttpStatusCode.NotFound }),
+                     GraphService.RetryHandlerOption(nameof(CreateTeamInMigrationMode), nonRetryableStatusCodes: new List<HttpStatusCode>() { HttpStatusCode.BadRequest, HttpStatusCode.NotFound }),
                      new ResponseHandlerOption  {ResponseHandler = nativeResponseHandler }
                 };
             }));
@@ -734,7 +736,7 @@ internal sealed class TeamsService : GraphBaseService, ITeamsService
             {
                 requestConfiguration.Options = new List<IRequestOption>()
                 {
-                    GraphService.RetryHandlerOption(nameof(CreateTeamInMigrationMode),excludeStatusCodes: new List<HttpStatusCode>() { HttpStatusCode.BadRequest ,HttpStatusCode.NotFound})
+                    GraphService.RetryHandlerOption(nameof(CreateTeamInMigrationMode),nonRetryableStatusCodes: new List<HttpStatusCode>() { HttpStatusCode.BadRequest ,HttpStatusCode.NotFound})
                 };
             }));
 
@@ -942,7 +944,7 @@ internal sealed class TeamsService : GraphBaseService, ITeamsService
                 List<IRequestOption> objects =
                 [
                     GraphService.RetryHandlerOption($"{nameof(GetAysncOperation)}:{teamId}",
-                        excludeStatusCodes: [HttpStatusCode.NotFound])
+                        nonRetryableStatusCodes: [HttpStatusCode.NotFound])
                 ];
                 requestConfiguration.Options = objects;
             }));

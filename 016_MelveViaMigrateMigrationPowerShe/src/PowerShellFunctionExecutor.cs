@@ -3,7 +3,6 @@ using System.Reflection;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.EnumExtensions;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.PowerShell

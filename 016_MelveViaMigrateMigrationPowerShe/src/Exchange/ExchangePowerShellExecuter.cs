@@ -270,7 +270,7 @@ public class ExchangePowerShellExecuter : IPowerShellExecuter, IDisposable
         {
             CertificateFolder = certificateFolder ?? _storageLocationManager.GetFilesFolder(configuration.CustomerId, configuration.ApplicationName),
             CertificateName = configuration.ExchangeWsDomainName + "-" +
-                              (isExport ? configuration.MigrationPlatform.ToLower() : configuration.MigrationPlatform.ToLower()) + "-MelveVia",
+                              (isExport ? configuration.MigrationPlatform.ToString().ToLower() : configuration.MigrationPlatform.ToString().ToLower()) + "-MelveVia",
             CertificatePassword = new SecurePasswordGenerator().Generate(30),
             AppName = appName,
             AzureEnvironment = isExport ? configuration.AzureEnvironmentExport : configuration.AzureEnvironment

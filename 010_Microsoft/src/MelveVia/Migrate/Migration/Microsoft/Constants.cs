@@ -116,4 +116,46 @@ public static class Constants
     public const string CHANNELS = "channels";
     public const string TEAM_OWNER = "owner";
     public const string TEAM_MEMBER = "member";
+
+    /// <summary>
+    /// Status prefix shown while a run waits on a shared cache.
+    /// </summary>
+    public const string HOLD_ICON = "\u23F8";
+
+    /// <summary>
+    /// Parent id Graph gives items at the top of a drive.
+    /// </summary>
+    public const string Root = "root";
+
+    #region Calendar events requests
+
+    public const string Prefer = "Prefer";
+    public const string OutlookTimezone = "outlook.timezone=\"UTC\"";
+    public const string Events = "outlook.body-content-type=\"html\"";
+    public const string EventInstances = PREFER_MAX_PAGE_SIZE;
+    public const string DateTimeFormatOffset = "yyyy-MM-ddTHH:mm:sszzz";
+    public const string StartTime = "start";
+    public const string EndTime = "end";
+    public const string DateTime = "dateTime";
+    public const string Start = "start";
+    public const string End = "end";
+    public const string Subject = "subject";
+    public const string ICalUid = "iCalUId";
+    public const string Importance = "importance";
+    public const string IsAllDay = "isAllDay";
+    public const string IsOrganizer = "isOrganizer";
+    public const string CancelledOccurrences = "cancelledOccurrences";
+
+    #endregion
+
+    /// <summary>
+    /// Ids under which the exporters keep their own values in the object cache.
+    /// </summary>
+    public static class MelveVia
+    {
+        /// <summary>
+        /// The Graph object id of the exported user, kept for later delta syncs.
+        /// </summary>
+        public const string UserObjectId = "MsGraphUserObjectId";
+    }
 }

@@ -125,7 +125,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         // lookup.
         if (!StringUtil.IsValidEmail(email))
         {
-            email = AsUserEmailHelper.ImportExportAsEmailAddress(email, builtInEmailDomain: _configuration.ExportDomain);
+            email = AsUserEmailHelper.ImportExportAsEmailAddress(email, importExportDomain: _configuration.ExportDomain);
         }
 
         MsGraphUserId = GraphService.Users.GetUser(email)?.Id;
@@ -137,7 +137,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         }
 
         // we need this id for later delta syncs
-        new InternalObjectCache(Configuration: _configuration, context: null) { Value = MsGraphUserId, UserId = _user.ImportName, Id = Constants.MelveVia.UserObjectId }.Save();
+        new InternalObjectCache(configuration: _configuration, name: null) { Value = MsGraphUserId, UserId = _user.ImportName, Id = Constants.MelveVia.UserObjectId }.Save();
         // The id is persisted against the import name so that later delta syncs can find the same
         // source user.
         _logger.Debug("SetOMigrateUserId: {0} saved for {1}", MsGraphUserId, email);
@@ -227,8 +227,8 @@ public class CoopMicrosoftUserExporter : UserExporterBase
 
         // A concrete GraphService is required here, so a different IGraphService implementation
         // would throw an InvalidCastException.
-        InitialMigrationOrchestrator orchestrator = new InitialMigrationOrchestrator(configurationResolver: new GraphConfigurationResolver(_configuration, Direction.Export), graphService: (GraphService)GraphService, syncStateManager: syncStateManager, statusMonitor: _monitor,
-            typeId:                                                                                             labelQuotaSettings, categoryCount: categoryCount);
+        InitialMigrationOrchestrator orchestrator = new InitialMigrationOrchestrator(configurationResolver: new GraphConfigurationResolver(_configuration, Direction.Export), graphService: (GraphService)GraphService, publisher: syncStateManager, importMonitor: _monitor,
+            quotaSettings:                                                                                             labelQuotaSettings, categoryCount: categoryCount);
 
         _logger.Info("ProcessMail: Executing initial orchestrated migration for domain {0}", commonMetadata.Domain);
 
@@ -240,7 +240,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         mailExporter.ExportUser(statistics);
 
         // _monitor may be null; in that case no stored ids are processed.
-        _monitor?.ProcessStoredIds(status: statistics, messageType: MessageType.Item);
+        _monitor?.ProcessStoredIds(statistics: statistics, messageType: MessageType.Item);
     }
 
     /// <summary>
@@ -280,8 +280,8 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         LabelQuotaSettings labelQuotaSettings = LabelQuotaSettings.Test;
         int calendarCount = _msGraphCalendarHelper?.Calendars?.Count ?? 0;
 
-        InitialMigrationOrchestrator orchestrator = new InitialMigrationOrchestrator(configurationResolver: new GraphConfigurationResolver(_configuration, Direction.Export), graphService: (GraphService)GraphService, syncStateManager: syncStateManager, statusMonitor: _monitor,
-            typeId: labelQuotaSettings, categoryCount: calendarCount);
+        InitialMigrationOrchestrator orchestrator = new InitialMigrationOrchestrator(configurationResolver: new GraphConfigurationResolver(_configuration, Direction.Export), graphService: (GraphService)GraphService, publisher: syncStateManager, importMonitor: _monitor,
+            quotaSettings: labelQuotaSettings, categoryCount: calendarCount);
 
         _logger.Info("ProcessCalendar: V2 metadata calendar sync completed");
 
@@ -291,6 +291,6 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         // SetUser must be called before Export runs.
         calendarExporter.SetUser(_user.ExportName);
         calendarExporter.Export(statistics);
-        _monitor?.ProcessCalendar(status: statistics);
+        _monitor?.ProcessCalendar(statistics: statistics);
     }
 }

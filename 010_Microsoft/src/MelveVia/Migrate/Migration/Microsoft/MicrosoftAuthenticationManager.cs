@@ -1,5 +1,5 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Common.Utils;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;
@@ -366,7 +366,7 @@ public class MicrosoftAuthenticationManager : IMicrosoftAuthenticationManager
         };
 
         var settings = new MigrationSettings();
-        settings.SetSession(SessionType.AppsOnly);
+        settings.SetSession(MigrationSession.AppsOnly);
         settings.SetTenantId(parameters.SiteUrl);
         settings.SetAuthManager(this);
         settings.SetClientId(parameters.ClientId);

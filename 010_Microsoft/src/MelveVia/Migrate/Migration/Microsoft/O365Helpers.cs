@@ -4,6 +4,7 @@ using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Exceptions;
 using Microsoft.Graph.Models;
+using Channel = Microsoft.Graph.Models.Channel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -11,9 +11,17 @@ using MelveVia.Migrate.Migration.Core;
 namespace MelveVia.Migrate.Migration.Microsoft;
 
 /// <summary>
-/// Static holder with only a logger; it defines no members.
+/// Logging shared by the Graph stream services.
 /// </summary>
 public static class StreamServiceHelper
 {
     private static readonly Logger logger = LogManager.GetLogger(nameof(StreamServiceHelper));
+
+    /// <summary>
+    /// Traces one step of a document's download on the caller's logger.
+    /// </summary>
+    public static void LogStreamFlow(Logger log, string documentId, string step)
+    {
+        (log ?? logger).Trace("{0}: document {1}", step, documentId);
+    }
 }

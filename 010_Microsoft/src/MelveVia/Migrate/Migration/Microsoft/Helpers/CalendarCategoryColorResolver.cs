@@ -25,7 +25,7 @@ public static class CalendarCategoryColorResolver
             && matching != null)
         {
             // A None colour maps to -2; any other colour passes through as its numeric enum value.
-            return new ColoredCategory { Name = categoryName, ColorIndex = matching.Color == MsGraphCategoryColor.None ? -2 : (int)matching.Color };
+            return new ColoredCategory { Name = categoryName, ColorIndex = matching.Color == CategoryColor.None ? -2 : (int)matching.Color };
         }
 
         // An unknown, empty or null name keeps ColoredCategory's default colour index.

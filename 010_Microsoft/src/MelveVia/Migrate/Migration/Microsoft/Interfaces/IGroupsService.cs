@@ -4,6 +4,8 @@ using MelveVia.Migrate.Migration.Core.Groups;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
+using Team = Microsoft.Graph.Models.Team;
+using InternalO365Group = MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces.InternalO365Group;
 
 namespace MelveVia.Migrate.Migration.Microsoft.Interfaces;
 #nullable enable

@@ -1,6 +1,6 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 
 namespace MelveVia.Migrate.Migration.Microsoft.Interfaces;
 

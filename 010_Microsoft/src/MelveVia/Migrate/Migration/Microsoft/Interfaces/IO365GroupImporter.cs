@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models.Args;
+using MicrosoftTeamChannelMessageArgs = MelveVia.Migrate.Migration.Microsoft.Models.Args.MicrosoftTeamChannelMessageArgs;
 
 namespace MelveVia.Migrate.Migration.Microsoft.Interfaces
 {

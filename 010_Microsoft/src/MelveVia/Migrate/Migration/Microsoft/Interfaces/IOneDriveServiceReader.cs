@@ -1,7 +1,7 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Models.Args;
-using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveGroupCollection;
-using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveUserCollection;
+using static MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveGroupCollection;
+using static MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveUserCollection;
 
 namespace MelveVia.Migrate.Migration.Microsoft.Interfaces;
 #nullable disable

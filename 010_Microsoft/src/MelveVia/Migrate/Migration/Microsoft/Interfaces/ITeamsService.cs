@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
+using static MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Models.Teams;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Users.Item.Chats.GetAllMessages;
 using Message = MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.Message;
+using Team = Microsoft.Graph.Models.Team;
+using Channel = Microsoft.Graph.Models.Channel;
+using TeamsPrivateChatDetails = MelveVia.Migrate.Migration.Microsoft.Models.Teams.TeamsPrivateChatDetails;
 
 namespace MelveVia.Migrate.Migration.Microsoft.Interfaces
 {

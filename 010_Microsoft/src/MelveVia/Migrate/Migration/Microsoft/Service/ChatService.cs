@@ -1,9 +1,7 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.Services;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Service;
-using MelveVia.Migrate.Migration.Microsoft.Services;
 using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.Kiota.Abstractions;

@@ -333,26 +333,26 @@ namespace MelveVia.Migrate.Migration.Microsoft.Service
             // folder follows the recoverable setting.
             return new List<WellKnownFolderResult>
             {
-                new WellKnownFolderResult("inbox", WellKnownFolderType.Inbox, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("drafts", WellKnownFolderType.Drafts, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("sentitems", WellKnownFolderType.SentItems, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("deleteditems", WellKnownFolderType.DeletedItems, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("outbox", WellKnownFolderType.Outbox, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("junkemail", WellKnownFolderType.JunkEmail, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("archive", WellKnownFolderType.Archive, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("conversationhistory", WellKnownFolderType.ConversationHistory, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("clutter", WellKnownFolderType.Clutter, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("scheduled", WellKnownFolderType.Scheduled, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("syncissues", WellKnownFolderType.SyncIssues, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("conflicts", WellKnownFolderType.Conflicts, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("localfailures", WellKnownFolderType.LocalFailures, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("recoverable", WellKnownFolderType.RecoverableItemsRoot, scan: options.GetIncludeDeleted()),
-                new WellKnownFolderResult("serverfailures", WellKnownFolderType.ServerFailures, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("discoveryholds", WellKnownFolderType.RecoverableItemsDiscoveryHolds, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("searchfolders", WellKnownFolderType.SearchFolders, scan: options.GetIncludeRecoverable()),
-                new WellKnownFolderResult("recoverabledeletions", WellKnownFolderType.RecoverableItemsDeletions, scan: options.GetIncludeDeleted()),
-                new WellKnownFolderResult("purges", WellKnownFolderType.RecoverableItemsPurges, scan: options.GetIncludeDeleted()),
-                new WellKnownFolderResult("versions", WellKnownFolderType.RecoverableItemsVersions, scan: options.GetIncludeDeleted())
+                new WellKnownFolderResult("inbox", WellKnownFolderType.Inbox, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("drafts", WellKnownFolderType.Drafts, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("sentitems", WellKnownFolderType.SentItems, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("deleteditems", WellKnownFolderType.DeletedItems, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("outbox", WellKnownFolderType.Outbox, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("junkemail", WellKnownFolderType.JunkEmail, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("archive", WellKnownFolderType.Archive, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("conversationhistory", WellKnownFolderType.ConversationHistory, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("clutter", WellKnownFolderType.Clutter, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("scheduled", WellKnownFolderType.Scheduled, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("syncissues", WellKnownFolderType.SyncIssues, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("conflicts", WellKnownFolderType.Conflicts, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("localfailures", WellKnownFolderType.LocalFailures, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("recoverable", WellKnownFolderType.RecoverableItemsRoot, shouldScan: options.GetIncludeDeleted()),
+                new WellKnownFolderResult("serverfailures", WellKnownFolderType.ServerFailures, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("discoveryholds", WellKnownFolderType.RecoverableItemsDiscoveryHolds, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("searchfolders", WellKnownFolderType.SearchFolders, shouldScan: options.GetIncludeRecoverable()),
+                new WellKnownFolderResult("recoverabledeletions", WellKnownFolderType.RecoverableItemsDeletions, shouldScan: options.GetIncludeDeleted()),
+                new WellKnownFolderResult("purges", WellKnownFolderType.RecoverableItemsPurges, shouldScan: options.GetIncludeDeleted()),
+                new WellKnownFolderResult("versions", WellKnownFolderType.RecoverableItemsVersions, shouldScan: options.GetIncludeDeleted())
             };
         }
 

@@ -138,7 +138,7 @@ public class RetryPolicyService
                 logger.Warn(ex, "Operation failed on attempt {Attempt}/{MaxAttempts}: {Operation}. " +
                                "Category: {Category}, Retryable: {Retryable}, Suggestion: {Suggestion}",
                     attempt + 1, retryOption.MaxRetry + 1, operationContext, 
-                    errorClassification.Category, errorClassification.ShouldRetry, errorClassification.Suggestion);
+                    errorClassification.Category, errorClassification.ShouldRetry, errorClassification.SuggestedAction);
                 
                 if (!errorClassification.ShouldRetry)
                 {
@@ -184,7 +184,7 @@ public class RetryPolicyService
                     return ErrorClassification.DeltaToken(
                         "Delta token issue detected - may require fallback to full sync",
                         shouldRetry: false,
-                        suggestion: "Fall back to full sync or use a different token"
+                        suggestedAction: "Fall back to full sync or use a different token"
                     );
                 }
 

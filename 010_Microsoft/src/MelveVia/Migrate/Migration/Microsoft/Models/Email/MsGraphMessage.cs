@@ -203,7 +203,7 @@ public partial class MsGraphMessage : IDisposable
     /// <summary>
     ///     Gets the importance level of the message
     /// </summary>
-    public Importance? Importance => Message?.Importance;
+    public global::Microsoft.Graph.Models.Importance? Importance => Message?.Importance;
 
     /// <summary>
     ///     Gets whether the message has been read

@@ -3,6 +3,7 @@ using System.Linq;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;
 using Newtonsoft.Json;
+using RoleDefId = MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom.RoleDefId;
 
 namespace MelveVia.Migrate.Migration.Microsoft.Models.SharePoint
 {
