@@ -1,5 +1,6 @@
 #pragma warning disable
 using MelveVia.Migrate.Common;using MelveVia.Migrate.Migration.Microsoft.Interfaces;using MelveVia.Migrate.Migration.Microsoft.Service;using Microsoft.Graph;using Microsoft.Graph.Models;using Microsoft.Kiota.Abstractions;using System;using System.Collections.Generic;using System.Linq;using System.Threading;using System.Threading.Tasks;using Microsoft.Graph.Users.Item.Calendars.Item;using Microsoft.Graph.Users.Item.Calendars.Item.CalendarPermissions;using Microsoft.Graph.Users.Item.Calendars;
+namespace MelveVia.Migrate.Migration.Microsoft.Service;
 /// <summary>Service for accessing calendar data associated with a user via the Microsoft Graph API.</summary>
 internal sealed class CalendarService:GraphBaseService,ICalendarService{/// <summary>Initializes a new instance of the CalendarService class.</summary>
 /// <param name="configurationResolver"> The configuration resolver.</param>

@@ -6,6 +6,8 @@ using Microsoft.Graph;
 using Microsoft.Graph.Models;
 using Microsoft.SharePoint.Client;
 
+namespace MelveVia.Migrate.Migration.Microsoft.Service;
+
 internal sealed class DriveService(IGraphConfigurationResolver config, GraphService graphService) : GraphBaseService(config, graphService), IDrivesService
 {
     #region Methods

@@ -830,7 +830,7 @@ internal sealed class GroupService : GraphBaseService, IGroupsService
 
         // The same type is used for both export and import, and it depends on whether the group is
         // provisioned as a team.
-        var migrationType = O365GroupHelper.IsMicrosoftTeam(group.AdditionalData, group.ResourceProvisioningOptions) ? UserType.Microsoft365 : UserType.Microsoft365Group;
+        var migrationType = O365GroupHelper.IsMicrosoftTeam(group.AdditionalData, group.ResourceProvisioningOptions) ? UserType.MicrosoftTeam : UserType.UnifiedGroup;
         // Only the exact value "Private" gives no email permission. Any other visibility,
         // including null, gives Write.
         var emailPermission = group.Visibility == "Private" ? GroupPermissionLevel.None : GroupPermissionLevel.Write;

@@ -8,7 +8,7 @@ using MessageIdHelper = MelveVia.Migrate.Migration.Microsoft.Helpers.MessageIdHe
 using NLog;
 
 // ReSharper disable LocalizableElement
-internal sealed class ItemExporter : ItemExporterBase, IDisposable
+internal sealed partial class ItemExporter : ItemExporterBase, IDisposable
 {
     private static readonly NLog.Logger logger = LogManager.GetLogger("melvevia.migrate.migration.microsoft.impexp.itemexporter");
 
