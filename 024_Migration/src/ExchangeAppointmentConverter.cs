@@ -16,6 +16,7 @@ using Attendee = Independentsoft.Exchange.Attendee;
 using Configuration = MelveVia.Migrate.Migration.Core.Configuration;
 using ExchangeService = MelveVia.Migrate.Migration.ExchangeWS.ExchangeService;
 using Recurrence = Independentsoft.Exchange.Recurrence;
+using Sensitivity = Independentsoft.Exchange.Sensitivity;
 
 internal sealed partial class ExchangeAppointmentConverter : AttachmentCollector
 {

@@ -8,6 +8,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.ExchangeWS;
 using Independentsoft.Exchange;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
 
 #endregion
 

@@ -6,6 +6,7 @@ using Independentsoft.Exchange;
 using NLog;
 using System;
 using System.Collections.Generic;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
 
 internal sealed class CalendarExporter : ExchangeItemExporter
 {

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
+using DriveType = MelveVia.Migrate.Migration.Core.DriveType;
 
 /// <summary>
 /// Imports the stored mail messages into Exchange

@@ -95,7 +95,7 @@ internal sealed class NoteConverter : AttachmentCollector
         c.WidthPos = v.Width;
         c.Height = v.Height;
         c.LeftPos = v.Left;
-        c.Color = v.Color;
+        c.Color = v.Color.ConvertEnum<global::MelveVia.Migrate.Migration.Core.InternalNote.NoteColor>();
         c.LastModifiedTime = v.LastModifiedTime;
         c.BodyHtmlText =
             v.Body != null && v.Body.Type.Equals(BodyType.HTML)
@@ -136,7 +136,7 @@ internal sealed class NoteConverter : AttachmentCollector
                 Width = v.WidthPos,
                 Left = v.LeftPos,
                 Height = v.Height,
-                Color = v.Color
+                Color = v.Color.ConvertEnum<global::Independentsoft.Exchange.NoteColor>()
             };
         // Reads v.Categories without a null check, so the internal note must carry a non-null
         // category list.

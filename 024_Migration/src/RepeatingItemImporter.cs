@@ -9,6 +9,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.ExchangeWS;
+using ItemAttachment = MelveVia.Migrate.Migration.Core.ItemAttachment;
 
 /// <summary>
 /// Imports task items for one mailbox from its task migration database into the task folders that

@@ -65,19 +65,19 @@ internal sealed class TaskConverter : AttachmentCollector
         // collections.
         internalTask.Companies = new List<string>(v.Companies);
         internalTask.Contacts = new List<string>(v.Contacts);
-        internalTask.Importance = v.Importance;
+        internalTask.Importance = v.Importance.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Importance>();
         internalTask.IsTeamTask = v.IsTeamTask;
         if (!string.IsNullOrEmpty(v.Mileage))
         {
             internalTask.Mileage = v.Mileage;
         }
-        internalTask.Priority = v.Priority;
+        internalTask.Priority = v.Priority.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Priority>();
         internalTask.Reminder = v.ReminderIsSet;
         // Assigned unconditionally here and again below only when the time is not
         // DateTime.MinValue; the later check decides nothing once this line has run.
         internalTask.ReminderDate = v.ReminderTime;
-        internalTask.Sensitivity = v.Sensitivity;
-        internalTask.Status = v.Status;
+        internalTask.Sensitivity = v.Sensitivity.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Sensitivity>();
+        internalTask.Status = v.Status.ConvertEnum<global::MelveVia.Migrate.Migration.Core.TaskStatus>();
         internalTask.TotalWork = v.TotalWork;
         if (migUsers != null && v.Categories != null)
         {
@@ -96,7 +96,7 @@ internal sealed class TaskConverter : AttachmentCollector
         internalTask.Completed = v.IsComplete;
         internalTask.Private = v.IsPrivate;
         internalTask.PercentageComplete = v.PercentComplete;
-        internalTask.Priority = v.Priority;
+        internalTask.Priority = v.Priority.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Priority>();
         // DateTime.MinValue marks a date the server did not set; such dates leave the internal
         // field at its default.
         if (!v.ReminderTime.Equals(DateTime.MinValue))
@@ -181,16 +181,16 @@ internal sealed class TaskConverter : AttachmentCollector
         t.GetTask().Companies.AddAll(v.Companies);
         t.GetTask().Categories.AddAll(v.Categories.Select(x => x.Name));
         t.GetTask().Contacts.AddAll(v.Contacts);
-        t.GetTask().Importance = v.Importance;
+        t.GetTask().Importance = v.Importance.ConvertEnum<global::Independentsoft.Exchange.Importance>();
         t.GetTask().IsTeamTask = v.IsTeamTask;
         // Mileage, billing and comment are copied even when empty, unlike the reverse direction
         // which skips empty values.
         t.GetTask().Mileage = v.Mileage;
-        t.GetTask().Priority = v.Priority;
+        t.GetTask().Priority = v.Priority.ConvertEnum<global::Independentsoft.Exchange.Priority>();
         t.GetTask().ReminderIsSet = v.Reminder;
-        t.GetTask().Sensitivity = v.Sensitivity;
+        t.GetTask().Sensitivity = v.Sensitivity.ConvertEnum<global::Independentsoft.Exchange.Sensitivity>();
         t.GetTask().DisplayName = v.Title;
-        t.GetTask().Priority = v.Priority;
+        t.GetTask().Priority = v.Priority.ConvertEnum<global::Independentsoft.Exchange.Priority>();
         // The owner address is rewritten with the configured domain replacements before it is
         // sent.
         if (!string.IsNullOrEmpty(v.FromAddress))
@@ -199,7 +199,7 @@ internal sealed class TaskConverter : AttachmentCollector
             DomainReplacer.ReplaceDomainAddreses(ref owner, DomainReplacementType.Body, config);
             t.GetTask().Owner = owner;
         }
-        t.GetTask().Status = v.Status;
+        t.GetTask().Status = v.Status.ConvertEnum<global::Independentsoft.Exchange.TaskStatus>();
         t.GetTask().TotalWork = v.TotalWork;
 
         DateTime thestartdate1;

@@ -9,7 +9,7 @@ namespace Independentsoft.Exchange
         MailboxRoot, MsgFolderRoot, IpmSubTree, Inbox, Drafts, SentItems, DeletedItems, Outbox, Junk, JunkEmail,
         Calendar, Contacts, Tasks, Notes, Archive, RecoverableItemsRoot, RecoverableItemsDeletions,
         ArchiveRoot, ArchiveMailboxRoot, ArchiveInbox, ArchiveRecoverableItemsRoot, PublicFoldersRoot,
-        RootPublicMemoryImages
+        RootPublicMemoryImages, Directory
     }
 
     public enum BodyType { Text, Html, HTML = Html }

@@ -22,6 +22,12 @@ using MelveVia.Migrate.Migration.SharePoint.O365Group;
 using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.OneDriveOnline;
 using Independentsoft.Exchange;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
+using IO365GroupImporter = MelveVia.Migrate.Migration.Microsoft.Interfaces.IO365GroupImporter;
+using IOneDriveImporter = MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveImporter;
+using IOneDriveSharePointObjectFactory = MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveSharePointObjectFactory;
+using ISharePointOnlineService = MelveVia.Migrate.Migration.Microsoft.Interfaces.ISharePointOnlineService;
+using MicrosoftTeamChannelMessageArgs = MelveVia.Migrate.Migration.Microsoft.Models.Args.MicrosoftTeamChannelMessageArgs;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS;
 

@@ -11,6 +11,7 @@ using System.Net;
 using System.Threading;
 using MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver;
 using MelveVia.Migrate.Common.Extensions;
+using UserConfiguration = Independentsoft.Exchange.UserConfiguration;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {

@@ -27,6 +27,8 @@ using Folder = Independentsoft.Exchange.Folder;
 using Drive = Microsoft.Graph.Models.Drive;
 using Site = Microsoft.Graph.Models.Site;
 using User = Microsoft.Graph.Models.User;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
+using IOneDriveServiceReader = MelveVia.Migrate.Migration.SharePoint.IOneDriveServiceReader;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {

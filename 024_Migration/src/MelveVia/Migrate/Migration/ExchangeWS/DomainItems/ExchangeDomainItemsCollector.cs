@@ -14,6 +14,7 @@ using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using NLog;
 using ObbeNo.Localization;
+using PlatformType = MelveVia.Migrate.Migration.Core.DomainItems.PlatformType;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.DomainItems;
 

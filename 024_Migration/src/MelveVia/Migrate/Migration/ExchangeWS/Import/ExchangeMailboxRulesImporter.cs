@@ -8,6 +8,7 @@ using MelveVia.Migrate.Migration.ExchangeWS.MailRules;
 using Independentsoft.Exchange;
 using NLog;
 using System;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.Import
 {

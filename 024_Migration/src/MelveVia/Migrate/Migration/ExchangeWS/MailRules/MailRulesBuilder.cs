@@ -146,14 +146,14 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
             mailRuleConditions.ContainsSenderStrings = conditions.ContainsSenderStrings ?? new List<string>();
             mailRuleConditions.ContainsSubjectOrBodyStrings = conditions.ContainsSubjectOrBodyStrings ?? new List<string>();
             mailRuleConditions.ContainsSubjectStrings = conditions.ContainsSubjectStrings ?? new List<string>();
-            mailRuleConditions.FlaggedForAction = conditions.FlaggedForAction;
+            mailRuleConditions.FlaggedForAction = conditions.FlaggedForAction.ConvertEnum<global::MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules.MailRuleFlaggedForAction>();
 
             // Get addresses
             mailRuleConditions.FromAddresses = GetAddresses(conditions.FromAddresses);
 
             mailRuleConditions.FromConnectedAccounts = conditions.FromConnectedAccounts ?? new List<string>();
             mailRuleConditions.HasAttachments = conditions.HasAttachments;
-            mailRuleConditions.Importance = conditions.Importance;
+            mailRuleConditions.Importance = conditions.Importance.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Importance>();
             mailRuleConditions.IsApprovalRequest = conditions.IsApprovalRequest;
             mailRuleConditions.IsAutomaticForward = conditions.IsAutomaticForward;
             mailRuleConditions.IsAutomaticReply = conditions.IsAutomaticReply;
@@ -176,7 +176,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
 
             mailRuleConditions.SentToMe = conditions.SentToMe;
             mailRuleConditions.SentToOrCcMe = conditions.SentToOrCcMe;
-            mailRuleConditions.Sensitivity = conditions.Sensitivity;
+            mailRuleConditions.Sensitivity = conditions.Sensitivity.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Sensitivity>();
 
             // Absent ranges become default-constructed range objects rather than null. The reverse
             // mapping recognises those defaults by epoch dates and int.MinValue sizes, and then
@@ -208,14 +208,14 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
             mailRuleExceptions.ContainsSenderStrings = exceptions.ContainsSenderStrings ?? new List<string>();
             mailRuleExceptions.ContainsSubjectOrBodyStrings = exceptions.ContainsSubjectOrBodyStrings ?? new List<string>();
             mailRuleExceptions.ContainsSubjectStrings = exceptions.ContainsSubjectStrings ?? new List<string>();
-            mailRuleExceptions.FlaggedForAction = exceptions.FlaggedForAction;
+            mailRuleExceptions.FlaggedForAction = exceptions.FlaggedForAction.ConvertEnum<global::MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules.MailRuleFlaggedForAction>();
 
             // Get addresses
             mailRuleExceptions.FromAddresses = GetAddresses(exceptions.FromAddresses);
 
             mailRuleExceptions.FromConnectedAccounts = exceptions.FromConnectedAccounts ?? new List<string>();
             mailRuleExceptions.HasAttachments = exceptions.HasAttachments;
-            mailRuleExceptions.Importance = exceptions.Importance;
+            mailRuleExceptions.Importance = exceptions.Importance.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Importance>();
             mailRuleExceptions.IsApprovalRequest = exceptions.IsApprovalRequest;
             mailRuleExceptions.IsAutomaticForward = exceptions.IsAutomaticForward;
             mailRuleExceptions.IsAutomaticReply = exceptions.IsAutomaticReply;
@@ -238,7 +238,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
 
             mailRuleExceptions.SentToMe = exceptions.SentToMe;
             mailRuleExceptions.SentToOrCcMe = exceptions.SentToOrCcMe;
-            mailRuleExceptions.Sensitivity = exceptions.Sensitivity;
+            mailRuleExceptions.Sensitivity = exceptions.Sensitivity.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Sensitivity>();
 
             // The same default-range rule as for conditions applies here: a missing range must map
             // to the sentinel defaults, not null, so the reverse mapping can skip it.
@@ -277,7 +277,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
             // Get addresses
             mailRuleActions.ForwardToRecipients = GetAddresses(actions.ForwardToRecipients);
 
-            mailRuleActions.MarkImportance = actions.MarkImportance;
+            mailRuleActions.MarkImportance = actions.MarkImportance.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Importance>();
             mailRuleActions.MarkAsRead = actions.MarkAsRead;
 
             // Move to folder
@@ -387,7 +387,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
             {
                 ruleConditions.ContainsSubjectStrings.Add(item);
             }
-            ruleConditions.FlaggedForAction = internalConditions.FlaggedForAction;
+            ruleConditions.FlaggedForAction = internalConditions.FlaggedForAction.ConvertEnum<global::Independentsoft.Exchange.FlaggedForAction>();
             // Internal addresses are already domain-replaced strings. Only EmailAddress is set, so
             // the display name from the source mailbox is not carried over.
             foreach (string address in internalConditions.FromAddresses)
@@ -404,7 +404,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
                 ruleConditions.FromConnectedAccounts.Add(item);
             }
             ruleConditions.HasAttachments = internalConditions.HasAttachments;
-            ruleConditions.Importance = internalConditions.Importance;
+            ruleConditions.Importance = internalConditions.Importance.ConvertEnum<global::Independentsoft.Exchange.Importance>();
             ruleConditions.IsApprovalRequest = internalConditions.IsApprovalRequest;
             ruleConditions.IsAutomaticForward = internalConditions.IsAutomaticForward;
             ruleConditions.IsAutomaticReply = internalConditions.IsAutomaticReply;
@@ -438,7 +438,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
 
             ruleConditions.SentToMe = internalConditions.SentToMe;
             ruleConditions.SentToOrCcMe = internalConditions.SentToOrCcMe;
-            ruleConditions.Sensitivity = internalConditions.Sensitivity;
+            ruleConditions.Sensitivity = internalConditions.Sensitivity.ConvertEnum<global::Independentsoft.Exchange.Sensitivity>();
             // The epoch date acts as the "no range" marker set by the default MailRuleDateRange.
             // If either end is epoch, no date range is written at all, rather than a half-open
             // range.
@@ -511,7 +511,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
             {
                 ruleExceptions.ContainsSubjectStrings.Add(item);
             }
-            ruleExceptions.FlaggedForAction = internalExceptions.FlaggedForAction;
+            ruleExceptions.FlaggedForAction = internalExceptions.FlaggedForAction.ConvertEnum<global::Independentsoft.Exchange.FlaggedForAction>();
             foreach (string address in internalExceptions.FromAddresses)
             {
                 Mailbox mb = new Mailbox
@@ -526,7 +526,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
                 ruleExceptions.FromConnectedAccounts.Add(item);
             }
             ruleExceptions.HasAttachments = internalExceptions.HasAttachments;
-            ruleExceptions.Importance = internalExceptions.Importance;
+            ruleExceptions.Importance = internalExceptions.Importance.ConvertEnum<global::Independentsoft.Exchange.Importance>();
             ruleExceptions.IsApprovalRequest = internalExceptions.IsApprovalRequest;
             ruleExceptions.IsAutomaticForward = internalExceptions.IsAutomaticForward;
             ruleExceptions.IsAutomaticReply = internalExceptions.IsAutomaticReply;
@@ -560,7 +560,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
 
             ruleExceptions.SentToMe = internalExceptions.SentToMe;
             ruleExceptions.SentToOrCcMe = internalExceptions.SentToOrCcMe;
-            ruleExceptions.Sensitivity = internalExceptions.Sensitivity;
+            ruleExceptions.Sensitivity = internalExceptions.Sensitivity.ConvertEnum<global::Independentsoft.Exchange.Sensitivity>();
             // The same sentinel rule as for conditions applies: epoch dates mean there is no
             // range.
             if (internalExceptions.WithinDateRange != null &&
@@ -640,7 +640,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.MailRules
                 };
                 ruleActions.ForwardToRecipients.Add(mb);
             }
-            ruleActions.MarkImportance = internalActions.MarkImportance;
+            ruleActions.MarkImportance = internalActions.MarkImportance.ConvertEnum<global::Independentsoft.Exchange.Importance>();
             ruleActions.MarkAsRead = internalActions.MarkAsRead;
 
             // Move to folder

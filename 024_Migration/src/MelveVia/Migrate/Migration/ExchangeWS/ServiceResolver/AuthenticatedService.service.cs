@@ -340,6 +340,14 @@ public partial class AuthenticatedService
         return base.GetServerTimeZones(v);
     }
 
+    /// <summary>
+    /// Resolves against the directory and the mailbox's contacts, without full contact data.
+    /// </summary>
+    ResolveNamesResponse IAuthenticatedService.ResolveNames(string name)
+    {
+        return base.ResolveNames(name, false, ResolveNamesSearchScope.ActiveDirectoryContacts);
+    }
+
     ResolveNamesResponse IAuthenticatedService.ResolveNames(string v, bool @as, View by)
     {
         return base.ResolveNames(v, @as, by);

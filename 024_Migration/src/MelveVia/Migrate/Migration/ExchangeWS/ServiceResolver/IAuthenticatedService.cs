@@ -4,6 +4,8 @@ using System.Text;
 using Independentsoft.Exchange;
 using System.IO;
 using MelveVia.Migrate.Migration.Core;
+using UserConfiguration = Independentsoft.Exchange.UserConfiguration;
+using Task = Independentsoft.Exchange.Task;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 {
@@ -123,6 +125,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
         /// </summary>
         void ApplyImpersonation(string userId, string userEmail, UserType? userType = null);
         GetServerTimeZonesResponse GetServerTimeZones(string timeZoneId);
+        ResolveNamesResponse ResolveNames(string name);
         ResolveNamesResponse ResolveNames(string name, bool returnFullContactData, View view);
         ResolveNamesResponse ResolveNames(string name, bool returnFullContactData, ResolveNamesSearchScope searchScope);
         ItemInfoResponse Send(Message message);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Independentsoft.Exchange;
 using NLog;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.Export.ExportItemSource
 {

@@ -11,6 +11,7 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Tasks;
 using MelveVia.Migrate.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders;
 using MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver;
 using NLog;
+using Importance = Independentsoft.Exchange.Importance;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.EnvironmentScan.MailScan.Tasks
 {
