@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using MelveVia.Migrate.Migration.Core.Attributes;
@@ -13,7 +15,9 @@ public static class EnumExtensions
     /// </summary>
     public static TEnum ConvertEnum<TEnum>(this Enum source)
     {
-        return (TEnum)Enum.Parse(typeof(TEnum), source.ToString(), true);
+        // A value with other spellings has several names; the first that TEnum knows is taken.
+        string name = MemberNames(source).FirstOrDefault(n => Enum.TryParse(typeof(TEnum), n, true, out _)) ?? source.ToString();
+        return (TEnum)Enum.Parse(typeof(TEnum), name, true);
     }
     
     /// <summary>
@@ -21,9 +25,35 @@ public static class EnumExtensions
     /// </summary>
     public static string GetDescription(this UserType userType)
     {
-        var type = typeof (UserType);
-        var memInfo = type.GetMember(userType.ToString());
-        var attributes = memInfo.FirstOrDefault()?.GetCustomAttribute<UserTypeDescriptionAttribute>();
-        return attributes?.Description ?? userType.ToString();
+        var attributes = userType.ReadEnumAttribute<UserTypeDescriptionAttribute>();
+        return attributes?.Description ?? MemberNames(userType).First();
+    }
+
+    /// <summary>
+    /// Uses the Description attribute when one is present, and otherwise the member name.
+    /// </summary>
+    public static string GetDescription(this Enum value)
+    {
+        return value.ReadEnumAttribute<DescriptionAttribute>()?.Description ?? MemberNames(value).FirstOrDefault() ?? value.ToString();
+    }
+
+    /// <summary>
+    /// Reads an attribute of the member that holds this value. Where other spellings share the
+    /// value, ToString may return any of them, so every member with the value is searched, the
+    /// first declared first.
+    /// </summary>
+    public static T ReadEnumAttribute<T>(this Enum value) where T : Attribute
+    {
+        return Members(value).Select(f => f.GetCustomAttribute<T>()).FirstOrDefault(a => a != null);
+    }
+
+    private static IEnumerable<FieldInfo> Members(Enum value)
+    {
+        return value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => Equals(f.GetValue(null), value));
+    }
+
+    private static IEnumerable<string> MemberNames(Enum value)
+    {
+        return Members(value).Select(f => f.Name);
     }
 }

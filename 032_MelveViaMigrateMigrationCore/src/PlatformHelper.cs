@@ -44,7 +44,7 @@ namespace MelveVia.Migrate.Migration.Core
                    migrationPlatformExport == MigrationPlatformExport.ExchangeOnlineArchive;
         }
 
-        public static bool IsGoogleImport(MigrationPlatformImport importPlatform)
+        public static bool IsGoogleImport(this MigrationPlatformImport importPlatform)
         {
             return importPlatform == MigrationPlatformImport.GoogleApps;
         }
@@ -135,7 +135,7 @@ namespace MelveVia.Migrate.Migration.Core
             return exportPlatform == MigrationPlatformExport.GoogleVault;
         }
 
-        public static bool IsGoogleVaultImport(MigrationPlatformImport exportPlatform)
+        public static bool IsGoogleVaultImport(this MigrationPlatformImport exportPlatform)
         {
             return exportPlatform == MigrationPlatformImport.GoogleVault;
         }
@@ -320,7 +320,7 @@ namespace MelveVia.Migrate.Migration.Core
             userConfigurationExportObjectType == UserType.UnifiedGroup && IsGoogleImport(migrationPlatformImport) &&
             userConfigurationObjectType == UserType.Group;
 
-        public static bool IsSharePointOnPremise(MigrationPlatformExport migrationPlatformExport)
+        public static bool IsSharePointOnPremise(this MigrationPlatformExport migrationPlatformExport)
         {
             return migrationPlatformExport == MigrationPlatformExport.SharePoint2013 ||
                    migrationPlatformExport == MigrationPlatformExport.SharePoint2016 ||

@@ -20,6 +20,25 @@ namespace MelveVia.Migrate.Migration.Core
         GroupMembers,
         GoogleChat,
         GoogleSpaces,
-        GoogleChatAttachments
+        GoogleChatAttachments,
+
+        // Other spellings that callers use for the values above.
+        Unknown = None,
+        Mailbox = Mail,
+        Document = Documents,
+        Drive = Documents,
+        Calendar = Calendars,
+        Appointment = Appointments,
+        Event = Appointments,
+        Note = Notes,
+        Task = Tasks,
+        Contact = Contacts,
+        AddressBook = AddressBooks,
+        Group = Groups,
+        ContactGroups = Groups,
+        GroupMember = GroupMembers,
+        ContactGroupMembers = GroupMembers,
+        Space = GoogleSpaces,
+        DirectMessageSpace = GoogleSpaces,
     }
 }

@@ -164,6 +164,11 @@ namespace MelveVia.Migrate.Migration.Core
             set => _processUser = value;
         }
 
+        /// <summary>
+        /// Whether the user is selected for the migration: the same flag as ProcessUser.
+        /// </summary>
+        public bool Selected => ProcessUser;
+
         [Name("Priority")]
         [Default(false)]
         public bool IsPriority

@@ -26,13 +26,13 @@ public class PlatformGroupAttribute : Attribute
     {
     }
 
-    public PlatformGroupAttribute(string description, string productGroup, string platformRoute,
-        params int[] platformIds)
+    public PlatformGroupAttribute(string name, string category, string detailsAttributeId,
+        params int[] sortids)
     {
-        DescriptionValue = description;
-        ProductGroupValue = productGroup;
-        PlatformRouteValue = platformRoute;
-        PlatformIds = platformIds;
+        DescriptionValue = name;
+        ProductGroupValue = category;
+        PlatformRouteValue = detailsAttributeId;
+        PlatformIds = sortids;
     }
 
     public virtual string Description => DescriptionValue;

@@ -5,10 +5,10 @@ public class PlatformIconAttribute : Attribute
 {
     private string _iconUrl;
 
-    public PlatformIconAttribute(string iconUrl)
+    public PlatformIconAttribute(string iconString)
     {
         // Icon URL must not be null; an empty string is accepted.
-        IconUrl = iconUrl ?? throw new ArgumentNullException("iconUrl");
+        IconUrl = iconString ?? throw new ArgumentNullException("iconString");
     }
 
     public string IconUrl

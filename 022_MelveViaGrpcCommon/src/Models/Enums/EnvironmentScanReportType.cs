@@ -23,5 +23,32 @@ namespace MelveVia.Grpc.Common.Models.Enums
         [Description("Zimbra")] Zimbra = 10,
         [Description("PST Archive")] Pst = 12,
         [Description("Hosted Exchange")] HostedExchange = 15,
+
+        // Values that callers name and that had no member of their own.
+        Notes = 11,
+        GroupWise = 16,
+        Other = 17,
+        MigrateTask = 18,
+        UserDomains = 19,
+        ExportUserProfile = 20,
+
+        // Other spellings that callers use for the values above.
+        GoogleDrive = GoogleApps,
+        GOOGLE_DRIVE = GoogleApps,
+        GoogleWorkspace = GoogleApps,
+        FILESYSTEM = FileSystem,
+        LocalFiles = FileSystem,
+        SharePointOnPremises = SharePoint,
+        OnPremiseSharepoint = SharePoint,
+        OneDrive = Office365,
+        SharepointOneDrive = Office365,
+        SharePointOnline = Office365,
+        Sharepoint = Office365,
+        IMAP = Imap,
+        pst = Pst,
+        PST = Pst,
+        HOSTED_EXCHANGE = HostedExchange,
+        NotesReport = Notes,
+        GroupwiseReport = GroupWise,
     }
 }

@@ -9,6 +9,12 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Info,
         Warning,
         Error,
-        Fatal
+        Fatal,
+
+        // Other spellings that callers use for the values above.
+        None = Unknown,
+        Information = Info,
+        Warn = Warning,
+        Critical = Fatal,
     }
 }

@@ -12,6 +12,33 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Completed,
         Stopped,
         Error,
-        Stopping
+        Stopping,
+
+        // Values that callers name and that had no member of their own.
+        ERRORS = 8,
+        DATA_MOVED = 9,
+        DATA_POST_UPDATES = 10,
+        SCHEMAS_MIGRATED = 11,
+        Analysis = 12,
+        Idle = 13,
+        Pausing = 14,
+        Resuming = 15,
+
+        // Other spellings that callers use for the values above.
+        READY = None,
+        Preparing = PreparingData,
+        Initializing = PreparingData,
+        Starting = PreparingData,
+        Active = Running,
+        Processing = Running,
+        Paused = Queueing,
+        Waiting = Queueing,
+        COMPLETED = Completed,
+        Finished = Completed,
+        STOPPED = Stopped,
+        Canceled = Stopped,
+        Failed = Error,
+        FAILED = Error,
+        Canceling = Stopping,
     }
 }

@@ -16,5 +16,21 @@ public enum ResultStatus
     [Description("Warning")]
     NonFatalErrors,
     [Description("Failed")]
-    Failed
+    Failed,
+
+    // Values that callers name and that had no member of their own.
+    Aborted = 5,
+
+    // Other spellings that callers use for the values above.
+    Unknown = None,
+    Ok = Success,
+    Succeeded = Success,
+    Passed = Success,
+    Errors = Failed,
+    UnhandledError = Failed,
+    Warning = NonFatalErrors,
+    SuccessWithWarnings = NonFatalErrors,
+    SucceededWithErrors = NonFatalErrors,
+    ProcessedWithIssues = NonFatalErrors,
+    Terminate = Stopped,
 }

@@ -8,6 +8,14 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Ok,
         Warn,
         Offline,
-        VersionDoesNotMatch
+        VersionDoesNotMatch,
+
+        // Values that callers name and that had no member of their own.
+        SecondaryServiceStatusRestartInProgress = 4,
+
+        // Other spellings that callers use for the values above.
+        SecondaryServiceStatusOk = Ok,
+        SecondaryServiceStatusConnectionLost = Offline,
+        SecondaryServiceStatusUpdatesPending = VersionDoesNotMatch,
     }
 }

@@ -29,13 +29,13 @@ public static class ExchangeVersionMapper
             : configuration.ExchangeWsRequestVersion;
 
         // Platform version enum overrides manual version selection
-        if (direction == Direction.Export && configuration.MigrationPlatform.IsExportPlatformExchange2007Plus())
+        if (direction == Direction.Export && PlatformVersionHelper.IsExportPlatformExchange2007Plus(configuration.MigrationPlatform))
         {
             // Platform values that are not 2007, 2010, 2013 or 2016 fall through to Office365 in
             // the helper, so any other Exchange platform requests Exchange2016.
             version = MapFromExchangeExportPlatform(configuration.MigrationPlatform);
         }
-        else if (direction == Direction.Import && configuration.MigrationPlatformImport.IsImportPlatformExchange2007Plus())
+        else if (direction == Direction.Import && PlatformVersionHelper.IsImportPlatformExchange2007Plus(configuration.MigrationPlatformImport))
         {
             version = MapFromExchangeImportPlatform(configuration.MigrationPlatformImport);
         }

@@ -43,7 +43,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			// nor O365 fails here rather than during resolution.
 			if (platformVersion == MigrationPlatformExport.ExchangeWS2007)
 				_mode = ExchangeServiceResolverMode.Exchange2007;
-			else if (platformVersion.IsExchangeWSExportVersionNewerThan2007() || platformVersion == MigrationPlatformExport.ExchangeWSO365)
+			else if (PlatformVersionHelper.IsExchangeWSExportVersionNewerThan2007(platformVersion) || platformVersion == MigrationPlatformExport.ExchangeWSO365)
 				_mode = ExchangeServiceResolverMode.Exchange2010OrLater;
 			else
 				throw new System.NotSupportedException("Unknown Exchange platform version");
