@@ -140,7 +140,7 @@ namespace MelveVia.Migrate.Migration.Core
         #endregion GlobalSetting
 
         #region Migrate
-        [MigrationReadiness.MigrationReadiness("Settings_IsMultipleSourceAllowed", "Settings_Prefix_System")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_IsMultipleSourceAllowed", "Settings_Prefix_System")]
         [GlobalSetting]
         [ReportingLayout("Allow Multiple Sources", "General Settings", 0)]
         public bool IsMultipleSourceAllowed { get => bzg; set => bzg = value; }
@@ -193,40 +193,40 @@ namespace MelveVia.Migrate.Migration.Core
 
         #region Google sync and import configuration
 
-        [MigrationReadiness.MigrationReadiness("Settings_CreateAllFolderLabels", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_CreateAllFolderLabels", "Settings_Prefix_Email")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Create Sub-Labels", "Destination Platform Migration Settings", 206)]
         public bool CreateAllFolderLabels { get => bzx; set => bzx = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateAllCalendars", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateAllCalendars", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [ReportingLayout("All Calendars", "Calendar Options", 101)]
         public bool MigrateAllCalendars { get => bzy; set => bzy = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MessageLabels", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MessageLabels", "Settings_Prefix_Email")]
         [GlobalSetting]
         [ReportingLayout("Message Labels", "Email Options", 134)]
         public string MessageLabels { get => bzz; set => bzz = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_ModifyMessages", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ModifyMessages", "Settings_Prefix_Email")]
         [GlobalSetting]
         [ReportingLayout("Modify Invalid Messages", "Email Options", 133)]
         public bool ModifyMessages { get => caa; set => caa = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateCalendarACLs", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateCalendarACLs", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [ReportingLayout("Shared Calendar Information", "Calendar Options", 102)]
         public bool MigrateCalendarACLs { get => cab; set => cab = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_AppointmentSubjectTag", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_AppointmentSubjectTag", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [ReportingLayout("Appointment Subject Tag", "Calendar Options", 103)]
         public string AppointmentSubjectTag { get => cac; set => cac = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_PrefixCommonId", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_PrefixCommonId", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [ReportingLayout("Prefix Common ID", "Calendar Options", 104)]
         public bool AppointmentCommonUidPrefix { get => cad; set => cad = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_AppointmentCommonUidPrefixValue", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_AppointmentCommonUidPrefixValue", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [ReportingLayout("Common ID Prefix Value", "Calendar Options", 105)]
         public string AppointmentCommonUidPrefixValue { get => cae; set => cae = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_SendCalendarSharingNotifications", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SendCalendarSharingNotifications", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [ReportingLayout("Send Calendar Sharing Notifications", "Calendar Options", 106)]
         public bool SendCalendarSharingNotifications { get => caf; set => caf = value; }
@@ -245,25 +245,25 @@ namespace MelveVia.Migrate.Migration.Core
         [MailArchive]
         [ReportingLayout("Archive Type", "Source Platform Migration Settings", 187)]
         public FileSystemArchiveFormatType FileSystemArchiveFormatType { get => cah; set => cah = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrationFolders", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrationFolders", "Settings_Prefix_Email")]
         [GlobalSetting]
         [ReportingLayout("Migration Folders", "Email Options", 132.5f)]
         public MigrationFolders MigrationFolders { get => cai; set => cai = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_UseAlternateCalendarImport", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_UseAlternateCalendarImport", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Send Individual Events", "Destination Platform Migration Settings", 201)]
         public bool UseAlternateCalendarImport { get => caj; set => caj = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_ChangePasswordFirstLogin", "Settings_Prefix_User")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ChangePasswordFirstLogin", "Settings_Prefix_User")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Change Password On Login", "Destination Platform Migration Settings", 204)]
         public bool ChangePasswordFirstLogin { get => cak; set => cak = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateAttachments", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateAttachments", "Settings_Prefix_Email")]
         [GlobalSetting]
         [ReportingLayout("Migrate Attachments", "Email Options", 131)]
         public bool MigrateAttachments { get => cal; set => cal = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_ExcludedAttachmentExtensions", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ExcludedAttachmentExtensions", "Settings_Prefix_Email")]
         [GlobalSetting]
         [ReportingLayout("Excluded Attachment Extensions", "Email Options", 132)]
         public List<string> ExcludedAttachmentExtensions { get => cam; set => cam = value; }
@@ -279,52 +279,52 @@ namespace MelveVia.Migrate.Migration.Core
         /// Each From/To pair bounds one content type. DateTime is a value type, so an unset date is
         /// DateTime.MinValue rather than null.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateEmailsFrom", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateEmailsFrom", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Email From", "Date Ranges", 107)]
         public System.DateTime EmailFromDate { get => cap; set => cap = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateChatsFrom", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateChatsFrom", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Chat Messages From", "Date Ranges", 114)]
         public System.DateTime ChatMessagesFromDate { get => caq; set => caq = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateAppointmentsFrom", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateAppointmentsFrom", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Appointments/Tasks From", "Date Ranges", 110)]
         public System.DateTime AppointmentsFromDate { get => car; set => car = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateFilesFrom", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateFilesFrom", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Files From", "Date Ranges", 112)]
         public System.DateTime DocumentsFromDate { get => cas; set => cas = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateEmailsTo", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateEmailsTo", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Email To", "Date Ranges", 109)]
         public System.DateTime EmailToDate { get => cat; set => cat = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateChatsTo", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateChatsTo", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Chat Messages To", "Date Ranges", 115)]
         public System.DateTime ChatMessagesToDate { get => cau; set => cau = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateAppointmentsTo", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateAppointmentsTo", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Appointments/Tasks To", "Date Ranges", 111)]
         public System.DateTime AppointmentsToDate { get => cav; set => cav = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MigrateFilesTo", "Settings_General_DateRange")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MigrateFilesTo", "Settings_General_DateRange")]
         [GlobalSetting]
         [ReportingLayout("Migrate Files To", "Date Ranges", 113)]
         public System.DateTime DocumentsToDate { get => caw; set => caw = value; }
 
         #endregion Date Ranges
 
-        [MigrationReadiness.MigrationReadiness("Settings_ExplodeLabels", "Settings_Prefix_Email")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ExplodeLabels", "Settings_Prefix_Email")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Explode Message Labels", "Destination Platform Migration Settings", 208)]
         public bool ExplodeLabels { get => cax; set => cax = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_MaxAppointmentAttendees", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_MaxAppointmentAttendees", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Maximum Attendees", "Destination Platform Migration Settings", 209)]
         public int MaxAppointmentAttendees { get => cay; set => cay = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleImportDefaultTimezone", "Settings_Prefix_Calendar")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleImportDefaultTimezone", "Settings_Prefix_Calendar")]
         [GlobalSetting]
         [GoogleApps]
         [ReportingLayout("Default Calendar Timezone", "Destination Platform Migration Settings", 507)]
@@ -343,25 +343,25 @@ namespace MelveVia.Migrate.Migration.Core
 
         #region Address replacement configuration
 
-        [MigrationReadiness.MigrationReadiness("Settings_NonMatchedAddressReplacementBehaviour", "Settings_Prefix_Address_Replacement")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_NonMatchedAddressReplacementBehaviour", "Settings_Prefix_Address_Replacement")]
         [GlobalSetting]
         public NonMatchedAddressReplacementBehaviour NonMatchedAddressReplacementBehaviour { get => cbb; set => cbb = value; }
         [GlobalSetting]
         [ReportingLayout("Address Domain Replacements", "Address Replacements", 121)]
         public List<NameValueStringPair> DomainReplacements { get => cbc; set => cbc = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_DomainReplacementsFile", "Settings_Prefix_Address_Replacement")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_DomainReplacementsFile", "Settings_Prefix_Address_Replacement")]
         [GlobalSetting]
         [ReportingLayout("Address CSV Replacements (File)", "Address Replacements", 122)]
         public string DomainReplacementsFile { get => cbd; set => cbd = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_DomainReplacementsFromCsvOnly", "Settings_Prefix_Address_Replacement")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_DomainReplacementsFromCsvOnly", "Settings_Prefix_Address_Replacement")]
         [GlobalSetting]
         [ReportingLayout("Replace CSV Addresses Only", "Address Replacements", 122.1f)]
         public bool DomainReplacementsFromCsvOnly { get => cbe; set => cbe = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_DomainReplacementEmail", "Settings_Prefix_Domain_Replacement")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_DomainReplacementEmail", "Settings_Prefix_Domain_Replacement")]
         [GlobalSetting]
         [ReportingLayout("Domain Replacement Email", "Domain Replacement Types", 123)]
         public bool DomainReplacementEmail { get => cbf; set => cbf = value; }
-        [MigrationReadiness.MigrationReadiness("Settings_DomainReplacementAppointment", "Settings_Prefix_Domain_Replacement")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_DomainReplacementAppointment", "Settings_Prefix_Domain_Replacement")]
         [GlobalSetting]
         [ReportingLayout("Domain Replacement Appointments", "Domain Replacement Types", 124)]
         public bool DomainReplacementAppointment { get => cbg; set => cbg = value; }

@@ -21,7 +21,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// The second MigrationReadiness argument groups the check under a prefix. Here the group
         /// is the SharePoint one, although this setting is tagged for Exchange WS export.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointTimeoutExport",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointTimeoutExport",
             "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("SharePoint Timeout",
@@ -49,7 +49,7 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointMySitesUrl")]
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointMySitesUrl")]
         [ExchangeWsExportSetting(Sanitize = true)]
         [ReportingLayout("My Sites Url",
             "Source Platform Migration Settings", 192.0f)]
@@ -67,14 +67,14 @@ namespace MelveVia.Migrate.Migration.Core
         /// The fractional layout orders (192.1, 192.2, 192.3) keep these three Exchange entries
         /// together, directly after the 192.0 entries in the report.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_ExchangeWsAnchorMailboxExport",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ExchangeWsAnchorMailboxExport",
             "Settings_Prefix_Transfer")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Use X-AnchorMailbox Header",
             "Source Platform Server Settings", 192.1f)]
         public bool ExchangeWsAnchorMailboxExport { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_ExchangeWsIncludeRecoverableMailItems",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ExchangeWsIncludeRecoverableMailItems",
             "Settings_Prefix_Email")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Include Recoverable Mail Items",
@@ -85,7 +85,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Used together with ExchangeWsIncludeRecoverableMailItems. It is checked under the email
         /// prefix, as that setting is.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_ExchangeWsRecoverableMailItemsLabel",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ExchangeWsRecoverableMailItemsLabel",
             "Settings_Prefix_Email")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Recoverable Mail Items Label/Category",
@@ -94,7 +94,7 @@ namespace MelveVia.Migrate.Migration.Core
 
 
         
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointDocumentSharingType",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointDocumentSharingType",
             "Settings_Prefix_Sharepoint")]
         [ExchangeWsExportSetting]
         [ReportingLayout("Document Sharing",
@@ -128,21 +128,21 @@ namespace MelveVia.Migrate.Migration.Core
         public string ImapAdminPassword { get; set; }
 
 
-        [MigrationReadiness.MigrationReadiness("Settings_ImapSSL",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ImapSSL",
             "Settings_Prefix_Server")]
         [ImapSetting]
         [ReportingLayout("Use SSL",
             "Source Platform Server Settings", 56.0f )]
         public bool ImapSSL { get; set; }
         
-        [MigrationReadiness.MigrationReadiness("Settings_ImapAuthentication",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ImapAuthentication",
             "Settings_Prefix_Server")]
         [ImapSetting]
         [ReportingLayout("Authentication",
             "Source Platform Server Settings", 58.0f )]
         public ImapAuthentication ImapAuthentication { get; set; }
         
-        [MigrationReadiness.MigrationReadiness("Settings_ImapTestName",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ImapTestName",
             "Settings_Prefix_Test")]
         [ImapSetting(Sanitize = true)]
         [ReportingLayout("Test User Name",
@@ -153,7 +153,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Readiness-checked with the test user name under the test prefix. Like the admin
         /// password, it is encrypted and has no ReportingLayout.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_ImapTestPassword",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ImapTestPassword",
             "Settings_Prefix_Test")]
         [ImapSetting(Encrypt = true, Sanitize = true)]
         public string ImapTestPassword { get; set; }
@@ -162,14 +162,14 @@ namespace MelveVia.Migrate.Migration.Core
         /// The connect and read timeouts are separate values. Their layout orders 60.1 and 60.2
         /// place them after the test user entry at 60.0.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_ImapServerConnectTimeout",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ImapServerConnectTimeout",
             "Settings_Prefix_Timeout")]
         [ImapSetting]
         [ReportingLayout("Connect Timeout",
             "Source Platform Server Settings", 60.1f)]
         public int ImapServerConnectTimeout { get; set; }
         
-        [MigrationReadiness.MigrationReadiness("Settings_ImapServerReadTimeout",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ImapServerReadTimeout",
             "Settings_Prefix_Timeout")]
         [ImapSetting]
         [ReportingLayout("Read Timeout",
@@ -273,7 +273,7 @@ namespace MelveVia.Migrate.Migration.Core
             "Source Platform Server Settings", 64.0f )]
         public string DropboxTestUserNameExport { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_DropboxMaximumResultsPerRequestExport",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_DropboxMaximumResultsPerRequestExport",
             "Settings_Prefix_Document")]
         [DropboxExportSetting]
         [ReportingLayout("Maximum Results Per Request",
@@ -366,14 +366,14 @@ namespace MelveVia.Migrate.Migration.Core
             "Source Platform Server Settings", 6.0f)]
         public string SharePointOnPremiseMySiteUrlExport { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseRetryCountExport",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseRetryCountExport",
             "Settings_Prefix_Transfer")]
         [SharePointOnPremiseExportSetting]
         [ReportingLayout("Retry Count",
             "Source Platform Server Settings", 7.0f)]
         public int SharePointOnPremiseRetryCountExport { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseTimeoutExport",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseTimeoutExport",
             "Settings_Prefix_Transfer")]
         [SharePointOnPremiseExportSetting]
         [ReportingLayout("Timeout",
@@ -385,14 +385,14 @@ namespace MelveVia.Migrate.Migration.Core
             "Source Platform Server Settings", 10.0f)]
         public string SharePointOnPremiseTeamSiteUrlExport { get; set; } 
 			
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseBatchSizeExport",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseBatchSizeExport",
             "Settings_Prefix_Document")]
         [SharePointOnPremiseExportSetting]
         [ReportingLayout("Batch Size",
             "Source Platform Migration Settings", 11.0f)]
         public int SharePointOnPremiseBatchSizeExport { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseDocumentSharingType",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseDocumentSharingType",
             "Settings_Prefix_Document")]
         [SharePointOnPremiseExportSetting]
         [ReportingLayout("Sharing",
@@ -405,7 +405,7 @@ namespace MelveVia.Migrate.Migration.Core
 		/// A list of base template ids held as strings. It lays out under "Document Options" at
 		/// order 136.0, apart from the other on-premise settings.
 		/// </summary>
-		[MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseDocumentLibraryBaseTemplateExport",
+		[Common.MigrationReadiness.MigrationReadiness("Settings_SharePointOnPremiseDocumentLibraryBaseTemplateExport",
             "Settings_Prefix_Document")]
         [SharePointOnPremiseExportSetting]
         [ReportingLayout("Document BaseTemplate IDs",
@@ -416,27 +416,27 @@ namespace MelveVia.Migrate.Migration.Core
 
         public GoogleVaultExportDataScopeTypes GoogleVaultExportDataScope { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportPollingInterval",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportPollingInterval",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Polling Interval",
             "Source Platform Migration Settings", 67.0f)]
         public int GoogleVaultExportPollingInterval { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportMailSearchTerm",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportMailSearchTerm",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Search Term",
             "Source Platform Migration Settings", 68.0f)]
         public string GoogleVaultExportMailSearchTerm { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportChatSearchTerm",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportChatSearchTerm",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Chat Search Term", "Source Platform Migration Settings", 68.2f)]
         public string GoogleVaultExportChatSearchTerm { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportDriveSearchTerm",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportDriveSearchTerm",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Drive Search Term", "Source Platform Migration Settings", 68.3f)]
@@ -447,7 +447,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Sets the limit on concurrent exports, while the download limit below separately sets the
         /// limit on concurrent downloads.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportConcurrentExportLimit",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportConcurrentExportLimit",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Concurrent Export Limit", "Source Platform Migration Settings", 68.5f)]
@@ -460,7 +460,7 @@ namespace MelveVia.Migrate.Migration.Core
         [GoogleVaultSetting]
         public GoogleVaultSemaphoreDatastoreMethod GoogleVaultSemaphoreDatastoreMethod { get; set; }
 
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportConcurrentDownloadLimit",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportConcurrentDownloadLimit",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Concurrent Download Limit", "Source Platform Migration Settings", 69.0f)]
@@ -470,14 +470,14 @@ namespace MelveVia.Migrate.Migration.Core
         /// A time zone name kept as a plain string, and it is readiness-checked under the Vault
         /// prefix.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportTimeZone",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportTimeZone",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Search TimeZone", "Source Platform Migration Settings", 70.0f)]
         public string GoogleVaultExportTimeZone { get; set; }
 
         
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportPreserveMattersOnCompletion",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultExportPreserveMattersOnCompletion",
             "Settings_Prefix_Vault")]
         [GoogleVaultSetting]
         [ReportingLayout("Preserve Matters On Completion", "Source Platform Migration Settings", 71.0f)]
@@ -487,7 +487,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Tagged as both a global and a Google Vault archive setting. It shares layout order 190.0
         /// with ExportChannelMessageType.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveLabel",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveLabel",
             "Settings_Prefix_Mail_Archive")]
         [GlobalSetting]
         [GoogleVaultArchive]
@@ -500,7 +500,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Lays out at 188, ahead of the archive label at 190, so the labelling choice is reported
         /// before the label itself.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveDestinationFolderType",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveDestinationFolderType",
             "Settings_Prefix_Mail_Archive")]
         [GlobalSetting]
         [GoogleVaultArchive]
@@ -513,7 +513,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Readiness-checked under the email prefix rather than the mail archive prefix that the
         /// two settings above use.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveAutoMessageIds",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveAutoMessageIds",
             "Settings_Prefix_Email")]
         [GlobalSetting]
         [GoogleVaultArchive]
@@ -525,7 +525,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Tagged FileSystem rather than GoogleVaultArchive. Its layout order 538.0 puts it far
         /// after the other archive settings in the report.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveSpecialFolderNames",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_GoogleVaultArchiveSpecialFolderNames",
             "Settings_Prefix_Email")]
         [GlobalSetting]
         [FileSystem]
@@ -543,7 +543,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// Tagged as a global setting and for Office 365 groups, and it reports in the source
         /// migration section at order 190.0.
         /// </summary>
-        [MigrationReadiness.MigrationReadiness("Settings_ExportChannelMessageType",
+        [Common.MigrationReadiness.MigrationReadiness("Settings_ExportChannelMessageType",
             "Settings_Prefix_Office_Groups")]
         [GlobalSetting]
         [Office365Group]
