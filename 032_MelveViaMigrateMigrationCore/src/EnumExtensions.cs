@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using MelveVia.Migrate.Migration.Core.Attributes;
-using MelveVia.Migrate.Migration.Core.Shared;
 
 namespace MelveVia.Migrate.Migration.Core;
 
