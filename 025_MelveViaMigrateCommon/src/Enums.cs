@@ -27,7 +27,22 @@ namespace MelveVia.Migrate.Common
         /// </summary>
         Sqlite = 0,
         EncryptedFile = 1,
-        SystemFile = 2
+        SystemFile = 2,
+
+        // Values that callers name and that had no member of their own.
+        Memory = 3,
+        Auto_Detect = 4,
+
+        // Other spellings that callers use for the values above.
+        InMemory = Memory,
+        None = Memory,
+        BackingFile = EncryptedFile,
+        FileTempEncrypted = EncryptedFile,
+        Crypto = EncryptedFile,
+        File = SystemFile,
+        FileTempAutoDelete = SystemFile,
+        DirectToDisk = SystemFile,
+        Eml = SystemFile,
     }
 
     /// <summary>

@@ -1,7 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.ConfigSection;
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.SDK.Platform.Interfaces;
 using NLog;
 using System;
 using System.Collections.Generic;

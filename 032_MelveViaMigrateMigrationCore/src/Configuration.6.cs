@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.MigrationReadiness;
-using MelveVia.Migrate.Migration.Core.Database;
-using MelveVia.Migrate.Migration.Core.LoadOptions;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -9,10 +9,8 @@ using System.Reflection;
 using System.Xml;
 using MelveVia.Grpc.Common;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Watcher;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.ConfigSection;
-using MelveVia.Migrate.Services.Platform.Admin.Imap;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Core

@@ -6,12 +6,10 @@ using Microsoft.Graph;
 using Newtonsoft.Json;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Common.MasterData;
 using MelveVia.Migrate.Common.MigrationReadiness;
 using System.Text.Json.Serialization;
 using MelveVia.Migrate.Migration.Core.Enums;
 using System.Text.Json;
-using ArchivalAccessLevel = MelveVia.Migrate.Common.MasterData.ArchivalAccessLevel;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -15,9 +15,9 @@ namespace MelveVia.Migrate.Migration.Core
         /// <summary>
         /// SubCategory stays null when this overload is used.
         /// </summary>
-        public ReportingLayoutAttribute(string name, string category, float order = 0)
+        public ReportingLayoutAttribute(string displayName, string category, float order = 0)
         {
-            _name = name;
+            _name = displayName;
             _category = category;
             _order = order;
         }

@@ -169,6 +169,14 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public bool Selected => ProcessUser;
 
+        /// <summary>
+        /// A public folder entry: its export name is the folder's path, and the entries that share
+        /// an import name are migrated together.
+        /// </summary>
+        public bool IsPublicFolder => ExportObjectType == MelveVia.Migrate.Migration.Core.UserType.PublicFolder;
+
+        public string PublicFolderPath => ExportName;
+
         [Name("Priority")]
         [Default(false)]
         public bool IsPriority
