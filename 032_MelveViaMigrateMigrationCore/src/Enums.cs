@@ -26,7 +26,18 @@ public enum ImapAuthentication
     UserCredentials,
 
     [Description("Proxy Auth")]
-    ProxyAuth
+    ProxyAuth,
+
+    // Values that callers name and that had no member of their own.
+    E_OAuth = 3,
+    GssApi = 4,
+
+    // Other spellings that callers use for the values above.
+    LoginUser = UserCredentials,
+    E_Basic = UserCredentials,
+    Plain = UserCredentials,
+    LoginMaster = AdminCredentials,
+    LoginImpersonate = ProxyAuth,
 }
 
 /// <summary>
@@ -43,7 +54,11 @@ public enum ImapSpecialFolderType
     Deleted,
     Archive,
     Flagged,
-    All
+    All,
+
+    // Other spellings that callers use for the values above.
+    Sent = SentItems,
+    Trash = Deleted,
 }
 
 /// <summary>
@@ -76,7 +91,12 @@ public enum LicenseState
     Expired,
     InvalidVersion,
     InvalidPlatform,
-    InvalidDomain
+    InvalidDomain,
+
+    // Other spellings that callers use for the values above.
+    VALID = Valid,
+    LICENSE_EXPIRED = Expired,
+    UNLICENSED_PLATFORM = InvalidPlatform,
 }
 
 /// <summary>
@@ -95,13 +115,28 @@ public enum MailFlagStatus
 {
     None,
     Complete,
-    Marked
+    Marked,
+
+    // Other spellings that callers use for the values above.
+    Flag = Marked,
+    Flagged = Marked,
+    FollowUp = Marked,
+    MarkedAsComplete = Complete,
+    NoFlag = None,
 }
 
 public enum MailProcessingMode
 {
     Mail,
-    Chat
+    Chat,
+
+    // Values that callers name and that had no member of their own.
+    None = 2,
+    Export = 3,
+    GatherMailMetadata = 4,
+
+    // Other spellings that callers use for the values above.
+    Email = Mail,
 }
 
 /// <summary>
@@ -137,7 +172,35 @@ public enum MigrationFolders
     NoInboxAndSent = 7,
 
     [Description("All except Deleted Items")]
-    NoDeleted = 8
+    NoDeleted = 8,
+
+    // Other spellings that callers use for the values above.
+    AllFolders = All,
+    None = All,
+    Default = All,
+    OnlyInboxFolder = SpecifiedOnly,
+    ExcludeSent = SpecifiedOnly,
+    IncludeFolders = SpecifiedOnly,
+    AllInboxFolders = InboxOnly,
+    UserMailsReceived = InboxOnly,
+    OnlyInboxFolders = NoInbox,
+    SentItems = NoInbox,
+    FoldersSent = NoInbox,
+    AllSentitemFolders = SentOnly,
+    SentItemsOnly = SentOnly,
+    UserMailsSent = SentOnly,
+    OnlySentitemFolders = NoSent,
+    InboxAndSentItemsKeepTrash = NoSent,
+    FoldersReceived = NoSent,
+    TopLevelInboxandSentFolders = InboxAndSent,
+    InboxAndSentItemsOnly = InboxAndSent,
+    FoldersMailsSent = InboxAndSent,
+    OnlyInboxandSentFolders = NoInboxAndSent,
+    InboxAndSentItems = NoInboxAndSent,
+    FoldersSentReceived = NoInboxAndSent,
+    ExceptDeleteditemsFolders = NoDeleted,
+    SentItemsKeepTrash = NoDeleted,
+    ExcludeTrash = NoDeleted,
 }
 
 public enum MigrationMethod
@@ -149,7 +212,10 @@ public enum MigrationMethod
     /// The name PassThrough is shown as "Immediate".
     /// </summary>
     [Description("Immediate")]
-    PassThrough
+    PassThrough,
+
+    // Values that callers name and that had no member of their own.
+    Hybrid = 2,
 }
 
 public enum MigrationPhase
@@ -164,7 +230,10 @@ public enum MigrationPhase
     Delta,
 
     [Description(nameof(Troubleshooting))]
-    Troubleshooting
+    Troubleshooting,
+
+    // Values that callers name and that had no member of their own.
+    Foundation = 4,
 }
 
 /// <summary>

@@ -149,7 +149,10 @@ namespace MelveVia.Migrate.Migration.Core
         public enum ContactType
         {
             Personal,
-            System
+            System,
+
+            // Values that callers name and that had no member of their own.
+            Main = 2,
         }
 
         /// <summary>
@@ -162,7 +165,10 @@ namespace MelveVia.Migrate.Migration.Core
             New = 0,
             Update = 1,
             Delete = 2,
-            Identical = 3
+            Identical = 3,
+
+            // Other spellings that callers use for the values above.
+            Add = New,
         }
 
         public string MD5Hash

@@ -65,7 +65,11 @@ namespace MelveVia.Migrate.Migration.Core
             Author,
             Custom,
             None,
-            NotDefined
+            NotDefined,
+
+            // Other spellings that callers use for the values above.
+            Default = Editor,
+            Folder_Visible = Reviewer,
         }
     }
 }

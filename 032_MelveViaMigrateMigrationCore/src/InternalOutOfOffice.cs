@@ -56,13 +56,19 @@ public class InternalOutOfOffice : InternalValueBase
         None,
         Known,
         All,
+
+        // Other spellings that callers use for the values above.
+        KnownExternal = Known,
     }
 
     public enum OutOfOfficeState
     {
         Disabled,
         Enabled,
-        Scheduled
+        Scheduled,
+
+        // Values that callers name and that had no member of their own.
+        NotSpecified = 3,
     }
 
     public ExternalAudience Audience

@@ -23,6 +23,12 @@ namespace MelveVia.Migrate.Migration.Core
             Succeeded,
             Failed,
             None,
+
+            // Other spellings that callers use for the values above.
+            Valid = Succeeded,
+            Invalid = Failed,
+            NotFound = NotPresent,
+            Unknown = None,
         }
 
         protected MessageType _messageType;

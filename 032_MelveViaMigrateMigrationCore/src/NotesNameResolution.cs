@@ -24,5 +24,9 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         [Description("None")]
         None,
+
+        // Other spellings that callers use for the values above.
+        Ignore = None,
+        Lookup = DestinationSystem,
     }
 }

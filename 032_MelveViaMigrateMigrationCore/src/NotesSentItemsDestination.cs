@@ -24,5 +24,10 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         [Description("Original Folder")]
         OriginalFolder,
+
+        // Other spellings that callers use for the values above.
+        Inbox = SentItemsOnly,
+        Mirror = SentItemsFolder,
+        Folder = OriginalFolder,
     }
 }

@@ -12,6 +12,9 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("Office 365 Germany")]
         Germany,
         [Description("Custom")]
-        Custom
+        Custom,
+
+        // Values that callers name and that had no member of their own.
+        IMAP = 3,
     }
 }

@@ -15,6 +15,13 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("Destination")]
         Destination = 1 << 0,
         [Description("Centralised Logging")]
-        CentralisedLogging = 1 << 1
+        CentralisedLogging = 1 << 1,
+
+        // Values that callers name and that had no member of their own.
+        Exchange = 4,
+
+        // Other spellings that callers use for the values above.
+        Export = Source,
+        Import = Destination,
     }
 }

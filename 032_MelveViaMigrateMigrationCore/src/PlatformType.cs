@@ -7,6 +7,12 @@ namespace MelveVia.Migrate.Migration.Core
     public enum PlatformType
     {
         Source,
-        Destination = 10
+        Destination = 10,
+
+        // Values that callers name and that had no member of their own.
+        Microsoft365 = 11,
+        SharePoint = 12,
+        OneDrive = 13,
+        ExternalOneDrive = 14,
     }
 }

@@ -6,6 +6,9 @@ namespace MelveVia.Migrate.Migration.Core
     public enum PrimaryContactType
     {
         SMTP,
-        SIP
+        SIP,
+
+        // Values that callers name and that had no member of their own.
+        Microsoft365Contact = 2,
     }
 }

@@ -17,6 +17,16 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("PST Archive Folder Structure")]
         PstFolderStructure,
         [Description("PST Archive Folder Structure and Label/Category")]
-        PstLabelAndFolderStructure
+        PstLabelAndFolderStructure,
+
+        // Values that callers name and that had no member of their own.
+        OriginalAndCustomLabels = 5,
+        OriginalAndCustomLabelsWithCustomFolderAndLabel = 6,
+
+        // Other spellings that callers use for the values above.
+        OriginalFolderPaths = OriginalFolderStructure,
+        OriginalFolderPathsWithCustomLabel = OriginalLabelAndFolderStructure,
+        PstPathWithLabel = PstLabelAndFolderStructure,
+        PstPathWithPersonalLabel = PstLabelAndFolderStructure,
     }
 }

@@ -10,6 +10,9 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("Recoverable Items")]
         RecoverableItems,
         [Description("Mailbox")]
-        Mailbox
+        Mailbox,
+
+        // Values that callers name and that had no member of their own.
+        GoogleWorkspaceLabel = 2,
     }
 }

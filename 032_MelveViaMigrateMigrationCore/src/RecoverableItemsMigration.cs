@@ -12,6 +12,13 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("Include Recoverable Items")]
         IncludeRecoverableItems,
         [Description("Recoverable Items Only")]
-        RecoverableItemsOnly
+        RecoverableItemsOnly,
+
+        // Other spellings that callers use for the values above.
+        Normal = None,
+        Primary = IncludeRecoverableItems,
+        DeletionsOnly = IncludeRecoverableItems,
+        SecondStageOnly = RecoverableItemsOnly,
+        Skip = RecoverableItemsOnly,
     }
 }

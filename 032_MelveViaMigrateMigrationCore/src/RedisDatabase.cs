@@ -10,6 +10,9 @@ namespace MelveVia.Migrate.Migration.Core
         Statistics = 1,
         TempDataStatistics = 2,
         FailedItemsRetry = 3,
-        Heartbeat = 4
+        Heartbeat = 4,
+
+        // Other spellings that callers use for the values above.
+        Migration = MigrationHistory,
     }
 }

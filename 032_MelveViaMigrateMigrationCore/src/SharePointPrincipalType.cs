@@ -11,6 +11,12 @@ namespace MelveVia.Migrate.Migration.Core
         DistributionList = 2,
         SecurityGroup = 4,
         SharePointGroup = 8,
-        All = User | DistributionList | SecurityGroup | SharePointGroup
+        All = User | DistributionList | SecurityGroup | SharePointGroup,
+
+        // Values that callers name and that had no member of their own.
+        DomainGroup = 16,
+
+        // Other spellings that callers use for the values above.
+        Group = SharePointGroup,
     }
 }

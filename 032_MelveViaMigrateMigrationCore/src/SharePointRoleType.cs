@@ -16,6 +16,20 @@ namespace MelveVia.Migrate.Migration.Core
         Reviewer = 7,
         RestrictedReader = 8,
         RestrictedGuest = 9,
-        System = 255
+        System = 255,
+
+        // Values that callers name and that had no member of their own.
+        ContributeWithoutDelete = 256,
+        View = 257,
+        Limited = 258,
+        AnonymousLink = 259,
+
+        // Other spellings that callers use for the values above.
+        FullControl = Administrator,
+        Edit = Editor,
+        Contribute = Contributor,
+        DesignManage = WebDesigner,
+        Read = Reader,
+        Owner = Reviewer,
     }
 }

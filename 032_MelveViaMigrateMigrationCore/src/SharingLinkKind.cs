@@ -11,6 +11,12 @@ namespace MelveVia.Migrate.Migration.Core
         OrganizationEdit,
         AnonymousView,
         AnonymousEdit,
-        Flexible
+        Flexible,
+
+        // Values that callers name and that had no member of their own.
+        DirectEdit = 7,
+
+        // Other spellings that callers use for the values above.
+        Unknown = Uninitialized,
     }
 }

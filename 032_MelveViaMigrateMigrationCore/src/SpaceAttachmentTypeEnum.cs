@@ -7,6 +7,10 @@ namespace MelveVia.Migrate.Migration.Core
     {
         SOURCE_UNSPECIFIED,
         DRIVE_FILE,
-        UPLOADED_CONTENT
+        UPLOADED_CONTENT,
+
+        // Other spellings that callers use for the values above.
+        CONTENT = UPLOADED_CONTENT,
+        Drive = DRIVE_FILE,
     }
 }

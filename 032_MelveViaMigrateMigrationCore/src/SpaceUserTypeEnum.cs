@@ -7,6 +7,9 @@ namespace MelveVia.Migrate.Migration.Core
     {
         TYPE_UNSPECIFIED,
         HUMAN,
-        BOT
+        BOT,
+
+        // Other spellings that callers use for the values above.
+        Bot = BOT,
     }
 }

@@ -12,6 +12,10 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("Shared Contacts")]
         SharedContacts,
         [Description("Domain Profiles and Shared Contacts")]
-        Both
+        Both,
+
+        // Other spellings that callers use for the values above.
+        Contacts = SharedContacts,
+        ProfilesAndContacts = Both,
     }
 }

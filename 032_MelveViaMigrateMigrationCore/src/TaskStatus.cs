@@ -10,6 +10,9 @@ namespace MelveVia.Migrate.Migration.Core
         Completed,
         WaitingOnOthers,
         Deferred,
-        None
+        None,
+
+        // Other spellings that callers use for the values above.
+        Open = NotStarted,
     }
 }

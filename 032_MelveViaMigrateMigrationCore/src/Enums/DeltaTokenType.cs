@@ -13,6 +13,9 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         MailFolders = 2,
         PerFolderMailMessages = 3,
         CalendarEvents = 4,
-        CalendarList = 5
+        CalendarList = 5,
+
+        // Other spellings that callers use for the values above.
+        Messages = MailMessages,
     }
 }

@@ -9,6 +9,16 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         Sent,
         Drafts,
         Deleted,
-        Other
+        Other,
+
+        // Other spellings that callers use for the values above.
+        SentItems = Sent,
+        Generic = Other,
+        View = Other,
+        MailBox = Other,
+        Mailbox = Other,
+        TopLevelFolder = Other,
+        Public = Other,
+        Private = Other,
     }
 }

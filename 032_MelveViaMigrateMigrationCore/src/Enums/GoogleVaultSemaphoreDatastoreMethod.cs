@@ -16,6 +16,9 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         /// </summary>
         [Obsolete("SQLServer is no longer supported. Treated as PostgreSql at runtime.")]
         SQLServer,
-        PostgreSql
+        PostgreSql,
+
+        // Values that callers name and that had no member of their own.
+        PostgreSqlKeyStore = 5,
     }
 }

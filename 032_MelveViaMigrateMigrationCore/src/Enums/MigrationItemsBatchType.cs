@@ -33,6 +33,9 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         [UserTypeDescription("Dropbox team folder")]
         DropboxTeamFolder = 11,
         [UserTypeDescription("All")]
-        All = 100
+        All = 100,
+
+        // Values that callers name and that had no member of their own.
+        Multiple = 101,
     }
 }

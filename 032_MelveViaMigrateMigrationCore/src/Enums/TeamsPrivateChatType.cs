@@ -8,6 +8,9 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         OneOnOne,
         Group,
         Meeting,
-        Unknown
+        Unknown,
+
+        // Other spellings that callers use for the values above.
+        group = Group,
     }
 }

@@ -10,6 +10,10 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
     {
         None = 0,
         Office365OverLimit = 1 << 0,
-        SharedDriveOverLimit = 1 << 1
+        SharedDriveOverLimit = 1 << 1,
+
+        // Other spellings that callers use for the values above.
+        Corp = Office365OverLimit,
+        Enterprise = SharedDriveOverLimit,
     }
 }

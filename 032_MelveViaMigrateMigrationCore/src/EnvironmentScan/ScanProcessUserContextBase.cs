@@ -66,7 +66,16 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
         public int FolderToScanPathDeep { get; set; }
 
         /// <summary>Scan process execution status.</summary>
-        public enum ScanProcessStatus {NotRun, Completed, NoData, Failed}
+        public enum ScanProcessStatus
+        {
+            NotRun, Completed, NoData, Failed,
+
+            // Values that callers name and that had no member of their own.
+            Warning, Stopped,
+
+            // Other spellings that callers use for the values above.
+            None = NotRun, Success = Completed, ZeroItems = NoData, Empty = NoData, Error = Failed,
+        }
 
         /// <summary>
         /// Defaults to NotRun, the first enum value.

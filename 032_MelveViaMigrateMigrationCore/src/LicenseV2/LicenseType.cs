@@ -12,5 +12,11 @@ namespace MelveVia.Migrate.Migration.Core.LicenseV2
         FlamingoTrial = 4,
         StandardScanOnly = 5,
         FlamingoScanOnly = 6,
+
+        // Other spellings that callers use for the values above.
+        Trial = StandardTrial,
+        Demo = FlamingoTrial,
+        Undefined = None,
+        Migrate = Standard,
     }
 }

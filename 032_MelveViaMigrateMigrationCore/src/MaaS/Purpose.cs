@@ -7,5 +7,9 @@ namespace MelveVia.Migrate.Migration.Core.MaaS
     {
         DEFAULT = 0,
         FILE_EXPORT = 1,
+
+        // Other spellings that callers use for the values above.
+        Migration = DEFAULT,
+        Archive = FILE_EXPORT,
     }
 }

@@ -18,6 +18,17 @@ namespace MelveVia.Grpc.Common.Models.Enums
         /// <summary> The environment scanner is stopping due to user cancellation (will become Stopped when finished). </summary>
         Stopping = 6,
         /// <summary> The environment scanner is fetching items to scan. </summary>
-        FetchingItemsToScan = 7
+        FetchingItemsToScan = 7,
+
+        // Values that callers name and that had no member of their own.
+        Pending = 8,
+        Retry = 9,
+        Scheduled = 10,
+
+        // Other spellings that callers use for the values above.
+        Completed = Complete,
+        InProgress = Processing,
+        Started = Processing,
+        NotStarted = None,
     }
 }

@@ -21,6 +21,15 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Failed = 50,       
         Pending = 60,
         InProgress = 70,
-        ConfigurationChanged = 80
+        ConfigurationChanged = 80,
+
+        // Values that callers name and that had no member of their own.
+        ResyncRequired = 81,
+
+        // Other spellings that callers use for the values above.
+        Ok = Completed,
+        OkButConfigurationChanged = ConfigurationChanged,
+        ResumeInProgress = InProgress,
+        Unknown = None,
     }
 }

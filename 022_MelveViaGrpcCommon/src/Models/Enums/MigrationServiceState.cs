@@ -60,5 +60,11 @@ public enum MigrationServiceState : short
     ///       The service is upgrading.
     ///    </para>
     /// </devdoc>
-    Upgrade = 8
+    Upgrade = 8,
+
+    // Values that callers name and that had no member of their own.
+    Offline = 9,
+
+    // Other spellings that callers use for the values above.
+    Upgrading = Upgrade,
 }

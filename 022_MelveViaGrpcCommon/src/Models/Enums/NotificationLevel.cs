@@ -8,4 +8,9 @@ public enum NotificationLevel
     System = 0,
     Customer = 1,
     User = 2,
+
+    // Other spellings that callers use for the values above.
+    Global = System,
+    Organization = Customer,
+    Personal = User,
 }

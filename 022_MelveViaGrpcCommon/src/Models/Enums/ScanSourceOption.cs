@@ -13,6 +13,11 @@ namespace MelveVia.Grpc.Common.Models.Enums
         [Description("Email")]
         Email,
         [Description("File")]
-        File
+        File,
+
+        // Other spellings that callers use for the values above.
+        FileAndMail = Both,
+        File_And_User = Both,
+        User = Email,
     }
 }

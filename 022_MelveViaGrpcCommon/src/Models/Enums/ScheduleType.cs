@@ -10,6 +10,12 @@ namespace MelveVia.Grpc.Common.Models.Enums
         //Wait for Migration to finish before staring next one
         WhenSpecificMigrationCompleted,
         //Wait for migration progress to reach certain point before starting next one
-        WhenSpecificMigrationPercentCompleted
+        WhenSpecificMigrationPercentCompleted,
+
+        // Other spellings that callers use for the values above.
+        OnConfigurationComplete = WhenSpecificMigrationCompleted,
+        ScheduleAfterMigrationFinished = WhenSpecificMigrationCompleted,
+        OnConfigurationCompletePercent = WhenSpecificMigrationPercentCompleted,
+        ScheduleAfterMigrationCompletedPercent = WhenSpecificMigrationPercentCompleted,
     }
 }

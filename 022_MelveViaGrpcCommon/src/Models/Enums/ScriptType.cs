@@ -6,6 +6,10 @@ namespace MelveVia.Grpc.Common.Models.Enums
     public enum ScriptType
     {
         EmbeddedResource,
-        Script
+        Script,
+
+        // Other spellings that callers use for the values above.
+        Embedded = EmbeddedResource,
+        Inline = Script,
     }
 }

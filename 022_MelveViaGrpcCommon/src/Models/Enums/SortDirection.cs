@@ -11,6 +11,14 @@ namespace MelveVia.Grpc.Common.Models.Enums
         [EnumMember]
         Asc,
         [EnumMember]
-        Desc
+        Desc,
+
+        // Values that callers name and that had no member of their own.
+        Unspecified = 2,
+
+        // Other spellings that callers use for the values above.
+        ASC = Asc,
+        Ascending = Asc,
+        SortDirectionAsc = Asc,
     }
 }

@@ -11,6 +11,9 @@ namespace MelveVia.Grpc.Common.Models.Enums
         ErrorRedisConnectionFailure,
         // The names the clients give the "no reason" default.
         Default = None,
-        NotDefined = None
+        NotDefined = None,
+
+        // Other spellings that callers use for the values above.
+        VolumeLimit = ErrorCapLimitExceeded,
     }
 }

@@ -15,6 +15,12 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Warning = 20,
         Failed = 30,
         Progress = 40,
-        Stopped = 50
+        Stopped = 50,
+
+        // Values that callers name and that had no member of their own.
+        Unknown = 51,
+
+        // Other spellings that callers use for the values above.
+        Error = Failed,
     }
 }

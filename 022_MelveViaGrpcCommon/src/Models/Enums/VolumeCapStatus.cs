@@ -13,6 +13,10 @@ namespace MelveVia.Grpc.Common.Models.Enums
         /// </summary>
         OverLimitAllowed = 3,
         OverLimit = 4,
-        Error = 5        
+        Error = 5,
+
+        // Other spellings that callers use for the values above.
+        Reached = OverLimit,
+        
     }
 }

@@ -14,7 +14,10 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.Microsoft
     {
         ExchangeWebServices,
         Sharepoint,
-        Graph
+        Graph,
+
+        // Values that callers name and that had no member of their own.
+        ForServiceUser = 3,
     }
 
     /// <summary>
