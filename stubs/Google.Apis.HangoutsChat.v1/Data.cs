@@ -95,8 +95,13 @@ public class Message : IDirectResponseSchema
     [Newtonsoft.Json.JsonProperty("createTime")]
     public virtual string CreateTimeRaw { get; set; }
 
-    [Newtonsoft.Json.JsonProperty("createTimeOffset")]
-    public virtual DateTimeOffset? CreateTimeDateTimeOffset { get; set; }
+    /// <summary>CreateTimeRaw read and written as a time.</summary>
+    [Newtonsoft.Json.JsonIgnore]
+    public virtual DateTimeOffset? CreateTimeDateTimeOffset
+    {
+        get => DateTimeOffset.TryParse(CreateTimeRaw, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var value) ? value : null;
+        set => CreateTimeRaw = value?.ToString("yyyy-MM-ddTHH:mm:ss.fffK", System.Globalization.CultureInfo.InvariantCulture);
+    }
 
     [Newtonsoft.Json.JsonProperty("lastUpdateTime")]
     public virtual DateTimeOffset? LastUpdateTimeDateTimeOffset { get; set; }
@@ -165,8 +170,6 @@ public class DriveDataRef : IDirectResponseSchema
 public class AttachmentDataRef : IDirectResponseSchema
 {
     public virtual string ResourceName { get; set; }
-
-    public virtual string AttachmentUploadToken { get; set; }
 
     public virtual string ETag { get; set; }
 }
@@ -266,8 +269,6 @@ public class GoogleAppsCardV1DecoratedText : IDirectResponseSchema
 {
     public virtual string Text { get; set; }
 
-    public virtual string TopLabel { get; set; }
-
     public virtual string BottomLabel { get; set; }
 
     public virtual string ETag { get; set; }
@@ -283,8 +284,6 @@ public class GoogleAppsCardV1TextParagraph : IDirectResponseSchema
 public class EmojiReactionSummary : IDirectResponseSchema
 {
     public virtual Emoji Emoji { get; set; }
-
-    public virtual int? ReactionCount { get; set; }
 
     public virtual string ETag { get; set; }
 }
