@@ -94,7 +94,9 @@ namespace MelveVia.Migrate.Common
             List<IDbDataParameter> parameters = GetParameterCollection(obj);
             if (allowUpdate || !Exists(obj))
             {
-                string command = $"INSERT OR REPLACE INTO {_tableName} ({GetColumns()}) VALUES ({GetColumns("@")})";
+                // Null properties get no parameter, so only the columns that have one are written.
+                List<string> columns = parameters.Select(i => i.ParameterName).ToList();
+                string command = $"INSERT OR REPLACE INTO {_tableName} ({GetColumns(columns)}) VALUES ({GetColumns(columns, "@")})";
                 ExecuteCommand(command, parameters, connection);
                 return true;
             }
@@ -366,7 +368,9 @@ namespace MelveVia.Migrate.Common
                         // INSERT OR REPLACE statements that differ only in the key.
                         parameters[0] = GetParameterWithValue(_primaryKeyName, _primaryKeyName, id, true);
 
-                        commandText = $"INSERT OR REPLACE INTO {_tableName} ({GetColumns(properties)}) VALUES ({GetColumns(properties, "@")})";
+                        // Defaults that are null get no parameter, so only the columns that have one are written.
+                        List<string> columns = parameters.Where(i => i != null).Select(i => i.ParameterName).ToList();
+                        commandText = $"INSERT OR REPLACE INTO {_tableName} ({GetColumns(columns)}) VALUES ({GetColumns(columns, "@")})";
                         ExecuteCommand(connection, transaction, commandText, parameters);
                     }
                     transaction.Commit();
@@ -455,8 +459,9 @@ namespace MelveVia.Migrate.Common
                 command.Append(separator);
                 // Each column is bound under its own name, while the filter uses an "f" prefix.
                 // This keeps a filter on a column that is also being set from clashing with that
-                // column's parameter.
-                command.Append($"{name}=@{name}");
+                // column's parameter. SQLite matches parameter names by case, and the helper
+                // lower-cases them, so the placeholders are lower-cased too.
+                command.Append($"{name}=@{name.ToLowerInvariant()}");
                 separator = ",";
                 var parameter = GetParameterWithValue(name, name, valuesToSet[name], true);
                 // A parameter the helper returns as null is left out, while its @name placeholder
@@ -467,7 +472,7 @@ namespace MelveVia.Migrate.Common
 
             if (field != null)
             {
-                command.Append($" WHERE {field} = @f{field}");
+                command.Append($" WHERE {field} = @f{field.ToLowerInvariant()}");
                 parameters.Add(GetParameterWithValue(field, "f" + field, value, true));
             }
 

@@ -12,8 +12,8 @@ namespace MelveVia.Migrate.Common
     /// AllowNull, LongText, CreateIndex, CreateMultiColumnIndex, Constraint, SerializeAs), its
     /// database types and its column definition.
     /// Strings and enums are stored as text (enums by name), byte arrays as binary, List&lt;byte&gt;
-    /// through ConfigurationHelper's byte serialisation, and any other class or struct as an object
-    /// (JSON unless SerializeAs says binary).
+    /// through ConfigurationHelper's byte serialisation, and any other class or struct as an object:
+    /// JSON text, in a jsonb column on PostgreSQL when SerializeAs says Json, or binary when it says Binary.
     /// </summary>
     public static class DbPropertyAccess
     {
@@ -101,7 +101,7 @@ namespace MelveVia.Migrate.Common
                 isObject = true;
                 bool binary = serializeAs == SerializeAsType.Binary;
                 sqliteType = binary ? DbType.Binary : DbType.String;
-                postgreType = binary ? NpgsqlDbType.Bytea : NpgsqlDbType.Jsonb;
+                postgreType = binary ? NpgsqlDbType.Bytea : serializeAs == SerializeAsType.Json ? NpgsqlDbType.Jsonb : NpgsqlDbType.Text;
             }
         }
 
@@ -195,7 +195,7 @@ namespace MelveVia.Migrate.Common
                     return postgre ? "BYTEA" : sqlServer ? "VARBINARY(MAX)" : "BLOB";
                 }
 
-                return postgre ? "JSONB" : sqlServer ? "NVARCHAR(MAX)" : "TEXT";
+                return postgre && propInfo.SerializeAsType == SerializeAsType.Json ? "JSONB" : sqlServer ? "NVARCHAR(MAX)" : "TEXT";
             }
 
             switch (propInfo.SqliteType)
