@@ -48,6 +48,19 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void Rtf_mail_body_becomes_html_and_an_empty_body_gives_null()
+        {
+            byte[] rtf = Encoding.UTF8.GetBytes(@"{\rtf1\ansi\ansicpg1252\deff0{\fonttbl{\f0 Arial;}}\f0 Hello {\b bold} caf\'e9\par}");
+
+            string html = StringUtil.GetHtmlBodyFromRtf(rtf);
+
+            Assert.Contains("Hello", html);
+            Assert.Matches("<(b|strong)[^>]*>bold</(b|strong)>", html);
+            Assert.Contains("caf\u00e9", html);
+            Assert.Null(StringUtil.GetHtmlBodyFromRtf(new byte[0]));
+        }
+
+        [Fact]
         public void Recurrence_parts_give_null_for_missing_keys_and_drop_malformed_parts()
         {
             var parts = ICalHelper.GetRecurrenceParts("FREQ=WEEKLY;BYDAY=MO,WE;COUNT=3;BROKEN", ';');
