@@ -27,7 +27,6 @@ public class PeopleServiceService : LocalApiService
     public virtual ContactGroupsResource ContactGroups { get; }
 
     public virtual OtherContactsResource OtherContacts { get; }
-
 }
 
 public class PeopleResource(IClientService service)
@@ -128,9 +127,6 @@ public class PeopleResource(IClientService service)
 
             [RequestParameter("requestSyncToken", RequestParameterType.Query)]
             public virtual bool? RequestSyncToken { get; set; }
-
-            [RequestParameter("syncToken", RequestParameterType.Query)]
-            public virtual string SyncToken { get; set; }
 
             [RequestParameter("pageSize", RequestParameterType.Query)]
             public virtual int? PageSize { get; set; }
