@@ -1,0 +1,799 @@
+// Stand-in for the GroupWise client's COM interop (Interop.GroupwareTypeLibrary, not served): the types and members
+// that 013's GroupWise exporters call. GroupWise is a server with a Windows client that can't run here, so this is a
+// plain stand-in: the object API is declared as the callers use it, and creating the application object (the start
+// of every session) fails as on a machine without the GroupWise client.
+
+namespace Interop.GroupwareTypeLibrary;
+
+public partial class Application3Class : Application3
+{
+    public object MultiLogin(string arg0, string arg1, string arg2, dynamic arg3, object arg4) => throw GroupWiseClient.NotAvailable();
+
+    public object MultiLogin(string arg0, string arg1, object arg2, dynamic arg3, object arg4) => throw GroupWiseClient.NotAvailable();
+
+    public bool MultiLoginAddressBookSupport { get => throw GroupWiseClient.NotAvailable(); set => throw GroupWiseClient.NotAvailable(); }
+
+    public void Quit() => throw GroupWiseClient.NotAvailable();
+
+    public void SetTrustedApplicationCredentials(string arg0, string arg1) => throw GroupWiseClient.NotAvailable();
+}
+
+public interface Application3
+{
+    object MultiLogin(string arg0, string arg1, string arg2, dynamic arg3, object arg4);
+
+    object MultiLogin(string arg0, string arg1, object arg2, dynamic arg3, object arg4);
+
+    bool MultiLoginAddressBookSupport { get; set; }
+
+    void Quit();
+
+    void SetTrustedApplicationCredentials(string arg0, string arg1);
+}
+
+public interface Account
+{
+
+}
+
+public interface Account8
+{
+    AccountRightsCollection AccountRights { get; }
+
+    dynamic AllFolders { get; }
+
+    bool Archived { get; }
+
+    object GetArchiveAccount(string arg0);
+
+    AddressBook GetSystemAddressBook(bool arg0);
+
+    object MailBox { get; }
+
+    bool Proxied { get; }
+
+    dynamic SignatureDisplayFlag { get; }
+
+    Signatures Signatures { get; }
+
+    string get_AccountProperty(dynamic arg0);
+}
+
+public interface Account9
+{
+    dynamic MailBox { get; }
+
+    Rules Rules { get; }
+}
+
+public interface DIGWAccount8
+{
+    object AddressBooks { get; }
+
+    Folders AllFolders { get; }
+
+    dynamic Archived { get; }
+
+    object Calendar { get; }
+
+    object Checklist { get; }
+
+    object GetArchiveAccount(string arg0);
+
+    object MailBox { get; }
+
+    object SentItems { get; }
+
+    AddressBook SystemAddressBook { get; }
+
+    Trash Trash { get; }
+}
+
+public interface Folder
+{
+    dynamic FolderID { get; }
+
+    dynamic ObjType { get; }
+}
+
+public interface Folder6
+{
+    Folders AllFolders { get; }
+
+    MessageList FindMessages(string arg0);
+
+    string FolderID { get; }
+
+    FolderRightsCollection FolderRights { get; }
+
+    QuickMessages GetQuickMessagesCollection(dynamic arg0, dynamic arg1);
+
+    string Name { get; }
+
+    FolderTypeConstants ObjType { get; }
+
+    dynamic ParentFolder { get; }
+
+    SharedFolderConstants Shared { get; }
+}
+
+public interface DIGWFolder
+{
+    Folders AllFolders { get; }
+
+    string Name { get; }
+}
+
+public interface DIGWFolder6
+{
+    dynamic Name { get; }
+}
+
+public interface Folders : global::System.Collections.IEnumerable
+{
+    dynamic Count { get; }
+
+    object Item(int arg0);
+}
+
+public interface Message
+{
+
+}
+
+public interface Message2
+{
+    Attachments Attachments { get; }
+
+    object BodyText { get; }
+
+    MessageBoxTypeConstants BoxType { get; }
+
+    string ClassName { get; }
+
+    dynamic CreationDate { get; }
+
+    bool Deleted { get; }
+
+    dynamic DownloadStatus { get; }
+
+    Folders EnclosingFolders { get; }
+
+    Recipients ExpandedRecipients { get; }
+
+    bool Hidden { get; }
+
+    string MessageID { get; }
+
+    dynamic Priority { get; }
+
+    bool Read { get; set; }
+
+    Recipients Recipients { get; }
+
+    dynamic Sender { get; }
+
+    object Subject { get; }
+
+    dynamic ViewName { get; }
+}
+
+public interface Mail4
+{
+    Categories Categories { get; }
+
+    bool ChecklistCompleted { get; }
+
+    dynamic ChecklistDueDate { get; }
+
+    bool ShowOnChecklist { get; }
+}
+
+public interface Mail7
+{
+    dynamic Attachments { get; }
+
+    dynamic BodyText { get; }
+
+    dynamic ChecklistCompleted { get; }
+
+    dynamic ChecklistDueDate { get; }
+
+    global::System.DateTime CreationDate { get; }
+
+    bool Deleted { get; }
+
+    global::System.DateTime DeliveredDate { get; }
+
+    dynamic MessageID { get; }
+
+    long Size { get; }
+
+    dynamic Subject { get; }
+}
+
+public interface Mail8
+{
+    dynamic ChecklistCompletedDate { get; }
+
+    dynamic ChecklistPercentComplete { get; }
+
+    void GetMIME(string arg0);
+}
+
+public interface Appointment6
+{
+    dynamic Accepted { get; }
+
+    dynamic AlarmReminderMinutes { get; }
+
+    dynamic AlarmSet { get; }
+
+    object BodyText { get; }
+
+    dynamic BusyType { get; }
+
+    Categories Categories { get; }
+
+    dynamic CommonMessageID { get; }
+
+    dynamic Duration { get; }
+
+    dynamic EndDate { get; }
+
+    Recipients ExpandedRecipients { get; }
+
+    dynamic MessageID { get; }
+
+    dynamic Parent { get; }
+
+    dynamic Place { get; }
+
+    dynamic Private { get; }
+
+    bool Read { get; set; }
+
+    dynamic Sender { get; }
+
+    global::System.DateTime StartDate { get; }
+
+    object Subject { get; }
+
+    dynamic ViewName { get; }
+}
+
+public interface Appointment7
+{
+    dynamic AllDay { get; }
+}
+
+public interface Task5
+{
+    dynamic BodyText { get; }
+
+    dynamic ChecklistDueDate { get; }
+
+    dynamic Completed { get; }
+
+    dynamic MessageID { get; }
+
+    dynamic Private { get; }
+
+    global::System.DateTime StartDate { get; }
+
+    dynamic Subject { get; }
+
+    dynamic TaskCategory { get; }
+}
+
+public interface Task8
+{
+    dynamic TaskCompletedDate { get; }
+
+    dynamic TaskPercentComplete { get; }
+}
+
+public interface Note7
+{
+    dynamic Accepted { get; }
+
+    object BodyText { get; }
+
+    dynamic CommonMessageID { get; }
+
+    dynamic MessageID { get; }
+
+    dynamic Private { get; }
+
+    bool Read { get; set; }
+
+    dynamic Sender { get; }
+
+    global::System.DateTime StartDate { get; }
+
+    object Subject { get; }
+}
+
+public interface AddressBook
+{
+    AddressBookEntries2 AddressBookEntries { get; }
+
+    dynamic Name { get; }
+
+    dynamic ObjType { get; }
+
+    dynamic Subtype { get; }
+}
+
+public interface AddressBook3
+{
+    dynamic Shared { get; }
+}
+
+public interface AddressBooks
+{
+
+}
+
+public interface DIGWAddressBooks
+{
+    dynamic Count { get; }
+
+    AddressBook Item(int arg0);
+}
+
+public interface DIGWCAddressBook
+{
+    dynamic Name { get; }
+
+    dynamic ObjType { get; }
+
+    dynamic Subtype { get; }
+}
+
+public interface AddressBookEntry4
+{
+    object DisplayName { get; }
+
+    EMailAddresses EMailAddresses { get; }
+
+    string EmailAddress { get; }
+
+    Fields Fields { get; }
+
+    IMAddresses IMAddresses { get; }
+
+    GroupMembers Members { get; }
+
+    dynamic ObjType { get; }
+}
+
+public interface AddressBookEntries
+{
+    dynamic Count { get; }
+
+    object Item(int arg0);
+}
+
+public interface AddressBookEntry
+{
+    string DisplayName { get; }
+
+    string EmailAddress { get; }
+
+    string EmailType { get; }
+
+    Fields Fields { get; }
+
+    GroupMembers Members { get; }
+
+    dynamic ObjType { get; }
+}
+
+public interface Fields
+{
+    global::System.Collections.IEnumerator GetEnumerator();
+
+    Field Item(string arg0, dynamic arg1);
+}
+
+public interface Field
+{
+    object Value { get; }
+}
+
+public interface Field2
+{
+    object FieldDefinition { get; }
+
+    string Name { get; }
+
+    dynamic Value { get; }
+}
+
+public interface FieldDefinition2
+{
+    dynamic Name { get; }
+}
+
+public interface Attachment2
+{
+    int AttachmentSize { get; }
+
+    dynamic DisplayName { get; }
+
+    object Message { get; }
+
+    dynamic ObjType { get; }
+
+    dynamic Parent { get; }
+
+    void Save(string arg0);
+
+    dynamic fileName { get; }
+}
+
+public interface Attachments
+{
+    int Count { get; }
+
+    object Item(int arg0);
+}
+
+public interface Attachment
+{
+
+}
+
+public interface Recipients
+{
+    dynamic Count { get; }
+
+    Recipient Item(int arg0);
+}
+
+public interface Recipient
+{
+    dynamic DisplayName { get; }
+
+    string EmailAddress { get; }
+
+    dynamic TargetType { get; }
+}
+
+public interface Trash
+{
+    dynamic TrashEntries { get; }
+}
+
+public interface TrashEntry
+{
+    dynamic Folder { get; }
+
+    dynamic Message { get; }
+}
+
+public interface QuickMessage2
+{
+    object Message { get; }
+}
+
+public interface QuickMessages
+{
+    dynamic Count { get; }
+
+    object Item(int arg0);
+}
+
+public interface Categories
+{
+    dynamic Count { get; }
+
+    Category Item(int arg0);
+}
+
+public interface Category
+{
+    dynamic Name { get; }
+}
+
+public interface FormattedText2
+{
+    string PlainText { get; }
+
+    string Unicode { get; }
+}
+
+public interface IMAddresses
+{
+    dynamic Count { get; }
+
+    IMAddress Item(int arg0);
+}
+
+public interface IMAddress
+{
+    string InstantMessagingAddress { get; }
+
+    dynamic InstantMessagingAddressType { get; }
+}
+
+public interface EmailAddress
+{
+    dynamic DefaultAddress { get; }
+
+    dynamic MailAddress { get; }
+}
+
+public interface EMailAddresses
+{
+    dynamic Count { get; }
+
+    EmailAddress Item(int arg0);
+}
+
+public interface GroupMember
+{
+    dynamic DisplayName { get; }
+
+    string EmailAddress { get; }
+
+    string EmailType { get; }
+
+    Fields Fields { get; }
+
+    dynamic ObjType { get; }
+}
+
+public interface GroupMembers
+{
+    int Count { get; }
+
+    GroupMember Item(int arg0);
+}
+
+public interface FolderRights
+{
+    dynamic Address { get; }
+
+    bool AllowAdd { get; }
+
+    bool AllowDelete { get; }
+
+    bool AllowModify { get; }
+
+    dynamic BitMask { get; }
+}
+
+public interface FolderRightsCollection
+{
+    dynamic Count { get; }
+
+    FolderRights Item(int arg0);
+}
+
+public interface AccountRights
+{
+    dynamic Address { get; }
+
+    bool ReadAppointments { get; }
+
+    bool ReadMailPhone { get; }
+
+    bool ReadNotes { get; }
+
+    bool ReadTasks { get; }
+
+    bool WriteAppointments { get; }
+
+    bool WriteMailPhone { get; }
+
+    bool WriteNotes { get; }
+
+    bool WriteTasks { get; }
+}
+
+public interface AccountRightsCollection
+{
+    dynamic Count { get; }
+
+    AccountRights Item(int arg0);
+}
+
+public interface MessageList
+{
+    dynamic Count { get; }
+
+    object Item(int arg0);
+}
+
+public interface Signature
+{
+    dynamic Body { get; }
+
+    dynamic Type { get; }
+}
+
+public interface Signatures
+{
+    Signature GetDefault();
+}
+
+public interface Rule
+{
+    RuleActions Actions { get; }
+
+    bool Enabled { get; }
+
+    RuleConstants Event { get; }
+
+    string Filter { get; }
+
+    bool Mail { get; }
+
+    bool Received { get; }
+}
+
+public interface Rules
+{
+    dynamic Count { get; }
+
+    Rule Item(int arg0);
+}
+
+public interface RuleAction
+{
+    object Folder { get; }
+
+    dynamic Type { get; }
+}
+
+public interface RuleActions
+{
+    dynamic Count { get; }
+
+    RuleAction Item(int arg0);
+}
+
+public enum FolderTypeConstants
+{
+    MailFolder,
+    OutContainer,
+    OutWork,
+    TYPE_SENT,
+    TrackingFolder,
+    egwCabinet,
+    egwMailbox,
+    egwNormal,
+    egwTaskList,
+    gfAddressBook,
+    gfCabinet,
+    gfCorrespondence,
+    gfMailFolder,
+    gfMailbox,
+    gfOutbox,
+    gfPublicFolder,
+    gfShared,
+    gfToDos,
+    olDefaultFolderTrash
+}
+
+public enum AddressTypeConstants
+{
+    AT_GROUP,
+    AT_RESOURCE,
+    AT_USERTYPE,
+    AddressExternal,
+    AddressGroupWise,
+    AddressInternal
+}
+
+public enum AttachmentTypeConstants
+{
+    egwDocumentReference,
+    egwFile,
+    egwMessage,
+    egwOLE
+}
+
+public enum FieldTypeConstants
+{
+    FieldTypeString,
+    egwString
+}
+
+public enum MessageBoxTypeConstants
+{
+    MESSAGE_BOX_OUT,
+    egwOutgoing
+}
+
+public enum AddressBookTypeConstants
+{
+    AddressBookGuestGlobal,
+    abSystem,
+    abUser
+}
+
+public enum TimeBlockConstants
+{
+    egwBusy,
+    egwFree,
+    egwOutOfOffice,
+    egwTentative
+}
+
+public enum AddressBookSubtypeConstants
+{
+    AddressBookSubtypePrimary,
+    abCentral
+}
+
+public enum AddressTargetTypeConstants
+{
+    egwBC,
+    egwCC,
+    egwTo
+}
+
+public enum AccountPropertiesConstants
+{
+    AccountPropertyLastError,
+    aeLastErrorDescription,
+    gfAPLastError
+}
+
+public enum SharedFolderConstants
+{
+    gfSharedFolderIncoming,
+    sfPrimaryUnknown
+}
+
+public enum LoginConstants
+{
+    aeNone
+}
+
+public enum QuickMessagesCreationConstants
+{
+    Deleted,
+    Non_Deleted,
+    gfCreatePartial
+}
+
+public enum MessagePriorityConstants
+{
+    egwHigh
+}
+
+public enum RuleActionConstants
+{
+    egwRuleActionDelete,
+    egwRuleActionMail,
+    egwRuleActionMoveToFolder,
+    egwRuleActionReadMessage
+}
+
+public enum RuleConstants
+{
+    egwNewItem
+}
+
+public enum SignatureTypeConstants
+{
+    egwSignatureTypeASCII,
+    egwSignatureTypeHTML
+}
+
+public enum SignatureAutoDisplayConstants
+{
+    egwSignAutoDisplayAll,
+    egwSignAutoDisplayNone
+}
+
+public interface AddressBookEntries2 : AddressBookEntries
+{
+    int Count { get; }
+
+    AddressBookEntry Item(int arg0);
+}
