@@ -18,7 +18,7 @@ public partial class SystemClass : System
     public dynamic Users => throw GroupWiseAdmin.NotAvailable();
 }
 
-public interface System
+public partial interface System
 {
     void Connect(string arg0);
 
@@ -31,12 +31,12 @@ public interface System
     dynamic Users { get; }
 }
 
-public interface DistributionLists : global::System.Collections.IEnumerable
+public partial interface DistributionLists : global::System.Collections.IEnumerable
 {
     DistributionList Item(string arg0);
 }
 
-public interface DistributionList
+public partial interface DistributionList
 {
     dynamic Description { get; }
 
@@ -45,24 +45,24 @@ public interface DistributionList
     string Name { get; }
 }
 
-public interface DLMembers : global::System.Collections.IEnumerable
+public partial interface DLMembers : global::System.Collections.IEnumerable
 {
 
 }
 
-public interface DLMember
+public partial interface DLMember
 {
     object Member { get; }
 
     dynamic MemberType { get; }
 }
 
-public interface Users : global::System.Collections.IEnumerable
+public partial interface Users : global::System.Collections.IEnumerable
 {
 
 }
 
-public interface User
+public partial interface User
 {
     dynamic Domain { get; }
 
@@ -79,7 +79,7 @@ public interface User
     string Surname { get; }
 }
 
-public interface User3
+public partial interface User3
 {
     dynamic AccountID { get; }
 
@@ -96,12 +96,12 @@ public interface User3
     dynamic Surname { get; }
 }
 
-public interface Resources : global::System.Collections.IEnumerable
+public partial interface Resources : global::System.Collections.IEnumerable
 {
 
 }
 
-public interface Resource
+public partial interface Resource
 {
     dynamic Domain { get; }
 

@@ -18,7 +18,7 @@ public partial class Application3Class : Application3
     public void SetTrustedApplicationCredentials(string arg0, string arg1) => throw GroupWiseClient.NotAvailable();
 }
 
-public interface Application3
+public partial interface Application3
 {
     object MultiLogin(string arg0, string arg1, string arg2, dynamic arg3, object arg4);
 
@@ -31,12 +31,12 @@ public interface Application3
     void SetTrustedApplicationCredentials(string arg0, string arg1);
 }
 
-public interface Account
+public partial interface Account
 {
 
 }
 
-public interface Account8
+public partial interface Account8
 {
     AccountRightsCollection AccountRights { get; }
 
@@ -59,14 +59,14 @@ public interface Account8
     string get_AccountProperty(dynamic arg0);
 }
 
-public interface Account9
+public partial interface Account9
 {
     dynamic MailBox { get; }
 
     Rules Rules { get; }
 }
 
-public interface DIGWAccount8
+public partial interface DIGWAccount8
 {
     object AddressBooks { get; }
 
@@ -89,14 +89,14 @@ public interface DIGWAccount8
     Trash Trash { get; }
 }
 
-public interface Folder
+public partial interface Folder
 {
     dynamic FolderID { get; }
 
     dynamic ObjType { get; }
 }
 
-public interface Folder6
+public partial interface Folder6
 {
     Folders AllFolders { get; }
 
@@ -117,31 +117,31 @@ public interface Folder6
     SharedFolderConstants Shared { get; }
 }
 
-public interface DIGWFolder
+public partial interface DIGWFolder
 {
     Folders AllFolders { get; }
 
     string Name { get; }
 }
 
-public interface DIGWFolder6
+public partial interface DIGWFolder6
 {
     dynamic Name { get; }
 }
 
-public interface Folders : global::System.Collections.IEnumerable
+public partial interface Folders : global::System.Collections.IEnumerable
 {
     dynamic Count { get; }
 
     object Item(int arg0);
 }
 
-public interface Message
+public partial interface Message
 {
 
 }
 
-public interface Message2
+public partial interface Message2
 {
     Attachments Attachments { get; }
 
@@ -178,7 +178,7 @@ public interface Message2
     dynamic ViewName { get; }
 }
 
-public interface Mail4
+public partial interface Mail4
 {
     Categories Categories { get; }
 
@@ -189,7 +189,7 @@ public interface Mail4
     bool ShowOnChecklist { get; }
 }
 
-public interface Mail7
+public partial interface Mail7
 {
     dynamic Attachments { get; }
 
@@ -212,7 +212,7 @@ public interface Mail7
     dynamic Subject { get; }
 }
 
-public interface Mail8
+public partial interface Mail8
 {
     dynamic ChecklistCompletedDate { get; }
 
@@ -221,7 +221,7 @@ public interface Mail8
     void GetMIME(string arg0);
 }
 
-public interface Appointment6
+public partial interface Appointment6
 {
     dynamic Accepted { get; }
 
@@ -262,12 +262,12 @@ public interface Appointment6
     dynamic ViewName { get; }
 }
 
-public interface Appointment7
+public partial interface Appointment7
 {
     dynamic AllDay { get; }
 }
 
-public interface Task5
+public partial interface Task5
 {
     dynamic BodyText { get; }
 
@@ -286,14 +286,14 @@ public interface Task5
     dynamic TaskCategory { get; }
 }
 
-public interface Task8
+public partial interface Task8
 {
     dynamic TaskCompletedDate { get; }
 
     dynamic TaskPercentComplete { get; }
 }
 
-public interface Note7
+public partial interface Note7
 {
     dynamic Accepted { get; }
 
@@ -314,7 +314,7 @@ public interface Note7
     object Subject { get; }
 }
 
-public interface AddressBook
+public partial interface AddressBook
 {
     AddressBookEntries2 AddressBookEntries { get; }
 
@@ -325,24 +325,24 @@ public interface AddressBook
     dynamic Subtype { get; }
 }
 
-public interface AddressBook3
+public partial interface AddressBook3
 {
     dynamic Shared { get; }
 }
 
-public interface AddressBooks
+public partial interface AddressBooks
 {
 
 }
 
-public interface DIGWAddressBooks
+public partial interface DIGWAddressBooks
 {
     dynamic Count { get; }
 
     AddressBook Item(int arg0);
 }
 
-public interface DIGWCAddressBook
+public partial interface DIGWCAddressBook
 {
     dynamic Name { get; }
 
@@ -351,7 +351,7 @@ public interface DIGWCAddressBook
     dynamic Subtype { get; }
 }
 
-public interface AddressBookEntry4
+public partial interface AddressBookEntry4
 {
     object DisplayName { get; }
 
@@ -368,14 +368,14 @@ public interface AddressBookEntry4
     dynamic ObjType { get; }
 }
 
-public interface AddressBookEntries
+public partial interface AddressBookEntries
 {
     dynamic Count { get; }
 
     object Item(int arg0);
 }
 
-public interface AddressBookEntry
+public partial interface AddressBookEntry
 {
     string DisplayName { get; }
 
@@ -390,19 +390,19 @@ public interface AddressBookEntry
     dynamic ObjType { get; }
 }
 
-public interface Fields
+public partial interface Fields
 {
     global::System.Collections.IEnumerator GetEnumerator();
 
     Field Item(string arg0, dynamic arg1);
 }
 
-public interface Field
+public partial interface Field
 {
     object Value { get; }
 }
 
-public interface Field2
+public partial interface Field2
 {
     object FieldDefinition { get; }
 
@@ -411,12 +411,12 @@ public interface Field2
     dynamic Value { get; }
 }
 
-public interface FieldDefinition2
+public partial interface FieldDefinition2
 {
     dynamic Name { get; }
 }
 
-public interface Attachment2
+public partial interface Attachment2
 {
     int AttachmentSize { get; }
 
@@ -433,26 +433,26 @@ public interface Attachment2
     dynamic fileName { get; }
 }
 
-public interface Attachments
+public partial interface Attachments
 {
     int Count { get; }
 
     object Item(int arg0);
 }
 
-public interface Attachment
+public partial interface Attachment
 {
 
 }
 
-public interface Recipients
+public partial interface Recipients
 {
     dynamic Count { get; }
 
     Recipient Item(int arg0);
 }
 
-public interface Recipient
+public partial interface Recipient
 {
     dynamic DisplayName { get; }
 
@@ -461,78 +461,78 @@ public interface Recipient
     dynamic TargetType { get; }
 }
 
-public interface Trash
+public partial interface Trash
 {
     dynamic TrashEntries { get; }
 }
 
-public interface TrashEntry
+public partial interface TrashEntry
 {
     dynamic Folder { get; }
 
     dynamic Message { get; }
 }
 
-public interface QuickMessage2
+public partial interface QuickMessage2
 {
     object Message { get; }
 }
 
-public interface QuickMessages
+public partial interface QuickMessages
 {
     dynamic Count { get; }
 
     object Item(int arg0);
 }
 
-public interface Categories
+public partial interface Categories
 {
     dynamic Count { get; }
 
     Category Item(int arg0);
 }
 
-public interface Category
+public partial interface Category
 {
     dynamic Name { get; }
 }
 
-public interface FormattedText2
+public partial interface FormattedText2
 {
     string PlainText { get; }
 
     string Unicode { get; }
 }
 
-public interface IMAddresses
+public partial interface IMAddresses
 {
     dynamic Count { get; }
 
     IMAddress Item(int arg0);
 }
 
-public interface IMAddress
+public partial interface IMAddress
 {
     string InstantMessagingAddress { get; }
 
     dynamic InstantMessagingAddressType { get; }
 }
 
-public interface EmailAddress
+public partial interface EmailAddress
 {
     dynamic DefaultAddress { get; }
 
     dynamic MailAddress { get; }
 }
 
-public interface EMailAddresses
+public partial interface EMailAddresses
 {
     dynamic Count { get; }
 
     EmailAddress Item(int arg0);
 }
 
-public interface GroupMember
+public partial interface GroupMember
 {
     dynamic DisplayName { get; }
 
@@ -545,14 +545,14 @@ public interface GroupMember
     dynamic ObjType { get; }
 }
 
-public interface GroupMembers
+public partial interface GroupMembers
 {
     int Count { get; }
 
     GroupMember Item(int arg0);
 }
 
-public interface FolderRights
+public partial interface FolderRights
 {
     dynamic Address { get; }
 
@@ -565,14 +565,14 @@ public interface FolderRights
     dynamic BitMask { get; }
 }
 
-public interface FolderRightsCollection
+public partial interface FolderRightsCollection
 {
     dynamic Count { get; }
 
     FolderRights Item(int arg0);
 }
 
-public interface AccountRights
+public partial interface AccountRights
 {
     dynamic Address { get; }
 
@@ -593,33 +593,33 @@ public interface AccountRights
     bool WriteTasks { get; }
 }
 
-public interface AccountRightsCollection
+public partial interface AccountRightsCollection
 {
     dynamic Count { get; }
 
     AccountRights Item(int arg0);
 }
 
-public interface MessageList
+public partial interface MessageList
 {
     dynamic Count { get; }
 
     object Item(int arg0);
 }
 
-public interface Signature
+public partial interface Signature
 {
     dynamic Body { get; }
 
     dynamic Type { get; }
 }
 
-public interface Signatures
+public partial interface Signatures
 {
     Signature GetDefault();
 }
 
-public interface Rule
+public partial interface Rule
 {
     RuleActions Actions { get; }
 
@@ -634,21 +634,21 @@ public interface Rule
     bool Received { get; }
 }
 
-public interface Rules
+public partial interface Rules
 {
     dynamic Count { get; }
 
     Rule Item(int arg0);
 }
 
-public interface RuleAction
+public partial interface RuleAction
 {
     object Folder { get; }
 
     dynamic Type { get; }
 }
 
-public interface RuleActions
+public partial interface RuleActions
 {
     dynamic Count { get; }
 
@@ -791,7 +791,7 @@ public enum SignatureAutoDisplayConstants
     egwSignAutoDisplayNone
 }
 
-public interface AddressBookEntries2 : AddressBookEntries
+public partial interface AddressBookEntries2 : AddressBookEntries
 {
     int Count { get; }
 
