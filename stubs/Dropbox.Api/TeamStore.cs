@@ -1,0 +1,103 @@
+// Stand-in for the Dropbox.Api package (not served): the local folder that holds the team's Dropbox (see
+// DropboxClient.cs). Ids are derived from names and paths, so they stay the same from one run to the next.
+using System.Security.Cryptography;
+using System.Text;
+using Dropbox.Api.Auth;
+
+namespace Dropbox.Api;
+
+internal sealed class TeamStore
+{
+    private TeamStore(string root)
+    {
+        Root = root;
+    }
+
+    public string Root { get; }
+
+    /// <summary>The access token names the folder, as a path or a file: URI.</summary>
+    public static TeamStore Open(string accessToken)
+    {
+        var path = accessToken;
+        if (Uri.TryCreate(accessToken, UriKind.Absolute, out var uri) && uri.IsFile)
+        {
+            path = uri.LocalPath;
+        }
+
+        if (string.IsNullOrEmpty(path) || !Path.IsPathRooted(path) || !Directory.Exists(path))
+        {
+            throw new AuthException(new AuthError(invalidAccessToken: true));
+        }
+
+        return new TeamStore(Path.GetFullPath(path));
+    }
+
+    public sealed record MemberEntry(string Email, string TeamMemberId, string AccountId, string Home, string HomeNamespaceId, bool IsAdmin);
+
+    public sealed record NamespaceEntry(string Id, string Name, string Folder, bool IsTeamFolder, string TeamMemberId);
+
+    public List<MemberEntry> Members()
+    {
+        var admins = File.Exists(Path.Combine(Root, "team-admins"))
+            ? File.ReadAllLines(Path.Combine(Root, "team-admins")).Select(l => l.Trim()).Where(l => l.Length > 0).ToHashSet(StringComparer.OrdinalIgnoreCase)
+            : new HashSet<string>();
+        var members = Path.Combine(Root, "members");
+        if (!Directory.Exists(members))
+        {
+            return new List<MemberEntry>();
+        }
+
+        return Directory.GetDirectories(members).OrderBy(d => d, StringComparer.Ordinal).Select(d =>
+        {
+            var email = Path.GetFileName(d);
+            return new MemberEntry(email, "dbmid:" + Hash("member:" + email.ToLowerInvariant()), "dbid:" + Hash("account:" + email.ToLowerInvariant()),
+                d, NamespaceId("members/" + email), admins.Contains(email));
+        }).ToList();
+    }
+
+    public MemberEntry Member(string teamMemberId)
+    {
+        return Members().FirstOrDefault(m => m.TeamMemberId == teamMemberId)
+               ?? throw new ApiException<Team.MembersGetInfoItem>(null, "member_not_found: " + teamMemberId);
+    }
+
+    public List<NamespaceEntry> Namespaces()
+    {
+        var list = Members().Select(m => new NamespaceEntry(m.HomeNamespaceId, m.Email, m.Home, false, m.TeamMemberId)).ToList();
+        var team = Path.Combine(Root, "team");
+        if (Directory.Exists(team))
+        {
+            list.AddRange(Directory.GetDirectories(team).OrderBy(d => d, StringComparer.Ordinal)
+                .Select(d => new NamespaceEntry(NamespaceId("team/" + Path.GetFileName(d)), Path.GetFileName(d), d, true, null)));
+        }
+
+        return list;
+    }
+
+    /// <summary>The namespace whose folder holds the path, if any.</summary>
+    public NamespaceEntry NamespaceOf(string fullPath)
+    {
+        return Namespaces().Where(n => fullPath.Equals(n.Folder, StringComparison.Ordinal) || fullPath.StartsWith(n.Folder + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+            .OrderByDescending(n => n.Folder.Length).FirstOrDefault();
+    }
+
+    /// <summary>A file or folder id: "id:" and a hash of its place in the store.</summary>
+    public string ItemId(string fullPath) => "id:" + Hash("item:" + Path.GetRelativePath(Root, fullPath).Replace('\\', '/'));
+
+    /// <summary>Finds a file or folder by its id, anywhere in the store.</summary>
+    public string FindById(string id)
+    {
+        return Directory.EnumerateFileSystemEntries(Root, "*", SearchOption.AllDirectories).FirstOrDefault(p => ItemId(p) == id);
+    }
+
+    private static string NamespaceId(string relative)
+    {
+        var bytes = SHA256.HashData(Encoding.UTF8.GetBytes("namespace:" + relative));
+        return (BitConverter.ToUInt64(bytes, 0) % 10_000_000_000UL).ToString();
+    }
+
+    private static string Hash(string text)
+    {
+        return Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(text)), 0, 16).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+    }
+}
