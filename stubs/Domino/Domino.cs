@@ -9,15 +9,13 @@ public partial class NotesSessionClass : NotesSession
 {
     public bool ConvertMime { get => throw NotesClient.NotAvailable(); set => throw NotesClient.NotAvailable(); }
 
-    public void Initialize(dynamic arg0) => throw NotesClient.NotAvailable();
+    public void Initialize(dynamic notesAdminPassword) => throw NotesClient.NotAvailable();
 
     public NotesDateRange CreateDateRange() => throw NotesClient.NotAvailable();
 
     public dynamic CreateDateTime(string arg0) => throw NotesClient.NotAvailable();
 
-    public NotesName CreateName(string arg0, string arg1) => throw NotesClient.NotAvailable();
-
-    public dynamic CreateName(dynamic arg0, string arg1) => throw NotesClient.NotAvailable();
+    public NotesName CreateName(dynamic s, string arg1) => throw NotesClient.NotAvailable();
 
     public NotesStream CreateStream() => throw NotesClient.NotAvailable();
 
@@ -34,13 +32,11 @@ public partial interface NotesSession
 
     dynamic CreateDateTime(string arg0);
 
-    NotesName CreateName(string arg0, string arg1);
-
-    dynamic CreateName(dynamic arg0, string arg1);
+    NotesName CreateName(dynamic s, string arg1);
 
     NotesStream CreateStream();
 
-    void Initialize(dynamic arg0);
+    void Initialize(dynamic notesAdminPassword);
 
     dynamic NotesVersion { get; }
 
@@ -49,15 +45,13 @@ public partial interface NotesSession
 
 public partial interface NotesDatabase
 {
-    NotesDatabase CreateCopy(string arg0, string arg1, int arg2);
+    NotesDatabase CreateCopy(string arg0, string tempDatabaseLocation, int arg2);
 
     string FilePath { get; }
 
-    NotesDocument GetDocumentByID(string arg0);
+    NotesDocument GetDocumentByID(string tempDocID);
 
-    NotesView GetView(dynamic arg0);
-
-    NotesView GetView(string arg0);
+    NotesView GetView(dynamic notesPeopleView);
 
     bool IsOpen { get; }
 
@@ -82,13 +76,11 @@ public partial interface NotesView
 
     dynamic EntryCount { get; }
 
-    NotesDocument GetDocumentByKey(string arg0, bool arg1);
-
-    NotesDocument GetDocumentByKey(dynamic arg0, bool arg1);
+    NotesDocument GetDocumentByKey(dynamic userdbpath, bool arg1);
 
     dynamic GetFirstDocument();
 
-    dynamic GetNextDocument(dynamic arg0);
+    dynamic GetNextDocument(dynamic doc);
 
     dynamic HeaderLines { get; }
 
@@ -141,15 +133,15 @@ public partial interface NotesView
 
 public partial interface NotesDocument
 {
-    NotesDocument CopyToDatabase(NotesDatabase arg0);
+    NotesDocument CopyToDatabase(NotesDatabase tempDatabase);
 
     object Created { get; }
 
-    NotesEmbeddedObject GetAttachment(string arg0);
+    NotesEmbeddedObject GetAttachment(string pFileName);
 
-    object GetItemValue(string arg0);
+    object GetItemValue(string itemName);
 
-    NotesMIMEEntity GetMIMEEntity(dynamic arg0);
+    NotesMIMEEntity GetMIMEEntity(dynamic sTREAM_BODY);
 
     bool HasEmbedded { get; }
 
@@ -170,7 +162,7 @@ public partial interface NotesDocumentCollection
 
     NotesDocument GetFirstDocument();
 
-    NotesDocument GetNextDocument(NotesDocument arg0);
+    NotesDocument GetNextDocument(NotesDocument doc);
 }
 
 public partial interface NotesItem
@@ -199,7 +191,7 @@ public partial interface NotesMIMEEntity
 
     dynamic BoundaryStart { get; }
 
-    void GetContentAsBytes(NotesStream arg0, bool arg1);
+    void GetContentAsBytes(NotesStream mimeStream, bool arg1);
 
     NotesMIMEEntity GetFirstChildEntity();
 
@@ -223,7 +215,7 @@ public partial interface NotesStream
 
 public partial interface NotesEmbeddedObject
 {
-    void ExtractFile(string arg0);
+    void ExtractFile(string file);
 
     dynamic FileSize { get; }
 }

@@ -7,9 +7,9 @@ namespace Interop.AdminTypeLibrary;
 
 public partial class SystemClass : System
 {
-    public void Connect(string arg0) => throw GroupWiseAdmin.NotAvailable();
+    public void Connect(string domainPath) => throw GroupWiseAdmin.NotAvailable();
 
-    public void ConnectByDN(string arg0, string arg1) => throw GroupWiseAdmin.NotAvailable();
+    public void ConnectByDN(string dn, string tree) => throw GroupWiseAdmin.NotAvailable();
 
     public DistributionLists DistributionLists => throw GroupWiseAdmin.NotAvailable();
 
@@ -20,9 +20,9 @@ public partial class SystemClass : System
 
 public partial interface System
 {
-    void Connect(string arg0);
+    void Connect(string domainPath);
 
-    void ConnectByDN(string arg0, string arg1);
+    void ConnectByDN(string dn, string tree);
 
     DistributionLists DistributionLists { get; }
 
@@ -33,7 +33,7 @@ public partial interface System
 
 public partial interface DistributionLists : global::System.Collections.IEnumerable
 {
-    DistributionList Item(string arg0);
+    DistributionList Item(string id);
 }
 
 public partial interface DistributionList

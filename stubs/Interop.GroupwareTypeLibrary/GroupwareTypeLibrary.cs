@@ -7,33 +7,24 @@ namespace Interop.GroupwareTypeLibrary;
 
 public partial class Application3Class : Application3
 {
-    public object MultiLogin(string arg0, string arg1, string arg2, dynamic arg3, object arg4) => throw GroupWiseClient.NotAvailable();
-
-    public object MultiLogin(string arg0, string arg1, object arg2, dynamic arg3, object arg4) => throw GroupWiseClient.NotAvailable();
+    public object MultiLogin(string userName, string commandLine, object password, dynamic arg3, object arg4) => throw GroupWiseClient.NotAvailable();
 
     public bool MultiLoginAddressBookSupport { get => throw GroupWiseClient.NotAvailable(); set => throw GroupWiseClient.NotAvailable(); }
 
     public void Quit() => throw GroupWiseClient.NotAvailable();
 
-    public void SetTrustedApplicationCredentials(string arg0, string arg1) => throw GroupWiseClient.NotAvailable();
+    public void SetTrustedApplicationCredentials(string trustedAppName, string trustedAppKey) => throw GroupWiseClient.NotAvailable();
 }
 
 public partial interface Application3
 {
-    object MultiLogin(string arg0, string arg1, string arg2, dynamic arg3, object arg4);
-
-    object MultiLogin(string arg0, string arg1, object arg2, dynamic arg3, object arg4);
+    object MultiLogin(string userName, string commandLine, object password, dynamic arg3, object arg4);
 
     bool MultiLoginAddressBookSupport { get; set; }
 
     void Quit();
 
-    void SetTrustedApplicationCredentials(string arg0, string arg1);
-}
-
-public partial interface Account
-{
-
+    void SetTrustedApplicationCredentials(string trustedAppName, string trustedAppKey);
 }
 
 public partial interface Account8
@@ -44,7 +35,7 @@ public partial interface Account8
 
     bool Archived { get; }
 
-    object GetArchiveAccount(string arg0);
+    object GetArchiveAccount(string archivePath);
 
     AddressBook GetSystemAddressBook(bool arg0);
 
@@ -100,13 +91,13 @@ public partial interface Folder6
 {
     Folders AllFolders { get; }
 
-    MessageList FindMessages(string arg0);
+    MessageList FindMessages(string filterString);
 
     string FolderID { get; }
 
     FolderRightsCollection FolderRights { get; }
 
-    QuickMessages GetQuickMessagesCollection(dynamic arg0, dynamic arg1);
+    QuickMessages GetQuickMessagesCollection(dynamic emailFromDate, dynamic arg1);
 
     string Name { get; }
 
@@ -133,12 +124,7 @@ public partial interface Folders : global::System.Collections.IEnumerable
 {
     dynamic Count { get; }
 
-    object Item(int arg0);
-}
-
-public partial interface Message
-{
-
+    object Item(int x);
 }
 
 public partial interface Message2
@@ -147,7 +133,7 @@ public partial interface Message2
 
     object BodyText { get; }
 
-    MessageBoxTypeConstants BoxType { get; }
+    dynamic BoxType { get; }
 
     string ClassName { get; }
 
@@ -218,7 +204,7 @@ public partial interface Mail8
 
     dynamic ChecklistPercentComplete { get; }
 
-    void GetMIME(string arg0);
+    void GetMIME(string tempFileName);
 }
 
 public partial interface Appointment6
@@ -330,16 +316,11 @@ public partial interface AddressBook3
     dynamic Shared { get; }
 }
 
-public partial interface AddressBooks
-{
-
-}
-
 public partial interface DIGWAddressBooks
 {
     dynamic Count { get; }
 
-    AddressBook Item(int arg0);
+    AddressBook Item(int i);
 }
 
 public partial interface DIGWCAddressBook
@@ -372,7 +353,7 @@ public partial interface AddressBookEntries
 {
     dynamic Count { get; }
 
-    object Item(int arg0);
+    object Item(int i);
 }
 
 public partial interface AddressBookEntry
@@ -394,7 +375,7 @@ public partial interface Fields
 {
     global::System.Collections.IEnumerator GetEnumerator();
 
-    Field Item(string arg0, dynamic arg1);
+    Field Item(string name, dynamic arg1);
 }
 
 public partial interface Field
@@ -428,7 +409,7 @@ public partial interface Attachment2
 
     dynamic Parent { get; }
 
-    void Save(string arg0);
+    void Save(string tempFileName);
 
     dynamic fileName { get; }
 }
@@ -437,19 +418,14 @@ public partial interface Attachments
 {
     int Count { get; }
 
-    object Item(int arg0);
-}
-
-public partial interface Attachment
-{
-
+    object Item(int i);
 }
 
 public partial interface Recipients
 {
     dynamic Count { get; }
 
-    Recipient Item(int arg0);
+    Recipient Item(int i);
 }
 
 public partial interface Recipient
@@ -482,14 +458,14 @@ public partial interface QuickMessages
 {
     dynamic Count { get; }
 
-    object Item(int arg0);
+    object Item(int i);
 }
 
 public partial interface Categories
 {
     dynamic Count { get; }
 
-    Category Item(int arg0);
+    Category Item(int i);
 }
 
 public partial interface Category
@@ -508,7 +484,7 @@ public partial interface IMAddresses
 {
     dynamic Count { get; }
 
-    IMAddress Item(int arg0);
+    IMAddress Item(int i);
 }
 
 public partial interface IMAddress
@@ -529,7 +505,7 @@ public partial interface EMailAddresses
 {
     dynamic Count { get; }
 
-    EmailAddress Item(int arg0);
+    EmailAddress Item(int i);
 }
 
 public partial interface GroupMember
@@ -549,7 +525,7 @@ public partial interface GroupMembers
 {
     int Count { get; }
 
-    GroupMember Item(int arg0);
+    GroupMember Item(int k);
 }
 
 public partial interface FolderRights
@@ -569,7 +545,7 @@ public partial interface FolderRightsCollection
 {
     dynamic Count { get; }
 
-    FolderRights Item(int arg0);
+    FolderRights Item(int c);
 }
 
 public partial interface AccountRights
@@ -597,14 +573,14 @@ public partial interface AccountRightsCollection
 {
     dynamic Count { get; }
 
-    AccountRights Item(int arg0);
+    AccountRights Item(int i);
 }
 
 public partial interface MessageList
 {
     dynamic Count { get; }
 
-    object Item(int arg0);
+    object Item(int i);
 }
 
 public partial interface Signature
@@ -638,7 +614,7 @@ public partial interface Rules
 {
     dynamic Count { get; }
 
-    Rule Item(int arg0);
+    Rule Item(int i);
 }
 
 public partial interface RuleAction
@@ -652,7 +628,7 @@ public partial interface RuleActions
 {
     dynamic Count { get; }
 
-    RuleAction Item(int arg0);
+    RuleAction Item(int j);
 }
 
 public enum FolderTypeConstants
@@ -795,5 +771,5 @@ public partial interface AddressBookEntries2 : AddressBookEntries
 {
     int Count { get; }
 
-    AddressBookEntry Item(int arg0);
+    AddressBookEntry Item(int j);
 }
