@@ -1,0 +1,280 @@
+// Part of the stand-in for the SharePoint client object model (package Microsoft.SharePointOnline.CSOM), which no
+// registry serves: files and folders, found through their list item or by their server-relative URL. A library's
+// files and folders are the real ones in the list's folder on this machine.
+namespace Microsoft.SharePoint.Client
+{
+    public enum CheckOutType
+    {
+        None = 2,
+    }
+
+    public class ResourcePath
+    {
+        private ResourcePath(string decodedUrl)
+        {
+            DecodedUrl = decodedUrl;
+        }
+
+        public string DecodedUrl { get; }
+
+        public static ResourcePath FromDecodedUrl(string decodedUrl) => new ResourcePath(decodedUrl);
+    }
+
+    public class PropertyValues : ClientObject
+    {
+        private readonly Func<Dictionary<string, object>> _read;
+        private Dictionary<string, object> _values;
+
+        internal PropertyValues(ClientRuntimeContext context, Func<Dictionary<string, object>> read) : base(context)
+        {
+            _read = read;
+        }
+
+        public Dictionary<string, object> FieldValues
+        {
+            get
+            {
+                Touch();
+                return _values;
+            }
+        }
+
+        internal override void Fetch() => _values = _read();
+    }
+
+    /// <summary>A folder as read from the store: a list's root folder, a folder item, or a plain folder of a web.</summary>
+    internal sealed class FolderSnapshot
+    {
+        internal string Url { get; init; }
+
+        internal Guid UniqueId { get; init; }
+
+        internal ItemSnapshot Item { get; init; }
+
+        internal SpServer Server { get; init; }
+
+        internal Dictionary<string, object> Properties { get; init; } = new Dictionary<string, object>();
+
+        internal static FolderSnapshot OfList(ListLocation location, ListRecord list) => new FolderSnapshot
+        {
+            Url = location.RootUrl,
+            UniqueId = list.RootFolderId,
+            Server = location.Web.Server,
+            Properties = list.RootFolderProperties.ToDictionary(p => p.Key, p => p.Value?.ToValue()),
+        };
+
+        internal static FolderSnapshot OfItem(ItemSnapshot item) => new FolderSnapshot
+        {
+            Url = item.Url,
+            UniqueId = item.Item.UniqueId,
+            Item = item,
+            Server = item.Location.Web.Server,
+        };
+
+        /// <summary>The folder at a server-relative URL, or a "not found" error.</summary>
+        internal static FolderSnapshot ByUrl(ClientRuntimeContext context, string url)
+        {
+            url = SpServer.Normalize(url);
+            var found = SpPaths.Resolve(context.Server, url);
+            if (found.Item != null)
+            {
+                return found.Item.Item.IsFolder ? OfItem(found.Item) : throw SpStore.NotFound("File Not Found. The folder " + url);
+            }
+
+            if (found.List != null)
+            {
+                return OfList(found.List, SpLists.Read(found.List, false));
+            }
+
+            if (found.Web != null && found.Web.Url == url)
+            {
+                return new FolderSnapshot { Url = url, UniqueId = found.Web.Web().RootFolderId, Server = context.Server };
+            }
+
+            if (found.Web != null && Directory.Exists(context.Server.ToLocal(url)))
+            {
+                return new FolderSnapshot { Url = url, UniqueId = SpStore.StableId(context.Server.Authority + url), Server = context.Server };
+            }
+
+            throw SpStore.NotFound("File Not Found. The folder " + url);
+        }
+    }
+
+    internal static class SpPaths
+    {
+        /// <summary>The web, the list and the item a server-relative URL falls in (each null where there is none).</summary>
+        internal static (WebLocation Web, ListLocation List, ItemSnapshot Item) Resolve(SpServer server, string url)
+        {
+            url = SpServer.Normalize(url);
+            var web = SpSites.FindWebContaining(server, url);
+            if (web == null)
+            {
+                return (null, null, null);
+            }
+
+            var list = web.Web().Lists
+                .Select(r => new ListLocation(web, r))
+                .Where(l => url == l.RootUrl || url.StartsWith(l.RootUrl + "/", StringComparison.Ordinal))
+                .OrderByDescending(l => l.RootUrl.Length)
+                .FirstOrDefault();
+            if (list == null || url == list.RootUrl)
+            {
+                return (web, list, null);
+            }
+
+            var relative = url.Substring(list.RootUrl.Length + 1);
+            var item = SpLists.FindItem(list, i => i.Path == relative, l => SpLists.Read(l, false), l => SpLists.Read(l, true));
+            return (web, list, item);
+        }
+    }
+
+    public class Folder : ClientObject
+    {
+        private readonly Func<FolderSnapshot> _locate;
+        private readonly ListItem _item;
+        private FolderSnapshot _snapshot;
+        private ListItem _listItemAllFields;
+        private Folder _parentFolder;
+        private PropertyValues _properties;
+
+        internal Folder(ClientRuntimeContext context, Func<FolderSnapshot> locate, ListItem item = null) : base(context)
+        {
+            _locate = locate;
+            _item = item;
+        }
+
+        public Guid UniqueId => Snapshot.UniqueId;
+
+        public string ServerRelativeUrl => Snapshot.Url;
+
+        public ResourcePath ServerRelativePath => ResourcePath.FromDecodedUrl(Snapshot.Url);
+
+        public string Name => SpSites.LeafName(Snapshot.Url);
+
+        public ListItem ListItemAllFields => _item ?? Child(ref _listItemAllFields, () => new ListItem(Context, () => Snapshot.Item, null));
+
+        public Folder ParentFolder => Child(ref _parentFolder, () => new Folder(Context, () => FolderSnapshot.ByUrl(Context, SpSites.ParentUrl(Snapshot.Url))));
+
+        public PropertyValues Properties => Child(ref _properties, () => new PropertyValues(Context, () => Snapshot.Properties));
+
+        private FolderSnapshot Snapshot
+        {
+            get
+            {
+                ThrowIfNull();
+                return _snapshot;
+            }
+        }
+
+        /// <summary>Sends the folder's changes; the folder has none of its own to send, so this checks it is there.</summary>
+        public void Update() => Context.Enqueue(Reload);
+
+        internal override void Fetch()
+        {
+            _snapshot = _locate();
+            ServerObjectIsNull = _snapshot == null;
+        }
+    }
+
+    public class File : ClientObject
+    {
+        private readonly Func<ItemSnapshot> _locate;
+        private readonly ListItem _item;
+        private ItemSnapshot _snapshot;
+        private ListItem _listItemAllFields;
+        private FileVersionCollection _versions;
+
+        internal File(ClientRuntimeContext context, Func<ItemSnapshot> locate, ListItem item = null) : base(context)
+        {
+            _locate = locate;
+            _item = item;
+        }
+
+        public Guid UniqueId => Snapshot.Item.UniqueId;
+
+        public string ServerRelativeUrl => Snapshot.Url;
+
+        public ResourcePath ServerRelativePath => ResourcePath.FromDecodedUrl(Snapshot.Url);
+
+        public string Name => SpSites.LeafName(Snapshot.Url);
+
+        public string Title => Snapshot.Item.Values.TryGetValue("Title", out var title) ? title?.ToValue()?.ToString() : null;
+
+        public long Length => Snapshot.Item.Size;
+
+        public CheckOutType CheckOutType => Touched(CheckOutType.None);
+
+        public string LinkingUrl => Touched(string.Empty);
+
+        public string UIVersionLabel => Snapshot.Item.UIVersionLabel;
+
+        public string CheckInComment => Snapshot.Item.CheckInComment ?? string.Empty;
+
+        public ListItem ListItemAllFields => _item ?? Child(ref _listItemAllFields, () => new ListItem(Context, () => Snapshot, null));
+
+        public FileVersionCollection Versions => Child(ref _versions, () => new FileVersionCollection(Context, () => Snapshot));
+
+        private ItemSnapshot Snapshot
+        {
+            get
+            {
+                ThrowIfNull();
+                return _snapshot;
+            }
+        }
+
+        /// <summary>Sends the file's changes; the file has none of its own to send, so this checks it is there.</summary>
+        public void Update() => Context.Enqueue(Reload);
+
+        internal override void Fetch()
+        {
+            _snapshot = _locate();
+            ServerObjectIsNull = _snapshot == null;
+        }
+
+        private T Touched<T>(T value)
+        {
+            ThrowIfNull();
+            return value;
+        }
+    }
+
+    public class FileVersion : ClientObject
+    {
+        private readonly VersionRecord _record;
+        private readonly ItemSnapshot _file;
+        private User _createdBy;
+
+        internal FileVersion(ClientRuntimeContext context, ItemSnapshot file, VersionRecord record) : base(context)
+        {
+            _file = file;
+            _record = record;
+        }
+
+        public string VersionLabel => _record.VersionLabel;
+
+        public string CheckInComment => _record.CheckInComment;
+
+        public DateTime Created => _record.Created;
+
+        public int Size => (int)Math.Min(_record.Size, int.MaxValue);
+
+        public User CreatedBy => Child(ref _createdBy, () => new User(Context, () => _file.Site.Value.Principals.FirstOrDefault(p => p.Id == _record.CreatedById)));
+    }
+
+    public class FileVersionCollection : ClientObjectCollection<FileVersion>
+    {
+        private readonly Func<ItemSnapshot> _file;
+
+        internal FileVersionCollection(ClientRuntimeContext context, Func<ItemSnapshot> file) : base(context)
+        {
+            _file = file;
+        }
+
+        internal override IEnumerable<FileVersion> FetchItems()
+        {
+            var file = _file();
+            return file.Item.Versions.Select(v => new FileVersion(Context, file, v)).ToList();
+        }
+    }
+}
