@@ -271,7 +271,7 @@ namespace Microsoft.SharePoint.Client
 
         public string ServerErrorTypeName { get; }
 
-        public int ServerErrorCode { get; }
+        internal int ServerErrorCode { get; }
     }
 
     /// <summary>Thrown when a property of an object that the server did not find is read.</summary>

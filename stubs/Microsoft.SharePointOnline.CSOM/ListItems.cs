@@ -20,7 +20,7 @@ namespace Microsoft.SharePoint.Client
     {
         public int LookupId { get; set; }
 
-        public string LookupValue { get; set; }
+        internal string LookupValue { get; set; }
     }
 
     public class FieldUserValue : FieldLookupValue

@@ -9,7 +9,6 @@ namespace Microsoft.SharePoint.Client
 {
     public enum ListTemplateType
     {
-        GenericList = 100,
         DocumentLibrary = 101,
     }
 
@@ -22,7 +21,6 @@ namespace Microsoft.SharePoint.Client
     [Flags]
     public enum AddFieldOptions
     {
-        DefaultValue = 0,
         AddFieldInternalNameHint = 8,
     }
 
@@ -301,7 +299,7 @@ namespace Microsoft.SharePoint.Client
             PagingInfo = pagingInfo;
         }
 
-        public string PagingInfo { get; }
+        internal string PagingInfo { get; }
     }
 
     /// <summary>A list and one of its items, as read from the store.</summary>

@@ -153,8 +153,6 @@ namespace Microsoft.SharePoint.Client
 
         public int Id => _record.Id;
 
-        public string Name => _record.Name;
-
         public RoleType RoleTypeKind => (RoleType)_record.RoleTypeKind;
     }
 

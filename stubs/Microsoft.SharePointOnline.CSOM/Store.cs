@@ -445,6 +445,7 @@ namespace Microsoft.SharePoint.Client
             NullValueHandling = NullValueHandling.Ignore,
             Formatting = Formatting.Indented,
             DateTimeZoneHandling = DateTimeZoneHandling.Utc,
+            DateParseHandling = DateParseHandling.None,
         };
 
         internal static bool IsStoreName(string name) =>
