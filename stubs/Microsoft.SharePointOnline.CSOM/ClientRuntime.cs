@@ -30,7 +30,9 @@ namespace Microsoft.SharePoint.Client
         public Dictionary<string, object> StaticObjects { get; } = new Dictionary<string, object>();
 
         /// <summary>Raised before each web request; the stand-in sends none, so it is never raised.</summary>
+#pragma warning disable CS0067
         public event EventHandler<WebRequestEventArgs> ExecutingWebRequest;
+#pragma warning restore CS0067
 
         internal SpServer Server { get; }
 
