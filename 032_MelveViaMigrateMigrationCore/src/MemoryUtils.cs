@@ -26,6 +26,11 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
+        public static void FlushMemory()
+        {
+            FlushMemory(true, null);
+        }
+
         public static void FlushMemory(bool setWorkingSet)
         {
             FlushMemory(setWorkingSet, null);
@@ -52,6 +57,33 @@ namespace MelveVia.Migrate.Migration.Core
             if (logger != null)
             {
                 logger.Trace("GC Collect for {process}, MEMORY USAGE={memory}", process.ProcessName, process.PrivateMemorySize64);
+            }
+        }
+
+        /// <summary>
+        /// With the memory usage check on, makes room before an item is processed: when less than
+        /// the configured minimum of megabytes is free, the memory is flushed once, and a warning
+        /// is logged if it is still below the minimum. Memory that cannot be read (-1) passes.
+        /// </summary>
+        public static void CheckMemoryAvailableToPerformOperation(Configuration configuration, ILogger logger, string itemId)
+        {
+            if (!configuration.MemoryUsageCheck)
+            {
+                return;
+            }
+
+            var available = GetAvailableMemory();
+            if (available < 0 || available >= configuration.MemoryUsageMinimumAvailableMemoryInMBytes)
+            {
+                return;
+            }
+
+            FlushMemory(true, logger as Logger);
+            available = GetAvailableMemory();
+            if (available >= 0 && available < configuration.MemoryUsageMinimumAvailableMemoryInMBytes)
+            {
+                logger?.Warn("Only {0} MB of memory available (minimum {1} MB) before item {2}", available,
+                    configuration.MemoryUsageMinimumAvailableMemoryInMBytes, itemId);
             }
         }
 

@@ -46,7 +46,7 @@ internal sealed class ContactExporter : ItemExporter<Contact>
         return string.Format(StringTable.GetString(2053078071), entryId, userId);
     }
 
-    public override void Process(Contact contact, IUserStatistics userStatistics, Folder folder, string folderName)
+    public override void ExportItem(Contact contact, IUserStatistics userStatistics, Folder folder, string folderName)
     {
         // The key joins the Base64 entry id with the user id, so the same entry under two users
         // gives two different keys.
@@ -67,7 +67,7 @@ internal sealed class ContactExporter : ItemExporter<Contact>
         {
             Logger.Debug(StringTable.GetString(2053071483), sourceIdentifier);
             ItemResult.SaveAlreadyMigratedResult(_configuration, userStatistics, sourceIdentifier, _userId, MessageType.Contact,
-                wasExportOrMigration: true, showInGui: true, reason: StringTable.GetString(2053071545));
+                recordDocumentExport: true, success: true, message: StringTable.GetString(2053071545));
             return;
         }
 

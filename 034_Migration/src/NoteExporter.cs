@@ -31,7 +31,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
     {
     }
 
-    public override void Process(Note note, IUserStatistics userStatistics, Folder folder, string folderName)
+    public override void ExportItem(Note note, IUserStatistics userStatistics, Folder folder, string folderName)
     {
         // The dedup and result key is built from the entry id. The stored note's own Id comes from
         // note.Id in BuildInternalNote instead.
@@ -47,7 +47,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
         {
             Logger.Debug(StringTable.GetString(2053071483), sourceIdentifier);
             ItemResult.SaveAlreadyMigratedResult(_configuration, userStatistics, sourceIdentifier, _userId, MessageType.StickyNote,
-                wasExportOrMigration: true, showInGui: true, reason: StringTable.GetString(2053071545));
+                recordDocumentExport: true, success: true, message: StringTable.GetString(2053071545));
             return;
         }
 

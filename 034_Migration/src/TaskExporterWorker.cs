@@ -30,7 +30,7 @@ internal sealed partial class TaskExporter : ItemExporter<Task>
     /// Exports tasks, skipping ones already migrated, duplicates within this run, and ones outside
     /// the configured date range.
     /// </summary>
-    public override void Process(Task task, IUserStatistics userStatistics, Folder folder, string folderName)
+    public override void ExportItem(Task task, IUserStatistics userStatistics, Folder folder, string folderName)
     {
         var sourceIdentifier = BuildEntryKey(Convert.ToBase64String(task.EntryId), _userId);
         Logger.Debug(StringTable.GetString(2053065774), sourceIdentifier);
@@ -39,7 +39,7 @@ internal sealed partial class TaskExporter : ItemExporter<Task>
         {
             Logger.Debug(StringTable.GetString(2053071483), sourceIdentifier);
             ItemResult.SaveAlreadyMigratedResult(_configuration, userStatistics, sourceIdentifier, _userId, MessageType.ToDoItem,
-                wasExportOrMigration: true, showInGui: true, reason: StringTable.GetString(2053071545));
+                recordDocumentExport: true, success: true, message: StringTable.GetString(2053071545));
             return;
         }
 

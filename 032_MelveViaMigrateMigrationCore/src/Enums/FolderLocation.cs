@@ -9,6 +9,7 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         Sent,
         Drafts,
         Deleted,
-        Other
+        Other,
+        Generic = Other
     }
 }

@@ -249,9 +249,9 @@ public class PstMailExporter
         HashSet<string> messageIds = new();
         foreach (var failedItem in failedItems)
         {
-            if (!failedItem.SourceIds.TryGetValue(SourceIdKey.PstMessageId, out var messageId))
+            if (!failedItem.SourceIds.TryGetValue(PSTFailedItemHelper.PSTIDs.MESSAGE_ID, out var messageId))
             {
-                Log.Debug("ProcessFailedMessages - Failed item does not contain {PstMessageId}.", SourceIdKey.PstMessageId);
+                Log.Debug("ProcessFailedMessages - Failed item does not contain {PstMessageId}.", PSTFailedItemHelper.PSTIDs.MESSAGE_ID);
                 continue;
             }
 
@@ -484,7 +484,7 @@ public class PstMailExporter
             if (worker.HadHistoryResult(_configuration, _user.ImportName, newMessageId))
             {
                 Log.Debug("ProcessItem - MessageID {0} has already been migrated to destination", newMessageId);
-                ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, newMessageId, _user.ImportName, MessageType.Mail, hadHistoryResult: true);
+                ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, newMessageId, _user.ImportName, MessageType.Mail, recordDocumentExport: true);
 
                 return;
             }
@@ -493,7 +493,7 @@ public class PstMailExporter
             if (_monitor != null && _monitor.HadDestinationItem(MessageType.Mail, newMessageId))
             {
                 Log.Debug("ProcessItem - MessageID {0} already exists on destination", newMessageId);
-                ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, newMessageId, _user.ImportName, MessageType.Mail, hadDestinationResult: true);
+                ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, newMessageId, _user.ImportName, MessageType.Mail, recordDocumentExport: true);
 
                 return;
             }

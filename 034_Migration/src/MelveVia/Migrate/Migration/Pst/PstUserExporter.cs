@@ -233,7 +233,7 @@ namespace MelveVia.Migrate.Migration.Pst
             var pstFiles = new HashSet<string>();
             foreach (var failedItem in failedMail)
             {
-                if (failedItem.SourceIds.TryGetValue(MailMessage.SourcePstFileIdKey, out var file))
+                if (failedItem.SourceIds.TryGetValue(PSTFailedItemHelper.PSTIDs.FILE_PATH, out var file))
                 {
                     pstFiles.Add(file);
                 }

@@ -2,7 +2,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Migration.Core.MigrationHistory;
 using NLog;
 using System;
 using System.Collections.Generic;
