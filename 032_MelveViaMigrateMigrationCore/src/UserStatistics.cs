@@ -181,6 +181,16 @@ namespace MelveVia.Migrate.Migration.Core
         public int TotalImportWarnings { get; set; }
         public int TotalExportWarnings { get; set; }
         
+        /// <summary>
+        /// Status texts: the one parallel migration keeps while it runs, and the closing ones of
+        /// a staged (export only) and of a pass-through (export and import) migration.
+        /// </summary>
+        public const string STARTING_PROGRESS_MESSAGE = "Migration in progress";
+        public const string CompleteSuccessStatusMessage = "Export completed successfully";
+        public const string CompleteWarningStatusMessage = "Export completed with warnings";
+        public const string CompleteSuccessStatusMessageLocal = "Migration completed successfully";
+        public const string CompleteWarningStatusMessageLocal = "Migration completed with warnings";
+
         public string Status
         {
             // Under parallel migration the incoming value is ignored: the status is always

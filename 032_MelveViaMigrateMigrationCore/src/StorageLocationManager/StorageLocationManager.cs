@@ -20,6 +20,16 @@ namespace MelveVia.Migrate.Migration.Core.StorageLocationManager
         public const string CONFIGURATION_FILE_NAME_TEMPLATE = $"configuration_{{0}}";
         public const string CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME = "Fabrikam Labs";
         public const string FILES_DIRECTORY_NAME = "Files";
+        public const string FILES_FILE_NAME = "UploadedFiles";
+        public const string STATICDATA_FILE_DIRECTORY = "StaticData";
+        public const string STATICDATA_FILE_NAME = "StaticData";
+        public const string HISTORY_DATA_FOLDER_NAME = "History";
+        public const string TEMP_FOLDER_NAME = "Temp";
+        public const string DOMAIN_ARCHIVE_SUBFOLDER_NAME = "Domains";
+        public const string TRACKING_SUBFOLDER_NAME = "Tracking";
+        public const string STATISTICS_SUBFOLDER_NAME = "Statistics";
+        public const string REPORTS_DIRECTORY_NAME = "Reports";
+        public const string REPORTS_HISTORY_DIRECTORY_NAME = "ReportsHistory";
 
         #endregion Public Fields
 
