@@ -14,6 +14,11 @@ namespace MelveVia.Migrate.Migration.Core
     /// </summary>
     public partial class InternalBase : IPersistable
     {
+        /// <summary>
+        /// The user id that records shared by every user of a migration are stored under.
+        /// </summary>
+        public const string AdminId = "Admin";
+
         protected IDbAccess _dbAccess;
         string _userId;
         string _id;

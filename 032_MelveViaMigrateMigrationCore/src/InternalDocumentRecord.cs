@@ -14,6 +14,8 @@ namespace MelveVia.Migrate.Migration.Core
     /// </summary>
     public class InternalDocumentRecord : InternalBase
     {
+        private const string CLOUDMIG_MIG_MANAGER_SKIP_DOCUMENT_UPDATING_PERMISSIONS = "Document {0} was migrated before from {1} to {2}; its permissions are not updated again";
+
         #region Private Variables
         private static readonly Logger logger = LogManager.GetLogger(GccLocalization.GetString(80));
         private string name;

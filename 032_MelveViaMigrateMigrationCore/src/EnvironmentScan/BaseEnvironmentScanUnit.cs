@@ -1,4 +1,5 @@
 using System;
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Validation;
 
 namespace MelveVia.Migrate.Migration.Core.EnvironmentScan;
@@ -21,6 +22,20 @@ public class BaseEnvironmentScanUnit : InternalBase
             Limitations = validationResult.BuildLimitations();
             LimitationsReason = validationResult.BuildLimitationsReason();
         }
+    }
+
+    /// <summary>
+    /// The row's own key: each saved unit gets a new one, so the scanned item's Id is not a key
+    /// and one item may be reported more than once.
+    /// </summary>
+    [PrimaryKey(true)]
+    public string InternalId { get; set; }
+
+    [PrimaryKey(false)]
+    public override string Id
+    {
+        get => base.Id;
+        set => base.Id = value;
     }
 
     public string Owner { get; set; } = string.Empty;

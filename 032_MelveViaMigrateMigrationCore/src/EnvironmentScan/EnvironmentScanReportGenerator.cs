@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;

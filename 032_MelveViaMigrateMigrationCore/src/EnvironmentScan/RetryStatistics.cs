@@ -71,14 +71,14 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
         /// </returns>
         public List<string> GetFailedEmailUsers()
         {
-            // Build the database constraint 'IsUserError'.
+            // Build the database constraint 'UserLevelError'.
             var constraints = new List<DbConstraint>()
             {
                 new()
                 {
                     // Filters to errors flagged as user-level, so errors that are not user errors
                     // are excluded.
-                    Name = nameof(Statistics.Mail.EmailScanErrorEntity.IsUserError),
+                    Name = nameof(Statistics.Mail.EmailScanErrorEntity.UserLevelError),
                     Value = true
                 }
             };
@@ -100,12 +100,12 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
         /// </returns>
         public List<string> GetFailedFileUsers()
         {
-            // Build the database constraint 'IsUserError'.
+            // Build the database constraint 'UserLevelError'.
             var constraints = new List<DbConstraint>()
             {
                 new()
                 {
-                    Name = nameof(Statistics.File.ScanErrorEntity.IsUserError),
+                    Name = nameof(Statistics.File.ScanErrorEntity.UserLevelError),
                     Value = true
                 }
             };

@@ -16,6 +16,6 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
         /// <summary>
         /// Scan settings passed through alongside the configuration path.
         /// </summary>
-        public Grpc.Common.Models.EnvironmentScanProcessOptions Options { get; set; }
+        public EnvironmentScanProcessOptions Options { get; set; }
     }
 }

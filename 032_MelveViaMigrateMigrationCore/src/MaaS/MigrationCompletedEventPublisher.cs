@@ -29,7 +29,7 @@ namespace MelveVia.Migrate.Migration.Core.MaaS
 		{
 			try
 			{
-				PublishMetadataItem(new ItemMetadata
+				PublishMetadataItem(new Models.ItemMetadata
 				{
 					Domain = configuration.ExportDomain,
 					BucketName = configuration.ImportBucket,

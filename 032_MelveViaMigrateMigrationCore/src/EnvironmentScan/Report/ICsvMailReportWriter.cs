@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Orchestration;
 using System.Collections.Generic;
 

@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan;
 using System.Data;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;

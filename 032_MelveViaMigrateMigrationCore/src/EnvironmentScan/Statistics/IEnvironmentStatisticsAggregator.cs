@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Orchestration;

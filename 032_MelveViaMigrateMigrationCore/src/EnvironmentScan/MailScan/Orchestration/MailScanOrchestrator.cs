@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using MelveVia.Migrate.Common;
-
+using MelveVia.Grpc.Common.Models;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
 using NLog;
 
