@@ -19,7 +19,7 @@ namespace MelveVia.Migrate.Migration.Core.Windows.WorkstationHealth
         {
             var systemRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
             return DriveInfo.GetDrives()
-                .Where(drive => drive.IsReady && drive.DriveType == DriveType.Fixed)
+                .Where(drive => drive.IsReady && drive.DriveType == System.IO.DriveType.Fixed)
                 .Select(drive => new LogicalDriveInfoModel
                 {
                     Label = drive.Name,
