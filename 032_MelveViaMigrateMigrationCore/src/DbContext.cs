@@ -354,7 +354,7 @@ namespace MelveVia.Migrate.Migration.Core
             if (_useLocalDatabase)
             {
                 
-                _dbAccess = DbAccessFactory.BuildDbAccess(CmtDbType.SQLite, GetLocalConnectionString(), _settings.GetDatabaseName(), _type, _ignoreCase, _inheritedMembers);
+                _dbAccess = DbAccessFactory.BuildDbAccess(CmtDbType.SQLite, GetLocalConnectionString(), _settings.GetDatabaseName(), _type, _inheritedMembers, _ignoreCase);
                 return;
             }
 
@@ -413,7 +413,7 @@ namespace MelveVia.Migrate.Migration.Core
             if (createDbAccess)
             {
 
-                _dbAccess = DbAccessFactory.BuildDbAccess(_databaseProvider, _settings.GetSqlConnectionString(), _settings.GetDatabaseName(), _type,  _ignoreCase, _inheritedMembers);
+                _dbAccess = DbAccessFactory.BuildDbAccess(_databaseProvider, _settings.GetSqlConnectionString(), _settings.GetDatabaseName(), _type, _inheritedMembers, _ignoreCase);
                 return;
             }
 

@@ -14,7 +14,7 @@ public static class DropboxDatabaseHelper
     /// <summary>
     /// This class logs under the MicrosoftGraphHelper logger name.
     /// </summary>
-    private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger(typeof(MicrosoftGraphHelper).FullName);
+    private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger("MelveVia.Migrate.Migration.Core.MicrosoftGraphHelper");
 
     public static DropboxOAuthCache GetToken(Configuration configuration, string email)
     {

@@ -57,7 +57,7 @@ namespace MelveVia.Migrate.Migration.Core
                 }
 
                 // The returned lock takes ownership of redLock and the mutex.
-                return new RedisGlobalLock(redLock, lockTitle, mutex);
+                return new RedLockGlobalLock(redLock, lockTitle, mutex);
             }
             catch (Exception ex)
             {
