@@ -79,7 +79,7 @@ public partial class ServerLicenseVerifier(ICacheProvider cacheProvider) : IServ
         {
             // A licence covers a migration only if one entry matches both platforms by enum name,
             // so renaming an enum member changes matching.
-            PlatformData? migrationData = licenseData.data.Find(f => f.Source == exportPlatform.ToString() && f.Destination == importPlatform.ToString());
+            PlatformData? migrationData = licenseData.Platforms.Find(f => f.Source == exportPlatform.ToString() && f.Destination == importPlatform.ToString());
             if (migrationData == null)
             {
                 return LicenseState.UNLICENSED_PLATFORM;

@@ -22,5 +22,6 @@ namespace MelveVia.Migrate.Migration.Core.LicenseV2
         public int UsedCount { get => _usedCount; set => _usedCount = value; }
         public int MaxCount { get => _maxCount; set => _maxCount = value; }
         public List<PlatformData> Platforms { get => _platforms; set => _platforms = value; }
+        public AccountBalance ExpirationStatus { get; set; }
     }
 }
