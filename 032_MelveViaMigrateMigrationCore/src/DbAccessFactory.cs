@@ -44,9 +44,18 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
-        public static IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers, bool forceNonLocal = false, bool ignoreCase = false)
+        /// <summary>
+        /// The user defaults to the default user and inherited members are included. Other
+        /// callers name more options: forceCentral asks for the server database as forceNonLocal
+        /// does, sqlite for the local one; selectOnly, skipLoading and autoUpdateSchema leave the
+        /// access object as it is, since its schema is checked when it is first used.
+        /// </summary>
+        public static IDbAccess Create(Configuration configuration, Type type, string userId = null, bool inheritedMembers = true,
+            bool forceNonLocal = false, bool ignoreCase = false, bool selectOnly = false, bool forceCentral = false,
+            bool skipLoading = false, bool sqlite = false, bool autoUpdateSchema = false)
         {
-            var dbContext = new DbContext(configuration, type, userId, inheritedMembers, forceNonLocal, ignoreCase);
+            var dbContext = new DbContext(configuration, type, userId ?? Configuration.DEFAULT_USER, inheritedMembers,
+                (forceNonLocal || forceCentral) && !sqlite, ignoreCase);
             return Create(dbContext);
         }
 

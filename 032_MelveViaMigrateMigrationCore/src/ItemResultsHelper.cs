@@ -1,6 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 
 namespace MelveVia.Migrate.Migration.Core
 {

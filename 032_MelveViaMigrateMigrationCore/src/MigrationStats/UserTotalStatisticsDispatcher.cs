@@ -1,5 +1,5 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Migration.Core.MigrationStats.Interfaces;
 using System;
 using System.Collections.Generic;

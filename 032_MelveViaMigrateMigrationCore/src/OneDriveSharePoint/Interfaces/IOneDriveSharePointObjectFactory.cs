@@ -1,6 +1,5 @@
 using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Migration.Core.Groups.Office365Group.ChannelMessage;
-using MelveVia.Migrate.Migration.Core.SharePoint.SharePointOnline;
+using static MelveVia.Migrate.Migration.Core.Groups.Office365Group.ChannelMessage;
 using MelveVia.Migrate.Migration.SharePoint;
 
 namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;

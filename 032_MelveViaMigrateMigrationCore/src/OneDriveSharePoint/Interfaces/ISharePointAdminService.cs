@@ -1,5 +1,5 @@
 using System.Threading;
-using MelveVia.Migrate.Migration.Core.OneDriveGroupCollection;
+using static MelveVia.Migrate.Migration.Core.OneDriveGroupCollection;
 
 namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 

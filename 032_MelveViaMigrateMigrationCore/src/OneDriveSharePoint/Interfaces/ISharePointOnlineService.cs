@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
-using MelveVia.Migrate.Migration.Core.SharePoint.SharePointOnline;
 
 namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.OneDriveGroupCollection;
+using static MelveVia.Migrate.Migration.Core.OneDriveGroupCollection;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 
