@@ -220,7 +220,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
         item.AllDay = appointment.IsAllDayEvent;
         item.StartDate = appointment.StartTime;
         item.EndDate = appointment.EndTime;
-        item.Private = appointment.Sensitivity == Sensitivity.Personal;
+        item.Private = appointment.Sensitivity == Independentsoft.Pst.Sensitivity.Personal;
 
         // None, Accepted, Organized and Tentative count as accepted; every other status, such as
         // declined, does not.

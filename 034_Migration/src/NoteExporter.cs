@@ -124,7 +124,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
             WidthPos = (int)note.Width,
             Height = (int)note.Height,
             LeftPos = (int)note.Left,
-            Color = note.Color,
+            Color = (InternalNote.NoteColor)note.Color,
             LastModifiedTime = note.LastModificationTime,
             BodyHtmlText = note.BodyHtmlText ?? string.Empty,
             BodyPlainText = note.Body ?? string.Empty,

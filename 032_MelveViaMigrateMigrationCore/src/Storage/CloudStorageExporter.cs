@@ -13,6 +13,10 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
         protected const string CalendarMigrationStatus = "Migrating calendars";
 
+        protected const string AppointmentMigrationStatus = "Migrating appointments";
+
+        protected const string AddressBookMigrationStatus = "Migrating address books";
+
         protected readonly Configuration _configuration;
 
         protected readonly UserConfiguration _userConfiguration;
@@ -40,10 +44,10 @@ namespace MelveVia.Migrate.Migration.Core.Storage
         protected CloudStorageExporter(Configuration configuration, UserConfiguration userConfiguration,
             IUserStatistics userStatistics, ICloudStorageService storageService, StorageObjectType objectType)
         {
-            _ = ThrowIf.Argument.IsNull(configuration, nameof(configuration));
-            _ = ThrowIf.Argument.IsNull(userConfiguration, nameof(userConfiguration));
-            _ = ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
-            _ = ThrowIf.Argument.IsNull(storageService, nameof(storageService));
+            ThrowIf.Argument.IsNull(configuration, nameof(configuration));
+            ThrowIf.Argument.IsNull(userConfiguration, nameof(userConfiguration));
+            ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
+            ThrowIf.Argument.IsNull(storageService, nameof(storageService));
 
             _configuration = configuration;
             _userConfiguration = userConfiguration;
@@ -130,7 +134,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
         /// </summary>
         protected T GetObjectFromMetadata<T>(string objectName)
         {
-            _ = ThrowIf.Argument.IsEmpty(objectName, nameof(objectName));
+            ThrowIf.Argument.IsEmpty(objectName, nameof(objectName));
 
             T result = default;
 
@@ -206,7 +210,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
         protected void SetDocumentLocationProperties(InternalDocument document)
         {
-            _ = ThrowIf.Argument.IsNull(document, nameof(document));
+            ThrowIf.Argument.IsNull(document, nameof(document));
 
             if (string.IsNullOrEmpty(document.CloudStorageOriginalLocation))
             {

@@ -533,7 +533,7 @@ public class PstMailExporter
 
                 if (_monitor != null)
                 {
-                    _monitor.CheckImport(newMessageId, email.OriginalSize, _statistics);
+                    _monitor.CheckImport(newMessageId, email.OriginalSize, _statistics, MessageType.Mail);
                 }
             }
         }

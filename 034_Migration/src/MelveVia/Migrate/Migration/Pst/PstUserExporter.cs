@@ -212,7 +212,7 @@ namespace MelveVia.Migrate.Migration.Pst
             
             var failedMail = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.Mail, _user.ExportName);
 
-            if (failedMail.IsNullOrEmpty())
+            if (failedMail == null || !failedMail.Any())
             {
                 _logger.Debug("No failed items ids for user {mailbox}", _user.ImportName);
                 return;
