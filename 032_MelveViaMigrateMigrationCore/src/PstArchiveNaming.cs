@@ -17,12 +17,6 @@ namespace MelveVia.Migrate.Migration.Core
         [Description("PST Archive Folder Structure")]
         PstFolderStructure,
         [Description("PST Archive Folder Structure and Label/Category")]
-        PstLabelAndFolderStructure,
-        OriginalAndCustomLabels,
-        OriginalAndCustomLabelsWithCustomFolderAndLabel,
-        OriginalFolderPaths = OriginalFolderStructure,
-        OriginalFolderPathsWithCustomLabel = OriginalLabelAndFolderStructure,
-        PstPathWithLabel = PstFolderStructure,
-        PstPathWithPersonalLabel = PstLabelAndFolderStructure
+        PstLabelAndFolderStructure
     }
 }

@@ -9,7 +9,6 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         Sent,
         Drafts,
         Deleted,
-        Other,
-        Generic = Other
+        Other
     }
 }
