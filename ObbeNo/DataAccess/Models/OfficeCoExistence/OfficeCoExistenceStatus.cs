@@ -1,0 +1,9 @@
+namespace ObbeNo.DataAccess.Models.OfficeCoExistence;
+
+/// <summary>
+/// The state of the co-existence set-up between two Microsoft 365 domains.
+/// </summary>
+public enum OfficeCoExistenceStatus
+{
+    Idle
+}

@@ -1,0 +1,10 @@
+namespace ObbeNo.DataAccess.Models;
+
+/// <summary>
+/// The order in which a repository sorts a list.
+/// </summary>
+public enum SortingDirection
+{
+    Asc,
+    Desc
+}

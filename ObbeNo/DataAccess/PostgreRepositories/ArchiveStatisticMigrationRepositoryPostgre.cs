@@ -1,0 +1,153 @@
+using Dapper;
+using MelveVia.Migrate.Migration.Core;
+using ObbeNo.Common.Models;
+using ObbeNo.DataAccess.Models;
+using ObbeNo.DataAccess.Repositories.Interfaces;
+using System.Data;
+
+namespace ObbeNo.DataAccess.PostgreRepositories;
+
+public class ArchiveStatisticMigrationRepositoryPostgre : RepositoryPostgreBase, IArchiveStatisticMigrationRepository
+{
+    /// <summary>
+    /// The item fields an archived run's items can be sorted by.
+    /// </summary>
+    private static readonly Dictionary<string, string> SortColumns = new(StringComparer.OrdinalIgnoreCase)
+    {
+        ["ImportName"] = "UserId",
+        ["UserId"] = "UserId",
+        ["ExportName"] = "UserExportName",
+        ["UserExportName"] = "UserExportName",
+        ["State"] = "State",
+        ["Status"] = "Status",
+        ["TotalExportSuccess"] = "TotalExportSuccess",
+        ["TotalExportFailure"] = "TotalExportFailure",
+        ["TotalImportSuccess"] = "TotalImportSuccess",
+        ["TotalImportFailure"] = "TotalImportFailure",
+        ["SizeImported"] = "SizeImported",
+        ["SizeImportedInBytes"] = "SizeImported",
+    };
+
+    public ArchiveStatisticMigrationRepositoryPostgre(IConnectionFactory connectionFactory)
+        : base(connectionFactory)
+    {
+    }
+
+    public IList<ArchiveEntry> GetAll(Guid configurationId)
+    {
+        using var connection = OpenConnection();
+        return connection.Query<ArchiveEntry>("SELECT * FROM Archives WHERE ConfigurationId = @configurationId ORDER BY StartDate DESC, Id DESC", new { configurationId }).ToList();
+    }
+
+    public ArchiveEntry? GetArchiveById(int archiveId)
+    {
+        using var connection = OpenConnection();
+        return connection.QuerySingleOrDefault<ArchiveEntry>("SELECT * FROM Archives WHERE Id = @archiveId", new { archiveId });
+    }
+
+    public ArchiveEntry? GetArchive(Guid configurationId, int archiveId)
+    {
+        using var connection = OpenConnection();
+        return connection.QuerySingleOrDefault<ArchiveEntry>(
+            "SELECT * FROM Archives WHERE Id = @archiveId AND ConfigurationId = @configurationId", new { configurationId, archiveId });
+    }
+
+    public ArchiveEntry? GetLatestArchive(Guid configurationId)
+    {
+        using var connection = OpenConnection();
+        return connection.QueryFirstOrDefault<ArchiveEntry>(
+            "SELECT * FROM Archives WHERE ConfigurationId = @configurationId ORDER BY StartDate DESC, Id DESC", new { configurationId });
+    }
+
+    public ArchiveMigrationEntry GetArchiveMigration(int archiveId, int pageSize, int pageNumber, string? sortColumn, SortDirection sortDirection, string? filter, List<MigrationState>? states)
+    {
+        using var connection = OpenConnection();
+        var archive = connection.QuerySingleOrDefault<ArchiveEntry>("SELECT * FROM Archives WHERE Id = @archiveId", new { archiveId })
+            ?? throw new KeyNotFoundException($"Archive {archiveId} does not exist.");
+
+        var parameters = new DynamicParameters(new
+        {
+            archiveId,
+            search = ListQuery.ContainsPattern(filter),
+            states = states?.Count > 0 ? states.Select(s => (int)s).ToArray() : null,
+            success = (int)MigrationState.Success,
+            failed = (int)MigrationState.Failed,
+        });
+        const string where = @"
+WHERE ArchiveId = @archiveId
+  AND (@search::text IS NULL OR UserId ILIKE @search OR UserExportName ILIKE @search)
+  AND (@states::int[] IS NULL OR State = ANY(@states))";
+
+        var counts = connection.QuerySingle<(int Total, int Completed, int Failed)>(@"
+SELECT COUNT(*)::int, COUNT(*) FILTER (WHERE State = @success)::int, COUNT(*) FILTER (WHERE State = @failed)::int
+FROM ArchiveUserStatistics WHERE ArchiveId = @archiveId", parameters);
+        var totalFiltered = connection.ExecuteScalar<int>("SELECT COUNT(*)::int FROM ArchiveUserStatistics" + where, parameters);
+
+        var orderBy = ListQuery.OrderBy(SortColumns, sortColumn, "UserId", sortDirection, "UserId");
+        var page = ListQuery.Page(parameters, pageSize, pageNumber);
+        var items = connection.Query<UserStatisticArchiveEntry>($"SELECT * FROM ArchiveUserStatistics {where} {orderBy} {page}", parameters).ToList();
+        AddSourceAccounts(connection, archiveId, items);
+
+        return new ArchiveMigrationEntry
+        {
+            Archive = archive,
+            TotalStatistic = connection.QuerySingleOrDefault<TotalStatisticArchiveEntry>("SELECT * FROM ArchiveTotalStatistics WHERE ArchiveId = @archiveId", new { archiveId }),
+            Items = items,
+            Total = counts.Total,
+            TotalFiltered = totalFiltered,
+            Completed = counts.Completed,
+            Failed = counts.Failed,
+        };
+    }
+
+    public IEnumerable<UserStatisticArchiveEntry> GetUserStatistics(Guid configurationId, int archiveId)
+    {
+        using var connection = OpenConnection();
+        var items = connection.Query<UserStatisticArchiveEntry>(@"
+SELECT s.* FROM ArchiveUserStatistics s JOIN Archives a ON a.Id = s.ArchiveId
+WHERE s.ArchiveId = @archiveId AND a.ConfigurationId = @configurationId
+ORDER BY s.UserId", new { configurationId, archiveId }).ToList();
+        AddSourceAccounts(connection, archiveId, items);
+        return items;
+    }
+
+    public IEnumerable<ParallelStatsArchiveEntry> GetParallelStatistics(int archiveId, List<string> userIds)
+    {
+        ArgumentNullException.ThrowIfNull(userIds);
+
+        using var connection = OpenConnection();
+        return connection.Query<ParallelStatsArchiveEntry>(@"
+SELECT * FROM ArchiveParallelStatistics WHERE ArchiveId = @archiveId AND UserId = ANY(@userIds)
+ORDER BY UserId, ParallelMigrationType", new { archiveId, userIds = userIds.ToArray() }).ToList();
+    }
+
+    public void UpdateLabel(int archiveId, string label)
+    {
+        using var connection = OpenConnection();
+        connection.Execute("UPDATE Archives SET EditableLabel = @label WHERE Id = @archiveId", new { archiveId, label });
+    }
+
+    public void DeleteArchive(int archiveId)
+    {
+        // The run's statistics and results go with it (ON DELETE CASCADE).
+        using var connection = OpenConnection();
+        connection.Execute("DELETE FROM Archives WHERE Id = @archiveId", new { archiveId });
+    }
+
+    private static void AddSourceAccounts(IDbConnection connection, int archiveId, List<UserStatisticArchiveEntry> items)
+    {
+        if (items.Count == 0)
+        {
+            return;
+        }
+
+        var sources = connection.Query<UserStatisticEntry>(@"
+SELECT UserId, UserExportName, State, Status, TotalExportSuccess, TotalExportFailure, TotalImportSuccess, TotalImportFailure, SizeImported
+FROM ArchiveMultipleSourceStatistics WHERE ArchiveId = @archiveId AND UserId = ANY(@userIds)
+ORDER BY UserExportName", new { archiveId, userIds = items.Select(i => i.UserId).ToArray() }).ToLookup(s => s.UserId);
+        foreach (var item in items)
+        {
+            item.MultipleSourceAccountDetails = sources[item.UserId].ToList();
+        }
+    }
+}

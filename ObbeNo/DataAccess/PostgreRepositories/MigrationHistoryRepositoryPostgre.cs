@@ -1,0 +1,11 @@
+using ObbeNo.DataAccess.Repositories.Interfaces;
+
+namespace ObbeNo.DataAccess.PostgreRepositories;
+
+public class MigrationHistoryRepositoryPostgre : RepositoryPostgreBase, IMigrationHistoryRepository
+{
+    public MigrationHistoryRepositoryPostgre(IConnectionFactory connectionFactory)
+        : base(connectionFactory)
+    {
+    }
+}

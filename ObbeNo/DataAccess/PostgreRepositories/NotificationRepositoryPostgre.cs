@@ -1,0 +1,11 @@
+using ObbeNo.DataAccess.Repositories.Interfaces;
+
+namespace ObbeNo.DataAccess.PostgreRepositories;
+
+public class NotificationRepositoryPostgre : RepositoryPostgreBase, INotificationRepository
+{
+    public NotificationRepositoryPostgre(IConnectionFactory connectionFactory)
+        : base(connectionFactory)
+    {
+    }
+}

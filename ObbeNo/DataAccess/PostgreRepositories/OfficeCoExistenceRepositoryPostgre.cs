@@ -1,0 +1,19 @@
+using Dapper;
+using ObbeNo.DataAccess.Models.OfficeCoExistence;
+using ObbeNo.DataAccess.Repositories.Interfaces;
+
+namespace ObbeNo.DataAccess.PostgreRepositories;
+
+public class OfficeCoExistenceRepositoryPostgre : RepositoryPostgreBase, IOfficeCoExistenceRepository
+{
+    public OfficeCoExistenceRepositoryPostgre(IConnectionFactory connectionFactory)
+        : base(connectionFactory)
+    {
+    }
+
+    public OfficeCoExistenceEntry? GetById(string id)
+    {
+        using var connection = OpenConnection();
+        return connection.QuerySingleOrDefault<OfficeCoExistenceEntry>("SELECT * FROM OfficeCoExistence WHERE Id = @id", new { id });
+    }
+}

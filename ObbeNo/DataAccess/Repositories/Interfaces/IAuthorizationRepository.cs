@@ -1,0 +1,9 @@
+namespace ObbeNo.DataAccess.Repositories.Interfaces;
+
+public interface IAuthorizationRepository
+{
+    /// <summary>
+    /// Whether the batch belongs to a project of the current user's customer.
+    /// </summary>
+    bool IsUserCanAccessToConfigurationData(Guid configurationId);
+}

@@ -1,0 +1,10 @@
+using ObbeNo.DataAccess.Models;
+
+namespace ObbeNo.DataAccess.Repositories.Interfaces;
+
+public interface IPlatformConnectionFileRepository
+{
+    PlatformConnectionFileEntry? GetConnectionFileByConnectionId(int connectionId, string instanceId);
+
+    void Delete(int id);
+}
