@@ -94,7 +94,6 @@ ORDER BY Id", new { configurationId, search, exportTypes, importTypes, migrate =
 
     private static bool IsEncrypted(string value)
     {
-        return value.StartsWith(StringUtil.StrEncryptDefaultVersion, StringComparison.Ordinal)
-            || value.StartsWith(StringUtil.StrEncryptVersion2, StringComparison.Ordinal);
+        return value.StartsWith(StringUtil.StrEncryptDefaultVersion, StringComparison.Ordinal);
     }
 }
