@@ -24,12 +24,9 @@ namespace MelveVia.Migrate.Migration.MailArchive
 
 		public override ResultStatus Process(UserConfiguration user)
 		{
-			object[] args = new object[2];
-			args[0] = this;
-			args[1] = user;
-			// The work is done by a dispatched target, passed this exporter and the user; its
-			// result is returned as the status.
-			return (ResultStatus)DynamicDispatch.GetDispatcher().Invoke(DynamicDispatch.GetTarget(), "g7b79Unsr`", args);
+			// The body was run by an obfuscator's virtual machine, which is not in the repository;
+			// like every other user exporter, it runs the base class's process.
+			return base.Process(user);
 		}
 
 		protected override void ProcessAccountFailedItems(IUserStatistics statistics)

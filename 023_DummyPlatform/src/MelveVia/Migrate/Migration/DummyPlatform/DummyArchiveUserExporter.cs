@@ -18,7 +18,7 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
             :base(configuration)
         {
             _logger = LogManager.GetLogger(nameof(DummyArchiveUserExporter));
-            messageIdSet= new HybridSet<string>();
+            messageIdSet= new HybridSet<string>(false);
         }
 
         //*********************************************************************//
@@ -46,8 +46,8 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                 {
                     // Each monitor step runs right after its own category, so the monitor sees
                     // mail ids before contacts, calendar and tasks.
-                    if (_user.ProcessMail) { ExportMail(_user, statistics); if (_monitor != null) { _monitor.ProcessStoredIds(statistics); } }
-                    if (_user.ProcessContacts) { ProcessContacts(_user, statistics); if (_monitor != null) { _monitor.ProcessContacts(statistics); } }
+                    if (_user.ProcessMail) { ExportMail(_user, statistics); if (_monitor != null) { _monitor.ProcessStoredIds(statistics, MessageType.MAIL); } }
+                    if (_user.ProcessContacts) { ProcessContacts(_user, statistics); if (_monitor != null) { _monitor.ProcessContacts(statistics, false); } }
                     if (_user.ProcessCalendar) { ProcessCalendar(_user, statistics); if (_monitor != null) { _monitor.ProcessCalendar(statistics); } }
                     if (_user.ProcessTasks) { ProcessTasks(_user, statistics); if (_monitor != null) { _monitor.ProcessTasks(statistics); } }
                     if (_user.ProcessDocuments)
@@ -80,11 +80,11 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
             // The main calendar is saved every run, before any appointment that belongs to it.
             calendar.Save();
 
-            foreach (var appointment in dummyDataGenerator.GenerateAllAppointment())
+            foreach (var appointment in dummyDataGenerator.GenerateAppointments())
             {
                 appointment.Save();
                 statistics.AppointmentExportSuccess++;
-                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, appointment.Id), appointment.Id, user.ImportName, MessageType.CALENDAR, "Exported item with title: " + appointment.Title);
+                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, appointment.Id), appointment.Id, user.ImportName, MessageType.CALENDAR, "Exported item with title: " + appointment.Title, null, ItemResult.RESULT_SUCCESS);
             }
         }
         //*********************************************************************//
@@ -100,23 +100,23 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                 addressBook.Save();
             }
 
-            foreach (var contact in dummyDataGenerator.GenerateAllContacts())
+            foreach (var contact in dummyDataGenerator.GenerateContacts())
             {
                 contact.Save();
                 statistics.ContactExportSuccess++;
-                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, contact.Id), contact.Id, user.ImportName, MessageType.CONTACT, "Exported item with title: " + contact.Title);
+                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, contact.Id), contact.Id, user.ImportName, MessageType.CONTACT, "Exported item with title: " + contact.Title, null, ItemResult.RESULT_SUCCESS);
             }
         }
         //*********************************************************************//
         private void ProcessTasks(UserConfiguration user, IUserStatistics statistics)
         {
             statistics.Status = "Process tasks";
-            foreach (var task in dummyDataGenerator.GenerateAllTasks())
+            foreach (var task in dummyDataGenerator.GenerateTasks())
             {
                 task.Save();
                 statistics.TaskExportSuccess++;
 
-                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, task.Id), task.Id, user.ImportName, MessageType.TASK, "Exported item with title: " + task.Title);
+                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, task.Id), task.Id, user.ImportName, MessageType.TASK, "Exported item with title: " + task.Title, null, ItemResult.RESULT_SUCCESS);
             }
         }
         //*********************************************************************//
@@ -124,7 +124,7 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
         {
             statistics.Status = "Process Documents";
 
-            foreach (var document in dummyDataGenerator.GenerateAllDocuments())
+            foreach (var document in dummyDataGenerator.GenerateDocuments())
             {
                 document.Save();
                 // Folders count separately and add no size; only files add FileSize to the
@@ -138,7 +138,7 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                     statistics.DocumentExportSuccess++;
                     statistics.IncrementSizeExported(document.FileSize);
                 }
-                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, document.Id), document.Id, user.ImportName, document.IsFolder ? MessageType.DOCUMENT_FOLDER : MessageType.DOCUMENT, "Exported item name: " + document.Title);
+                ItemResult.SaveGenericResult(statistics, new ItemResultExport(_configuration, document.Id), document.Id, user.ImportName, document.IsFolder ? MessageType.DOCUMENT_FOLDER : MessageType.DOCUMENT, "Exported item name: " + document.Title, null, ItemResult.RESULT_SUCCESS);
 
                 if (_monitor != null)
                 {
@@ -227,7 +227,7 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                         // mail.
                         if (continueExport)
                         {
-                            importResult.Save();
+                            importResult.Save(true);
                             statistics.EmailExportSuccess++;
                             if (_monitor != null)
                             {
@@ -255,9 +255,9 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
         {
             if (_configuration.DummyEmailGenerateFolders)
             {
-                return dummyDataGenerator.GenerateAllMessagesInFolderHierarchy();
+                return dummyDataGenerator.GenerateEmails();
             }
-            return dummyDataGenerator.GenerateAllMessages();
+            return dummyDataGenerator.GenerateEmailsWithoutFolders();
         }
 
         //*********************************************************************//
