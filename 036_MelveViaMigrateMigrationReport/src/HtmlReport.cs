@@ -8,6 +8,7 @@ using System.Globalization;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.TotalStats;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Report.EnvironmentScan;
 using System.IO;
 using System.Linq;
 using System.Net;

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Report.EnvironmentScan;
 
 /// <summary>
 /// HTML rendering for the "Link Remediation" migration-report section.

@@ -25,4 +25,14 @@ public enum ReportType
     /// One or more entities may be specified, one report row for each. All columns of each such entity are reported
     /// </summary>
     MultiIndividual,
+
+    /// <summary>
+    /// Only the job report, with no per-user reports
+    /// </summary>
+    OverallOnly,
+
+    /// <summary>
+    /// A trial run's report: the job report links each user's own report
+    /// </summary>
+    DryRun,
 }

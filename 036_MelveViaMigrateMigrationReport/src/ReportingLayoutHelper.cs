@@ -111,6 +111,21 @@ public static class ReportingLayoutHelper
 
         return reportingLayoutEntities.OrderBy(reportingLayoutEntity => reportingLayoutEntity.Order);
     }
+    /// <summary>
+    /// The rows of one settings section; with extra attribute types, only the properties that
+    /// also carry one of them, each property once, in the rows' order.
+    /// </summary>
+    public static IEnumerable<ReportingLayoutEntity> GetItems(Configuration configuration, string category, List<Type>? extraAttributes)
+    {
+        if (extraAttributes == null || extraAttributes.Count == 0)
+        {
+            return GetAttributesForCategory(configuration, category);
+        }
+
+        return extraAttributes.SelectMany(type => GetAttributesForCategory(configuration, category, type))
+            .GroupBy(entity => entity.DisplayName).Select(group => group.First()).OrderBy(entity => entity.Order);
+    }
+
     public static List<Type> GetAttributesForExportPlatform(MigrationPlatformExport migrationPlatform)
     {
         MigrationPlatformExport test = migrationPlatform;        

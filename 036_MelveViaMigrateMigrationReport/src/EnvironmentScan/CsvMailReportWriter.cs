@@ -41,9 +41,9 @@ namespace MelveVia.Migrate.Migration.Report.EnvironmentScan
                 var reportRecords = results.UserEmails.Where(m => m.Value.TotalEmails > 0 || m.Value.Errors.Count == 0).Select(m => new MailReportScanUnit
                 {
                     Name = m.Value.User,
-                    AverageSize = StringUtil.StrFormatByteSizeCustom(m.Value.AverageSize),
-                    TotalSize = StringUtil.StrFormatByteSizeCustom(m.Value.TotalSize),
-                    TotalAttachmentSize = StringUtil.StrFormatByteSizeCustom(m.Value.TotalAttachmentSize),
+                    AverageSize = StringUtil.StrFormatByteSizeCustom(m.Value.AverageSize, 2),
+                    TotalSize = StringUtil.StrFormatByteSizeCustom(m.Value.TotalSize, 2),
+                    TotalAttachmentSize = StringUtil.StrFormatByteSizeCustom(m.Value.TotalAttachmentSize, 2),
                     FoldersUnderInbox = m.Value.FoldersUnderInbox,
                     LabelsOrFolders = m.Value.LabelsOrFolders.LongCount(),
                     MultipleLabelsOrFolders = m.Value.MultipleLabelsOrFolders,

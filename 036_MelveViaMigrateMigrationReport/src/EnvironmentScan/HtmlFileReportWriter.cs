@@ -250,24 +250,24 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
     {
         var items = new List<HtmlExtensions.TocItem>
         {
-            new("Scan Summary", "scan-summary"),
-            new("Scan Details", "scan-details"),
+            new("scan-summary", "Scan Summary"),
+            new("scan-details", "Scan Details"),
         };
 
         // This condition must stay in step with the early return in
         // WriteNegativeAclAnalysisSection. Otherwise the table of contents links to a section that
         // was not written.
         if (data.NegativeAclFolderCount > 0 || data.NegativeAclFileCount > 0)
-            items.Add(new HtmlExtensions.TocItem("ACL Analysis", "scan-negative-acl-analysis"));
+            items.Add(new HtmlExtensions.TocItem("scan-negative-acl-analysis", "ACL Analysis"));
 
-        items.Add(new HtmlExtensions.TocItem("Scan Statistics", "scan-statistics"));
-        items.Add(new HtmlExtensions.TocItem("Filters & Skipping", "scan-configuration"));
-        items.Add(new HtmlExtensions.TocItem("Per-User Results", "scan-user-report-table"));
+        items.Add(new HtmlExtensions.TocItem("scan-statistics", "Scan Statistics"));
+        items.Add(new HtmlExtensions.TocItem("scan-configuration", "Filters & Skipping"));
+        items.Add(new HtmlExtensions.TocItem("scan-user-report-table", "Per-User Results"));
 
         // This matches the empty check in WriteReportsSection, so the "Reports" link exists only
         // when that section is written.
         if (reports is { Count: > 0 })
-            items.Add(new HtmlExtensions.TocItem("Reports", "scan-reports"));
+            items.Add(new HtmlExtensions.TocItem("scan-reports", "Reports"));
 
         return items;
     }

@@ -10,6 +10,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Extensions;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Report;
+using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Orchestration;
 using NLog;
 using static MelveVia.Migrate.Migration.Report.EnvironmentScan.HtmlExtensions;
