@@ -6,6 +6,8 @@ using System;
 using System.Linq;
 using InternalNote = MelveVia.Migrate.Migration.Core.InternalNote;
 
+namespace MelveVia.Migrate.Migration.Pst;
+
 /// <summary>
 /// Exports sticky notes. ExportFolder does nothing here, so notes are not grouped by folder.
 /// </summary>
