@@ -1,6 +1,6 @@
 using Dapper;
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Models;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using System.Data;

@@ -1,5 +1,5 @@
 using Dapper;
-using ObbeNo.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
@@ -23,7 +23,7 @@ internal static class ListQuery
 
     public static string OrderBy(IReadOnlyDictionary<string, string> allowedColumns, string? sortColumn, string defaultColumn, SortDirection sortDirection, string tieBreaker)
     {
-        return OrderBy(allowedColumns, sortColumn, defaultColumn, sortDirection == SortDirection.Descending, tieBreaker);
+        return OrderBy(allowedColumns, sortColumn, defaultColumn, sortDirection == SortDirection.Desc, tieBreaker);
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Models;
 using ObbeNo.DataAccess.PostgreRepositories;
 using Xunit;
 
@@ -51,7 +51,7 @@ namespace MelveVia.Tests.DataAccess
         {
             var archiveId = CreateArchive();
 
-            var page = _repository.GetArchiveMigration(archiveId, 2, 2, "SizeImported", SortDirection.Descending, null, null);
+            var page = _repository.GetArchiveMigration(archiveId, 2, 2, "SizeImported", SortDirection.Desc, null, null);
 
             Assert.Equal(new[] { "carl@dst.org", "emil@dst.org" }, page.Items.Select(i => i.UserId));
             Assert.Equal(5, page.Total);
@@ -69,7 +69,7 @@ namespace MelveVia.Tests.DataAccess
             var archiveId = CreateArchive();
 
             var bySource = _repository.GetArchiveMigration(archiveId, 10, 1, null, SortDirection.Unspecified, "SRC.org", [MigrationState.Failed]);
-            var byText = _repository.GetArchiveMigration(archiveId, 1, 1, "ExportName", SortDirection.Ascending, "other", null);
+            var byText = _repository.GetArchiveMigration(archiveId, 1, 1, "ExportName", SortDirection.Asc, "other", null);
             // A percent sign is text to look for, not a wildcard.
             var literal = _repository.GetArchiveMigration(archiveId, 10, 1, null, SortDirection.Unspecified, "%", null);
 
@@ -85,7 +85,7 @@ namespace MelveVia.Tests.DataAccess
         {
             var archiveId = CreateArchive();
 
-            var page = _repository.GetArchiveMigration(archiveId, 3, 1, "SizeImported; DROP TABLE Archives", SortDirection.Descending, null, null);
+            var page = _repository.GetArchiveMigration(archiveId, 3, 1, "SizeImported; DROP TABLE Archives", SortDirection.Desc, null, null);
 
             Assert.Equal(new[] { "emil@dst.org", "dora@dst.org", "carl@dst.org" }, page.Items.Select(i => i.UserId));
             Assert.NotNull(_repository.GetArchiveById(archiveId));

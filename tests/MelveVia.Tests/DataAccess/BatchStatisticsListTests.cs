@@ -1,7 +1,6 @@
-using ParallelMigrationType = MelveVia.Grpc.Common.Models.Enums.ParallelMigrationType;
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core;
 using Npgsql;
-using ObbeNo.Common.Models;
 using ObbeNo.DataAccess.PostgreRepositories;
 using Xunit;
 
@@ -48,7 +47,7 @@ INSERT INTO ""ParallelStatistics"" VALUES
             var repository = new StatisticMigrationRepositoryPostgre(_database.ConnectionFactory);
 
             var all = repository.GetMigrationItemsStatistics(_batchId, int.MaxValue, 1, string.Empty, SortDirection.Unspecified, null, null);
-            var failedBySize = repository.GetMigrationItemsStatistics(_batchId, 1, 2, "SizeImported", SortDirection.Descending, null, [MigrationState.Failed]);
+            var failedBySize = repository.GetMigrationItemsStatistics(_batchId, 1, 2, "SizeImported", SortDirection.Desc, null, [MigrationState.Failed]);
             var unpaged = repository.GetMigrationItemsStatistics(_batchId, null, null, string.Empty, SortDirection.Unspecified, "dora", null);
 
             Assert.Equal(new[] { "anna@dst.org", "bert@dst.org", "carl@dst.org", "dora@dst.org" }, all.Items.Select(i => i.UserId));

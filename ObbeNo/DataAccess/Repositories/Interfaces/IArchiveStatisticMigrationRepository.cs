@@ -1,5 +1,5 @@
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core;
-using ObbeNo.Common.Models;
 using ObbeNo.DataAccess.Models;
 
 namespace ObbeNo.DataAccess.Repositories.Interfaces;
