@@ -48,16 +48,16 @@ public class ApiHostUrlUpdater(ILogger<ApiHostUrlUpdater> logger, IHostApplicati
 
                     _logger.LogTrace("Updated master registry with service url: {BaseUrl}", baseUrl);
                 }
-
-                // Delay for a set interval (every 10 minutes).
-                await Task.Delay(TimeSpan.FromSeconds(600), stoppingToken);
             }
             catch (Exception ex)
             {
-                // Stopping cancels the delay, and that exception is also logged here. The loop
-                // then ends because the token is cancelled.
+                // A failed update is logged and tried again after the interval.
                 _logger.LogError(ex, "Error occurred updating master registry on service registration.");
             }
+
+            // Delay for a set interval (every 10 minutes), after a failed update too; stopping
+            // cancels the delay and ends the loop.
+            await Task.Delay(TimeSpan.FromSeconds(600), stoppingToken);
         }
     }
 

@@ -24,7 +24,6 @@ using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using NLog;
 using NLog.Web;
-using ObbeNo.Common.Notification;
 using ObbeNo.Common.SignalR;
 using ObbeNo.Common.User;
 using ObbeNo.DataAccess;
@@ -148,7 +147,8 @@ public class Program
             // Partitioned by remote IP, so each address has its own counter; requests with no
             // known address all share one fallback partition. With QueueLimit 0, the 11th request
             // in a window is rejected immediately rather than held.
-            options.AddPolicy(e.sp(1650957892), httpContext =>
+            // Registered under the name the log-in and reset-password actions ask for.
+            options.AddPolicy("auth", httpContext =>
                 RateLimitPartition.GetFixedWindowLimiter(
                     partitionKey: httpContext.Connection.RemoteIpAddress?.ToString() ?? e.sp(1650957905),
                     factory: _ => new FixedWindowRateLimiterOptions

@@ -1,7 +1,5 @@
 using System.Security.Claims;
 using MelveVia.Web.API.Common;
-using MelveVia.Web.API.Exceptions;
-using MelveVia.Web.API.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -49,8 +47,12 @@ public enum ParameterMap
     ArchiveId,
     AuditId,
     UserId,
-    ConnectionId
-
+    ConnectionId,
+    // The names the authorization filter asks for: a direct identity parameter, and the project
+    // and batch ids under their other spelling.
+    IdentityParameter,
+    ProjectParameter = ProjectId,
+    ConfigurationParameter = ConfigurationId
 }
 
 /// <summary>

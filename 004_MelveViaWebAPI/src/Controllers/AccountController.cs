@@ -8,6 +8,7 @@ using MelveVia.Web.API.DTO.Response;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
 using MelveVia.Web.API.Utils;
+using ObbeNo.Common.User;
 
 namespace MelveVia.Web.API.Controllers;
 
@@ -171,9 +172,9 @@ public class AccountController : ControllerBase
         // The claims are re-read from the validated principal.
         _logger.LogDebug("Hub token requested");
 
-        var userIdClaim = User.FindFirst("userId")?.Value;
-        var fingerprintClaim = User.FindFirst("session_fingerprint")?.Value;
-        var tenantIdClaim = User.FindFirst("tenant_id")?.Value;
+        var userIdClaim = User.FindFirst(CredentialClaimTypes.UserId)?.Value;
+        var fingerprintClaim = User.FindFirst(CredentialClaimTypes.SessionId)?.Value;
+        var tenantIdClaim = User.FindFirst(CredentialClaimTypes.CustomerId)?.Value;
 
         // All three claims must be present before a hub token is issued; a token missing any of
         // them gets 401 even though [Authorize] accepted its signature.

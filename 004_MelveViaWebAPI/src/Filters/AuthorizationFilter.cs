@@ -35,6 +35,10 @@ public class ExtractParameterToUserInfoProviderFilter : TypeFilterAttribute
     }
 }
 
+// A second, older copy of ExtractParameterToUserInfoProviderFilterInternal (it reads a UiLanguage
+// parameter type that UserInfoProviderParameterType does not have); the copy built is
+// Filters/ExtractParameterToUserInfoProviderFilterInternal.cs.
+#if OLDER_COPY
 public class ExtractParameterToUserInfoProviderFilterInternal : IActionFilter
 {
     #region Constructor
@@ -80,3 +84,4 @@ public class ExtractParameterToUserInfoProviderFilterInternal : IActionFilter
 
     #endregion
 }
+#endif

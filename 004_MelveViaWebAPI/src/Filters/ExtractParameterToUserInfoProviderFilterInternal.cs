@@ -2,7 +2,6 @@ namespace MelveVia.Web.API.Filters;
 
 using Attributes;
 using Helpers.ExceptionTypes;
-using Interfaces.Configuration;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;

@@ -1,10 +1,8 @@
 using Microsoft.AspNetCore.Mvc.Filters;
-using MelveVia.Migrate.Common.FeatureFlags;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
 using Microsoft.AspNetCore.Mvc;
 using MelveVia.Web.API.Helpers;
 using ObbeNo.Common.User;
-using ObbeNo.Common.Services;
 using MelveVia.Web.API.Constants;
 
 namespace MelveVia.Web.API.Filters;

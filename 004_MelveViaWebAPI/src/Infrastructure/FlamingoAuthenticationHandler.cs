@@ -18,6 +18,8 @@ using System;
 /// </summary>
 public class FlamingoAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
 {
+    public const string SchemeName = "Flamingo";
+
     private readonly FlamingoJwtConfig _configuration;
     private readonly IFlamingoSigningKeyProvider _signingKeyProvider;
     private readonly ILogger<FlamingoAuthenticationHandler> _logger;

@@ -12,19 +12,29 @@ using MelveVia.Migrate.Common.Configs;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.LicenseV2;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
+#endif
 using MelveVia.Migrate.Migration.Core.PowerShell;
 using MelveVia.Migrate.Migration.Core.TotalStats;
 using MelveVia.Migrate.Migration.Core.Utils;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.Core.Windows.StorageLocationManager;
+#endif
 using MelveVia.Migrate.Migration.ExchangeWS.PowerShell;
 using MelveVia.Migrate.Migration.PowerShell;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.PowerShell.Exchange;
+#endif
 using MelveVia.Web.API.Helpers;
+#if NOT_YET_BUILT
 using MelveVia.Web.API.Helpers.ConfigSettings;
+#endif
 using MelveVia.Web.API.Helpers.ControllerHelpers;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
+#if NOT_YET_BUILT
 using MelveVia.Web.API.Helpers.Services;
+#endif
 using MelveVia.Web.API.Settings;
 using MelveVia.Web.API.SignalR;
 using MelveVia.Web.API.Utils;
@@ -36,8 +46,10 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using ObbeNo.Common;
+#if NOT_YET_BUILT
 using ObbeNo.Common.EncryptionManager;
 using ObbeNo.Common.Notification;
+#endif
 using ObbeNo.Common.User;
 using ObbeNo.Common.Utils;
 using ObbeNo.DataAccess;
@@ -45,6 +57,7 @@ using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories;
 using ObbeNo.Domain;
 using ObbeNo.Domain.Audit;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
 using ObbeNo.Domain.BatchConfigSettingsHashing;
 using ObbeNo.Domain.ConfigurationManagment;
@@ -55,8 +68,10 @@ using ObbeNo.Domain.Connections.ParameterModels;
 using ObbeNo.Domain.Dependencies;
 using ObbeNo.Domain.EmailNotifications;
 using ObbeNo.Domain.Flamingo;
+#endif
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
@@ -69,14 +84,21 @@ using ObbeNo.Domain.RetryFailedItems;
 using ObbeNo.Domain.Settings;
 using ObbeNo.Domain.TotalStatistics;
 using ObbeNo.Domain.UsersExport;
+#endif
 using ObbeNo.Domain.Utils;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Validation;
 using ObbeNo.Domain.VolumeSizeValidator;
+#endif
 using ObbeNo.Localization;
+#if NOT_YET_BUILT
 using ObbeNo.MigrationInterface.Grpc;
+#endif
 using RestSharp;
 using IConfiguration = Microsoft.Extensions.Configuration.IConfiguration;
+#if NOT_YET_BUILT
 using ServiceConfig = ObbeNo.MigrationInterface.Grpc.ServiceConfig;
+#endif
 
 namespace MelveVia.Web.API.Infrastructure
 {
@@ -94,34 +116,49 @@ namespace MelveVia.Web.API.Infrastructure
         public static IServiceCollection AddCustomDependencies(this IServiceCollection services, IConfiguration configuration)
         {
             // Config
+            // Lines under NOT_YET_BUILT register classes that are not in the build yet
+            // (build/not-yet-built.txt); they come back with those classes.
+#if NOT_YET_BUILT
             services.Configure<NotificationConfiguration>(configuration.GetSection(nameof(NotificationConfiguration)));
+#endif
             // Each options class binds to the configuration section that carries its own class
             // name, so renaming one of these classes also renames the section it reads from.
             services.Configure<GrpcServicePortsConfig>(configuration.GetSection(nameof(GrpcServicePortsConfig)));
             services.Configure<GrpcServiceRetryConfig>(configuration.GetSection(nameof(GrpcServiceRetryConfig)));
             services.Configure<ServiceAuthConfig>(configuration.GetSection(nameof(ServiceAuthConfig)));
+#if NOT_YET_BUILT
             services.Configure<ServiceConfig>(configuration.GetSection(nameof(ServiceConfig)));
+#endif
             services.Configure<ApiSettings>(configuration.GetSection(nameof(ApiSettings)));
+#if NOT_YET_BUILT
             services.Configure<ApplicationConfig>(configuration.GetSection(nameof(ApplicationConfig)));
+#endif
             services.Configure<SystemSettings>(configuration.GetSection(nameof(SystemSettings)));
 
             // DataAccess
             services.AddRepositoryDependencies();
 
             // Singletons
+#if NOT_YET_BUILT
             services.AddSingleton<IMicrosoftGraphTokenProvider, MicrosoftGraphTokenProvider>();
+#endif
             // The system clock is registered as TimeProvider so that consumers take time through
             // this service rather than reading the clock directly, and a test can register a
             // different provider here.
             services.AddSingleton<TimeProvider>(TimeProvider.System);
             services.AddSingleton<ICacheProvider, MemoryCacheProvider>();
             services.AddSingleton<IConnectionStringProvider, ConnectionStringProvider>();
+#if NOT_YET_BUILT
             services.AddSingleton<IRetryExecuter, RetryExecuter>();
+#endif
             services.AddSingleton<IUserInfoProvider, UserInfoProvider>();
             services.AddSingleton<ICacheManager, CacheManager>();
             services.AddSingleton<IAuditManager, AuditManager>();
+#if NOT_YET_BUILT
             services.AddSingleton<IServerLicenseVerifier, ServerLicenseVerifier>();
+#endif
             services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
+#if NOT_YET_BUILT
             services.AddSingleton<ILicenseManager, LicenseManager>();
             services.AddSingleton<INotifier, SignalRNotifier>();
             services.AddSingleton<INotificationManager, NotificationManager>();
@@ -129,6 +166,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ICloudHostNameResolver, CloudHostNameResolver>();
             services.AddSingleton<IPrimaryServiceGuard, PrimaryServiceGuard>();
 
+#endif
             services.Configure<FeatureSettings>(configuration.GetSection(nameof(FeatureSettings)));
             // The features object is built by a factory that reads the bound FeatureSettings
             // options. It is created once, on first resolve, and shared from then on.
@@ -138,6 +176,7 @@ namespace MelveVia.Web.API.Infrastructure
                 return new FeaturesConfiguration(featureOptions);
             });
 
+#if NOT_YET_BUILT
             // The throttling manager is transient, so every resolve creates a new instance.
             services.AddTransient<IThrottlingNotificationManager, ThrottlingNotificationManager>();
             // This delegate lets singletons ask for a new throttling manager on each call instead
@@ -173,27 +212,37 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IPlatformConnectionService<MailArchiveSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsMailArchiveModel>, MailArchiveConnectionService>();
             services.AddSingleton<IPlatformConnectionService<HostedMicrosoftExchangeSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsHostedExchangeModel>, HostedMicrosoftExchangeConnectionService>();
             services.AddSingleton<IPlatformConnectionService<ExchangeSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsExchangeModel>, ExchangeConnectionService>();
+#endif
             services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
             // The tools client is built once by the gRPC factory, and that single instance is
             // reused for the life of the process.
             services.AddSingleton<IToolsService>(sp => sp.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService());
+#if NOT_YET_BUILT
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
             services.Configure<NotificationConfiguration>(configuration.GetSection(typeof(NotificationConfiguration).Name));
 
+#endif
             // Scoped
+#if NOT_YET_BUILT
             services.AddScoped<IDataAccessDependencies, DataAccessDependencies>();
             services.AddSingleton<IConfigurationProvider, ConfigurationProvider>();
+#endif
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
+#if NOT_YET_BUILT
             services.AddScoped<IConfigurationHelper, ConfigurationHelper>();
             services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
+#endif
             services.AddScoped<Utils.IJwtUtils, Utils.JwtUtils>();
+#if NOT_YET_BUILT
             services.AddSingleton<IUserManager, UserManager>();
             services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
             services.AddSingleton<IWebEventsToBrowser, WebEventsToBrowser>();
+#endif
             // Each resolve creates a new RestClient, so no client state is shared between
             // consumers.
             services.AddTransient<IRestClient>(sp => new RestClient());
+#if NOT_YET_BUILT
             services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
             services.AddSingleton<IConnectionsHelper, ConnectionsHelper>();
             services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
@@ -201,9 +250,11 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
             services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
             services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
+#endif
             services.AddScoped<IUserProfileHelper, UserProfileHelper>();
             services.AddScoped<IAdminUserHelper, AdminUserHelper>();
             services.AddScoped<IAdminAuditHelper, AdminAuditHelper>();
+#if NOT_YET_BUILT
             services.AddSingleton<IConnectionConfigurationHelper, ConnectionConfigurationHelper>();
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
@@ -242,12 +293,14 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
+#endif
             // Jwt
             services.AddKeyedSingleton<IJwtSecretProvider>(AppMetadataType.ManagementServer,
                 (sp, _) => ActivatorUtilities.CreateInstance<JwtSecretProvider>(sp, AppMetadataType.ManagementServer, InstanceIdSource.Portal));
             services.AddKeyedSingleton<IJwtSecretProvider>(AppMetadataType.ProcessServer,
                 (sp, _) => ActivatorUtilities.CreateInstance<JwtSecretProvider>(sp, AppMetadataType.ProcessServer, InstanceIdSource.Portal));
 
+#if NOT_YET_BUILT
             // Migration validation pipeline registrations
             services.AddSingleton(typeof(IMigrationLicenceValidator<>), typeof(MigrationLicenseValidator<>));
             services.AddSingleton(typeof(IMigrationStateValidator<>), typeof(MigrationStateValidator<>));
@@ -268,8 +321,11 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ObbeNo.Domain.Connections.Helpers.IConnectionNameValidator, ObbeNo.Domain.Connections.Helpers.ConnectionNameValidator>();
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();
+#endif
             services.AddSingleton<ISystemHelper, SystemHelper>();
+#if NOT_YET_BUILT
             services.AddSingleton<IBatchConfigSettingsHasher, BatchConfigSettingsHasher>();
+#endif
 
             // Return the service collection to complete the registration
             return services;
@@ -455,8 +511,10 @@ namespace MelveVia.Web.API.Infrastructure
             // apply to the same IdentityOptions.
             services.Configure<IdentityOptions>(options =>
             {
-                // User names may contain only the characters listed in this string.
-                options.User.AllowedUserNameCharacters = ".@_-";
+                // User names may contain only letters, digits and the characters -._@+, as the
+                // user request validators allow (with ".@_-" alone no user name with a letter
+                // could be created).
+                options.User.AllowedUserNameCharacters = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789-._@+";
                 // Creating a second user with an email address that is already in use fails
                 // validation.
                 options.User.RequireUniqueEmail = true;

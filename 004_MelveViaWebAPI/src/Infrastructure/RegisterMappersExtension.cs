@@ -1,15 +1,21 @@
 using MelveVia.Migrate.Common.Mappers;
 using MelveVia.Web.API.DTO;
+#if NOT_YET_BUILT
 using MelveVia.Web.API.DTO.Connections;
 using MelveVia.Web.API.DTO.ConfigurationSettings;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Destination;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Source;
+#endif
 using MelveVia.Web.API.DTO.Enums;
+#if NOT_YET_BUILT
 using MelveVia.Web.API.Mappers;
+#endif
 using Microsoft.Extensions.DependencyInjection.Extensions;
+#if NOT_YET_BUILT
 using ObbeNo.Common.Mappers;
 using ObbeNo.Domain;
 using MigrationMode = ObbeNo.Domain.MigrationValidation.MigrationMode;
+#endif
 
 namespace MelveVia.Web.API.Infrastructure;
 
@@ -27,6 +33,8 @@ public static class RegisterMappersExtension
     /// </summary>
     public static IServiceCollection RegisterApiMapping(this IServiceCollection services)
     {
+        // The mappers come into the build with the jobs that use them (build/not-yet-built.txt).
+#if NOT_YET_BUILT
         // Each mapper is registered as a singleton, so one instance serves every request at once
         // and must keep no per-call state. The registry and the resolver below share that
         // lifetime, so they can hold the mappers without lifetime conflicts.
@@ -517,6 +525,7 @@ public static class RegisterMappersExtension
             IMappingService<ObbeNo.Domain.PortalStatistics.PortalStatistics, PortalStatisticsDto>,
             PortalStatisticsToPortalStatisticsDtoMapper>();
 
+#endif
         // Returns the collection that was passed in, so further registrations can be chained after
         // this call.
         return services;

@@ -3,7 +3,6 @@ using MelveVia.Migrate.Common.Utils;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 using Microsoft.Extensions.DependencyInjection;
-using ObbeNo.Common.Interfaces;
 using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.PostgreRepositories;
 using ObbeNo.DataAccess.Repositories.Interfaces;
@@ -48,7 +47,9 @@ public static class RegisterRepositoryDependenciesExtension
         services.AddSingleton<IAvailableHostedPlatformRepository, AvailableHostedPlatformRepositoryPostgre>();
         services.AddSingleton<IMigrationItemRepository, MigrationItemRepositoryPostgre>();
         services.AddSingleton<IAuthorizationRepository, AuthorizationRepositoryPostgre>();
+#if NOT_YET_BUILT
         services.AddSingleton<IRepositoryFactory, RepositoryFactoryPostgre>();
+#endif
         services.AddSingleton<IConfigurationFileRepository, ConfigurationFileRepositoryPostgre>();
         services.AddSingleton<IEnvironmentScanRepository, EnvironmentScanRepositoryPostgre>();
         services.AddSingleton<IArchiveStatisticMigrationRepository, ArchiveStatisticMigrationRepositoryPostgre>();
@@ -64,7 +65,9 @@ public static class RegisterRepositoryDependenciesExtension
         services.AddSingleton<IConfigurationReportRepository, ConfigurationReportRepositoryPostgre>();
         // The two statistics repositories live in a nested namespace that is not imported above,
         // so they are named in full.
+#if NOT_YET_BUILT
         services.AddSingleton<IDomainStatisticsRepository, ObbeNo.DataAccess.PostgreRepositories.DomainStatistics.DomainStatisticsRepositoryPostgre>();
+#endif
         services.AddSingleton<IStatisticsAggregatorRepository, ObbeNo.DataAccess.PostgreRepositories.DomainStatistics.StatisticsAggregatorRepositoryPostgre>();
         services.AddSingleton<ICentralisedObjectCacheRepository, CentralisedObjectCacheRepositoryPostgre>();
         services.AddSingleton<IMigrationReadinessRepository, MigrationReadinessRepositoryPostgre>();

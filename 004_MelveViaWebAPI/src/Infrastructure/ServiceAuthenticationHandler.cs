@@ -19,6 +19,8 @@ namespace MelveVia.Web.API.Infrastructure
     /// </summary>
     public class ServiceAuthenticationHandler : AuthenticationHandler<AuthenticationSchemeOptions>
     {
+        public const string SchemeName = Common.WebConstants.SERVICE_AUTH_SCHEME;
+
         /// <summary>
         /// Static so the lock and the last reload time are shared by every handler instance.
         /// Handlers are created per request, so instance fields would reset the cooldown on each

@@ -48,7 +48,9 @@ namespace MelveVia.Web.API.Middleware
             if (context.User.Identity is { IsAuthenticated: true })
             {
                 _logger.LogTrace("Populating user info");
-                string? login = context.User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
+                // The login is the user name, which the claims transformation adds to the token
+                // user (the name identifier is the user id).
+                string? login = context.User.FindFirst("preferred_username")?.Value;
                 string? userIdValue = context.User.FindFirst(ClaimTypes.Sid)?.Value;
                 string? customerIdValue = context.User.FindFirst(ClaimTypes.GroupSid)?.Value;
                 string? roleName = context.User.FindFirst(ClaimTypes.Role)?.Value;

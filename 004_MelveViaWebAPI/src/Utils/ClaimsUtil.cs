@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Models;
 
 namespace MelveVia.Web.API.Utils;
@@ -15,7 +16,13 @@ public static class ClaimsUtil
         {
             new(e.sp(1650941805), user.Id.ToString()),
             new(e.sp(1650941812), user.CustomerId.ToString()),
-            new(e.sp(1650941767), sessionId.ToString())
+            new(e.sp(1650941767), sessionId.ToString()),
+            // The claims the bearer events, the claims transformation and the user-info
+            // middleware read.
+            new(ClaimTypes.NameIdentifier, user.Id.ToString()),
+            new(CredentialClaimTypes.UserId, user.Id.ToString()),
+            new(CredentialClaimTypes.CustomerId, user.CustomerId.ToString()),
+            new(CredentialClaimTypes.SessionId, sessionId.ToString())
         };
     }
 }

@@ -5,9 +5,9 @@ namespace MelveVia.Web.API.Utils;
 
 public interface IJwtUtils
 {
-    (string AccessToken, int ExpiryTime) GenerateAccessToken(List<Claim> claims);
+    (string TokenString, int ExpiresIn) GenerateAccessToken(List<Claim> claims);
 
-    (string AccessToken, int ExpiryTime) GenerateHubAccessToken(IEnumerable<Claim> userClaims);
+    (string TokenString, int ExpiresIn) GenerateHubAccessToken(IEnumerable<Claim> userClaims);
 
     /// <summary>
     /// Each refresh token is tied to a session id.

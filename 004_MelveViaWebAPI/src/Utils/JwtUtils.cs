@@ -52,7 +52,7 @@ namespace MelveVia.Web.API.Utils
         /// </summary>
         /// <param name="claims">claims to add to the token</param>
         /// <returns>access token created from user credentials</returns>
-        public (string Token, int ExpiresInSeconds) GenerateAccessToken(List<Claim> claims)
+        public (string TokenString, int ExpiresIn) GenerateAccessToken(List<Claim> claims)
         {
             // Null claims throw, but an empty list still yields a signed token with no subject
             // claims.
@@ -89,7 +89,7 @@ namespace MelveVia.Web.API.Utils
         /// Issues a one-minute token for real-time hub connections carrying only whitelisted
         /// claims, so other caller claims never leave in this token.
         /// </summary>
-        public (string Token, int ExpiresInSeconds) GenerateHubAccessToken(IEnumerable<Claim> userClaims)
+        public (string TokenString, int ExpiresIn) GenerateHubAccessToken(IEnumerable<Claim> userClaims)
         {
             ThrowIf.Argument.IsNull(userClaims);
 

@@ -1,6 +1,6 @@
 namespace MelveVia.Migrate.Common.Extensions;
 
-public static class EnumerableExtensions
+public static partial class EnumerableExtensions
 {
     public static IEnumerable<T[]> ChunkItems<T>(this IEnumerable<T> items, int chunkSize)
     {

@@ -2,7 +2,7 @@ using ObbeNo.DataAccess.Repositories.Interfaces;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
-public class AppMetadataRepositoryPostgre : RepositoryPostgreBase, IAppMetadataRepository
+public partial class AppMetadataRepositoryPostgre : RepositoryPostgreBase, IAppMetadataRepository
 {
     public AppMetadataRepositoryPostgre(IConnectionFactory connectionFactory)
         : base(connectionFactory)

@@ -4,7 +4,7 @@ using ObbeNo.DataAccess.Repositories.Interfaces;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
-public class AuditRepositoryPostgre : RepositoryPostgreBase, IAuditRepository
+public partial class AuditRepositoryPostgre : RepositoryPostgreBase, IAuditRepository
 {
     public AuditRepositoryPostgre(IConnectionFactory connectionFactory)
         : base(connectionFactory)

@@ -8,7 +8,7 @@ namespace ObbeNo.DataAccess.PostgreRepositories;
 /// Checks the current user's access to data, for the user that the request's user-info provider
 /// holds.
 /// </summary>
-public class AuthorizationRepositoryPostgre : RepositoryPostgreBase, IAuthorizationRepository
+public partial class AuthorizationRepositoryPostgre : RepositoryPostgreBase, IAuthorizationRepository
 {
     private readonly IUserInfoProvider _userInfoProvider;
 

@@ -16,14 +16,15 @@ public abstract class UserRepositoryPostgreBase : IUserRepository
 
     public UserEntry? GetUser(Guid id)
     {
-        return Query(context => context.Users.AsNoTracking().FirstOrDefault(u => u.Id == id));
+        // Tracked: the web API hands the user on to the Identity user manager, which updates it.
+        return Query(context => context.Users.FirstOrDefault(u => u.Id == id));
     }
 
     public UserEntry? GetUserByUsername(string username)
     {
         ArgumentNullException.ThrowIfNull(username);
         var normalized = username.ToUpperInvariant();
-        return Query(context => context.Users.AsNoTracking().FirstOrDefault(u => u.NormalizedUserName == normalized));
+        return Query(context => context.Users.FirstOrDefault(u => u.NormalizedUserName == normalized));
     }
 
     public List<UserEntry> GetAll()

@@ -471,3 +471,16 @@ CREATE OR REPLACE FUNCTION melvevia.delete_auth_datas(p_connection_id int, p_ide
 RETURNS void LANGUAGE sql AS $$
     DELETE FROM melvevia.auth_datas WHERE ConnectionId = p_connection_id AND (p_identifier IS NULL OR Identifier = p_identifier)
 $$;
+
+-- Values the programs share, one row per AppMetadataType (the token secrets of
+-- ObbeNo.Domain.Jwt.JwtSecretProvider).
+CREATE TABLE IF NOT EXISTS AppMetadata (
+    Type int PRIMARY KEY,
+    Value text NOT NULL
+);
+
+-- The portal roles (ObbeNo.Common.User.UserRole): the web API gives users these Identity roles.
+INSERT INTO "AspNetRoles" ("Id", "Name", "NormalizedName", "ConcurrencyStamp")
+SELECT gen_random_uuid(), r, upper(r), gen_random_uuid()::text
+FROM unnest(ARRAY['SuperAdmin', 'SystemAdmin', 'Admin', 'OpsLead', 'Customer', 'User']) AS r
+ON CONFLICT DO NOTHING;

@@ -1,8 +1,8 @@
 namespace ObbeNo.DataAccess.Repositories.Interfaces;
 
 /// <summary>
-/// Registered by the programs; no code of theirs calls it yet.
+/// Values the programs share through the database, one per AppMetadataType.
 /// </summary>
-public interface IAppMetadataRepository
+public partial interface IAppMetadataRepository
 {
 }

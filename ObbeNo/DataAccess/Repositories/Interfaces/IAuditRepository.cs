@@ -2,7 +2,7 @@ using ObbeNo.DataAccess.Models;
 
 namespace ObbeNo.DataAccess.Repositories.Interfaces;
 
-public interface IAuditRepository
+public partial interface IAuditRepository
 {
     AuditEntry? GetAuditEntry(int id);
 

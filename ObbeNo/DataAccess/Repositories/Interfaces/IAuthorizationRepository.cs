@@ -1,6 +1,6 @@
 namespace ObbeNo.DataAccess.Repositories.Interfaces;
 
-public interface IAuthorizationRepository
+public partial interface IAuthorizationRepository
 {
     /// <summary>
     /// Whether the batch belongs to a project of the current user's customer.

@@ -12,8 +12,8 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces
     public interface IAdminUserHelper
     {
         Task<AdminUsersDataTableResponse> GetUsers();
-        Task<bool> UpdateUser(AddUpdateAdminUserRequest request, bool isFlamingoSharedUser, UserRole? userRole = null);
-        Task<bool> InsertUser(AddUpdateAdminUserRequest request, bool isFlamingoSharedUser, UserRole? userRole = null);
+        Task<bool> UpdateUser(AddUpdateAdminUserRequest request, bool isFlamingoSharedUser = false, UserRole? userRole = null);
+        Task<bool> InsertUser(AddUpdateAdminUserRequest request, bool isFlamingoSharedUser = false, UserRole? userRole = null);
         /// <summary>
         /// Locks or unlocks a user; the Boolean result reports success.
         /// </summary>

@@ -20,10 +20,10 @@ using ObbeNo.Domain.Interfaces;
 /// Filter attribute for implementing authorization checks on controller actions.
 /// </summary>
 [System.AttributeUsage(System.AttributeTargets.Method)]
-internal sealed class AuthorizationCheckFilter : ActionFilterAttribute
+internal sealed class AuthorizationFilterInternal : ActionFilterAttribute
 {
     private readonly IList<AuthorizationCheckType> _authorizationCheckType;
-    private readonly ILogger<AuthorizationCheckFilter> _logger;
+    private readonly ILogger<AuthorizationFilterInternal> _logger;
 
     /// <summary>
     /// Represents the authorization repository used for checking user permissions and roles.
@@ -46,15 +46,15 @@ internal sealed class AuthorizationCheckFilter : ActionFilterAttribute
     private readonly IUserInfoProvider _userInfoProvider;
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="AuthorizationCheckFilter"/> class.
+    /// Initializes a new instance of the <see cref="AuthorizationFilterInternal"/> class.
     /// </summary>
     /// <param name="logger">The logger instance for recording diagnostic information.</param>
     /// <param name="userInfoProvider">Provides user identity and claims information.</param>
     /// <param name="authorizationRepository">Manages authorization rules and user permissions.</param>
     /// <param name="auditManager">Handles audit logging for user actions and system events.</param>
     /// <param name="roleManager">Manages user roles and their permissions within the application.</param>
-    public AuthorizationCheckFilter(
-        ILogger<AuthorizationCheckFilter> logger,
+    public AuthorizationFilterInternal(
+        ILogger<AuthorizationFilterInternal> logger,
         IUserInfoProvider userInfoProvider,
         IAuthorizationRepository authorizationRepository,
         IAuditManager auditManager,
@@ -64,7 +64,7 @@ internal sealed class AuthorizationCheckFilter : ActionFilterAttribute
     }
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="AuthorizationCheckFilter"/> class.
+    /// Initializes a new instance of the <see cref="AuthorizationFilterInternal"/> class.
     /// </summary>
     /// <param name="logger">The logger instance for recording diagnostic information.</param>
     /// <param name="userInfoProvider">Provides access to current user information including user ID, role, and login details.</param>
@@ -72,8 +72,8 @@ internal sealed class AuthorizationCheckFilter : ActionFilterAttribute
     /// <param name="auditManager">Manager for handling audit trail and logging user actions within the system.</param>
     /// <param name="roleManager">ASP.NET Core Identity role manager for validating user roles and permissions.</param>
     /// <param name="authorizationCheckType">Specifies the authorization check mode to be applied when validating user access.</param>
-    public AuthorizationCheckFilter(
-        ILogger<AuthorizationCheckFilter> logger,
+    public AuthorizationFilterInternal(
+        ILogger<AuthorizationFilterInternal> logger,
         IUserInfoProvider userInfoProvider,
         IAuthorizationRepository authorizationRepository,
         IAuditManager auditManager,
@@ -92,7 +92,7 @@ internal sealed class AuthorizationCheckFilter : ActionFilterAttribute
     }
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="AuthorizationCheckFilter"/> class.
+    /// Initializes a new instance of the <see cref="AuthorizationFilterInternal"/> class.
     /// </summary>
     /// <param name="logger">The logger instance for recording diagnostic information.</param>
     /// <param name="userInfoProvider">Provides access to current user information including user ID, role, and profile details.</param>
@@ -100,8 +100,8 @@ internal sealed class AuthorizationCheckFilter : ActionFilterAttribute
     /// <param name="auditManager">Manager for handling audit trail and logging user actions within the system.</param>
     /// <param name="roleManager">ASP.NET Core Identity role manager for validating user roles and permissions.</param>
     /// <param name="authorizationCheckType">List of authorization check types to be performed. Multiple checks enable complex permission validation scenarios.</param>
-    public AuthorizationCheckFilter(
-        ILogger<AuthorizationCheckFilter> logger,
+    public AuthorizationFilterInternal(
+        ILogger<AuthorizationFilterInternal> logger,
         IUserInfoProvider userInfoProvider,
         IAuthorizationRepository authorizationRepository,
         IAuditManager auditManager,

@@ -1,0 +1,33 @@
+namespace MelveVia.Web.API
+{
+    /// <summary>
+    /// Keys of the controllers' messages. The resources that hold their texts are not in the
+    /// repository: each member gives its own name.
+    /// </summary>
+    public static class Messages
+    {
+        public static string ApplicationControllerNullMessage => nameof(ApplicationControllerNullMessage);
+
+        /// <summary>
+        /// Keys of the migration requests' validation messages.
+        /// </summary>
+        public static class Migrate
+        {
+            public static string ArchiveIdRequired => nameof(ArchiveIdRequired);
+
+            public static string IdRequired => nameof(IdRequired);
+
+            public static string MigrationItemStatusInvalid => nameof(MigrationItemStatusInvalid);
+
+            public static string MigrationJobSlaveIdRequired => nameof(MigrationJobSlaveIdRequired);
+
+            public static string MigrationTypeInvalid => nameof(MigrationTypeInvalid);
+
+            public static string PageNumberInvalid => nameof(PageNumberInvalid);
+
+            public static string PageSizeInvalid => nameof(PageSizeInvalid);
+
+            public static string UserIdRequired => nameof(UserIdRequired);
+        }
+    }
+}
