@@ -96,6 +96,15 @@ public class Export : IDirectResponseSchema
 
     public virtual ExportOptions ExportOptions { get; set; }
 
+    public virtual CloudStorageSink CloudStorageSink { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class CloudStorageSink : IDirectResponseSchema
+{
+    public virtual IList<CloudStorageFile> Files { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
@@ -145,9 +154,28 @@ public class Query : IDirectResponseSchema
 
     public virtual string Terms { get; set; }
 
+    public virtual string DataScope { get; set; }
+
+    public virtual string SearchMethod { get; set; }
+
+    public virtual AccountInfo AccountInfo { get; set; }
+
+    public virtual DateTimeOffset? StartTimeDateTimeOffset { get; set; }
+
+    public virtual DateTimeOffset? EndTimeDateTimeOffset { get; set; }
+
+    public virtual string TimeZone { get; set; }
+
     public virtual MailOptions MailOptions { get; set; }
 
     public virtual DriveOptions DriveOptions { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class AccountInfo : IDirectResponseSchema
+{
+    public virtual IList<string> Emails { get; set; }
 
     public virtual string ETag { get; set; }
 }

@@ -101,9 +101,18 @@ public class MattersResource(IClientService service)
 
     public class ExportsResource(IClientService service)
     {
+        public virtual CreateRequest Create(Export body, string matterId) => new(service, body, matterId);
+
         public virtual GetRequest Get(string matterId, string exportId) => new(service, matterId, exportId);
 
         public virtual DeleteRequest Delete(string matterId, string exportId) => new(service, matterId, exportId);
+
+        public class CreateRequest(IClientService service, Export body, string matterId)
+            : LocalApiRequest<Export>(service, "POST", "v1/matters/{matterId}/exports", body)
+        {
+            [RequestParameter("matterId", RequestParameterType.Path)]
+            public virtual string MatterId { get; } = matterId;
+        }
 
         public class GetRequest(IClientService service, string matterId, string exportId)
             : LocalApiRequest<Export>(service, "GET", "v1/matters/{matterId}/exports/{exportId}", null)

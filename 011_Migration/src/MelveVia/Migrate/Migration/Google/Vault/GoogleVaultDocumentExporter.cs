@@ -130,7 +130,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         IDbAccess? dbAccess,
         bool forceRemigration)
     {
-        var extension = entry.Name.GetExtensionSafe();
+        var extension = StringUtil.GetExtensionSafe(entry.Name);
         var originalLocation = vaultDriveMetadata.DocId;
         
         _document = new InternalDocument(_configuration, _user.ImportName, dbAccess)
@@ -245,7 +245,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         // The folder names are built from a list holding only a null entry.
         _document.FolderNames = InternalDocument.SetFolderNames(_configuration, new List<string> { null }, _user);
 
-        destinationFolderProcessor?.ProcessFolderPath(_document.StreamType);
+        destinationFolderProcessor?.ProcessFolderPath(_document.StreamType, !_document.IsFolder);
         destinationFolderProcessor?.SetParentFolder(_document);
     }
 

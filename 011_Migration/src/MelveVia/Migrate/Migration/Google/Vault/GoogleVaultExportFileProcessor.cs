@@ -10,6 +10,8 @@ using CsvHelper.Configuration.Attributes;
 
 namespace MelveVia.Migrate.Migration.Google.Vault;
 
+using Export = global::Google.Apis.Vault.v1.Data.Export;
+
 public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProcessor
 {
     private static readonly Logger Logger = LogManager.GetLogger("GoogleVaultExportFileProcessor");
@@ -211,8 +213,7 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                     ThrowIf.Argument.IsNull(info, nameof(processedExportInfo));
                     ThrowIf.Argument.IsNull(csvResults);
                     info.MessageCSVResults?.AddRange(csvResults);
-                },
-                saveZeroValues: true);
+                });
         }
         else if (file.ObjectName.EndsWith("metadata.csv", StringComparison.OrdinalIgnoreCase))
         {
@@ -232,7 +233,7 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                     foreach (var metadata in metadataItems)
                     {
                         defaultAttributes.Add(_exportFileProcessorCommon.CreateObjectCache(
-                            $"{metadata.Rfc822MessageId.WrapInAngleBrackets()}:Labels",
+                            $"{MessageIdHelper.WrapInAngleBrackets(metadata.Rfc822MessageId)}:Labels",
                             _exportFileProcessorCommon.CleanLabels(metadata.Labels)));
 
                         if (defaultAttributes.Count != 10000)
@@ -254,23 +255,21 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                     // Stays false when the sheet had no rows, and this overwrites any value set by
                     // an earlier file.
                     info.HasItemMetaData = hasItemMetaData;
-                },
-                saveZeroValues: true);
+                });
         }
         else if (file.ObjectName.EndsWith("count.csv", StringComparison.OrdinalIgnoreCase))
         {
             _exportFileProcessorCommon.CSVFileToObjects<DriveCSVResult>(encryptedExportFile.Stream,
                 processedExportInfo,
-                ProcessDriveCsvResults,
-                saveZeroValues: true);
+                ProcessDriveCsvResults);
         }
         else if (file.ObjectName.EndsWith("error.csv", StringComparison.OrdinalIgnoreCase))
         {
             _exportFileProcessorCommon.CSVFileToObjects<DriveCSVError>(encryptedExportFile.Stream,
                 processedExportInfo,
                 ProcessDriveCsvErrors,
-                saveZeroValues: true,
-                firstRowHasColumnHeader: true);
+                hasHeader: true,
+                isError: true);
         }
 
         return encryptedExportFile;

@@ -13,6 +13,8 @@ using NLog;
 
 namespace MelveVia.Migrate.Migration.Google.Vault
 {
+    using Export = global::Google.Apis.Vault.v1.Data.Export;
+
     // This class contains reusable common logic aspects that are potentially shared by all GoogleVaultExportFileProcessors
     public sealed partial class GoogleVaultExportFileProcessorCommon : IGoogleVaultExportFileProcessorCommon
     {

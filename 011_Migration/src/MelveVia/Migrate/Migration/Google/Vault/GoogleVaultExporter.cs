@@ -184,7 +184,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
             // The factory gets no destination folder processor. ProcessDocumentStreams passes its
             // own with each document instead.
             mDocumentExporterFactory =
-                new GoogleVaultDocumentExporterFactory(mConfiguration, mUserConfiguration, destinationFolderProcessor: null);
+                new GoogleVaultDocumentExporterFactory(mConfiguration, mUserConfiguration);
 
             
             mItemFailureHandler = new GoogleVaultItemExportFailureHandler(mConfiguration, mUserStatistics, userConfiguration.ImportName);
@@ -447,7 +447,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                     // Sits outside the try/finally, so matters are sent only when every requested
                     // export finished without throwing.
                     mVaultDbAccess.SendMatters(mTaskName);
-                }, mutexName: mMutexName, timeout: -1);
+                }, mutexName: mMutexName, waitTime: -1);
             }
             catch (Exception ex)
             {
@@ -517,8 +517,8 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                                     mLog.Debug("Processing zip entry: {EntryName}", mailContentsZip.Name);
 
                                     VaultEncryptedExportFile? mailContent = exportFileProcessor.ExtractMailContentZipStream(
-                                        mailContentsFileZip: zipFile,
-                                        mailContentZipEntry: mailContentsZip,
+                                        zipFile: zipFile,
+                                        entry: mailContentsZip,
                                         backingFileOperation: BackingFileOperation.CreateCryptoStreamThatDeletesOnDispose);
 
                                     // A null extraction means the entry is not usable. It is
@@ -554,7 +554,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                                         mMailArchiveExporter,
                                         processedExportInfo,
                                         openedMailContentFile,
-                                        archiveMsgs: isArchiveMessages);
+                                        isChat: isArchiveMessages);
 
                                     mLog.Debug(
                                         "Processed {ItemType} encrypted stream: {EncryptedExportFileCounter}, File: {EncryptedExportFileBackingFilePath}",
@@ -755,7 +755,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                     
                 // A false result is neither counted as success nor as failure, and no item result
                 // is saved.
-                if (documentExporter.ProcessDocument(documentEntry, mUserStatistics, destinationFolderTeamDrive:null, mDestinationFolderProcessor))
+                if (documentExporter.ProcessDocument(documentEntry, mUserStatistics, dbAccess: null, mDestinationFolderProcessor))
                 {
                     result.Save();
                     this.mUserStatistics.DocumentExportSuccess++;
@@ -882,7 +882,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
             //  on BufferLength, and occasionally turn around no seek backwards further than the buffered zone.
             ResettableCryptoStream toReturn = mExportFileProcessorCommon.GetEncryptedExtractedZipStream(
                 zipFile: mZipFile,
-                zipEntry: zipEntry,
+                entry: zipEntry,
                 backingFileOperation: BackingFileOperation.CreateRetreivedTempFile).Stream;
             
             return toReturn;

@@ -1,10 +1,13 @@
 using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
 using Google.Apis.Requests;
 using Google.Apis.Vault.v1;
 using Google.Apis.Vault.v1.Data;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Google.Vault;
+
+using Export = global::Google.Apis.Vault.v1.Data.Export;
 
 public class GoogleVaultService : IGoogleVaultService
 {
@@ -133,6 +136,42 @@ public class GoogleVaultService : IGoogleVaultService
         catch (Exception ex)
         {
             Log.Warn("Failed to Delete Matter Hold: {MatterId} {HoldId}. {Ex}", matterId, holdId, ex);
+            throw;
+        }
+    }
+
+    public string CreateExport(string matterId, VaultExportSearchQuery vaultExportSearchQuery)
+    {
+        ThrowIf.Argument.IsEmpty(matterId, nameof(matterId));
+        ThrowIf.Argument.IsNull(vaultExportSearchQuery, nameof(vaultExportSearchQuery));
+
+        var query = new Query
+        {
+            Corpus = vaultExportSearchQuery.Corpus,
+            DataScope = vaultExportSearchQuery.DataScope,
+            SearchMethod = vaultExportSearchQuery.SearchMethod,
+            AccountInfo = new global::Google.Apis.Vault.v1.Data.AccountInfo { Emails = new List<string> { vaultExportSearchQuery.Account } },
+            Terms = vaultExportSearchQuery.SearchTerm,
+            StartTimeDateTimeOffset = vaultExportSearchQuery.StartDate,
+            EndTimeDateTimeOffset = vaultExportSearchQuery.EndDate,
+            TimeZone = vaultExportSearchQuery.TimeZone
+        };
+        ConfigureCorpusOptions(query);
+
+        var export = new Export
+        {
+            Name = $"{vaultExportSearchQuery.Account}-{vaultExportSearchQuery.Corpus}-{vaultExportSearchQuery.DateCreated:yyyyMMddHHmmss}",
+            Query = query,
+            ExportOptions = ConfigureCorpusOptionsForExport(vaultExportSearchQuery)
+        };
+
+        try
+        {
+            return _vaultService.Matters.Exports.Create(export, matterId).ExecuteWithRetry(_configuration).Id;
+        }
+        catch (Exception ex)
+        {
+            Log.Warn("Failed to Create Export {MatterId}. {Ex}", matterId, ex);
             throw;
         }
     }

@@ -7,6 +7,8 @@ using MelveVia.Migrate.Migration.Core.EmailArchive;
 
 namespace MelveVia.Migrate.Migration.Google.Vault;
 
+using Export = global::Google.Apis.Vault.v1.Data.Export;
+
 public interface IGoogleVaultExportFileProcessor
 {
     /// <summary>

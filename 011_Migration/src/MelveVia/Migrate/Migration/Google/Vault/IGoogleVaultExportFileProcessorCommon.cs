@@ -6,6 +6,8 @@ using MelveVia.Migrate.Migration.Core;
 
 namespace MelveVia.Migrate.Migration.Google.Vault;
 
+using Export = global::Google.Apis.Vault.v1.Data.Export;
+
 public interface IGoogleVaultExportFileProcessorCommon
 {
     ProcessedExportInfo BuildExportInfo(string corpus, Export export,

@@ -3,6 +3,8 @@ using Google.Apis.Vault.v1.Data;
 
 namespace MelveVia.Migrate.Migration.Google.Vault;
 
+using Export = global::Google.Apis.Vault.v1.Data.Export;
+
 public interface IGoogleVaultRequestManager
 {
     InternalMatter CreateMatter(string identifier, VaultExportSearchQuery exportQuery);

@@ -2,6 +2,8 @@ using Google.Apis.Vault.v1.Data;
 
 namespace MelveVia.Migrate.Migration.Google.Vault;
 
+using Export = global::Google.Apis.Vault.v1.Data.Export;
+
 /// <summary>
 /// Pairs a Vault export with one of its cloud storage files.
 /// </summary>

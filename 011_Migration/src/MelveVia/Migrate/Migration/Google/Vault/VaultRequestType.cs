@@ -2,6 +2,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
 {
     public enum VaultRequestType
     {
-        CreateMatter, CloseMatter, DeleteMatter, CreateExport, DeleteExport, CreateHold, DeleteHold
+        CreateMatter, CloseMatter, DeleteMatter, CreateExport, DeleteExport, CreateHold, DeleteHold, Download,
+        Export = CreateExport
     }
 }
