@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using NLog;
 using MessageType = MelveVia.Migrate.Migration.Core.MessageType;
 using JsonSerializer = Newtonsoft.Json.JsonSerializer;
-using MelveVia.Migrate.Migration.EMailArchive;
 using MelveVia.Migrate.Migration.Google;
 using MelveVia.Migrate.Migration.Google.PeopleApi;
 

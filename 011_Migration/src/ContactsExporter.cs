@@ -1,4 +1,3 @@
-using MelveVia.Grpc.Common.Extensions;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Common.Extensions;

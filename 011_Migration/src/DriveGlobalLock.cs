@@ -33,7 +33,7 @@ internal sealed class DriveGlobalLock : GlobalLock
                 var request = this.service!.Files.Touch(lockId);
                 request.Fields = "";
                 // A 404 is tolerated and yields null rather than throwing.
-                request.ExecuteWithRetry(this.configuration, [HttpStatusCode.NotFound], ReturnBehaviour.Null, lockId: lockId, context: "UpdateLockState");
+                request.ExecuteWithRetry(this.configuration, [HttpStatusCode.NotFound], ReturnBehaviour.Null, fileId: lockId, callerMemberName: "UpdateLockState");
                 lock (this.lockTimer)
                 {
                     // If the touch throws, the timer is not re-armed, so refreshing stops after

@@ -65,7 +65,7 @@ internal sealed class DriveLinksParser : GoogleDriveReader
             do
             {
                 listRequest.PageToken = nextPageToken;
-                FileList result = listRequest.ExecuteWithRetry(_configuration, operationName: "ExportDocuments");
+                FileList result = listRequest.ExecuteWithRetry(_configuration, callerMemberName: "ExportDocuments");
 
                 nextPageToken = result.NextPageToken;
 

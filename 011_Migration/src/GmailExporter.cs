@@ -90,7 +90,7 @@ internal sealed class GmailExporter : IDisposable
 
   internal void TestConnection()
   {
-    _gmailService.Users.Labels.List(_userId).ExecuteWithRetry(_configuration, scopeMessageType: ScopeMessageType.Mail, returnBehaviour: ReturnBehaviour.Default);
+    _gmailService.Users.Labels.List(_userId).ExecuteWithRetry(_configuration, scope: ScopeMessageType.Mail, behaviour: ReturnBehaviour.Default);
   }
 
   private void ListFolders()
@@ -228,7 +228,7 @@ internal sealed class GmailExporter : IDisposable
     Message message;
     if (!GetMinimalMessage(messageId, mode, array, out Dictionary<string, List<string>> headers, out message))
       return;
-    string depositID = headers.GetHeaderValue("Message-ID");
+    string depositID = MailMessageUtils.GetHeaderValue(headers, "Message-ID");
     if (string.IsNullOrEmpty(depositID))
     {
       depositID = $"<{messageId}@{_configuration.GoogleExportDomain}>";
@@ -258,7 +258,7 @@ internal sealed class GmailExporter : IDisposable
       {
         // The destination check runs only when the Date header parses. An unparseable date skips
         // it and the message is exported.
-        if (Rfc822DateParser.TryParse(headers.GetHeaderValue("Date"), out var date) &&
+        if (Rfc822DateParser.TryParse(MailMessageUtils.GetHeaderValue(headers, "Date"), out var date) &&
             this._importMonitor.HadDestinationItem(messageType, productionDepositId, date, messageId))
         {
           GmailExporter.Logger.Debug<string>("Item with Id '{Id}' has already been migrated as identified by destination matched ID, skipping", productionDepositId);
@@ -270,7 +270,7 @@ internal sealed class GmailExporter : IDisposable
           ItemResultExport itemResultExport = new ItemResultExport(_configuration, _originalUserId)
           {
             UserId = _originalUserId,
-            Details = $"Date: {headers.GetHeaderValue("Date")}, Subject: {headers.GetHeaderValue("Subject")}",
+            Details = $"Date: {MailMessageUtils.GetHeaderValue(headers, "Date")}, Subject: {MailMessageUtils.GetHeaderValue(headers, "Subject")}",
             DetailedType = messageType.ToString(),
             Id = productionDepositId
           };
@@ -662,7 +662,7 @@ internal sealed class GmailExporter : IDisposable
       mailMessage.SetHtmlBody(mailMessage.Body);
     }
     if (message.InternalDate.HasValue)
-      mailMessage.SetDateTime(message.InternalDate.Value.FromEpochMilliseconds());
+      mailMessage.SetDateTime(DateTimeUtility.FromEpochMilliseconds(message.InternalDate.Value));
     // Messages with the same Gmail thread id get the same References value, so they group together
     // at the destination.
     mailMessage.AddHeaderField("References", $"<{message.ThreadId}@{_configuration.GoogleExportDomain}>");

@@ -13,6 +13,7 @@ using Google.GData.Extensions.Apps;
 using NLog;
 using DriveType = MelveVia.Migrate.Migration.Core.DriveType;
 using Exception = System.Exception;
+using Enums = MelveVia.Migrate.Migration.Core.Enums;
 
 internal sealed class GmailMailImporter : BackoffRetryBase, IDisposable
 {

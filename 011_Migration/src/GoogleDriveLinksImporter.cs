@@ -49,7 +49,7 @@ internal sealed partial class GoogleDriveLinksImporter : UserImporterBase, IMigr
             {
                 // A lookup result that is not a full address is treated as a local part and given
                 // the configured domain.
-                if (!email.IsValidEmail())
+                if (!StringUtil.IsValidEmail(email))
                 {
                     _email = $"{email}@{_configuration.GMailDomain}";
                 }

@@ -18,7 +18,7 @@ internal class GoogleTaskListExporter : ItemExporterBase
         // The default list is fetched first and stored under the key "". Its Id is cleared in the
         // returned object, and the real id is kept locally so the list can be excluded from the
         // full listing.
-        var taskLists = tasksService.Tasklists.Get("@default").ExecuteWithRetry(_configuration, methodName: "GetLists");
+        var taskLists = tasksService.Tasklists.Get("@default").ExecuteWithRetry(_configuration, callerMemberName: "GetLists");
         string taskListsLocked = null;
         if (taskLists != null)
         {
@@ -28,7 +28,7 @@ internal class GoogleTaskListExporter : ItemExporterBase
         }
         
         var getLists = tasksService.Tasklists.List();
-        TaskLists taskList = getLists.ExecuteWithRetry(_configuration, methodName: "GetLists");
+        TaskLists taskList = getLists.ExecuteWithRetry(_configuration, callerMemberName: "GetLists");
         if (taskList != null && taskList.Items != null)
         {
             foreach (var taskListItem in taskList.Items)
@@ -47,7 +47,7 @@ internal class GoogleTaskListExporter : ItemExporterBase
         while (taskList != null && taskList.Items != null && taskList.Items.Count > 0 && !string.IsNullOrEmpty(taskList.NextPageToken))
         {
             getLists.PageToken = taskList.NextPageToken;
-            taskList = getLists.ExecuteWithRetry(_configuration, methodName: "GetLists");
+            taskList = getLists.ExecuteWithRetry(_configuration, callerMemberName: "GetLists");
             if (taskList != null && taskList.Items != null)
             {
                 foreach (var taskListItem in taskList.Items)

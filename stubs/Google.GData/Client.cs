@@ -97,6 +97,8 @@ namespace Google.GData.Client
     {
         protected const string AtomNamespace = "http://www.w3.org/2005/Atom";
 
+        public AtomTextConstruct Title { get; set; }
+
         public void SaveToXml(Stream stream)
         {
             using var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), CloseOutput = false });
@@ -108,6 +110,11 @@ namespace Google.GData.Client
         protected virtual void WriteElements(XmlWriter writer)
         {
         }
+    }
+
+    public class AtomTextConstruct
+    {
+        public string Text { get; set; }
     }
 
     public abstract class AbstractEntry : AtomEntry

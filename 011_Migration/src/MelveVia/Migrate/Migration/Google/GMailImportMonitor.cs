@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Interfaces;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Coop;
 using MelveVia.Migrate.Migration.Core.Interfaces;
@@ -149,7 +148,7 @@ namespace MelveVia.Migrate.Migration.Google
             var googleServiceFactory = new GoogleServiceFactory(_configuration);
             var aboutRequest = googleServiceFactory.Drive(_configuration.GMailAdminName, false, AdminPermissionType.Default).About.Get();
             aboutRequest.Fields = "canCreateDrives";
-            var result = aboutRequest.ExecuteWithRetry(_configuration, log: "PreProcess");
+            var result = aboutRequest.ExecuteWithRetry(_configuration, callerMemberName: "PreProcess");
             // A missing CanCreateDrives value makes the condition false, because !null is null and
             // ?? turns it into false. Only an explicit false throws.
             if (!result.CanCreateDrives ?? false)

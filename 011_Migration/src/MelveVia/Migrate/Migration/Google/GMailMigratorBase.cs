@@ -1,9 +1,7 @@
 using System;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.MigrationEnvironment;
 using MelveVia.Migrate.Migration.Google.PeopleApi;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Migration.Core.Items;
 using MelveVia.Migrate.Migration.Google.Export.Spaces;
 using Google.GData.Client;
 using MelveVia.Migrate.Migration.Google.LinkParser;
@@ -183,7 +181,7 @@ namespace MelveVia.Migrate.Migration.Google
 
 		public void TestEmailGMailApi(string emailAddress, bool export)
 		{
-			var googleMailService = new GoogleMailService(_configuration, emailAddress, emailAddress.GetEmailNamePart());
+			var googleMailService = new GoogleMailService(_configuration, emailAddress, StringUtil.GetEmailNamePart(emailAddress));
 			googleMailService.TestGMailApi(export);
 		}
 

@@ -55,23 +55,23 @@ namespace MelveVia.Migrate.Migration.Google
 			long? endDate = vacation.EndTime;
 			if (vacation.StartTime != null)
 			{
-				DateTime vSDate = vacation.StartTime.Value.FromEpochMilliseconds();
+				DateTime vSDate = DateTimeUtility.FromEpochMilliseconds(vacation.StartTime.Value);
 				// The time of day is dropped so the shift below moves a whole calendar day, e.g.
 				// 2024-03-10 22:30 becomes 2024-03-10 00:00 and then 2024-03-11 00:00.
 				vSDate = new DateTime(vSDate.Year, vSDate.Month, vSDate.Day, 0, 0, 0);
 				if (IsESTLaterThanUTC(vSDate, user))
 				{
-					startDate = vSDate.AddDays(1).MillisecondsSinceEpoch();
+					startDate = DateTimeUtility.MillisecondsSinceEpoch(vSDate.AddDays(1));
 
 					if (vacation.EndTime != null)
 					{
-						DateTime vEDate = vacation.EndTime.Value.FromEpochMilliseconds();
+						DateTime vEDate = DateTimeUtility.FromEpochMilliseconds(vacation.EndTime.Value);
 						vEDate = new DateTime(vEDate.Year, vEDate.Month, vEDate.Day, 0, 0, 0);
 						// An end time at or before the epoch is left as is, so a zero end is never
 						// turned into a real date.
 						if (vEDate > DateTimeUtility.EpochTime)
 						{
-							endDate = vEDate.AddDays(1).MillisecondsSinceEpoch();
+							endDate = DateTimeUtility.MillisecondsSinceEpoch(vEDate.AddDays(1));
 						}
 					}
 				}
@@ -289,7 +289,7 @@ namespace MelveVia.Migrate.Migration.Google
 			}
 			else if (DateTime.TryParse(ooo.StartTime, out dt))
 			{
-				startTime = dt.MillisecondsSinceEpoch();
+				startTime = DateTimeUtility.MillisecondsSinceEpoch(dt);
 			}
 
 			long? endTime = null;
@@ -299,7 +299,7 @@ namespace MelveVia.Migrate.Migration.Google
 			}
 			else if (DateTime.TryParse(ooo.EndTime, out dt))
 			{
-				endTime = dt.MillisecondsSinceEpoch();
+				endTime = DateTimeUtility.MillisecondsSinceEpoch(dt);
 			}
 
 			enabled = ooo.State == InternalOutOfOffice.OutOfOfficeState.Enabled || ooo.State == InternalOutOfOffice.OutOfOfficeState.Scheduled;

@@ -106,7 +106,7 @@ internal sealed class GmailLabelsManager : IGmailLabelsManager
                             continue;
                         }
 
-                        var labelName = gmailLabel.Name.NormalizeSpaces();
+                        var labelName = StringUtil.NormalizeSpaces(gmailLabel.Name);
 
                         // This only logs. Such labels are still added to the cache.
                         if (labelName.IndexOf("INVALID", StringComparison.OrdinalIgnoreCase) >= 0)
@@ -161,7 +161,7 @@ internal sealed class GmailLabelsManager : IGmailLabelsManager
         // A Conflict response comes back as null rather than an exception. Callers treat null as
         // "may already exist" and refresh the cache.
         var response = request.ExecuteWithRetry(_configuration,
-                new List<HttpStatusCode> { HttpStatusCode.Conflict }, returnBehaviour: ReturnBehaviour.Null);
+                new List<HttpStatusCode> { HttpStatusCode.Conflict }, behaviour: ReturnBehaviour.Null);
 
         if (response is not null)
         {
@@ -248,7 +248,7 @@ internal sealed class GmailLabelsManager : IGmailLabelsManager
                 // There is a feature on Google API that will allow the use of nested label paths.
                 // For example, the label "Label 1/Label 1.1/Label 1.1.1" would create the labels "Label 1" and "Label 1/Label 1.1/Label 1.1.1" so the user might not want (or even be able)
                 // to create sub-folders. So, we need to create the actual folder to hold the messages.
-                var labelName = labelElement.LabelName.NormalizeSpaces();
+                var labelName = StringUtil.NormalizeSpaces(labelElement.LabelName);
                 // Only the first label of the path that is found or created goes on the message.
                 // Parent labels touched later on are created but never attached.
                 var processingParents = false;
@@ -592,7 +592,7 @@ internal sealed class GmailLabelsManager : IGmailLabelsManager
         var originalLabelName = labelName;
 
         // Normalize spaces and sanitize (no truncation yet)
-        labelName = labelName.NormalizeSpaces();
+        labelName = StringUtil.NormalizeSpaces(labelName);
         labelName = SanitizeReservedLabelName(labelName);
         // An ordinal comparison, so a change in spacing or case-preserving sanitizing counts as
         // modified. The new name is returned only in that case, and null otherwise.

@@ -93,7 +93,7 @@ public class GoogleAdminService : ServiceBase
     /// <returns>The list of nicknames.</returns>
     public List<string> GetNicknames(string userName)
     {
-        if (!userName.IsValidEmail())
+        if (!StringUtil.IsValidEmail(userName))
                 {
             userName = $"{userName}@{domain}";
         }
@@ -103,7 +103,7 @@ public class GoogleAdminService : ServiceBase
             _configuration,
             null,
             ReturnBehaviour.Default,
-            apiCallName: nameof(GetNicknames));
+            callerMemberName: nameof(GetNicknames));
 
         if (aliases is { AliasesValue: not null })
         {
@@ -131,7 +131,7 @@ public class GoogleAdminService : ServiceBase
     /// </summary>
     public void CreateNickname(string userName, string notused, string nickname)
     {
-        if (!userName.IsValidEmail())
+        if (!StringUtil.IsValidEmail(userName))
                 {
             userName = $"{userName}@{domain}";
         }
@@ -141,7 +141,7 @@ public class GoogleAdminService : ServiceBase
         DomainReplacer.ReplaceDomainAddreses(ref nickname, DomainReplacementType.ExportToImport, _configuration);
         
         var request = directoryService.Users.Aliases.Insert(new Alias { AliasValue = nickname }, userName);
-        request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.Conflict }, ReturnBehaviour.Null, apiCallName: nameof(CreateNickname));
+        request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.Conflict }, ReturnBehaviour.Null, callerMemberName: nameof(CreateNickname));
     }
 
     /// <inheritdoc />
@@ -170,7 +170,7 @@ public class GoogleAdminService : ServiceBase
                 return groups;
             }
 
-            items = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(GetGroups));
+            items = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(GetGroups));
             if (items != null)
             {
                 // A null page response clears the page token so the loop ends instead of repeating
@@ -214,7 +214,7 @@ public class GoogleAdminService : ServiceBase
 
     private string GetGroupNamePart(string input)
     {
-        return input.GetEmailNamePart() + "@" + _configuration.ImportDomain;
+        return StringUtil.GetEmailNamePart(input) + "@" + _configuration.ImportDomain;
     }
 
     /// <inheritdoc />
@@ -226,7 +226,7 @@ public class GoogleAdminService : ServiceBase
     /// <inheritdoc />
     public List<InternalSystemGroupMember> GetGroupMembers(string groupId, CancellationToken token)
     {
-        if (!groupId.IsValidEmail())
+        if (!StringUtil.IsValidEmail(groupId))
                 {
             groupId = $"{groupId}@{domain}";
         }
@@ -242,7 +242,7 @@ public class GoogleAdminService : ServiceBase
                 return members1;
             }
 
-            members = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(GetGroupMembers));
+            members = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(GetGroupMembers));
             if (members != null)
             {
                 request.PageToken = members.NextPageToken;
@@ -278,7 +278,7 @@ public class GoogleAdminService : ServiceBase
         try
         {
             if (Logger.IsDebugEnabled) Logger.Debug("Checking group exists: {GroupId}", groupId);
-            if (!groupId.IsValidEmail())
+            if (!StringUtil.IsValidEmail(groupId))
                     {
                 groupId = $"{groupId}@{domain}";
             }
@@ -288,7 +288,7 @@ public class GoogleAdminService : ServiceBase
                 _configuration,
                 new List<HttpStatusCode> { HttpStatusCode.NotFound },
                 ReturnBehaviour.Null,
-                apiCallName: nameof(GroupExists));
+                callerMemberName: nameof(GroupExists));
             return group != null;
         }
         catch (Exception ex1)
@@ -315,7 +315,7 @@ public class GoogleAdminService : ServiceBase
                 _configuration,
                 new List<HttpStatusCode> { HttpStatusCode.NotFound },
                 ReturnBehaviour.Null,
-                apiCallName: nameof(GetGroup));
+                callerMemberName: nameof(GetGroup));
 
             if (group == null)
             {
@@ -356,7 +356,7 @@ public class GoogleAdminService : ServiceBase
         var groupId = group.ImportId.GetGroupId(domain);
         // An empty group name falls back to the full group address.
         var request = directoryService.Groups.Insert(new Group { Email = groupId, Name = string.IsNullOrEmpty(group.Name) ? groupId : group.Name, Description = group.Description });
-        var newGroup = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(CreateGroup));
+        var newGroup = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(CreateGroup));
 
         return new InternalSystemGroup()
                 {
@@ -385,14 +385,14 @@ public class GoogleAdminService : ServiceBase
             customer = true;
         }
 
-        var groupId = group.ImportId.IsValidEmail() ? group.ImportId : $"{group.ImportId}@{domain}";
+        var groupId = StringUtil.IsValidEmail(group.ImportId) ? group.ImportId : $"{group.ImportId}@{domain}";
         // Domain replacement runs after the customer branch; a customer ID contains no domain, so
         // it passes through unchanged.
         DomainReplacer.ReplaceDomainAddreses(ref memberToUse, DomainReplacementType.ExportToImport, _configuration);
         var request = directoryService.Members.Insert(new Member { Email = customer ? null : memberToUse, Id = customer ? memberToUse : null, Role = member.MemberType }, groupId);
         // Conflict and BadRequest are listed with ReturnBehaviour.Throw, so an existing or
         // rejected membership surfaces to the caller.
-        var response = request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.Conflict, HttpStatusCode.BadRequest }, ReturnBehaviour.Throw, apiCallName: nameof(AddGroupMember));
+        var response = request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.Conflict, HttpStatusCode.BadRequest }, ReturnBehaviour.Throw, callerMemberName: nameof(AddGroupMember));
         return new InternalSystemGroupMember
                         {
                         GroupId = groupId,
@@ -405,7 +405,7 @@ public class GoogleAdminService : ServiceBase
     public void AddGroupAlias(string groupId, string alias)
     {
         var request = directoryService.Groups.Aliases.Insert(new Alias { AliasValue = alias }, groupId);
-        request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.Conflict }, ReturnBehaviour.Throw, apiCallName: nameof(AddGroupAlias));
+        request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.Conflict }, ReturnBehaviour.Throw, callerMemberName: nameof(AddGroupAlias));
     }
 
     /// <summary>
@@ -422,7 +422,7 @@ public class GoogleAdminService : ServiceBase
 
                 // ReturnBehaviour.Default is used, so if the call returns null the CustomerId
                 // dereference throws and customerId stays null.
-                customerId = directoryService.Users.Get(_adminEmail).ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(EnsureCustomerId)).CustomerId;
+                customerId = directoryService.Users.Get(_adminEmail).ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(EnsureCustomerId)).CustomerId;
             }
         }
 
@@ -575,7 +575,7 @@ public class GoogleAdminService : ServiceBase
     public List<string> GetDomains()
     {
         EnsureCustomerId();
-        var domains = directoryService.Domains.List(customerId).ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(GetDomains));
+        var domains = directoryService.Domains.List(customerId).ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(GetDomains));
         if (domains != null && domains.Domains != null && domains.Domains.Count > 0)
             {
             return domains.Domains.Select(c => c.DomainName).ToList();
@@ -620,7 +620,7 @@ public class GoogleAdminService : ServiceBase
     {
         UsersResource.ListRequest request = directoryService.Users.List();
         request.Domain = domain;
-        var response = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(TestUsers));
+        var response = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(TestUsers));
     }
 
     public void TestGroups()
@@ -632,7 +632,7 @@ public class GoogleAdminService : ServiceBase
     {
         if (changePasswordNextLogin)
         {
-            if (!userName.IsValidEmail())
+            if (!StringUtil.IsValidEmail(userName))
             {
                 userName = $"{userName}@{domain}";
             }
@@ -641,7 +641,7 @@ public class GoogleAdminService : ServiceBase
                                                            {
                     ChangePasswordAtNextLogin = true
                 }, userName);
-            request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(UpdateUser));
+            request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(UpdateUser));
         }
     }
 
@@ -817,7 +817,7 @@ public class GoogleAdminService : ServiceBase
         try
         {
             Logger.Debug("Checking user exists");
-            if (!userName.IsValidEmail())
+            if (!StringUtil.IsValidEmail(userName))
                 {
                 userName = $"{userName}@{domain}";
             }
@@ -882,7 +882,7 @@ public class GoogleAdminService : ServiceBase
         {
             Logger.Debug("Getting user email");
 
-            if (!userName.IsValidEmail())
+            if (!StringUtil.IsValidEmail(userName))
                     {
                 userName = $"{userName}@{domain}";
             }
@@ -905,7 +905,7 @@ public class GoogleAdminService : ServiceBase
             try
             {
                 if (Logger.IsDebugEnabled) Logger.Debug("Getting user email for '{UserName}'", userName);
-                if (!userName.IsValidEmail())
+                if (!StringUtil.IsValidEmail(userName))
                         {
                     userName = $"{userName}@{domain}";
                     if (Logger.IsDebugEnabled) Logger.Debug("User name is not an email address. Using {UserName}.", userName);
@@ -917,7 +917,7 @@ public class GoogleAdminService : ServiceBase
                     _configuration,
                     new List<HttpStatusCode> { HttpStatusCode.NotFound },
                     ReturnBehaviour.Throw,
-                    apiCallName: nameof(GetUser));
+                    callerMemberName: nameof(GetUser));
             }
             catch (Exception ex)
             {
@@ -934,7 +934,7 @@ public class GoogleAdminService : ServiceBase
         try
         {
             Logger.Debug("Getting user email");
-            if (!userName.IsValidEmail())
+            if (!StringUtil.IsValidEmail(userName))
                     {
                 userName = $"{userName}@{domain}";
             }
@@ -1016,7 +1016,7 @@ public class GoogleAdminService : ServiceBase
         do
         {
             cancellationToken?.ThrowIfCancellationRequested();
-            sharedDrives = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, apiCallName: nameof(GetSharedDrives));
+            sharedDrives = request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(GetSharedDrives));
 
             if (sharedDrives != null)
             {

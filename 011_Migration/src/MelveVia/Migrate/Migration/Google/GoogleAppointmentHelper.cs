@@ -1,5 +1,4 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Logger;
 using MelveVia.Migrate.Migration.Core;
 
 namespace MelveVia.Migrate.Migration.Google
@@ -14,7 +13,7 @@ namespace MelveVia.Migrate.Migration.Google
         {
             // Id and OriginalLocation both use the same derived id, so the folder can be found
             // again for the same organiser.
-            var folder = new InternalDocument(configuration, appointmentOrganiser.GetEmailNamePart())
+            var folder = new InternalDocument(configuration, StringUtil.GetEmailNamePart(appointmentOrganiser))
             {
                 Id = GetCalendarAttachmentFolderId(appointmentOrganiser),
                 Title = configuration.MigrateGoogleAppointmentAttachmentsFolder,
@@ -34,7 +33,7 @@ namespace MelveVia.Migrate.Migration.Google
         {
             // The id depends only on the part of the address before @, so organisers with the same
             // name in different domains get the same id.
-            return "%_GAAF_%_" + userEmail.GetEmailNamePart();
+            return "%_GAAF_%_" + StringUtil.GetEmailNamePart(userEmail);
         }
     }
 }

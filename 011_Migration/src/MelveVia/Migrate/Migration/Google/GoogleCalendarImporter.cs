@@ -104,13 +104,13 @@ namespace MelveVia.Migrate.Migration.Google
                         {
                             var request = GetCalendarObject(calendar);
                             var result = _googleCalendarServiceFactory.Calendar(_googleAdmin).Calendars.Insert(request).ExecuteWithRetry(
-                                _configuration, additionalAcceptableCodes: acceptableErrors);
+                                _configuration, statusCodes: acceptableErrors);
 
                             // The list entry is re-read after the insert, so the cache holds the
                             // entry's own fields such as TimeZone and Primary, not just the bare
                             // Calendar resource.
                             _existingCalendars[calendar.Name] = _googleCalendarServiceFactory.Calendar(_googleAdmin).CalendarList.Get(result.Id).ExecuteWithRetry(
-                                _configuration, additionalAcceptableCodes: new List<HttpStatusCode> { HttpStatusCode.NotFound });
+                                _configuration, statusCodes: new List<HttpStatusCode> { HttpStatusCode.NotFound });
 
                             _logger.Debug("Created Calendar {CalendarName}, Id :{CalendarEntryId}", calendar?.Name, result?.Id);
                             
@@ -471,7 +471,7 @@ namespace MelveVia.Migrate.Migration.Google
                     }
                 }
 
-                calendarList = listRequest.ExecuteWithRetry(_configuration, additionalAcceptableCodes: acceptableCodes);
+                calendarList = listRequest.ExecuteWithRetry(_configuration, statusCodes: acceptableCodes);
 
                 // A null page, for example an accepted 403, ends paging instead of looping.
                 if (calendarList != null)
@@ -529,7 +529,7 @@ namespace MelveVia.Migrate.Migration.Google
 
             do
             {
-                events = request.ExecuteWithRetry(_configuration, additionalAcceptableCodes: acceptableStatusCodes);
+                events = request.ExecuteWithRetry(_configuration, statusCodes: acceptableStatusCodes);
 
                 if (events != null)
                 {

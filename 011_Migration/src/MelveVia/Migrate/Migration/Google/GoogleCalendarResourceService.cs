@@ -6,9 +6,7 @@ using Google.Apis.Admin.Directory.directory_v1;
 using Google.Apis.Admin.Directory.directory_v1.Data;
 using Google.Apis.Requests;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Logger;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.AnonymiseMapping;
 using ResourcesResource = Google.Apis.Admin.Directory.directory_v1.ResourcesResource;
 
 namespace MelveVia.Migrate.Migration.Google
@@ -40,7 +38,7 @@ namespace MelveVia.Migrate.Migration.Google
             // customer id.
             var request = service.Resources.Calendars.List("my_customer");
 
-            request.ExecuteWithRetry(configuration, methodName: "TestConnection");
+            request.ExecuteWithRetry(configuration, callerMemberName: "TestConnection");
         }
 
         public List<UserConfiguration> GetResourceList(CancellationToken? cancellationToken = null)
@@ -53,7 +51,7 @@ namespace MelveVia.Migrate.Migration.Google
             do
             {
                 cancellationToken?.ThrowIfCancellationRequested();
-                var response = request.ExecuteWithRetry(configuration, methodName: "GetResourceList");
+                var response = request.ExecuteWithRetry(configuration, callerMemberName: "GetResourceList");
 
                 // An empty or missing page ends the loop even if a page token was returned, which
                 // prevents an endless loop.
@@ -78,7 +76,7 @@ namespace MelveVia.Migrate.Migration.Google
             // A not-found reply returns null rather than throwing, so a missing resource yields
             // false and other errors still throw.
             return service.Resources.Calendars.Get("my_customer", id).ExecuteWithRetry(configuration,
-                new List<System.Net.HttpStatusCode> { System.Net.HttpStatusCode.NotFound }, returnBehaviour: ReturnBehaviour.Null, methodName: "ResourceExists") != null;
+                new List<System.Net.HttpStatusCode> { System.Net.HttpStatusCode.NotFound }, behaviour: ReturnBehaviour.Null, callerMemberName: "ResourceExists") != null;
         }
 
         internal string ResolveResourceEmail(string email)
@@ -90,7 +88,7 @@ namespace MelveVia.Migrate.Migration.Google
                 return email;
             }
 
-            var findResource = service.Resources.Calendars.Get("my_customer", email).ExecuteWithRetry(configuration, methodName: "GetResourceEmail");
+            var findResource = service.Resources.Calendars.Get("my_customer", email).ExecuteWithRetry(configuration, callerMemberName: "GetResourceEmail");
             return findResource.ResourceEmail;
         }
 
@@ -123,7 +121,7 @@ namespace MelveVia.Migrate.Migration.Google
                     resource.ResourceType = resourceType;
                 }
 
-                service.Resources.Calendars.Insert(resource, "my_customer").ExecuteWithRetry(configuration, methodName: "CreateResource");
+                service.Resources.Calendars.Insert(resource, "my_customer").ExecuteWithRetry(configuration, callerMemberName: "CreateResource");
             }
             catch (Exception ex)
             {

@@ -125,7 +125,7 @@ namespace MelveVia.Migrate.Migration.Google
 
         users = userLookupResource.ExecuteWithRetry(
           configuration: parameters.Configuration,
-          returnBehaviour: ReturnBehaviour.Default);
+          behaviour: ReturnBehaviour.Default);
         if (users != null)
         {
           // The next page token is set before the items are read, so the loop ends when the
@@ -244,7 +244,7 @@ namespace MelveVia.Migrate.Migration.Google
         {
            ExportName = user.PrimaryEmail.ToLowerInvariant(),
            ImportName = AsUserEmailHelper
-            .ImportExportAsEmailAddress(user.PrimaryEmail.GetEmailNamePart(), configuration.ImportDomain, false)
+            .ImportExportAsEmailAddress(StringUtil.GetEmailNamePart(user.PrimaryEmail), configuration.ImportDomain, false)
             .ToLowerInvariant()
         };
 

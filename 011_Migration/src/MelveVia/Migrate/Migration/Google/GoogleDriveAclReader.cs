@@ -90,7 +90,7 @@ namespace MelveVia.Migrate.Migration.Google
         // can give a null response, which is handled below as no permissions.
         var permissions = permissionsListRequest.ExecuteWithRetry(
           configuration: this.configuration, 
-          returnBehaviour: ReturnBehaviour.ThrowWithDetails, 
+          behaviour: ReturnBehaviour.ThrowWithDetails, 
           actionDetail: fileId,
           ignoreServiceAccountValidation: this.isExport,
           ignoreHttpMessage: new List<HttpStatusCode> { HttpStatusCode.NotFound },

@@ -9,7 +9,6 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan.CsvMapping;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.GoogleDrive;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Report;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Validation;
-using MelveVia.Migrate.Migration.Core.Google;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.MaaS;
 using MelveVia.Migrate.Migration.Google;
@@ -25,6 +24,7 @@ using System.Collections.Specialized;
 using System.Net;
 using System.Web;
 using Group = Google.Apis.Admin.Directory.directory_v1.Data.Group;
+using File = Google.Apis.Drive.v2.Data.File;
 
 namespace MelveVia.Migrate.Migration.Google;
 

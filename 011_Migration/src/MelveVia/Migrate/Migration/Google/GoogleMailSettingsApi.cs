@@ -3,6 +3,7 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using Google.Apis.Gmail.v1;
 using Google.Apis.Gmail.v1.Data;
+using Delegate = Google.Apis.Gmail.v1.Data.Delegate;
 using System.Collections.Generic;
 
 namespace MelveVia.Migrate.Migration.Google

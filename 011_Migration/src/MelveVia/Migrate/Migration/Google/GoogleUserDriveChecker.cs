@@ -3,7 +3,6 @@ using System.Net;
 using BitFaster.Caching.Lru;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Google.DriveSettings;
 using Google;
 using Google.Apis.Drive.v2.Data;
 using NLog;

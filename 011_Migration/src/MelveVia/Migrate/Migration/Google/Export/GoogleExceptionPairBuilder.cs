@@ -76,7 +76,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                 return null;
             }
 
-            return (dateTimeUtc.GetZTime(), allDay);
+            return (ICalHelper.GetZTime(dateTimeUtc), allDay);
         }
     }
 }

@@ -178,7 +178,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                 List<Space> spaces = new List<Space>();
                 // A bare export name is turned into an address on the export domain, giving
                 // "name@domain" for a value that is not already an email.
-                var user = ((_user.ExportName.IsValidEmail()) ? _user.ExportName : _user.ExportName + "@" + _configuration.ExportDomain);
+                var user = ((StringUtil.IsValidEmail(_user.ExportName)) ? _user.ExportName : _user.ExportName + "@" + _configuration.ExportDomain);
 
                 List<Membership> memberships;
                 try
@@ -394,7 +394,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
 
         private string GetChatSpaceName(UserConfiguration user)
         {
-            return (user.ExportName.IsValidEmail()) ? user.ExportName : user.ExportName + "@" + _configuration.ExportDomain;
+            return (StringUtil.IsValidEmail(user.ExportName)) ? user.ExportName : user.ExportName + "@" + _configuration.ExportDomain;
         }
 
         #endregion Private Methods

@@ -1,6 +1,5 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using Google.Apis.Drive.v2.Data;
 using Google.Apis.HangoutsChat.v1;

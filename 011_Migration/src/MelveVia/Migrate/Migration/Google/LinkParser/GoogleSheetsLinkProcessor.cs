@@ -176,7 +176,7 @@ public partial class GoogleSheetsLinkProcessor
         request.Fields = "sheets(properties(title,sheetId),data(startRow,startColumn,rowData(values(userEnteredValue,formattedValue,hyperlink,textFormatRuns,userEnteredFormat(textFormat(link)),effectiveFormat(textFormat(link)),chipRuns(startIndex,chip(richLinkProperties(uri,mimeType)))))))";
 
         IList<Sheet> sheets = request
-            .ExecuteWithRetry(this.configuration, operationName: "FetchSheetGridData")
+            .ExecuteWithRetry(this.configuration, callerMemberName: "FetchSheetGridData")
             .Sheets;
 
         // With a single range requested, the first sheet is the one asked for. A null list gives

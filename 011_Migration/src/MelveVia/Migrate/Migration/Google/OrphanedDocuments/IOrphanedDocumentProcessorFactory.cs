@@ -1,6 +1,5 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.BackUp;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 
 namespace MelveVia.Migrate.Migration.Google.OrphanedDocuments;

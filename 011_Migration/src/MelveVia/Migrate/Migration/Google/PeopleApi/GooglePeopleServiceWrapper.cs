@@ -75,7 +75,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             {
                 // The page token is copied right after each call. The loop ends when the service
                 // returns no further token, which also covers a single-page result.
-                result = otherContactsList_request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "GetOtherContacts");
+                result = otherContactsList_request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "GetOtherContacts");
                 otherContactsList_request.PageToken = result.NextPageToken;
                 if (result.OtherContacts != null && result.OtherContacts.Any())
                 {
@@ -143,7 +143,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             ListConnectionsResponse? result;
             do
             {
-                result = connectionsList_Request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "GetContacts");
+                result = connectionsList_Request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "GetContacts");
                 connectionsList_Request.PageToken = result.NextPageToken;
                 // The sync token is stored only when the response has one. Because the loop
                 // continues until there is no page token, the last stored value is from the final
@@ -176,7 +176,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             var createContactRequest = _peopleService.People.CreateContact(contact);
             createContactRequest.PersonFields =
                 "fileAses,addresses,ageRanges,biographies,birthdays,calendarUrls,clientData,coverPhotos,emailAddresses,events,externalIds,genders,imClients,interests,locales,locations,memberships,metadata,miscKeywords,names,nicknames,occupations,organizations,phoneNumbers,photos,relations,sipAddresses,skills,urls,userDefined";
-            var result = createContactRequest.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "CreateContact");
+            var result = createContactRequest.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "CreateContact");
             _logger.Trace("Executed created contact request ({Emails}) for user {UserEmail}", emails, _userEmail);
 
             return result;
@@ -220,9 +220,9 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
                 response = request.ExecuteWithRetry(
                               _configuration,
                               isExport: isExport,
-                              expectedCodes: new List<HttpStatusCode>() { HttpStatusCode.BadGateway },
-                              scopeMessageType: ScopeMessageType.Unknown,
-                              logMessage: "BatchCreateContacts");
+                              statusCodes: new List<HttpStatusCode>() { HttpStatusCode.BadGateway },
+                              scope: ScopeMessageType.Unknown,
+                              callerMemberName: "BatchCreateContacts");
             }
             catch (Exception ex)
             {
@@ -315,7 +315,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
                 batchRequest.Contacts.Add(contact.ResourceName, contact);
             }
             var request = _peopleService.People.BatchUpdateContacts(batchRequest);
-            var response = request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "BatchUpdateContacts");
+            var response = request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "BatchUpdateContacts");
 
             //Make-up result of a batch insert
             foreach (var res in response.UpdateResult)
@@ -357,7 +357,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             };
 
             var request = _peopleService.People.BatchDeleteContacts(req);
-            request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "BatchDeleteContacts");
+            request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "BatchDeleteContacts");
             _logger.Trace("Executed Batch Delete Contacts");
         }
 
@@ -383,7 +383,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             request.UpdatePersonFields = string.IsNullOrEmpty(updateMask) ? _contactUpdateMask : updateMask;
             request.PersonFields =
                 "fileAses,addresses,ageRanges,biographies,birthdays,calendarUrls,clientData,coverPhotos,emailAddresses,events,externalIds,genders,imClients,interests,locales,locations,memberships,metadata,miscKeywords,names,nicknames,occupations,organizations,phoneNumbers,photos,relations,sipAddresses,skills,urls,userDefined";
-            var result = request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "UpdateContact");
+            var result = request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "UpdateContact");
             _logger.Trace("Executed update contact request ({Emails}) for user {UserEmail}", emails, _userEmail);
             return result;
         }
@@ -392,7 +392,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
         {
             _logger.Trace("Executing delete contact request with resourceName {ResourceName}", resourceName);
             PeopleResource.DeleteContactRequest request = _peopleService.People.DeleteContact(resourceName);
-            request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "DeleteContact");
+            request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "DeleteContact");
             _logger.Trace("Executed delete contact request with resourceName {ResourceName}", resourceName);
         }
 
@@ -414,7 +414,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             ListConnectionsResponse? result;
             do
             {
-                result = connectionsList_Request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "GetUserContactsAsDictionary");
+                result = connectionsList_Request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "GetUserContactsAsDictionary");
                 connectionsList_Request.PageToken = result.NextPageToken;
                 if (result.Connections != null && result.Connections.Any())
                 {
@@ -441,7 +441,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             _logger.Trace("Obtain Contact Group by resource name {ResourceName}", resourceName);
             var getRequest = _peopleService.ContactGroups.Get(resourceName);
             getRequest.GroupFields = GroupFields_Default;
-            var result = getRequest.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "GetContactGroup");
+            var result = getRequest.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "GetContactGroup");
             _logger.Trace("Obtained Contact Group by resource name {ResourceName}", resourceName);
 
             return result;
@@ -458,7 +458,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             ListContactGroupsResponse? result;
             do
             {
-                result = listRequest.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "GetContactGroups");
+                result = listRequest.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "GetContactGroups");
                 listRequest.PageToken = result.NextPageToken;
                 if (result.ContactGroups != null && result.ContactGroups.Any())
                 {
@@ -483,7 +483,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
                 ClientData = group.ClientData
             };
             var request = _peopleService.ContactGroups.Create(new CreateContactGroupRequest() { ContactGroup = newGroup });
-            var result = request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "CreateContactGroup");
+            var result = request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "CreateContactGroup");
             _logger.Trace("Executed create group request. Group name: {GroupName}", group.Name);
             return result;
         }
@@ -509,7 +509,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             };
 
             var request = _peopleService.ContactGroups.Update(req, group.ResourceName);
-            var result = request.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "UpdateContactGroup");
+            var result = request.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "UpdateContactGroup");
             _logger.Trace("Executed update group request. Group name: {GroupName}", group.Name);
             return result;
         }
@@ -568,7 +568,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             listRequest.Sources = source;
             do
             {
-                var next = listRequest.ExecuteWithRetry(_configuration, isExport: isExport, logMessage: "ListDirectoryPeople");
+                var next = listRequest.ExecuteWithRetry(_configuration, isExport: isExport, callerMemberName: "ListDirectoryPeople");
                 listRequest.PageToken = next.NextPageToken;
                 if (next.People != null && next.People.Any())
                 {

@@ -180,7 +180,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
       // Mailbox users are keyed by their full address in the import domain, others by the import
       // name, and the value is sanitised before becoming a folder name.
       var identity = this.userConfiguration.ObjectType == UserType.mailbox
-        ? this.userConfiguration.ImportName.ImportExportAsEmailAddress(this.configuration.ImportDomain)
+        ? AsUserEmailHelper.ImportExportAsEmailAddress(this.userConfiguration.ImportName, this.configuration.ImportDomain)
         : this.userConfiguration.ImportName;
 
       storageLocation = Path.Combine(storageLocation, StringUtil.SanitiseUserId(identity));

@@ -137,7 +137,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         {
             Id = _messageId,
             Title = GetDocumentTitle(entry.Name, vaultDriveMetadata),
-            MimeType = extension.GetMimeTypeFromExtension(),
+            MimeType = StringUtil.GetMimeTypeFromExtension(extension),
             Hash = vaultDriveMetadata.Hash,
             FileName = GetDocumentFileName(entry.Name, vaultDriveMetadata),
             Extension = extension,

@@ -2,6 +2,7 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Google.DriveApi;
 using Google.Apis.Drive.v2.Data;
 using NLog;
+using File = Google.Apis.Drive.v2.Data.File;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,6 +10,7 @@ using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Google.Import.Spaces.Interfaces;
 using NLog;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using Thread = Google.Apis.HangoutsChat.v1.Data.Thread;
 
 namespace MelveVia.Migrate.Migration.Google.Import.Spaces
 {
