@@ -10,6 +10,11 @@ namespace MelveVia.Grpc.Common.Models.Enums
         Warning,
         Error,
         Fatal,
-        Information = Info
+
+        // Other spellings that callers use for the values above.
+        None = Unknown,
+        Information = Info,
+        Warn = Warning,
+        Critical = Fatal,
     }
 }

@@ -212,7 +212,7 @@ namespace MelveVia.Migrate.Migration.Pst
             
             var failedMail = GetFailedItemManager().GetFailedItems(_configuration, _user.ImportName, MessageType.Mail, _user.ExportName);
 
-            if (failedMail.IsNullOrEmpty())
+            if (failedMail == null || !failedMail.Any())
             {
                 _logger.Debug("No failed items ids for user {mailbox}", _user.ImportName);
                 return;
@@ -233,7 +233,7 @@ namespace MelveVia.Migrate.Migration.Pst
             var pstFiles = new HashSet<string>();
             foreach (var failedItem in failedMail)
             {
-                if (failedItem.SourceIds.TryGetValue(MailMessage.SourcePstFileIdKey, out var file))
+                if (failedItem.SourceIds.TryGetValue(PSTFailedItemHelper.PSTIDs.FILE_PATH, out var file))
                 {
                     pstFiles.Add(file);
                 }
