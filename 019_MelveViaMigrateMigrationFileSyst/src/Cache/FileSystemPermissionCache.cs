@@ -5,13 +5,13 @@ using MelveVia.Migrate.Migration.FileSystem.Models;
 using MelveVia.Migrate.Migration.FileSystem.Interfaces;
 using NLog;
 
-namespace MelveVia.Migrate.Migration.FileSystem.Cache;
+namespace MelveVia.Migrate.Migration.FileSystem.Export;
 
 /// <summary>
 /// FileSystem-specific permission cache with two-phase on-demand analysis.
 /// Extends the base file system cache with summary and analysis capabilities.
 /// </summary>
-public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermissionCache
+public partial class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermissionCache
 {
     /// <summary>
     /// The 'new' modifier hides the base class Logger, so entries written from this class carry
@@ -19,6 +19,7 @@ public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermiss
     /// </summary>
     private static new readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
+#if FILESYSTEM_MEMORY_SUMMARIES
     #region Summary Cache (Phase 1)
 
     /// <summary>
@@ -37,6 +38,8 @@ public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermiss
         
         Logger.Info($"FileSystemPermissionCache initialized with summary cache");
     }
+
+#endif
 
     #region On-Demand Pattern Analysis (Single Loop Search)
 
@@ -136,6 +139,7 @@ public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermiss
         }
     }
 
+#if FILESYSTEM_MEMORY_SUMMARIES
     /// <summary>
     /// Stores a folder summary during audit for later on-demand analysis.
     /// </summary>
@@ -233,6 +237,7 @@ public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermiss
         return summary;
     }
 
+#endif
     #endregion
 
     #region File On-Demand Analysis
@@ -304,6 +309,7 @@ public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermiss
         }
     }
 
+#if FILESYSTEM_MEMORY_SUMMARIES
     /// <summary>
     /// Marks a folder as exported with inherited permissions disabled, so contained files can inherit this information.
     /// </summary>
@@ -325,6 +331,8 @@ public class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermiss
             Logger.Warn($"Attempted to mark folder '{folderPath}' as exported with inherited permissions disabled, but folder not found in cache");
         }
     }
+
+#endif
 
     /// <summary>
     /// Makes decision if we should revert the Limited Access on Root flag to true

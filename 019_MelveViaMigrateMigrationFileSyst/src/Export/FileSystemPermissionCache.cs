@@ -10,7 +10,7 @@ namespace MelveVia.Migrate.Migration.FileSystem.Export;
 /// <summary>
 /// Manages caching of folder permission summaries during export process that work best with many files and folders.
 /// </summary>
-public class FileSystemPermissionCache : IFileSystemPermissionCache, IDisposable
+public partial class FileSystemPermissionCache : IFileSystemPermissionCache, IDisposable
 {
     private readonly GenericSqliteBackedDictionary<InternalBinaryValue, FileSystemFolderPermissionSummary> _folderCache;
     private static readonly Logger Logger = LogManager.GetLogger(nameof(FileSystemPermissionCache));
@@ -24,7 +24,7 @@ public class FileSystemPermissionCache : IFileSystemPermissionCache, IDisposable
         // There is one table per user name, so each user's export keeps its summaries apart. The
         // user name becomes part of the table name.
         var tableName = "TempFileSystemFolderCache_" + userName;
-        var sqliteBackedDictionary = new SqliteBackedDictionary<FileSystemFolderPermissionSummary>(configuration, userName, tableName, dedicated: true, dbAccessCreator);
+        var sqliteBackedDictionary = new SqliteBackedDictionary<FileSystemFolderPermissionSummary>(configuration, userName, tableName, false, dbAccessCreator);
 
         // Disable caching of dictionary for extended period of time, as summaries caching wants to track changes to sqlite storage in real time
         sqliteBackedDictionary.CacheSize = 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace MelveVia.Migrate.Migration.FileSystem.Models;
@@ -41,6 +42,18 @@ public class FileSystemFolderPermissionSummary
     /// True when a folder higher up the tree has broken inheritance.
     /// </summary>
     public bool HasRestrictedAncestor { get; set; }
+
+    /// <summary>
+    /// The length of FolderPath.
+    /// </summary>
+    [JsonIgnore]
+    public int Length => FolderPath.Length;
+
+    /// <summary>
+    /// The number of folders in FolderPath ("C:\a\b" is 2 deep, a root 0).
+    /// </summary>
+    [JsonIgnore]
+    public int Depth => FolderPath.TrimEnd('\\', '/').Count(c => c == '\\' || c == '/') - (FolderPath.StartsWith(@"\\") ? 3 : 0);
 
     public override string ToString()
     {
