@@ -26,7 +26,18 @@ public enum ImapAuthentication
     UserCredentials,
 
     [Description("Proxy Auth")]
-    ProxyAuth
+    ProxyAuth,
+
+    // Values that callers name and that had no member of their own.
+    E_OAuth = 3,
+    GssApi = 4,
+
+    // Other spellings that callers use for the values above.
+    LoginUser = UserCredentials,
+    E_Basic = UserCredentials,
+    Plain = UserCredentials,
+    LoginMaster = AdminCredentials,
+    LoginImpersonate = ProxyAuth,
 }
 
 /// <summary>
@@ -43,7 +54,11 @@ public enum ImapSpecialFolderType
     Deleted,
     Archive,
     Flagged,
-    All
+    All,
+
+    // Other spellings that callers use for the values above.
+    Sent = SentItems,
+    Trash = Deleted,
 }
 
 /// <summary>
@@ -64,6 +79,9 @@ public enum LanguagePreference
     Swedish,
     Finnish,
     Custom1,
+
+    // Values that callers name and that had no member of their own.
+    English_LDAP,
 }
 
 public enum LicenseState
@@ -73,7 +91,12 @@ public enum LicenseState
     Expired,
     InvalidVersion,
     InvalidPlatform,
-    InvalidDomain
+    InvalidDomain,
+
+    // Other spellings that callers use for the values above.
+    VALID = Valid,
+    LICENSE_EXPIRED = Expired,
+    UNLICENSED_PLATFORM = InvalidPlatform,
 }
 
 /// <summary>
@@ -92,13 +115,28 @@ public enum MailFlagStatus
 {
     None,
     Complete,
-    Marked
+    Marked,
+
+    // Other spellings that callers use for the values above.
+    Flag = Marked,
+    Flagged = Marked,
+    FollowUp = Marked,
+    MarkedAsComplete = Complete,
+    NoFlag = None,
 }
 
 public enum MailProcessingMode
 {
     Mail,
-    Chat
+    Chat,
+
+    // Values that callers name and that had no member of their own.
+    None = 2,
+    Export = 3,
+    GatherMailMetadata = 4,
+
+    // Other spellings that callers use for the values above.
+    Email = Mail,
 }
 
 /// <summary>
@@ -134,7 +172,35 @@ public enum MigrationFolders
     NoInboxAndSent = 7,
 
     [Description("All except Deleted Items")]
-    NoDeleted = 8
+    NoDeleted = 8,
+
+    // Other spellings that callers use for the values above.
+    AllFolders = All,
+    None = All,
+    Default = All,
+    OnlyInboxFolder = SpecifiedOnly,
+    ExcludeSent = SpecifiedOnly,
+    IncludeFolders = SpecifiedOnly,
+    AllInboxFolders = InboxOnly,
+    UserMailsReceived = InboxOnly,
+    OnlyInboxFolders = NoInbox,
+    SentItems = NoInbox,
+    FoldersSent = NoInbox,
+    AllSentitemFolders = SentOnly,
+    SentItemsOnly = SentOnly,
+    UserMailsSent = SentOnly,
+    OnlySentitemFolders = NoSent,
+    InboxAndSentItemsKeepTrash = NoSent,
+    FoldersReceived = NoSent,
+    TopLevelInboxandSentFolders = InboxAndSent,
+    InboxAndSentItemsOnly = InboxAndSent,
+    FoldersMailsSent = InboxAndSent,
+    OnlyInboxandSentFolders = NoInboxAndSent,
+    InboxAndSentItems = NoInboxAndSent,
+    FoldersSentReceived = NoInboxAndSent,
+    ExceptDeleteditemsFolders = NoDeleted,
+    SentItemsKeepTrash = NoDeleted,
+    ExcludeTrash = NoDeleted,
 }
 
 public enum MigrationMethod
@@ -146,7 +212,10 @@ public enum MigrationMethod
     /// The name PassThrough is shown as "Immediate".
     /// </summary>
     [Description("Immediate")]
-    PassThrough
+    PassThrough,
+
+    // Values that callers name and that had no member of their own.
+    Hybrid = 2,
 }
 
 public enum MigrationPhase
@@ -161,12 +230,15 @@ public enum MigrationPhase
     Delta,
 
     [Description(nameof(Troubleshooting))]
-    Troubleshooting
+    Troubleshooting,
+
+    // Values that callers name and that had no member of their own.
+    Foundation = 4,
 }
 
 /// <summary>
-/// The attribute marks 1, GoogleAppsMigration, as the default; there is no member with value 0, so
-/// a default enum variable is not a named platform.
+/// The attribute marks 1, GoogleAppsMigration, as the default; a default enum variable is 0,
+/// Unknown, which names no platform.
 /// </summary>
 [DefaultValue(1)]
 public enum MigrationPlatformExport
@@ -382,7 +454,159 @@ public enum MigrationPlatformExport
     [Description("Test Platform")]
     [PlatformGroup(name: "Test", category: "Test Platforms", detailsAttributeId: "connDetailsDummyPlatform")]
     [PlatformIcon(iconString: "/Content/icons/dummyplatform-hi.png")]
-    DummyPlatform = 999
+    DummyPlatform = 999,
+
+    // Values that callers name and that had no member of their own.
+    Unknown = 0,
+    OneDrive = 42,
+    SharePointOnline = 43,
+    GoogleSharedDrive = 44,
+    GoogleTeamDrives = 45,
+    MicrosoftTeams = 46,
+    O365Group = 47,
+    Office365Hybrid = 48,
+    ExchangeOnline = 49,
+    LiveExchange = 50,
+    EwsExchange = 51,
+    ExchangeEWS = 52,
+    ExchangeMaasDoc = 53,
+    ExchangeOnPremisePsh = 54,
+    DemoToOffice365 = 55,
+    ExportExchangePST = 56,
+    PublicFolders2013 = 57,
+    PublicFolders365 = 58,
+    GroupWise = 59,
+    GroupwisePublicFolders = 60,
+    GroupwiseResources = 61,
+    ICloud = 62,
+    GoogleCloudCsv = 63,
+    GoogleGmailBackup = 64,
+    GoogleGmailToExchange = 65,
+    ContactsGoogle = 66,
+    TasksGoogle = 67,
+    CalendarGoogle = 68,
+    ConstantContactContacts = 69,
+    ConstantContactActivities = 70,
+    DiscoSharePoint = 71,
+    HistorySharePoint = 72,
+    Refresh = 73,
+    Life = 74,
+    SharePointExternal = 75,
+    SharePointNoPackage = 76,
+    SharePointFromXml = 77,
+    SharePointListToSharePointList = 78,
+    SharePointSubsiteToSharePointSubsite = 79,
+    SharePointOnlineCsomToSharePointCsom = 80,
+    SharePointOnlineCsomToAzure = 81,
+    SharePointOnlineRestToSharePointCsom = 82,
+    SharepointOnlineSharepointOnline = 83,
+    SharepointDocuments = 84,
+    SharepointMetadata = 85,
+    SharepointOnlineRoleAssignments = 86,
+    SharePointToIEW = 87,
+    SharePointToSeamless = 88,
+    SPAgenticAI = 89,
+    WorksiteToDrive = 90,
+    OneNote = 91,
+    Files = 92,
+    Export = 93,
+    Dummy2 = 94,
+    SkypeUcwa = 95,
+    ImapSourcePot = 96,
+    A1 = 97,
+    Common = 98,
+    DataHosting = 99,
+    NoFolder = 100,
+    Kerio = 101,
+    Kerio8 = 102,
+    KerioV6 = 103,
+    KerioV7 = 104,
+    MailenableEnterprise = 105,
+    MdaemonPro13 = 106,
+    MdaemonPro14 = 107,
+    MdaemonPro15 = 108,
+    MdaemonPro161 = 109,
+    MdaemonPro162 = 110,
+    Protinus = 111,
+    VCloudRecall = 112,
+
+    // Other spellings that callers use for the values above.
+    None = Unknown,
+    UNKNOWN = Unknown,
+    Google = GoogleAppsMigration,
+    GoogleApps = GoogleAppsMigration,
+    GoogleV1 = GoogleAppsMigration,
+    GoogleWorkspace = GoogleAppsMigration,
+    GoogleWorkSpace = GoogleAppsMigration,
+    Gsuite = GoogleAppsMigration,
+    GMail = GoogleAppsMigration,
+    GoogleDrive = GoogleAppsMigration,
+    GoogleDriveLibrary = GoogleAppsMigration,
+    Gmail = GoogleVault,
+    GoogleVaultExport = GoogleVault,
+    GoogleVaultV1 = GoogleVault,
+    PST = Pst,
+    PstV1 = Pst,
+    GroupWise2012 = GroupWise2014,
+    MS2010 = Exchange2010,
+    MS2013 = Exchange2013,
+    ExchangeWS2007 = Exchange2007,
+    Ews = Office365,
+    Exchange365 = Office365,
+    ExchangeWSO365 = Office365,
+    O365 = Office365,
+    m365 = Office365,
+    MsGraph = Office365,
+    IMAP = Imap,
+    ImapImport = Imap,
+    ImapV1 = Imap,
+    ZimbraImport = Zimbra,
+    ZimbraV1 = Zimbra,
+    DiskImport = FileSystem,
+    LocalV1 = FileSystem,
+    BoxImport = Box,
+    BoxStorage = Box,
+    BoxV1 = Box,
+    DropBox = Dropbox,
+    DropboxImport = Dropbox,
+    DropboxStorage = Dropbox,
+    DropboxV1 = Dropbox,
+    DropboxPersonal = Dropbox,
+    LegacyFileArchiveExport = MailArchive,
+    MailArchiveV1 = MailArchive,
+    Mbox = MailArchive,
+    SharePoint = SharePoint2013,
+    Sharepoint = SharePoint2013,
+    SharePointExport = SharePoint2013,
+    SharePointOnPrem = SharePoint2013,
+    SharePoint2013OnPremise = SharePoint2013,
+    SharePointV1 = SharePoint2016,
+    SharePoint2016OnPremise = SharePoint2016,
+    SharePointV2 = SharePoint2019,
+    SharePoint2019OnPremise = SharePoint2019,
+    AzureStorageExport = AzureStorage,
+    AzureV1 = AzureStorage,
+    GoogleCloud = GoogleCloudStorage,
+    GoogleCloudStorageExport = GoogleCloudStorage,
+    GoogleCloudPlatformV1 = GoogleCloudStorage,
+    GoogleTakeoutExport = GoogleTakeout,
+    GoogleTakeoutV1 = GoogleTakeout,
+    GoogleCloudStorageArchive = GoogleTakeout,
+    GoogleStorageBackupExport = BackupGoogleCloudStorage,
+    GoogleCloudStorageBackup = BackupGoogleCloudStorage,
+    AmazonS3 = AmazonStorage,
+    AmazonStorageExport = AmazonStorage,
+    AmazonV1 = AmazonStorage,
+    AmazonStorageBackupExport = BackupAmazonStorage,
+    Dummy = DummyPlatform,
+    DummyArchiveExport = DummyPlatform,
+    DummyWebApi = DummyPlatform,
+    OneDriveExport = OneDrive,
+    OneDriveAccounts = OneDrive,
+    O365OneDrive = OneDrive,
+    O365_ONEDRIVE = OneDrive,
+    SharepointOnline = SharePointOnline,
+    GoogleDriveSharedDrives = GoogleSharedDrive,
 }
 
 /// <summary>
@@ -513,4 +737,104 @@ public enum MessageType
     /// Link Parser.
     /// </summary>
     LinkParser = 20,
+
+    // Values that callers name and that had no member of their own.
+    Unknown = 21,
+    Item = 22,
+    Alias = 23,
+    AppointmentAttachment = 24,
+    DocumentPermission = 25,
+    InternalDocumentVersion = 26,
+    GoogleSiteListItemVersion = 27,
+    GoogleSharedDriveMember = 28,
+    SharedDrive = 29,
+    OrphanedDocuments = 30,
+    ProvisionUserOneDriveFolders = 31,
+    ProvisionUserOneDrivePermissions = 32,
+    SiteLibrary = 33,
+    SitesList = 34,
+    StorageProperty = 35,
+    TeamMessageEmail = 36,
+    TeamPrivateChat = 37,
+    Vault = 38,
+    eSigned = 39,
+    ExportItem = 40,
+    ExportItemFailed = 41,
+    Exchange = 42,
+    SharePoint = 43,
+    Error = 44,
+    Information = 45,
+    Updated = 46,
+    Ok = 47,
+    Removing = 48,
+    Warning = 49,
+    Failed = 50,
+
+    // Other spellings that callers use for the values above.
+    Email = Mail,
+    eMail = Mail,
+    MAIL = Mail,
+    Gmail = Mail,
+    MailItem = Mail,
+    MailMessage = Mail,
+    MailBox = Mail,
+    Message = Mail,
+    MimeMessage = Mail,
+    CALENDAR = Calendar,
+    CalendarContainer = Calendar,
+    CONTACT = Contact,
+    Address = Contact,
+    ContactGroup = Group,
+    DistributionList = Group,
+    GROUP_MEMBER_MIGRATION = GroupMember,
+    TASK = Task,
+    Tasks = Task,
+    TaskRequest = Task,
+    ToDoItem = Task,
+    DOCUMENT = Document,
+    Drive = Document,
+    DriveFiles = Document,
+    File = Document,
+    GoogleDrive = Document,
+    GoogleUserDrive = Document,
+    InternalDocument = Document,
+    DocumentToProcess = Document,
+    ProcessDocument = Document,
+    ExportDocument = Document,
+    UserDocument = Document,
+    OneDrive = Document,
+    PersonalFolderDocument = Document,
+    ImportExportFile = Document,
+    Attachment = Document,
+    Found = Document,
+    FoundTop = Document,
+    DOCUMENT_FOLDER = DocumentFolder,
+    DriveFolders = DocumentFolder,
+    DriveItems = DocumentFolder,
+    Files = DocumentFolder,
+    FolderImport = DocumentFolder,
+    FolderDocument = DocumentFolder,
+    ExportDocumentFolder = DocumentFolder,
+    FileSystemFolder = DocumentFolder,
+    GoogleUserDriveFolders = DocumentFolder,
+    InternalFolder = DocumentFolder,
+    OneDriveFolder = DocumentFolder,
+    Notes = Note,
+    InternalNote = Note,
+    StickyNote = Note,
+    Chat = ChatMessage,
+    GoogleChat = ChatMessage,
+    TeamMessage = ChatMessage,
+    ChatAttachments = GoogleChatAttachment,
+    TeamPlanner = TeamPlan,
+    MailboxRule = MailRule,
+    MailboxRules = MailRule,
+    UserRules = MailRule,
+    TeamChannelTab = ChannelTab,
+    Rehydration = PrivateChatRehydrationMessage,
+    Space = GoogleSpace,
+    Channel = GoogleSpace,
+    DirectMessageSpace = GoogleSpace,
+    DriveLink = LinkParser,
+    Undefined = Unknown,
 }
