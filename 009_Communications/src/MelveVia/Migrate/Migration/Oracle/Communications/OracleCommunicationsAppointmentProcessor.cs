@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using NLog;
 using System;

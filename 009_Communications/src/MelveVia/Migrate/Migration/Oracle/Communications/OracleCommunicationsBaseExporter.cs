@@ -16,14 +16,14 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
 
         protected UserConfiguration _userConfiguration;
         protected IUserStatistics _userStatistics;
-        protected Interfaces.IImportMonitor _monitor;
+        protected Core.Interfaces.IImportMonitor _monitor;
 
         protected Core.Configuration _configuration;
 
         protected abstract string Username { get; }
         protected abstract string Password { get; }
 
-        protected OracleCommunicationsBaseExporter(Core.Configuration configuration, UserConfiguration userConfiguration, IUserStatistics statistics, Interfaces.IImportMonitor monitor)
+        protected OracleCommunicationsBaseExporter(Core.Configuration configuration, UserConfiguration userConfiguration, IUserStatistics statistics, Core.Interfaces.IImportMonitor monitor)
         {
             _configuration = configuration;
             _userStatistics = statistics;

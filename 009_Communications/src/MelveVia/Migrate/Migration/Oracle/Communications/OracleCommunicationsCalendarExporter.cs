@@ -32,7 +32,7 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
         protected override string Username { get { return _configuration.OracleCommunicationsCalendarUsername; } }
         protected override string Password { get { return _configuration.OracleCommunicationsCalendarPassword; } }
 
-        public OracleCommunicationsCalendarExporter(Core.Configuration configuration, UserConfiguration userConfiguration, IUserStatistics statistics, Interfaces.IImportMonitor monitor) : base(configuration, userConfiguration, statistics, monitor)
+        public OracleCommunicationsCalendarExporter(Core.Configuration configuration, UserConfiguration userConfiguration, IUserStatistics statistics, Core.Interfaces.IImportMonitor monitor) : base(configuration, userConfiguration, statistics, monitor)
         {
             InitWebRequestHelper(new OracleCommunicationsWebRequestHelper(configuration, Username, Password));
 

@@ -148,6 +148,22 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
             }
         }
 
+        /// <summary>
+        /// Runs the export and turns a rejected login of the contacts or calendar server into an
+        /// export exception that says so; any other failure passes unchanged.
+        /// </summary>
+        private T CheckForErrors<T>(Func<T> action)
+        {
+            try
+            {
+                return action();
+            }
+            catch (System.Net.WebException ex) when ((ex.Response as System.Net.HttpWebResponse)?.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            {
+                throw new OracleCommunicationExporterException("Wrong Oracle Communications credentials", ex);
+            }
+        }
+
         private void ThrowIfConfigurationIncomplete(UserConfiguration configuration)
         {
             ThrowIf.Argument.IsEmpty(configuration.ExportName, nameof(configuration.ExportName));

@@ -92,7 +92,7 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
                 return string.Empty;
             }
 
-            return Constants.Questionmark + string.Join(Constants.Space, queryString.Select(pair => WebUtility.UrlEncode(pair.Key) + Constants.EqualSign + WebUtility.UrlEncode(pair.Value)));
+            return Constants.Questionmark + string.Join(Constants.Ampersand, queryString.Select(pair => WebUtility.UrlEncode(pair.Key) + Constants.EqualSign + WebUtility.UrlEncode(pair.Value)));
         }
 
         private string _ProcessWebRequest(WebRequest request, string info)

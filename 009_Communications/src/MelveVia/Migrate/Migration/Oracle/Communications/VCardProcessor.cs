@@ -6,7 +6,7 @@ using MelveVia.Grpc.Common.MessageRequests;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using NLog;
-using static MelveVia.Migrate.Migration.Core.Constants;
+using static MelveVia.Migrate.Migration.Oracle.Communications.Constants;
 
 namespace MelveVia.Migrate.Migration.Oracle.Communications
 {
