@@ -275,6 +275,9 @@ namespace MelveVia.Migrate.Common
         AzureOffice365,
         [Description("Azure Hosted")]
         AzureHosted,
+        // Other spellings the SharePoint parts use: the service's own storage, and a storage account of ours.
+        Office365 = AzureOffice365, ApiContent = AzureOffice365, Bulk = AzureOffice365,
+        AzureStorage = AzureHosted, MelveVia = AzureHosted, Import = AzureHosted, Azure = AzureHosted, Container = AzureHosted,
     }
 
     /// <summary>
