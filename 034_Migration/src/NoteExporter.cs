@@ -6,6 +6,8 @@ using System;
 using System.Linq;
 using InternalNote = MelveVia.Migrate.Migration.Core.InternalNote;
 
+namespace MelveVia.Migrate.Migration.Pst;
+
 /// <summary>
 /// Exports sticky notes. ExportFolder does nothing here, so notes are not grouped by folder.
 /// </summary>
@@ -31,7 +33,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
     {
     }
 
-    public override void Process(Note note, IUserStatistics userStatistics, Folder folder, string folderName)
+    public override void ExportItem(Note note, IUserStatistics userStatistics, Folder folder, string folderName)
     {
         // The dedup and result key is built from the entry id. The stored note's own Id comes from
         // note.Id in BuildInternalNote instead.
@@ -47,7 +49,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
         {
             Logger.Debug(StringTable.GetString(2053071483), sourceIdentifier);
             ItemResult.SaveAlreadyMigratedResult(_configuration, userStatistics, sourceIdentifier, _userId, MessageType.StickyNote,
-                wasExportOrMigration: true, showInGui: true, reason: StringTable.GetString(2053071545));
+                recordDocumentExport: true, success: true, message: StringTable.GetString(2053071545));
             return;
         }
 
@@ -124,7 +126,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
             WidthPos = (int)note.Width,
             Height = (int)note.Height,
             LeftPos = (int)note.Left,
-            Color = note.Color,
+            Color = (InternalNote.NoteColor)note.Color,
             LastModifiedTime = note.LastModificationTime,
             BodyHtmlText = note.BodyHtmlText ?? string.Empty,
             BodyPlainText = note.Body ?? string.Empty,
