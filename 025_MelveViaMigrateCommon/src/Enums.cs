@@ -155,6 +155,14 @@ namespace MelveVia.Migrate.Common
         MicrosoftExchange2016 = 6,
         [Description("Microsoft Exchange 2019")]
         MicrosoftExchange2019 = 7,
+        [Description("Microsoft 365")]
+        Office365 = 8,
+
+        // The names the Exchange connector's version mapper uses.
+        Exchange2007 = MicrosoftExchange2007,
+        Exchange2010 = MicrosoftExchange2010,
+        Exchange2013 = MicrosoftExchange2013,
+        Exchange2016 = MicrosoftExchange2016,
     }
 
     public enum MessageExportMethod
