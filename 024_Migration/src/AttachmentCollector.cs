@@ -100,7 +100,7 @@ internal class AttachmentCollector : ImportMessageBase
                     var attachmentItem = itemAttach.Item;
 
                     var itemAttachment = CreateAttachment(_configuration, service, categoryManager, importName,
-                        attachment.AttachmentId.Id, attachment.Name, attachmentItem);
+                        attachment.Id, attachment.Name, attachmentItem);
                     if (itemAttachment is not null)
                     {
                         yield return itemAttachment;

@@ -466,7 +466,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
 
     private void CreateExchangeAddressBook(ExchangeFolder exchangeFolder)
     {
-        var internalAddressBook = new InternalAddressBook(_configuration, _userId) { Name = exchangeFolder.FolderType == BasicFolderType.Contacts ? InternalAddressBook.MAIN_ADDRESS_BOOK : exchangeFolder.Name };
+        var internalAddressBook = new InternalAddressBook(_configuration, _userId) { Name = exchangeFolder.FolderType == BasicFolderType.Contacts ? InternalAddressBook.MAIN_CONTACTS_FOLDER : exchangeFolder.Name };
         // Address books are saved only once. A rerun keeps the existing one.
         if (!internalAddressBook.Exists())
         {
@@ -543,7 +543,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
 
                 // The address book name follows the same rule as CreateExchangeAddressBook, so the
                 // contact is placed in the book that was created for its folder.
-                internalContact.AddressBook = exchangeFolder.FolderType == BasicFolderType.Contacts ? InternalAddressBook.MAIN_ADDRESS_BOOK : exchangeFolder.Name;
+                internalContact.AddressBook = exchangeFolder.FolderType == BasicFolderType.Contacts ? InternalAddressBook.MAIN_CONTACTS_FOLDER : exchangeFolder.Name;
                 itemResult.Details = Resources.MAPI_MESSAGE_SUBJECT + internalContact.DisplayName;
                 saveResult = internalContact.Save(); // Save contact
 
@@ -611,7 +611,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
             if (!GroupExists(groupId, _user.ImportName))
             {
                 var internalGroup = GroupMessage.CreateGroup(_configuration, distributionGroupItem, _userId, exchangeFolder.Name);
-                internalGroup.AddressBook = exchangeFolder.FolderType == BasicFolderType.Contacts ? InternalAddressBook.MAIN_ADDRESS_BOOK : exchangeFolder.Name;
+                internalGroup.AddressBook = exchangeFolder.FolderType == BasicFolderType.Contacts ? InternalAddressBook.MAIN_CONTACTS_FOLDER : exchangeFolder.Name;
                 saveResult = internalGroup.Save(); // Save contact group
                 // The id is recorded only for newly saved groups, so the second DistList pass does
                 // not see groups that already existed.

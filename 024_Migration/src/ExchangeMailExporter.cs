@@ -17,6 +17,8 @@ using ExchangeService = MelveVia.Migrate.Migration.ExchangeWS.ExchangeService;
 using Item = Independentsoft.Exchange.Item;
 using MessageType = MelveVia.Migrate.Migration.Core.MessageType;
 using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
+using DI = MelveVia.Migrate.Common.DI;
+using CustomExceptions = MelveVia.Migrate.Migration.Core.CustomExceptions;
 
 internal sealed class ExchangeMailExporter : ExchangeItemExporter
 {

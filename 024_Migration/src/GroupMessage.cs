@@ -3,6 +3,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.ExchangeWS;
 using Independentsoft.Exchange;
+using Constants = MelveVia.Migrate.Migration.ExchangeWS.Constants;
 
 /// <summary>
 /// Wraps an Exchange item that stands for a group so it can go through the usual import pipeline.

@@ -14,6 +14,7 @@ using System.Diagnostics;
 using System.Linq;
 using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
 using DriveType = MelveVia.Migrate.Migration.Core.DriveType;
+using Constants = MelveVia.Migrate.Migration.ExchangeWS.Constants;
 
 /// <summary>
 /// Imports the stored mail messages into Exchange
@@ -265,7 +266,7 @@ internal sealed class MailMessageImporter : ImportJobBase
                 // headers.
                 message.SetFromMimeBytes(message.Rfc822Message);
                 // Every unique To recipient is granted access to the uploaded documents.
-                var userAcl = message.GetUniqueRecipients(MelveVia.Migrate.Common.RecipientType.MimeTo)
+                var userAcl = message.GetUniqueRecipients(MelveVia.Migrate.Common.RecipientType.To)
                     .Select(r => new AclItem()
                     {
                         User = r

@@ -4,7 +4,7 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.ExchangeWS;
 
-internal sealed class MessageExporter : ItemExporterBase, IDisposable
+internal sealed partial class MessageExporter : ItemExporterBase, IDisposable
 {
 	private readonly ExchangeFolder _folder;
 	private readonly ExchangeCategoryManager _categoryManager;

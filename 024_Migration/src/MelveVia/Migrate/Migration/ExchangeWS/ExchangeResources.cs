@@ -149,6 +149,12 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
         public const string ErrorMessageMigratedForMessage = nameof(ErrorMessageMigratedForMessage);
     }
 
+    internal static class Strings
+    {
+        public const string ItemAlreadyMigratedDestination = nameof(ItemAlreadyMigratedDestination);
+        public const string ItemAlreadyMigratedHistory = nameof(ItemAlreadyMigratedHistory);
+    }
+
     internal static class ImportResources
     {
         internal static class Resources

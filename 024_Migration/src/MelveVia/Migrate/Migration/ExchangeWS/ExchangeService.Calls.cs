@@ -408,5 +408,26 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                 Thread.Sleep(TimeSpan.FromMilliseconds(wait));
             }
         }
+
+        /// <summary>
+        /// The user configuration of the given name on the mailbox's root folder, as stored, or a
+        /// new empty one (exists false) when the mailbox has none yet.
+        /// </summary>
+        public UserConfiguration GetOrNewRootUserConfiguration(string objectName, out bool exists)
+        {
+            var name = new UserConfigurationName(objectName, new StandardFolderId(StandardFolder.MsgFolderRoot, new Mailbox(UserEmail)));
+            try
+            {
+                AppendToAPILog(string.Empty, "GetUserConfiguration");
+                var stored = service.GetUserConfiguration(name)?.UserConfiguration;
+                exists = stored != null;
+                return stored ?? new UserConfiguration(name);
+            }
+            catch (ServiceRequestException sre) when (sre.ResponseCode == "ErrorItemNotFound")
+            {
+                exists = false;
+                return new UserConfiguration(name);
+            }
+        }
     }
 }

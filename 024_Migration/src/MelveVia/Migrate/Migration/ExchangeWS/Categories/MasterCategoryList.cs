@@ -77,6 +77,11 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Categories
     [XmlRoot(ElementName = "categories", Namespace = "CategoryList.xsd", IsNullable = false)]
     public class MasterCategoryList
     {
+        /// <summary>
+        /// Name of the user configuration (on the calendar folder) that holds the list.
+        /// </summary>
+        public const string Namespace = "CategoryList";
+
         public MasterCategoryList() { }
 
         [XmlElement("category")]

@@ -5,6 +5,7 @@ using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.ExchangeWS.MailRules;
 using Independentsoft.Exchange;
 using NLog;
+using DI = MelveVia.Migrate.Common.DI;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.Export
 {

@@ -5,6 +5,7 @@ using NLog;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
+using DI = MelveVia.Migrate.Common.DI;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.Export
 {
@@ -66,9 +67,9 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
 
         private void RecordMailDelegateItemResult(int itemResult)
         {
-            RecordMailDelegateItemExportResult(MailDelegateHelper.SendAsType, _internalDelegate.SendAsDelegates, itemResult);
-            RecordMailDelegateItemExportResult(MailDelegateHelper.SendOnBehalfType, _internalDelegate.SendOnBehalfDelegates, itemResult);
-            RecordMailDelegateItemExportResult(MailDelegateHelper.MailboxAccessType, _internalDelegate.FullAccessDelegates, itemResult);
+            RecordMailDelegateItemExportResult(MailDelegateType.SendAs, _internalDelegate.SendAsDelegates, itemResult);
+            RecordMailDelegateItemExportResult(MailDelegateType.SendOnBehalf, _internalDelegate.SendOnBehalfDelegates, itemResult);
+            RecordMailDelegateItemExportResult(MailDelegateType.FullAccess, _internalDelegate.FullAccessDelegates, itemResult);
         }
         public void RecordMailDelegateItemExportResult(string delegateType, List<string> delegates, int itemResult)
         {
@@ -100,7 +101,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
             {
                 // A delegate is added once, only when it has no history entry and is not already
                 // in the list.
-                if (!HadNoHistoryTypeForDelegate(MailDelegateHelper.SendAsType, @delegate) && !_internalDelegate.SendAsDelegates.Contains(@delegate))
+                if (!HadNoHistoryTypeForDelegate(MailDelegateType.SendAs, @delegate) && !_internalDelegate.SendAsDelegates.Contains(@delegate))
                     _internalDelegate.SendAsDelegates.Add(@delegate);
                 else
                     Logger.Debug($"Delegate: {@delegate} for mailbox {email} was already migrated");
@@ -116,7 +117,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
                 {
                     if (delegateArray.Count() == 1)
                     {
-                        if (!HadNoHistoryTypeForDelegate(MailDelegateHelper.SendOnBehalfType, @delegate) && !_internalDelegate.SendOnBehalfDelegates.Contains(@delegate))
+                        if (!HadNoHistoryTypeForDelegate(MailDelegateType.SendOnBehalf, @delegate) && !_internalDelegate.SendOnBehalfDelegates.Contains(@delegate))
                             _internalDelegate.SendOnBehalfDelegates.Add(@delegate);
                         else
                             Logger.Debug($"Delegate: {@delegate} for mailbox {email} was already migrated");
@@ -133,7 +134,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
 
             foreach (var @delegate in srcDelegate.FullAccessDelegates)
             {
-                if (!HadNoHistoryTypeForDelegate(MailDelegateHelper.MailboxAccessType, @delegate) && !_internalDelegate.FullAccessDelegates.Contains(@delegate))
+                if (!HadNoHistoryTypeForDelegate(MailDelegateType.FullAccess, @delegate) && !_internalDelegate.FullAccessDelegates.Contains(@delegate))
                     _internalDelegate.FullAccessDelegates.Add(@delegate);
                 else
                     Logger.Debug($"Delegate: {@delegate} for mailbox {email} was already migrated");

@@ -44,8 +44,8 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			return FromConfigurationForUserExport(
 				configuration,
 				user.ImportName,
-				user.ExportObjectType == UserType.SharedMailbox,
-				user.ExportObjectType == UserType.SiteMailbox || user.ExportObjectType == UserType.PublicFolderMailbox,
+				user.ExportObjectType == Core.UserType.SharedMailbox,
+				user.ExportObjectType == Core.UserType.SiteMailbox || user.ExportObjectType == Core.UserType.PublicFolderMailbox,
 				user.ExportName,
 				user.ExportObjectType
 			);
@@ -110,7 +110,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			}
 			else
 			{
-				args.UserEmail = exportName.IsValidEmail()
+				args.UserEmail = StringUtil.IsValidEmail(exportName)
 					? exportName
 					: $"{exportName}@{configuration.ExchangeWsDomainNameExport}";
 			}

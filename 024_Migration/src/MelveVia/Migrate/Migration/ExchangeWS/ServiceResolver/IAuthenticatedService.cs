@@ -16,7 +16,9 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
     public enum ExchangeServiceResolverMode
     {
         Exchange2007,
-        Exchange2010OrLater
+        Exchange2010OrLater,
+        // The plain autodiscover of Exchange 2007, as ExchangeEndpointResolver names it.
+        Http = Exchange2007
     }
     /// <summary>
     /// Wraps an Exchange web-services connection with its auth and transport settings, so callers,

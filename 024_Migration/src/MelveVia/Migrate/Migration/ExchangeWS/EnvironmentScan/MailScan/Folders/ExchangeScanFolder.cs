@@ -11,6 +11,11 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
     /// </summary>
     public class ExchangeScanFolder
     {
+        /// <summary>
+        /// Display name of the Deleted Items folder.
+        /// </summary>
+        public const string DeletedItemsFolderName = "Deleted Items";
+
         #region Fields
         /// <summary>
         /// Gets the unique identifier of this object.

@@ -51,7 +51,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
             _service = service ?? throw new ArgumentNullException(nameof(service));
             _errorTracker = errorTracker ?? throw new ArgumentNullException(nameof(errorTracker));
 
-            userEmail = user.ExportUserName.IsValidEmail() 
+            userEmail = StringUtil.IsValidEmail(user.ExportUserName) 
                 ? user.ExportUserName
                 : user.ExportUserName + '@' + configuration.ExchangeWsDomainNameExport;
             _wellKnownFolders = new Dictionary<string, ExchangeFolderType>();
