@@ -324,6 +324,10 @@ namespace Independentsoft.Exchange
     {
         public string DisplayName { get; set; }
 
+        public string GivenName { get; set; }
+
+        public string Surname { get; set; }
+
         public Mailbox EmailAddress { get; set; }
     }
 

@@ -575,7 +575,7 @@ namespace Independentsoft.Exchange
                 .Where(c => string.IsNullOrEmpty(query)
                     || (c.DisplayName ?? string.Empty).IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0
                     || new[] { c.Email1Address, c.Email2Address, c.Email3Address }.Any(a => a != null && a.IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0))
-                .Select(c => new Persona { DisplayName = c.DisplayName, EmailAddress = new Mailbox(c.Email1Address, c.DisplayName) })
+                .Select(c => new Persona { DisplayName = c.DisplayName, GivenName = c.GivenName, Surname = c.Surname, EmailAddress = new Mailbox(c.Email1Address, c.DisplayName) })
                 .ToList();
             return new FindPeopleResponse { Personas = Page(found, view, out _, out _) };
         }
