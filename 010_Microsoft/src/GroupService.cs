@@ -17,6 +17,7 @@ using Team = Microsoft.Graph.Models.Team;
 using UserType = MelveVia.Migrate.Migration.Core.UserType;
 using IGroupsService = MelveVia.Migrate.Migration.Microsoft.Interfaces.IGroupsService;
 using IGraphConfigurationResolver = MelveVia.Migrate.Migration.Microsoft.Interfaces.IGraphConfigurationResolver;
+using Constants = MelveVia.Migrate.Migration.Microsoft.Constants;
 
 internal sealed class GroupService : GraphBaseService, IGroupsService
 {

@@ -664,7 +664,7 @@ internal sealed partial class ContactImportMessage : ImportMessageBase
         {
             Logger.Debug("URI (Exchange WS Export Email Address requires resolution) {0}", email);
             var response = service.ResolveName(emailAddress, ResolveNamesSearchScope.ActiveDirectoryContacts, true, 0);
-            Logger.Debug("URI (Exchange WS Export Find Email Address) {0}", response.TotalItemsInView);
+            Logger.Debug("URI (Exchange WS Export Find Email Address) {0}", response.Resolutions.Count);
 
             var resolutions = response.Resolutions.Cast<Resolution>().ToList();
             Logger.Debug("URI (Exchange WS Export Find Email Address) {0}", resolutions.Count);

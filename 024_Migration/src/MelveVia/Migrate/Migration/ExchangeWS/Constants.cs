@@ -57,4 +57,24 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
     {
         public const string Note = Constants.ClassFlatNotes;
     }
+
+    /// <summary>
+    /// The item kinds a user's import works through, with the names its status shows.
+    /// </summary>
+    public static class ItemTypeHelper
+    {
+        public static readonly ItemTypeName Contact = new ItemTypeName("Contacts");
+        public static readonly ItemTypeName Task = new ItemTypeName("Tasks");
+        public static readonly ItemTypeName Note = new ItemTypeName("Notes");
+
+        public sealed class ItemTypeName
+        {
+            public ItemTypeName(string fullName)
+            {
+                FullName = fullName;
+            }
+
+            public string FullName { get; }
+        }
+    }
 }

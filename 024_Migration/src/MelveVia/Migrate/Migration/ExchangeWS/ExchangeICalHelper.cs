@@ -326,7 +326,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             }
             // The time zone found in the text is discarded, so only the date-times are returned.
             MelveVia.Migrate.Common.TimeZoneDetail zoneInDetail = null;
-            return MelveVia.Migrate.Common.ICalHelper.GetDateTimes(datetime, out zoneInDetail);
+            return MelveVia.Migrate.Common.ICalHelper.GetDateTimes(datetime, ref zoneInDetail);
         }
 
         /// <summary>
@@ -1151,6 +1151,22 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                     }
                 }
 
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Writes an RDATE line with the new start and an RENDDATE line with the new end per
+        /// modified occurrence, each ending with a newline; ICalHelper.GetExceptionDates reads them
+        /// back as extra instances and their ends. No modifications give an empty string.
+        /// </summary>
+        public static string GetModifiedRange(Appointment appointment, TimeZoneInfo seriesTimeZone)
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (var item in appointment.ModifiedOccurrences)
+            {
+                sb.AppendLine("RDATE;VALUE=DATE-TIME:" + ICalHelper.GetZTime(ICalHelper.NormaliseAllDayExceptionInstant(item.StartTime, seriesTimeZone)));
+                sb.AppendLine("RENDDATE:" + ICalHelper.GetZTime(ICalHelper.NormaliseAllDayExceptionInstant(item.EndTime, seriesTimeZone)));
             }
             return sb.ToString();
         }

@@ -34,7 +34,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS;
 /// <summary>
 /// Main class that is used to migrate to EXO from all platforms.
 /// </summary>
-public class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
+public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
 {
     private static readonly Logger Log = LogManager.GetLogger(ToolResources.LogMessages_ExchangeDestination);
     private bool _preProcessed;
@@ -152,7 +152,7 @@ public class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
         }
         else if (forceInitialiseDocumentImporter)
         {
-            if (PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, _givenSharePointUrl, ref _preileged, ref _preProcessGroup))
+            if (PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, _givenSharePointUrl, out _preileged, out _preProcessGroup))
             {
                 Log.Trace("Force initialise document importer for user: {0}", User.ImportName);
                 InitialiseDocumentImporter(statistics, _givenSharePointUrl, forceInitialise);
@@ -240,7 +240,7 @@ public class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
     {
         try
         {
-            if (!PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, sharepointUrl, ref _preileged, ref _preProcessGroup))
+            if (!PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, sharepointUrl, out _preileged, out _preProcessGroup))
             {
                 return;
             }

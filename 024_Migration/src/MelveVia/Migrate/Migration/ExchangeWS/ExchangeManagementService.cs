@@ -4,15 +4,10 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Entities;
 using MelveVia.Migrate.Migration.Core.PowerShell;
 using NLog;
-using MelveVia.Migrate.Migration.Core.Helpers;
 using MelveVia.Migrate.Migration.ExchangeWS.Credentials;
-using MelveVia.Migrate.Migration.ExchangeWS.Entities;
 using ObbeNo.Localization;
-using MelveVia.Migrate.Migration.Core.Errors;
-using MelveVia.Migrate.Migration.ExchangeWS.Helpers;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {

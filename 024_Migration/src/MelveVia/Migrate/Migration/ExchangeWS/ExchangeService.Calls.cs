@@ -132,12 +132,12 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             }
         }
 
-        public AttachmentId CreateAttachment(Attachment attachment, ItemId parentItemId, int retryCount = 0)
+        public AttachmentId CreateAttachment(Attachment attachment, string parentItemId, int retryCount = 0)
         {
             try
             {
                 AppendToAPILog(string.Empty, "CreateAttachment");
-                return service.CreateAttachment(attachment, parentItemId.Id);
+                return service.CreateAttachment(attachment, parentItemId);
             }
             catch (Exception ex)
             {
@@ -379,6 +379,19 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             }
 
             return FilterInvalidMailboxes(people);
+        }
+
+        public void CreateRule(Rule rule, int retryCount = 0)
+        {
+            try
+            {
+                AppendToAPILog(string.Empty, "CreateRule");
+                service.CreateRule(rule);
+            }
+            catch (Exception ex)
+            {
+                Retry(() => { CreateRule(rule, retryCount + 1); return true; }, ex, retryCount);
+            }
         }
 
         public IList<Rule> GetRules(int retryCount = 0)

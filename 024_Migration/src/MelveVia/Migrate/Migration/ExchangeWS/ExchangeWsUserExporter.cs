@@ -32,7 +32,7 @@ using IOneDriveServiceReader = MelveVia.Migrate.Migration.SharePoint.IOneDriveSe
 
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {
-    public class ExchangeWsUserExporter : UserExporterBase
+    public partial class ExchangeWsUserExporter : UserExporterBase
     {
         /// <summary>
         /// Indicates if the user is a member of teams/private chats
@@ -166,7 +166,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
         /// <param name="processSites">processSites<see cref="bool"/></param>
         public void Init(ExchangeServiceResolverArgs resolverArgs, bool processSites = false)
         {
-            _serviceResolver.AuthenticateUser(resolverArgs);
+            SetExchangeService(_serviceResolver.AuthenticateUser(resolverArgs));
         }
 
         /// <summary>
@@ -1008,7 +1008,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
 
             // A null result from the helper is turned into an empty list, so callers never receive
             // null.
-            return OneDriveHelper.LibrariesToProcess(documentsPath, serviceReader.LibraryLists, ref libraryNotFound) ??
+            return OneDriveHelper.LibrariesToProcess(documentsPath, serviceReader.LibraryLists, out libraryNotFound) ??
                    new List<InternalSharePointList>();
         }
 
@@ -1189,7 +1189,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
 
                         IExportBatchManager batchManager =
                             GetOneDriveSharePointObjectFactory(false)
-                                .CreateExportBatchManager(_user, maxBatchSizeBytes: 262144000L, maxBatchSizeNumber: 250);
+                                .CreateExportBatchManager(_user, maxPackageSize: 262144000L, maxPackageItems: 250);
                         IOneDriveExporter oneDriveExporter =
                             GetOneDriveSharePointObjectFactory(true)
                                 .CreateOneDriveExporter(
@@ -1278,7 +1278,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                         statistics.UpdateStatus("Processing Documents...", MigrationState.InProgress);
                         IExportBatchManager batchManager =
                             GetOneDriveSharePointObjectFactory(true)
-                            .CreateExportBatchManager(_user, maxBatchSizeBytes: 262144000L, maxBatchSizeNumber: 250);
+                            .CreateExportBatchManager(_user, maxPackageSize: 262144000L, maxPackageItems: 250);
 
                         if (batchManager == null)
                         {

@@ -7,11 +7,8 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Migration.ExchangeWS.Common;
-using MelveVia.Migrate.Migration.ExchangeWS.Common.Extensions;
 using MelveVia.Migrate.Migration.ExchangeWS.Export.ExportItemSource;
 using MelveVia.Migrate.Migration.ExchangeWS.Export;
-using MelveVia.Migrate.Migration.Microsoft.Extensions;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.Common;
@@ -22,7 +19,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
     /// Runs the per-user export steps against one Exchange mailbox and tests the Exchange,
     /// document-site and group connections used by the migration.
     /// </summary>
-    public class ExchangeWsUserImporter
+    public partial class ExchangeWsUserImporter
     {
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
@@ -193,7 +190,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             if (authenticationMethod != ExchangeWSAuthenticationMethod.Office365AccountDelegation)
                 throw new ExchangeWSExporterException(
                     @$"You must select {authenticationMethod} or use 'logonCredentialOffice365' {
-                            nameof(ConfigurationResolverAttribute)
+                            "ConfigurationResolverAttribute"
                         }  to test o365 group");
 
             _oneDriveSharePointObjectFactory ??= new OneDriveSharePointObjectFactory(

@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
     using System.Text;
     using Independentsoft.Exchange;
 
-    public class MailMessage : IImportMessage, IDisposable
+    public partial class MailMessage : IImportMessage, IDisposable
     {
         #region Fields
         string guid;
@@ -151,7 +151,9 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
 
         public string GetEndMessageFragment()
         {
-            return String.Format("{0}<t:Importance>{1}</t:Importance>{2}", GetCategoriesString(), Importance, GetExtendedPropertieString());
+            // Closes the MIME content GetStartMessageFragment opened, and the request around it.
+            return String.Format("</t:MimeContent>{3}{0}<t:Importance>{1}</t:Importance>{2}</t:Message></m:Items></m:CreateItem></soap:Body></soap:Envelope>", GetCategoriesString(), Importance, GetExtendedPropertieString(),
+                string.IsNullOrEmpty(ItemClass) ? string.Empty : $"<t:ItemClass>{StringUtil.ReplaceXmlEntities(ItemClass)}</t:ItemClass>");
         }
 
         private string GetCategoriesString()

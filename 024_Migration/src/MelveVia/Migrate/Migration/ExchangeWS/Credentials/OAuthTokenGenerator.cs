@@ -58,7 +58,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Credentials
 
             // ExchangeDomain is part of the key even when it is also the resource, so changing it
             // changes every key.
-            return $"{MicrosoftOAuthConst.APP_NAME}{resource}{configuration.Domain}{configuration.AppId}{configuration.ExchangeDomain}{MicrosoftAccessTokenType.ForServiceUser}{MicrosoftOAuthConst.APP_NAME}".SHA1();
+            return StringUtil.SHA1($"{MicrosoftOAuthConst.APP_NAME}{resource}{configuration.Domain}{configuration.AppId}{configuration.ExchangeDomain}{MicrosoftAccessTokenType.ForServiceUser}{MicrosoftOAuthConst.APP_NAME}");
         }
 
         /// <summary>

@@ -58,7 +58,10 @@ public class ExchangeDomainItemsCollector : BaseDomainItemsCollector
     {
         // The static lock serialises every instance of this collector in the process, so only one
         // collection runs at a time; -1 is passed as the wait time.
-        return MutexLocker.LockAndExecute(ObtainDomainItemsSync, Locker, -1);
+        lock (Locker)
+        {
+            return ObtainDomainItemsSync();
+        }
     }
 
     private DomainItemsResult ObtainDomainItemsSync()

@@ -14,7 +14,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 	/// tried, so one instance serves a single resolution pass; a fresh instance is needed to retry
 	/// the same URLs.
 	/// </summary>
-	public class ExchangeServiceResolver
+	public partial class ExchangeServiceResolver
 	{
 		private readonly Configuration _configuration;
 		private readonly IEndpointResolver _endpointResolver;

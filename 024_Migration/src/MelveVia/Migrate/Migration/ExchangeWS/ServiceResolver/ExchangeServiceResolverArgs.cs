@@ -6,7 +6,7 @@ using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 {
-	public class ExchangeServiceResolverArgs
+	public partial class ExchangeServiceResolverArgs
 	{
 		public string UserId { get; set; }
 		public string UserEmail { get; set; }
