@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.Core.Localizeble_Strings;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;

@@ -7,7 +7,7 @@ using System.Text;
 /// Turns integer ids into strings read from an embedded resource. Results are cached per id and
 /// interned.
 /// </summary>
-internal static class StringResolver
+internal static partial class StringResolver
 {
     private static int _state;
 

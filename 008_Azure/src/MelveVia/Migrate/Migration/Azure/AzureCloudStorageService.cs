@@ -37,6 +37,13 @@ namespace MelveVia.Migrate.Migration.Azure
     /// </summary>
     public class AzureCloudStorageService : CloudStorageService
     {
+        // Metadata entries beside a stored blob (their prefix is stripped before these names are
+        // compared): the wrapped encryption key, the compressor's flag and the name the content
+        // had before it was compressed.
+        const string EncryptionKeyMetadataKeyName = "encryptionkey";
+        const string CompressIndicatorMetadataKeyName = MelveVia.Migrate.Common.Constants.COMPRESSED_OBJECT_KEY;
+        const string CompressedContentOriginalObjectNameMetadataKeyName = "originalobjectname";
+
         readonly bool _isExport;
         readonly string _accountName;
         readonly string _encryptionKeyUrl;
@@ -142,7 +149,7 @@ namespace MelveVia.Migrate.Migration.Azure
         {
             ThrowIf.Argument.IsEmpty(objectName, nameof(objectName));
 
-            string baseUrl = AzureUtils.AzureClientHelper.BuildBlobEndpoint(_azureEnvironment, _accountName);
+            string baseUrl = Core.AzureUtils.AzureClientHelper.BuildBlobEndpoint(_azureEnvironment, _accountName);
             return $"{baseUrl}/{_bucketName}/{objectName}";
         }
 
@@ -733,7 +740,7 @@ namespace MelveVia.Migrate.Migration.Azure
                     else if (!string.IsNullOrEmpty(_encryptionKeyUrl) && !string.IsNullOrEmpty(_encryptionClientId) && !string.IsNullOrEmpty(_blobContainer.EncryptionClientSecret))
                     {
                         //Parse and get key uri information
-                        if (!AzureUtils.AzureClientHelper.ParseEncryptionKeyUri(_encryptionKeyUrl, out string vaultUri, out string keyName))
+                        if (!Core.AzureUtils.AzureClientHelper.ParseEncryptionKeyUri(_encryptionKeyUrl, out string vaultUri, out string keyName))
                         {
                             logger.Error($"Unable to parse encryption key url {_encryptionKeyUrl}. CMEK not enabled.");
                             throw new AzureServiceException($"Unable to parse encryption key url. Aborting.");
