@@ -13,13 +13,13 @@ namespace MelveVia.Migrate.Migration.FileSystem.Export;
 /// </summary>
 public partial class FileSystemPermissionCache : FileSystemCacheBase, IFileSystemPermissionCache
 {
+#if FILESYSTEM_MEMORY_SUMMARIES
     /// <summary>
     /// The 'new' modifier hides the base class Logger, so entries written from this class carry
     /// this class's name rather than the base class name.
     /// </summary>
     private static new readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-#if FILESYSTEM_MEMORY_SUMMARIES
     #region Summary Cache (Phase 1)
 
     /// <summary>
