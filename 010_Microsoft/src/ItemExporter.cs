@@ -4,10 +4,11 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Models.Email;
+using MessageIdHelper = MelveVia.Migrate.Migration.Microsoft.Helpers.MessageIdHelper;
 using NLog;
 
 // ReSharper disable LocalizableElement
-internal sealed class ItemExporter : ItemExporterBase, IDisposable
+internal sealed partial class ItemExporter : ItemExporterBase, IDisposable
 {
     private static readonly NLog.Logger logger = LogManager.GetLogger("melvevia.migrate.migration.microsoft.impexp.itemexporter");
 
