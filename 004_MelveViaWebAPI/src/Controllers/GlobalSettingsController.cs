@@ -35,9 +35,9 @@ namespace MelveVia.Web.API.Controllers
         [AuthorizationTypeFilter(Attributes.AuthorizationCheckType.None)]
         public GetInstallerUrlResponse GetInstallerUrl()
         {
-            // The settings object is built for each request with the provider fixed to SQL Server,
-            // whatever database the connection string points at.
-            var settings = new MelveVia.Migrate.Migration.Core.GlobalSettings(_connectionFactory.ConnectionString, DatabaseProvider.SQLServer);
+            // The settings object is built for each request, on the database provider the whole web
+            // API uses (PostgreSQL).
+            var settings = new MelveVia.Migrate.Migration.Core.GlobalSettings(_connectionFactory.ConnectionString, MelveVia.Migrate.Common.Utils.ConfigurationDatabaseProvider.GetDatabaseProvider());
             // Load must run before InstallerUrl is read, or the response would carry an unloaded
             // value.
             settings.Load();
