@@ -67,7 +67,8 @@ namespace MelveVia.Web.API.Tests
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
-            builder.UseEnvironment("Production");
+            // Development: the container checks at start that every registered service can be built.
+            builder.UseEnvironment("Development");
             builder.UseSetting("ConnectionStrings:SqlConnection", new ConnectionStringProvider(new Microsoft.Extensions.Configuration.ConfigurationBuilder().Build()).Encrypt(_connectionString));
             builder.UseSetting(e.sp(1650957726), LoginLimit.ToString());
             builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, LoopbackClient>());

@@ -117,7 +117,7 @@ namespace MelveVia.Web.API.Infrastructure
         {
             // Config
             // Lines under NOT_YET_BUILT register classes that are not in the build yet
-            // (build/not-yet-built.txt); they come back with those classes.
+            // (build/not-yet-built.txt), or that need such classes; they come back with them.
 #if NOT_YET_BUILT
             services.Configure<NotificationConfiguration>(configuration.GetSection(nameof(NotificationConfiguration)));
 #endif
@@ -212,12 +212,10 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IPlatformConnectionService<MailArchiveSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsMailArchiveModel>, MailArchiveConnectionService>();
             services.AddSingleton<IPlatformConnectionService<HostedMicrosoftExchangeSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsHostedExchangeModel>, HostedMicrosoftExchangeConnectionService>();
             services.AddSingleton<IPlatformConnectionService<ExchangeSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsExchangeModel>, ExchangeConnectionService>();
-#endif
             services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
             // The tools client is built once by the gRPC factory, and that single instance is
             // reused for the life of the process.
             services.AddSingleton<IToolsService>(sp => sp.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService());
-#if NOT_YET_BUILT
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
             services.Configure<NotificationConfiguration>(configuration.GetSection(typeof(NotificationConfiguration).Name));
 
