@@ -22,7 +22,10 @@ namespace MelveVia.Migrate.Migration.PowerShell
             var moduleFolder = Path.Combine(Path.GetTempPath(), "ps-" + Guid.NewGuid().ToString("N"));
             Log.Debug("Step {0}: running {1}", context.Step, context.Function);
 
-            using (var runspace = RunspaceFactory.CreateRunspace())
+            // The core session (language, core commands and providers; other modules load when
+            // first used): the default one needs the console host's snap-in, which System.Management.Automation
+            // alone does not carry.
+            using (var runspace = RunspaceFactory.CreateRunspace(InitialSessionState.CreateDefault2()))
             using (var ps = System.Management.Automation.PowerShell.Create())
             {
                 try

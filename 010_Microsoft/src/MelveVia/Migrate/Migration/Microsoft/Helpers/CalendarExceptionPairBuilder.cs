@@ -158,7 +158,7 @@ public static class CalendarExceptionPairBuilder
                 }
 
                 // The date comes after the last dot; for example,
-                // "id.2025-01-15T09:00:00.0000000+00" gives "2025-01-15T09:00:00.0000000+00".
+                // "OID.AAMkAG…=.2025-01-15" gives "2025-01-15".
                 int dotIdx = cancelledValue.LastIndexOf('.');
 
                 // A missing dot, or a dot at the very end, leaves no date to parse.
@@ -170,9 +170,9 @@ public static class CalendarExceptionPairBuilder
 
                 string tzSuffix = cancelledValue.Substring(dotIdx + 1);
 
-                // Exact format with seven fractional digits; any other precision is reported and
-                // skipped.
-                if (!DateTime.TryParseExact(tzSuffix, "yyyy-MM-ddTHH:mm:ss.fffffffK", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedDt))
+                // Graph writes the plain date ("OID.<series id>.2025-01-15"); a full time with
+                // seven fractional digits is also taken. Anything else is reported and skipped.
+                if (!DateTime.TryParseExact(tzSuffix, new[] { "yyyy-MM-dd", "yyyy-MM-ddTHH:mm:ss.fffffffK" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime parsedDt))
                 {
                     onError?.Invoke(new FormatException($"cancelledOccurrences value '{tzSuffix}' is not in 'yyyy-MM-ddTHH:mm:ss.fffffffK' format (suffix from '{cancelledValue}')"));
                     continue;

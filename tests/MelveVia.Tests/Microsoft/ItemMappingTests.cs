@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.ExchangeWS;
+using MelveVia.Migrate.Migration.Microsoft.Helpers;
+using MelveVia.Migrate.Migration.Microsoft.Models;
+using Xunit;
+using ExchangeImportance = Independentsoft.Exchange.Importance;
+
+namespace MelveVia.Tests.Microsoft
+{
+    // How items of a Microsoft 365 or Exchange mailbox are carried over.
+    public class ItemMappingTests
+    {
+        [Fact]
+        public void A_calendar_category_takes_its_colour_from_the_master_list()
+        {
+            var master = new Dictionary<string, MsGraphOutlookCategory>(StringComparer.OrdinalIgnoreCase)
+            {
+                ["Travel"] = new MsGraphOutlookCategory { Color = CategoryColor.Blue },
+                ["Plain"] = new MsGraphOutlookCategory { Color = CategoryColor.None },
+            };
+
+            Assert.Equal((int)CategoryColor.Blue, CalendarCategoryColorResolver.Resolve("travel", master, true).ColorIndex);
+            // No colour, or no master list read, is written as -2.
+            Assert.Equal(-2, CalendarCategoryColorResolver.Resolve("Plain", master, true).ColorIndex);
+            Assert.Equal(-2, CalendarCategoryColorResolver.Resolve("Travel", master, false).ColorIndex);
+            // A name not in the list keeps the default colour.
+            Assert.Equal(new ColoredCategory().ColorIndex, CalendarCategoryColorResolver.Resolve("Unknown", master, true).ColorIndex);
+        }
+
+        [Fact]
+        public void The_Exchange_upload_request_is_one_document_around_the_message_data()
+        {
+            var message = new MailMessage("id-1")
+            {
+                ServerVersion = Independentsoft.Exchange.RequestServerVersion.Exchange2010_SP2,
+                FolderId = "AAMkFolder",
+                ChangeKey = "CK1",
+                ItemClass = "IPM.Note",
+                Categories = new List<string> { "Red & Blue" },
+                Importance = ExchangeImportance.High,
+                Flags = MailMessageFlag.Read,
+            };
+            var data = Convert.ToBase64String(Encoding.ASCII.GetBytes("Subject: hello\r\n\r\nbody"));
+
+            var request = XDocument.Parse(message.GetStartMessageFragment() + data + message.GetEndMessageFragment());
+
+            XNamespace t = "http://schemas.microsoft.com/exchange/services/2006/types";
+            XNamespace m = "http://schemas.microsoft.com/exchange/services/2006/messages";
+            var folder = request.Descendants(t + "FolderId").Single();
+            var item = request.Descendants(m + "Items").Single().Element(t + "Message");
+            Assert.Equal("AAMkFolder", (string)folder.Attribute("Id"));
+            Assert.Equal("CK1", (string)folder.Attribute("ChangeKey"));
+            Assert.Equal("Exchange2010_SP2", (string)request.Descendants(t + "RequestServerVersion").Single().Attribute("Version"));
+            Assert.Equal(data, item.Element(t + "MimeContent").Value);
+            Assert.Equal("IPM.Note", item.Element(t + "ItemClass").Value);
+            Assert.Equal("Red & Blue", item.Element(t + "Categories").Element(t + "String").Value);
+            Assert.Equal("High", item.Element(t + "Importance").Value);
+            Assert.Equal("1", item.Element(t + "ExtendedProperty").Element(t + "Value").Value);
+        }
+
+        [Fact]
+        public void An_archive_stub_is_kept_as_stored_when_it_cannot_be_rehydrated()
+        {
+            Assert.Null(StubRehydrationShared.RehyrateA2AStub("user@example.com", "https://archive.example.com", "key", 30, 3,
+                new List<MelveVia.Migrate.Common.ExtendedMapiProperty>(), "IPM.Note.EnterpriseVault.Shortcut", StubArchiveType.EV));
+        }
+    }
+}
