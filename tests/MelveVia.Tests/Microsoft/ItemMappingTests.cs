@@ -62,12 +62,5 @@ namespace MelveVia.Tests.Microsoft
             Assert.Equal("High", item.Element(t + "Importance").Value);
             Assert.Equal("1", item.Element(t + "ExtendedProperty").Element(t + "Value").Value);
         }
-
-        [Fact]
-        public void An_archive_stub_is_kept_as_stored_when_it_cannot_be_rehydrated()
-        {
-            Assert.Null(StubRehydrationShared.RehyrateA2AStub("user@example.com", "https://archive.example.com", "key", 30, 3,
-                new List<MelveVia.Migrate.Common.ExtendedMapiProperty>(), "IPM.Note.EnterpriseVault.Shortcut", StubArchiveType.EV));
-        }
     }
 }

@@ -381,19 +381,6 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             return FilterInvalidMailboxes(people);
         }
 
-        public void CreateRule(Rule rule, int retryCount = 0)
-        {
-            try
-            {
-                AppendToAPILog(string.Empty, "CreateRule");
-                service.CreateRule(rule);
-            }
-            catch (Exception ex)
-            {
-                Retry(() => { CreateRule(rule, retryCount + 1); return true; }, ex, retryCount);
-            }
-        }
-
         public IList<Rule> GetRules(int retryCount = 0)
         {
             try

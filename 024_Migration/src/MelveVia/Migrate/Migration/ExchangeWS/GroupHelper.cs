@@ -1,7 +1,7 @@
 namespace MelveVia.Migrate.Migration.ExchangeWS;
 
 /// <summary>Ids of the Microsoft 365 groups and teams the Exchange import creates.</summary>
-internal static class GroupHelper
+public static class GroupHelper
 {
     /// <summary>
     /// The group's address: a name that already holds an address is kept, any other gets the

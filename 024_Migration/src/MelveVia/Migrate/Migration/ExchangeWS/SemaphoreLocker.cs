@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS;
 /// semaphore, other work runs at once. The mail import uses it so that only one large batch
 /// uploads at a time.
 /// </summary>
-internal static class SemaphoreLocker
+public static class SemaphoreLocker
 {
     private static readonly ConcurrentDictionary<string, SemaphoreSlim> Semaphores = new(StringComparer.Ordinal);
 
