@@ -65,7 +65,7 @@ namespace MelveVia.Migrate.Migration.Core
 
             if (missing.Count > 0)
             {
-                throw new ConfigurationException(
+                throw new MelveVia.Migrate.Common.ConfigurationException(
                     $"Missing required columns: {string.Join(", ", missing)}");
             }
         }

@@ -4,7 +4,7 @@ using NLog;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-	public class DocumentFilter
+	public partial class DocumentFilter
 	{
 		private static readonly Logger _logger = LogManager.GetLogger("MelveVia.Migrate.Migration.Core.Processors");
 

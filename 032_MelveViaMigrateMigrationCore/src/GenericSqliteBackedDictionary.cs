@@ -114,7 +114,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// <param name="forceNoCache">
         ///     The force No Cache.
         /// </param>
-        protected GenericSqliteBackedDictionary(IDbAccess dbAccess, string cacheKeyId, bool caseInsensitive, bool forceNoCache)
+        protected GenericSqliteBackedDictionary(IDbAccess dbAccess, string cacheKeyId, bool caseInsensitive, bool forceNoCache = false)
         {
             // The store is mandatory; every path that misses the cache or runs uncached goes
             // straight to it.

@@ -11,9 +11,10 @@ namespace MelveVia.Migrate.Migration.Core
         public ImportMessageBase() { }
 
         /// <summary>
-        /// Values are stored as given; neither is checked for null or a negative size.
+        /// Values are stored as given; neither is checked for null or a negative size. A message
+        /// whose size is not known (an item already uploaded) has size 0.
         /// </summary>
-        public ImportMessageBase(string guid, long size)
+        public ImportMessageBase(string guid, long size = 0)
         {
             Guid = guid;
             MessageSize = size;

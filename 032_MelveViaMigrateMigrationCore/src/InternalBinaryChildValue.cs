@@ -27,7 +27,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// column.
         /// </summary>
         [PrimaryKey(true)]
-        [LongText]
+        [LongText(true)]
         public override string Id
         {
             get => _id;
@@ -35,14 +35,14 @@ namespace MelveVia.Migrate.Migration.Core
         }
 
         [CreateIndex]
-        [LongText]
+        [LongText(true)]
         public string ParentId
         {
             get => _parentId;
             set => _parentId = value;
         }
 
-        [LongText]
+        [LongText(true)]
         public string ChildId
         {
             get => _childId;

@@ -21,7 +21,7 @@ namespace MelveVia.Migrate.Migration.Core
         #region Members
 
         [PrimaryKey(true)]
-        [LongText]
+        [LongText(true)]
         public override string Id
         {
             get => _id;

@@ -177,6 +177,19 @@ namespace MelveVia.Migrate.Migration.Core
             set => this.fromUserEmail = value;
         }
 
+        private string fromUserImportAddress;
+
+        /// <summary>
+        /// Gets or sets the import address of the user the message is stored for, which
+        /// Office365ConversationBuilder selects a channel's messages by. Until set it reads as the
+        /// record's UserId, the user the message was created for, and is stored as such.
+        /// </summary>
+        public string FromUserImportAddress
+        {
+            get => this.fromUserImportAddress ?? this.UserId;
+            set => this.fromUserImportAddress = value;
+        }
+
         /// <summary>
         /// Gets or sets the from User Display Name.
         /// </summary>

@@ -10,7 +10,7 @@ namespace MelveVia.Migrate.Migration.Core
     public class InternalDelegateUser : InternalValueBase, IBasicInternalItem
     {
         public InternalDelegateUser(Configuration configuration)
-        : base(configuration)
+        : base(configuration, null)
         {
             // A new delegate gets a fresh random id; use the other constructor to keep a known
             // user id.
@@ -18,7 +18,7 @@ namespace MelveVia.Migrate.Migration.Core
         }
 
         public InternalDelegateUser(Configuration configuration, string userId)
-        : base(configuration)
+        : base(configuration, null)
         {
             Id = userId;
         }

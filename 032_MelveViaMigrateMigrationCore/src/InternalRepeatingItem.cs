@@ -40,7 +40,7 @@ public class InternalRepeatingItem : InternalBase
 
     private string _recurranceRule = string.Empty;
 
-    [LongText]
+    [LongText(true)]
     public string RecurranceRule
     {
         get => _recurranceRule;
@@ -127,7 +127,7 @@ public class InternalRepeatingItem : InternalBase
 
     private string _commonId = string.Empty;
 
-    [LongText]
+    [LongText(true)]
     public string CommonId
     {
         get => _commonId;
@@ -248,7 +248,7 @@ public class InternalRepeatingItem : InternalBase
 
     private string _textContent = string.Empty;
 
-    [LongText]
+    [LongText(true)]
     public string TextContent
     {
         get => _textContent;
@@ -257,7 +257,7 @@ public class InternalRepeatingItem : InternalBase
 
     private string _htmlContent = string.Empty;
 
-    [LongText]
+    [LongText(true)]
     public string HtmlContent
     {
         get => _htmlContent;

@@ -33,6 +33,14 @@ namespace MelveVia.Migrate.Migration.Core
          : base(configuration, userId)
       {
       }
+
+      /// <summary>
+      /// For values that belong to no particular user row (the user id is left null).
+      /// </summary>
+      public InternalValueBase(Configuration configuration)
+         : this(configuration, null)
+      {
+      }
       #endregion
    }
 }

@@ -1061,7 +1061,7 @@ namespace MelveVia.Migrate.Migration.Core
                 return;
 
             // Attachments are only split out when document migration is set to None.
-            if (_configuration.DocumentsMigrationType == DocumentsMigrationType.None)
+            if (_configuration.DocumentsMigrationType == DocumentMigrationType.None)
             {
                 bool messageModified = false;
 
@@ -1335,7 +1335,7 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
-        protected bool CheckRequiredFields(IInternalMailMessage emailMessage, string domain, bool insertedToFromHeaders, bool skipIsChatCheck = false)
+        protected bool CheckRequiredFields(IInternalMailMessage emailMessage, string domain, bool insertedToFromHeaders = false, bool skipIsChatCheck = false)
         {
             // For Coop imports a missing Message-ID throws before any field is modified.
             if ((_configuration.IsCoop) && string.IsNullOrEmpty(emailMessage.MessageId))

@@ -19,6 +19,22 @@ namespace MelveVia.Migrate.Migration.Core
 		public const int RESULT_FAILURE = 500;
 		public const int RESULT_WARNING = 501; // Indicates a warning was issued for the item
 
+		/// <summary>
+		/// The code the Save*Result helpers take when the caller names none: RESULT_FAILURE when an
+		/// exception is passed, RESULT_SUCCESS when not (see CodeFor).
+		/// </summary>
+		public const int CODE_BY_EXCEPTION = 0;
+
+		private static int CodeFor(Exception ex, int code)
+		{
+			if (code != CODE_BY_EXCEPTION)
+			{
+				return code;
+			}
+
+			return ex == null ? RESULT_SUCCESS : RESULT_FAILURE;
+		}
+
         /// <summary>
         /// These English fragments look like runtime error texts, and the STR_REASON_ strings below
         /// are friendlier reasons for them.
@@ -259,6 +275,14 @@ namespace MelveVia.Migrate.Migration.Core
 		/// the matching success or failure table, chosen by Operation. If saveResult is false, only
 		/// the tables are opened and nothing is written.
 		/// </summary>
+		/// <summary>
+		/// Saves and writes the result (Save(true)).
+		/// </summary>
+		public bool Save()
+		{
+			return Save(true);
+		}
+
 		public bool Save(bool saveResult)
 		{
             // When crashed users restart automatically, each saved result clears the user's
@@ -382,8 +406,9 @@ namespace MelveVia.Migrate.Migration.Core
         /// The folder import counters are chosen by ItemResultsHelper. A code that matches neither
         /// rule saves the result but changes no counter.
         /// </summary>
-        public static void SaveFolderImportResult(Configuration configuration, IUserStatistics statistics, string folderId, string userId, string folderName, string operationType, string details, Exception ex, int code)
+        public static void SaveFolderImportResult(Configuration configuration, IUserStatistics statistics, string folderId, string userId, string folderName, string operationType, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), folderId, userId, MessageType.Folder, $"{operationType}: {folderName} - {details}", ex, code);
 			
 			if (ItemResultsHelper.ShouldCountFolderImport(code))
@@ -406,8 +431,9 @@ namespace MelveVia.Migrate.Migration.Core
 			statistics.EmailExportSuccess++;
 		}
 
-		public static void SaveMessageImportResult(Configuration configuration, IUserStatistics statistics, string messageId, string userId, string subject, string operationType, string details, Exception ex, int code)
+		public static void SaveMessageImportResult(Configuration configuration, IUserStatistics statistics, string messageId, string userId, string subject, string operationType, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), messageId, userId, MessageType.Mail, $"{operationType}: {subject} - {details}", ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -457,8 +483,9 @@ namespace MelveVia.Migrate.Migration.Core
 			statistics.CalendarExportSuccess++;
 		}
 
-		public static void SaveCalendarContainerImportResult(Configuration configuration, IUserStatistics statistics, string calendarId, string userId, string calendarName, string operationType, string details, Exception ex, int code)
+		public static void SaveCalendarContainerImportResult(Configuration configuration, IUserStatistics statistics, string calendarId, string userId, string calendarName, string operationType, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), calendarId, userId, MessageType.CalendarContainer, $"{operationType}: {calendarName} - {details}", ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -480,8 +507,9 @@ namespace MelveVia.Migrate.Migration.Core
 		/// <summary>
 		/// isFolder selects both the stored type (DocumentFolder or Document) and the counter pair.
 		/// </summary>
-		public static void SaveDocumentExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null, bool isFolder = false)
+		public static void SaveDocumentExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null, bool isFolder = false)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, isFolder ? MessageType.DocumentFolder : MessageType.Document, details, ex, code);
             
 			if (isFolder)
@@ -510,8 +538,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveDocumentImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+		public static void SaveDocumentImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.Document, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -524,8 +553,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveCalendarExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveCalendarExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.Appointment, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -538,8 +568,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveCalendarImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+		public static void SaveCalendarImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.Appointment, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -552,8 +583,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveContactExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveContactExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.Contact, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -566,8 +598,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveContactImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+		public static void SaveContactImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.Contact, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -580,8 +613,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveGroupExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveGroupExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.Group, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -594,8 +628,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveGroupImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+		public static void SaveGroupImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.Group, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -608,8 +643,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveGroupMemberExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveGroupMemberExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.GroupMember, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -622,8 +658,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveOtherExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveOtherExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.Other, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -636,8 +673,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveOtherImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+		public static void SaveOtherImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.Other, details, ex, code);
             
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -650,8 +688,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveGoogleSpaceExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveGoogleSpaceExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.GoogleSpace, details, ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -664,8 +703,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveGoogleSpaceImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+		public static void SaveGoogleSpaceImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.GoogleSpace, details, ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -678,8 +718,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-        public static void SaveChatMessageImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+        public static void SaveChatMessageImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.ChatMessage, details, ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -696,8 +737,9 @@ namespace MelveVia.Migrate.Migration.Core
         /// Unlike most export helpers, this one takes no failure-retry data, so FailedItem stays
         /// null.
         /// </summary>
-        public static void SaveChatMessageExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+        public static void SaveChatMessageExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId), itemId, userId, MessageType.ChatMessage, details, ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -710,8 +752,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-        public static void SaveChatAttachmentImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code)
+        public static void SaveChatAttachmentImportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultImport(configuration, userId), itemId, userId, MessageType.GoogleChatAttachment, details, ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)
@@ -724,8 +767,9 @@ namespace MelveVia.Migrate.Migration.Core
 			}
         }
 
-		public static void SaveChatAttachmentExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex, int code, FailedItemRetry failedItemRetry = null)
+		public static void SaveChatAttachmentExportResult(Configuration configuration, IUserStatistics statistics, string itemId, string userId, string details, Exception ex = null, int code = CODE_BY_EXCEPTION, FailedItemRetry failedItemRetry = null)
 		{
+			code = CodeFor(ex, code);
 			SaveGenericResult(statistics, new ItemResultExport(configuration, userId) { FailedItem = failedItemRetry }, itemId, userId, MessageType.GoogleChatAttachment, details, ex, code);
 
 			if (code == RESULT_SUCCESS || code == RESULT_SUCCESS_EXISTS)

@@ -1,6 +1,7 @@
 using NLog;
 using System;
 using System.Collections.Generic;
+using MelveVia.Migrate.Common;
 
 namespace MelveVia.Migrate.Migration.Core
 {

@@ -1,5 +1,5 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Constants;
+using static MelveVia.Migrate.Common.Constants;
 
 namespace MelveVia.Migrate.Migration.Core;
 

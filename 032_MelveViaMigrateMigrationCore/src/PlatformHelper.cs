@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using MelveVia.Migrate.Common.Enums;
-using MelveVia.Migrate.Common.Interactive;
-using MelveVia.Migrate.MigrationRunBook.Core.Import.GoogleGroups;
+using MelveVia.Migrate.Common;
 using NLog;
 using NLog.LayoutRenderers;
 
@@ -67,7 +65,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public static bool ShortcutFileMigrationNotSupported(string mimeType, Configuration configuration)
         {
-            if (mimeType !=Constant.Documents.ShortcutMimetype)
+            if (mimeType != MimeTypes.MimeTypeShortcut)
             {
                 return false;
             }
@@ -183,7 +181,7 @@ namespace MelveVia.Migrate.Migration.Core
             var isChannelMigration = user.ExportObjectType.Equals(UserType.MicrosoftTeam) && user.ProcessChannels &&
                                (configuration.ExportChannelMessageType.Equals(ExportChatMessage.EmailDocument) || configuration.ExportChannelMessageType.Equals(ExportChatMessage.Document));
             
-            var isGoogleKeep = configuration.DocumentsMigrationType == DocumentsMigrationTypeOption.OneDrive &&
+            var isGoogleKeep = configuration.DocumentsMigrationType == DocumentMigrationType.ONE_DRIVE &&
                                user.ObjectType == UserType.User;
             isGroupSharePointSite = user.ObjectType == UserType.MicrosoftTeam || user.ObjectType == UserType.UnifiedGroup;
 

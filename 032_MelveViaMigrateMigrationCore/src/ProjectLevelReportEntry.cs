@@ -1,5 +1,4 @@
 using MelveVia.Grpc.Common.Models.Enums;
-using LinkDev.Enrich.ExchangeTool.ExtendedMAPI.Models;
 using System;
 
 namespace MelveVia.Migrate.Migration.Core

@@ -12,6 +12,28 @@ public static class SqliteBackedDictionaryHelper
 {
     private static readonly NLog.Logger _logger = NLog.LogManager
         .GetLogger(nameof(SqliteBackedDictionaryHelper));
+
+    /// <summary>
+    /// Disposes a backed dictionary (which deletes its backing file). A null dictionary is
+    /// skipped, and a failure is logged with the dictionary's name instead of thrown, so a
+    /// caller releasing several dictionaries releases them all.
+    /// </summary>
+    public static void DisposeSqliteBackedDictionary<TValue>(IGenericSqliteBackedDictionary<TValue> dictionary, string name)
+    {
+        if (dictionary == null)
+        {
+            return;
+        }
+
+        try
+        {
+            dictionary.Dispose();
+        }
+        catch (Exception ex)
+        {
+            _logger.Warn(ex, "Could not dispose the backed dictionary {0}", name);
+        }
+    }
 }
 
 /// <summary>

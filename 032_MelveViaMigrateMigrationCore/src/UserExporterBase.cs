@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Constants;
+using static MelveVia.Migrate.Common.Constants;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Common.Mappers;
 using MelveVia.Migrate.Common.Utils;
@@ -167,7 +167,7 @@ namespace MelveVia.Migrate.Migration.Core
                     {
                         _logger.Trace("Starting multisource import. #Sources = {0} SourceDestination:{1}.", orderedUsers.Count, user.ImportName);
                         _multipleSourceAccountStatisticsSynchronizer = GetMultipleSourceAccountStatisticsSynchronizer();
-                        var statisticHandle = new UserStatistics();
+                        IUserStatistics statisticHandle = new UserStatistics();
                         foreach (var spUser in orderedUsers)
                         {
                             _logger.Trace("Starting export import migration of {0} => {1}.", spUser.ExportName, spUser.ImportName);

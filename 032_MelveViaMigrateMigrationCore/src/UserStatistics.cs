@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Migrate.Migration.Core.Configuration;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.ParallelMigration;
 using NLog;
-using Configuration = MelveVia.Migrate.Migration.Core.Configuration.Configuration;
 
 namespace MelveVia.Migrate.Migration.Core
 {

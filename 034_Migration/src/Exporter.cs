@@ -250,17 +250,17 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
         {
             // Bcc recipients are merged into Cc, since the store has no separate Bcc list.
             // Recipients of other types are dropped.
-            if (recipient.RecipientType == RecipientType.Cc || recipient.RecipientType == RecipientType.Bcc)
+            if (recipient.RecipientType == Independentsoft.Pst.RecipientType.Cc || recipient.RecipientType == Independentsoft.Pst.RecipientType.Bcc)
             {
                 item.AddCc(GetRecipientAddress(recipient));
             }
 
-            if (recipient.RecipientType == RecipientType.To)
+            if (recipient.RecipientType == Independentsoft.Pst.RecipientType.To)
             {
                 item.AddTo(GetRecipientAddress(recipient));
             }
 
-            if (recipient.RecipientType == RecipientType.Resource)
+            if (recipient.RecipientType == Independentsoft.Pst.RecipientType.Resource)
             {
                 item.AddResource(GetRecipientAddress(recipient));
             }

@@ -71,7 +71,7 @@ namespace MelveVia.Migrate.Migration.Core.FailedItems
             try
             {
                 statistics.UpdateStatus("Copying failed items from redis to db...", MigrationState.InProgress);
-                InitRedisConnection(configuration.SqlConnectionString, userId);
+                InitRedisConnection(configuration, userId);
 
                 // Redis database index 3 holds failed items. FromSqlite reads and writes the same
                 // index.
@@ -175,7 +175,7 @@ namespace MelveVia.Migrate.Migration.Core.FailedItems
             {
                 // The second argument is a fixed label, not a user id. If the static connection
                 // already exists, the argument is ignored.
-                InitRedisConnection(configuration.SqlConnectionString, "FailedItemsProviderFromSqlite");
+                InitRedisConnection(configuration, "FailedItemsProviderFromSqlite");
 
                 var redisDb = _redis.GetDatabase(3);
                 // Items are stored under one hash per user, so they are grouped by UserId to build
@@ -221,11 +221,11 @@ namespace MelveVia.Migrate.Migration.Core.FailedItems
         /// <summary>
         /// Not synchronized, so two threads running this at once can both create a connection.
         /// </summary>
-        private static void InitRedisConnection(string sqlConnectionString, string userId)
+        private static void InitRedisConnection(Configuration configuration, string userId)
         {
             if (_redis == null)
             {
-                _redis = RedisConnectionHelper.GetCachedConnection(sqlConnectionString, userId);
+                _redis = RedisConnectionHelper.GetCachedConnection(configuration, userId);
             }
         }
     }

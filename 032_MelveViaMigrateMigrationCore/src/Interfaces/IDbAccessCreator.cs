@@ -14,7 +14,7 @@ namespace MelveVia.Migrate.Migration.Core.Interfaces
         /// otherwise.
         /// </summary>
         IDbAccess Create(Configuration configuration, Type type, bool inheritedMembers, bool forceNonLocal = false);
-        IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers, bool forceNonLocal = false);
+        IDbAccess Create(Configuration configuration, Type type, string userId, bool inheritedMembers = true, bool forceNonLocal = false);
         /// <summary>
         /// The cache argument defaults to true, so the context-based overload caches unless told
         /// not to.

@@ -1,6 +1,5 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Grpc.Common.Constants;
 using NLog;
 using vCards;
 using static MelveVia.Migrate.Common.Constants;

@@ -112,7 +112,7 @@ public class CloudStorageMailExporter : CloudStorageExporter
     {
         try
         {
-            ItemResultExport itemResult = GetItemResultExport(_configuration, id, _userStatistics.UserId,
+            ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, id, _userStatistics.UserId,
                 MessageType.Mail);
 
             lock (CloudStorageExporter._statisticsLock)
@@ -121,7 +121,7 @@ public class CloudStorageMailExporter : CloudStorageExporter
             }
 
             // No message id is passed here; the snapshot id is only used to build the item result.
-            SaveItemError(itemResult, null, MessageType.Mail, exception);
+            ItemExporterBase.SaveItemError(itemResult, null, MessageType.Mail, exception);
         }
         catch (Exception e)
         {

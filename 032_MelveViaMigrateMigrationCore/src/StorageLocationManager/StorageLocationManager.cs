@@ -6,7 +6,7 @@ using MelveVia.Grpc.Common.Models;
 
 namespace MelveVia.Migrate.Migration.Core.StorageLocationManager
 {
-    public class StorageLocationManager : IStorageLocationManager
+    public partial class StorageLocationManager : IStorageLocationManager
     {
         #region Public Fields
 

@@ -56,7 +56,7 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics
             _dbAccessCreator = dbAccessCreator ?? throw new ArgumentNullException(nameof(dbAccessCreator));
             _reportType = reportType;
             _scanSourceOption = scanSourceOption;
-            _environmentScanQueryBuilder = new EnvironmentScanQueryBuilder(type: CmtDbType.Sqlite);
+            _environmentScanQueryBuilder = new EnvironmentScanQueryBuilder(CmtDbType.Sqlite);
             InitIDbAccess();
         }
 
@@ -324,7 +324,7 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics
 
                 var emailReportData = GetSummaryEmailReport();
                 mailScanResults.Email = emailReportData;
-                mailScanResults.UserEmails = [];
+                mailScanResults.UserEmails = new Dictionary<string, UserEmailStatistics>();
 
                 var emailStatistics = _emailScanStatisticsAccess.GetObjectsDeferred<EmailScanStatisticsEntity>();
                 foreach (var emailStatistic in emailStatistics)

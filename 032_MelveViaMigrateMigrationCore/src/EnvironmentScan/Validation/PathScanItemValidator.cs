@@ -11,7 +11,7 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Validation
     /// Flags folder items whose path, relative to the root folder, comes out as "files", which
     /// clashes with the name of the root folder.
     /// </summary>
-    public class PathScanItemValidator : AbstractScanItemValidator
+    public partial class PathScanItemValidator : AbstractScanItemValidator
     {
         private Configuration config;
         private Regex regex;

@@ -39,7 +39,7 @@ public class MigrationCompletedMetadata : IMigrationCompletedMetadata
 	public MigrationJobType JobType { get => _jobType; set => _jobType = value; }
 	public DateTime CompletedOnDateTimeUtc { get => _completedOnDateTimeUtc; set => _completedOnDateTimeUtc = value; }
 	public MetadataStatisticsDetails Details { get => _details; set => _details = value; }
-	public (string Topic, string SubscriptionId) PubSubTopicSettings { get => _pubSubTopicSettings; set => _pubSubTopicSettings = value; }
+	public (string topicName, string defaultPublisherServiceEmail) PubSubTopicSettings { get => _pubSubTopicSettings; set => _pubSubTopicSettings = value; }
 	public bool IsTeamDrive { get => _isTeamDrive; set => _isTeamDrive = value; }
 	public string ContactSyncToken { get => _contactSyncToken; set => _contactSyncToken = value; }
 	#endregion

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using MelveVia.Migrate.Migration.Core.Enums;
-using static MelveVia.Migrate.Migration.Core.Groups.Office365Group.ChannelMessage;
+using Message = MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.Message;
 using Microsoft.Graph.Models;
 using Microsoft.Graph.Users.Item.Chats.GetAllMessages;
 

@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Export
     /// <summary>
     /// Maintains a cache of folder permissions
     /// </summary>
-    public class PermissionAnalyzer : IDisposable
+    public partial class PermissionAnalyzer : IDisposable
     {
         private readonly SqliteBackedDictionary<ExportFolderPermissionSummary> _folderCache;
         private readonly object _cacheLock = new object();

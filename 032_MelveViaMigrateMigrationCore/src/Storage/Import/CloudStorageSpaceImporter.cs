@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace MelveVia.Migrate.Migration.Core.Storage.Import
 {
-    public class CloudStorageSpaceImporter : CloudStorageImporter
+    public partial class CloudStorageSpaceImporter : CloudStorageImporter
     {
         #region Private Fields
 
@@ -90,7 +90,9 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
             // the models changes the query that is sent.
             var filter = new Dictionary<string, object>
             {
-                { nameof(_configuration.UserConfiguration.Email), userId },
+                // The messages are stored per user under InternalBase.UserId (the recovered key
+                // named a UserConfiguration.Email that neither the settings nor the rows have).
+                { nameof(InternalSpaceMessage.UserId), userId },
                 { nameof(InternalSpaceMessage.IsThreadReply), isThreadReply },
                 { nameof(InternalSpaceMessage.SourceId), sourceId }
             };

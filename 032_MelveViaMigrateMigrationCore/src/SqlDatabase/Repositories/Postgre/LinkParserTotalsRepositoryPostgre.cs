@@ -71,7 +71,7 @@ public class LinkParserTotalsRepositoryPostgre : BaseTextQueryRepositoryPostgre<
             affectedUsers = BuildUserRows(blobs);
 
             // Rebuild global link parser totals from persisted per-user rows.
-            TotalStatistics totalStatistics = LinkParserTotalsAggregator.Aggregate(
+            LinkParserStatistics totalStatistics = LinkParserTotalsAggregator.Aggregate(
                 affectedUsers.Select(row => row.Stats).ToList());
 
             string aggregatedStatsJson = JsonConvert.SerializeObject(totalStatistics);

@@ -31,5 +31,12 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.SqlServer
             ThrowIf.Argument.IsNull((object)sqlConnectionString, nameof(sqlConnectionString));
             return new TotalStatisticsRepository(sqlConnectionString, new RetryExecuterBase());
         }
+
+        public ILinkParserTotalsRepository BuildLinkParserTotalsRepository(string sqlConnectionString)
+        {
+            // Link parser totals are kept by the Postgres repositories only; like the failed-item
+            // retry repository, this factory does not provide one.
+            throw new NotSupportedException();
+        }
     }
 }
