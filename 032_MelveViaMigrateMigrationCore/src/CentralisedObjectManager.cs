@@ -14,7 +14,7 @@ namespace MelveVia.Migrate.Migration.Core
     /// IMPORTANT: ITEMS THAT ARE UTILISED WITH CENTRAL STORAGE MUST BE LOCKABLE
     /// </summary>
     /// <typeparam name="T"></typeparam>
-    public class CentralisedObjectManager<T> where T : InternalBase, new()
+    public partial class CentralisedObjectManager<T> where T : InternalBase, new()
     {
         /// <summary>
         /// LOGGING
@@ -81,7 +81,7 @@ namespace MelveVia.Migrate.Migration.Core
 
             // Results are deferred, so the query runs only when enumerated and is not done under
             // any lock here.
-            return DbAccessFactory.Create(configuration, typeof(T), userId, centralised: true, readOnly: true, false).GetObjectsDeferred<T>(constraints);
+            return DbAccessFactory.Create(configuration, typeof(T), userId, forceCentral: true, selectOnly: true, ignoreCase: false).GetObjectsDeferred<T>(constraints);
         }
 
         /// <summary>
@@ -105,12 +105,12 @@ namespace MelveVia.Migrate.Migration.Core
 
                 if (File.Exists(map))
                 {
-                    DbAccessFactory.Create(configuration, typeof(T), userId, centralised: true, readOnly: false, false).Delete(constraints);
+                    DbAccessFactory.Create(configuration, typeof(T), userId, forceCentral: true, selectOnly: false, ignoreCase: false).Delete(constraints);
                 }
 
                 // The admin copy is always deleted, even though it is opened with the read-only
                 // flag.
-                DbAccessFactory.Create(configuration, typeof(T), InternalBase.AdminId, centralised: true, readOnly: true, false).Delete(constraints);
+                DbAccessFactory.Create(configuration, typeof(T), InternalBase.AdminId, forceCentral: true, selectOnly: true, ignoreCase: false).Delete(constraints);
             }, GenerateCentralisedMutexId(configuration, userId));
         }
 

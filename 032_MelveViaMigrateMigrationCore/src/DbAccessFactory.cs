@@ -48,11 +48,14 @@ namespace MelveVia.Migrate.Migration.Core
         /// The user defaults to the default user and inherited members are included. Other
         /// callers name more options: forceCentral asks for the server database as forceNonLocal
         /// does, sqlite for the local one; selectOnly, skipLoading and autoUpdateSchema leave the
-        /// access object as it is, since its schema is checked when it is first used.
+        /// access object as it is, since its schema is checked when it is first used. The mail
+        /// importers' humanReadableId, checkUseAuditDb and useAuditDb leave it as it is too: this
+        /// factory keeps one store per type and user, with no audit database beside it.
         /// </summary>
         public static IDbAccess Create(Configuration configuration, Type type, string userId = null, bool inheritedMembers = true,
             bool forceNonLocal = false, bool ignoreCase = false, bool selectOnly = false, bool forceCentral = false,
-            bool skipLoading = false, bool sqlite = false, bool autoUpdateSchema = false)
+            bool skipLoading = false, bool sqlite = false, bool autoUpdateSchema = false,
+            bool humanReadableId = true, bool checkUseAuditDb = true, bool useAuditDb = false)
         {
             var dbContext = new DbContext(configuration, type, userId ?? Configuration.DEFAULT_USER, inheritedMembers,
                 (forceNonLocal || forceCentral) && !sqlite, ignoreCase);

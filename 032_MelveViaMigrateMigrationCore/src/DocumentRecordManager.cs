@@ -81,7 +81,7 @@ namespace MelveVia.Migrate.Migration.Core
 							if (File.Exists(tempDbLocation))
 							{
 								var dbFile = DbAccessFactory.Create(configuration, typeof(InternalDocumentRecord), userId, true, false);
-								recordBag.AddRange(dbFile.GetObjects<InternalDocumentRecord>(null));
+								recordBag.AddRange(dbFile.GetObjects<InternalDocumentRecord>());
 								// Each user's cache is cleared once its rows are in the bag; if
 								// the bulk insert then fails, the bag is kept in the static list
 								// so rows are not lost.

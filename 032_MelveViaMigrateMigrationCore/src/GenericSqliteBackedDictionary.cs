@@ -259,7 +259,7 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 // With caching on, a key in both cache and store must be counted once, so the
                 // merged key set is used instead of the store's own count.
-                return this._shouldCache ? this.Keys.Count : this._dbAccess.Count();
+                return this._shouldCache ? this.Keys.Count : this._dbAccess.Count(null);
             }
         }
 

@@ -57,7 +57,7 @@ public class InternalSharePointItemImport : InternalBase, IFailedItemRetry
 
     private string _path = string.Empty;
 
-    [AllowNull, LongText]
+    [AllowNull, LongText(true)]
     public string Path
     {
         get => _path;

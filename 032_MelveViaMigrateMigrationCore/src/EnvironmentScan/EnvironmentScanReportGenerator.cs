@@ -250,7 +250,7 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
             // Reads every SharePointUserLibraryReport row with no filter, so the whole table is
             // loaded into memory before writing.
             var repositoryManager = _dbAccessCreator.Create(configuration, typeof(SharePointUserLibraryReport), configuration.ApplicationName, true, false);
-            var resultList = repositoryManager.GetObjects<SharePointUserLibraryReport>(null, null);
+            var resultList = repositoryManager.GetObjects<SharePointUserLibraryReport>();
             _logger.Debug("Building SharePoint sites report");
             // This path hard-codes a backslash separator, while the other reports use
             // Path.DirectorySeparatorChar.

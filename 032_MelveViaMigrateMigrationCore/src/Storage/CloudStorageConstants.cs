@@ -8,6 +8,13 @@ namespace MelveVia.Migrate.Migration.Core.Storage
     {
         public const string DefaultContentType = "application/octet-stream";
         public const string DefaultJsonMetadataContentType = "application/json";
+
+        /// <summary>
+        /// The ending of the message id of an archived mail that was migrated, and the ending
+        /// that earlier archives used instead (which the mail exporter swaps for the current one).
+        /// </summary>
+        public const string MIGRATED_ITEM_SUFFIX = "-migrated";
+        public const string LEGACY_MIGRATED_ITEM_DELETE_SUFFIX = "-migrated-delete";
     }
 
     public static class ResultConstants

@@ -35,7 +35,7 @@ public class CloudStorageContactImporter : CloudStorageImporter
 				{ "sc_abook_folder", addressBook.Name }
 			};
 
-			var entries = _dbAccess.GetEntries(keyValues);
+			var entries = _dbAccess.GetEntries(keyValues, false);
 			var options = new ParallelOptions
 			{
 				MaxDegreeOfParallelism = 10

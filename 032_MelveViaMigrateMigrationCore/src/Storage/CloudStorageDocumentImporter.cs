@@ -71,7 +71,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                     };
                     // A caller list is used as given; the database lookup only happens when no
                     // list was passed.
-                    ids = _dbAccess.GetEntries(arguments).Select(m => m.Id).ToList();
+                    ids = _dbAccess.GetEntries(arguments, false).Select(m => m.Id).ToList();
                 }
 
                 Logger.Debug("Total ids: {0}", ids.Count);

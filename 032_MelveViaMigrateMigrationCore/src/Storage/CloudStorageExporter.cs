@@ -199,7 +199,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 // Attachments
                 stream.Seek(0, SeekOrigin.Begin);
                 ICalProcessor iCalProcessor = new();
-                _ = iCalProcessor.SetAttachmentsFromStream(stream, item);
+                iCalProcessor.SetAttachmentsFromStream(stream, item);
             }
         }
 

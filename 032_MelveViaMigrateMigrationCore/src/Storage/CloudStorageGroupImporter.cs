@@ -39,7 +39,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
             try
             {
-                foreach (TableEntry entry in _dbAccess.GetEntries(arguments))
+                foreach (TableEntry entry in _dbAccess.GetEntries(arguments, false))
                 {
                     item = new InternalGroup(_configuration, _userId);
 

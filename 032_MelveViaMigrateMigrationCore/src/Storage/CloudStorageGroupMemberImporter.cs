@@ -63,7 +63,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 [DbColumn.ExportUserKey] = _userId,
             };
 
-            foreach (var id in _dbAccess.GetEntries(filter))
+            foreach (var id in _dbAccess.GetEntries(filter, false))
             {
                 member = new InternalGroupMember(_configuration, _userId);
                 member.Load(id.Id);

@@ -234,10 +234,10 @@ public class CloudStorageMailExporter : CloudStorageExporter
             if (isArchive && configuration.IsDeprovisioningMode)
             {
                 // Ids without the current suffix get the legacy suffix swapped for it.
-                if (!mail.MessageId.EndsWith(Migration.MIGRATED_ITEM_SUFFIX))
+                if (!mail.MessageId.EndsWith(CloudStorageConstants.MIGRATED_ITEM_SUFFIX))
                 {
-                    mail.MessageId = mail.MessageId.Replace(Migration.LEGACY_MIGRATED_ITEM_DELETE_SUFFIX,
-                        Migration.MIGRATED_ITEM_SUFFIX);
+                    mail.MessageId = mail.MessageId.Replace(CloudStorageConstants.LEGACY_MIGRATED_ITEM_DELETE_SUFFIX,
+                        CloudStorageConstants.MIGRATED_ITEM_SUFFIX);
                 }
 
                 using Rfc822CryptoStream? rfc822Stream = stream as Rfc822CryptoStream;

@@ -11,7 +11,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
     /// Uploads mail and chat messages for one user into cloud storage. Messages already stored are
     /// skipped, and every message gets a result recorded as success, already-exists or failure.
     /// </summary>
-    public class CloudStorageMailImporter : CloudStorageImporter
+    public partial class CloudStorageMailImporter : CloudStorageImporter
     {
         private readonly Common.Mappers.IMappingService _mapper;
 

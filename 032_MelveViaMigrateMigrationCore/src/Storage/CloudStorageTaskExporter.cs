@@ -75,7 +75,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 return;
             }
             using var exporter = new CloudStorageItemExporter(_configuration, _userConfiguration, _userStatistics, task.Id!, MessageType.Task);
-            exporter.SaveTask<InternalTask>(item, task, GetRepeatingItemContent);
+            exporter.SaveTask(item, task, GetRepeatingItemContent);
         }
     }
 }
