@@ -56,7 +56,7 @@ namespace MelveVia.Migrate.Migration.Core
                         { nameof(chatMessage.FromUserImportAddress), importUserName},
                         { nameof(chatMessage.ChannelId), channelId},
                         { nameof(chatMessage.ConversationId), conversationId }
-                    });
+                    }, false);
 
                     /*
                      * Group messages in the same thread and then add the replies
