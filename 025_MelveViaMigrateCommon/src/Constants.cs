@@ -3,9 +3,9 @@ using System;
 namespace MelveVia.Migrate.Common
 {
     /// <summary>
-    /// Shared names and formats of the engine: date formats of the statistics texts, iCal names,
-    /// storage metadata keys, and the addresses of the management and portal services. Written
-    /// from its callers (032, 034); the recovered source lacks it. Callers that imported it as a
+    /// Shared names and formats: storage metadata keys, date formats of the statistics texts, iCal
+    /// names, and the addresses of the management and portal services. Written from its callers
+    /// (the storage parts, 032, 034); the recovered source lacks it. Callers that imported it as a
     /// namespace import it with "using static".
     /// </summary>
     public static class Constants
@@ -21,10 +21,24 @@ namespace MelveVia.Migrate.Common
         public const string ORGANIZATION_ARCHIVE_SEPARATOR = "|";
 
         /// <summary>
-        /// Storage metadata key set to "True" on an object stored compressed (the key the storage
-        /// services read back).
+        /// Metadata keys that the cloud storage services write beside the stored objects and read
+        /// back (the compressor marks compressed content; the services keep the hash and the
+        /// encryption flag).
         /// </summary>
-        public const string COMPRESSED_OBJECT_KEY = "CM_Compressed";
+        public const string COMPRESSED_OBJECT_KEY = "compressed";
+
+        /// <summary>
+        /// The compressor's key, as the storage services read it.
+        /// </summary>
+        public const string CompressedContentKey = COMPRESSED_OBJECT_KEY;
+
+        public const string HashMetadataKey = "hash";
+        public const string EncryptedContentKey = "encrypted";
+
+        /// <summary>
+        /// The prefix S3 gives user-defined metadata.
+        /// </summary>
+        public const string AmazonMetadataPrefix = "x-amz-meta-";
 
         /// <summary>
         /// The store that token caches are kept in.
