@@ -4,6 +4,8 @@ using System.Text;
 using Independentsoft.Exchange;
 using System.IO;
 using MelveVia.Migrate.Migration.Core;
+using UserConfiguration = Independentsoft.Exchange.UserConfiguration;
+using Task = Independentsoft.Exchange.Task;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 {
@@ -14,7 +16,9 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
     public enum ExchangeServiceResolverMode
     {
         Exchange2007,
-        Exchange2010OrLater
+        Exchange2010OrLater,
+        // The plain autodiscover of Exchange 2007, as ExchangeEndpointResolver names it.
+        Http = Exchange2007
     }
     /// <summary>
     /// Wraps an Exchange web-services connection with its auth and transport settings, so callers,
@@ -123,6 +127,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
         /// </summary>
         void ApplyImpersonation(string userId, string userEmail, UserType? userType = null);
         GetServerTimeZonesResponse GetServerTimeZones(string timeZoneId);
+        ResolveNamesResponse ResolveNames(string name);
         ResolveNamesResponse ResolveNames(string name, bool returnFullContactData, View view);
         ResolveNamesResponse ResolveNames(string name, bool returnFullContactData, ResolveNamesSearchScope searchScope);
         ItemInfoResponse Send(Message message);
