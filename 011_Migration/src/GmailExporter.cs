@@ -75,7 +75,7 @@ internal sealed class GmailExporter : IDisposable
     _userId = GoogleAddressUtil.GetEmail(currentUserInformation, configuration);
     _userStatistics = migrationUserStatistics;
     _previouslyImportedItems = new SqliteBackedDictionary<object>(configuration);
-    _gmailService = new GoogleServiceFactory(_configuration).Gmail(_userId);
+    _gmailService = new GoogleServiceFactory(_configuration).Gmail(_userId, true);
     _googleMailService = new GoogleMailService(_configuration, _configuration.GMailAdminName, _userId, _userConfiguration.ImportName);
     _importMonitor = importMonitor;
     _failedItemManager = failedItemManager;

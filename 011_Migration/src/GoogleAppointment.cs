@@ -843,7 +843,7 @@ internal sealed class GoogleAppointment : IGDataEntryHolder
             string[] rules = cloudMigratorApt.RecurranceRule.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             rules = ICalHelper.RemoveRange(rules, "VTIMEZONE");
 
-            appointment.Recurrence = ICalHelper.GetItems(rules, "RRULE", "EXRULE", "RDATE", "EXDATE", "RENDDATE", "EXCEPTIONPAIR");
+            appointment.Recurrence = ICalHelper.GetItems(rules, new[] { "RRULE", "EXRULE", "RDATE", "EXDATE", "RENDDATE", "EXCEPTIONPAIR" });
         }
 
         if (cloudMigratorApt.ShowBusy == true)

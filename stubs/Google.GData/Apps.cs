@@ -68,6 +68,12 @@ namespace Google.GData.Extensions.Apps
             BASE64,
         }
 
+        /// <summary>The message's bytes, Base64-encoded where the encoding says so.</summary>
+        public Rfc822MsgElement(byte[] message, EncodingMethod encoding)
+            : this(encoding == EncodingMethod.BASE64 ? Convert.ToBase64String(message) : System.Text.Encoding.UTF8.GetString(message), encoding)
+        {
+        }
+
         public string Message { get; } = message;
 
         public EncodingMethod Encoding { get; } = encoding;

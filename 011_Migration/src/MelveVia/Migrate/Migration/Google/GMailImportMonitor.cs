@@ -693,7 +693,7 @@ namespace MelveVia.Migrate.Migration.Google
                             Logger.Warn("Email '{DefaultOrganizer}' specified as default shared drive organizer is actually a group email. It won't be applied as default shared drive organizer.", email);
                         }
                     }
-                    else if (googleAdminService.UserExists(email) != ItemWriteResult.OK)
+                    else if (googleAdminService.UserExists(email) != UserCheckState.Exists)
                     {
 
                         if (_configuration.TeamDriveDefaultOrganizers.Remove(email))

@@ -103,13 +103,13 @@ namespace MelveVia.Migrate.Migration.Google
                         try
                         {
                             var request = GetCalendarObject(calendar);
-                            var result = _googleCalendarServiceFactory.Calendar(_googleAdmin).Calendars.Insert(request).ExecuteWithRetry(
+                            var result = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Calendars.Insert(request).ExecuteWithRetry(
                                 _configuration, statusCodes: acceptableErrors);
 
                             // The list entry is re-read after the insert, so the cache holds the
                             // entry's own fields such as TimeZone and Primary, not just the bare
                             // Calendar resource.
-                            _existingCalendars[calendar.Name] = _googleCalendarServiceFactory.Calendar(_googleAdmin).CalendarList.Get(result.Id).ExecuteWithRetry(
+                            _existingCalendars[calendar.Name] = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).CalendarList.Get(result.Id).ExecuteWithRetry(
                                 _configuration, statusCodes: new List<HttpStatusCode> { HttpStatusCode.NotFound });
 
                             _logger.Debug("Created Calendar {CalendarName}, Id :{CalendarEntryId}", calendar?.Name, result?.Id);
@@ -350,7 +350,7 @@ namespace MelveVia.Migrate.Migration.Google
             }
 
             _logger.Debug("Getting calendar metadata for resource email: {ResourceEmail}", resourceEmail);
-            var calendar = _googleCalendarServiceFactory.Calendar(_googleAdmin).Calendars.Get(resourceEmail).ExecuteWithRetry(_configuration);
+            var calendar = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Calendars.Get(resourceEmail).ExecuteWithRetry(_configuration);
             
             _logger.Debug("Obtained calendar metadata for resource email: {ResourceEmail}. {Calendar}",resourceEmail, JsonConvert.SerializeObject(calendar));
             // A null calendar name makes ImportAppointments read every appointment row of this
@@ -514,7 +514,7 @@ namespace MelveVia.Migrate.Migration.Google
         /// </summary>
         private void GetAllEventIds(string calendarId)
         {
-            var request = _googleCalendarServiceFactory.Calendar(_googleAdmin).Events.List(calendarId);
+            var request = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.List(calendarId);
             request.AlwaysIncludeEmail = true;
             request.ShowDeleted = true;
 
@@ -996,7 +996,7 @@ namespace MelveVia.Migrate.Migration.Google
                 return processedResults.ToArray();
             }
 
-            var request = new BatchRequest(_googleCalendarServiceFactory.Calendar(_googleAdmin), "https://www.googleapis.com/batch/calendar/v3");
+            var request = new BatchRequest(_googleCalendarServiceFactory.Calendar(_googleAdmin, false), "https://www.googleapis.com/batch/calendar/v3");
 
             foreach (var appointment in eventsToSend)
             {
@@ -1027,7 +1027,7 @@ namespace MelveVia.Migrate.Migration.Google
                         evt.Sequence = 1;
                     }
 
-                    var update = _googleCalendarServiceFactory.Calendar(_googleAdmin).Events.Update(evt,
+                    var update = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.Update(evt,
                         calendarId, _cancelledExistingAppointments[appointment.__n8f929bdab1ad13e79284d619()].Id);
                     // Notifications and updates are switched off so that attendees receive no mail
                     // while migrated data is written back.
@@ -1039,7 +1039,7 @@ namespace MelveVia.Migrate.Migration.Google
                 }
                 else
                 {
-                    var import = _googleCalendarServiceFactory.Calendar(_googleAdmin).Events.Import(evt, calendarId);
+                    var import = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.Import(evt, calendarId);
                     import.ETagAction = ETagAction.Ignore;
                     import.SupportsAttachments = true;
                     if (evt.ConferenceData != null)
@@ -1179,13 +1179,13 @@ namespace MelveVia.Migrate.Migration.Google
             if (_cancelledExistingAppointments.TryGetValue(appointment.__n8f929bdab1ad13e79284d619(), out var existingEvt))
             {
                 appointment.GetGoogleEvent().Status = "confirmed";
-                var update = _googleCalendarServiceFactory.Calendar(_googleAdmin).Events.Patch(appointment.GetGoogleEvent(), calendarId, existingEvt.Id);
+                var update = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.Patch(appointment.GetGoogleEvent(), calendarId, existingEvt.Id);
                 update.SendNotifications = false;
                 update.SendUpdates = EventsResource.PatchRequest.SendUpdatesEnum.None;
                 return update.ExecuteWithRetry(_configuration);
             }
 
-            var import = _googleCalendarServiceFactory.Calendar(_googleAdmin).Events.Import(appointment.GetGoogleEvent(), calendarId);
+            var import = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.Import(appointment.GetGoogleEvent(), calendarId);
             import.SupportsAttachments = true;
             if (appointment.GetGoogleEvent().ConferenceData != null)
             {

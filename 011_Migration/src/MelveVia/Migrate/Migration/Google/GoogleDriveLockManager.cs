@@ -70,7 +70,7 @@ public partial class GoogleDriveLockManager : GlobalLockManager
             }
 
             logger.Trace("LOCK: Obtaining lock for: {DocumentOriginalLocation} as: {ServiceUser}", document.OriginalLocation, serviceUser);
-            service = _googleServiceFactory.Drive(serviceUser);
+            service = _googleServiceFactory.Drive(serviceUser, false);
 
             while ((lockId = CreateLockItem(service, document, userEmail, lockTitle)) == null)
             {

@@ -31,7 +31,7 @@ public static class GoogleExtensions
         // -1 means "use the configured mail retry count", so zero is passed through as given.
         if (maxRetry == -1)
             maxRetry = configuration.GMailRetryCount;
-        var retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetry, maxRetryAfterSleepTime: configuration.GoogleMaxRetryAfterSleepTime));
+        var retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(maxRetry, RetryExecuterManualConfiguration.Default().SleepTime, configuration.GoogleMaxRetryAfterSleepTime));
         // Built but not used further in this method.
         string RestPath =
             $"API/{(isExport.HasValue && isExport.Value ? "Export" : "Import")}/{req.RestPath}";

@@ -124,6 +124,31 @@ public class GoogleServices(Configuration configuration) : GoogleBaseService(con
         return new SlidesService(GetInitializer(configuration, serviceEmail, userEmail, certificatePath, SlidesService.Scope.Presentations, isExport, true));
     }
 
+    public static PeopleServiceService GetPeopleService(Configuration configuration, string serviceEmail, string certificatePath, string userEmail, bool isExport)
+    {
+        // Contacts, other contacts and the directory are read through the one People client.
+        return new PeopleServiceService(GetInitializer(configuration, serviceEmail, userEmail, certificatePath,
+            "https://www.googleapis.com/auth/contacts https://www.googleapis.com/auth/contacts.other.readonly https://www.googleapis.com/auth/directory.readonly",
+            isExport, true));
+    }
+
+    public static HangoutsChatService GetHangoutsService(Configuration configuration, string serviceEmail, string certificatePath, string userEmail, bool isExport, bool isBot, bool isImportMode, bool isAdmin)
+    {
+        // A bot acts as the service account itself; import mode writes history with the import
+        // scope; an administrator also gets the admin scopes for spaces and members.
+        string scope = isBot
+            ? "https://www.googleapis.com/auth/chat.bot"
+            : isImportMode
+                ? "https://www.googleapis.com/auth/chat.import"
+                : "https://www.googleapis.com/auth/chat.spaces https://www.googleapis.com/auth/chat.messages https://www.googleapis.com/auth/chat.memberships https://www.googleapis.com/auth/chat.messages.reactions";
+        if (isAdmin && !isBot)
+        {
+            scope += " https://www.googleapis.com/auth/chat.admin.spaces https://www.googleapis.com/auth/chat.admin.memberships";
+        }
+
+        return new HangoutsChatService(GetInitializer(configuration, serviceEmail, userEmail, certificatePath, scope, isExport, !isBot));
+    }
+
     public static CloudIdentityService GetCloudIdentityService(
         Configuration configuration,
         string serviceEmail,

@@ -5,6 +5,7 @@ using MelveVia.Migrate.Migration.Core;
 using Google;
 using Google.Apis.Download;
 using Google.Apis.Storage.v1;
+using Google.Apis.Upload;
 using Google.Apis.Util;
 using Google.Cloud.Storage.V1;
 using NLog;
@@ -77,7 +78,16 @@ namespace MelveVia.Migrate.Migration.Google
       _storageClient.DownloadObject(bucketName, objectName, downloadStream, null, progress);
     }
 
-    public void UploadFile(string bucketName, string objectName, string mimeType, Stream uploadStream)
+    /// <summary>
+    /// Downloads the object and logs how far the download has come at each progress report.
+    /// </summary>
+    public void DownloadFileAndLogProgress(string bucketName, string objectName, Stream downloadStream)
+    {
+      DownloadFile(bucketName, objectName, downloadStream, progress =>
+        _logger.Trace("Downloading File - ObjectName: {ObjectName}, Status: {Status}, Bytes: {BytesDownloaded}", objectName, progress.Status, progress.BytesDownloaded));
+    }
+
+    public bool UploadFile(string bucketName, string objectName, string mimeType, Stream uploadStream)
     {
       var insertRequest = _storageClient.Service.Objects.Insert(new global::Google.Apis.Storage.v1.Data.Object
       {
@@ -95,6 +105,7 @@ namespace MelveVia.Migrate.Migration.Google
       var result = insertRequest.Resume();
       if (result.Status == global::Google.Apis.Upload.UploadStatus.Failed)
         throw result.Exception;
+      return true;
     }
   }
 }

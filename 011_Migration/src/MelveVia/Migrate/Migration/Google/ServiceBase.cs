@@ -149,6 +149,22 @@ public class ServiceBase(Core.Configuration configuration)
     }
 
     /// <summary>
+    /// The export-side OAuth parameters of a user's mailbox, with the export mail scopes.
+    /// </summary>
+    public static OAuth2Parameters GetServiceAccountCredentialEmail(Core.Configuration configuration, string emailAddress)
+    {
+        return BuildOAuth2Parameters(configuration, emailAddress, true, GetMailScopes(configuration, true), MelveVia.Migrate.Migration.Core.MaaS.Purpose.Migration);
+    }
+
+    /// <summary>
+    /// The export-side OAuth parameters for the groups migration scope, as the user.
+    /// </summary>
+    public static OAuth2Parameters GetServiceAccountCredentialGroups(Core.Configuration configuration, string emailAddress)
+    {
+        return BuildOAuth2Parameters(configuration, emailAddress, true, "https://www.googleapis.com/auth/apps.groups.migration", MelveVia.Migrate.Migration.Core.MaaS.Purpose.Migration);
+    }
+
+    /// <summary>
     /// Reduces a JSON error body to "code message (reason)"; any parse failure leaves the text
     /// unchanged, and a missing reason is simply omitted.
     /// </summary>

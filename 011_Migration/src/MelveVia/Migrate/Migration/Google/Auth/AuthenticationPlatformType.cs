@@ -9,5 +9,11 @@ public enum AuthenticationPlatformType
     GoogleAppsImport = 1,
     GoogleCloudStorageExport = 2,
     GoogleCloudStorageImport = 3,
-    GoogleVaultExport = 4
+    GoogleVaultExport = 4,
+
+    // Other spellings that callers use for the values above.
+    GoogleExport = GoogleAppsExport,
+    GoogleImport = GoogleAppsImport,
+    Gmail = GoogleAppsExport,
+    Engine = GoogleAppsImport
 }

@@ -64,8 +64,8 @@ public class CertificateBasedGoogleAccessTokenRequester : MelveVia.Migrate.Migra
             claims.Add(new Claim("sub", user));
         }
 
-        var securityToken = new Microsoft.IdentityModel.Tokens.SigningCredentials(
-            new Microsoft.IdentityModel.Tokens.RsaSecurityKey(serviceAccount.Key),
+        var securityToken = new global::Microsoft.IdentityModel.Tokens.SigningCredentials(
+            new global::Microsoft.IdentityModel.Tokens.RsaSecurityKey(serviceAccount.Key),
             "RS256");
 
         var token = new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(null, null, claims, null, null, securityToken);

@@ -86,7 +86,7 @@ public class ServiceAccountOAuth : IServiceAccountOAuth
                          new Claim("target_audience", targetUri)
                      };
 
-        var securityToken = new Microsoft.IdentityModel.Tokens.SigningCredentials(new Microsoft.IdentityModel.Tokens.RsaSecurityKey(serviceAccount.Key), "RS256");
+        var securityToken = new global::Microsoft.IdentityModel.Tokens.SigningCredentials(new global::Microsoft.IdentityModel.Tokens.RsaSecurityKey(serviceAccount.Key), "RS256");
         var token = new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(null, null, claims, null, null, securityToken);
         var jwtToken = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(token);
 

@@ -1,5 +1,5 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using Google.Apis.Calendar.v3.Data;
 using NLog;
 using System.Collections.Generic;

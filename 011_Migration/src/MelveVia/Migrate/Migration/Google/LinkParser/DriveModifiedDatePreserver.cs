@@ -71,7 +71,7 @@ public class DriveModifiedDatePreserver : IDriveModifiedDatePreserver
     /// <summary>Read the current modifiedDate via the Drive v2 API.</summary>
     protected virtual DateTime? ReadModifiedDate(string fileId, string serviceEmail)
     {
-        var service = _serviceFactory.Drive(serviceEmail);
+        var service = _serviceFactory.Drive(serviceEmail, false);
         var request = service.Files.Get(fileId);
         request.SupportsAllDrives = _supportsTeamDrives;
         // Only modifiedDate is requested, keeping the response to the one field read below.
@@ -88,7 +88,7 @@ public class DriveModifiedDatePreserver : IDriveModifiedDatePreserver
     /// </summary>
     protected virtual void PatchModifiedDate(string fileId, string serviceEmail, DateTime modifiedDate)
     {
-        var service = _serviceFactory.Drive(serviceEmail);
+        var service = _serviceFactory.Drive(serviceEmail, false);
         var body = new global::Google.Apis.Drive.v2.Data.File
         {
             Id = fileId,

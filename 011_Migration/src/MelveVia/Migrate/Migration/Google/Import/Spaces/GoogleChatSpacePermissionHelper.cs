@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Google.Apis.HangoutsChat.v1.Data;
-using MelveVia.Migrate.Migration.Core.InternalObjects.InternalSpace;
+using static MelveVia.Migrate.Migration.Core.InternalObjects.InternalSpace;
 
 using ApiPermissionSettings = Google.Apis.HangoutsChat.v1.Data.PermissionSettings;
 using ApiPermissionSetting = Google.Apis.HangoutsChat.v1.Data.PermissionSetting;

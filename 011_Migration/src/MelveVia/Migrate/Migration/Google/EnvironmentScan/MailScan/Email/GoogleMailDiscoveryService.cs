@@ -61,7 +61,7 @@ public class GoogleMailDiscoveryService : IGoogleMailDiscoveryService
     {
         _user = user ?? throw new ArgumentNullException(nameof(user));
         _configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
-        _service = new GoogleServiceFactory(_configuration).Gmail(user.ExportUserName);
+        _service = new GoogleServiceFactory(_configuration).Gmail(user.ExportUserName, true);
         _batchUri = _service.BatchUri;
         _batchPolicy = batchPolicy ?? throw new ArgumentNullException(nameof(batchPolicy));
         _listPolicy = listPolicy ?? throw new ArgumentNullException(nameof(listPolicy));
@@ -189,7 +189,7 @@ public class GoogleMailDiscoveryService : IGoogleMailDiscoveryService
             {
                 var message = $"Error discovering e-mails for user {_user} with query: {query}";
                 _logger.Error(exception, message);
-                _errorTracker.TrackError(_user, message, noAdditionalIntervention: true);
+                _errorTracker.TrackError(_user, message, userLevelError: true);
                 break;
             }
 
