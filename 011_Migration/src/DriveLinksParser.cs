@@ -20,7 +20,7 @@ internal sealed class DriveLinksParser : GoogleDriveReader
     }
     private static new readonly Logger Logger = LogManager.GetLogger("GoogleDriveLinksParser");
 
-    protected override bool IsLinkParserExport => true;
+    protected override bool IsLinkParserExport() => true;
 
     /// <summary>
     /// Pages through every file the query matches and passes each to ShouldExportFile, then has the

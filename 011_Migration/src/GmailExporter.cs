@@ -165,7 +165,7 @@ internal sealed class GmailExporter : IDisposable
       {
         // A BadRequest is passed to the retry helper as a handled code, so the response may come
         // back null. A null response ends paging for this query without throwing.
-        ListMessagesResponse messagesResponse = listRequest.ExecuteWithRetry<ListMessagesResponse>(_configuration, scopeMessageType: ScopeMessageType.Mail, handledHttpStatusCodes: new List<HttpStatusCode>()
+        ListMessagesResponse messagesResponse = listRequest.ExecuteWithRetry<ListMessagesResponse>(_configuration, scope: ScopeMessageType.Mail, statusCodes: new List<HttpStatusCode>()
         {
           HttpStatusCode.BadRequest
         });
@@ -290,7 +290,7 @@ internal sealed class GmailExporter : IDisposable
               // fetched and converted.
               UsersResource.MessagesResource.GetRequest getRequest = this._gmailService.Users.Messages.Get(this._userId, messageId);
               getRequest.Format = new UsersResource.MessagesResource.GetRequest.FormatEnum?(UsersResource.MessagesResource.GetRequest.FormatEnum.Full);
-              message = getRequest.ExecuteWithRetry<Message>(_configuration, scopeMessageType: ScopeMessageType.Mail);
+              message = getRequest.ExecuteWithRetry<Message>(_configuration, scope: ScopeMessageType.Mail);
               ProcessMinimalMessageRaw(message, internalMailMessage, depositID);
               itemResultExport.Details = $"Date: {internalMailMessage.EmailDate}, Subject: {internalMailMessage.Subject}";
               if (_configuration.IsDeprovisioningMode)
@@ -567,7 +567,7 @@ internal sealed class GmailExporter : IDisposable
               Label label = _gmailService.Users.Labels.Get(_userId, labelId).ExecuteWithRetry<Label>(_configuration, new List<HttpStatusCode>()
               {
                 HttpStatusCode.NotFound
-              }, ReturnBehaviour.Null, scopeMessageType: ScopeMessageType.Mail);
+              }, ReturnBehaviour.Null, scope: ScopeMessageType.Mail);
               if (label != null)
               {
                 lock (_mappingLock)
@@ -614,7 +614,7 @@ internal sealed class GmailExporter : IDisposable
         UsersResource.MessagesResource.GetRequest getRequest = this._gmailService.Users.Messages.Get(this._userId, messageId);
         getRequest.Format = new UsersResource.MessagesResource.GetRequest.FormatEnum?(UsersResource.MessagesResource.GetRequest.FormatEnum.Metadata);
         getRequest.MetadataHeaders = new Google.Apis.Util.Repeatable<string>((IEnumerable<string>)headersToRetrieve);
-        message = getRequest.ExecuteWithRetry<Message>(this._configuration, scopeMessageType: ScopeMessageType.Mail, handledHttpStatusCodes: new List<HttpStatusCode>()
+        message = getRequest.ExecuteWithRetry<Message>(this._configuration, scope: ScopeMessageType.Mail, statusCodes: new List<HttpStatusCode>()
         {
           HttpStatusCode.BadRequest
         });
@@ -681,10 +681,10 @@ internal sealed class GmailExporter : IDisposable
   /// </summary>
   private void GetUserLabels()
   {
-    ListLabelsResponse labelsResponse = this._gmailService.Users.Labels.List(this._userId).ExecuteWithRetry<ListLabelsResponse>(this._configuration, handledHttpStatusCodes: new List<HttpStatusCode>()
+    ListLabelsResponse labelsResponse = this._gmailService.Users.Labels.List(this._userId).ExecuteWithRetry<ListLabelsResponse>(this._configuration, statusCodes: new List<HttpStatusCode>()
     {
               HttpStatusCode.BadRequest
-    }, scopeMessageType: ScopeMessageType.Mail);
+    }, scope: ScopeMessageType.Mail);
     if (labelsResponse?.Labels == null)
     {
       GmailExporter.Logger.Error("Unable to list users labels. The response for users.labels.list is null");

@@ -56,6 +56,8 @@ public class Group : IDirectResponseSchema
 
     public virtual string Description { get; set; }
 
+    public virtual IList<string> Aliases { get; set; }
+
     public virtual string ETag { get; set; }
 }
 

@@ -18,6 +18,10 @@ public class File : IDirectResponseSchema
 
     public virtual string DownloadUrl { get; set; }
 
+    public virtual string AlternateLink { get; set; }
+
+    public virtual bool? ExplicitlyTrashed { get; set; }
+
     public virtual string DriveId { get; set; }
 
     public virtual string Md5Checksum { get; set; }
@@ -232,6 +236,22 @@ public class Revision : IDirectResponseSchema
     public virtual string DownloadUrl { get; set; }
 
     public virtual IDictionary<string,string> ExportLinks { get; set; }
+
+    [Newtonsoft.Json.JsonProperty("modifiedDate")]
+    public virtual DateTimeOffset? ModifiedDateDateTimeOffset { get; set; }
+
+    public virtual long? FileSize { get; set; }
+
+    public virtual string Md5Checksum { get; set; }
+
+    public virtual User LastModifyingUser { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class RevisionList : IDirectResponseSchema
+{
+    public virtual IList<Revision> Items { get; set; }
 
     public virtual string ETag { get; set; }
 }

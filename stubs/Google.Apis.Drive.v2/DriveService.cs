@@ -22,6 +22,7 @@ public class DriveService : LocalApiService
         Drives = new DrivesResource(this);
         Comments = new CommentsResource(this);
         About = new AboutResource(this);
+        Revisions = new RevisionsResource(this);
     }
 
     public override string Name => "drive";
@@ -37,6 +38,8 @@ public class DriveService : LocalApiService
     public virtual CommentsResource Comments { get; }
 
     public virtual AboutResource About { get; }
+
+    public virtual RevisionsResource Revisions { get; }
 
     public static class Scope
     {
@@ -271,6 +274,18 @@ public class DrivesResource(IClientService service)
 
         [RequestParameter("useDomainAdminAccess", RequestParameterType.Query)]
         public virtual bool? UseDomainAdminAccess { get; set; }
+    }
+}
+
+public class RevisionsResource(IClientService service)
+{
+    public virtual ListRequest List(string fileId) => new(service, fileId);
+
+    public class ListRequest(IClientService service, string fileId)
+        : DriveBaseServiceRequest<RevisionList>(service, "GET", "drive/v2/files/{fileId}/revisions", null)
+    {
+        [RequestParameter("fileId", RequestParameterType.Path)]
+        public virtual string FileId { get; } = fileId;
     }
 }
 

@@ -325,8 +325,8 @@ public class GoogleAdminService : ServiceBase
 
             item1 = new InternalSystemGroup()
                 {
-                Id = group.Email.GetEmailNamePart(),
-                ImportId = group.Email.GetEmailNamePart(),
+                Id = StringUtil.GetEmailNamePart(group.Email),
+                ImportId = StringUtil.GetEmailNamePart(group.Email),
                 Name = group.Name,
                 Description = group.Description,
                 EmailPermission = GroupPermissionLevel.All,
@@ -360,8 +360,8 @@ public class GoogleAdminService : ServiceBase
 
         return new InternalSystemGroup()
                 {
-                Id = newGroup.Email.GetEmailNamePart(),
-                ImportId = newGroup.Email.GetEmailNamePart(),
+                Id = StringUtil.GetEmailNamePart(newGroup.Email),
+                ImportId = StringUtil.GetEmailNamePart(newGroup.Email),
                 Name = newGroup.Name,
                 Description = newGroup.Description,
                 };
@@ -445,6 +445,27 @@ public class GoogleAdminService : ServiceBase
             };
 
         return _googleDirectoryUserLookupService.GetUserList(token, usersLookupServiceParameters).Where(c => c != null).ToList();
+    }
+
+    /// <summary>
+    /// The active users of the domain (of all its domains when allDomains is set), by address and by
+    /// id, from the cached user list.
+    /// </summary>
+    public void LoadCachedUsers(string userId, out Dictionary<string, string> usersIdByEmail, out Dictionary<string, string> usersEmailById,
+        UsersObtainedHandler usersObtainedHandler = null, bool isSecondaryCalendars = true)
+    {
+        if (Logger.IsDebugEnabled) Logger.Debug("Loading cached users of {Domain} for {UserId}", domain, userId);
+        var profiles = LoadActiveCachedUsersProfiles(usersObtainedHandler, isSecondaryCalendars);
+        usersIdByEmail = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        usersEmailById = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var profile in profiles)
+        {
+            usersIdByEmail[profile.Key] = profile.Value.Id;
+            if (!string.IsNullOrEmpty(profile.Value.Id))
+            {
+                usersEmailById[profile.Value.Id] = profile.Key;
+            }
+        }
     }
 
     /// <inheritdoc />

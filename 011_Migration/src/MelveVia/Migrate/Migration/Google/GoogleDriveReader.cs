@@ -1555,7 +1555,7 @@ internal partial class GoogleDriveReader : UserImporterBase
         if (drive != null)
         {
             var driveId = drive.Id;
-            brf = UserImporterBase.bsg(_configuration, this.bqu, drive, this.bqz, this.brc, bro, out var levelPermissions);
+            brf = UserImporterBase.GetSharedDriveAuthorizationInfoLocal(_configuration, this.bqu, drive, this.bqz, this.brc, bro, out var levelPermissions);
             if (_configuration.MigrateTeamDriveMembers)
             {
                 this.dct(levelPermissions);

@@ -98,7 +98,7 @@ public class GoogleUserExporter : GMailMigratorBase
 	/// </summary>
 	private GoogleDriveReader GetGoogleDocumentsImporter(IUserStatistics statistics, bool parseLinksOnly)
 	{
-		var driveAclReader = new GoogleDriveAclReader(_configuration, readForImport: true);
+		var driveAclReader = new GoogleDriveAclReader(_configuration, isExport: true);
 
 		var useEmail = _user.ExportObjectType == UserType.User
 			? adminService.GetUserEmail(_user.ExportName)
@@ -161,7 +161,7 @@ public class GoogleUserExporter : GMailMigratorBase
 		adminService = GoogleAdminServiceFactory.GetAdminService(_configuration,
 			_configuration.GoogleExportDomain, _configuration.GoogleExportAdminName, true);
 
-		peopleService = new GooglePeopleServiceWrapper(_configuration, UserEmail, readServiceOnly: true);
+		peopleService = new GooglePeopleServiceWrapper(_configuration, UserEmail, isExport: true);
 		// hack to increase concurrent webrequests 
 		ServicePointManager.MaxServicePoints = 100;
 	}

@@ -50,7 +50,7 @@ public class GoogleUserImporter : GMailMigratorBase
 		gmailSettingsService = new GMailSettingsService(_configuration, false);
 		adminService = GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GMailDomain,
 			_configuration.GMailAdminName, false);
-		peopleService = new GooglePeopleServiceWrapper(_configuration, UserEmail, readServiceOnly: false);
+		peopleService = new GooglePeopleServiceWrapper(_configuration, UserEmail, isExport: false);
 
 		// hack to increase concurrent webrequests 
 		ServicePointManager.MaxServicePoints = 100;
