@@ -19,6 +19,7 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         destination = Import,
         Importing = Import,
         In = Import,
+        Input = Import,
         Source = Export,
         Exporting = Export,
         Out = Export,
