@@ -41,7 +41,7 @@ internal sealed partial class GoogleAppointmentExporter : ItemExporterBase, IDis
 			var dtStart = GoogleAppointmentDateParser.ParseStartDate(e);
 			if (!AppointmentFilter.CheckAppointmentDateIsInRange(this._configuration, this._messageId, subject, location, dtStart))
 				return false;
-			var impUser = GoogleAddressUtil.GetEmail(this._user, this._configuration);
+			var impUser = GoogleAddressUtil.GetEmail(this._user, this._configuration, MelveVia.Migrate.Migration.Core.Enums.Direction.Export);
 			logger.Debug("Processing appointment message with ID: {MessageId}", this._messageId);
 
 			// This check runs after the range check, so ParseStartDate already sees events whose

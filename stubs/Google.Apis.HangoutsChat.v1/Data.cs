@@ -382,6 +382,15 @@ public class ListMessagesResponse : IDirectResponseSchema
     public virtual string ETag { get; set; }
 }
 
+public class ListReactionsResponse : IDirectResponseSchema
+{
+    public virtual IList<Reaction> Reactions { get; set; }
+
+    public virtual string NextPageToken { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
 public class ListMembershipsResponse : IDirectResponseSchema
 {
     public virtual IList<Membership> Memberships { get; set; }

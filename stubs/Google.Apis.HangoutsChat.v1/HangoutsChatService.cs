@@ -174,6 +174,18 @@ public class SpacesResource(IClientService service)
         {
             public virtual CreateRequest Create(Reaction body, string parent) => new(service, body, parent);
 
+            public virtual ListRequest List(string parent) => new(service, parent);
+
+            public class ListRequest(IClientService service, string parent)
+                : LocalApiRequest<ListReactionsResponse>(service, "GET", "v1/{+parent}/reactions", null)
+            {
+                [RequestParameter("parent", RequestParameterType.Path)]
+                public virtual string Parent { get; } = parent;
+
+                [RequestParameter("pageToken", RequestParameterType.Query)]
+                public virtual string PageToken { get; set; }
+            }
+
             public class CreateRequest(IClientService service, Reaction body, string parent)
                 : LocalApiRequest<Reaction>(service, "POST", "v1/{+parent}/reactions", body)
             {
@@ -188,6 +200,33 @@ public class SpacesResource(IClientService service)
         public virtual ListRequest List(string parent) => new(service, parent);
 
         public virtual DeleteRequest Delete(string name) => new(service, name);
+
+        public virtual CreateRequest Create(Membership body, string parent) => new(service, body, parent);
+
+        public virtual PatchRequest Patch(Membership body, string name) => new(service, body, name);
+
+        public class CreateRequest(IClientService service, Membership body, string parent)
+            : LocalApiRequest<Membership>(service, "POST", "v1/{+parent}/members", body)
+        {
+            [RequestParameter("parent", RequestParameterType.Path)]
+            public virtual string Parent { get; } = parent;
+
+            [RequestParameter("useAdminAccess", RequestParameterType.Query)]
+            public virtual bool? UseAdminAccess { get; set; }
+        }
+
+        public class PatchRequest(IClientService service, Membership body, string name)
+            : LocalApiRequest<Membership>(service, "PATCH", "v1/{+name}", body)
+        {
+            [RequestParameter("name", RequestParameterType.Path)]
+            public virtual string Name { get; } = name;
+
+            [RequestParameter("updateMask", RequestParameterType.Query)]
+            public virtual object UpdateMask { get; set; }
+
+            [RequestParameter("useAdminAccess", RequestParameterType.Query)]
+            public virtual bool? UseAdminAccess { get; set; }
+        }
 
         public class ListRequest(IClientService service, string parent)
             : LocalApiRequest<ListMembershipsResponse>(service, "GET", "v1/{+parent}/members", null)

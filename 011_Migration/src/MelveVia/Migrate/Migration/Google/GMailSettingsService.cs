@@ -383,7 +383,8 @@ namespace MelveVia.Migrate.Migration.Google
 						string.Empty,
 						null,
 						string.Empty,
-						shouldMarkAsRead: true);
+						shouldMarkAsRead: true,
+						shouldArchive: false);
 					break;
 				case "shouldArchive":
 					_gMailSettingsApi.CreateFilter(
@@ -395,6 +396,7 @@ namespace MelveVia.Migrate.Migration.Google
 						string.Empty,
 						null,
 						string.Empty,
+						shouldMarkAsRead: false,
 						shouldArchive: true);
 					break;
 				default:
@@ -406,7 +408,9 @@ namespace MelveVia.Migrate.Migration.Google
 						filter,
 						string.Empty,
 						null,
-						actionOrLabel);
+						actionOrLabel,
+						false,
+						false);
 					break;
 			}
 		}

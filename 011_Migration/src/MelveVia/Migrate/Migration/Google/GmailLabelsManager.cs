@@ -706,7 +706,7 @@ internal sealed class GmailLabelsManager : IGmailLabelsManager
             Logger.Debug("Successfully created/retrieved label {LabelName} with ID {LabelId} (created: {Created})", labelName, result.LabelId, result.Created);
             // registeredPath is null unless the name was changed by sanitizing or deduplication.
             // Only then does the caller need to record a new path.
-            return FolderOperationResult.Succeeded(result.LabelId, registeredPath: result.DeduplicatedName, created: result.Created);
+            return FolderOperationResult.Succeeded(result.LabelId, actualLabelPath: result.DeduplicatedName, created: result.Created);
         }
         catch (Exception ex)
         {

@@ -81,9 +81,7 @@ public class GoogleAdminService : ServiceBase
             configuration,
             googleHangoutsAdminUsername,
             export,
-            testOnly: false,
-            retryAttempt: false,
-            invalidateCache: true);
+            isAdmin: true);
     }
 
     /// <summary>

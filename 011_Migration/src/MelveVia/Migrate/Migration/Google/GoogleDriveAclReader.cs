@@ -91,10 +91,9 @@ namespace MelveVia.Migrate.Migration.Google
         var permissions = permissionsListRequest.ExecuteWithRetry(
           configuration: this.configuration, 
           behaviour: ReturnBehaviour.ThrowWithDetails, 
-          actionDetail: fileId,
-          ignoreServiceAccountValidation: this.isExport,
-          ignoreHttpMessage: new List<HttpStatusCode> { HttpStatusCode.NotFound },
-          badRequestIgnoreMessages: new List<HttpStatusCode> { HttpStatusCode.BadRequest });
+          fileId: fileId,
+          isExport: this.isExport,
+          statusCodes: new List<HttpStatusCode> { HttpStatusCode.NotFound, HttpStatusCode.BadRequest });
         if (permissions?.Items != null)
         {
           foreach (var permission in permissions.Items)

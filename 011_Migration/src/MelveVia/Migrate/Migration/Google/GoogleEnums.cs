@@ -7,7 +7,10 @@ public enum ReturnBehaviour
 {
     Default = 0,
     Throw = 1,
-    Null = 2
+    Null = 2,
+
+    // Another spelling that callers use for the value above.
+    ThrowWithDetails = Throw
 }
 
 public enum ScopeMessageType

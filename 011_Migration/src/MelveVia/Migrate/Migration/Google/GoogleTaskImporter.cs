@@ -29,7 +29,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 	{
 		_user = user;
 		_userId = user.ImportName;
-		tasksService = new GoogleServiceFactory(_configuration).Tasks(GoogleAddressUtil.GetEmail(_user, _configuration, Direction.Import), impersonate: false);
+		tasksService = new GoogleServiceFactory(_configuration).Tasks(GoogleAddressUtil.GetEmail(_user, _configuration, Direction.Import), export: false);
 	}
 
 	private void CreateTaskList(string title)

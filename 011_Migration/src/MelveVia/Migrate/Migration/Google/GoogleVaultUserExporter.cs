@@ -145,7 +145,7 @@ public class GoogleVaultUserExporter : UserExporterBase
         {
             // The status is set to active before the exporter is created, so a failure during
             // construction still leaves the user marked active.
-            statistics.UpdateStatus(_message: "Processing vault", _upd: MigrationState.Active);
+            statistics.UpdateStatus(message: "Processing vault", state: MigrationState.Active);
 
             // Create vault export
             using GoogleVaultExporter vaultExporter = new(_configuration, _user, statistics, _targetDomain, _monitor);

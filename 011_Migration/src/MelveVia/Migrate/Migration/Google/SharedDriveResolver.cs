@@ -58,7 +58,7 @@ public class SharedDriveResolver : ISharedDriveResolver
         {
             // A null page ends the loop, so a failed page yields a partial list rather than an
             // exception.
-            driveResponse = drivesRequest.ExecuteWithRetry(configuration, ReturnBehaviour.Default, callerMemberName: "LocateSharedDrive");
+            driveResponse = drivesRequest.ExecuteWithRetry(configuration, behaviour: ReturnBehaviour.Default, callerMemberName: "LocateSharedDrive");
             if (driveResponse != null)
             {
                 drivesRequest.PageToken = driveResponse.NextPageToken;

@@ -130,3 +130,18 @@ public partial class CoopDestinationUserResolver : ICoopDestinationUserResolver
         public string Email { get; set; }
     }
 }
+
+/// <summary>
+/// Chooses what happens to an ACL entry when the destination user is resolved.
+/// </summary>
+public enum CoopAclAction
+{
+    UseDestination = 0,
+    Skip = 1,
+    Fail = 2
+}
+
+public interface ICoopDestinationUserResolver
+{
+    CoopDestinationUserResolution ResolveDestinationUser(string backendServiceUrl, long tenantId, string identifier);
+}

@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Common.MigrationReadiness;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.DomainItems;
+using PlatformType = MelveVia.Migrate.Migration.Core.PlatformType;
 using NLog;
 using ObbeNo.Localization;
 using System;
@@ -32,7 +33,7 @@ public class GoogleDomainItemsCollector : BaseDomainItemsCollector
         }
         else
         {
-            _googleAdminService = new GoogleAdminService(_configuration, _configuration.ImportDomain, _configuration.GMailAdminName);
+            _googleAdminService = new GoogleAdminService(_configuration, _configuration.ImportDomain, _configuration.GMailAdminName, false);
             _domainName = _configuration.ImportDomain;
         }
     }
@@ -132,6 +133,16 @@ public class GoogleDomainItemsCollector : BaseDomainItemsCollector
     private string GetDomain()
     {
         return _domainName;
+    }
+
+    protected override string FormatResultMessage(DomainItemsResult domainItems)
+    {
+        return string.Format(
+            _platformType == PlatformType.Source
+                ? MigrationReadinessTests.SourceData_Success
+                : MigrationReadinessTests.DestinationData_Success,
+            domainItems.Domain,
+            domainItems.Users.Count);
     }
 
     protected override void LogError(Exception ex, string message)

@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Common.MigrationReadiness;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.DomainItems;
+using PlatformType = MelveVia.Migrate.Migration.Core.PlatformType;
 using NLog;
 using ObbeNo.Localization;
 using System;

@@ -7,5 +7,8 @@ public enum ChatNotificationType
 {
     None = 0,
     ForceNotify = 1,
-    Silent = 2
+    Silent = 2,
+
+    // Another spelling that callers use for the value above.
+    Default = None
 }

@@ -44,6 +44,25 @@ namespace MelveVia.Migrate.Migration.Google.HangoutsApi
 
         private readonly object _createEmojiLockObject;
 
+        /// <summary>
+        /// A Chat client for the user: as a bot (the service account itself), in import mode, or as
+        /// an administrator, as the flags say.
+        /// </summary>
+        public GoogleHangoutsServiceWrapper(Configuration configuration, string userEmail, bool export, bool isBot = false, bool isImportMode = false, bool isAdmin = false)
+        {
+            ThrowIf.Argument.IsNull(configuration, nameof(configuration));
+            _configuration = configuration;
+            _userEmail = userEmail;
+            _isBot = isBot;
+            _isImportModeSpace = isImportMode;
+            _isAdmin = isAdmin;
+            _logger = LogManager.GetLogger(nameof(GoogleHangoutsServiceWrapper));
+            _service = new GoogleServiceFactory(configuration).HangoutsService(userEmail, export, isBot, isImportMode, isAdmin);
+            _retryExecuterBase = new RetryExecuterBase(new RetryExecuterManualConfiguration(configuration.GMailRetryCount, 1000, 10000));
+            _customEmojisCache = new Dictionary<string, CustomEmoji>(StringComparer.OrdinalIgnoreCase);
+            _createEmojiLockObject = new object();
+        }
+
         public bool IsAdmin
         {
             get { return _isAdmin; }
@@ -231,7 +250,7 @@ namespace MelveVia.Migrate.Migration.Google.HangoutsApi
             ThrowIf.Argument.IsNull(body, nameof(body));
             // SpaceType decides only what is logged. The request body is sent unchanged either
             // way.
-            if (body?.SpaceType?.ToEnum<SpaceType>() == SpaceType.Space)
+            if (body?.SpaceType != null && Enum<SpaceType>.Parse(body.SpaceType, true) == SpaceType.Space)
             {
                 _logger.Trace("Creating Space {spaceName}", body.DisplayName);
             }
@@ -530,6 +549,51 @@ namespace MelveVia.Migrate.Migration.Google.HangoutsApi
                 }
             };
             return _service.CustomEmojis.Create(body).ExecuteWithRetry(_configuration);
+        }
+
+        public Membership AddSpaceMember(string spaceName, Membership membership)
+        {
+            ThrowIf.Argument.IsEmpty(spaceName, nameof(spaceName));
+            ThrowIf.Argument.IsNull(membership, nameof(membership));
+            var request = _service.Spaces.Members.Create(membership, spaceName);
+            request.UseAdminAccess = _isAdmin ? true : null;
+            _logger.Trace("Add member {Member} to {SpaceName}", membership.Member?.Name, spaceName);
+            return request.ExecuteWithRetry(_configuration);
+        }
+
+        /// <summary>
+        /// Changes the role of a member of the space.
+        /// </summary>
+        public Membership PatchSpaceMember(string spaceName, string memberName, Membership membership)
+        {
+            ThrowIf.Argument.IsEmpty(spaceName, nameof(spaceName));
+            ThrowIf.Argument.IsEmpty(memberName, nameof(memberName));
+            ThrowIf.Argument.IsNull(membership, nameof(membership));
+            var name = memberName.StartsWith(spaceName + "/", StringComparison.Ordinal) ? memberName : $"{spaceName}/members/{memberName}";
+            var request = _service.Spaces.Members.Patch(membership, name);
+            request.UpdateMask = "role";
+            request.UseAdminAccess = _isAdmin ? true : null;
+            return request.ExecuteWithRetry(_configuration);
+        }
+
+        public List<Reaction> GetMessageReactions(string parent)
+        {
+            ThrowIf.Argument.IsEmpty(parent, nameof(parent));
+            var result = new List<Reaction>();
+            var request = _service.Spaces.Messages.Reactions.List(parent);
+            do
+            {
+                var response = request.ExecuteWithRetry(_configuration);
+                if (response?.Reactions != null)
+                {
+                    result.AddRange(response.Reactions);
+                }
+
+                request.PageToken = response?.NextPageToken;
+            }
+            while (!string.IsNullOrEmpty(request.PageToken));
+
+            return result;
         }
 
         public Membership RemoveSpaceMember(string spaceName, string memberName)

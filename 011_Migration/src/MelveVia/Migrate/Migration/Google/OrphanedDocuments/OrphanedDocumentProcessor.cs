@@ -269,7 +269,7 @@ namespace MelveVia.Migrate.Migration.Google.OrphanedDocuments {
                         UserId = _userId,
                         DetailedType = MessageType.OrphanedDocuments.ToString(),
                         Code = 200,
-                        Operation = (int)OperationType.Add,
+                        Operation = (int)ItemResult.OperationType.Export,
                         Details = $"Folder {orphanedDocument.Title}",
                         Reason = "Created"
                     };

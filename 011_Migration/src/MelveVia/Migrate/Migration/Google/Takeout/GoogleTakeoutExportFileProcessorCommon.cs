@@ -110,7 +110,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
                 StoreKeyBytes = aes.Key,
                 StoreIVBytes = aes.IV,
                 StoreRandomValue = storeRandomValue,
-                Stream = new ResettableCryptoStream(bucketItem.LocalFileName, aes, storeRandomValue, hashType: FileHashType.md5, lazyHashType: FileHashType.All, backingFileOperation: BackingFileOperation.Open),
+                Stream = new ResettableCryptoStream(bucketItem.LocalFileName, aes, storeRandomValue, sourceType: FileHashType.md5, destinationType: FileHashType.All, backingFileOperation: BackingFileOperation.Open),
                 Name = bucketItem.LocalFileName
             };
 
@@ -145,7 +145,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
                         StoreKeyBytes = aes.Key,
                         StoreIVBytes = aes.IV,
                         StoreRandomValue = storeRandomValue,
-                        Stream = new ResettableCryptoStream(tempFile, aes, storeRandomValue)
+                        Stream = new ResettableCryptoStream(tempFile, aes, storeRandomValue, BackingFileOperation.Delete)
                     };
 
                     logger.Debug("Copying local file {EntryName} to {TempFile}", localFilename, tempFile);

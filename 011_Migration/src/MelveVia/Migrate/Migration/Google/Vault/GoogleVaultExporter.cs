@@ -399,7 +399,8 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                                 mConfiguration,
                                 mMonitor,
                                 mUserStatistics,
-                                mUserConfiguration);
+                                mUserConfiguration,
+                                DocumentLocationType.Document);
                             mMonitor.ProcessStoredIds(mUserStatistics, MessageType.ProvisionUserOneDriveFolders, null);
 
                             // Restricts the drive search to files the user owns. An empty
