@@ -4,7 +4,7 @@ namespace MelveVia.Migrate.Common
     /// Metadata keys that the cloud storage services write beside the stored objects and read back
     /// (the compressor marks compressed content; the services keep the hash and the encryption flag).
     /// </summary>
-    public static class Constants
+    public static partial class Constants
     {
         public const string COMPRESSED_OBJECT_KEY = "compressed";
 

@@ -15,6 +15,11 @@ namespace MelveVia.Migrate.Migration.Core
         /// The higher the number, the higher the role priority. A role missing from this map makes
         /// the priority helpers throw KeyNotFoundException.
         /// </summary>
+        /// <summary>
+        /// The scopes of a person, a group and a directory security group.
+        /// </summary>
+        public const string TypeUser = "user", TypeGroup = "group", TypeSecurityGroup = "securityGroup";
+
         public static readonly Dictionary<string, int> RolePriorityMap = new Dictionary<string, int>
         {
             {el.azs(266285606),0 },

@@ -14,5 +14,11 @@ namespace MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom
         Design = 1073741828,
         Edit = 1073741830,
         Viewer = 1073741924,
+
+        // Other spellings the SharePoint parts (021) use for the values above.
+        Reader = Read, Contributor = Contribute, Owner = FullControl, None = NotFound, GuestLimitedAccess = Viewer,
+
+        // The SharePoint parts' own settings for a folder's inheritance, which have no role of their own.
+        DisableInheritance = 1, DisableInheritancePlusDenyWrite = 2, DisableInheritancePlusDenyWriteDelete = 3,
     }
 }
