@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Migration.Core.Infrastructure;
 using Newtonsoft.Json;
 using System;
 

@@ -4,7 +4,7 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.Microsoft.Models.Args;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;
 using MelveVia.Migrate.Migration.SharePoint;

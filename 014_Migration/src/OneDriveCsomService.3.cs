@@ -24,20 +24,12 @@ using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;
 using MelveVia.Migrate.Migration.Report;
-using MelveVia.Migrate.Migration.Microsoft.Models.Graph.Team;
 using Microsoft.SharePoint.Client.Search.Query;
-using MelveVia.Migrate.Migration.Microsoft.Models.Graph.Group;
 using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using MelveVia.Migrate.Migration.SharePoint.Common.Exceptions;
-using MelveVia.Migrate.Migration.SharePoint.Common.Extensions;
-using MelveVia.Migrate.Migration.Core.Graph;
-using MelveVia.Migrate.Migration.Common;
 using MelveVia.Migrate.Migration.Microsoft.Models;
-using MelveVia.Migrate.Migration.Microsoft.Models.Shared;
-using MelveVia.Migrate.Migration.SharePoint.Common.Authentication.Product;
 using Microsoft.SharePoint.Client.Utilities;
-using MelveVia.Migrate.Migration.Core.CustomCommands;
 
 internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOneDriveCsom
 {

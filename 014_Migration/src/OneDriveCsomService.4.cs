@@ -1,5 +1,5 @@
 using Microsoft.SharePoint.Client;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;
 using File = Microsoft.SharePoint.Client.File;

@@ -1,7 +1,7 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.EnvironmentScan;
 

@@ -1,13 +1,11 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Exceptions;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Common;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Groups.Office365Group;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
-using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Common;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Exceptions;

@@ -8,6 +8,8 @@ using MelveVia.Migrate.Migration.Core;
 using Microsoft.SharePoint.Client;
 using NLog;
 using System.Text.RegularExpressions;
+using ObjectSharingSettings = global::MelveVia.Migrate.Migration.Core.ObjectSharingSettings;
+using FileVersion = global::Microsoft.SharePoint.Client.FileVersion;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common
 {

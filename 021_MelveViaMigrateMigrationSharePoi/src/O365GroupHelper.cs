@@ -4,9 +4,7 @@ using Microsoft.Graph.Models.ODataErrors;
 using Newtonsoft.Json;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.BusinessLogic;
-using MelveVia.Migrate.Migration.Core.Images;
-using MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
+using static MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.Common.Models;
@@ -22,6 +20,8 @@ using Attachment = MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessag
 using Configuration = MelveVia.Migrate.Migration.Core.Configuration;
 using Content = MelveVia.Migrate.Migration.SharePoint.Common.Models.AttachmentContent.Content;
 using Message = MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.Message;
+using UserType = global::MelveVia.Migrate.Migration.Core.UserType;
+using Channel = global::Microsoft.Graph.Models.Channel;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common;
 

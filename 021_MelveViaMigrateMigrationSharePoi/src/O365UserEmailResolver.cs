@@ -1,5 +1,6 @@
-using MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
+using static MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 using MelveVia.Migrate.Migration.Core;
+using OneDriveSharePoint = MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -10,6 +10,11 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common;
 
 public static class OneDriveExtensions
 {
+    /// <summary>
+    /// The parent id of an item at a library's root.
+    /// </summary>
+    public const string Root = InternalDocument.ROOT_FOLDER;
+
     public static bool FieldExistsByName(this List list, string fieldName)
     {
         if (string.IsNullOrEmpty(fieldName))

@@ -14,6 +14,7 @@ using ObjectSharingInformation = MelveVia.Migrate.Migration.Core.ObjectSharingIn
 using ObjectSharingInformationUser = MelveVia.Migrate.Migration.Core.ObjectSharingInformationUser;
 using SharingLinkInfo = MelveVia.Migrate.Migration.Core.SharingLinkInfo;
 using SharingLinkKind = MelveVia.Migrate.Migration.Core.SharingLinkKind;
+using ObjectSharingSettings = global::Microsoft.SharePoint.Client.ObjectSharingSettings;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common
 {
@@ -368,7 +369,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
                         IsFormsLink = sharingLink.IsFormsLink,
                         IsUnhealthy = sharingLink.IsUnhealthy,
                         LastModified = sharingLink.LastModified,
-                        LinkKind = sharingLink.LinkKind,
+                        LinkKind = (SharingLinkKind)sharingLink.LinkKind,
                         RequiresPassword = sharingLink.RequiresPassword,
                         RestrictedShareMembership = sharingLink.RestrictedShareMembership,
                         ShareId = sharingLink.ShareId,

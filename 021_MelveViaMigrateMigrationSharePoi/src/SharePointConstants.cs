@@ -57,6 +57,21 @@ public static class SharePointConstants
 
     public const string ONEDRIVE_INVALID = "Person.aspx";
 
+    /// <summary>
+    /// Stands for a user whose OneDrive is not there (yet), in place of its address.
+    /// </summary>
+    public const string NoOneDrive = "NoOneDrive";
+
+    /// <summary>
+    /// The scope taken for a user or group named without a domain.
+    /// </summary>
+    public const string OwnerSuffix = "owner";
+
+    /// <summary>
+    /// The result text of a file uploaded in chunks.
+    /// </summary>
+    public const string UploadFileChunk = "UploadFileChunk";
+
     public const int ONEDRIVE_DEFAULT_LIBRARY_BASE_TEMPLATE = 700;
 
     public const string ONEDRIVE_ITEM_CREATED = "Created";

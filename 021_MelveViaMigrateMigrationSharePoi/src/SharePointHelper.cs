@@ -290,7 +290,16 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
         /// Builds a list-relative path: ("Docs", "/a/b/", "/f.txt") gives "Docs/a/b/f.txt".
         /// listName itself is not trimmed. An empty folder or file name drops that segment.
         /// </summary>
-        public static string EnsureCorrectCsomPath(string listName, string folderPath, string fileName)
+        /// <summary>
+        /// The folder path of an archived email or Teams item: its folder names joined by slashes.
+        /// </summary>
+        public static string GetPath(Core.Configuration configuration, InternalDocument document)
+        {
+            ThrowIf.Argument.IsNull(document, nameof(document));
+            return string.Join("/", document.FolderNames ?? new List<string>());
+        }
+
+        public static string EnsureCorrectCsomPath(string listName, string folderPath, string fileName = null)
         {
             ThrowIf.Argument.IsEmpty(listName, nameof(listName));
             folderPath = string.IsNullOrEmpty(folderPath) ? string.Empty : folderPath.Trim('/');

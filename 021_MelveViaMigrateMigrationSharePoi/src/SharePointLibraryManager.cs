@@ -8,7 +8,6 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
     using System.Collections.Generic;
     using System.Linq;
 
-    using MelveVia.Migrate.Migration.Microsoft.Common;
     using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
 
     /// <summary>

@@ -10,7 +10,6 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
     using MelveVia.Migrate.Migration.Core;
     using MelveVia.Migrate.Migration.Microsoft;
     using MelveVia.Migrate.Migration.Microsoft.Exceptions;
-    using MelveVia.Migrate.Migration.Microsoft.Exchange.WebService.Common.Http;
     using MelveVia.Migrate.Migration.Microsoft.Interfaces;
     using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
 

@@ -99,7 +99,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
             if (fileName.Length > 0)
             {
                 // The extension is split off first so cleaning the name never changes it.
-                var extension = fileName.GetExtensionSafe().Trim();
+                var extension = StringUtil.GetExtensionSafe(fileName).Trim();
 
                 // Attachments can manipulation containers in drafts without extension   
                 fileName = fileName.GetFileNameWithoutExtensionSafe().RemoveInvalidFileFolderNameChars()
@@ -139,7 +139,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
         {
             // Use a small string copy with the sqlite and alter the subject
             string fileNameTemp = fileName;
-            string extension = fileName.GetExtensionSafe();
+            string extension = StringUtil.GetExtensionSafe(fileName);
 
             // Separate name and extension
             fileName = fileName.GetFileNameWithoutExtensionSafe();

@@ -8,11 +8,8 @@ using System.Threading;
 using Msg = MelveVia.Migrate.Migration.Sharepoint.Common.Resources.Msg;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Exceptions;
-using MelveVia.Migrate.Common.Model.MigQue;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Migration.Core.Interfaces.CacheHandling;
-using MelveVia.Migrate.Migration.Core.Interfaces.Login;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
@@ -22,6 +19,9 @@ using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;
 using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
 using Microsoft.Graph.Models.ODataErrors;
 using NLog;
+using FileCsom = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom.FileCsom;
+using FolderCsom = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom.FolderCsom;
+using SharePointPathHelper = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePointPathHelper;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common;
 

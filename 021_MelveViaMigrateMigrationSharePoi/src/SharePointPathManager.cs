@@ -2,7 +2,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
-using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces.Logging;
 using NLog;
 using System;
 using System.Collections.Concurrent;
@@ -355,7 +354,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
 
             filenameBuilder.Append(onlyFileName.GetFileNameWithoutExtensionSafe());
 
-            var extensionIfExists = onlyFileName.GetExtensionSafe();
+            var extensionIfExists = StringUtil.GetExtensionSafe(onlyFileName);
 
             validFolderPath = validFolderPath.Trim('/');
 

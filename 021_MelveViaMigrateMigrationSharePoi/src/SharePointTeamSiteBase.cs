@@ -2,6 +2,7 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
 using Newtonsoft.Json;
+using Constants = global::MelveVia.Migrate.Common.Constants;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common;
 

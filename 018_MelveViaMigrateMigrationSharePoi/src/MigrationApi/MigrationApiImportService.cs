@@ -228,7 +228,7 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
         }
 
         var sharedWithDetail = _sharePointPermissionManager.ResolvePermissions(
-            document, _documentListUniqueId, pathPrefix, isFolder: false, isFolderBeingOverwritten: false, _listAclItems);
+            document, _documentListUniqueId, pathPrefix, false, false, _listAclItems);
         // A null permission result sets all three outputs to null, unlike the empty lists returned
         // above. Callers pass these values on to the manifest unchanged.
         if (sharedWithDetail == null)

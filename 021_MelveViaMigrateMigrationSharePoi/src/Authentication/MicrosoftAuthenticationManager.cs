@@ -8,7 +8,7 @@ using System.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Common.Utils;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;
@@ -133,7 +133,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common.Authentication
         {
             // Adds the throttle User-Agent to every request made with network credentials, so
             // SharePoint can identify the caller when it throttles.
-            e.WebRequestExecutor.RequestHeaders.Add("User-Agent", OneDriveHelper.SharePointThrottleUserAgent());
+            e.WebRequestExecutor.RequestHeaders.Add("User-Agent", VersionHelper.SharePointThrottleUserAgent());
         }
 
         public MicrosoftAccessTokenData GetSharePointAccessToken(string siteUrl)
@@ -230,7 +230,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common.Authentication
             return CertificateHelper.X509Certificate2(
                 configuration,
                 certificatePath,
-                StringToSecurePassword(certificatePassword),
+                certificatePassword ?? string.Empty,
                 X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable);
         }
 
@@ -253,7 +253,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common.Authentication
                 e.WebRequestExecutor.RequestHeaders["Authorization"] =
                     "Bearer " + microsoftAccessTokenData.AccessToken;
                 // Sets the same throttle User-Agent for app-only certificate requests.
-                e.WebRequestExecutor.WebRequest.UserAgent = OneDriveHelper.SharePointThrottleUserAgent();
+                e.WebRequestExecutor.WebRequest.UserAgent = VersionHelper.SharePointThrottleUserAgent();
             };
 
             var retryContext = new RetryContext

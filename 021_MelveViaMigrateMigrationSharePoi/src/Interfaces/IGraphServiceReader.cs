@@ -9,7 +9,10 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common.Interfaces
     using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
     using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
     using MelveVia.Migrate.Migration.SharePoint.Common.Models;
-    using Graph = Microsoft.Graph.Models;
+    using Graph = global::Microsoft.Graph.Models;
+    using Channel = global::MelveVia.Migrate.Migration.Core.Channel;
+    using ChannelMember = global::MelveVia.Migrate.Migration.Core.ChannelMember;
+    using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
 
     /// <summary>
     /// Interface implemented by any class providing Graph API reading capabilities

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Net;
 using Channel = MelveVia.Migrate.Migration.Core.Channel;
 using ChannelMember = MelveVia.Migrate.Migration.Core.ChannelMember;
+using Team = global::MelveVia.Migrate.Migration.Core.Team;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common.Interfaces
 {

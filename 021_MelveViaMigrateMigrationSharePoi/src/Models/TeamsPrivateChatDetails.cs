@@ -3,7 +3,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common.Models
     using System;
     using System.Collections.Generic;
     using MelveVia.Migrate.Migration.Core.Enums;
-    using Graph = Microsoft.Graph.Models;
+    using Graph = global::Microsoft.Graph.Models;
 
     /// <summary>
     /// Summary of one private chat used when moving chat content, combining chat metadata with its

@@ -1,6 +1,6 @@
 using Azure.Storage.Queues;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper

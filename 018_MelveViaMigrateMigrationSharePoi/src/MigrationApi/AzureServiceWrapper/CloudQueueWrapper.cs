@@ -6,7 +6,7 @@ using Azure.Storage.Queues.Models;
 using Azure.Storage.Sas;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Logging;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
 using NLog;
 

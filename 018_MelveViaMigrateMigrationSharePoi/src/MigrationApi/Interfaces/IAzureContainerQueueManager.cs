@@ -5,19 +5,14 @@ using System.Threading;
 using Azure.Storage.Queues;
 using Azure.Storage.Queues.Models;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Cryptography;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Migration.Core.Interfaces;
-using MelveVia.Migrate.Migration.Microsoft.Constants;
-using MelveVia.Migrate.Migration.Microsoft.DocumentProcessing;
+using static MelveVia.Migrate.Migration.Microsoft.Constants;
 using MelveVia.Migrate.Migration.Microsoft.Exceptions;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
-using MelveVia.Migrate.Migration.Microsoft.Providers.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Models;
-using MelveVia.Migrate.Objects;
-using MelveVia.Migrate.Objects.Models;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces
 {

@@ -1,7 +1,7 @@
 using MelveVia.Migrate.Migration.SharePoint.DeploymentManifest;
 using System.Collections.Generic;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader

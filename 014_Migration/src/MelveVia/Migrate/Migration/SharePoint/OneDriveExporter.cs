@@ -6,7 +6,7 @@ using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.Microsoft.Models.Args;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using Microsoft.SharePoint.Client;
 using System.Collections.Generic;
 using System.Linq;

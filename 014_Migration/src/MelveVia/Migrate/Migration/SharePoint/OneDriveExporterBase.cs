@@ -1,9 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Common.Exceptions;
-using MelveVia.Migrate.Common.Helpers;
-using MelveVia.Migrate.Common.Services.Storage;
-using MelveVia.Migrate.Grpc.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;
 using MelveVia.Migrate.Migration.Core.Enums;

@@ -1,7 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
-using MelveVia.Migrate.Migration.SharePoint.OneDrive.ManifestReader;
 using Microsoft.SharePoint.Client;
 using System;
 using System.Collections.Generic;

@@ -1,12 +1,10 @@
 using MelveVia.Migrate.Common.Extensions;
-using MelveVia.Migrate.Common.IOExtensions;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.SharePoint.Exceptions;
-using MelveVia.Migrate.Migration.SharePoint.SharePointOnPremise;
 using Microsoft.SharePoint.Client;
 using NLog;
 using System;

@@ -5,7 +5,6 @@ using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
-using MelveVia.Migrate.Migration.Microsoft.Models.OnDrive;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using NLog;

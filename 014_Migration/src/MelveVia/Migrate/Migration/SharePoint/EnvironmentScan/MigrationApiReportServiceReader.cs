@@ -1,10 +1,8 @@
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.Configuration;
-using MelveVia.Migrate.Migration.Core.Infrastructure;
-using MelveVia.Migrate.Migration.Core.Log;
+using static MelveVia.Migrate.Migration.Core.Configuration;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper;
@@ -16,14 +14,8 @@ using System.Security;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.SharePoint;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.AzureUtils;
-using MelveVia.Migrate.Migration.Microsoft.Models.Identities;
-using MelveVia.Migrate.Migration.Core.FolderStructureImportBSON;
-using MelveVia.Migrate.Migration.Core.Constants;
-using MelveVia.Migrate.Migration.Core.Statistics;
 using System.Security.Principal;
 using MelveVia.Migrate.Migration.Core.Enums;
-using MelveVia.Migrate.Migration.Core.SpecialFolder;
-using static MelveVia.Migrate.Migration.Core.Constants.Constants.Output;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Core.Exceptions;
 

@@ -11,7 +11,6 @@ using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.Models;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft;
-using MelveVia.Migrate.Migration.Microsoft.Authentication;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;

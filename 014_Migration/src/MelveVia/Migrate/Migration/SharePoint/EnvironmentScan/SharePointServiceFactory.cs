@@ -1,7 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
-using MelveVia.Migrate.Migration.SharePoint.Common.Interface;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi;
 
 namespace MelveVia.Migrate.Migration.SharePoint.EnvironmentScan;

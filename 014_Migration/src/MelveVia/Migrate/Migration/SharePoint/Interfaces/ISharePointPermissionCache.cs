@@ -1,7 +1,7 @@
 using System;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Models;
-using MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
+using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using MelveVia.Migrate.Migration.SharePoint.Models;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Interfaces;

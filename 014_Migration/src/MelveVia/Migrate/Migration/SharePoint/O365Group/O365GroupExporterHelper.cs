@@ -14,7 +14,6 @@ using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Exceptions;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Service;
-using MelveVia.Migrate.Migration.Microsoft.Util;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using MelveVia.Migrate.Migration.SharePoint.Common.Models;
 using Microsoft.Graph.Models;

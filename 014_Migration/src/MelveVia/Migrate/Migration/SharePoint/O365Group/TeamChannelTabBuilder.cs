@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Web;
 using MelveVia.Grpc.Common;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Extensions;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;

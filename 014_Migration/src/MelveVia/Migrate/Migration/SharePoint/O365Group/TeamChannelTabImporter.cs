@@ -1,7 +1,6 @@
 using System.Linq;
 using MelveVia.Grpc.Common;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Extensions;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;

@@ -1,6 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
+using static MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Models.Teams;
 using MelveVia.Migrate.Migration.SharePoint.Common;

@@ -3,7 +3,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Exceptions;
-using MelveVia.Migrate.Migration.Core.InternalObjects.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Core.InternalObjects.TeamPlanner;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
+using static MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
