@@ -8,7 +8,7 @@ namespace MelveVia.Migrate.Common
     /// (the storage parts, 032, 034); the recovered source lacks it. Callers that imported it as a
     /// namespace import it with "using static".
     /// </summary>
-    public static class Constants
+    public static partial class Constants
     {
         /// <summary>
         /// Line break joining multi-line log texts.
