@@ -45,6 +45,9 @@ namespace MelveVia.Migrate.Migration.Core
                     { ImapSpecialFolderType.Deleted, "\\Trash" },
                 });
 
+        /// <summary>The LIST pattern that matches every mailbox at every level.</summary>
+        public const string MailboxWildcard = "*";
+
         protected readonly bool _autoGenerateMessageIds;
         protected ImapWrapper? _imap;
         protected string _selectedMailbox = null;
