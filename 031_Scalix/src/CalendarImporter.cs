@@ -3,6 +3,8 @@
 
 using System;
 
+namespace MelveVia.Migrate.Migration.Scalix;
+
 internal sealed class CalendarImporter
 {
     private MailboxInfo mailbox;

@@ -76,7 +76,7 @@ internal sealed class ScalixFolderExporter
 			return;
 		}
 		// The calendar is saved before its items are exported, once per calendar folder.
-		new CalendarImporter(configuration, currentFolder, userId).SaveCalendar();
+		new MelveVia.Migrate.Migration.Scalix.CalendarImporter(configuration, currentFolder, userId).SaveCalendar();
 		ExportItems(userStats);
 	}
 
@@ -119,7 +119,7 @@ internal sealed class ScalixFolderExporter
 			string tempResult;
 			try
 			{
-				tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword);
+				tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
 				// The task items are parsed and logged but not converted or recorded.
 				list = GetItemElements(tempResult);
 				logger.Debug<List<string>>(list);
@@ -144,7 +144,7 @@ internal sealed class ScalixFolderExporter
 			logger.Debug<string>(StringTable.GetString(1591311505), text);
 			try
 			{
-				string tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword);
+				string tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
 				list = GetItemElements(tempResult);
 			}
 			catch (Exception ex)
@@ -219,7 +219,7 @@ internal sealed class ScalixFolderExporter
 									if (contactExporter.ExportContacts())
 									{
 										itemResult.Details = string.Format(StringTable.GetString(1591311125), contactExporter.Contact.DisplayName);
-										contactExporter.Save(createFolder: true);
+										contactExporter.Save(true);
 									}
 									else
 									{
@@ -248,7 +248,7 @@ internal sealed class ScalixFolderExporter
 									if (contactExporter.ExportGroups())
 									{
 										itemResult.Details = string.Format(StringTable.GetString(1591311125), contactExporter.Group.Name);
-										contactExporter.Save(createFolder: true);
+										contactExporter.Save(true);
 									}
 									else
 									{
@@ -305,7 +305,7 @@ internal sealed class ScalixFolderExporter
 			List<string> list;
 			try
 			{
-				text2 = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword);
+				text2 = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
 				if (configuration.TraceScalixFolderRequests)
 				{
 					logger.Debug<string>(StringTable.GetString(1591311077), text2);
@@ -384,7 +384,7 @@ internal sealed class ScalixFolderExporter
 								}
 								// A failed save for mail is treated like a failed validation: no
 								// result and no success count.
-								if (!messageExporter.Save(createFolder: true))
+								if (!messageExporter.Save(true))
 								{
 									flag = false;
 								}
@@ -424,7 +424,7 @@ internal sealed class ScalixFolderExporter
 								}
 								// For appointments the Save return value is not checked, so a
 								// validated appointment is always counted as a success.
-								messageExporter.Save(createFolder: true);
+								messageExporter.Save(true);
 							}
 							else
 							{

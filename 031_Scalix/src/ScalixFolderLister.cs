@@ -74,7 +74,7 @@ internal sealed class ScalixFolderLister
 		string text = folderListUrl + StringTable.GetString(1591310808) + Guid.NewGuid();
 		logger.Debug<string, string>(StringTable.GetString(1591310645), text, ScalixUserExporter.BuildApiUsername(exportConfiguration));
 		string tempResult = null;
-		tempResult = new WebRequestHelper(exportConfiguration).MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(exportConfiguration), exportConfiguration.ScalixPassword);
+		tempResult = new WebRequestHelper(exportConfiguration).MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(exportConfiguration), exportConfiguration.ScalixPassword, true, 0);
 		ParseFolderList(tempResult);
 	}
 

@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.Threading;
 
+namespace MelveVia.Migrate.Migration.Box;
+
 /// <summary>
 /// Hand-written enumerator state machines. Each class is both the sequence and its cursor.
 /// </summary>

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using MelveVia.Migrate.Migration.Box;
 
 /// <summary>
 /// Turns integer ids into strings read from an embedded resource. Results are cached per id and
@@ -137,7 +138,7 @@ internal static class StringResolver
                     int mixed = -1726003005 + primary + secondary ^ key;
                     int accumulator = mixed * (1123182323 - primary - secondary) % (primary + -1486536793 ^ secondary);
                     int offset = 1492384929 - primary + secondary;
-                    ITypedEnumerator<int> enumerator = ((IIterable<int>)new SequenceGenerators.XorSequence(-1123177030 + primary ^ secondary)
+                    var enumerator = ((IIterable<int>)new MelveVia.Migrate.Migration.Box.SequenceGenerators.XorSequence(-1123177030 + primary ^ secondary)
                     {
                         Seed = accumulator
                     }).GetEnumerator();

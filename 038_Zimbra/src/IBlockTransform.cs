@@ -1,6 +1,8 @@
 using System.Security.Cryptography;
 #pragma warning disable 1591
 
+namespace MelveVia.Migrate.Migration.Zimbra;
+
 interface IBlockTransform
 {
     int GetBlockSize();

@@ -224,7 +224,7 @@ namespace MelveVia.Migrate.Migration.Scalix
                             }
                             else if (fieldType.Equals("EML") && string.IsNullOrEmpty(user.MailAddress))
                             {
-                                user.MailAddress = StringUtil.ExtractEmailAddress(rdr.GetAttribute("value"), full: true);
+                                user.MailAddress = StringUtil.ExtractEmailAddress(rdr.GetAttribute("value"), keepCase: true);
                                 if (string.IsNullOrEmpty(user.MailAddress))
                                 {
                                     // An EML field with no extractable address marks the user as

@@ -15,7 +15,7 @@ namespace MelveVia.Migrate.Migration.Imap
         private static readonly Logger _logger = LogManager.GetLogger(nameof(GenericImapExporter));
 
         public GenericImapExporter(Configuration configuration, UserConfiguration userConfiguration, IUserStatistics statistics, IImportMonitor monitor)
-            : base(configuration, userConfiguration, statistics, monitor, new ImapSpecialFolderService(configuration), true)
+            : base(configuration, userConfiguration, statistics, monitor, new ImapSpecialFolderService(configuration), true, true)
         {
         }
 
