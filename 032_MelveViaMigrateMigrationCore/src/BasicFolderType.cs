@@ -17,13 +17,10 @@ namespace MelveVia.Migrate.Migration.Core
         DeletedSub,
         Calendar,
         UserCalendar,
-        CalendarUserCalendar,
         Contacts,
-        ContactsAddress,
         GalContact,
         DistributionList,
         Tasks,
-        TaskContainer,
         Journal,
         JournalItems,
         NotesItems,
@@ -47,20 +44,26 @@ namespace MelveVia.Migrate.Migration.Core
         UserFolder,
         Custom,
         Ignored,
-        HiddenSentItems,
         Personal1,
         Personal2,
         SubFolderOfInbox,
         SubFolderOfSentItems,
         SubFolderOfDeletedItems,
-        VirtualSharedCalendarItems,
         VirtualSharedContactItems,
         VirtualSharedTaskItems,
-        VirtualSpamItems,
-        VirtualTrash,
         VirtualTray,
         Inbox = InboxMail,
         DeletedItems = Deleted,
-        DraftItems = Drafts
+        DraftItems = Drafts,
+
+        // The Zimbra folder loader's names: a child of the inbox, sent or deleted items, the main
+        // calendar, contacts and tasks folders, and the other calendars.
+        VirtualSpamItems = InboxMailSub,
+        HiddenSentItems = SentItemsSub,
+        VirtualTrash = DeletedSub,
+        CalendarUserCalendar = Calendar,
+        ContactsAddress = Contacts,
+        TaskContainer = Tasks,
+        VirtualSharedCalendarItems = UserCalendar
     }
 }
