@@ -98,7 +98,7 @@ namespace MelveVia.Migrate.Common
             }
         }
 
-        public static long MillisecondsSinceEpoch(DateTime time)
+        public static long MillisecondsSinceEpoch(this DateTime time)
         {
             // Example: one second after the epoch gives 10,000,000 ticks / 10,000 = 1000 ms;
             // earlier times give negative values.
