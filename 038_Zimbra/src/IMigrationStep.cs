@@ -7,8 +7,8 @@ using MelveVia.Migrate.Migration.Zimbra;
 
 interface IMigrationStep
 {
-    string GetDescription();
-    long GetPriority();
+    string GetMessageId();
+    long GetOriginalSize();
     string GetName();
     void Migrate(ZimbraService service, string userName);
     bool CanHandle(string value);

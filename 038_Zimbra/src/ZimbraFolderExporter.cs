@@ -309,7 +309,7 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
                 IncreaseItemsSuccess(statistics, item, true);
                 
                 // report progress
-                _progressMonitor?.CheckImport(messageId, zimbraExporter.ItemId(), statistics, item.MessageType, null);
+                _progressMonitor?.CheckImport(messageId, zimbraExporter.GetOriginalSize(), statistics, item.MessageType, null);
                 
                 return messageId;
             }

@@ -31,6 +31,15 @@ internal sealed class ZimbraRestClient
             configuration.ZimbraRESTPort);
     }
 
+    /// <summary>
+    /// The REST address of a user's mailbox, ending in a slash so that folder paths can follow:
+    /// for example https://mail.example.com:443/home/user@example.com/.
+    /// </summary>
+    public static string GetZimbraRestEndpoint(bool https, string server, int port, string userName)
+    {
+        return string.Format("{0}://{1}:{2}/home/{3}/", https ? "https" : "http", server, port, Uri.EscapeDataString(userName ?? string.Empty));
+    }
+
     public string GetText(string url)
     {
         return MakeWebCall (url, false, 0);

@@ -127,10 +127,12 @@ namespace MelveVia.Migrate.Migration.Zimbra
             {
                 case BasicFolderType.Calendar:
                 case BasicFolderType.Personal1:
+                case BasicFolderType.VirtualSharedCalendarItems:
 
                     return "appt";
                 case BasicFolderType.Tasks:
                 case BasicFolderType.Personal2:
+                case BasicFolderType.VirtualSharedTaskItems:
                     return "task";
                 case BasicFolderType.MailBox:
                 case BasicFolderType.Archive:
@@ -142,9 +144,15 @@ namespace MelveVia.Migrate.Migration.Zimbra
                 case BasicFolderType.JournalItems:
                 case BasicFolderType.NotesItems:
                 case BasicFolderType.Custom:
+                case BasicFolderType.VirtualSpamItems:
+                case BasicFolderType.HiddenSentItems:
+                case BasicFolderType.VirtualTrash:
+                case BasicFolderType.UserFolder:
+                case BasicFolderType.VirtualTray:
                     return "m";
                 case BasicFolderType.Contacts:
                 case BasicFolderType.RecoverableItems:
+                case BasicFolderType.VirtualSharedContactItems:
                     return "cn";
                 default:
                     return null;
@@ -161,10 +169,12 @@ namespace MelveVia.Migrate.Migration.Zimbra
             {
                 case BasicFolderType.Calendar:
                 case BasicFolderType.Personal1:
+                case BasicFolderType.VirtualSharedCalendarItems:
 
                     return "appointment";
                 case BasicFolderType.Tasks:
                 case BasicFolderType.Personal2:
+                case BasicFolderType.VirtualSharedTaskItems:
                     return "task";
                 case BasicFolderType.MailBox:
                 case BasicFolderType.Archive:
@@ -176,9 +186,15 @@ namespace MelveVia.Migrate.Migration.Zimbra
                 case BasicFolderType.JournalItems:
                 case BasicFolderType.NotesItems:
                 case BasicFolderType.Custom:
+                case BasicFolderType.VirtualSpamItems:
+                case BasicFolderType.HiddenSentItems:
+                case BasicFolderType.VirtualTrash:
+                case BasicFolderType.UserFolder:
+                case BasicFolderType.VirtualTray:
                     return "message";
                 case BasicFolderType.Contacts:
                 case BasicFolderType.RecoverableItems:
+                case BasicFolderType.VirtualSharedContactItems:
                     return "cn";
                 default:
                     return null;
@@ -193,7 +209,8 @@ namespace MelveVia.Migrate.Migration.Zimbra
         public MessageType GetMessageType(XElement element, string messageType)
         {
             if (messageType.Equals("m")) return MessageType.Mail;
-            if (messageType.Equals("cn")) return MessageType.Contact;
+            // A contact whose "type" attribute element says "group" is a contact group.
+            if (messageType.Equals("cn")) return (string)element.Elements("a").FirstOrDefault(x => (string)x.Attribute("n") == "type") == "group" ? MessageType.Group : MessageType.Contact;
             if (messageType.Equals("appt")) return MessageType.Appointment;
 
             if (messageType.Equals("task"))
@@ -234,6 +251,24 @@ namespace MelveVia.Migrate.Migration.Zimbra
             {
                 return new List<ZimbraItem>();
             }
+        }
+
+        /// <summary>
+        /// The item of an answer about a single item (a message, contact, appointment or task, in
+        /// that order of lookup), or null when the answer holds none.
+        /// </summary>
+        public ZimbraItem ParseItem(ZimbraService service, string xml)
+        {
+            XDocument doc = XDocument.Parse(xml);
+            foreach (var elementName in new[] { "m", "cn", "appt", "task" })
+            {
+                var element = doc.Descendants(ZimbraXmlNamespace + elementName).FirstOrDefault();
+                if (element != null)
+                {
+                    return GetZimbraItem(service, element.RemoveNs(), elementName);
+                }
+            }
+            return null;
         }
 
         /// <summary>

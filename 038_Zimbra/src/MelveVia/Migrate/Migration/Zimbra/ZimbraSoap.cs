@@ -50,7 +50,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
             // The password is escaped for XML before it is placed in the body, so characters such
             // as '<' or '&' cannot break the request. The name is inserted as it is.
             string response = BuildAdminAuthRequest(url, username, password);
-            return GetSoapResponse(response, "authToken");
+            return GetSoapResponse(response, "AuthResponse");
         }
 
         // Get the delegated token.
@@ -59,7 +59,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
             // This request is sent to the admin endpoint. The token is then read from the
             // "urn:zimbraAdmin" namespace, just as for the admin login.
             string response = SendGetDelegatedAccount(url, account);
-            return GetSoapResponse(response, "authToken");
+            return GetSoapResponse(response, "DelegateAuthResponse");
         }
 
         // Authenticate as administrator.

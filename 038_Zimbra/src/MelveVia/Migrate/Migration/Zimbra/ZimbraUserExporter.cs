@@ -59,11 +59,38 @@ namespace MelveVia.Migrate.Migration.Zimbra
         {
         }
         
+        /// <summary>
+        /// Loads the folder tree, then exports the mail (of accounts and archives, from the folders
+        /// the folder rules allow), contacts, calendars and tasks that the user is set to migrate.
+        /// </summary>
         protected override void ProcessAccount(IUserStatistics statistics)
         {
-            EmbeddedResourceLoader.GetEngine()
-                .Invoke(EmbeddedResourceLoader.GetResourceStream(), "KV>-8Unsrs", new object[] { this, statistics });
+            // The body was run by an obfuscator's virtual machine, which is not in the repository;
+            // it runs the passes of this class over the loaded folders.
+            ZimbraFolderLoader loader = this.GetMigrator(statistics);
+            if (this._user.ProcessMail && (this._user.ObjectType == UserType.Account || this._user.ObjectType == UserType.Archive))
+            {
+                this.ProcessMessages(loader.GetMailFolders().Where(loader.IsMigrationAllowed).ToList(), statistics);
+            }
+            if (this._user.ProcessContacts)
+            {
+                this.ProcessContacts(loader.GetContactFolders(), statistics);
+            }
+            if (this._user.ProcessCalendar)
+            {
+                this.ProcessCalendars(loader.GetCalendarFolders(), statistics);
+            }
+            if (this._user.ProcessTasks)
+            {
+                this.ProcessTasks(loader.GetTaskFolders(), statistics);
+            }
         }
+
+        // Status lines of the passes.
+        private string FolderScript => "Reading folders";
+        private string ContactImportStart => "Exporting contacts";
+        private string TaskImportStart => "Exporting tasks";
+        private string CalendarImportStart => "Exporting calendars";
 
         private ZimbraFolderLoader GetMigrator(IUserStatistics statistics)
         {
@@ -391,7 +418,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
             string mailId = default;
             foreach (FailedItemRetry failedItemRetry in failedItemRetries)
             {
-                if (!ZimbraFailedItemHelper.GetMail(failedItemRetry.SourceIds, ref mailId))
+                if (!ZimbraFailedItemHelper.GetMail(failedItemRetry.SourceIds, out mailId))
                 {
                     _logger.Warn("{0} could not be retrieved for id = {1} and it will not be reprocessed", @"MailId", failedItemRetry.Id);
                 }
@@ -452,7 +479,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
             foreach (FailedItemRetry failedItemRetry in failedItemRetries)
             {
                 string folderId = null;
-                if (!ZimbraFailedItemHelper.GetMail(failedItemRetry.SourceIds, ref folderId))
+                if (!ZimbraFailedItemHelper.GetMail(failedItemRetry.SourceIds, out folderId))
                 {
                     _logger.Warn("{0} could not be retrieved for id = {1} and it will not be reprocessed", @"MailId", failedItemRetry.Id);
                 }

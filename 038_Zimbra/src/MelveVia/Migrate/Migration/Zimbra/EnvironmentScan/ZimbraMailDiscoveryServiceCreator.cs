@@ -84,7 +84,7 @@ namespace MelveVia.Migrate.Migration.Zimbra.EnvironmentScan
             }
 
             var account = accounts[0];
-            var restUrl = ZimbraRestClient.BuildUserUrl(
+            var restUrl = ZimbraRestClient.GetZimbraRestEndpoint(
                 configuration.ZimbraConnectionProtocol.Equals(ConnectionProtocol.Https),
                 configuration.ZimbraDirectMailboxConnection ? account.Server : configuration.ZimbraServerAddress,
                 configuration.ZimbraRESTPort,

@@ -114,7 +114,7 @@ namespace MelveVia.Migrate.Migration.Zimbra.EnvironmentScan.Email
                     }
                 }
                 // Forces a collection after each folder to limit memory use during large scans.
-                MemoryUtils.FlushMemory(force: true);
+                MemoryUtils.FlushMemory(true);
             }
 
             return items;
