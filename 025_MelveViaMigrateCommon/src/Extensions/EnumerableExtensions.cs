@@ -1,6 +1,6 @@
 namespace MelveVia.Migrate.Common.Extensions;
 
-public static class EnumerableExtensions
+public static partial class EnumerableExtensions
 {
     /// <summary>
     /// Treats null and a sequence without items alike.
