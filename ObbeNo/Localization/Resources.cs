@@ -7,4 +7,5 @@ namespace ObbeNo.Localization;
 public static class Resources
 {
     public static string Exception_Argument_Null___ => nameof(Exception_Argument_Null___);
+    public static string FolderWithoutName => nameof(FolderWithoutName);
 }

@@ -2,14 +2,6 @@ namespace MelveVia.Migrate.Common.Extensions;
 
 public static partial class EnumerableExtensions
 {
-    /// <summary>
-    /// Treats null and a sequence without items alike.
-    /// </summary>
-    public static bool IsNullOrEmpty<T>(this IEnumerable<T> items)
-    {
-        return items == null || !items.Any();
-    }
-
     public static IEnumerable<T[]> ChunkItems<T>(this IEnumerable<T> items, int chunkSize)
     {
         return Chunk(items, chunkSize);
