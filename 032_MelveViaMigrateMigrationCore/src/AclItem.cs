@@ -22,6 +22,11 @@ namespace MelveVia.Migrate.Migration.Core
             {el.azs(266285579),2 }
         };
         
+        // The roles of RolePriorityMap by rising priority: reading, writing, owning.
+        public static readonly string ACE_ROLE_READ = el.azs(266285606);
+        public static readonly string ACE_ROLE_CAN_WRITE = el.azs(266285598);
+        public static readonly string ACE_ROLE_OWNER = el.azs(266285579);
+
         private string _role = el.azs(266285606).ToString();
         
         private string _scope = el.azs(266285587).ToString();
