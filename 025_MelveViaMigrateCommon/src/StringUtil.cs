@@ -767,7 +767,7 @@ public static partial class StringUtil
         return false;
     }
 
-    public static string GetMimeTypeFromExtension(string ext)
+    public static string GetMimeTypeFromExtension(this string ext)
     {
         ext = ext.ToLowerInvariant();
 
@@ -1055,7 +1055,7 @@ public static partial class StringUtil
             current.Replace(c.ToString(), string.Empty));
     }
 
-    public static string GetExtensionSafe(string fileName)
+    public static string GetExtensionSafe(this string fileName)
     {
         return Path.GetExtension(CleanFileName(fileName));
     }
