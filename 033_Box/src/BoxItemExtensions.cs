@@ -25,7 +25,7 @@ internal static class BoxItemExtensions
                 ? string.Empty
                 : string.Concat(item.PathCollection.Entries.Select(entity => entity.Id ?? string.Empty).OrderBy(entry => entry)));
             // Only items of this one type fold their sharing settings into the hash.
-            if (item.Type == StringResolver.Resolve(-1142969791))
+            if (item.Type.ToString() == StringResolver.Resolve(-1142969791))
             {
                 builder.Append(BuildCollaborationKey(item, collaborations));
             }

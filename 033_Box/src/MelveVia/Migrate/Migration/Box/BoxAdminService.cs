@@ -25,7 +25,7 @@ public class BoxAdminService
 
         // Users come from the reader in pages of up to 1000. Cancellation is checked per user as
         // well as by the reader.
-        foreach (BoxUser boxUser in _reader.GetUsers(userLimit: 1_000, cancellationToken: cancellationToken))
+        foreach (BoxUser boxUser in _reader.GetUsers(limit: 1_000, cancellationToken: cancellationToken))
         {
             cancellationToken?.ThrowIfCancellationRequested();
 

@@ -549,7 +549,7 @@ public partial class BoxEnvironmentScanner : EnvironmentScanner<BoxEnvironmentSc
         try
         {
             _logger.Debug("Loading internal users list...");
-            var users = service.GetUsers();
+            var users = service.GetUsers(BoxEndPoints.USER_MAX_PAGE_SIZE);
 
             // An empty or missing list leaves the previous internal user list unchanged. Load
             // errors other than cancellation are only logged.

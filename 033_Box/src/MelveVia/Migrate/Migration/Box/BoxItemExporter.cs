@@ -290,7 +290,8 @@ public partial class BoxItemExporter : ItemExporterBase, IDisposable
 			folderDoc.Id,
 			_user.ImportName,
 			$"Item {folderDoc.Title}",
-			ex: null);
+			ex: null,
+			code: 200);
 
 		Logger.Debug("Created synthetic folder {FolderId}", folderId);
 	}

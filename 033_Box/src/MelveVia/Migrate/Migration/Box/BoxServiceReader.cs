@@ -2,14 +2,11 @@ namespace MelveVia.Migrate.Migration.Box;
 using MelveVia.Migrate.Migration.Core;
 using Models;
 using Interface;
-using Models.Authentication;
-using Models.BoxAdmin;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System;
 using System.IO;
 using System.Linq;
-using BoxAuthService = Authentication.BoxAuthenticationService;
 using System.Collections.Specialized;
 using NLog;
 using MelveVia.Migrate.Common;
@@ -82,8 +79,7 @@ public class BoxServiceReader : BoxServiceBase, IBoxServiceReader
 
         return _retryExecuter.Execute(
             () => _request.GetBoxFileStream(document, from, to, tempFile, _userBoxId),
-            MEHOTD_DOWNLOAD_STREAM,
-            isLongMethod: false);
+            MEHOTD_DOWNLOAD_STREAM);
     }
 
     /// <summary>
@@ -108,7 +104,7 @@ public class BoxServiceReader : BoxServiceBase, IBoxServiceReader
                             BoxEndPoints.FoldersEndpointString(folderId, parameters, null);
             var response = _retryExecuter.Execute(
                 () => _request.Request(endpoint, null, RequestMethod.Get, _userBoxId),
-                "Get Box API Folder with ID", isLongMethod: false);
+                "Get Box API Folder with ID");
             // Folder responses go through BoxReadJsonConverter; GetFileInformation below uses
             // default deserialization.
             return JsonConvert.DeserializeObject<BoxFolder>(response, new JsonSerializerSettings
@@ -131,7 +127,7 @@ public class BoxServiceReader : BoxServiceBase, IBoxServiceReader
                         BoxEndPoints.FileEndpointString(fileId) :
                         BoxEndPoints.FileEndpointString(fileId, parameters, null);
             var response = _retryExecuter.Execute(
-                () => _request.Request(endpoint, null, RequestMethod.Get, _userBoxId), "Get Box API File Information", isLongMethod: false);
+                () => _request.Request(endpoint, null, RequestMethod.Get, _userBoxId), "Get Box API File Information");
             return JsonConvert.DeserializeObject<BoxFile>(response);
         }
         catch (Exception ex)
@@ -167,7 +163,7 @@ public class BoxServiceReader : BoxServiceBase, IBoxServiceReader
                 
                 
                 var response = _retryExecuter.Execute(
-                    () => _request.Request(endpoint, null, RequestMethod.Get, _userBoxId), "List Folder Contents", isLongMethod: false);
+                    () => _request.Request(endpoint, null, RequestMethod.Get, _userBoxId), "List Folder Contents");
                 
                 folder = JsonConvert.DeserializeObject<BoxFolder>(response, new JsonSerializerSettings
                 {

@@ -9,17 +9,13 @@ using Exceptions;
 using Export;
 using DomainItems;
 using Interface;
-using Models.Authentication;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using System.Collections.Generic;
 using System;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Interface;
-using MelveVia.Migrate.Migration.Core.Constants;
 using MelveVia.Migrate.Migration.Label.Common;
 using System.Linq;
 using System.Collections.Specialized;
-using MelveVia.Migrate.Migration.Core.Common.Cache;
 
 public partial class BoxUserExporter : UserExporterBase
 {

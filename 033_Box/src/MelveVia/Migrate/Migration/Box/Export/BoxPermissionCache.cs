@@ -13,7 +13,7 @@ namespace MelveVia.Migrate.Migration.Box.Export
 	/// Caches permission information for all folders being exported to avoid N+1 query problem
 	/// Stores it in a dedicated per-user dictionary table
 	/// </summary>
-	public class BoxPermissionCache : IBoxPermissionCache, IDisposable
+	public partial class BoxPermissionCache : IBoxPermissionCache, IDisposable
 	{
 		private readonly SqliteBackedDictionary<BoxFolderPermissionSummary> _permissionDictionary;
 		private static readonly Logger _log = LogManager.GetLogger(nameof(BoxPermissionCache));

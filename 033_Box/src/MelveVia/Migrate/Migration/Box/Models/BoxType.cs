@@ -14,5 +14,7 @@ public enum BoxType
     comment,
     folder,
     user,
-    group
+    group,
+    web_link,
+    collection
 }
