@@ -3,6 +3,7 @@ using System.Diagnostics.Eventing.Reader;
 using System.Globalization;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using EventLogEntry = MelveVia.Grpc.Common.Models.EventLogEntry;
 
 /// <summary>
 /// Provides functionality to read and filter events from Windows Event Logs on a server machine.

@@ -3,7 +3,6 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Utils;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Entities;
 using NLog;
 using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.Repositories.Interfaces;

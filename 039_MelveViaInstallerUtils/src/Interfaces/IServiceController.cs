@@ -11,7 +11,7 @@ interface IServiceController
     /// Returns whether the service exists together with its state; the state is only meaningful
     /// when it is installed.
     /// </summary>
-    Task<(bool isInstalled, ServiceState serviceState)> GetServiceInfo(string serviceName);
+    Task<(bool serviceExists, ServiceState serviceState)> GetServiceInfo(string serviceName);
     Task InstallService(string serviceName, string executableFileName);
     Task UninstallService(string serviceName);
     Task Start(string serviceName);

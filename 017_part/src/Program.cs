@@ -1,0 +1,1 @@
+await HostProgram.MainAsync(args);
