@@ -421,6 +421,14 @@ CREATE TABLE IF NOT EXISTS MigrationServices (
     UpdatedOn timestamptz NOT NULL
 );
 
+-- The migration services' settings (ObbeNo.Domain.Settings.ServiceSettingsManager): one JSON
+-- document a name ("primary", "secondary", "secondary/<machine>").
+CREATE TABLE IF NOT EXISTS ServiceSettings (
+    Name text PRIMARY KEY,
+    Settings text NOT NULL,
+    UpdatedOn timestamptz NOT NULL
+);
+
 CREATE TABLE IF NOT EXISTS Audits (
     Id serial PRIMARY KEY,
     UserId uuid NOT NULL,
