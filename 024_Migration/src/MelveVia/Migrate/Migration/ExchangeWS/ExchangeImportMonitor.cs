@@ -22,13 +22,19 @@ using MelveVia.Migrate.Migration.SharePoint.O365Group;
 using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.OneDriveOnline;
 using Independentsoft.Exchange;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
+using IO365GroupImporter = MelveVia.Migrate.Migration.Microsoft.Interfaces.IO365GroupImporter;
+using IOneDriveImporter = MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveImporter;
+using IOneDriveSharePointObjectFactory = MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveSharePointObjectFactory;
+using ISharePointOnlineService = MelveVia.Migrate.Migration.Microsoft.Interfaces.ISharePointOnlineService;
+using MicrosoftTeamChannelMessageArgs = MelveVia.Migrate.Migration.Microsoft.Models.Args.MicrosoftTeamChannelMessageArgs;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS;
 
 /// <summary>
 /// Main class that is used to migrate to EXO from all platforms.
 /// </summary>
-public class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
+public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
 {
     private static readonly Logger Log = LogManager.GetLogger(ToolResources.LogMessages_ExchangeDestination);
     private bool _preProcessed;
@@ -146,7 +152,7 @@ public class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
         }
         else if (forceInitialiseDocumentImporter)
         {
-            if (PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, _givenSharePointUrl, ref _preileged, ref _preProcessGroup))
+            if (PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, _givenSharePointUrl, out _preileged, out _preProcessGroup))
             {
                 Log.Trace("Force initialise document importer for user: {0}", User.ImportName);
                 InitialiseDocumentImporter(statistics, _givenSharePointUrl, forceInitialise);
@@ -234,7 +240,7 @@ public class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDisposable
     {
         try
         {
-            if (!PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, sharepointUrl, ref _preileged, ref _preProcessGroup))
+            if (!PlatformHelper.ShouldInitialiseSharePoint(_configuration, User, sharepointUrl, out _preileged, out _preProcessGroup))
             {
                 return;
             }
