@@ -3,6 +3,7 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Migrate.Common;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using ObbeNo.Common;
 using ObbeNo.Common.Utils;
 using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.PostgreRepositories;
