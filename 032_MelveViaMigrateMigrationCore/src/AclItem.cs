@@ -15,6 +15,11 @@ namespace MelveVia.Migrate.Migration.Core
         /// The higher the number, the higher the role priority. A role missing from this map makes
         /// the priority helpers throw KeyNotFoundException.
         /// </summary>
+        /// <summary>
+        /// The scopes of a person, a group and a directory security group.
+        /// </summary>
+        public const string TypeUser = "user", TypeGroup = "group", TypeSecurityGroup = "securityGroup";
+
         public static readonly Dictionary<string, int> RolePriorityMap = new Dictionary<string, int>
         {
             {el.azs(266285606),0 },
@@ -22,6 +27,11 @@ namespace MelveVia.Migrate.Migration.Core
             {el.azs(266285579),2 }
         };
         
+        // The roles of RolePriorityMap by rising priority: reading, writing, owning.
+        public static readonly string ACE_ROLE_READ = el.azs(266285606);
+        public static readonly string ACE_ROLE_CAN_WRITE = el.azs(266285598);
+        public static readonly string ACE_ROLE_OWNER = el.azs(266285579);
+
         private string _role = el.azs(266285606).ToString();
         
         private string _scope = el.azs(266285587).ToString();
