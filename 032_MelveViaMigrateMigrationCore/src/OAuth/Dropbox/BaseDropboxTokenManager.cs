@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Utils;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using Newtonsoft.Json;
 using NLog;
 using RestSharp;

@@ -2,6 +2,7 @@ using System;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Models;

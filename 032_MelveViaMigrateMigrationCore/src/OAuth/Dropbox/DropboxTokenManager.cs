@@ -4,6 +4,9 @@ using MelveVia.Migrate.Migration.Core.CustomExceptions;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox;
+using MelveVia.Migrate.Migration.Dropbox.Export;
+using MelveVia.Migrate.Migration.Dropbox.Interfaces;
+using MelveVia.Migrate.Migration.Dropbox.Services;
 using NLog;
 using System;
 
