@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
 
 /// <summary>
 /// Extension helpers for Dropbox entries, paths and permissions

@@ -5,6 +5,10 @@ namespace MelveVia.Migrate.Migration.Dropbox
 {
     public class DropboxHelper
     {
+        /// <summary>The tags of listing entries: a folder, or a file.</summary>
+        public const string FOLDER_METADATA = "folder";
+        public const string FILE_METADATA = "file";
+
         public DropboxHelper()
         {
         }

@@ -123,12 +123,23 @@ public class InviteeInfo
 {
     public InviteeInfo(string email)
     {
-        AsEmail = email;
+        AsEmail = email == null ? null : new Email(email);
     }
 
     public bool IsEmail => AsEmail != null;
 
-    public string AsEmail { get; }
+    public Email AsEmail { get; }
+
+    /// <summary>An invitee given by email address.</summary>
+    public class Email
+    {
+        public Email(string value)
+        {
+            Value = value;
+        }
+
+        public string Value { get; }
+    }
 }
 
 public abstract class MembershipInfo

@@ -39,9 +39,22 @@ public class TeamTeamRoutes
 
     public Task<TeamNamespacesListResult> NamespacesListAsync(TeamNamespacesListArg arg)
     {
-        var namespaces = _store.Namespaces().Select(n => new NamespaceMetadata(n.Name, n.Id,
-            n.IsTeamFolder ? NamespaceType.TeamFolder : NamespaceType.TeamMemberFolder, n.TeamMemberId)).ToList();
+        var namespaces = Namespaces();
         return Task.FromResult(new TeamNamespacesListResult(namespaces, Paging.Write(namespaces.Count, 0), false));
+    }
+
+    /// <summary>The namespaces after the cursor's offset (none, after a whole first page).</summary>
+    public Task<TeamNamespacesListResult> NamespacesListContinueAsync(string cursor)
+    {
+        var namespaces = Namespaces();
+        var offset = Math.Min(Paging.Read(cursor).Offset, namespaces.Count);
+        return Task.FromResult(new TeamNamespacesListResult(namespaces.Skip(offset).ToList(), Paging.Write(namespaces.Count, 0), false));
+    }
+
+    private List<NamespaceMetadata> Namespaces()
+    {
+        return _store.Namespaces().Select(n => new NamespaceMetadata(n.Name, n.Id,
+            n.IsTeamFolder ? NamespaceType.TeamFolder : NamespaceType.TeamMemberFolder, n.TeamMemberId)).ToList();
     }
 
     /// <summary>A team whose folder has team folders has a team space.</summary>

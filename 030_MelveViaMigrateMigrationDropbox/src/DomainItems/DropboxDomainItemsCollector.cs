@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Dropbox.Api.Team;
+using PlatformType = MelveVia.Migrate.Migration.Core.DomainItems.PlatformType;
 
 namespace MelveVia.Migrate.Migration.Dropbox.DomainItems
 {

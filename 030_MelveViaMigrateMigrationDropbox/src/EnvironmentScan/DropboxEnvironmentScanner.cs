@@ -16,8 +16,8 @@ using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
 using MelveVia.Migrate.Migration.Dropbox.Services;
 using MelveVia.Migrate.Migration.Report.EnvironmentScan;
 using MelveVia.Migrate.Migration.Dropbox.Models.V2;
@@ -53,7 +53,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.EnvironmentScan
 
         public async Task Process(BaseScanEnvironmentOptions options)
         {
-            await Process((EnvironmentScanProcessOptions)options);
+            await Process((EnvironmentScanProcessOptions)(object)options);
         }
 
         public async Task Process(EnvironmentScanProcessOptions options)

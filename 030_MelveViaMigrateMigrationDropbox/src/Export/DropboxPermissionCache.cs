@@ -12,7 +12,7 @@ using NLog;
 
 namespace MelveVia.Migrate.Migration.Dropbox.Export
 {
-    public class DropboxPermissionCache : IDropboxPermissionCache, IDisposable
+    public partial class DropboxPermissionCache : IDropboxPermissionCache, IDisposable
     {
         private static readonly Logger _logger = LogManager.GetLogger("DropboxPermissionCache");
         private readonly SqliteBackedDictionary<FolderPermissionSummary> _folderSummaries;

@@ -5,8 +5,8 @@ using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Models.V2;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
 using MelveVia.Migrate.Migration.Dropbox.Services;
 using Dropbox.Api.Sharing;
 using Dropbox.Api.Team;
@@ -192,7 +192,7 @@ public partial class DropboxUserExporter : UserExporterBase
             {
                 // Failed items without a usable Dropbox document id are skipped. They are not
                 // counted or saved again.
-                if (!DropboxFailedItemHelper.GetDocumentId(failedItem.SourceIds, ref dropboxId))
+                if (!DropboxFailedItemHelper.GetDocumentId(failedItem.SourceIds, out dropboxId))
                 {
                     continue;
                 }
@@ -205,7 +205,7 @@ public partial class DropboxUserExporter : UserExporterBase
                 // are processed before their children.
                 while (true)
                 {
-                    PathHelper.GetParentPathTrimmed(folderPath, ref folderPath);
+                    PathHelper.GetParentPathTrimmed(folderPath, out folderPath);
                     if (string.IsNullOrEmpty(folderPath) || string.Empty.Equals(folderPath))
                     {
                         break;

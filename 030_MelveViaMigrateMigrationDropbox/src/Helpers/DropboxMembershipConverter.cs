@@ -1,5 +1,5 @@
 using Dropbox.Api.Sharing;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
 
 namespace MelveVia.Migrate.Migration.Dropbox.Helpers;
 

@@ -1,4 +1,5 @@
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.OAuth.Dropbox;
 
 namespace MelveVia.Migrate.Migration.Dropbox.Interfaces
 {

@@ -1,9 +1,7 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Interfaces;
-using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Services;
 using MelveVia.Migrate.Migration.Dropbox.EnvironmentScan;
 using MelveVia.Migrate.Migration.Dropbox.Models.V2;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DTOs;
 using MelveVia.Migrate.Migration.Dropbox.Services;
 using Dropbox.Api.Files;
 using Dropbox.Api.Sharing;
@@ -127,6 +125,9 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
     {
         None,
         AsAdmin,
-        AsMember
+        AsMember,
+
+        // The other spelling that callers use for None.
+        Unset = None
     }
 }

@@ -24,7 +24,7 @@ public class DropboxAdminService
 
            migrationConfiguration = configuration;
 
-           var sdkClient = new MelveVia.Migrate.Migration.Dropbox.DropboxServiceFactory().CreateDropboxSdkService(dropboxServiceInitArgs);
+           var sdkClient = new MelveVia.Migrate.Migration.Dropbox.Services.DropboxServiceFactory().CreateDropboxSdkService(dropboxServiceInitArgs);
 
            sdkService = sdkClient;
     }

@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
 using Dropbox.Api;
 using Dropbox.Api.Files;
@@ -43,7 +44,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
         {
             // Each page is fetched under its own policy execution, so a failure on a later page
             // retries only that page and never restarts the listing from the first page.
-            listMembersResult = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListAsync(membersListArg)), new Context(nameof(IDropboxSdkService.GetUsers)));
+            listMembersResult = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListAsync(membersListArg)), new Polly.Context(nameof(IDropboxSdkService.GetUsers)));
         }
         catch (Exception ex)
         {
@@ -63,7 +64,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
                 {
                     // The lambda reads listMembersResult when it runs, so each retry continues
                     // from the cursor of the last page that succeeded.
-                    listMembersResult = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListContinueAsync(listMembersResult.Cursor)), new Context(nameof(IDropboxSdkService.GetUsers) + ".ListMembersContinue"));
+                    listMembersResult = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListContinueAsync(listMembersResult.Cursor)), new Polly.Context(nameof(IDropboxSdkService.GetUsers) + ".ListMembersContinue"));
                 }
                 catch (Exception ex)
                 {
@@ -85,7 +86,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
 
         try
         {
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.ExportAsync(exportArg)), new Context(nameof(IDropboxSdkService.Export)));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.ExportAsync(exportArg)), new Polly.Context(nameof(IDropboxSdkService.Export)));
         }
         catch (Exception ex)
         {
@@ -108,7 +109,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
         List<MembersGetInfoItem> memberList;
         try
         {
-            memberList = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersGetInfoAsync(emailToMember)), new Context(nameof(IDropboxSdkService.GetTeamMemberInfo)));
+            memberList = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersGetInfoAsync(emailToMember)), new Polly.Context(nameof(IDropboxSdkService.GetTeamMemberInfo)));
         }
         catch (Exception ex)
         {
@@ -140,7 +141,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
         {
             // Asks for up to 1000 members per page and excludes removed members; later pages
             // follow the cursor until HasMore is false.
-            members = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListAsync(1000, false)), new Context(nameof(IDropboxSdkService.GetTeamList)));
+            members = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListAsync(1000, false)), new Polly.Context(nameof(IDropboxSdkService.GetTeamList)));
         }
         catch (Exception ex)
         {
@@ -156,7 +157,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
             {
                 // The cursor is put into the context text, so a failed continuation can be traced
                 // to the page it was on.
-                members = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListContinueAsync(members.Cursor)), new Context($"{nameof(IDropboxSdkService.GetTeamList)}.ListMembersContinue cursor: {members.Cursor}"));
+                members = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.MembersListContinueAsync(members.Cursor)), new Polly.Context($"{nameof(IDropboxSdkService.GetTeamList)}.ListMembersContinue cursor: {members.Cursor}"));
             }
             catch (Exception ex)
             {
@@ -178,7 +179,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
 
         try
         {
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Users.GetCurrentAccountAsync()), new Context(nameof(IDropboxSdkService.GetCurrentAccount)));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Users.GetCurrentAccountAsync()), new Polly.Context(nameof(IDropboxSdkService.GetCurrentAccount)));
         }
         catch (Exception ex)
         {
@@ -194,7 +195,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
 
         try
         {
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.FeaturesGetValuesAsync(new FeaturesGetValuesBatchArg(features))), new Context(nameof(IDropboxSdkService.GetFeatures)));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.FeaturesGetValuesAsync(new FeaturesGetValuesBatchArg(features))), new Polly.Context(nameof(IDropboxSdkService.GetFeatures)));
         }
         catch (Exception ex)
         {
@@ -212,7 +213,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
         {
             // The three flags after the path ask for media info, leave out deleted entries and
             // include the has-explicit-member flag.
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.GetMetadataAsync(new GetMetadataArg(path, true, false, true))), new Context(nameof(IDropboxSdkService.GetMetadata) + ". Re-attempting the GetMetadata path: " + path));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.GetMetadataAsync(new GetMetadataArg(path, true, false, true))), new Polly.Context(nameof(IDropboxSdkService.GetMetadata) + ". Re-attempting the GetMetadata path: " + path));
         }
         catch (Exception ex)
         {
@@ -241,7 +242,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
 
         try
         {
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => task), new Context(processDescription));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => task), new Polly.Context(processDescription));
         }
         catch (Exception ex)
         {
@@ -258,7 +259,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
 
         // Download has no catch here, so errors reach the caller without being logged by
         // HandleDropboxExceptions.
-        var response = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.DownloadAsync(new DownloadArg(fileOriginalLocation))), new Context(nameof(IDropboxSdkService.GetDropboxFileStream)));
+        var response = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.DownloadAsync(new DownloadArg(fileOriginalLocation))), new Polly.Context(nameof(IDropboxSdkService.GetDropboxFileStream)));
 
         // The provider stream is disposed when this method returns, so GetEncryptedHashStream must
         // have fully consumed it by then; the returned stream is a separate one that the caller
@@ -280,7 +281,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
                 ? Client(migrationContext).Sharing.ListFileMembersAsync(new ListFileMembersArg(id, null, true, limit))
                 : Client(migrationContext).Sharing.ListFileMembersContinueAsync(new ListFileMembersContinueArg(cursor));
 
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => task), new Context(nameof(IDropboxSdkService.ListFileMembers)));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => task), new Polly.Context(nameof(IDropboxSdkService.ListFileMembers)));
         }
         catch (Exception ex)
         {
@@ -303,7 +304,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
                 return string.IsNullOrEmpty(cursor)
                     ? Client(migrationContext).Files.ListFolderAsync(folderArgs)
                     : Client(migrationContext).Files.ListFolderContinueAsync(new ListFolderContinueArg(cursor));
-            }), new Context(nameof(IDropboxSdkService.ListFolderResult)));
+            }), new Polly.Context(nameof(IDropboxSdkService.ListFolderResult)));
         }
         catch (Exception ex)
         {
@@ -319,7 +320,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
 
         try
         {
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Sharing.GetFolderMetadataAsync(new GetMetadataArgs(sharedFolderId))), new Context(nameof(IDropboxSdkService.GetFolderMetadata)));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Sharing.GetFolderMetadataAsync(new GetMetadataArgs(sharedFolderId))), new Polly.Context(nameof(IDropboxSdkService.GetFolderMetadata)));
         }
         catch (Exception ex)
         {
@@ -337,7 +338,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
         {
             // Same lookup as GetMetadata but with all three flags off, returning only the plain
             // entry metadata.
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.GetMetadataAsync(new GetMetadataArg(originalLocation, false, false, false))), new Context(nameof(IDropboxSdkService.GetFileInformation)));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => Client(migrationContext).Files.GetMetadataAsync(new GetMetadataArg(originalLocation, false, false, false))), new Polly.Context(nameof(IDropboxSdkService.GetFileInformation)));
         }
         catch (Exception ex)
         {
@@ -364,7 +365,7 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
                 processDescription += $" with cursor: {cursor}";
             }
 
-            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => task), new Context(processDescription));
+            return MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => task), new Polly.Context(processDescription));
         }
         catch (Exception ex)
         {
@@ -383,6 +384,33 @@ public class DropboxSdkService : DropboxService, IDropboxSdkService
         {
             _logger.Error("{methodName}: Error message: {dropboxException}", methodName, dropboxException.ToString());
         }
+    }
+
+    /// <summary>
+    /// Every namespace of the team (team folders, team member folders, shared folders), page by
+    /// page.
+    /// </summary>
+    public List<NamespaceMetadata> GetNamespacesList()
+    {
+        var namespaces = new List<NamespaceMetadata>();
+        try
+        {
+            var result = MainPolicy.Execute(_ => GetTeamNamespaces(Context.AsAdmin), new Polly.Context(nameof(IDropboxSdkService.GetNamespacesList)));
+            namespaces.AddRange(result.Namespaces);
+            while (result.HasMore)
+            {
+                var cursor = result.Cursor;
+                result = MainPolicy.Execute(_ => TaskHelper.ExecuteSyncTask(() => TeamClient.Team.NamespacesListContinueAsync(cursor)), new Polly.Context(nameof(IDropboxSdkService.GetNamespacesList) + ".Continue"));
+                namespaces.AddRange(result.Namespaces);
+            }
+        }
+        catch (Exception ex)
+        {
+            HandleDropboxExceptions(nameof(IDropboxSdkService.GetNamespacesList), ex);
+            throw;
+        }
+
+        return namespaces;
     }
 
     private TeamNamespacesListResult GetTeamNamespaces(Context context)

@@ -5,6 +5,7 @@ using System.Net.Http;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
 using Dropbox.Api;

@@ -8,11 +8,12 @@ using System.Reflection;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Dropbox.EnvironmentScan;
 using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
-using MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListFolder;
+using static MelveVia.Migrate.Migration.Dropbox.Models.V2.DropboxListMembers;
 using Newtonsoft.Json;
 using NLog;
 using System.Collections.Generic;
@@ -505,7 +506,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
 
                         // isSkipGetFolder is set to true on every per-entry argument, and the
                         // parent's path, depth and root flags are copied unchanged.
-                        var fileProcessingArgs = new DropboxProcessItemArgs(dropboxProcessItem.ProcessItem, dropboxProcessItem.ProcessFolder, isSkipGetFolder: true)
+                        var fileProcessingArgs = new DropboxProcessItemArgs(dropboxProcessItem.ProcessItem, dropboxProcessItem.ProcessFolder, true)
                         {
                             Entry = entry,
                             FolderPath = dropboxProcessItem.FolderPath,
@@ -560,7 +561,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
                 SharingInfo = sharingInfo,
                 HasExplicitSharedMembers = file.HasExplicitSharedMembers ?? default,
                 IsDownloadable = file.IsDownloadable,
-                Size = file.Size,
+                Size = (long)file.Size,
                 ServerModified = file.ServerModified,
                 Rev = file.Rev,
                 Tag = DropboxHelper.FILE_METADATA,
@@ -599,11 +600,20 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
         {
             string file = ProcessFileOrFolder(dropboxProcessItemArgs.FolderPath, dropboxProcessItemArgs.Entry, dropboxProcessItemArgs.ProcessItem, out bool doMore, dropboxProcessItemArgs.FolderDepth);
 
-            if (doMore)
+            // A folder whose processing succeeded is registered, and, in a recursive walk, listed
+            // in turn under its full path.
+            if (doMore && DropboxHelper.FOLDER_METADATA.Equals(dropboxProcessItemArgs.Entry.Tag))
             {
-                // The child gets Level + 1 and the shared folder id resolved from its own sharing
-                // info, so the depth and permission scope follow each step down.
-                dropboxProcessItemArgs.ProcessFolder(new FileArg(dropboxProcessItemArgs.Entry, file, IncrementLevel(dropboxProcessItemArgs.Level), GetSharedFolder(dropboxProcessItemArgs.Entry), dropboxProcessItemArgs.IsRootItem));
+                dropboxProcessItemArgs.ProcessFolder(dropboxProcessItemArgs.Entry);
+                if (dropboxProcessItemArgs.Recursive)
+                {
+                    GetUsersFoldersFiles(new DropboxProcessItemArgs(dropboxProcessItemArgs.ProcessItem, dropboxProcessItemArgs.ProcessFolder, false)
+                    {
+                        FolderPath = file,
+                        FolderDepth = dropboxProcessItemArgs.FolderDepth,
+                        HasAlternateRoot = dropboxProcessItemArgs.HasAlternateRoot,
+                    });
+                }
             }
         }
 

@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;

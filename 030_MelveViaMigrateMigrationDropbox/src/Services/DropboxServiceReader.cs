@@ -3,6 +3,7 @@ using System.Net;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
+using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Models.V2;
 

@@ -1,5 +1,7 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.OAuth.Dropbox;
+using MelveVia.Migrate.Migration.Core.OAuth.Dropbox.Exceptions;
 using MelveVia.Migrate.Migration.Dropbox.Export;
 using MelveVia.Migrate.Migration.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Models;
@@ -60,10 +62,9 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
         /// </summary>
         public DropboxOAuthCache TokenRequest(string adminEmail, string refreshToken, string teamId, string codeVerifier, string clientId, bool isAuthorizationCode = false)
         {
-            RestClient client = new RestClient("https://api.dropboxapi.com");
-            client.UserAgent = VersionHelper.GetUserAgent();
+            RestClient client = new RestClient(new RestClientOptions("https://api.dropboxapi.com") { UserAgent = VersionHelper.GetUserAgent() });
 
-            var request = new RestRequest("/oauth2/token", Method.POST);
+            var request = new RestRequest("/oauth2/token", Method.Post);
 
             if (!isAuthorizationCode)
             {
