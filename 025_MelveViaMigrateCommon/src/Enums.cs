@@ -169,6 +169,11 @@ namespace MelveVia.Migrate.Common
         /// </summary>
         [Description("Filtered")]
         Filters = 1,
+
+        // Other spellings that callers use for the values above.
+        QuickMessage = QuickMessages,
+        Recommended = QuickMessages,
+        FilterExportMode = Filters,
     }
 
     public enum ContentStreamType

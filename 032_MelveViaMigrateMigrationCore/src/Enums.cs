@@ -548,6 +548,8 @@ public enum MigrationPlatformExport
     PST = Pst,
     PstV1 = Pst,
     GroupWise2012 = GroupWise2014,
+    Groupwise6x = GroupWise65,
+    GWiseMESGRPC = GroupWise2014,
     MS2010 = Exchange2010,
     MS2013 = Exchange2013,
     ExchangeWS2007 = Exchange2007,
