@@ -8,6 +8,9 @@ namespace MelveVia.Migrate.Migration.GroupWise
         MainCalendar,
         SubCalendar,
         ResourceCalendar,
-        None
+        None,
+
+        // The other spelling that callers use for MainCalendar.
+        TypeMain = MainCalendar
     }
 }

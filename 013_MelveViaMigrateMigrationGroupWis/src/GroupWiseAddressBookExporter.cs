@@ -152,7 +152,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                 _logger.Debug("Processing this run for {ExportedContactIdsKeysCount} 'New' sync items.", _exportedContactIds.Keys.Count);
                 
                 // Do 'new' items not marked for deletion or update:
-                foreach (var exportedContactId in _exportedContactIds.Keys)
+                foreach (string exportedContactId in _exportedContactIds.Keys)
                 {
                     var existingContact = new InternalContact(_configuration, _userId)
                     {
@@ -199,7 +199,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
         /// </summary>
         private void WriteAddressBookSyncIds()
         {
-            foreach (var exportedContactId in _exportedContactIds.Keys)
+            foreach (string exportedContactId in _exportedContactIds.Keys)
             {
                 var entry = new InternalSystemAddressBookContact(_configuration, _configuration.GroupwiseUserName)
                 {

@@ -9,6 +9,7 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Groups;
 using NLog;
 
+using MigrationPlatform = MelveVia.Migrate.Migration.Core.MigrationPlatformExport;
 namespace MelveVia.Migrate.Migration.GroupWise
 {
     /// <summary>

@@ -11,6 +11,8 @@ using MelveVia.Migrate.Migration.Core;
 
 using NLog;
 
+using MigrationPlatform = MelveVia.Migrate.Migration.Core.MigrationPlatformExport;
+using TaskStatus = MelveVia.Migrate.Migration.Core.TaskStatus;
 namespace MelveVia.Migrate.Migration.GroupWise
 {
     using MelveVia.Migrate.Common;

@@ -294,7 +294,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 
                             if (saved)
                             {
-                                itemResult.Save();
+                                itemResult.Save(true);
 
                                 statistics.EmailExportSuccess++;
 

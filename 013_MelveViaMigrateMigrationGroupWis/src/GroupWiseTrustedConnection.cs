@@ -63,8 +63,9 @@ namespace MelveVia.Migrate.Migration.GroupWise
             {
                 return (Account8)Application.MultiLogin(userName, commandLine, null, LoginConstants.aeNone, null);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _loginError = ex.HResult;
                 if (retryCount > 14)
                 {
                     throw;

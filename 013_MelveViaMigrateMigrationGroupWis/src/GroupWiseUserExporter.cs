@@ -3,7 +3,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Groups;
-using MelveVia.Migrate.Migration.GroupWise.Exceptions;
 using Interop.GroupwareTypeLibrary;
 using NLog;
 using System;

@@ -147,7 +147,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                                                                             AutoAddSignature = ( _account.SignatureDisplayFlag == Interop.GroupwareTypeLibrary.SignatureAutoDisplayConstants.egwSignAutoDisplayAll ).ToString() };
                             internalSignature.Save();
 
-                            ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, "Account Signature");
+                            ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, "Account Signature", null, 200);
                         }
                     }
                 }
@@ -268,7 +268,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                                            internalAccountDelegate.InboxFolderPermissionLevel );
 
                                             // Only if we have a resolved user do we report success
-                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Delegate: {resolvedAssistant}" );
+                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Delegate: {resolvedAssistant}", null, 200 );
                                         }
                                     }
                                 }
@@ -501,7 +501,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 
                                             // The result text is cut to 64 characters, plus "...",
                                             // to keep the log entry short.
-                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Filter: {( rule1.Length > 64 ? rule1.Substring( 0, 64 ) + "..." : rule1 )}" );
+                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Filter: {( rule1.Length > 64 ? rule1.Substring( 0, 64 ) + "..." : rule1 )}", null, 200 );
                                         }
                                     }
                                 }

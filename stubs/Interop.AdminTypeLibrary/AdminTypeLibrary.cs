@@ -52,7 +52,7 @@ public partial interface DLMembers : global::System.Collections.IEnumerable
 
 public partial interface DLMember
 {
-    object Member { get; }
+    dynamic Member { get; }
 
     dynamic MemberType { get; }
 }

@@ -39,7 +39,7 @@ public partial interface Account8
 
     AddressBook GetSystemAddressBook(bool arg0);
 
-    object MailBox { get; }
+    dynamic MailBox { get; }
 
     bool Proxied { get; }
 
@@ -71,7 +71,7 @@ public partial interface DIGWAccount8
 
     object GetArchiveAccount(string arg0);
 
-    object MailBox { get; }
+    dynamic MailBox { get; }
 
     object SentItems { get; }
 
@@ -159,7 +159,7 @@ public partial interface Message2
 
     dynamic Sender { get; }
 
-    object Subject { get; }
+    dynamic Subject { get; }
 
     dynamic ViewName { get; }
 }
@@ -243,7 +243,7 @@ public partial interface Appointment6
 
     global::System.DateTime StartDate { get; }
 
-    object Subject { get; }
+    dynamic Subject { get; }
 
     dynamic ViewName { get; }
 }
@@ -297,7 +297,7 @@ public partial interface Note7
 
     global::System.DateTime StartDate { get; }
 
-    object Subject { get; }
+    dynamic Subject { get; }
 }
 
 public partial interface AddressBook
@@ -334,7 +334,7 @@ public partial interface DIGWCAddressBook
 
 public partial interface AddressBookEntry4
 {
-    object DisplayName { get; }
+    dynamic DisplayName { get; }
 
     EMailAddresses EMailAddresses { get; }
 
@@ -403,7 +403,7 @@ public partial interface Attachment2
 
     dynamic DisplayName { get; }
 
-    object Message { get; }
+    dynamic Message { get; }
 
     dynamic ObjType { get; }
 
@@ -451,7 +451,7 @@ public partial interface TrashEntry
 
 public partial interface QuickMessage2
 {
-    object Message { get; }
+    dynamic Message { get; }
 }
 
 public partial interface QuickMessages

@@ -41,13 +41,13 @@ namespace MelveVia.Migrate.Migration.Groupwise.DomainItems
 				List<MelveVia.Migrate.Migration.GroupWise.GroupWiseUser> groupWiseUsers;
 				if (_configuration.MigrationPlatform == MigrationPlatformExport.GroupWise2014)
 				{
-					groupWiseUsers = service.GetGroupWise2014UserList(_configuration);
+					groupWiseUsers = service.GetGroupWise2014UserList(_configuration, PlatformHelper.IsResourceMigrationAllowed(_configuration.MigrationPlatformImport), _token);
 				}
 				else
 				{
 					if (_configuration.GroupWiseUsersFromSystemAddressBook)
 					{
-						groupWiseUsers = service.GetGroupWiseUserListAddressBook(_configuration);
+						groupWiseUsers = service.GetGroupWiseUserListAddressBook(_configuration, null, _token);
 					}
 					else
 					{
@@ -62,7 +62,7 @@ namespace MelveVia.Migrate.Migration.Groupwise.DomainItems
 							service.ConnectByDN(_configuration.GroupWiseDomain, _configuration.GroupWiseTreeName);
 						}
 
-						groupWiseUsers = service.GetGroupWiseUserList();
+						groupWiseUsers = service.GetGroupWiseUserList(PlatformHelper.IsResourceMigrationAllowed(_configuration.MigrationPlatformImport), _token);
 					}
 				}
 

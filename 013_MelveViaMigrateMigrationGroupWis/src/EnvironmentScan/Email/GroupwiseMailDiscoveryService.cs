@@ -9,6 +9,7 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Email;
 using NLog;
 
+using MigrationPlatform = MelveVia.Migrate.Migration.Core.MigrationPlatformExport;
 namespace MelveVia.Migrate.Migration.GroupWise.EnvironmentScan.Email
 {
     /// <summary>
@@ -16,7 +17,7 @@ namespace MelveVia.Migrate.Migration.GroupWise.EnvironmentScan.Email
     /// single-use: the duplicate set is never cleared, so a second Find on the same instance skips
     /// every message already yielded.
     /// </summary>
-    public class GroupwiseMailDiscoveryService : IGroupwiseMailDiscoveryService
+    public partial class GroupwiseMailDiscoveryService : IGroupwiseMailDiscoveryService
     {
         private static readonly Logger _logger = LogManager.GetLogger("GroupwiseMailDiscoveryService");
 
