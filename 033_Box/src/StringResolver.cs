@@ -8,7 +8,7 @@ using MelveVia.Migrate.Migration.Box;
 /// Turns integer ids into strings read from an embedded resource. Results are cached per id and
 /// interned.
 /// </summary>
-internal static class StringResolver
+internal static partial class StringResolver
 {
     private static int _state;
 
