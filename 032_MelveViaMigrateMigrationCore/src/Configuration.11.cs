@@ -87,6 +87,18 @@ namespace MelveVia.Migrate.Migration.Core
         [NotesSetting]
         public bool NotesConvertToMime { get; set; }
 
+        [NotesSetting]
+        public AddressBookMigration NotesAddressBookMigration { get; set; }
+
+        [NotesSetting]
+        public string NotesPeopleView { get; set; }
+
+        [NotesSetting]
+        public string NotesGroupsView { get; set; }
+
+        [NotesSetting]
+        public bool NotesExportAllGroupMembers { get; set; }
+
         #endregion
 
         #region GroupWise

@@ -6,5 +6,7 @@ namespace MelveVia.Migrate.Migration.Core
     public static class LoggingConstants
     {
         public const string ITEM_EXPORTER_BASE = "Migration.Core.ItemExporterBase";
+        // What a document's items are traced under.
+        public const string Doc = "Doc";
     }
 }

@@ -14,5 +14,8 @@ namespace MelveVia.Migrate.Migration.Core
 
         // Other spellings that callers use for the values above.
         Open = NotStarted,
+        TOXML_TASK_ACTIVE = InProgress,
+        TOXML_TASK_COMPLETE = Completed,
+        TOXML_TASK_DEFERRED = Deferred,
     }
 }
