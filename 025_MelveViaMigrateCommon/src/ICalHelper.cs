@@ -20,6 +20,13 @@ namespace MelveVia.Migrate.Common
         public const string ICAL_DATETIME_FORMAT = "yyyyMMddTHHmmss";
         public const string ICAL_DATE_FORMAT = "yyyyMMdd";
         public const string EXCEPTIONPAIR_PREFIX = "EXCEPTIONPAIR:";
+        // Rule parts after the DTSTART/DTEND lines; {0} the zone id, the interval, the UTC until time or the count.
+        public const string EXDATE = "EXDATE:";
+        public const string EXDATE_TZID = "EXDATE;TZID={0}:";
+        public const string FREQ = "RRULE:FREQ=";
+        public const string INTERVAL = ";INTERVAL={0}";
+        public const string UNTIL = "UNTIL={0}";
+        public const string COUNT = "COUNT={0}";
 
         private static readonly Logger Logger = LogManager.GetLogger(nameof(ICalHelper));
 

@@ -1128,7 +1128,7 @@ public static partial class StringUtil
 
     #region MIME Encoding
 
-    public static string ConcatLines(string[] values)
+    public static string ConcatLines(params string[] values)
     {
         var sb = new StringBuilder();
 
