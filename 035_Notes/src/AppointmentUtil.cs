@@ -164,7 +164,7 @@ internal class AppointmentRecurrenceMapper
                         break;
 
                     rule.Append(blockSeperator);
-                    rule.Append(dateTime.ToString(ICalHelper.DATETIME_FORMAT));
+                    rule.Append(dateTime.ToString(ICalHelper.ICAL_DATETIME_FORMAT));
                     // The separator is set only after the first date, so the list has no leading
                     // separator.
                     blockSeperator = ValueConstants.ARRAY_SEPERATOR;

@@ -19,6 +19,7 @@ internal sealed class NotesDirectoryExporter : NotesItemExporter
         Session = session;
         _user = user;
         _userId = user.ImportName;
+        _userStatistics = userStatistics;
         ImportMonitor = monitor;
         _exportContactIds = new HybridSet<string>(true);
         _exportGroupIds = new HybridSet<string>(true);

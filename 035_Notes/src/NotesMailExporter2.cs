@@ -580,9 +580,9 @@ internal sealed partial class NotesMailExporter2 : ItemExporterBase, IDisposable
             return addresses;
         }
 
-        // The list is split on semicolons only; empty pieces and pairs that resolve to an empty
-        // value are dropped.
-        foreach (string emailField in emailFieldString.Split(new[]{';'},StringSplitOptions.RemoveEmptyEntries))
+        // The list is split on semicolons and on the "@@" that NotesItemReader.GetItemText joins
+        // item values with; empty pieces and pairs that resolve to an empty value are dropped.
+        foreach (string emailField in emailFieldString.Split(new[]{";", "@@"},StringSplitOptions.RemoveEmptyEntries))
         {
             NameValueStringPair pair = ResolveNotesName(configuration, session, emailField, notesNameResolutionType);
             _log.Debug("Asserting '{0}' email '{1}' returned", pair.Name, pair.Value);

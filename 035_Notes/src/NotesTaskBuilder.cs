@@ -1,6 +1,7 @@
 using MelveVia.Migrate.Migration.Core;
 using System;
 using Domino;
+using TaskStatus = MelveVia.Migrate.Migration.Core.TaskStatus;
 
 /// <summary>
 /// Turns one task document into an InternalTask, or returns null when the task is skipped. The skip

@@ -19,6 +19,8 @@ public partial class NotesSessionClass : NotesSession
 
     public NotesStream CreateStream() => throw NotesClient.NotAvailable();
 
+    public NotesDatabase GetDatabase(string server, string file, bool createOnFail) => throw NotesClient.NotAvailable();
+
     public dynamic NotesVersion => throw NotesClient.NotAvailable();
 
     public dynamic Platform => throw NotesClient.NotAvailable();
@@ -35,6 +37,8 @@ public partial interface NotesSession
     NotesName CreateName(dynamic s, string arg1);
 
     NotesStream CreateStream();
+
+    NotesDatabase GetDatabase(string server, string file, bool createOnFail);
 
     void Initialize(dynamic notesAdminPassword);
 
@@ -58,6 +62,8 @@ public partial interface NotesDatabase
     void Open();
 
     dynamic Title { get; }
+
+    object Views { get; }
 }
 
 public partial interface NotesView
@@ -75,6 +81,8 @@ public partial interface NotesView
     dynamic Created { get; }
 
     dynamic EntryCount { get; }
+
+    NotesDocumentCollection GetAllDocumentsByKey(string key, bool exactMatch);
 
     NotesDocument GetDocumentByKey(dynamic userdbpath, bool arg1);
 
@@ -150,6 +158,8 @@ public partial interface NotesDocument
     string NoteID { get; }
 
     void RemovePermanently(bool arg0);
+
+    int Size { get; }
 
     NotesDocumentCollection Responses { get; }
 

@@ -70,7 +70,7 @@ namespace MelveVia.Migrate.Migration.Notes
             // Only this one registry subkey is read, and a missing key or Path value throws. The
             // program directory is put first on Path so nnotes.dll and its dependencies resolve
             // from it.
-            Microsoft.Win32.RegistryKey rkExportNotes = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Lotus\Notes\8.5");
+            global::Microsoft.Win32.RegistryKey rkExportNotes = global::Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Lotus\Notes\8.5");
             if (rkExportNotes == null)
             {
                 throw new NotesExporterException("Cannot read Registry");

@@ -32,7 +32,7 @@ namespace MelveVia.Migrate.Migration.Notes
             TimeZoneDetail timeZone = null;
 
             // 1. Parse recurring/ordinary seperattly
-            var tokenStore = ICalHelper.GetRecurranceParts(startTimeZone, '$');
+            var tokenStore = ICalHelper.GetRecurrenceParts(startTimeZone, '$');
 
             // Recurring item
             if ((timeZone == null) && tokenStore.ContainsKey("TIME_ZONE_MAP"))
