@@ -72,11 +72,11 @@ internal sealed class GmailExporter : IDisposable
     _originalUserId = currentUserInformation.ImportName;
     // The mailbox address used in every Gmail call. _originalUserId keeps the import name, which
     // keys history lookups and result records.
-    _userId = GoogleAddressUtil.GetEmail(currentUserInformation, configuration);
+    _userId = GoogleAddressUtil.GetEmail(currentUserInformation, configuration, MelveVia.Migrate.Migration.Core.Enums.Direction.Export);
     _userStatistics = migrationUserStatistics;
     _previouslyImportedItems = new SqliteBackedDictionary<object>(configuration);
     _gmailService = new GoogleServiceFactory(_configuration).Gmail(_userId, true);
-    _googleMailService = new GoogleMailService(_configuration, _configuration.GMailAdminName, _userId, _userConfiguration.ImportName);
+    _googleMailService = new GoogleMailService(_configuration, _configuration.GMailAdminName, _userId, _userConfiguration.ImportName, MelveVia.Migrate.Migration.Core.Enums.Direction.Export);
     _importMonitor = importMonitor;
     _failedItemManager = failedItemManager;
   }
@@ -252,7 +252,7 @@ internal sealed class GmailExporter : IDisposable
       {
         GmailExporter.Logger.Debug<string>("Item with Id '{Id}' has already been migrated, skipping", productionDepositId);
         lock (GmailExporter.DiskAccessLock)
-          ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, productionDepositId, this._userConfiguration.ImportName, MessageType.Mail, new bool?(true), new bool?(true), "Already Migrated");
+          ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, productionDepositId, this._userConfiguration.ImportName, MessageType.Mail, true, true, "Already Migrated");
       }
       else
       {
@@ -263,7 +263,7 @@ internal sealed class GmailExporter : IDisposable
         {
           GmailExporter.Logger.Debug<string>("Item with Id '{Id}' has already been migrated as identified by destination matched ID, skipping", productionDepositId);
           lock (GmailExporter.DiskAccessLock)
-            ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, productionDepositId, _userConfiguration.ImportName, MessageType.Mail, new bool?(true), new bool?(true), "Already Exists");
+            ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, productionDepositId, _userConfiguration.ImportName, MessageType.Mail, true, true, "Already Exists");
         }
         else
         {
@@ -378,7 +378,7 @@ internal sealed class GmailExporter : IDisposable
               {
                 // An already-processed record still counts as success, with code 201. Whether it
                 // adds to EmailExportSuccess depends on ShouldCountMailImport.
-                itemResultExport.Code = new int?(201);
+                itemResultExport.Code = 201;
                 itemResultExport.Reason = "Item already exists";
               }
               if (flag)
@@ -517,7 +517,7 @@ internal sealed class GmailExporter : IDisposable
   {
     using (Rfc822CryptoStream rfc822CryptoStream = new Rfc822CryptoStream((Stream) new MemoryStream(message.SizeEstimate ?? 1024), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
     {
-      _googleMailService.GetEmailMessage(historyId, requestUri, (Stream) rfc822CryptoStream, 0);
+      _googleMailService.GetEmailMessage(historyId, requestUri, rfc822CryptoStream, 0);
       rfc822CryptoStream.CompleteWrite();
       byte[] numArray = rfc822CryptoStream.CopyAsByteArray(true);
       if (_configuration.IsDeprovisioningMode)

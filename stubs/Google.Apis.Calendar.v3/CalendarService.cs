@@ -206,6 +206,18 @@ public class AclResource(IClientService service)
 {
     public virtual ListRequest List(string calendarId) => new(service, calendarId);
 
+    public virtual InsertRequest Insert(AclRule body, string calendarId) => new(service, body, calendarId);
+
+    public class InsertRequest(IClientService service, AclRule body, string calendarId)
+        : LocalApiRequest<AclRule>(service, "POST", "calendar/v3/calendars/{calendarId}/acl", body)
+    {
+        [RequestParameter("calendarId", RequestParameterType.Path)]
+        public virtual string CalendarId { get; } = calendarId;
+
+        [RequestParameter("sendNotifications", RequestParameterType.Query)]
+        public virtual bool? SendNotifications { get; set; }
+    }
+
     public class ListRequest(IClientService service, string calendarId)
         : LocalApiRequest<Acl>(service, "GET", "calendar/v3/calendars/{calendarId}/acl", null)
     {

@@ -188,6 +188,34 @@ namespace MelveVia.Migrate.Migration.Google
 			return $"{pop.Disposition};{pop.AccessWindow}";
 		}
 
+		/// <summary>
+		/// The IMAP settings as "enabled;autoExpunge;expungeBehavior;maxFolderSize", the four parts
+		/// UpdateImap splits back out. Missing values are left empty.
+		/// </summary>
+		public string GetImap(string userName)
+		{
+			var imap = _gMailSettingsApi.RetrieveImap(userName);
+			if (imap == null)
+			{
+				throw new GoogleExporterException("ImapSettings entry is null for " + userName);
+			}
+			return $"{imap.Enabled};{imap.AutoExpunge};{imap.ExpungeBehavior};{imap.MaxFolderSize}";
+		}
+
+		/// <summary>
+		/// The forwarding settings as "enabled;destination;disposition", the three parts
+		/// UpdateForwarding splits back out.
+		/// </summary>
+		public string GetForwarding(string userName)
+		{
+			var forwarding = _gMailSettingsApi.RetrieveForwarding(userName);
+			if (forwarding == null)
+			{
+				throw new GoogleExporterException("Forwarding entry is null for " + userName);
+			}
+			return $"{forwarding.Enabled};{forwarding.EmailAddress};{forwarding.Disposition}";
+		}
+
 		public List<string> GetDelegates(string email)
 		{
 			return GetDelegates(email, 0).ToList();

@@ -48,7 +48,7 @@ namespace MelveVia.Migrate.Migration.Google
 
             if (userConfiguration.ObjectType.Equals(UserType.User))
             {
-                _googleAdmin = _userConfiguration.GetEmail(_configuration, Direction.Source);
+                _googleAdmin = GoogleAddressUtil.GetEmail(_userConfiguration, _configuration, Direction.Source);
             }
             else
             {
@@ -336,7 +336,7 @@ namespace MelveVia.Migrate.Migration.Google
         {
             _logger.Debug("Getting resource calendar appointments");
 
-            var resourceCalendarImporter = new GoogleCalendarResourceService(_configuration, _configuration.GMailAdminName);
+            var resourceCalendarImporter = new GoogleCalendarResourceService(_configuration, _configuration.GMailAdminName, false);
             
             var resourceEmail = resourceCalendarImporter.ResolveResourceEmail(this._userId);
             _logger.Debug("Resource calendar Email resolved to: {ResourceEmail}", resourceEmail);
@@ -1008,8 +1008,8 @@ namespace MelveVia.Migrate.Migration.Google
                 // The cancelled-event map is keyed by the value stored in the event's origin
                 // extended property. A cancelled match is reused only when its iCalUID equals the
                 // new event's iCalUID. Otherwise the event goes through Import as a new item.
-                var isExistingCancelledIcalEvent = _cancelledExistingAppointments.ContainsKey(appointment.__n8f929bdab1ad13e79284d619()) &&
-                                                    _cancelledExistingAppointments[appointment.__n8f929bdab1ad13e79284d619()].ICalUID == evt.ICalUID;
+                var isExistingCancelledIcalEvent = _cancelledExistingAppointments.ContainsKey(appointment.GetEntryId()) &&
+                                                    _cancelledExistingAppointments[appointment.GetEntryId()].ICalUID == evt.ICalUID;
                 
                 // Reviving a cancelled event means updating it in place under its existing Google
                 // Id and setting the status back to confirmed. The event that was soft-deleted by
@@ -1017,10 +1017,10 @@ namespace MelveVia.Migrate.Migration.Google
                 if (isExistingCancelledIcalEvent)
                 {
                     evt.Status = "confirmed";
-                    evt.Id = _cancelledExistingAppointments[appointment.__n8f929bdab1ad13e79284d619()].Id;
-                    if (_cancelledExistingAppointments[appointment.__n8f929bdab1ad13e79284d619()].Sequence.HasValue)
+                    evt.Id = _cancelledExistingAppointments[appointment.GetEntryId()].Id;
+                    if (_cancelledExistingAppointments[appointment.GetEntryId()].Sequence.HasValue)
                     {
-                        evt.Sequence = _cancelledExistingAppointments[appointment.__n8f929bdab1ad13e79284d619()].Sequence++;
+                        evt.Sequence = _cancelledExistingAppointments[appointment.GetEntryId()].Sequence++;
                     }
                     else
                     {
@@ -1028,7 +1028,7 @@ namespace MelveVia.Migrate.Migration.Google
                     }
 
                     var update = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.Update(evt,
-                        calendarId, _cancelledExistingAppointments[appointment.__n8f929bdab1ad13e79284d619()].Id);
+                        calendarId, _cancelledExistingAppointments[appointment.GetEntryId()].Id);
                     // Notifications and updates are switched off so that attendees receive no mail
                     // while migrated data is written back.
                     update.ETagAction = ETagAction.Ignore;
@@ -1092,7 +1092,7 @@ namespace MelveVia.Migrate.Migration.Google
         {
             var resultItem = new BatchResult
             {
-                Id = appointments[index].__n8f929bdab1ad13e79284d619()
+                Id = appointments[index].GetEntryId()
             };
             // BadRequest, Forbidden, 500 and 503 inside a batch are not final. The item is handed
             // to GetAppointmentResultItem to be sent again on its own. Any other non-OK status is
@@ -1134,7 +1134,7 @@ namespace MelveVia.Migrate.Migration.Google
             foreach (var appointment in appointments)
             {
                 var result = new BatchResult();
-                result.Id = appointment.__n8f929bdab1ad13e79284d619();
+                result.Id = appointment.GetEntryId();
                 result = this.GetAppointmentResultItem(calendarId, appointment, result, isAlternateImport, true);
                 processedResults.Add(result);
             }
@@ -1176,7 +1176,7 @@ namespace MelveVia.Migrate.Migration.Google
 
             // In this single-event path a cancelled match is revived with Patch, not Update. No
             // iCalUID comparison is made here, unlike the batched path.
-            if (_cancelledExistingAppointments.TryGetValue(appointment.__n8f929bdab1ad13e79284d619(), out var existingEvt))
+            if (_cancelledExistingAppointments.TryGetValue(appointment.GetEntryId(), out var existingEvt))
             {
                 appointment.GetGoogleEvent().Status = "confirmed";
                 var update = _googleCalendarServiceFactory.Calendar(_googleAdmin, false).Events.Patch(appointment.GetGoogleEvent(), calendarId, existingEvt.Id);

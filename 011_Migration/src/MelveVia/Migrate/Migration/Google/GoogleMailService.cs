@@ -451,7 +451,7 @@ public partial class GoogleMailService : ServiceBase, IGMailService
         var logIndex = true;
         var logFirstFind = true;
         var logFirstContinue = true;
-        while (respStream.FillBufferFromStream(buffer) != 0)  // Don't rely on the first read to give us all the content, especially on large files (> 500kb)
+        while (respStream.FillBufferFromStream(buffer, 0) != 0)  // Don't rely on the first read to give us all the content, especially on large files (> 500kb)
         {
             // Logging first read for DoubleTapped messages
             if (logForRetry && !string.IsNullOrEmpty(messageId) && logFirstRead)
@@ -533,7 +533,7 @@ public partial class GoogleMailService : ServiceBase, IGMailService
         // The first double quote marks the end of the raw value. When there is none (-1), the
         // whole buffer is passed as the decode limit and more data is expected.
         var index = buffer.IndexOf((byte)'"');
-        var avatarLength = buffer.DecodeUrlSafeAsciiBytes(avatarBytes, index);
+        var avatarLength = Base64.DecodeUrlSafeAsciiBytes(buffer, avatarBytes, index);
         outStream.Write(avatarBytes, 0, avatarLength);
 
         // The caller stops reading only once the closing quote has been seen.

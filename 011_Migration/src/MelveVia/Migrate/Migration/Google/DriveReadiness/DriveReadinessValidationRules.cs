@@ -63,7 +63,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
         validateResult.Status = validateResult.Success ? TestStatus.Success : TestStatus.Failed;
 
         if (!validateResult.Success)
-            validateResult.Warnings = MigrationReadinessWarning.DriveExternalSharingDisabled;
+            validateResult.Warnings = MigrationReadinessWarning.ExternalSharing;
 
         return validateResult;
     }
@@ -181,7 +181,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
                         {
                             Success = false,
                             Status = TestStatus.Failed,
-                            Warnings = MigrationReadinessWarning.SharingPolicyMismatch,
+                            Warnings = MigrationReadinessWarning.SharingPolicy,
                             Message = string.Format(MigrationReadinessTests.SharingPolicy_MismatchSummary, comparison.Mismatches.Count) + coarseSuffix,
                         };
                     }
@@ -282,7 +282,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
         {
             Success = false,
             Status = TestStatus.Failed,
-            Warnings = MigrationReadinessWarning.SharingPolicyMismatch,
+            Warnings = MigrationReadinessWarning.SharingPolicy,
             Message = string.Format(MigrationReadinessTests.SharingPolicy_NoPolicy, side, detail),
         };
     }
@@ -360,7 +360,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
             .Select(mismatch => new ReadinessEntry()
             {
                 Id = $"{mismatch.SourceOrgUnit}|{mismatch.SourceLicenseCondition}|{mismatch.Dimension}",
-                IssueType = ReadinessIssueType.DriveSharingPolicyMismatch,
+                IssueType = ReadinessIssueType.SharingPolicyMismatch,
                 ItemType = ReadinessItemType.Policy,
                 Severity = ReadinessSeverity.Error,
                 Description = $"OU {mismatch.SourceOrgUnit} (license {mismatch.SourceLicenseCondition}): {mismatch.Dimension} source={mismatch.SourceValue} destinationFloor={mismatch.DestinationFloorValue}"
@@ -502,7 +502,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
         {
             Success = false,
             Status = TestStatus.Failed,
-            Warnings = MigrationReadinessWarning.SharingPolicyMismatch,
+            Warnings = MigrationReadinessWarning.SharingPolicy,
             Message = string.Format(MigrationReadinessTests.SharingPolicy_ComparisonIncomplete, side, detail),
         };
     }
@@ -660,7 +660,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
             detectedItems.Add(new ReadinessEntry()
             {
                 Id = missingUser,
-                IssueType = ReadinessIssueType.UsersMissingInUserList,
+                IssueType = ReadinessIssueType.MissingUserListEntry,
                 ItemType = ReadinessItemType.User,
                 Severity = ReadinessSeverity.Error,
                 Description = string.Format(MigrationReadinessTests.UserListCheck_Missing, missingUser)
@@ -675,7 +675,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
 
         if (!validateResult.Success)
         {
-            validateResult.Warnings = MigrationReadinessWarning.UserListMissingUser;
+            validateResult.Warnings = MigrationReadinessWarning.UserList;
 
             WriteResultsFile("MissingUserListEntries.csv", detectedItems);
         }
@@ -702,7 +702,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
                 detectedUsers.Add(new ReadinessEntry()
                 {
                     Id = destinationAddress,
-                    IssueType = ReadinessIssueType.UserCheckSameUser,
+                    IssueType = ReadinessIssueType.SameUserMigration,
                     ItemType = ReadinessItemType.User,
                     Severity = ReadinessSeverity.Warning,
                     Description = string.Format(MigrationReadinessTests.UserCheckSameUser_Item, userConfig)
@@ -718,7 +718,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
 
         if (!validateResult.Success)
         {
-            validateResult.Warnings = MigrationReadinessWarning.SameUserMigration;
+            validateResult.Warnings = MigrationReadinessWarning.SameAccount;
 
             WriteResultsFile("UserCheckSameAccount.csv", detectedUsers);
         }
@@ -751,7 +751,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
             detectedItems.Add(new ReadinessEntry()
             {
                 Id = extraUser,
-                IssueType = ReadinessIssueType.ExtraUsersInUserList,
+                IssueType = ReadinessIssueType.ExtraUserListEntry,
                 ItemType = ReadinessItemType.User,
                 Severity = ReadinessSeverity.Error,
                 Description = string.Format(MigrationReadinessTests.UserListExtraCheck_Missing, extraUser)
@@ -766,7 +766,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
 
         if (!validateResult.Success)
         {
-            validateResult.Warnings = MigrationReadinessWarning.ExtraUserListEntries;
+            validateResult.Warnings = MigrationReadinessWarning.UserListExtras;
             WriteResultsFile("ExtraUserListEntries.csv", detectedItems);
         }
 
@@ -795,7 +795,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
                 detectedItems.Add(new ReadinessEntry()
                 {
                     Id = user,
-                    IssueType = ReadinessIssueType.UsersMissing,
+                    IssueType = ReadinessIssueType.NoMatchingUser,
                     ItemType = ReadinessItemType.User,
                     Severity = ReadinessSeverity.Warning,
                     Description = string.Format(MigrationReadinessTests.UserCheck_Missing, user, destinationUser)
@@ -811,7 +811,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
 
         if (!validateResult.Success)
         {
-            validateResult.Warnings = MigrationReadinessWarning.DomainUserMissing;
+            validateResult.Warnings = MigrationReadinessWarning.Users;
 
             WriteResultsFile("MissingDomainUserEntries.csv", detectedItems);
         }
@@ -841,7 +841,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
                 detectedItems.Add(new ReadinessEntry()
                 {
                     Id = group,
-                    IssueType = ReadinessIssueType.GroupsMissing,
+                    IssueType = ReadinessIssueType.NoMatchingGroup,
                     ItemType = ReadinessItemType.Group,
                     Severity = ReadinessSeverity.Warning,
                     Description = string.Format(MigrationReadinessTests.GroupCheck_Missing, group, destinationGroup)
@@ -857,7 +857,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
 
         if (!validateResult.Success)
         {
-            validateResult.Warnings = MigrationReadinessWarning.GroupMissing;
+            validateResult.Warnings = MigrationReadinessWarning.Groups;
 
             WriteResultsFile("MissingGroupEntries.csv", detectedItems);
         }
@@ -880,7 +880,7 @@ public partial class DriveReadinessValidationRules : BaseReadinessRules
         {
             validateResult.Status = TestStatus.Error;
             validateResult.Message = MigrationReadinessTests.SettingConflictedItems_Error;
-            validateResult.Warnings = MigrationReadinessWarning.ConflictedMigrationSettings;
+            validateResult.Warnings = MigrationReadinessWarning.ConflictedSettings;
         }
         else
         {

@@ -92,7 +92,7 @@ public partial class GoogleSpacesExporter : IGoogleSpacesExporter
         _service = new GoogleHangoutsServiceWrapper(configuration, _configuration.GoogleExportAdminName, isExport, false, false, true);
         var adminService = isExport
             ? GoogleAdminServiceFactory.GetAdminService(configuration, configuration.ExportDomain,
-                configuration.GoogleExportAdminName)
+                configuration.GoogleExportAdminName, isExport)
             : GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GMailDomain, _configuration.GMailAdminName, isExport);
 
         _importUsers = adminService.LoadActiveCachedUsersProfiles();
@@ -357,10 +357,10 @@ public partial class GoogleSpacesExporter : IGoogleSpacesExporter
         }
     }
 
-    private void ProcessMessage(string spaceName, GoogleHangoutsServiceWrapper service, Message message)
+    private void ProcessMessage(string spaceName, GoogleHangoutsServiceWrapper service, Message message, bool isThreadReply = false)
     {
         var reactions = GetMessageReactions(message, service);
-        var internalMessage = _internalObjectBuilder.BuildInternalSpaceMessage(message, false, reactions, spaceName, null);
+        var internalMessage = _internalObjectBuilder.BuildInternalSpaceMessage(message, isThreadReply, reactions, spaceName, null);
         lock (_internalObjectLock)
         {
             // If the builder returns null, a null id is still added to Messages.
@@ -441,7 +441,7 @@ public partial class GoogleSpacesExporter : IGoogleSpacesExporter
         try
         {
             var internalReactions = new List<Reaction>();
-            var reactions = service.GetReactions(message.Name);
+            var reactions = service.GetMessageReactions(message.Name);
 
             // A null result from the service means no reactions. An empty list is returned so the
             // message still gets built.

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Google.Apis.Gmail.v1;
+using Google.GData.Client;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Common.Extensions;
+using MelveVia.Migrate.Migration.Core;
+using Message = Google.Apis.Gmail.v1.Data.Message;
+
+namespace MelveVia.Migrate.Migration.Google;
+
+// The request half of the mail service: the multipart upload of one message to the Gmail import
+// or insert endpoint, and the handling of a failed web request that the group upload shares. It
+// was not among the recovered files and is written here from its callers (SendIndividualMail,
+// SendMailToGroup) and from the request the group upload and GetEmailMessage build.
+public partial class GoogleMailService
+{
+    private const int MaxBackoffMilliseconds = 64_000;
+
+    /// <summary>
+    /// Posts the message as multipart/related: the JSON metadata (labels) first, then the RFC 822
+    /// bytes. A failed request is retried up to GMailRetryCount times unless HandleWebException
+    /// marks it fatal.
+    /// </summary>
+    private BatchResult SendGmailRequest(GMailMessage message, string url, Stream dataStream, Message messageObject,
+        int retryCount, GmailService gmailService, FailedItemRetry failedItemRetry, string apiName)
+    {
+        var id = message.Guid;
+        try
+        {
+            var boundary = "MelveVia_" + Guid.NewGuid().ToString("N");
+            var head = WritePostHead(messageObject, boundary);
+            var tail = Encoding.ASCII.GetBytes($"\r\n--{boundary}--\r\n");
+            if (dataStream.CanSeek)
+            {
+                dataStream.Position = 0;
+            }
+
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.UserAgent = VersionHelper.GetUserAgent();
+            request.Method = "POST";
+            request.ContentType = $"multipart/related; boundary={boundary}";
+            request.ContentLength = head.Length + dataStream.Length + tail.Length;
+            request.KeepAlive = false;
+            request.AllowAutoRedirect = true;
+            request.Timeout = _configuration.GMailTimeout;
+            request.ReadWriteTimeout = _configuration.GMailTimeout;
+            request.AllowWriteStreamBuffering = false;
+
+            if (string.IsNullOrEmpty(_mailOAuthParameters.AccessToken) || DateTime.UtcNow >= _mailOAuthParameters.TokenExpiry)
+            {
+                var tokenHelper = new GoogleTokenHelper(_configuration, _direction);
+                OAuthUtil.GetServiceAccountAccessToken(_mailOAuthParameters, tokenHelper.OAuth2TokenIssued);
+            }
+
+            request.Headers.Set("Authorization", $"{_mailOAuthParameters.TokenType} {_mailOAuthParameters.AccessToken}");
+            GoogleExtensions.ApiStats.IncrementApiLogCount("API/Import" + apiName);
+            using (var writer = request.GetRequestStream())
+            {
+                writer.Write(head, 0, head.Length);
+                dataStream.CopyTo(writer);
+                writer.Write(tail, 0, tail.Length);
+            }
+
+            using var response = (HttpWebResponse)request.GetResponse();
+            return new BatchResult(id, (int)response.StatusCode, "Created", failedItem: failedItemRetry);
+        }
+        catch (WebException ex)
+        {
+            var result = HandleWebException(id, retryCount, ex, _mailOAuthParameters, _userId, _isExport);
+            if (retryCount <= _configuration.GMailRetryCount && result is not { Fatal: true })
+            {
+                return SendGmailRequest(message, url, dataStream, messageObject, retryCount + 1, gmailService, failedItemRetry, apiName);
+            }
+
+            if (result != null)
+            {
+                result.FailedItem ??= failedItemRetry;
+                return result;
+            }
+
+            return new BatchResult(id, (int)HttpStatusCode.InternalServerError, ex.Message, failedItem: failedItemRetry);
+        }
+        catch (Exception ex)
+        {
+            _logger.Debug("Unable to send message: {Id}, Message: {ExMessage}", id, ex.Message);
+            if (retryCount <= _configuration.GMailRetryCount)
+            {
+                return SendGmailRequest(message, url, dataStream, messageObject, retryCount + 1, gmailService, failedItemRetry, apiName);
+            }
+
+            return new BatchResult(id, (int)HttpStatusCode.InternalServerError, ex.Message, failedItem: failedItemRetry);
+        }
+    }
+
+    /// <summary>
+    /// Reads the failed response and decides what a retry should do. A 401 renews the access token
+    /// and gives null (retry). Rate limits (403 with a rate reason, 429) and server errors (5xx)
+    /// wait with a doubling delay and give a non-fatal result. Other 4xx answers cannot succeed on
+    /// a retry and give a fatal result with the response body as reason. Without a response (a
+    /// timeout or a dropped connection) null is returned, so the caller retries.
+    /// </summary>
+    private BatchResult HandleWebException(string id, int retryCount, WebException exception,
+        OAuth2Parameters parameters, string userId, bool isExport)
+    {
+        if (exception.Response is not HttpWebResponse response)
+        {
+            _logger.Debug("Request for {Id} of {UserId} failed without a response: {ExMessage}", id, userId, exception.Message);
+            return null;
+        }
+
+        var code = (int)response.StatusCode;
+        string body;
+        try
+        {
+            using var reader = new StreamReader(response.GetResponseStream() ?? Stream.Null);
+            body = reader.ReadToEnd();
+        }
+        catch (Exception readException)
+        {
+            body = readException.Message;
+        }
+
+        _logger.Debug("Request for {Id} of {UserId} ({Direction}) failed with {Code}: {Body}", id, userId,
+            isExport ? "export" : "import", code, body);
+
+        if (code == (int)HttpStatusCode.Unauthorized)
+        {
+            var tokenHelper = new GoogleTokenHelper(_configuration, _direction);
+            OAuthUtil.GetServiceAccountAccessToken(parameters, tokenHelper.OAuth2TokenIssued);
+            return null;
+        }
+
+        var isRateLimit = code == 429 ||
+                          (code == (int)HttpStatusCode.Forbidden &&
+                           (body.Contains("rateLimitExceeded", StringComparison.OrdinalIgnoreCase) ||
+                            body.Contains("quotaExceeded", StringComparison.OrdinalIgnoreCase)));
+        if (isRateLimit || code >= 500)
+        {
+            var delay = (int)Math.Min(MaxBackoffMilliseconds, 1000 * Math.Pow(2, Math.Max(0, retryCount)));
+            Thread.Sleep(delay);
+            return new BatchResult(id, code, body);
+        }
+
+        return new BatchResult(id, code, body) { Fatal = true };
+    }
+}
