@@ -36,9 +36,9 @@ namespace MelveVia.Migrate.Migration.Google.LinkParser {
             ThrowIf.Argument.IsEmpty(domain, nameof(domain));
 
             m_sourcesCache = new SqliteBulkBackedDictionary<DocumentMappingEntry>(
-                config, LinkMapNames.GetForwardLinkMapName(domain), overwriteExistingDBFile: false);
+                config, LinkMapNames.GetForwardLinkMapName(domain));
             m_destinationsCache = new SqliteBulkBackedDictionary<bool>(
-                config, LinkMapNames.GetReverseLinkMapName(domain), overwriteExistingDBFile: false);
+                config, LinkMapNames.GetReverseLinkMapName(domain));
 
             var sw = Stopwatch.StartNew();
             // The mutex name combines application name and domain, so processes sharing the same
