@@ -14,6 +14,7 @@ using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using NLog;
 using ObbeNo.Localization;
+using PlatformType = MelveVia.Migrate.Migration.Core.DomainItems.PlatformType;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.DomainItems;
 
@@ -57,7 +58,10 @@ public class ExchangeDomainItemsCollector : BaseDomainItemsCollector
     {
         // The static lock serialises every instance of this collector in the process, so only one
         // collection runs at a time; -1 is passed as the wait time.
-        return MutexLocker.LockAndExecute(ObtainDomainItemsSync, Locker, -1);
+        lock (Locker)
+        {
+            return ObtainDomainItemsSync();
+        }
     }
 
     private DomainItemsResult ObtainDomainItemsSync()

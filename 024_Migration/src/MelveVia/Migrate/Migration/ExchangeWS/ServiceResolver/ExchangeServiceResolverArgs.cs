@@ -6,7 +6,7 @@ using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 {
-	public class ExchangeServiceResolverArgs
+	public partial class ExchangeServiceResolverArgs
 	{
 		public string UserId { get; set; }
 		public string UserEmail { get; set; }
@@ -44,8 +44,8 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			return FromConfigurationForUserExport(
 				configuration,
 				user.ImportName,
-				user.ExportObjectType == UserType.SharedMailbox,
-				user.ExportObjectType == UserType.SiteMailbox || user.ExportObjectType == UserType.PublicFolderMailbox,
+				user.ExportObjectType == Core.UserType.SharedMailbox,
+				user.ExportObjectType == Core.UserType.SiteMailbox || user.ExportObjectType == Core.UserType.PublicFolderMailbox,
 				user.ExportName,
 				user.ExportObjectType
 			);
@@ -110,7 +110,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			}
 			else
 			{
-				args.UserEmail = exportName.IsValidEmail()
+				args.UserEmail = StringUtil.IsValidEmail(exportName)
 					? exportName
 					: $"{exportName}@{configuration.ExchangeWsDomainNameExport}";
 			}
