@@ -69,6 +69,15 @@ namespace MelveVia.Migrate.Common
             return dateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fffK", DateTimeFormatInfo.InvariantInfo);
         }
 
+        /// <summary>
+        /// A time as a Google API timestamp: RFC 3339 in UTC with microseconds, for example
+        /// 2024-01-31T07:59:59.000000Z for 08:59:59 at +01:00.
+        /// </summary>
+        public static string ConvertDateTimeOffsetToTimestamp(DateTimeOffset time)
+        {
+            return time.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.ffffff'Z'", DateTimeFormatInfo.InvariantInfo);
+        }
+
         public static string GetRFC3339StringForGoogleTasks(DateTime dateTime)
         {
             // K already writes an offset for UTC or local times, so the appended "Z" is only alone
