@@ -174,7 +174,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
 
                 if (!this.TryHandleExistingMessage(internalSpaceMessage, messageIdentifier, spaceName, out Message existingMessage))
                 {
-                    this.ImportNewSpaceMessage(internalSpaceMessage, spaceName, messageIdentifier);
+                    this.ImportNewSpaceMessage(internalSpaceMessage, spaceName, messageIdentifier, googleDriveFileImporter);
                 }
                 else
                 {
@@ -595,11 +595,11 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
             this.SaveSpaceMapping();
 
             // handle members those are not added in any case
-            this.ValidateMembers(internalSpace.Members, SpaceMapping.DestinationId, SpaceMapping.IsFinalized, googleHangoutsServiceWrapper);
+            this.PopulateMemberShips(internalSpace.Members, SpaceMapping.DestinationId, SpaceMapping.IsFinalized, googleHangoutsServiceWrapper);
 
             // When the bot can't be added, the exception ends the import of this space and the
             // per-item handler records it as failed.
-            if (!this.BotCanBeAddedToSpace(SpaceMapping.DestinationId, SpaceMapping.IsFinalized, googleHangoutsServiceWrapper))
+            if (!this.AddBotToFinalizedSpace(SpaceMapping.DestinationId, SpaceMapping.IsFinalized, googleHangoutsServiceWrapper))
             {
                 throw new GoogleImporterException($"Space has been finalized and BOT can not be added by : {googleHangoutsServiceWrapper.UserEmail}");
             }

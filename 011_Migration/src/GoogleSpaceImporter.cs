@@ -30,7 +30,7 @@ internal sealed partial class GoogleSpaceImporter : SpaceImporterBase, IGoogleSp
         // for the shared-drive log only.
         var sharedDriveConfiguration = JsonSerializer.Deserialize<UserConfiguration>(JsonSerializer.Serialize(userConfiguration));
         sharedDriveConfiguration!.ImportName = userConfiguration.ImportName + "_Space_Attachments";
-        _sharedDriveService = new GoogleDriveImporter(configuration, sharedDriveConfiguration, googleAdminService, new GoogleDriveAclReader(configuration), true);
+        _sharedDriveService = new GoogleDriveImporter(configuration, sharedDriveConfiguration, googleAdminService, new GoogleDriveAclReader(configuration, false), true);
 
         var googleServiceFactory = new GoogleServiceFactory(configuration);
         _driveService = googleServiceFactory.Drive(configuration.GMailAdminName!, false);
@@ -262,7 +262,7 @@ internal sealed partial class GoogleSpaceImporter : SpaceImporterBase, IGoogleSp
 
             // The return value is discarded. The call runs before both replay passes and is given
             // ExistingMessages.
-            _ = hangoutsService.GetSpaceMessages(spaceName, ExistingMessages, null, 1000, "createTime DESC");
+            hangoutsService.GetSpaceMessages(spaceName, ExistingMessages, null, 1000, "createTime DESC");
             foreach (var messageId in GoogleSpacesHelper.GetInternalSpaceMessageCache(Configuration, [nameof(InternalSpaceMessage.CreatedDateTime)], ImportName, false, sourceId))
             {
                 if (string.IsNullOrEmpty(messageId))

@@ -40,7 +40,10 @@ internal sealed class ServiceAccountCredential2 : IGoogleHttpHandler, IHttpExecu
 
         if (ServiceAccountCredentialRequester == null)
         {
-            ServiceAccountCredentialRequester = new CertificateBasedGoogleAccessTokenRequester();
+            // Against the local stand-ins no sign-in service is reached: the token is local.
+            ServiceAccountCredentialRequester = LocalGoogleAccessTokenRequester.IsLocalRun
+                ? new LocalGoogleAccessTokenRequester()
+                : new CertificateBasedGoogleAccessTokenRequester();
         }
     }
 

@@ -45,6 +45,8 @@ public class SpaceDetails : IDirectResponseSchema
 
 public class AccessSettings : IDirectResponseSchema
 {
+    public virtual string AccessState { get; set; }
+
     public virtual string Audience { get; set; }
 
     public virtual string ETag { get; set; }
@@ -221,6 +223,12 @@ public class SlashCommandMetadata : IDirectResponseSchema
 {
     public virtual string Type { get; set; }
 
+    public virtual long? CommandId { get; set; }
+
+    public virtual string CommandName { get; set; }
+
+    public virtual bool? TriggersDialog { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
@@ -300,6 +308,8 @@ public class Emoji : IDirectResponseSchema
 public class CustomEmoji : IDirectResponseSchema
 {
     public virtual string Name { get; set; }
+
+    public virtual string Uid { get; set; }
 
     public virtual string EmojiName { get; set; }
 

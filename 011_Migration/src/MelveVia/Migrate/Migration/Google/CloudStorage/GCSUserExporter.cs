@@ -35,6 +35,58 @@ public class GCSUserExporter : UserExporterBase
     #region "Processing"
 
     /// <summary>
+    /// Exports what the user's settings ask for from the storage bucket, in a fixed order: mail
+    /// (only for the user types that hold mail here) and Google Chat, documents and chat
+    /// attachments, calendars, contacts, tasks and notes. This member was not among the recovered
+    /// files; it is written from the export methods below and the user's Process flags.
+    /// </summary>
+    protected override void ProcessAccount(IUserStatistics statistics)
+    {
+        _logger.Info("Processing cloud storage account {0}", _user.ExportName);
+        if (_user.ProcessMail && _IsGmailStorage())
+        {
+            _ExportMail(_user, statistics, StorageObjectType.Mail);
+        }
+
+        if (_user.ProcessGoogleChat && _IsGmailStorage())
+        {
+            _ExportMail(_user, statistics, StorageObjectType.GoogleChat);
+        }
+
+        if (_user.ProcessDocuments)
+        {
+            _ExportDocuments(_user, statistics);
+        }
+
+        if (_user.ProcessChatAttachments)
+        {
+            _ExportChatAttachment(_user, statistics);
+        }
+
+        if (_user.ProcessCalendar)
+        {
+            _ExportCalendar(_user, statistics);
+        }
+
+        if (_user.ProcessContacts)
+        {
+            _ExportContact(_user, statistics);
+        }
+
+        if (_user.ProcessTasks)
+        {
+            _ExportTask(_user, statistics);
+        }
+
+        if (_user.ProcessNotes)
+        {
+            _ExportNote(_user, statistics);
+        }
+
+        _logger.Info("Processing cloud storage account {0} finished", _user.ExportName);
+    }
+
+    /// <summary>
     /// Retrying failed items is not supported for this source.
     /// </summary>
     protected override void ProcessAccountFailedItems(IUserStatistics statistics)

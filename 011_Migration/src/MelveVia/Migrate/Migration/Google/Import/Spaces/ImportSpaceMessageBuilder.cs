@@ -96,7 +96,7 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
                 space.ExternalUserAllowed = internalSpace.ExternalUserAllowed ?? false;
 
                 var predefinedPermissionSetting = GoogleChatSpacePermissionHelper.DeterminePredefinedPermissionForCreation(internalSpace.PermissionSettings);
-                if (predefinedPermissionSetting != GoogleChatSpacePermissionHelper.PredefinedPermissionSettings.None)
+                if (predefinedPermissionSetting != GoogleChatSpacePermissionHelper.PredefinedPermissionSettings.PREDEFINED_PERMISSION_SETTINGS_UNSPECIFIED)
                 {
                     space.PredefinedPermissionSettings = predefinedPermissionSetting.ToString();
                 }
@@ -381,6 +381,23 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
             var cloudMigrateId = $"client-MelveVia-{hash}";
             var finalCloudMigrateId = cloudMigrateId.ToLower();
             return finalCloudMigrateId;
+        }
+
+        /// <summary>
+        /// The text of a Google Chat message to post again: its formatted text (decoded from the
+        /// backup markdown style) or else its plain text. A message posted by the bot in another
+        /// user's name starts with the original sender's line.
+        /// </summary>
+        public string BuildMessageText(InternalSpaceMessage message, bool isBot)
+        {
+            ThrowIf.Argument.IsNull(message, nameof(message));
+            var text = getSpaceHtmlMessage(message);
+            if (!isBot)
+            {
+                return text;
+            }
+
+            return IncludeOriginalSenderInText(message.IsAnonymous, false, text, message.Sender, false, false, true);
         }
 
         private string getSpaceHtmlMessage(InternalSpaceMessage message)

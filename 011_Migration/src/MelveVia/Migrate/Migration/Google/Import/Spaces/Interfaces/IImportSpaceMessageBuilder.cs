@@ -17,7 +17,7 @@ public interface IImportSpaceMessageBuilder
 
     Space BuildSpaceFromTeamChannel(string userId, Core.OneDriveSharePoint.ChannelModel channel, bool importMode = true);
 
-    (Message message, bool isThreadReply, string threadId) BuildSpaceMessageFromTeamsMessage(InternalChatMessage internalChatMessage, List<InternalDocumentRecord> documentRecords,
+    (Message Message, bool IncludesTruncatedText, string RemainderText) BuildSpaceMessageFromTeamsMessage(InternalChatMessage internalChatMessage, List<InternalDocumentRecord> documentRecords,
         IDictionary<string, string> cachedUsersEmailAndId, bool isBot, bool canCreateDrive, string threadId = null);
 
     Membership BuildSpaceMembershipFromTeamsMember(
