@@ -41,6 +41,22 @@ namespace MelveVia.Migrate.Common
             return "MelveVia Migrate";
         }
 
+        /// <summary>
+        /// The product's folder under the common application data (its logs are kept there).
+        /// </summary>
+        public static string GetCloudMigratorAppFolder()
+        {
+            return "MelveVia";
+        }
+
+        /// <summary>
+        /// The download address of this version's installer.
+        /// </summary>
+        public static string BuildInstallerUrl()
+        {
+            return string.Format(RELEASE_MSI_DOWNLOAD_URL, GetAppVersionString(), string.Empty);
+        }
+
         /// <returns>The current version of the MelveVia Migrate binary as a System.Version object</returns>
         /// <exception cref="Exception">if and something went wrong retrieving the version</exception>
         public static Version GetAppVersion()

@@ -25,7 +25,9 @@ using MelveVia.Migrate.Migration.Core.MetricsLogging.RedisMetrics;
 using MelveVia.Migrate.Migration.Core.MigrationStats;
 using MelveVia.Migrate.Migration.Core.MigrationStats.Interfaces;
 using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
+#endif
 using MelveVia.Migrate.Migration.Core.PowerShell;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
@@ -36,9 +38,13 @@ using MelveVia.Migrate.Migration.ExchangeWS;
 using MelveVia.Migrate.Migration.ExchangeWS.Credentials;
 using MelveVia.Migrate.Migration.ExchangeWS.PowerShell;
 using MelveVia.Migrate.Migration.Google;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.MigrationProcess.Groups;
+#endif
 using MelveVia.Migrate.Migration.PowerShell;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.PowerShell.Exchange;
+#endif
 using MelveVia.Migrate.Migration.Report;
 using MelveVia.Migrate.Migration.Report.EnvironmentScan;
 using Microsoft.EntityFrameworkCore;
@@ -49,9 +55,11 @@ using NLog.Config;
 using NLog.Extensions.Logging;
 using NLog.Targets;
 using ObbeNo.Common;
+#if NOT_YET_BUILT
 using ObbeNo.Common.EncryptionManager;
 using ObbeNo.Common.Interfaces;
 using ObbeNo.Common.Notification;
+#endif
 using ObbeNo.Common.User;
 using ObbeNo.Common.Utils;
 using ObbeNo.DataAccess;
@@ -63,53 +71,77 @@ using ObbeNo.DataAccess.Repositories;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain;
 using ObbeNo.Domain.Audit;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.BatchConfigSettingsHashing;
 using ObbeNo.Domain.CloudStorageLogs;
+#endif
 using ObbeNo.Domain.ConfigurationManagment;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.CoExistence;
+#endif
 using ObbeNo.Domain.Crypto;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Dependencies;
 using ObbeNo.Domain.EmailNotifications;
 using ObbeNo.Domain.Flamingo;
+#endif
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.LargeFileUpload;
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationReadiness;
 using ObbeNo.Domain.MigrationReadiness.DomainItems;
 using ObbeNo.Domain.Notification;
 using ObbeNo.Domain.Results;
+#endif
 using ObbeNo.Domain.Settings;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
+#endif
 using ObbeNo.Domain.PrimaryServiceRegistry;
 using ObbeNo.Domain.Utils;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.VolumeSizeValidator;
+#endif
 using ObbeNo.Localization;
 using ObbeNo.MasterService;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.CoExistence;
 using ObbeNo.MasterService.Dependencies;
+#endif
 using ObbeNo.MasterService.EmailNotifications;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.Events;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.MigrationHistory;
 using ObbeNo.MasterService.MigrationReadiness;
 using ObbeNo.MasterService.Report;
 using ObbeNo.MasterService.RedisHeartbeat;
+#endif
 using ObbeNo.MasterService.ScheduleMigration;
 using ObbeNo.MasterService.ServiceSettings;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.Utils;
+#endif
 using ObbeNo.MigrationInterface;
 using ObbeNo.MigrationInterface.Grpc;
+#if NOT_YET_BUILT
 using ObbeNo.MigrationService.Common.Dependencies;
+#endif
 using ObbeNo.ResultsProvider;
 using ObbeNo.SlaveService;
 using ObbeNo.TestConnectionService;
 using ObbeNo.ToolsService;
+#if NOT_YET_BUILT
 using ObbeNo.ToolsService.DomainItems;
+#endif
 using RestSharp;
 using System;
+#if NOT_YET_BUILT
 using ICommonDependencies = ObbeNo.MigrationService.Common.Dependencies.ICommonDependencies;
 using CommonDependencies = ObbeNo.MigrationService.Common.Dependencies.CommonDependencies;
+#endif
 
 /// <summary>
 /// Builds the service's dependency graph. Almost everything is registered as a singleton, so one
@@ -133,9 +165,13 @@ internal static class ServiceRegistration
 
         // Runs first, so any later registration here of the same service type wins when a single
         // instance is resolved.
+#if NOT_YET_BUILT
         services.RegisterMigrationServiceMapping();
+#endif
 
+#if NOT_YET_BUILT
         services.AddSingleton<IMigrationHistoryAllocator, MigrationHistoryAllocator>();
+#endif
         services.AddSingleton<IRetryExecuter, RetryExecuter>();
         services.AddSingleton<IStorageLocationManager, WindowsStorageLocationManager>();
         services.AddSingleton<IUserInfoProvider, UserInfoProvider>();
@@ -154,6 +190,7 @@ internal static class ServiceRegistration
             static serviceProvider => serviceProvider.GetRequiredService<SecondaryMigrationService>());
         services.AddSingleton<ITestConnectionService, TestConnectionService>();
         services.AddSingleton<IEmailNotificationsService, EmailNotificationsService>();
+#if NOT_YET_BUILT
         services.AddSingleton<IToolsDependencies, ToolsDependencies>();
         services.AddSingleton<IMigrationItemsProvider, MigrationItemsProvider>();
         services.AddSingleton<ITestConnectionDependencies, TestConnectionDependencies>();
@@ -169,17 +206,23 @@ internal static class ServiceRegistration
         services.AddSingleton<IVolumeSizeValidator, VolumeSizeValidator>();
         services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
         services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
+#endif
         services.AddSingleton<ICacheProvider, MemoryCacheProvider>();
         services.AddSingleton<ICacheManager, CacheManager>();
+#if NOT_YET_BUILT
         services.AddSingleton<IHtmlMailReportWriter, HtmlMailReportWriter>();
         services.AddSingleton<ICsvMailReportWriter, CsvMailReportWriter>();
+#endif
         services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
+#if NOT_YET_BUILT
         services.AddSingleton<IMigrationDependencies, MigrationDependencies>();
         services.AddSingleton<ILargeFileUploadManager, LargeFileUploadManager>();
         services.AddSingleton<ILargeFileUploadProcessor, LargeFileUploadProcessor>();
+#endif
         services.AddSingleton<IVaultSemaphorePostgreSqlHelper, VaultSemaphorePostgreSqlHelper>();
         services.AddSingleton<ILargeFileUploadRepository, LargeFileUploadRepository>();
         services.AddSingleton<IMigrationBalancer, MigrationBalancer>();
+#if NOT_YET_BUILT
         services.AddSingleton<IMigrationAggregationManager, MigrationAggregationManager>();
         services.AddSingleton<ISlaveServicesController, SlaveServicesController>();
         // This instance is built directly and captured by the lambda below. It is not the
@@ -192,7 +235,9 @@ internal static class ServiceRegistration
         // not the ConfigurationManager given to RegisterServices. The first delegate opens
         // in-memory, writable access for UserStatistics with isSource false. The second does the
         // same for InternalDocumentRecord with isSource true.
+#if NOT_YET_BUILT
         services.AddSingleton<ILinkParserMappingPrecheck>(serviceProvider =>
+#endif
             new LinkParserMappingPrecheck(repositoryFactory.BuildIInternalDocumentMappingRepository,
                 (Configuration configuration) => DbAccessFactory.Create(
                     configuration,
@@ -206,10 +251,12 @@ internal static class ServiceRegistration
                     isSource: true,
                     isInMemory: true,
                     isReadOnly: false)));
+#endif
         services.AddSingleton<IMigrationSlavesManager, MigrationSlavesManager>();
         services.AddSingleton<IOverallMigrationsState, OverallMigrationsState>();
         services.AddSingleton<IPrimaryServiceGuard, PrimaryServiceGuard>();
         services.AddSingleton<IScheduleMigrationManager, ScheduleMigrationManager>();
+#if NOT_YET_BUILT
         services.AddSingleton<IMasterServiceDependencies, MasterServiceDependencies>();
         services.AddSingleton<IMasterEventsManager, MasterEventsManager>();
         services.AddSingleton<IEmailNotificationsMonitor, EmailNotificationsMonitor>();
@@ -219,57 +266,77 @@ internal static class ServiceRegistration
         services.AddSingleton<IOfficeCoExistenceService, OfficeCoExistenceService>();
         services.AddSingleton<ICloudStorageConfigurationFilesWatcher, CloudStorageConfigurationFilesWatcher>();
         services.AddSingleton<ICommonDependencies, CommonDependencies>();
+#endif
         services.AddSingleton<IResultsService, ResultsService>();
         services.AddSingleton<IEnvironmentScanService, EnvironmentScanService>();
+#if NOT_YET_BUILT
         services.AddSingleton<ICloudStorageTraceFilesWatcher, CloudStorageTraceFilesWatcher>();
         services.AddSingleton<ICloudStorageFilesDispatcher, CloudStorageFilesDispatcher>();
         services.AddSingleton<ICloudHostNameResolver, CloudHostNameResolver>();
+#endif
         // Binds the section whose key equals the type name. Renaming the class silently changes
         // the key looked up. A missing section leaves the options with their default values
         // instead of failing.
+#if NOT_YET_BUILT
         services.Configure<CloudStorageConfiguration>(
             configuration.GetSection(nameof(CloudStorageConfiguration)));
         services.Configure<FlamingoConfiguration>(
             configuration.GetSection(nameof(FlamingoConfiguration)));
+#endif
         // Transient, so every resolution gets a new RestClient. A singleton that takes IRestClient
         // in its constructor still holds just one instance for its lifetime.
         services.AddTransient<IRestClient, RestClient>();
 
         services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
         services.AddSingleton<IDataDispatcher, DataDispatcher>();
+#if NOT_YET_BUILT
         services.AddSingleton<IConfigurationProvider, ConfigurationProvider>();
         services.AddSingleton<IBatchConfigSettingsHasher, BatchConfigSettingsHasher>();
+#endif
 
+#if NOT_YET_BUILT
         services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
         services.AddSingleton<IMigrationHistoryWorkerManager, MigrationHistoryWorkerManager>();
         services.AddSingleton<ISharedFolderOwnerRecognizerFactory, SharedFolderOwnerRecognizerFactory>();
+#endif
 
+#if NOT_YET_BUILT
         services.AddSingleton<IMigrationUtil, MigrationUtil>();
         services.AddSingleton<IWindowUpdatesLogManager, WindowUpdatesLogManager>();
         services.AddSingleton<IMigrationReadinessScanService, MigrationReadinessScanService>();
         services.AddSingleton<IReadinessScannerFactory, ReadinessScannerFactory>();
+#endif
 
+#if NOT_YET_BUILT
         services.AddSingleton<IGroupExporterHelperFactory, GroupExporterHelperFactory>();
         services.AddSingleton<IDomainItemsCollectorFactory, DomainItemsCollectorFactory>();
         services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
         services.AddSingleton<IEnvironmentScanReportGeneratorFactory, EnvironmentScanReportGeneratorFactory>();
         services.AddSingleton<IEnvironmentStatisticsAggregatorFactory, EnvironmentStatisticsAggregatorFactory>();
         services.AddSingleton<IHtmlFileReportWriterFactory, HtmlFileReportWriterFactory>();
+#endif
 
+#if NOT_YET_BUILT
         services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
+#endif
         // The full name selects the interface from the OAuth.Microsoft namespace. Shortening it
         // may bind a different type with the same simple name from the imported namespaces.
+#if NOT_YET_BUILT
         services.AddSingleton<
             MelveVia.Migrate.Migration.Core.OAuth.Microsoft.IMicrosoftTokenManagerFactory,
             MicrosoftTokenManagerFactory>();
         services.AddSingleton<IOAuthTokenGenerator, OAuthTokenGenerator>();
         services.AddSingleton<IMicrosoftGraphTokenProvider, MicrosoftGraphTokenProvider>();
         services.AddSingleton<IAzureStorageBlobContainerProviderFactory, AzureStorageBlobContainerProviderFactory>();
+#endif
         services.AddSingleton<IServiceJwtProvider, ServiceJwtProvider>();
         services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
         services.AddSingleton<IGrpcServicesFactory, GrpcServicesFactory>();
+#if NOT_YET_BUILT
         services.AddSingleton<INotifier, ServiceNotifier>();
+#endif
         services.AddSingleton<ILogProviderFactory, LogProviderFactory>();
+#if NOT_YET_BUILT
         services.AddSingleton<IFailedItemManager, FailedItemManager>();
         services.AddSingleton<IServerLicenseVerifier, ServerLicenseVerifier>();
         services.AddSingleton<IItemResultSaveStrategy, ItemResultSaveStrategy>();
@@ -278,15 +345,20 @@ internal static class ServiceRegistration
         services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
         services.AddSingleton<IStatisticsManager, StatisticsManager>();
         services.AddSingleton<IUserTotalStatisticsDispatcherFactory, UserTotalStatisticsDispatcherFactory>();
+#endif
         services.AddSingleton<IAuditManager, AuditManager>();
         services.AddSingleton<IFeaturesConfiguration, FeaturesConfiguration>();
 
         services.AddSingleton<IConnectionStringProvider, ConnectionStringProvider>();
+#if NOT_YET_BUILT
         services.AddSingleton<IPlatformConnectionFilesManager, PlatformConnectionFilesManager>();
         services.AddSingleton<IFailedItemSynchronizer, FailedItemSynchronizer>();
         services.AddSingleton<IRedisHeartbeatService, RedisHeartbeatService>();
+#endif
         services.AddSingleton<IMigrationResultRepository, MigrationResultHddRepository>();
+#if NOT_YET_BUILT
         services.AddSingleton<IFailedItemsProvider, FailedItemsProvider>();
+#endif
         services.AddSingleton<ICryptoManager, CryptoManager>();
         services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
         services.AddSingleton<IServiceSettingsResolver, ServiceSettingsResolver>();
@@ -318,7 +390,9 @@ internal static class ServiceRegistration
         // Each options type binds to the section with its own name. A missing or misspelled
         // section yields default values without an error.
         services.Configure<FeatureSettings>(configuration.GetSection(nameof(FeatureSettings)));
+#if NOT_YET_BUILT
         services.Configure<NotificationConfiguration>(configuration.GetSection(nameof(NotificationConfiguration)));
+#endif
         services.Configure<ServiceConfig>(configuration.GetSection(nameof(ServiceConfig)));
         services.Configure<GrpcServicePortsConfig>(configuration.GetSection(nameof(GrpcServicePortsConfig)));
         services.Configure<GrpcServiceRetryConfig>(configuration.GetSection(nameof(GrpcServiceRetryConfig)));
@@ -373,7 +447,9 @@ internal static class ServiceRegistration
         services.AddSingleton<IMasterStateRepository, MasterStateRepositoryPostgre>();
         services.AddSingleton<IConfigurationReportRepository, ConfigurationReportRepositoryPostgre>();
         services.AddSingleton<IUserMigrationTimeRepository, UserMigrationTimeRepositoryPostgre>();
+#if NOT_YET_BUILT
         services.AddSingleton<IDomainStatisticsRepository, DomainStatisticsRepositoryPostgre>();
+#endif
         services.AddSingleton<IMigrationTimeRepository, MigrationTimeRepositoryPostgre>();
         services.AddSingleton<IMicrosoftGraphCacheRepository, MicrosoftGraphCacheRepositoryPostgre>();
         services.AddSingleton<IDomainStatisticsSqlDbManager, DomainStatisticsSqlDbManagerPostgre>();
@@ -383,7 +459,9 @@ internal static class ServiceRegistration
         services.AddSingleton<IProjectConnectionRepository, ProjectConnectionRepositoryPostgre>();
         // This is the container's repository factory. The precheck registered above uses its own
         // separately constructed instance instead.
+#if NOT_YET_BUILT
         services.AddSingleton<IRepositoryFactory, RepositoryFactoryPostgre>();
+#endif
         services.AddSingleton<IMigrationReadinessRepository, MigrationReadinessRepositoryPostgre>();
         services.AddSingleton<IDropboxCacheRepository, DropboxCacheRepositoryPostgre>();
         services.AddSingleton<IBoxCacheRepository, BoxCacheRepositoryPostgre>();

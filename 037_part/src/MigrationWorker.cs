@@ -12,9 +12,13 @@ using ObbeNo.DataAccess.Repositories;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.Crypto;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.EventLogging.Interfaces;
+#endif
 using ObbeNo.Domain.Extensions;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.HealthCheck;
+#endif
 using ObbeNo.Domain.Settings;
 using ObbeNo.Domain.Utils;
 using ObbeNo.Localization;
@@ -22,17 +26,25 @@ using ObbeNo.MasterService.ServiceSettings;
 using ObbeNo.MigrationInterface;
 using ObbeNo.MigrationInterface.Grpc;
 using ObbeNo.ResultsProvider;
+#if NOT_YET_BUILT
 using ObbeNo.ToolsService.Common;
 using MelveVia.Grpc.Common.Grpc.Common;
+#endif
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
+#if NOT_YET_BUILT
 using MelveVia.Grpc.Common.Services;
+#endif
 using MelveVia.Grpc.Services.Interfaces;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Configs;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Common.Configs.Grpc;
+#endif
 using MelveVia.Migrate.Common.Exceptions;
+#if NOT_YET_BUILT
 using MelveVia.Migrate.Common.Models;
+#endif
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.MetricsLogging;
 using MelveVia.Migrate.Migration.Core.Windows;
@@ -121,6 +133,8 @@ public sealed class MigrationWorker : BackgroundService
         {
             if (_serviceConfig.Value.RunPrimaryService)
             {
+                EnsureDatabasesUpToDate();
+                UpdateDatabases();
                 _logger.Info("Registering as primary service");
                 _primaryServiceGuard.RegisterPrimaryService(true);
             }
@@ -343,7 +357,9 @@ public sealed class MigrationWorker : BackgroundService
             _serviceSettingsResolver.CheckServiceSettings();
             _logger.Info("Loading settings for this service...");
             primaryServiceSettings = _serviceSettingsResolver.GetPrimaryServiceSettings();
+#if NOT_YET_BUILT // waits for the engine's WebRequestHelper (032) to build
             WebRequestHelper.SetSSLValidation(((SecondaryServiceSettings)primaryServiceSettings).ValidateSslCerts);
+#endif
             SetRedisSettings(primaryServiceSettings.RedisLocation);
             EnsureGlobalSettingsAreUpToDate();
             grpcPrimaryMigrationService = _grpcServicesFactory.BuildGrpcPrimaryMigrationService();
@@ -371,7 +387,9 @@ public sealed class MigrationWorker : BackgroundService
             // A non-primary instance loads settings keyed by this machine name. A primary instance
             // reuses the settings already loaded above.
             var secondarySetting = !_serviceConfig.Value.RunPrimaryService ? _serviceSettingsResolver.GetSecondaryServiceSettings(Environment.MachineName) : primaryServiceSettings ?? _serviceSettingsResolver.GetPrimaryServiceSettings();
+#if NOT_YET_BUILT // waits for the engine's WebRequestHelper (032) to build
             WebRequestHelper.SetSSLValidation(secondarySetting.ValidateSslCerts);
+#endif
             _logger.Info("Secondary migration service configuration loaded.");
             grpcSecondaryMigrationService = _grpcServicesFactory.BuildGrpcSecondaryMigrationService();
             grpcSecondaryMigrationService.Start();
@@ -391,6 +409,7 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
+#if NOT_YET_BUILT // waits for the engine's GlobalSettings (032) to build
             var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
             globalSettings.Load();
             // Re-encryption runs when the stored version is empty or differs from the latest. The
@@ -414,6 +433,7 @@ public sealed class MigrationWorker : BackgroundService
 
                 _logger.Debug("Upgraded DB to encryption version {0}", globalSettings.EncryptionVersion);
             }
+#endif
         }
         catch (Exception ex)
         {
@@ -510,6 +530,7 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
+#if NOT_YET_BUILT // waits for the engine's GlobalSettings (032) to build
             var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
             globalSettings.Load();
             globalSettings.CheckSchema();
@@ -528,6 +549,7 @@ public sealed class MigrationWorker : BackgroundService
             globalSettings.Inst = ConfigurationPreprocessor.EncryptKey(InstanceHelper.GetInstanceId());
             globalSettings.FeatureDummyPlatformEnabled = _featureSettings.Value.FeatureDummyPlatformEnabled;
             globalSettings.Save();
+#endif
         }
         catch (Exception ex)
         {
@@ -568,7 +590,9 @@ public sealed class MigrationWorker : BackgroundService
             // Disposed after the retry loop is cancelled, since CheckForApiStartAttempt calls Set
             // on it.
             manualResetEvent.Dispose();
+#if NOT_YET_BUILT // waits for the engine's RedisConnectionHelper (032) to build
             RedisConnectionHelper.Shutdown();
+#endif
             _logger.InfoToEventLog("Migration services were stopped");
         }
         catch (Exception e)
@@ -659,6 +683,7 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
+#if NOT_YET_BUILT // waits for the engine's RedisConnectionHelper (032) to build
             // The connection is fetched once and shared by every Redis memory sample. If fetching
             // it throws, neither metrics loop is started and the RAM and Redis token sources stay
             // null.
@@ -673,6 +698,7 @@ public sealed class MigrationWorker : BackgroundService
 
             _metricsScheduler.Start(() => LogRamUsage(), ramInterval, _ramMetricsCancellationTokenSource.Token);
             _metricsScheduler.Start(() => LogRedisMemory(redisConnection), redisInterval, _redisMetricsCancellationTokenSource.Token);
+#endif
         }
         catch (Exception e)
         {

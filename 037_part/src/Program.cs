@@ -4,7 +4,9 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Common.Utils;
 using MelveVia.Migrate.Migration.Core.Windows;
+#if NOT_YET_BUILT
 using MelveVia.Migration.Core;
+#endif
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Hosting.WindowsServices;
@@ -13,19 +15,25 @@ using Microsoft.Extensions.Options;
 using NLog;
 using NLog.Extensions.Logging;
 using ObbeNo.Common;
+#if NOT_YET_BUILT
 using ObbeNo.Common.Helpers;
 using ObbeNo.EntityFramework;
 using ObbeNo.Migration.DataTools;
+#endif
 using ObbeNo.MigrationInterface.Grpc;
 using ObbeNo.MigrationService;
 using ObbeNo.MigrationService.Common;
 using ObbeNo.ResultsProvider;
+#if NOT_YET_BUILT
 using ObbeNo.ResultsProvider.Services;
 using ObbeNo.SlaveMigration.DataTools;
+#endif
 using ObbeNo.TestConnectionService;
 using ObbeNo.ToolsService;
+#if NOT_YET_BUILT
 using SlaveMigration.DataTools;
 using ObbeNo.MigrationService.Common.Services;
+#endif
 
 public sealed class MigratorHost
 {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelveVia.Grpc.Clients.Interfaces;
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Google;
 using NLog;
 
@@ -26,6 +28,34 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Service
 
       private static readonly Logger Logger = LogManager.GetLogger(nameof(SafeServiceCaller));
       private static readonly object RunningGetRequestsLock = new object();
+
+      public ServiceCallResult<MigrationStateInfo> GetMigrationStateInfo(IPrimaryMigrationServiceClient service, string applicationName)
+      {
+         return Call(nameof(GetMigrationStateInfo), () => RequestToGetResult(service.GetMigrationProcessStateInfo(applicationName), _maxTimeout));
+      }
+
+      public ServiceCallResult<MigrationStateInfoExtended> GetMigrationStateInfoExtended(IPrimaryMigrationServiceClient service, string applicationName)
+      {
+         return Call(nameof(GetMigrationStateInfoExtended), () => RequestToGetResult(service.GetMigrationProcessStateInfoExtended(applicationName), _maxTimeout));
+      }
+
+      public ServiceCallResult<MigrationProcessState> GetMigrationState(IPrimaryMigrationServiceClient service, string applicationName)
+      {
+         return Call(nameof(GetMigrationState), () => RequestToGetResult(service.GetMigrationProcessState(applicationName), _maxTimeout));
+      }
+
+      public ServiceCallResult<List<ActiveSecondaryServiceData>> GetConnectedServers(IPrimaryMigrationServiceClient service, int timeout = 60000)
+      {
+         return Call(nameof(GetConnectedServers), () => RequestToGetResult(service.GetConnectedServers(), Math.Min(timeout, _maxTimeout)));
+      }
+
+      /// <summary>
+      /// The service is available when it lists its connected servers within the timeout.
+      /// </summary>
+      public bool CheckIsMigrationServiceAvailable(IPrimaryMigrationServiceClient service, int timeout = 60000)
+      {
+         return RequestToGetResult(service.GetConnectedServers(), Math.Min(timeout, _maxTimeout)).State == ServiceCallState.Success;
+      }
 
       private ServiceCallResult<T> Call<T>(string methodName, Func<ServiceCallResult<T>> method)
       {

@@ -145,6 +145,12 @@ WHERE Id = @Id", entry);
         connection.Execute("UPDATE Configurations SET Tags = @tags WHERE Id = @id", new { id, tags });
     }
 
+    public void Delete(Guid id)
+    {
+        using var connection = OpenConnection();
+        connection.Execute("DELETE FROM Configurations WHERE Id = @id OR ParentId = @id", new { id });
+    }
+
     public Guid CopyBatchConfiguration(Guid id, string name, bool copyItems, string? tags, Guid userId)
     {
         return Copy(id, name, tags, userId, null, copyItems ? null : new List<int>());

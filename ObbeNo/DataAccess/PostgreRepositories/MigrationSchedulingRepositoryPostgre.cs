@@ -18,6 +18,12 @@ public class MigrationSchedulingRepositoryPostgre : RepositoryPostgreBase, IMigr
             "SELECT ConfigurationId, ScheduleType, Data FROM MigrationSchedulings WHERE ConfigurationId = @configurationId", new { configurationId });
     }
 
+    public List<MigrationSchedulingEntry> GetAll()
+    {
+        using var connection = OpenConnection();
+        return connection.Query<MigrationSchedulingEntry>("SELECT ConfigurationId, ScheduleType, Data FROM MigrationSchedulings ORDER BY ConfigurationId").ToList();
+    }
+
     public List<MigrationSchedulingEntry> Get(Guid customerId, Guid? projectId, Guid? configurationId)
     {
         using var connection = OpenConnection();

@@ -1,15 +1,35 @@
 using Dapper;
 using MelveVia.Grpc.Common.Models.Enums;
 using ObbeNo.DataAccess.Models;
+using NLog;
 using ObbeNo.DataAccess.Repositories.Interfaces;
+using ObbeNo.MigrationInterface;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
 public class MigrationServicesRepositoryPostgre : RepositoryPostgreBase, IMigrationServicesRepository
 {
+    /// <summary>
+    /// The time between two passes of the pending-operations loop.
+    /// </summary>
+    internal static TimeSpan PendingOperationsInterval = TimeSpan.FromSeconds(15);
+
+    private static readonly Logger Logger = LogManager.GetLogger(nameof(MigrationServicesRepositoryPostgre));
+
+    private readonly IReadOnlyList<ISecondaryService> _secondaryServices;
+
     public MigrationServicesRepositoryPostgre(IConnectionFactory connectionFactory)
+        : this(connectionFactory, Array.Empty<ISecondaryService>())
+    {
+    }
+
+    /// <summary>
+    /// In the migration service, with its secondary part, whose pending operations the loop runs.
+    /// </summary>
+    public MigrationServicesRepositoryPostgre(IConnectionFactory connectionFactory, IEnumerable<ISecondaryService> secondaryServices)
         : base(connectionFactory)
     {
+        _secondaryServices = (secondaryServices ?? throw new ArgumentNullException(nameof(secondaryServices))).ToList();
     }
 
     public IEnumerable<MigrationServiceEntry> GetAll()
@@ -36,11 +56,29 @@ ON CONFLICT (ServiceId) DO UPDATE SET State = EXCLUDED.State, Version = EXCLUDED
     }
 
     /// <summary>
-    /// Not written: what a pending operation is, and what running one does, belongs to the
-    /// secondary migration service, whose code is missing (see the README).
+    /// The secondary service's loop, until cancelled: each pass runs the secondary's pending
+    /// operations (its report to the primary: the items it runs, the most it may run
+    /// (<paramref name="autostart"/>), whether it shares its process with the primary, and its
+    /// session, <paramref name="migrationLogicalServiceId"/>). A failed pass is logged and the loop
+    /// goes on.
     /// </summary>
     public void ExecutePendingOperationsForMigrations(bool usePrimaryService, uint autostart, CancellationToken cancellationToken, Guid migrationLogicalServiceId)
     {
-        throw new NotSupportedException("Pending migration operations are run by the secondary migration service.");
+        while (!cancellationToken.IsCancellationRequested)
+        {
+            foreach (var secondaryService in _secondaryServices)
+            {
+                try
+                {
+                    secondaryService.ExecutePendingOperations(usePrimaryService, autostart, migrationLogicalServiceId);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Warn(ex, "Pending operations of the secondary service failed");
+                }
+            }
+
+            cancellationToken.WaitHandle.WaitOne(PendingOperationsInterval);
+        }
     }
 }

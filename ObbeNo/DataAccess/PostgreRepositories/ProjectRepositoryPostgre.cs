@@ -60,6 +60,12 @@ UPDATE Projects SET Domain = @Domain, IsArchived = @IsArchived, IncompleteConnec
 WHERE Id = @Id", project);
     }
 
+    public void Delete(Guid id)
+    {
+        using var connection = OpenConnection();
+        connection.Execute("DELETE FROM Projects WHERE Id = @id", new { id });
+    }
+
     public void SetEstimate(Guid projectId, long estimatedTimeInSeconds)
     {
         using var connection = OpenConnection();

@@ -421,6 +421,14 @@ CREATE TABLE IF NOT EXISTS MigrationServices (
     UpdatedOn timestamptz NOT NULL
 );
 
+-- The Google Vault export semaphores the workers hold (MelveVia.Migrate.Migration.Google.Vault.PgDistributedSemaphore);
+-- the primary service empties the table when it starts.
+CREATE TABLE IF NOT EXISTS "DistributedSemaphore" (
+    "Name" text PRIMARY KEY,
+    "CurrentCount" int NOT NULL DEFAULT 0,
+    "MaxCount" int NOT NULL
+);
+
 -- The migration services' settings (ObbeNo.Domain.Settings.ServiceSettingsManager): one JSON
 -- document a name ("primary", "secondary", "secondary/<machine>").
 CREATE TABLE IF NOT EXISTS ServiceSettings (

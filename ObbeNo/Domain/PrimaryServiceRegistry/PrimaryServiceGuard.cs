@@ -40,7 +40,7 @@ public class PrimaryServiceGuard : IPrimaryServiceGuard, IDisposable
         catch (Exception ex)
         {
             // Before the database is set up there is no registry yet; the next call registers.
-            Logger.Error(ex, "Failed to read the master registry");
+            Logger.Warn("Failed to read the master registry: {0}", ex.Message);
             return;
         }
 

@@ -41,6 +41,11 @@ public interface IConfigurationRepository
     void UpdateConfigurationTags(Guid id, string tags);
 
     /// <summary>
+    /// Deletes the batch, the batches copied under it, and their items, files and schedules.
+    /// </summary>
+    void Delete(Guid id);
+
+    /// <summary>
     /// Copies a batch under a new name and tags, with or without its migration items, and returns
     /// the copy's id. The serialized configuration is copied as it is.
     /// </summary>

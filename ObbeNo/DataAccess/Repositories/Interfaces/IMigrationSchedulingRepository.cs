@@ -7,6 +7,11 @@ public interface IMigrationSchedulingRepository
     MigrationSchedulingEntry? Get(Guid configurationId);
 
     /// <summary>
+    /// Every stored schedule.
+    /// </summary>
+    List<MigrationSchedulingEntry> GetAll();
+
+    /// <summary>
     /// The schedules of a customer's batches; a project or configuration id, when given, narrows
     /// them down.
     /// </summary>

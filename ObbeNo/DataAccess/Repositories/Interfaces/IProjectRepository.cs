@@ -23,4 +23,9 @@ public interface IProjectRepository
     void Update(ProjectEntry project);
 
     void SetEstimate(Guid projectId, long estimatedTimeInSeconds);
+
+    /// <summary>
+    /// Deletes the project with its connections and batches.
+    /// </summary>
+    void Delete(Guid id);
 }

@@ -1,0 +1,70 @@
+using Microsoft.Win32;
+using NLog;
+
+namespace MelveVia.Migrate.Migration.Core.Windows;
+
+/// <summary>
+/// The values the installed product keeps in the Windows registry: where the installer put the
+/// migration worker and the results generator, whether a migration is in process, and whether
+/// Windows' setup has finished generalizing the machine. A value that is missing, or cannot be
+/// read (as where there is no registry), reads as null.
+/// </summary>
+public static class RegistryHelper
+{
+    public const string ProductKey = @"SOFTWARE\MelveVia\Migrate";
+    public const string SysprepStatusKey = @"SYSTEM\Setup\Status\SysprepStatus";
+
+    private const string MigrationWorkerPathValue = "MigrationWorkerPath";
+    private const string ResultsGeneratorPathValue = "ResultsGeneratorPath";
+    private const string MigrationInProcessValue = "MigrationInProcess";
+    private const string GeneralizationStateValue = "GeneralizationState";
+
+    private static readonly Logger Logger = LogManager.GetLogger(nameof(RegistryHelper));
+
+    /// <summary>
+    /// Windows setup's generalization state; 7 when it is complete.
+    /// </summary>
+    public static int? GetGeneralizationState() => ReadValue(SysprepStatusKey, GeneralizationStateValue) is int state ? state : null;
+
+    /// <summary>
+    /// The folder of the migration worker's executable.
+    /// </summary>
+    public static string GetMigrationWorkerInstallationPath() => ReadValue(ProductKey, MigrationWorkerPathValue) as string;
+
+    /// <summary>
+    /// The folder of the results generator's executable.
+    /// </summary>
+    public static string GetResultsGeneratorInstallationPath() => ReadValue(ProductKey, ResultsGeneratorPathValue) as string;
+
+    /// <summary>
+    /// Records the migration in process (empty when none is).
+    /// </summary>
+    public static void WriteMigrationInProcessFlag(string migrationId)
+    {
+        try
+        {
+            using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using var key = baseKey.CreateSubKey(ProductKey);
+            key?.SetValue(MigrationInProcessValue, migrationId ?? string.Empty);
+        }
+        catch (Exception ex)
+        {
+            Logger.Trace(ex, "Failed to write {0}", MigrationInProcessValue);
+        }
+    }
+
+    private static object ReadValue(string keyName, string valueName)
+    {
+        try
+        {
+            using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using var key = baseKey.OpenSubKey(keyName, false);
+            return key?.GetValue(valueName);
+        }
+        catch (Exception ex)
+        {
+            Logger.Trace(ex, "Failed to read {0}\\{1}", keyName, valueName);
+            return null;
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.MigrationProcess.Controllers;
+using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
+using ObbeNo.MigrationService.Common;
+
+namespace ObbeNo.SlaveService;
+
+/// <summary>
+/// The half of the secondary service that builds with the engine: a migration's process
+/// controller, over its configuration as the web API stores it, written to the batch's
+/// configuration file and loaded by the engine.
+/// </summary>
+public partial class SecondaryMigrationService
+{
+    partial void CreateProcessController(string migrationId, ref IProcessController controller)
+    {
+        var configurationEntry = ConfigurationFileWriter.GetConfiguration(_configurationRepository, migrationId, out _);
+        var customerId = ConfigurationFileWriter.GetCustomerId(_projectRepository, configurationEntry);
+        var startUtc = DateTime.UtcNow;
+        var path = ConfigurationFileWriter.Write(_storageLocationManager, customerId, configurationEntry, startUtc);
+
+        var configuration = new Configuration();
+        configuration.Load(path, true, true, DebugLevel.Info.ToString());
+
+        controller = new ProcessController(_featuresConfiguration, configuration, _serviceProvider.GetRequiredService<IStatisticsManager>(),
+            false, false, path, _serviceConfig, (ids, complete, _, code) => OnItemsUpdated(migrationId, ids, complete, code), _archiveRepository)
+        {
+            CustomerId = customerId,
+            ConfigurationName = configurationEntry.Name,
+            MigrationStartDate = startUtc
+        };
+    }
+}
