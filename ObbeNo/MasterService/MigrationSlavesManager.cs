@@ -15,7 +15,7 @@ namespace ObbeNo.MasterService;
 /// </summary>
 public class MigrationSlavesManager : IMigrationSlavesManager
 {
-    internal static readonly TimeSpan HeartbeatTimeout = TimeSpan.FromSeconds(60);
+    public static readonly TimeSpan HeartbeatTimeout = TimeSpan.FromSeconds(60);
 
     private readonly IGrpcClientsFactory _grpcClientsFactory;
     private readonly ConcurrentDictionary<string, SecondaryEntry> _secondaries = new(StringComparer.OrdinalIgnoreCase);
@@ -86,7 +86,7 @@ public class MigrationSlavesManager : IMigrationSlavesManager
     /// <summary>
     /// The status of a secondary as of now.
     /// </summary>
-    internal static SecondaryServiceStatus GetStatus(DateTime lastHeartbeatUtc, bool stopped, string version, string primaryVersion, DateTime utcNow)
+    public static SecondaryServiceStatus GetStatus(DateTime lastHeartbeatUtc, bool stopped, string version, string primaryVersion, DateTime utcNow)
     {
         if (stopped || utcNow - lastHeartbeatUtc > HeartbeatTimeout)
         {

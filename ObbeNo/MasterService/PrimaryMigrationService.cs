@@ -152,7 +152,11 @@ public class PrimaryMigrationService : IPrimaryMigrationService
 
         run.ItemStateChanged(item.Id, serviceId, ResultStatus.None);
         PublishState(run);
-        Send(serviceId, c => c.RestartMigrateItem(WithMigrationId(item, run)), $"restart item {item.Id}");
+        if (!Send(serviceId, c => c.RestartMigrateItem(WithMigrationId(item, run)), $"restart item {item.Id}")
+            && run.ItemStateChanged(item.Id, serviceId, ResultStatus.Failed))
+        {
+            OnRunEnded(run);
+        }
     }
 
     public void BulkRestartMigrationItems(BulkRestartMigrationItems items)

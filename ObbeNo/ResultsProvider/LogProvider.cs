@@ -25,7 +25,7 @@ public class LogProvider : ILogProvider
     public static string GetServiceLogFolder() =>
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), VersionHelper.GetCloudMigratorAppFolder(), "Logs");
 
-    internal static IReadOnlyList<string> GetFolders(IStorageLocationManager locationManager, LogType type, string applicationName, Guid customerId, string configurationId)
+    public static IReadOnlyList<string> GetFolders(IStorageLocationManager locationManager, LogType type, string applicationName, Guid customerId, string configurationId)
     {
         var folders = new List<string>();
         if (type.HasFlag(LogType.Service) || type.HasFlag(LogType.ServiceTrace))
@@ -45,7 +45,7 @@ public class LogProvider : ILogProvider
     /// <summary>
     /// A user's files carry the user's name, and in parallel mode the content type's.
     /// </summary>
-    internal static string GetUserFilePattern(string exportUserName, bool parallelMigrationMode, ParallelMigrationType parallelMigrationType)
+    public static string GetUserFilePattern(string exportUserName, bool parallelMigrationMode, ParallelMigrationType parallelMigrationType)
     {
         if (string.IsNullOrEmpty(exportUserName))
         {

@@ -33,7 +33,7 @@ public class ResultsService : IResultsService
     /// <summary>
     /// The results file and table of one kind of result.
     /// </summary>
-    internal static (string File, string Table) GetLocation(FolderContext folderContext, bool export, string applicationName, string userId, MigrationResultType status)
+    public static (string File, string Table) GetLocation(FolderContext folderContext, bool export, string applicationName, string userId, MigrationResultType status)
     {
         var kind = status == MigrationResultType.Success ? "Success" : "Failure";
         var file = status == MigrationResultType.Success
@@ -45,7 +45,7 @@ public class ResultsService : IResultsService
     /// <summary>
     /// The query of one page; its values go as parameters.
     /// </summary>
-    internal static (string Count, string Page) BuildQueries(string table, MigrationResultType status, bool search, Paging paging)
+    public static (string Count, string Page) BuildQueries(string table, MigrationResultType status, bool search, Paging paging)
     {
         var where = new List<string>();
         if (status == MigrationResultType.Warning)

@@ -130,7 +130,7 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
         _eventsPublisher.PublishSecondaryServiceHeartbeat(heartbeat).GetAwaiter().GetResult();
     }
 
-    internal static HeartbeatEventArgs BuildHeartbeat(bool usePrimaryService, uint maxMigrationProcesses, Guid sessionId,
+    public static HeartbeatEventArgs BuildHeartbeat(bool usePrimaryService, uint maxMigrationProcesses, Guid sessionId,
         Dictionary<string, List<SecondaryServiceProcessingItem>> state, ServiceConfig serviceConfig) => new()
     {
         SessionId = sessionId,
@@ -150,7 +150,7 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
     /// Reports the items a process controller starts or sees end: None while an item runs, its
     /// result once it has ended.
     /// </summary>
-    internal void OnItemsUpdated(string migrationId, List<string> ids, bool migrationComplete, int exitProcessCode)
+    public void OnItemsUpdated(string migrationId, List<string> ids, bool migrationComplete, int exitProcessCode)
     {
         foreach (var id in ids ?? new List<string>())
         {

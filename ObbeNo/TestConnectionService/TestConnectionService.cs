@@ -62,7 +62,7 @@ public class TestConnectionService : ITestConnectionService
     /// The checks of one connection against the customer's connections, in order; the second runs
     /// only when the first passed.
     /// </summary>
-    internal static List<TestResultModel> Check(PlatformConnectionEntry connection, Guid customerId, IEnumerable<PlatformConnectionEntry> customerConnections)
+    public static List<TestResultModel> Check(PlatformConnectionEntry connection, Guid customerId, IEnumerable<PlatformConnectionEntry> customerConnections)
     {
         var results = new List<TestResultModel>();
         if (connection == null || (customerId != Guid.Empty && connection.CustomerId != customerId))

@@ -12,7 +12,7 @@ public class MigrationServicesRepositoryPostgre : RepositoryPostgreBase, IMigrat
     /// <summary>
     /// The time between two passes of the pending-operations loop.
     /// </summary>
-    internal static TimeSpan PendingOperationsInterval = TimeSpan.FromSeconds(15);
+    public static readonly TimeSpan PendingOperationsInterval = TimeSpan.FromSeconds(15);
 
     private static readonly Logger Logger = LogManager.GetLogger(nameof(MigrationServicesRepositoryPostgre));
 

@@ -13,8 +13,8 @@ namespace ObbeNo.Domain.PrimaryServiceRegistry;
 /// </summary>
 public class PrimaryServiceGuard : IPrimaryServiceGuard, IDisposable
 {
-    internal static readonly TimeSpan AliveInterval = TimeSpan.FromMinutes(1);
-    internal static readonly TimeSpan AliveTimeout = TimeSpan.FromMinutes(3);
+    public static readonly TimeSpan AliveInterval = TimeSpan.FromMinutes(1);
+    public static readonly TimeSpan AliveTimeout = TimeSpan.FromMinutes(3);
 
     private static readonly Logger Logger = LogManager.GetLogger(nameof(PrimaryServiceGuard));
 
@@ -84,7 +84,7 @@ public class PrimaryServiceGuard : IPrimaryServiceGuard, IDisposable
     /// Whether the registry names a primary on another machine that has marked itself alive within
     /// the timeout.
     /// </summary>
-    internal static bool IsOtherPrimaryAlive(MasterRegistryEntry? entry, DateTime utcNow)
+    public static bool IsOtherPrimaryAlive(MasterRegistryEntry? entry, DateTime utcNow)
     {
         return entry != null
                && !string.IsNullOrEmpty(entry.MasterEndpoint)

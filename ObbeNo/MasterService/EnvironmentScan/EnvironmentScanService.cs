@@ -115,7 +115,7 @@ public class EnvironmentScanService : IEnvironmentScanService
     /// The scan options of one item: the request's options, for this item, reporting into the
     /// batch's scan report folder.
     /// </summary>
-    internal static ScannerProcessArguments BuildArguments(string configurationPath, Guid customerId, Guid configurationId, BaseScanEnvironmentOptions options, ItemToScan item, string outputFolderPath) => new()
+    public static ScannerProcessArguments BuildArguments(string configurationPath, Guid customerId, Guid configurationId, BaseScanEnvironmentOptions options, ItemToScan item, string outputFolderPath) => new()
     {
         ConfigurationPath = configurationPath,
         Options = new EnvironmentScanProcessOptions
@@ -136,7 +136,7 @@ public class EnvironmentScanService : IEnvironmentScanService
     /// <summary>
     /// The items the request names, else the batch's items that are marked to migrate.
     /// </summary>
-    internal static List<ItemToScan> GetItemsToScan(BaseScanEnvironmentOptions options, IEnumerable<MigrationItem> migrationItems)
+    public static List<ItemToScan> GetItemsToScan(BaseScanEnvironmentOptions options, IEnumerable<MigrationItem> migrationItems)
     {
         if (options?.ItemsToScan is { Count: > 0 })
         {

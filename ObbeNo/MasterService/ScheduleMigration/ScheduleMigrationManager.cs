@@ -85,7 +85,7 @@ public class ScheduleMigrationManager : IScheduleMigrationManager
     /// The next time a date schedule runs, as of now: its own time while that is ahead, else now
     /// for a one-off schedule, or the first repetition from now for a daily or weekly one.
     /// </summary>
-    internal static DateTime GetNextRun(ScheduleByDateTimeModel model, DateTime utcNow)
+    public static DateTime GetNextRun(ScheduleByDateTimeModel model, DateTime utcNow)
     {
         var scheduleOn = model.ScheduleOn.Kind == DateTimeKind.Local ? model.ScheduleOn.ToUniversalTime() : DateTime.SpecifyKind(model.ScheduleOn, DateTimeKind.Utc);
         if (scheduleOn >= utcNow)
@@ -111,7 +111,7 @@ public class ScheduleMigrationManager : IScheduleMigrationManager
     /// <summary>
     /// Whether a schedule that waits on another batch runs now that the batch reports progress.
     /// </summary>
-    internal static bool IsDependentScheduleDue(MigrationSchedulingEntry entry, Guid progressedConfigurationId, bool completed, int completedPercent)
+    public static bool IsDependentScheduleDue(MigrationSchedulingEntry entry, Guid progressedConfigurationId, bool completed, int completedPercent)
     {
         if (string.IsNullOrEmpty(entry.Data))
         {
