@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.MigrationProcess.Controllers;
 using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
@@ -21,7 +22,7 @@ public partial class SecondaryMigrationService
         var path = ConfigurationFileWriter.Write(_storageLocationManager, customerId, configurationEntry, startUtc);
 
         var configuration = new Configuration();
-        configuration.Load(path, true, true, DebugLevel.Info.ToString());
+        configuration.Load(path, true, true, DebugLevel.Information.ToString());
 
         controller = new ProcessController(_featuresConfiguration, configuration, _serviceProvider.GetRequiredService<IStatisticsManager>(),
             false, false, path, _serviceConfig, (ids, complete, _, code) => OnItemsUpdated(migrationId, ids, complete, code), _archiveRepository)

@@ -553,26 +553,26 @@ public sealed class ProcessController : IProcessController, IDisposable
     {
         var result = new Dictionary<string, string>
         {
-            ["userId"] = userId,
-            ["configFile"] = _configLocation,
-            ["workerName"] = Assembly.GetExecutingAssembly().GetName().Name!,
+            ["Name"] = userId,
+            ["File"] = _configLocation,
+            ["AssemblyName"] = Assembly.GetExecutingAssembly().GetName().Name!,
             ["redisMetricsLoggingIntervalSeconds"] = _options.Value.RedisMetricsLoggingIntervalSeconds.ToString(),
             ["ramMetricsLoggingIntervalSeconds"] = _options.Value.RamMetricsLoggingIntervalSeconds.ToString(),
         };
 
         if (_featuresConfiguration.FeatureFailureItemsRetryEnabled)
         {
-            result["retryFailedItemsMode"] = string.Empty;
+            result["FeatureFailureItemsRetryEnabled"] = string.Empty;
         }
 
         if (IsDummyMigrationPlatformFeatureEnabled())
         {
-            result["datasourceMock"] = string.Empty;
+            result["FeatureDummyPlatformEnabled"] = string.Empty;
         }
 
         if (IsMigrationNotificationsFeatureEnabled())
         {
-            result["notificationsMock"] = string.Empty;
+            result["FeatureThrottlingNotificationsEnabled"] = string.Empty;
         }
 
         if (skipId != null)
@@ -582,18 +582,18 @@ public sealed class ProcessController : IProcessController, IDisposable
 
         if (SystemAddressBook)
         {
-            result["printTimings"] = string.Empty;
+            result["ProcessSystemAddressBook"] = string.Empty;
         }
 
         if (remigrate)
         {
-            result["remigrate"] = string.Empty;
+            result["IsRestarted"] = string.Empty;
         }
 
         if (enableTrace)
         {
             // The trace level is passed by enum name, for example "Trace".
-            result["debugLevel"] = DebugLevel.Trace.ToString();
+            result["LogLevel"] = DebugLevel.Trace.ToString();
         }
 
         return result;

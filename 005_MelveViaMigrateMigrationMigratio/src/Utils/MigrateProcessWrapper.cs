@@ -3,7 +3,7 @@ using System.Globalization;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Constants;
+using static MelveVia.Migrate.Common.Constants;
 using MelveVia.Migrate.Common.Exceptions;
 using MelveVia.Migrate.Event;
 using MelveVia.Migrate.Migrate.PowerShell;

@@ -1,0 +1,12 @@
+namespace MelveVia.Migrate.Migration.MigrationProcess.Models;
+
+/// <summary>
+/// Arguments of the migration worker that the process wrapper sets, under the names the worker's
+/// options read (WorkerOptions).
+/// </summary>
+public static class Args
+{
+    public const string RetryFailedItemse = "RetryFailedItems";
+
+    public const string ParallelMigrationType = "ParallelMigrationType";
+}
