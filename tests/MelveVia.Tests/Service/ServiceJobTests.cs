@@ -7,6 +7,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.TestConnection;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan;
+using MelveVia.Migrate.Migration.MigrationProcess.Service;
 using MelveVia.Tests.DataAccess;
 using Newtonsoft.Json;
 using ObbeNo.Common.Models;
@@ -48,6 +49,23 @@ namespace MelveVia.Tests.Service
             var info = await client.GetMigrationProcessStateInfo(migrationId);
             Assert.Equal((MigrationProcessState.Stopped, StopReason.UserStopMigration, "Batch"), (info.State, info.StopReason, info.ConfigurationName));
             Assert.DoesNotContain(migrationId, (await client.GetRunningOverallMigrations()).Keys);
+        }
+
+        [PostgresFact]
+        public async Task The_safe_service_caller_reads_a_migration_state_from_the_primary()
+        {
+            var (_, _, configurationId) = service.AddBatch("jan@example.com");
+            var client = service.Clients.BuildPrimaryMigrationServiceClient();
+            await client.Start(new StartMigrationRequest { MigrationId = configurationId.ToString() });
+            var caller = new MelveVia.Migrate.Migration.MigrationProcess.Service.SafeServiceCaller(30000);
+
+            var state = caller.GetMigrationState(client, configurationId.ToString());
+            var info = caller.GetMigrationStateInfo(client, configurationId.ToString());
+
+            Assert.Equal((ServiceCallState.Success, MigrationProcessState.PreparingData), (state.State, state.Value));
+            Assert.Equal("Batch", info.Value.ConfigurationName);
+            Assert.True(caller.CheckIsMigrationServiceAvailable(client));
+            await client.Stop(configurationId.ToString());
         }
 
         [PostgresFact]
