@@ -16,12 +16,14 @@ using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom;
+using MelveVia.Migrate.Migration.Microsoft.Models.Args;
 using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
 using Microsoft.Graph.Models.ODataErrors;
 using NLog;
 using FileCsom = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom.FileCsom;
 using FolderCsom = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.Csom.FolderCsom;
 using SharePointPathHelper = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePointPathHelper;
+using GetAllLibraryItemsArgs = global::MelveVia.Migrate.Migration.Microsoft.Models.Args.GetAllLibraryItemsArgs;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common;
 
@@ -871,5 +873,59 @@ public abstract class SharePointOnlineServiceBase
         }
 
         return false;
+    }
+
+    /// <summary>
+    /// Reads the items the destination library holds already, so that paths and list item ids are
+    /// known before the import: an item not recorded yet is recorded by its path, a recorded one
+    /// gets its list item id, and new list item ids continue above the highest one seen.
+    /// </summary>
+    protected void DocumentLibraryItems(Guid listUniqueId)
+    {
+        SiteLists.TryGetValue(listUniqueId, out var library);
+        var listServerRelativeUrl = (library?.ServerRelativeUrl ?? _oneDriveConfig.ServerRelativeUrl ?? string.Empty).TrimEnd('/');
+
+        var args = new GetAllLibraryItemsArgs(ConfigurationResolver.Configuration, listUniqueId.ToString(), _oneDriveConfig.AuthenticateUrl)
+        {
+            Library = library,
+            UserId = UserConfiguration.ImportName,
+            Statistics = UserStatistics,
+            ListServerRelativeUrl = listServerRelativeUrl,
+            ProcessItem = item =>
+            {
+                var path = (item.ServerRelativeUrl ?? string.Empty).StartsWith(listServerRelativeUrl, StringComparison.OrdinalIgnoreCase)
+                    ? item.ServerRelativeUrl.Substring(listServerRelativeUrl.Length).Trim('/')
+                    : (item.ServerRelativeUrl ?? string.Empty).Trim('/');
+
+                var recorded = InternalSharePointItemImportHelper.GetByPath(ConfigurationResolver.Configuration, UserConfiguration.ImportName, listUniqueId, path);
+                if (recorded == null)
+                {
+                    recorded = new InternalSharePointItemImport(ConfigurationResolver.Configuration, UserConfiguration.ImportName)
+                    {
+                        Id = item.UniqueId,
+                        ListItemUniqueId = item.UniqueId,
+                        Path = path,
+                        ParentId = item.ParentId,
+                        Name = item.Name,
+                        Hash = item.Hash,
+                        Depth = PathHelper.GetFolderDepth(path),
+                        ListUniqueId = listUniqueId,
+                        IsNewItem = false
+                    };
+                }
+
+                recorded.ListItemId = item.ItemId;
+                InternalSharePointItemImportHelper.AddUpdateCache(recorded);
+
+                if (item.ItemId > _currentListItemId)
+                {
+                    _currentListItemId = item.ItemId;
+                }
+
+                return true;
+            }
+        };
+
+        OneDriveCsom.GetAllFilesFolders(args);
     }
 }

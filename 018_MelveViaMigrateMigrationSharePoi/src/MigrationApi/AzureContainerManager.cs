@@ -87,7 +87,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
 
 		private static bool BlobIsNotEncrypted(ICloudBlobItem cloudBlobBlockItem)
 		{
-			return cloudBlobBlockItem.Metadata != null && cloudBlobBlockItem.Metadata.ContainsKey(Constants.Migration.Azure.INITIALIZATION_VECTORS);
+			return cloudBlobBlockItem.Metadata == null || !cloudBlobBlockItem.Metadata.ContainsKey(Constants.Migration.Azure.INITIALIZATION_VECTORS);
 		}
 
 		public void SetCurrentSite(string siteUrl)

@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
     public static class ExceptionHelper
     {
         private static readonly NLog.Logger Logger = NLog.LogManager.GetLogger(nameof(MelveVia.Migrate.Migration.SharePoint.MigrationApi));
-        public static void LogThrowException(Exception exception, string method)
+        public static void LogThrowException(this Exception exception, string method)
         {
             Logger.Error(exception, ADLogMessages.ExceptionHelperLogThrowExceptionError01 + method + @": " + exception.Message);
 

@@ -31,6 +31,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
     #region
 
     using Core;
+    using SharePointMigrationException = global::MelveVia.Migrate.Migration.Microsoft.Exceptions.SharePointMigrationException;
 
     #endregion
 
@@ -550,7 +551,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                 // Decryption happens only when a key exists and the blob carries IV metadata.
                 // Otherwise the downloaded file is read as is.
                 if (!string.IsNullOrEmpty(_aes256CbcKey) &&
-                    manifestBlob.Metadata.TryGetValue(AzureMessageFileHelper.IVKey, out var fileIvAsBase64))
+                    manifestBlob.Metadata.TryGetValue(AzureMessageFileHelper.INITIALIZATION_VECTOR, out var fileIvAsBase64))
                 {
                     var fullUnencFilename = AzureMessageFileHelper.DecryptFile(_configuration, tempFilePath,
                                                                                _aes256CbcKey, fileIvAsBase64,
@@ -597,7 +598,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
             }
 
             if (!string.IsNullOrEmpty(_aes256CbcKey) &&
-                manifestsBlob.Metadata.TryGetValue(AzureMessageFileHelper.IVKey, out var fileIvAsBase64))
+                manifestsBlob.Metadata.TryGetValue(AzureMessageFileHelper.INITIALIZATION_VECTOR, out var fileIvAsBase64))
             {
                 var fullUnencFilename = AzureMessageFileHelper.DecryptFile(_configuration, tempFilePath,
                                                                            _aes256CbcKey, fileIvAsBase64,

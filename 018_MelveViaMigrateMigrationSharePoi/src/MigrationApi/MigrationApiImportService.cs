@@ -468,13 +468,13 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
         if (string.IsNullOrEmpty(author))
         {
             author = MelveVia.Migrate.Common.AsUserEmailHelper.ImportExportAsEmailAddress(UserConfiguration.ImportName,
-                ConfigurationResolver.Domain, isTeams: _oneDriveConfig.IsTeamSite);
+                ConfigurationResolver.Domain, isTeamSite: _oneDriveConfig.IsTeamSite);
         }
 
         if (string.IsNullOrEmpty(editor))
         {
             editor = MelveVia.Migrate.Common.AsUserEmailHelper.ImportExportAsEmailAddress(UserConfiguration.ImportName,
-                ConfigurationResolver.Domain, isTeams: _oneDriveConfig.IsTeamSite);
+                ConfigurationResolver.Domain, isTeamSite: _oneDriveConfig.IsTeamSite);
         }
 
         // On team sites, a value containing "/" is replaced even if it passes the email check.
@@ -563,9 +563,9 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
         var editor = authorEditor.Item1;
         var author = authorEditor.Item2;
         _sharePointUserGroupManager.TryGetAddUserGroup(author, StringConstant.c_pagePermissionsLoginNamePrefix,
-            out var authorUserGroupDetailed, isCaseSensitive: false);
+            out var authorUserGroupDetailed, isPeoplePickerRequired: false);
         _sharePointUserGroupManager.TryGetAddUserGroup(editor, StringConstant.c_pagePermissionsLoginNamePrefix,
-            out var editorUserGroupDetailed, isCaseSensitive: false);
+            out var editorUserGroupDetailed, isPeoplePickerRequired: false);
 
         // An existing item keeps its unique ID, so reimporting updates it instead of creating a
         // duplicate.
@@ -655,9 +655,9 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
         var editor = authorEditor.Item2;
         var author = authorEditor.Item1;
         _sharePointUserGroupManager.TryGetAddUserGroup(editor, StringConstant.c_pagePermissionsLoginNamePrefix,
-            out var authorUserGroupDetailed, isCaseSensitive: false);
+            out var authorUserGroupDetailed, isPeoplePickerRequired: false);
         _sharePointUserGroupManager.TryGetAddUserGroup(author, StringConstant.c_pagePermissionsLoginNamePrefix,
-            out var editorUserGroupDetailed, isCaseSensitive: false);
+            out var editorUserGroupDetailed, isPeoplePickerRequired: false);
 
         CalculateRoleDefinitionsAndAssignments(pathAndInternalDocument.Value, path, out var roleDefinitionsExtended,
             out var deploymentAssignmentsExtended, out var parentDeploymentAssignmentsExtended);
@@ -1002,14 +1002,14 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
             manifestBuilder,
             jobProgressMonitor,
             _migrationApiConfiguration,
-            isContainerBased: true,
+            true,
             UserConfiguration.ExportObjectType,
             UserConfiguration.ImportName);
         resultsProcessor.Initialise(_migrationApiConfiguration.ListUrl);
 
         WaitForBatchExecutionToComplete();
         // Folders are imported in descending SourceStoreType order.
-        var folders = _folderMap.Values.OrderByDescending(x => x.SourceStoreType);
+        var folders = _folderMap.Values.OrderByDescending(x => x.StreamType);
         Logger.Debug("List.ServerRelativePath:{0}", _migrationApiConfiguration.ListServerRelativePath);
         ImportFolders(folders);
 

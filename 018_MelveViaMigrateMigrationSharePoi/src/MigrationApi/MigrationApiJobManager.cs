@@ -11,6 +11,7 @@ using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Models;
 using LogManager = NLog.LogManager;
+using TaskStatus = global::System.Threading.Tasks.TaskStatus;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
 {

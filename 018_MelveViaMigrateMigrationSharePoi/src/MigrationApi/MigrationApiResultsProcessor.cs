@@ -14,6 +14,7 @@ using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Models;
 using JetBrains.Annotations;
 using NLog;
+using TaskStatus = global::System.Threading.Tasks.TaskStatus;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi;
 

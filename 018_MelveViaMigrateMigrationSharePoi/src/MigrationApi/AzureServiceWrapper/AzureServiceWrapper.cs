@@ -10,6 +10,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper
     public class AzureServiceWrapper : Interfaces.IAzureServiceWrapper
     {
         private readonly Interfaces.ICloudBlobClientWrapper _cloudBlobClientWrapper;
+        private readonly Interfaces.ICloudQueueClientWrapper _cloudQueueClientWrapper;
 
         public AzureServiceWrapper(BlobServiceClient cloudBlobClient)
         {
@@ -17,6 +18,17 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper
             _cloudBlobClientWrapper = new CloudBlobClientWrapper(cloudBlobClient);
         }
 
+        /// <summary>
+        /// With the account's queue client too, for the queue-based container manager.
+        /// </summary>
+        public AzureServiceWrapper(BlobServiceClient cloudBlobClient, global::Azure.Storage.Queues.QueueServiceClient cloudQueueClient) : this(cloudBlobClient)
+        {
+            ThrowIf.Argument.IsNull(cloudQueueClient);
+            _cloudQueueClientWrapper = new CloudQueueClientWrapper(cloudQueueClient);
+        }
+
         public Interfaces.ICloudBlobClientWrapper CloudBlobClientWrapper => _cloudBlobClientWrapper;
+
+        public Interfaces.ICloudQueueClientWrapper CloudQueueClientWrapper => _cloudQueueClientWrapper;
     }
 }

@@ -14,4 +14,10 @@ public class AzureServiceWrapperO365 : Interfaces.IAzureServiceWrapperO365
         ThrowIf.Argument.IsNull(cloudBlobContainer);
         return new CloudContainerWrapper(cloudBlobContainer, MelveVia.Migrate.Common.SharePointMigrationApiStorage.Bulk);
     }
+
+    public Interfaces.ICloudQueueWrapper CloudQueueWrapper(global::Azure.Storage.Queues.QueueClient cloudQueue)
+    {
+        ThrowIf.Argument.IsNull(cloudQueue);
+        return new CloudQueueWrapper(cloudQueue, MelveVia.Migrate.Common.SharePointMigrationApiStorage.Bulk);
+    }
 }

@@ -38,7 +38,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper
         /// <param name="continuationToken"></param>
         /// <param name="pageSizeHint"></param>
         /// <returns></returns>
-        public IEnumerable<Azure.Page<BlobContainerItem>> ListContainersSegmented(string prefix, string? continuationToken = null, int? pageSizeHint = null)
+        public IEnumerable<global::Azure.Page<BlobContainerItem>> ListContainersSegmented(string prefix, string? continuationToken = null, int? pageSizeHint = null)
         {
             // An empty prefix is refused, so this never lists every container in the account.
             ThrowIf.Argument.IsEmpty(prefix);

@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Common;
 using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
@@ -7,6 +8,7 @@ using MelveVia.Migrate.Migration.Microsoft.Models.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.DeploymentManifest;
 using MelveVia.Migrate.Migration.SharePoint.DeploymentUserGroup;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
+using OneDriveGroupCollection = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveGroupCollection;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader
 {
@@ -189,9 +191,9 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader
                 readerSettings.CheckCharacters = false;
                 using (var reader = XmlReader.Create(filename, readerSettings))
                 {
-                    // Only List and Folder elements are read; the reader must stay open while the
-                    // sequence is consumed, so SaveManifest runs inside the using block.
-                    IEnumerable<SPGenericObject> spGenericObjects = reader.ReadXml<SPGenericObject>("List", "Folder");
+                    // Every SPObject element is read; the reader must stay open while the sequence is
+                    // consumed, so SaveManifest runs inside the using block.
+                    IEnumerable<SPGenericObject> spGenericObjects = reader.ReadXml<SPGenericObject>("SPObject", "http://schemas.microsoft.com/sharepoint/2009/05/migration");
                     SaveManifest(spGenericObjects, manifestReaderOptions);
                 }
             }

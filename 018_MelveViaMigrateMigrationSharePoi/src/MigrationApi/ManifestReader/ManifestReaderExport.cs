@@ -11,9 +11,11 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using MelveVia.Migrate.Migration.SharePoint.DeploymentManifest;
+using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.EnvironmentScan;
 using Newtonsoft.Json;
 using MelveVia.Grpc.Common;
+using OneDriveGroupCollection = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveGroupCollection;
 
 namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader
 {
@@ -45,6 +47,104 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader
             _isGoogleImport = PlatformHelper.IsGoogleImport(configuration.MigrationPlatformImport);
             _isGoogleSharedDrive = isGoogleSharedDrive;
         }
+
+        #region Manifest objects
+
+        /// <summary>
+        /// The field of a list item's field collection that names a field reference, and the names it
+        /// references.
+        /// </summary>
+        private const string FieldRef = "FieldRef";
+        private const string FieldType = "FieldType";
+        private const string FieldRefName = "Name";
+        private const string FieldRefTitle = "Title";
+        private const string FieldRefPermMask = "PermMask";
+
+        /// <summary>
+        /// Libraries come first in a manifest; each file and folder of a known library is stored
+        /// once (or, in an environment scan, reported), and each list item's permission scope is
+        /// saved for the item it belongs to. Objects of other lists are left out.
+        /// </summary>
+        protected override void SaveManifest(IEnumerable<SPGenericObject> spGenericObjects, IManifestReaderOptions manifestReaderOptions)
+        {
+            var options = manifestReaderOptions as ManifestReaderExportOptions ?? new ManifestReaderExportOptions
+            {
+                ManifestPath = manifestReaderOptions.ManifestPath,
+                SiteUrl = manifestReaderOptions.SiteUrl,
+                ListId = manifestReaderOptions.ListId
+            };
+            options.DeploymentRoles ??= new List<DeploymentRoles>();
+            options.DeploymentRoleAssignments ??= new List<DeploymentRoleAssignments>();
+
+            foreach (var spGenericObject in spGenericObjects)
+            {
+                switch (spGenericObject?.Item)
+                {
+                    case SPDocumentLibrary library:
+                        DocumentLibrary(library);
+                        base.DocumentLibrary++;
+                        break;
+
+                    case SPFolder folder when !_documentLibraryRootFolders.ContainsKey(folder.Id ?? string.Empty):
+                        var folderLibraryId = folder.ContainingDocumentLibrary ?? GetDocumentLibraryId(folder.ParentFolderId ?? string.Empty);
+                        if (!_documentLibraries.ContainsKey(folderLibraryId ?? string.Empty))
+                        {
+                            break;
+                        }
+
+                        if (options.IsEnvironmentScan)
+                        {
+                            DocumentLibraryFolder(folder, GetDocumentLibrary(folderLibraryId), options);
+                            Folders++;
+                        }
+                        else if (AddDocumentLibraryFolder(folder, GetDocumentLibrary(folderLibraryId), options))
+                        {
+                            Folders++;
+                        }
+
+                        break;
+
+                    case SPFile file:
+                        var fileLibraryId = file.ListId ?? GetDocumentLibraryId(file.ParentId ?? string.Empty);
+                        if (!_documentLibraries.ContainsKey(fileLibraryId ?? string.Empty))
+                        {
+                            break;
+                        }
+
+                        if (options.IsEnvironmentScan)
+                        {
+                            DocumentLibraryItem(file, GetDocumentLibrary(fileLibraryId), options);
+                            Files++;
+                        }
+                        else if (AddDocumentLibraryItem(file, GetDocumentLibrary(fileLibraryId), options))
+                        {
+                            Files++;
+                        }
+
+                        break;
+
+                    case SPListItem listItem:
+                        if (listItem.IntIdSpecified && listItem.IntId > _listItemId)
+                        {
+                            _listItemId = listItem.IntId;
+                        }
+
+                        var item = options.IsEnvironmentScan || string.IsNullOrEmpty(listItem.DocId)
+                            ? null
+                            : ListItemCsomHelper.GetInternalSharePointItemByUniqueId(Configuration, ImportName, listItem.DocId);
+                        if (item != null && !string.IsNullOrEmpty(listItem.ScopeId))
+                        {
+                            item.ScopeId = AddListItem(listItem, options, item);
+                            ListItemCsomHelper.AddUpdateCache(item);
+                        }
+
+                        ListItems++;
+                        break;
+                }
+            }
+        }
+
+        #endregion
 
         #region Helper methods
 
@@ -358,7 +458,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader
                 ScopeId = lib.ScopeId,
             };
 
-            var ioc = new InternalObjectCache(Configuration)
+            var ioc = new InternalObjectCache(Configuration, null)
             {
                 Value = JsonConvert.SerializeObject(mapper),
                 UserId = ImportName,

@@ -37,7 +37,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.EnvironmentScan
             var oneDriveObjectFactory = new OneDriveSharePointObjectFactory(new ConfigurationResolver(configuration, Direction.Export));
             _csom = oneDriveObjectFactory.CreateOneDriveCsom();
 
-            _manifestReader = new ManifestReaderExport(configuration, _csom, userId, isGoogleSharedDrive, multipleImports: true);
+            _manifestReader = new ManifestReaderExport(configuration, _csom, userId, isGoogleSharedDrive, true);
 
             // Both the export service and the container delete reach storage through the same blob
             // client built from the resolved account settings.
