@@ -30,6 +30,8 @@ using MelveVia.Migrate.Migration.SharePoint.Common;
 using MelveVia.Migrate.Migration.SharePoint.Common.Exceptions;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using Microsoft.SharePoint.Client.Utilities;
+using ObjectSharingSettings = global::Microsoft.SharePoint.Client.ObjectSharingSettings;
+using SharePointItemNotFoundException = global::MelveVia.Migrate.Migration.SharePoint.Common.SharePointItemNotFoundException;
 
 internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOneDriveCsom
 {

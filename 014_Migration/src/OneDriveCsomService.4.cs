@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.SharePoint;
 using Microsoft.SharePoint.Client;
 using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;

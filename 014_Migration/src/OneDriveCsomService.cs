@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.SharePoint;
 using System;
 using System.Collections.Generic;
 using System.Linq;

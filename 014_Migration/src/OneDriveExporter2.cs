@@ -6,6 +6,7 @@ using MelveVia.Migrate.Migration.Microsoft.Models.Args;
 using MelveVia.Migrate.Migration.SharePoint;
 using NLog;
 using Configuration = MelveVia.Migrate.Migration.Core.Configuration;
+using IOneDriveServiceReader = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveServiceReader;
 
 /// <summary>
 /// Exports a personal library by handing per-item and folder callbacks to the service reader.

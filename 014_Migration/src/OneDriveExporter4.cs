@@ -8,6 +8,7 @@ using MelveVia.Migrate.Migration.SharePoint.MigrationApi;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader;
 using NLog;
 using System.Linq;
+using IOneDriveServiceReader = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveServiceReader;
 
 internal sealed class OneDriveExporter4 : OneDriveExporterBase, IOneDriveExporter
 {

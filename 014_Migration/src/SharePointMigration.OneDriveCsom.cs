@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Microsoft;
@@ -14,6 +15,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using PrincipalType = global::Microsoft.SharePoint.Client.Utilities.PrincipalType;
 
 internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOneDriveCsom
 {

@@ -4,6 +4,7 @@ using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using MelveVia.Migrate.Migration.SharePoint;
 using MelveVia.Migrate.Migration.SharePoint.EnvironmentScan;
+using IOneDriveServiceReader = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveServiceReader;
 
 /// <summary>
 /// Represents a service reader for SharePoint OneDrive Exchange operations, specialized for SharePoint environment scanning and report generation.

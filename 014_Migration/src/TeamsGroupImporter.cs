@@ -24,6 +24,15 @@ using NLog;
 using System.Diagnostics;
 using System.Net;
 using DIProvider = MelveVia.Migrate.Common.DI.DIProvider;
+using IGraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IGraphConfigurationResolver;
+using IGraphService = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IGraphService;
+using IOneDriveCsom = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveCsom;
+using InternalChatMessage = global::MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
+using MicrosoftGroupTeamException = global::MelveVia.Migrate.Migration.SharePoint.O365Group.MicrosoftGroupTeamException;
+using MicrosoftTeamChannelMessageArgs = global::MelveVia.Migrate.Migration.Microsoft.Models.Args.MicrosoftTeamChannelMessageArgs;
+using UserType = global::MelveVia.Migrate.Migration.Core.UserType;
+using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
+using IO365GroupImporter = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IO365GroupImporter;
 
 internal sealed partial class TeamsGroupImporter : IO365GroupImporter
 {

@@ -10,6 +10,7 @@ using static MelveVia.Migrate.Migration.Microsoft.Models.Delegates;
 using Microsoft.SharePoint.Client;
 using System.Collections.Generic;
 using System.Linq;
+using GetAllLibraryItemsArgs = global::MelveVia.Migrate.Migration.Microsoft.Models.Args.GetAllLibraryItemsArgs;
 
 namespace MelveVia.Migrate.Migration.SharePoint
 {

@@ -25,6 +25,12 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using static MelveVia.Migrate.Migration.Core.PlatformHelper;
+using Constants = global::MelveVia.Migrate.Migration.Microsoft.Constants;
+using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
+using SharePointItemNotFoundException = global::MelveVia.Migrate.Migration.SharePoint.Common.SharePointItemNotFoundException;
+using SharePointMigrationException = global::MelveVia.Migrate.Migration.Microsoft.Exceptions.SharePointMigrationException;
+using UserType = global::MelveVia.Migrate.Migration.Core.UserType;
+using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
 
 namespace MelveVia.Migrate.Migration.SharePoint
 {

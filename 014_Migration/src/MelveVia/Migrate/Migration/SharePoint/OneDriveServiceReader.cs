@@ -18,6 +18,9 @@ using Microsoft.SharePoint.Client.Utilities;
 using NLog;
 using Newtonsoft.Json;
 using MelveVia.Migrate.Migration.SharePoint.Exceptions;
+using OneDriveGroupCollection = global::MelveVia.Migrate.Migration.Microsoft.Models.SharePoint.OneDriveGroupCollection;
+using PrincipalType = global::Microsoft.SharePoint.Client.Utilities.PrincipalType;
+using SharePointMigrationException = global::MelveVia.Migrate.Migration.Microsoft.Exceptions.SharePointMigrationException;
 
 namespace MelveVia.Migrate.Migration.SharePoint
 {

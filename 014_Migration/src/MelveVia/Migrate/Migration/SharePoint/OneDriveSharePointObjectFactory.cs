@@ -17,6 +17,9 @@ namespace MelveVia.Migrate.Migration.SharePoint
     using MelveVia.Migrate.Migration.SharePoint.O365Group;
     using MelveVia.Migrate.Migration.SharePoint.O365Group.Service;
     using NLog;
+    using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
+    using GraphService = global::MelveVia.Migrate.Migration.Microsoft.Service.GraphService;
+    using MicrosoftGroupTeamException = global::MelveVia.Migrate.Migration.SharePoint.O365Group.MicrosoftGroupTeamException;
 
     /// <summary>
     /// Provides functionality to create all OneDrive-related objects used to perform the migration.

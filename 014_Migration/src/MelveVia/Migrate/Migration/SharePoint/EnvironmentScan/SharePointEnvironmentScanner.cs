@@ -24,6 +24,8 @@ using Newtonsoft.Json;
 using NLog;
 using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
+using IOneDriveConfig = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveConfig;
+using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
 
 namespace MelveVia.Migrate.Migration.SharePoint.EnvironmentScan;
 

@@ -20,6 +20,11 @@ using Microsoft.Graph.Models;
 using Newtonsoft.Json;
 using NLog;
 using ChannelMembershipType = Microsoft.Graph.Models.ChannelMembershipType;
+using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
+using IGraphService = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IGraphService;
+using UserType = global::MelveVia.Migrate.Migration.Core.UserType;
+using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
+using IO365GroupsExporterHelper = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IO365GroupsExporterHelper;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group
 {

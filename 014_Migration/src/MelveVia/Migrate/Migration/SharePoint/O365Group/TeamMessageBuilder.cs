@@ -20,6 +20,7 @@ using HtmlAgilityPack;
 using NLog;
 using InternalPrivateChatRehydrationMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalPrivateChatRehydrationMessage;
 using InternalPrivateChatRehydrationMessageEntry = MelveVia.Migrate.Migration.Core.InternalObjects.InternalPrivateChatRehydrationMessageEntry;
+using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group;
 

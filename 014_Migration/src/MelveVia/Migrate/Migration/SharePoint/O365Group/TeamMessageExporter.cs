@@ -14,6 +14,12 @@ using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
 using Microsoft.Graph.Models;
 using ObbeNo.Localization;
 using System.Net;
+using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
+using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
+using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
+using InternalChatMessage = global::MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
+using ChatAttachment = global::MelveVia.Migrate.Migration.Core.InternalObjects.ChatAttachment;
+using ChannelMessage = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.ChannelMessage;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group;
 

@@ -6,6 +6,8 @@ using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Service;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using NLog;
+using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
+using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group.Service;
 

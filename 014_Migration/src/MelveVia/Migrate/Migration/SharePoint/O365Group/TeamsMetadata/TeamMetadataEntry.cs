@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
         private int listItemId;
         private string teamMetadataSourceId;
         private string teamMetadataDestinationId;
-        private MelveVia.Migrate.Migration.Microsoft.TeamMetadataItemType teamMetadataItemType;
+        private TeamMetadataItemType teamMetadataItemType;
         private string teamMetadataAdditionalData;
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
         /// <summary>
         /// Enum representing one of the Teams201, Teams301, or Teams302 metadata item types
         /// </summary>
-        public MelveVia.Migrate.Migration.Microsoft.TeamMetadataItemType TeamMetadataItemType
+        public TeamMetadataItemType TeamMetadataItemType
         {
             get { return teamMetadataItemType; }
             set { teamMetadataItemType = value; }
