@@ -1,6 +1,5 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
-using MelveVia.Grpc.Common.Constants;
 using NLog;
 using vCards;
 using static MelveVia.Migrate.Common.Constants;
@@ -36,7 +35,7 @@ public class CloudStorageContactImporter : CloudStorageImporter
 				{ "sc_abook_folder", addressBook.Name }
 			};
 
-			var entries = _dbAccess.GetEntries(keyValues);
+			var entries = _dbAccess.GetEntries(keyValues, false);
 			var options = new ParallelOptions
 			{
 				MaxDegreeOfParallelism = 10
