@@ -4,14 +4,12 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
     using System.Globalization;
     using System.Linq;
 
-    using MelveVia.Migrate.Migration.Core;
-
     /// <summary>
     /// SharePoint Online's rules for the names of files, folders and libraries, and for the files
     /// it accepts: the characters it refuses become underscores, reserved names get an underscore
     /// appended, and names may not begin or end with a space or end with a period.
     /// </summary>
-    public static class SharePointOnlineValidation
+    public static partial class SharePointOnlineValidation
     {
         /// <summary>
         /// The largest file SharePoint Online accepts: 250 GB.
@@ -56,7 +54,8 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
             var trailingPeriods = name.Length - name.TrimEnd('.').Length;
             name = name.TrimEnd('.') + new string('_', trailingPeriods);
 
-            return name.Length == 0 ? PathValidator.EmptySegmentPlaceholder : name;
+            // "_" is PathValidator.EmptySegmentPlaceholder, the engine's stand-in for an empty segment.
+            return name.Length == 0 ? "_" : name;
         }
 
         /// <summary>
@@ -107,23 +106,6 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
             }
 
             return name;
-        }
-
-        /// <summary>
-        /// False, with the reason, for a document SharePoint Online cannot hold: one larger than
-        /// its largest file.
-        /// </summary>
-        public static bool IsValidFile(InternalDocument document, Configuration configuration, out string errorMessage)
-        {
-            errorMessage = string.Empty;
-
-            if (document != null && document.FileSize > MaxFileSize)
-            {
-                errorMessage = $"The file is {document.FileSize} bytes; SharePoint Online accepts files up to {MaxFileSize} bytes.";
-                return false;
-            }
-
-            return true;
         }
     }
 }

@@ -1,0 +1,59 @@
+using MelveVia.Migrate.Migration.SharePoint.Common;
+using Xunit;
+
+namespace MelveVia.Tests.SharePoint
+{
+    // SharePoint Online's name rules, which every destination path segment goes through before a
+    // folder or file is created (SharePointOnlinePathValidator).
+    public class NameRulesTests
+    {
+        [Theory]
+        [InlineData("a:b*c", "a_b_c")]
+        [InlineData("x<y>z?\"|", "x_y_z___")]
+        [InlineData("  Reports  ", "Reports")]
+        [InlineData("CON", "CON_")]
+        [InlineData(" lpt1 ", "lpt1_")]
+        [InlineData("notes..", "notes__")]
+        [InlineData("...", "___")]
+        [InlineData("", "_")]
+        [InlineData("   ", "_")]
+        [InlineData(null, null)]
+        public void Folder_names_lose_refused_characters_reserved_names_and_trailing_periods(string name, string expected)
+        {
+            Assert.Equal(expected, SharePointOnlineValidation.ValidateFolder(name));
+        }
+
+        [Fact]
+        public void Reserved_strings_are_changed_without_regard_to_case()
+        {
+            Assert.Equal("desktop.ini_", SharePointOnlineValidation.SharePointReservedStrings("desktop.ini"));
+            Assert.Equal("Com0_", SharePointOnlineValidation.SharePointReservedStrings("Com0"));
+            Assert.Equal(".lock_", SharePointOnlineValidation.SharePointReservedStrings(".lock"));
+            Assert.Equal("a_vtib", SharePointOnlineValidation.SharePointReservedStrings("a_VTI_b"));
+            Assert.Equal("_$budget.xlsx", SharePointOnlineValidation.SharePointReservedStrings("~$budget.xlsx"));
+
+            // Only whole names are reserved, and a name already valid comes back as it was.
+            Assert.Equal("CONTRACTS", SharePointOnlineValidation.SharePointReservedStrings("CONTRACTS"));
+            Assert.Equal("", SharePointOnlineValidation.SharePointReservedStrings(""));
+        }
+
+        [Fact]
+        public void Only_a_first_folder_named_forms_is_renamed_and_the_path_keeps_its_separators()
+        {
+            Assert.Equal("/Forms_/a/b.txt", SharePointOnlineValidation.ValidateFirstFolder("/Forms/a/b.txt"));
+            Assert.Equal("forms_", SharePointOnlineValidation.ValidateFirstFolder("forms"));
+            Assert.Equal(@"\Forms_\x", SharePointOnlineValidation.ValidateFirstFolder(@"\Forms\x"));
+
+            Assert.Equal("/Documents/Forms", SharePointOnlineValidation.ValidateFirstFolder("/Documents/Forms"));
+            Assert.Equal("/FormsArchive/a", SharePointOnlineValidation.ValidateFirstFolder("/FormsArchive/a"));
+            Assert.Equal("", SharePointOnlineValidation.ValidateFirstFolder(""));
+        }
+
+        [Fact]
+        public void The_largest_file_accepted_is_250_gigabytes_and_the_refused_characters_are_the_nine_of_windows()
+        {
+            Assert.Equal(250L * 1024 * 1024 * 1024, SharePointOnlineValidation.MaxFileSize);
+            Assert.Equal("\"*:<>?/\\|", new string(SharePointOnlineValidation.SpecialChars));
+        }
+    }
+}
