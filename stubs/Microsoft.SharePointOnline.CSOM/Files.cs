@@ -39,7 +39,97 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
+        /// <summary>A value set here is written at the folder's next Update.</summary>
+        public object this[string name]
+        {
+            get => FieldValues.TryGetValue(name, out var value) ? value : null;
+            set
+            {
+                Pending[name] = value;
+                if (_values != null)
+                {
+                    _values[name] = value;
+                }
+            }
+        }
+
+        internal Dictionary<string, object> Pending { get; } = new Dictionary<string, object>();
+
         internal override void Fetch() => _values = _read();
+    }
+
+    public class FileCreationInformation
+    {
+        public string Url { get; set; }
+
+        public byte[] Content { get; set; }
+
+        public Stream ContentStream { get; set; }
+
+        public bool Overwrite { get; set; }
+    }
+
+    /// <summary>The folders of a web: adding one makes its folder (and those above it) on this machine.</summary>
+    public class FolderCollection : ClientObjectCollection<Folder>
+    {
+        internal FolderCollection(ClientRuntimeContext context) : base(context)
+        {
+        }
+
+        public Folder Add(string url)
+        {
+            var serverRelative = SpServer.Normalize(url);
+            Context.Enqueue(() =>
+            {
+                if (SpPaths.Resolve(Context.Server, serverRelative).Web == null)
+                {
+                    throw SpStore.NotFound("File Not Found. The folder " + serverRelative);
+                }
+
+                Directory.CreateDirectory(Context.Server.ToLocal(serverRelative));
+            });
+            return new Folder(Context, () => FolderSnapshot.ByUrl(Context, serverRelative));
+        }
+    }
+
+    /// <summary>The files of a folder: adding one writes its content into the folder on this machine.</summary>
+    public class FileCollection : ClientObjectCollection<File>
+    {
+        private readonly Folder _folder;
+
+        internal FileCollection(ClientRuntimeContext context, Folder folder) : base(context)
+        {
+            _folder = folder;
+        }
+
+        public File Add(FileCreationInformation parameters)
+        {
+            string url = null;
+            Context.Enqueue(() =>
+            {
+                url = parameters.Url.StartsWith("/", StringComparison.Ordinal)
+                    ? SpServer.Normalize(parameters.Url)
+                    : SpServer.Normalize(_folder.ServerRelativeUrl + "/" + parameters.Url);
+                var path = Context.Server.ToLocal(url);
+                if (!parameters.Overwrite && System.IO.File.Exists(path))
+                {
+                    throw new ServerException("A file with the name " + url + " already exists.", "Microsoft.SharePoint.SPException", -2130575257);
+                }
+
+                using var target = System.IO.File.Create(path);
+                if (parameters.ContentStream != null)
+                {
+                    parameters.ContentStream.CopyTo(target);
+                }
+                else
+                {
+                    target.Write(parameters.Content ?? Array.Empty<byte>());
+                }
+            });
+            return new File(Context, () => SpPaths.Resolve(Context.Server, url).Item is { Item.IsFolder: false } item
+                ? item
+                : throw SpStore.NotFound("File Not Found. The file " + url));
+        }
     }
 
     /// <summary>A folder as read from the store: a list's root folder, a folder item, or a plain folder of a web.</summary>
@@ -136,6 +226,7 @@ namespace Microsoft.SharePoint.Client
         private ListItem _listItemAllFields;
         private Folder _parentFolder;
         private PropertyValues _properties;
+        private FileCollection _files;
 
         internal Folder(ClientRuntimeContext context, Func<FolderSnapshot> locate, ListItem item = null) : base(context)
         {
@@ -157,6 +248,8 @@ namespace Microsoft.SharePoint.Client
 
         public PropertyValues Properties => Child(ref _properties, () => new PropertyValues(Context, () => Snapshot.Properties));
 
+        public FileCollection Files => Child(ref _files, () => new FileCollection(Context, this));
+
         private FolderSnapshot Snapshot
         {
             get
@@ -166,8 +259,40 @@ namespace Microsoft.SharePoint.Client
             }
         }
 
-        /// <summary>Sends the folder's changes; the folder has none of its own to send, so this checks it is there.</summary>
-        public void Update() => Context.Enqueue(Reload);
+        /// <summary>
+        /// Sends the property values set since the last update, which only a list's root folder keeps here; with none,
+        /// this checks the folder is there.
+        /// </summary>
+        public void Update()
+        {
+            var changes = new Dictionary<string, object>(_properties?.Pending ?? new Dictionary<string, object>());
+            _properties?.Pending.Clear();
+            Context.Enqueue(() =>
+            {
+                Reload();
+                if (changes.Count == 0)
+                {
+                    return;
+                }
+
+                var found = SpPaths.Resolve(Context.Server, Snapshot.Url);
+                if (found.List == null || found.Item != null)
+                {
+                    throw new ServerException("Only a list's root folder keeps properties.", "System.NotSupportedException", -2146233067);
+                }
+
+                found.List.Mutate(list =>
+                {
+                    foreach (var change in changes)
+                    {
+                        list.RootFolderProperties[change.Key] = StoredValue.From(change.Value);
+                    }
+
+                    return list.Id;
+                });
+                Reload();
+            });
+        }
 
         internal override void Fetch()
         {
@@ -225,6 +350,14 @@ namespace Microsoft.SharePoint.Client
 
         /// <summary>Sends the file's changes; the file has none of its own to send, so this checks it is there.</summary>
         public void Update() => Context.Enqueue(Reload);
+
+        /// <summary>The file's content as it is at the next ExecuteQuery.</summary>
+        public ClientResult<Stream> OpenBinaryStream()
+        {
+            var result = new ClientResult<Stream>();
+            Context.Enqueue(() => result.Value = new MemoryStream(System.IO.File.ReadAllBytes(Context.Server.ToLocal(Snapshot.Url))));
+            return result;
+        }
 
         internal override void Fetch()
         {

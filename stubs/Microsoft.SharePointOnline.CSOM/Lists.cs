@@ -41,6 +41,7 @@ namespace Microsoft.SharePoint.Client
         private RoleAssignmentCollection _roleAssignments;
         private ListLocation _location;
         private ListRecord _record;
+        private bool? _hidden;
 
         internal List(ClientRuntimeContext context, Func<ListLocation> locate, Func<ListLocation, ListRecord> read = null) : base(context)
         {
@@ -70,7 +71,12 @@ namespace Microsoft.SharePoint.Client
 
         public int ItemCount => Record.Items.Count;
 
-        public bool Hidden => Record.Hidden;
+        /// <summary>A value set here is written at the list's next Update.</summary>
+        public bool Hidden
+        {
+            get => Record.Hidden;
+            set => _hidden = value;
+        }
 
         public DateTime LastItemModifiedDate => Record.Items.Select(i => i.Modified).Append(Record.LastItemModifiedDate).Max();
 
@@ -149,10 +155,21 @@ namespace Microsoft.SharePoint.Client
 
         public void Update()
         {
+            var hidden = _hidden;
+            _hidden = null;
             Context.Enqueue(() =>
             {
                 ThrowIfReadOnly();
-                Location.Mutate(list => list.Id);
+                Location.Mutate(list =>
+                {
+                    if (hidden.HasValue)
+                    {
+                        list.Hidden = hidden.Value;
+                    }
+
+                    return list.Id;
+                });
+                Reload();
             });
         }
 

@@ -27,6 +27,7 @@ namespace Microsoft.SharePoint.Client
         private UserCollection _siteUsers;
         private User _currentUser;
         private FieldCollection _availableFields;
+        private FolderCollection _folders;
 
         internal Web(ClientRuntimeContext context, Func<WebLocation> locate) : base(context)
         {
@@ -42,6 +43,8 @@ namespace Microsoft.SharePoint.Client
         public string ServerRelativeUrl => Location.Url;
 
         public ListCollection Lists => Child(ref _lists, () => new ListCollection(Context, this));
+
+        public FolderCollection Folders => Child(ref _folders, () => new FolderCollection(Context));
 
         public WebCollection Webs => Child(ref _webs, () => new WebCollection(Context, this));
 
@@ -82,6 +85,22 @@ namespace Microsoft.SharePoint.Client
                 Touch();
                 return _record;
             }
+        }
+
+        /// <summary>The site's user for a login or email address, added to the site's users when not there yet.</summary>
+        public User EnsureUser(string logonName)
+        {
+            PrincipalRecord ensured = null;
+            Context.Enqueue(() =>
+            {
+                if (string.IsNullOrWhiteSpace(logonName))
+                {
+                    throw new ServerException("The specified user could not be found.", "Microsoft.SharePoint.SPException", -2146232832);
+                }
+
+                ensured = Location.MutateSite(site => SpSites.EnsureUser(site, logonName));
+            });
+            return new User(Context, () => ensured == null ? null : Location.Site().Principals.FirstOrDefault(p => p.Id == ensured.Id));
         }
 
         public Folder GetFolderByServerRelativeUrl(string serverRelativeUrl) =>
