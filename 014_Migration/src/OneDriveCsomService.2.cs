@@ -255,11 +255,17 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         SharePointDocumentLibrary library,
         string serverRelativeUrl,
         string googleFolderName,
-        List<string> roleDefs)
+        List<string> roleDefs,
+        List<InternalSharePointItem> exported = null)
     {
         foreach (var item in (ClientObjectCollection<ListItem>)itemCollection)
         {
-            BuildInternalItem(listId, clientContext, list, userId, library, serverRelativeUrl, googleFolderName, item, roleDefs);
+            // Form templates and site pages map to null and are left out.
+            var mapped = BuildInternalItem(listId, clientContext, list, userId, library, serverRelativeUrl, googleFolderName, item, roleDefs);
+            if (mapped != null)
+            {
+                exported?.Add(mapped);
+            }
         }
         if (statistics == null)
         {
@@ -417,7 +423,8 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                     sharingLinkSettings = LoadObjectSharingSettings(
                         clientContext,
                         (item[Constants.FILE_REF]).ToString(),
-                        true);
+                        true,
+                        0);
                 }
 
                 // Role assignments are loaded either on premise with a sharing type other than no
@@ -467,7 +474,8 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
             var listItemSharingSettings = LoadObjectSharingSettings(
                 clientContext,
                 serverRelativeUrl,
-                true);
+                true,
+                0);
 
             reportOptions.ObjectSharingSettings = new ObjectSharingSettings
             {

@@ -324,10 +324,11 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 				clientContext.ExecuteQuery();
 				UpdateThrottlingState(false);
 
-				// The match is on InternalName, not the display title, and is case-sensitive.
+				// The match is on the internal name (the last segment of the list's root folder
+				// URL), not the display title, and is case-sensitive.
 				// Every list in the web is loaded and built before filtering, and null is returned
 				// when none match.
-				var list = SharePointHelper.BuildInternalSharePointLists(lists.ToList(), includeDataRowsCount, includeGuestUsers, site.Id, web.Id).FirstOrDefault(l => l.InternalName == listTitle);
+				var list = SharePointHelper.BuildInternalSharePointLists(lists.ToList(), includeDataRowsCount, includeGuestUsers, site.Id, web.Id).FirstOrDefault(l => l.ServerRelativeUrl?.Split('/').Last() == listTitle);
 				return list;
 			}
 		}

@@ -89,7 +89,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
             HandleException(ex);
             // nb: see https://techcommunity.microsoft.com/t5/sharepoint-developer/powershell-script-sharepoint-authorization-failed-due-to-an/m-p/4033111#M3293
             // This is a bug by MS. Even if the folder id does not exist, it returns a 403 Forbidden. The file does exist, but not the folder!!
-            if (retryAttempt < MigrationSettings.RetryCount)
+            if (retryAttempt < ConfigurationResolver.RetryCount)
             {
                 retryAttempt++;
                 // Only WebExceptions go through HandleWebException; other exception types skip it
@@ -105,7 +105,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                 }
 
                 // Each retry is a recursive call with the incremented counter, so the recursion
-                // depth is bounded by MigrationSettings.RetryCount; with RetryCount 3 a call can
+                // depth is bounded by ConfigurationResolver.RetryCount; with RetryCount 3 a call can
                 // run at most four times in total before the inner exception is rethrown.
                 return ShareObject(url, permissionId, domain, objectUrl, groupId, retryAttempt);
             }
@@ -157,7 +157,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
             HandleException(ex);
             // nb: see https://techcommunity.microsoft.com/t5/sharepoint-developer/powershell-script-sharepoint-authorization-failed-due-to-an/m-p/4033111#M3293
             // This is a bug by MS. Even if the folder id does not exist, it returns a 403 Forbidden. The file does exist, but not the folder!!
-            if (retryAttempt < MigrationSettings.RetryCount)
+            if (retryAttempt < ConfigurationResolver.RetryCount)
             {
                 retryAttempt++;
                 if (ex is WebException webEx)
@@ -254,7 +254,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 	    catch (Exception ex)
 	    {
 		    HandleException(ex);
-		    if (retryAttempt < MigrationSettings.RetryCount)
+		    if (retryAttempt < ConfigurationResolver.RetryCount)
 		    {
 			    retryAttempt++;
 			    // Unlike sharing, no retry statuses are passed here, so HandleWebException applies
@@ -324,7 +324,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 	    catch (Exception ex)
 	    {
 		    HandleException(ex);
-		    if (retryAttempt < MigrationSettings.RetryCount)
+		    if (retryAttempt < ConfigurationResolver.RetryCount)
 		    {
 			    retryAttempt++;
 			    if (ex is WebException webEx)
@@ -381,7 +381,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         catch (Exception ex)
         {
             HandleException(ex);
-            if (retryAttempt < MigrationSettings.RetryCount)
+            if (retryAttempt < ConfigurationResolver.RetryCount)
             {
                 retryAttempt++;
                 if (ex is WebException webEx)
@@ -439,7 +439,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         catch (Exception ex)
         {
             HandleException(ex);
-            if (retryAttempt < MigrationSettings.RetryCount)
+            if (retryAttempt < ConfigurationResolver.RetryCount)
             {
                 retryAttempt++;
                 if (ex is WebException webEx)
@@ -512,7 +512,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         catch (Exception ex)
         {
             HandleException(ex);
-            if (retryAttempt < MigrationSettings.RetryCount)
+            if (retryAttempt < ConfigurationResolver.RetryCount)
             {
                 retryAttempt++;
                 if (ex is WebException webEx)
@@ -562,7 +562,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         catch (Exception ex)
         {
             HandleException(ex);
-            if (retryAttempt < MigrationSettings.RetryCount)
+            if (retryAttempt < ConfigurationResolver.RetryCount)
             {
                 retryAttempt++;
                 if (ex is WebException webEx)

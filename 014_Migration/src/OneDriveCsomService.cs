@@ -200,7 +200,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                     Url = newSiteUrl,
                     Title = newSiteTitle,
                     Owner = owner,
-                    Template = Settings.Default.MigrationTeamSiteTemplate
+                    Template = SharePointConstants.MigrationTeamSiteTemplate
                 };
 
                 var spoOperation = tenant.CreateSite(siteCreationProperties);
@@ -262,7 +262,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                 creationInfo.Title = sharePointTeamSiteImport.Name;
                 creationInfo.Description = string.Empty;
                 creationInfo.UseSamePermissionsAsParentSite = true;
-                creationInfo.WebTemplate = Settings.Default.MigrationTeamSiteTemplate;
+                creationInfo.WebTemplate = SharePointConstants.MigrationTeamSiteTemplate;
                 // The sub-site is always added under the root web of the site collection, whatever
                 // web siteUrl points to, and inherits the parent's permissions.
                 var newsWeb = ctx.Site.RootWeb.Webs.Add(creationInfo);

@@ -17,7 +17,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
     {
         internal static Logger Log = LogManager.GetLogger("MelveVia.Migrate.Migration.SharePoint.Common.ListItemCsomHelper");
 
-        public static InternalSharePointItem MapSharePointItem(ListItem item, List<RoleAssignment> roleAssignments, ObjectSharingSettings sharingSettings, Configuration configuration, string userId, SharePointDocumentLibrary libraryTitle, string documentDefaultView, string googleFolder, List<string> customFields)
+        public static InternalSharePointItem MapSharePointItem(this ListItem item, List<RoleAssignment> roleAssignments, ObjectSharingSettings sharingSettings, Configuration configuration, string userId, SharePointDocumentLibrary libraryTitle, string documentDefaultView, string googleFolder, List<string> customFields)
         {
             // The record is built before the try block, but nothing reaches the caller or the
             // cache on failure because the catch always rethrows.

@@ -391,6 +391,33 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
             return null;
         }
 
+        /// <summary>
+        /// The kind of sharing link to create for an access entry, the reverse of how the export
+        /// writes a link's entry (BuildSharingLinkAcl): scope "default" is an organisation link,
+        /// scope "user" with a link kind for user is that kind, scope "domain" a direct link and
+        /// scope "anyone" an anonymous one. Roles other than read or none give the editing kind of
+        /// organisation and anonymous links; anything else is Uninitialized.
+        /// </summary>
+        public static SharingLinkKind ResolveLinkKind(string scope, string role, string user)
+        {
+            var roleDefId = OneDriveAclHelper.GetRoleDef(role);
+            var canEdit = roleDefId != RoleDefId.Read && roleDefId != RoleDefId.None;
+
+            switch (scope)
+            {
+                case "default":
+                    return canEdit ? SharingLinkKind.OrganizationEdit : SharingLinkKind.OrganizationView;
+                case "anyone":
+                    return canEdit ? SharingLinkKind.AnonymousEdit : SharingLinkKind.AnonymousView;
+                case "domain":
+                    return SharingLinkKind.Direct;
+                case AclItem.TypeUser when Enum.TryParse(user, false, out SharingLinkKind userKind):
+                    return userKind == SharingLinkKind.AnonymousView && canEdit ? SharingLinkKind.AnonymousEdit : userKind;
+                default:
+                    return SharingLinkKind.Uninitialized;
+            }
+        }
+
         public static bool ShouldProcessSharingLink(Guid shareId, SharingLinkKind linkKind, ObjectSharingInformation objectSharingInformation)
         {
             // Flexible and anonymous-view links are accepted without checking the ShareId against

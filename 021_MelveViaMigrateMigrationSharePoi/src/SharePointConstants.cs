@@ -72,6 +72,12 @@ public static class SharePointConstants
     /// </summary>
     public const string UploadFileChunk = "UploadFileChunk";
 
+    /// <summary>
+    /// The web template of the team sites and subsites the import creates: a team site without an
+    /// Office 365 group (the original read it from the application's settings).
+    /// </summary>
+    public const string MigrationTeamSiteTemplate = "STS#3";
+
     public const int ONEDRIVE_DEFAULT_LIBRARY_BASE_TEMPLATE = 700;
 
     public const string ONEDRIVE_ITEM_CREATED = "Created";

@@ -72,6 +72,24 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
         }
 
         /// <summary>
+        /// One row of the site's user information list: its id and every field value loaded.
+        /// </summary>
+        public static UserCsom BuildUserCsom(ListItem userItem)
+        {
+            ThrowIf.Argument.IsNull(userItem, nameof(userItem));
+            return new UserCsom { Id = userItem.Id, FieldValues = userItem.FieldValues };
+        }
+
+        /// <summary>
+        /// One SharePoint group of the site: its id, login name and principal kind.
+        /// </summary>
+        public static GroupCsom BuildInternalGroup(Group group)
+        {
+            ThrowIf.Argument.IsNull(group, nameof(group));
+            return new GroupCsom { Id = group.Id, LoginName = group.LoginName, PrincipalType = CSOMEnumMapper.Map(group.PrincipalType) };
+        }
+
+        /// <summary>
         /// RootFolder.Properties, Fields, RoleAssignments and the other read members must already
         /// be loaded on the context. When the properties are missing, the method throws rather than
         /// returning a partial record.
