@@ -8,6 +8,20 @@ namespace MelveVia.Web.API
     {
         public static string ApplicationControllerNullMessage => nameof(ApplicationControllerNullMessage);
 
+        public static string ApiExceptionDuplicateConnectionName => nameof(ApiExceptionDuplicateConnectionName);
+
+        public static string ApiExceptionGetConnectionFailed => nameof(ApiExceptionGetConnectionFailed);
+
+        public static string ApiExceptionPlatformSettingsMismatch => nameof(ApiExceptionPlatformSettingsMismatch);
+
+        public static string AuditConnectionCreateAction => nameof(AuditConnectionCreateAction);
+
+        public static string AuditConnectionCreateError => nameof(AuditConnectionCreateError);
+
+        public static string AuditConnectionUpdateAction => nameof(AuditConnectionUpdateAction);
+
+        public static string AuditConnectionUpdateError => nameof(AuditConnectionUpdateError);
+
         /// <summary>
         /// Keys of the migration requests' validation messages.
         /// </summary>

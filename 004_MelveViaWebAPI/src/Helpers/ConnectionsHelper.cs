@@ -67,7 +67,7 @@ public class ConnectionsHelper : IConnectionsHelper
                 PlatformDescription = GetPlatformDescriptionForType(cEntry.Platform, cEntry.ConnectionType),
                 Name = cEntry.Name,
                 Domain = cEntry.Domain,
-                ConnectionType = cEntry.ConnectionType,
+                ConnectionType = (MelveVia.Migrate.Migration.Core.Enums.PlatformProjectConnectionType)cEntry.ConnectionType,
                 TestStatus = cEntry.TestStatus,
                 CreatedOn = cEntry.CreatedOn,
                 NumberOfConnectedProjects = cEntry.NumberOfConnectedProjects

@@ -32,8 +32,8 @@ using MelveVia.Web.API.Helpers.ConfigSettings;
 #endif
 using MelveVia.Web.API.Helpers.ControllerHelpers;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
-#if NOT_YET_BUILT
 using MelveVia.Web.API.Helpers.Services;
+#if NOT_YET_BUILT
 #endif
 using MelveVia.Web.API.Settings;
 using MelveVia.Web.API.SignalR;
@@ -46,8 +46,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using ObbeNo.Common;
-#if NOT_YET_BUILT
 using ObbeNo.Common.EncryptionManager;
+#if NOT_YET_BUILT
 using ObbeNo.Common.Notification;
 #endif
 using ObbeNo.Common.User;
@@ -57,14 +57,14 @@ using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories;
 using ObbeNo.Domain;
 using ObbeNo.Domain.Audit;
+using ObbeNo.Domain.Connections;
+using ObbeNo.Domain.Connections.ParameterModels;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
 using ObbeNo.Domain.BatchConfigSettingsHashing;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.CoExistence;
-using ObbeNo.Domain.Connections;
-using ObbeNo.Domain.Connections.ParameterModels;
 using ObbeNo.Domain.Dependencies;
 using ObbeNo.Domain.EmailNotifications;
 using ObbeNo.Domain.Flamingo;
@@ -176,17 +176,8 @@ namespace MelveVia.Web.API.Infrastructure
                 return new FeaturesConfiguration(featureOptions);
             });
 
-#if NOT_YET_BUILT
-            // The throttling manager is transient, so every resolve creates a new instance.
-            services.AddTransient<IThrottlingNotificationManager, ThrottlingNotificationManager>();
-            // This delegate lets singletons ask for a new throttling manager on each call instead
-            // of holding one instance for the whole life of the process. It resolves from the
-            // provider that built the singleton.
-            services.AddSingleton<Func<IThrottlingNotificationManager>>(sp =>
-                () => sp.GetRequiredService<IThrottlingNotificationManager>());
             services.AddSingleton<IConnectionPlatformsProvider, ConnectionPlatformProvider>();
             services.AddSingleton<IConnectionEncryption, ConnectionEncryption>();
-            services.AddSingleton<IStorageLocationManager, WindowsStorageLocationManager>();
             services.AddSingleton<IPlatformConnectionFilesManager, PlatformConnectionFilesManager>();
             // There is one connection service per pair of settings-parameter type and
             // details-model type. Consumers pick a platform by its closed generic interface, so
@@ -212,6 +203,21 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IPlatformConnectionService<MailArchiveSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsMailArchiveModel>, MailArchiveConnectionService>();
             services.AddSingleton<IPlatformConnectionService<HostedMicrosoftExchangeSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsHostedExchangeModel>, HostedMicrosoftExchangeConnectionService>();
             services.AddSingleton<IPlatformConnectionService<ExchangeSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsExchangeModel>, ExchangeConnectionService>();
+            // Scalix and Oracle Communications have connection controllers too (their platforms are
+            // obsolete and hidden from the catalogue).
+            services.AddSingleton<IPlatformConnectionService<ScalixSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsScalixModel>, ScalixConnectionService>();
+            services.AddSingleton<IPlatformConnectionService<OracleCommunicationsSettingsParams, ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsOracleCommunicationsModel>, OracleCommunicationsConnectionService>();
+            // WindowsStorageLocationManager is in no file: the engine's StorageLocationManager is the
+            // storage location manager of the programs.
+            services.AddSingleton<IStorageLocationManager, MelveVia.Migrate.Migration.Core.StorageLocationManager.StorageLocationManager>();
+#if NOT_YET_BUILT
+            // The throttling manager is transient, so every resolve creates a new instance.
+            services.AddTransient<IThrottlingNotificationManager, ThrottlingNotificationManager>();
+            // This delegate lets singletons ask for a new throttling manager on each call instead
+            // of holding one instance for the whole life of the process. It resolves from the
+            // provider that built the singleton.
+            services.AddSingleton<Func<IThrottlingNotificationManager>>(sp =>
+                () => sp.GetRequiredService<IThrottlingNotificationManager>());
             services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
             // The tools client is built once by the gRPC factory, and that single instance is
             // reused for the life of the process.
@@ -240,9 +246,9 @@ namespace MelveVia.Web.API.Infrastructure
             // Each resolve creates a new RestClient, so no client state is shared between
             // consumers.
             services.AddTransient<IRestClient>(sp => new RestClient());
+            services.AddSingleton<IConnectionsHelper, ConnectionsHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
-            services.AddSingleton<IConnectionsHelper, ConnectionsHelper>();
             services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
             services.AddScoped<IConnectionBatchesProgressHelper, ConnectionBatchesProgressHelper>();
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
@@ -298,6 +304,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddKeyedSingleton<IJwtSecretProvider>(AppMetadataType.ProcessServer,
                 (sp, _) => ActivatorUtilities.CreateInstance<JwtSecretProvider>(sp, AppMetadataType.ProcessServer, InstanceIdSource.Portal));
 
+            services.AddSingleton<ObbeNo.Domain.Connections.Helpers.IConnectionNameValidator, ObbeNo.Domain.Connections.Helpers.ConnectionNameValidator>();
 #if NOT_YET_BUILT
             // Migration validation pipeline registrations
             services.AddSingleton(typeof(IMigrationLicenceValidator<>), typeof(MigrationLicenseValidator<>));
@@ -316,7 +323,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IRetryFailedItemsSupportService, RetryFailedItemsSupportService>();
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
             services.AddSingleton<IModelValidationService, FluentValidationModelValidator>();
-            services.AddSingleton<ObbeNo.Domain.Connections.Helpers.IConnectionNameValidator, ObbeNo.Domain.Connections.Helpers.ConnectionNameValidator>();
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();
 #endif

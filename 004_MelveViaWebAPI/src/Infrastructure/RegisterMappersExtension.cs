@@ -1,19 +1,19 @@
 using MelveVia.Migrate.Common.Mappers;
 using MelveVia.Web.API.DTO;
-#if NOT_YET_BUILT
 using MelveVia.Web.API.DTO.Connections;
+#if NOT_YET_BUILT
 using MelveVia.Web.API.DTO.ConfigurationSettings;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Destination;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Source;
 #endif
 using MelveVia.Web.API.DTO.Enums;
-#if NOT_YET_BUILT
 using MelveVia.Web.API.Mappers;
+#if NOT_YET_BUILT
 #endif
 using Microsoft.Extensions.DependencyInjection.Extensions;
-#if NOT_YET_BUILT
 using ObbeNo.Common.Mappers;
 using ObbeNo.Domain;
+#if NOT_YET_BUILT
 using MigrationMode = ObbeNo.Domain.MigrationValidation.MigrationMode;
 #endif
 
@@ -34,7 +34,6 @@ public static class RegisterMappersExtension
     public static IServiceCollection RegisterApiMapping(this IServiceCollection services)
     {
         // The mappers come into the build with the jobs that use them (build/not-yet-built.txt).
-#if NOT_YET_BUILT
         // Each mapper is registered as a singleton, so one instance serves every request at once
         // and must keep no per-call state. The registry and the resolver below share that
         // lifetime, so they can hold the mappers without lifetime conflicts.
@@ -49,13 +48,6 @@ public static class RegisterMappersExtension
         // that reuses a domain service type would therefore replace the domain one for single
         // resolution, while both still appear when all registrations are enumerated.
         services.RegisterDomainMapping();
-
-        // The destination is the domain MigrationMode brought in by the using alias. The request
-        // enum is written with its full DTO.Enums name so the two types with the same simple name
-        // cannot be confused.
-        services.AddSingleton<
-            IMappingService<DTO.Enums.MigrationMode, MigrationMode>,
-            ApiMigrationModeToDomainMigrationModeMapper>();
 
         //Connections settings
         services.AddSingleton<
@@ -221,6 +213,15 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsZimbaModel, ZimbraConnectionSettingsDto>,
             ZimbraConnectionDetailsToDtoMapper>();
+#if NOT_YET_BUILT
+
+        // The destination is the domain MigrationMode brought in by the using alias. The request
+        // enum is written with its full DTO.Enums name so the two types with the same simple name
+        // cannot be confused.
+        services.AddSingleton<
+            IMappingService<DTO.Enums.MigrationMode, MigrationMode>,
+            ApiMigrationModeToDomainMigrationModeMapper>();
+
 
         // One MigrationItem row feeds two outputs: the full item DTO here and the preview user DTO
         // below. Callers choose between them by the destination type they request.

@@ -4,7 +4,7 @@ using ObbeNo.DataAccess.Repositories.Interfaces;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
-public class PlatformConnectionFileRepositoryPostgre : RepositoryPostgreBase, IPlatformConnectionFileRepository
+public partial class PlatformConnectionFileRepositoryPostgre : RepositoryPostgreBase, IPlatformConnectionFileRepository
 {
     public PlatformConnectionFileRepositoryPostgre(IConnectionFactory connectionFactory)
         : base(connectionFactory)

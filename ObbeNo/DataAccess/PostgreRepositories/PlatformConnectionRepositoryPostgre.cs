@@ -6,7 +6,7 @@ using ObbeNo.DataAccess.Repositories.Interfaces;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
-public class PlatformConnectionRepositoryPostgre : RepositoryPostgreBase, IPlatformConnectionRepository
+public partial class PlatformConnectionRepositoryPostgre : RepositoryPostgreBase, IPlatformConnectionRepository
 {
     private const string ProjectCountSql =
         "(SELECT COUNT(DISTINCT pc.ProjectId) FROM ProjectConnections pc WHERE pc.SourceConnectionId = c.Id OR pc.DestinationConnectionId = c.Id)";

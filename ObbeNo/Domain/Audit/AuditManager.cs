@@ -31,6 +31,11 @@ public class AuditManager : IAuditManager
         _auditRepository.Insert(entry);
     }
 
+    public void AuditAction(AuditMessage message, string action, string actionParameters)
+    {
+        AuditAction(message, null, action, actionParameters);
+    }
+
     public void AuditError(AuditMessage message, Exception exception)
     {
         ArgumentNullException.ThrowIfNull(message);

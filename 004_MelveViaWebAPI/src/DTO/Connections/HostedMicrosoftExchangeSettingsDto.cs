@@ -22,5 +22,10 @@ namespace MelveVia.Web.API.DTO.Connections
         public string? DirectExchangeEwsUrl { get; set; }
         public required ExchangeWSAuthenticationMethod AuthenticationMethod { get; set; }
         public required ExchangeCredentialMethod CredentialMethod { get; set; }
+        /// <summary>
+        /// The test user's password, which the settings validator requires.
+        /// </summary>
+        [WriteOnlySecret]
+        public string? TestPassword { get; set; }
     }
 }

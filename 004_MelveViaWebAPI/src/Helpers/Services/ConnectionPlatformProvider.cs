@@ -81,6 +81,8 @@ namespace MelveVia.Web.API.Helpers.Services
             // enum value appears only after it is tagged.
             var result = Enum.GetValues(innerType)
                 .Cast<Enum>()
+                // Other spellings of a platform share its value; each platform is listed once.
+                .Distinct()
                 .Where(p =>
                 {
                     var groupAttr = AttributesHelper.ReadEnumAttribute<PlatformGroupAttribute>(p);

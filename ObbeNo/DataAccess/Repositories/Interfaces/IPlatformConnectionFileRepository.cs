@@ -2,7 +2,7 @@ using ObbeNo.DataAccess.Models;
 
 namespace ObbeNo.DataAccess.Repositories.Interfaces;
 
-public interface IPlatformConnectionFileRepository
+public partial interface IPlatformConnectionFileRepository
 {
     PlatformConnectionFileEntry? GetConnectionFileByConnectionId(int connectionId, string instanceId);
 

@@ -3,7 +3,7 @@ using ObbeNo.DataAccess.Models;
 
 namespace ObbeNo.DataAccess.Repositories.Interfaces;
 
-public interface IPlatformConnectionRepository
+public partial interface IPlatformConnectionRepository
 {
     PlatformConnectionEntry? GetById(int id);
 

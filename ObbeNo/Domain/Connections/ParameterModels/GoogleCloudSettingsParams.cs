@@ -1,0 +1,21 @@
+using MelveVia.Migrate.Migration.Core;
+
+namespace ObbeNo.Domain.Connections.ParameterModels;
+
+/// <summary>
+/// The settings of a connection to a Google Cloud Storage bucket, as a request gives them.
+/// </summary>
+public class GoogleCloudSettingsParams : IGoogleSettingsParams
+{
+    public string DomainName { get; set; } = string.Empty;
+
+    public string? JsonKeyPath { get; set; }
+
+    public string? PrivateKeyPath { get; set; }
+
+    public GoogleAuthenticationMethod GoogleAuthenticationMethod { get; set; }
+
+    public string ServiceAccountEmail { get; set; } = string.Empty;
+
+    public string BucketName { get; set; } = string.Empty;
+}

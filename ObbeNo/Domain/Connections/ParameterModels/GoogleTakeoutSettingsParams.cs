@@ -1,0 +1,23 @@
+using MelveVia.Migrate.Migration.Core;
+
+namespace ObbeNo.Domain.Connections.ParameterModels;
+
+/// <summary>
+/// The settings of a connection to Google Takeout exports in a Google Cloud Storage bucket, as a request gives them.
+/// </summary>
+public class GoogleTakeoutSettingsParams : IGoogleSettingsParams
+{
+    public string DomainName { get; set; } = string.Empty;
+
+    public string? JsonKeyPath { get; set; }
+
+    public string? PrivateKeyPath { get; set; }
+
+    public GoogleAuthenticationMethod GoogleAuthenticationMethod { get; set; }
+
+    public string ServiceAccountEmail { get; set; } = string.Empty;
+
+    public string BucketName { get; set; } = string.Empty;
+
+    public string TakeoutPrefix { get; set; } = string.Empty;
+}
