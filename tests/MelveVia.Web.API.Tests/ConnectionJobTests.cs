@@ -1,12 +1,15 @@
 using System.Net;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
 using Xunit;
 
 namespace MelveVia.Web.API.Tests
 {
-    // One test a job of the started web API, over HTTP: the platform connections (api/<Platform>Connections)
-    // and the connection catalogue (api/Connections).
+    // One test a job of the started web API, over HTTP: the platform connections (api/<Platform>Connections),
+    // the connection catalogue (api/Connections), file uploads (api/FileUpload) and the domain
+    // replacement table (api/DomainReplacement).
     public class ConnectionJobTests : IClassFixture<WebApiHost>
     {
         private const int Source = 0;
@@ -16,6 +19,9 @@ namespace MelveVia.Web.API.Tests
         public ConnectionJobTests(WebApiHost host)
         {
             _host = host;
+            // Connection files are kept per instance of the product; the installer writes its id
+            // to the Windows registry, here it is set in memory.
+            MelveVia.Migrate.Common.InstanceHelper.WriteInstanceId("webapi-tests");
         }
 
         [PostgresFact]
@@ -73,6 +79,64 @@ namespace MelveVia.Web.API.Tests
             Assert.Contains(withProjects.GetProperty("connections").EnumerateArray(), c => c.GetProperty("id").GetInt32() == id && c.GetProperty("numberOfConnectedProjects").GetInt32() == 0);
             Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/Connections?connectionId={id}")).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Connections?connectionId={id}")).StatusCode);
+        }
+
+        [PostgresFact]
+        public async Task A_google_workspace_destination_takes_an_uploaded_json_key_and_keeps_the_file()
+        {
+            var client = await _host.SignedIn();
+            var key = Encoding.UTF8.GetBytes("{\"type\":\"service_account\",\"client_email\":\"migrator@example.iam.gserviceaccount.com\"}");
+            var wrongKind = await Upload(client, "key.txt", key, ".json");
+            var upload = await Upload(client, "key.json", key, ".json", "Google");
+            var path = (await upload.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("relativePath").GetString();
+
+            var created = await client.PostAsJsonAsync("/api/GoogleWorkspaceConnections", new { name = "Workspace", connectionType = 1, settings = new { domainName = "example.com", adminUserName = "admin@example.com", googleAuthenticationMethod = 1, jsonKeyPath = path } });
+
+            Assert.Equal(HttpStatusCode.BadRequest, wrongKind.StatusCode);
+            Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+            var body = await created.Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal("migrator@example.iam.gserviceaccount.com", body.GetProperty("settings").GetProperty("serviceAccountEmailAddress").GetString());
+            var id = body.GetProperty("id").GetInt32();
+            Assert.Equal(key.Length, await client.GetFromJsonAsync<long>($"/api/GoogleWorkspaceConnections/{id}/file-size"));
+            Assert.Equal("ImportGoogleJsonPath", _host.Scalar<string>($"SELECT Name FROM PlatformConnectionFiles WHERE ConnectionId = {id}"));
+            var missing = await client.PostAsJsonAsync("/api/GoogleWorkspaceConnections", new { name = "Workspace 2", connectionType = 1, settings = new { domainName = "example.com", adminUserName = "admin@example.com", googleAuthenticationMethod = 1, jsonKeyPath = "none/key.json" } });
+            Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
+        }
+
+        [PostgresFact]
+        public async Task A_domain_replacement_file_is_uploaded_for_a_batch_and_its_rows_are_read()
+        {
+            var client = await _host.SignedIn();
+            var configurationId = _host.AddBatch();
+
+            var upload = await Upload(client, "domains.csv", Encoding.UTF8.GetBytes("Old.example.com,new.example.com\nother.example.org,new.example.com\n"), ".csv", configurationId: configurationId);
+
+            Assert.Equal(HttpStatusCode.OK, upload.StatusCode);
+            var body = await upload.Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal(2, body.GetProperty("items").GetArrayLength());
+            var rows = await client.GetFromJsonAsync<JsonElement>($"/api/DomainReplacement/get-rows?configurationId={configurationId}&relativePath={Uri.EscapeDataString(body.GetProperty("relativePath").GetString()!)}");
+            Assert.Contains(rows.EnumerateArray(), r => r.GetProperty("name").GetString() == "old.example.com" && r.GetProperty("value").GetString() == "new.example.com");
+        }
+
+        private static Task<HttpResponseMessage> Upload(HttpClient client, string fileName, byte[] content, string accept, string? platform = null, Guid? configurationId = null)
+        {
+            var form = new MultipartFormDataContent();
+            var file = new ByteArrayContent(content);
+            file.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+            form.Add(file, "UploadedFile", fileName);
+            form.Add(new StringContent(accept), "Accept");
+            if (platform != null)
+            {
+                form.Add(new StringContent(platform), "Platform");
+            }
+
+            if (configurationId != null)
+            {
+                form.Add(new StringContent(configurationId.ToString()!), "ConfigurationId");
+                return client.PostAsync("/api/DomainReplacement/upload", form);
+            }
+
+            return client.PostAsync("/api/FileUpload/upload", form);
         }
 
         private static object Imap(string server, string password) => new { serverAddress = server, serverPort = 993, startTls = true, testUsername = "tester", testPassword = password };

@@ -76,6 +76,28 @@ namespace MelveVia.Web.API.Tests
 
         public void Execute(string sql) => Execute(_connectionString, sql);
 
+        /// <summary>
+        /// A project of the administrator's customer with one batch, written straight into the
+        /// database; returns the batch's id.
+        /// </summary>
+        public Guid AddBatch(string configuration = null)
+        {
+            var projectId = Guid.NewGuid();
+            var configurationId = Guid.NewGuid();
+            using var connection = new NpgsqlConnection(_connectionString);
+            connection.Open();
+            using var command = new NpgsqlCommand(@"
+INSERT INTO Projects (Id, CustomerId, Domain, CreatedBy) SELECT @project, ""CustomerId"", @name, ""Id"" FROM ""AspNetUsers"" WHERE ""UserName"" = @admin;
+INSERT INTO Configurations (Id, ProjectId, Name, Configuration, CreatedBy) SELECT @configuration, @project, 'Batch', @data, ""Id"" FROM ""AspNetUsers"" WHERE ""UserName"" = @admin", connection);
+            command.Parameters.AddWithValue("project", projectId);
+            command.Parameters.AddWithValue("configuration", configurationId);
+            command.Parameters.AddWithValue("name", "Project " + projectId.ToString("N"));
+            command.Parameters.AddWithValue("admin", AdminLogin);
+            command.Parameters.AddWithValue("data", (object)configuration ?? DBNull.Value);
+            command.ExecuteNonQuery();
+            return configurationId;
+        }
+
         public T Scalar<T>(string sql)
         {
             using var connection = new NpgsqlConnection(_connectionString);

@@ -258,6 +258,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddScoped<IUserProfileHelper, UserProfileHelper>();
             services.AddScoped<IAdminUserHelper, AdminUserHelper>();
             services.AddScoped<IAdminAuditHelper, AdminAuditHelper>();
+            services.AddSingleton<IUploadedFileChecker, UploadedFileChecker>();
+            services.AddSingleton<IFileUploadHelper, FileUploadHelper>();
+            services.AddSingleton<IDomainReplacementHelper, DomainReplacementHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IConnectionConfigurationHelper, ConnectionConfigurationHelper>();
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
@@ -270,8 +273,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
-            services.AddSingleton<IUploadedFileChecker, UploadedFileChecker>();
-            services.AddSingleton<IFileUploadHelper, FileUploadHelper>();
             services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
@@ -279,7 +280,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IResourcesManager, ResourcesManager>();
             services.AddSingleton<IConfigurationFilesManager, ConfigurationFilesManager>();
             services.AddSingleton<ISettingsMetadataResolver, SettingsMetadataResolver>();
-            services.AddSingleton<IDomainReplacementHelper, DomainReplacementHelper>();
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();

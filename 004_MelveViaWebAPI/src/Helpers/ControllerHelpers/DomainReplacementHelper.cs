@@ -50,7 +50,7 @@ public class DomainReplacementHelper : IDomainReplacementHelper
         ThrowIf.Argument.IsEmpty(relativePath, nameof(relativePath));
         string fullPath;
         bool isTempFile = false;
-        string tempFolder = _storageLocationManager.GetTempFolder(create: false);
+        string tempFolder = _storageLocationManager.GetTempFolder(false);
         fullPath = FileHelper.GetSafeFullPath(tempFolder, relativePath);
         // When the uploaded file is no longer in the temp folder, the pairs are rebuilt from the
         // source file saved with the configuration.
