@@ -47,8 +47,8 @@ using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.Tokens;
 using ObbeNo.Common;
 using ObbeNo.Common.EncryptionManager;
-#if NOT_YET_BUILT
 using ObbeNo.Common.Notification;
+#if NOT_YET_BUILT
 #endif
 using ObbeNo.Common.User;
 using ObbeNo.Common.Utils;
@@ -71,12 +71,12 @@ using ObbeNo.Domain.Flamingo;
 #endif
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
+using ObbeNo.Domain.Notification;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
-using ObbeNo.Domain.Notification;
 using ObbeNo.Domain.PortalStatistics;
 using ObbeNo.Domain.PrimaryServiceRegistry;
 using ObbeNo.Domain.Resources;
@@ -158,11 +158,11 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IServerLicenseVerifier, ServerLicenseVerifier>();
 #endif
             services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
-#if NOT_YET_BUILT
-            services.AddSingleton<ILicenseManager, LicenseManager>();
             services.AddSingleton<INotifier, SignalRNotifier>();
             services.AddSingleton<INotificationManager, NotificationManager>();
             services.AddSingleton<INotificationPublisher, NotificationPublisher>();
+#if NOT_YET_BUILT
+            services.AddSingleton<ILicenseManager, LicenseManager>();
             services.AddSingleton<ICloudHostNameResolver, CloudHostNameResolver>();
             services.AddSingleton<IPrimaryServiceGuard, PrimaryServiceGuard>();
 

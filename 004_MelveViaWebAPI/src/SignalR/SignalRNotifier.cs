@@ -1,6 +1,6 @@
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
-using MelveVia.Migrate.Common.ThrowIf;
+using static MelveVia.Migrate.Common.ThrowIf;
 using MelveVia.Web.API.SignalR;
 using Microsoft.AspNetCore.SignalR;
 using ObbeNo.Common.Notification;

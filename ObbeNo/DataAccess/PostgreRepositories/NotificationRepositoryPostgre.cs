@@ -2,7 +2,7 @@ using ObbeNo.DataAccess.Repositories.Interfaces;
 
 namespace ObbeNo.DataAccess.PostgreRepositories;
 
-public class NotificationRepositoryPostgre : RepositoryPostgreBase, INotificationRepository
+public partial class NotificationRepositoryPostgre : RepositoryPostgreBase, INotificationRepository
 {
     public NotificationRepositoryPostgre(IConnectionFactory connectionFactory)
         : base(connectionFactory)

@@ -482,6 +482,25 @@ RETURNS void LANGUAGE sql AS $$
     DELETE FROM melvevia.auth_datas WHERE ConnectionId = p_connection_id AND (p_identifier IS NULL OR Identifier = p_identifier)
 $$;
 
+-- The portal's notifications (ObbeNo.Common.Notification.NotificationManager): Level 0 for all users,
+-- 1 for a customer's users, 2 for one user; Title and Message are serialized
+-- ObbeNo.Domain.Localization.NotificationMessage values.
+CREATE TABLE IF NOT EXISTS Notifications (
+    Id bigserial PRIMARY KEY,
+    Level int NOT NULL,
+    UserId uuid,
+    CustomerId uuid,
+    ConfigurationId uuid,
+    Type int NOT NULL,
+    MetaType int NOT NULL DEFAULT 0,
+    HighPriority boolean NOT NULL DEFAULT false,
+    Title text NOT NULL,
+    Message text NOT NULL,
+    Date timestamptz NOT NULL DEFAULT now(),
+    Viewed boolean NOT NULL DEFAULT false
+);
+CREATE INDEX IF NOT EXISTS IX_Notifications_CustomerId ON Notifications (CustomerId);
+
 -- Values the programs share, one row per AppMetadataType (the token secrets of
 -- ObbeNo.Domain.Jwt.JwtSecretProvider).
 CREATE TABLE IF NOT EXISTS AppMetadata (

@@ -3,6 +3,6 @@ namespace ObbeNo.DataAccess.Repositories.Interfaces;
 /// <summary>
 /// Registered by the programs; no code of theirs calls it yet.
 /// </summary>
-public interface INotificationRepository
+public partial interface INotificationRepository
 {
 }
