@@ -27,8 +27,8 @@ using MelveVia.Migrate.Migration.PowerShell;
 using MelveVia.Migrate.Migration.PowerShell.Exchange;
 #endif
 using MelveVia.Web.API.Helpers;
-#if NOT_YET_BUILT
 using MelveVia.Web.API.Helpers.ConfigSettings;
+#if NOT_YET_BUILT
 #endif
 using MelveVia.Web.API.Helpers.ControllerHelpers;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
@@ -261,6 +261,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IUploadedFileChecker, UploadedFileChecker>();
             services.AddSingleton<IFileUploadHelper, FileUploadHelper>();
             services.AddSingleton<IDomainReplacementHelper, DomainReplacementHelper>();
+            services.AddSingleton<ISettingsMetadataResolver, SettingsMetadataResolver>();
 #if NOT_YET_BUILT
             services.AddSingleton<IConnectionConfigurationHelper, ConnectionConfigurationHelper>();
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
@@ -279,7 +280,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
             services.AddSingleton<IResourcesManager, ResourcesManager>();
             services.AddSingleton<IConfigurationFilesManager, ConfigurationFilesManager>();
-            services.AddSingleton<ISettingsMetadataResolver, SettingsMetadataResolver>();
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();

@@ -81,7 +81,7 @@ public class GeneralAdvancedSettingsDtoToGeneralMigrationAdvancedMapper : IMappi
             TraceGoogleWebRequests = source.TraceGoogleWebRequests,
             TraceMicrosoftGraphWebRequests = source.TraceMicrosoftGraphWebRequests,
             CentralisedLogging = source.CentralizedLoggingEnabled,
-            ProxyType = source.ProxyType is not null ? source.ProxyType.Value: null,
+            ProxyType = source.ProxyType is not null ? (MelveVia.Migrate.Common.ProxyType)source.ProxyType.Value: null,
             Address = source.Address,
             Username = source.Username,
             Password = source.Password,

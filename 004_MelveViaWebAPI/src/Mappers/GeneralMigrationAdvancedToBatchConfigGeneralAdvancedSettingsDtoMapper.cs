@@ -80,7 +80,7 @@ public class GeneralMigrationAdvancedToBatchConfigGeneralAdvancedSettingsDtoMapp
             TraceGoogleWebRequests = source.TraceGoogleWebRequests,
             TraceMicrosoftGraphWebRequests = source.TraceMicrosoftGraphWebRequests,
             CentralizedLoggingEnabled = source.CentralisedLogging,
-            ProxyType = source.ProxyType is not null ? source.ProxyType.Value : null,
+            ProxyType = source.ProxyType is not null ? (ProxyTypeDto)source.ProxyType.Value : null,
             Address = source.Address,
             Username = source.Username,
             Password = source.Password,

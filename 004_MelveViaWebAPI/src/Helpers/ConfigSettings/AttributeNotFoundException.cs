@@ -8,4 +8,5 @@ public class AttributeNotFoundException : Exception
 {
     public AttributeNotFoundException(string message) : base(message) { }
     public AttributeNotFoundException(string message, Exception innerException) : base(message, innerException) {}
+    public AttributeNotFoundException(string message, string propertyName) : base($"{message} Property: {propertyName}") {}
 }

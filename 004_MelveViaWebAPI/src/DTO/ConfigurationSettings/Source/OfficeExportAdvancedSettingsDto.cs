@@ -2,7 +2,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Web.API.Attributes;
-using MelveVia.Web.API.Configuration.DropdownOptions;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Base;
 using MelveVia.Web.API.DTO.Response;
 using ObbeNo.Domain.Attributes;

@@ -1,7 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Web.API.Attributes;
-using MelveVia.Web.API.Configuration.DropdownOptions;
 using ObbeNo.Domain.ConfigurationModels.Domain;
 using System.Text.Json.Serialization;
 

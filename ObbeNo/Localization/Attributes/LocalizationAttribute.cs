@@ -1,0 +1,18 @@
+namespace ObbeNo.Localization.Attributes;
+
+/// <summary>
+/// The localization keys of a setting's label and description.
+/// </summary>
+[AttributeUsage(AttributeTargets.Property)]
+public class LocalizationAttribute : Attribute
+{
+    public LocalizationAttribute(string nameKey, string descriptionKey)
+    {
+        NameKey = nameKey;
+        DescriptionKey = descriptionKey;
+    }
+
+    public string NameKey { get; }
+
+    public string DescriptionKey { get; }
+}
