@@ -234,7 +234,7 @@ namespace MelveVia.Tests.Service
         public void A_secondary_takes_its_own_settings_else_the_secondaries_defaults_else_the_primarys_and_defaults_are_stored_only_once()
         {
             var manager = new MemorySettings();
-            var resolver = new ServiceSettingsResolver(manager, new ServiceSettingsDefaultsCache(Microsoft.Extensions.Options.Options.Create(new ObbeNo.MigrationInterface.Grpc.ServiceConfig { MaxUsersPerNode = 7, RunSecondaryService = true })));
+            var resolver = new ServiceSettingsResolver(manager, new ServiceSettingsDefaultsCache(global::Microsoft.Extensions.Options.Options.Create(new ObbeNo.MigrationInterface.Grpc.ServiceConfig { MaxUsersPerNode = 7, RunSecondaryService = true })));
 
             resolver.CheckServiceSettings();
             Assert.Equal((7u, true), (manager.Primary!.MaxMigrationProcessesPerService, manager.Primary.RunSecondaryService));
