@@ -22,6 +22,14 @@ namespace MelveVia.Web.API
 
         public static string AuditConnectionUpdateError => nameof(AuditConnectionUpdateError);
 
+        public static string FailedToFetchRemoteConnections => nameof(FailedToFetchRemoteConnections);
+
+        public static string PleaseProvideValidConfigId => nameof(PleaseProvideValidConfigId);
+
+        public static string RemotePrimaryServerIsUnavailable => nameof(RemotePrimaryServerIsUnavailable);
+
+        public static string SomethingWentWrong => nameof(SomethingWentWrong);
+
         /// <summary>
         /// Keys of the migration requests' validation messages.
         /// </summary>

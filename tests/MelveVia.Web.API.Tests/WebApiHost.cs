@@ -74,6 +74,8 @@ namespace MelveVia.Web.API.Tests
             builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, LoopbackClient>());
         }
 
+        public string ConnectionString => _connectionString;
+
         public void Execute(string sql) => Execute(_connectionString, sql);
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using MelveVia.Web.API.Attributes;
-using MelveVia.Web.API.DTO.Extensions;
-using MelveVia.Web.API.DTO.Filter;
 using MelveVia.Web.API.DTO.Request;
 using MelveVia.Web.API.Filters;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;

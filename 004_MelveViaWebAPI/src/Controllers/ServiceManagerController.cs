@@ -4,7 +4,7 @@ using MelveVia.Web.API.DTO;
 using MelveVia.Web.API.DTO.Request;
 using MelveVia.Web.API.DTO.Response;
 using MelveVia.Web.API.Filters;
-using MelveVia.Grpc.Common.Models;
+using EventLogsPage = MelveVia.Grpc.Common.Models.EventLogsPage;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -72,13 +72,15 @@ using ObbeNo.Domain.Flamingo;
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
 using ObbeNo.Domain.Notification;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.License;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
 using ObbeNo.Domain.PortalStatistics;
+#endif
 using ObbeNo.Domain.PrimaryServiceRegistry;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Resources;
 using ObbeNo.Domain.RetryFailedItems;
 using ObbeNo.Domain.Settings;
@@ -118,9 +120,7 @@ namespace MelveVia.Web.API.Infrastructure
             // Config
             // Lines under NOT_YET_BUILT register classes that are not in the build yet
             // (build/not-yet-built.txt), or that need such classes; they come back with them.
-#if NOT_YET_BUILT
             services.Configure<NotificationConfiguration>(configuration.GetSection(nameof(NotificationConfiguration)));
-#endif
             // Each options class binds to the configuration section that carries its own class
             // name, so renaming one of these classes also renames the section it reads from.
             services.Configure<GrpcServicePortsConfig>(configuration.GetSection(nameof(GrpcServicePortsConfig)));
@@ -161,12 +161,12 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<INotifier, SignalRNotifier>();
             services.AddSingleton<INotificationManager, NotificationManager>();
             services.AddSingleton<INotificationPublisher, NotificationPublisher>();
-#if NOT_YET_BUILT
             services.AddSingleton<ILicenseManager, LicenseManager>();
+#if NOT_YET_BUILT
             services.AddSingleton<ICloudHostNameResolver, CloudHostNameResolver>();
+#endif
             services.AddSingleton<IPrimaryServiceGuard, PrimaryServiceGuard>();
 
-#endif
             services.Configure<FeatureSettings>(configuration.GetSection(nameof(FeatureSettings)));
             // The features object is built by a factory that reads the bound FeatureSettings
             // options. It is created once, on first resolve, and shared from then on.
@@ -218,11 +218,12 @@ namespace MelveVia.Web.API.Infrastructure
             // provider that built the singleton.
             services.AddSingleton<Func<IThrottlingNotificationManager>>(sp =>
                 () => sp.GetRequiredService<IThrottlingNotificationManager>());
+#endif
             services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
             // The tools client is built once by the gRPC factory, and that single instance is
             // reused for the life of the process.
             services.AddSingleton<IToolsService>(sp => sp.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService());
-            services.AddSingleton<INotificationsHelper, NotificationsHelper>();
+#if NOT_YET_BUILT
             services.Configure<NotificationConfiguration>(configuration.GetSection(typeof(NotificationConfiguration).Name));
 
 #endif
@@ -268,15 +269,12 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IAzureAdService, AzureAdService>();
             services.AddSingleton<ILicenseHelper, LicenseHelper>();
-            services.AddSingleton<ILicenseValidator, LicenseValidator>();
-            services.AddSingleton<IRemoteConnectionHelper, RemoteConnectionHelper>();
             services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
             services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
-            services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
             services.AddSingleton<IResourcesManager, ResourcesManager>();
             services.AddSingleton<IConfigurationFilesManager, ConfigurationFilesManager>();
@@ -291,13 +289,17 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
-            services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
             services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
             services.AddSingleton<IServiceSettingsHelper, ServiceSettingsHelper>();
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
 #endif
+            services.AddSingleton<ILicenseValidator, LicenseValidator>();
+            services.AddSingleton<IRemoteConnectionHelper, RemoteConnectionHelper>();
+            services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
+            services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
+            services.AddSingleton<INotificationsHelper, NotificationsHelper>();
             // Jwt
             services.AddKeyedSingleton<IJwtSecretProvider>(AppMetadataType.ManagementServer,
                 (sp, _) => ActivatorUtilities.CreateInstance<JwtSecretProvider>(sp, AppMetadataType.ManagementServer, InstanceIdSource.Portal));

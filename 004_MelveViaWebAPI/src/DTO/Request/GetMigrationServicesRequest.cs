@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using MelveVia.Web.API.Attributes;
+using MelveVia.Grpc.Common.Models.Enums;
 using ObbeNo.Common.Models;
 
 namespace MelveVia.Web.API.DTO.Request;

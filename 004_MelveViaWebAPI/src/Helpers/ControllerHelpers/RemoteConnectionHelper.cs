@@ -10,7 +10,7 @@ using MelveVia.Web.API.DTO.Request;
 using MelveVia.Web.API.DTO.Response;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
-using MelveVia.Web.API.Translations.Resources;
+using ActionResult = Microsoft.AspNetCore.Mvc.ActionResult;
 using Grpc.Core;
 using Microsoft.AspNetCore.Mvc;
 using ObbeNo.Common.Models;

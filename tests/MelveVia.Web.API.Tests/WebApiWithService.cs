@@ -1,0 +1,122 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+using Npgsql;
+using ObbeNo.DataAccess;
+
+namespace MelveVia.Web.API.Tests
+{
+    // The started web API with the migration service (037) started as its README says, from its own
+    // output folder, on a database of its own and free ports that the web API's settings name; the
+    // web API's gRPC clients find the primary through the master registry, where the primary's
+    // machine is written as the service writes it into its own.
+    public sealed class WebApiWithService : WebApiHost
+    {
+        private readonly int _primaryPort = FreePort(), _secondaryPort = FreePort(), _resultsPort = FreePort();
+        private readonly StringBuilder _output = new();
+        private readonly Process _process;
+        private string _serviceDatabase;
+
+        public WebApiWithService()
+        {
+            if (ConnectionString == null)
+            {
+                return;
+            }
+
+            var testProject = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", ".."));
+            var folder = Path.GetFullPath(Path.Combine(testProject, "..", "..", "037_part", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
+            var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
+            info.ArgumentList.Add(Path.Combine(folder, "MelveVia.MigrationService.dll"));
+            foreach (var argument in Ports().Select(p => $"--GrpcServicePortsConfig:{p.Key}={p.Value}")
+                .Append("--ConnectionStrings:SqlConnection=" + new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(ServiceDatabase()))
+                .Append("--ServiceConfig:MaxUsersPerNode=0"))
+            {
+                info.ArgumentList.Add(argument);
+            }
+
+            _process = Process.Start(info)!;
+            _process.OutputDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
+            _process.ErrorDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+            var end = DateTime.UtcNow.AddSeconds(60);
+            while (!Output.Contains("Secondary service " + Environment.MachineName))
+            {
+                if (DateTime.UtcNow > end || _process.HasExited)
+                {
+                    throw new TimeoutException("The migration service did not start:" + Environment.NewLine + Output);
+                }
+
+                Thread.Sleep(100);
+            }
+
+            Execute($"INSERT INTO MasterRegistry (Id, MasterEndpoint, Timestamp) VALUES (1, '{Environment.MachineName}', now())");
+        }
+
+        public string Output
+        {
+            get { lock (_output) { return _output.ToString(); } }
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            base.ConfigureWebHost(builder);
+            foreach (var (key, value) in Ports())
+            {
+                builder.UseSetting("GrpcServicePortsConfig:" + key, value.ToString());
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _process != null)
+            {
+                _process.Kill(true);
+                _process.WaitForExit();
+                _process.Dispose();
+            }
+
+            base.Dispose(disposing);
+            if (disposing && _serviceDatabase != null)
+            {
+                NpgsqlConnection.ClearAllPools();
+                Server($"DROP DATABASE IF EXISTS {_serviceDatabase} WITH (FORCE)");
+            }
+        }
+
+        private string ServiceDatabase()
+        {
+            _serviceDatabase = new NpgsqlConnectionStringBuilder(ConnectionString).Database + "_service";
+            Server($"CREATE DATABASE {_serviceDatabase}");
+            return new NpgsqlConnectionStringBuilder(ConnectionString) { Database = _serviceDatabase }.ConnectionString;
+        }
+
+        private static void Server(string sql)
+        {
+            using var connection = new NpgsqlConnection(Environment.GetEnvironmentVariable(PostgresFactAttribute.Variable));
+            connection.Open();
+            using var command = new NpgsqlCommand(sql, connection);
+            command.ExecuteNonQuery();
+        }
+
+        private Dictionary<string, int> Ports() => new()
+        {
+            ["PrimaryServicePort"] = _primaryPort,
+            ["SecondaryServicePort"] = _secondaryPort,
+            ["ResultsLogsServicePort"] = _resultsPort
+        };
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
