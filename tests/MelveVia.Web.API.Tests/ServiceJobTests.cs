@@ -7,8 +7,10 @@ namespace MelveVia.Web.API.Tests
 {
     // One test a job of the started web API that goes through the started migration service, or
     // reads what the programs keep for the portal: remote servers (api/RemoteConnection), the
-    // migration services (api/ServiceManager), project maintenance (api/ProjectMaintenance) and
-    // notifications (api/Notification).
+    // migration services (api/ServiceManager), their settings (api/ServiceSettings), connection
+    // tests (api/TestConnection), project maintenance (api/ProjectMaintenance) and notifications
+    // (api/Notification). The service keeps its own database, so it knows no connection of the
+    // web API's.
     public class ServiceJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -61,6 +63,34 @@ SELECT 2, ""Id"", 0, '{{""Key"":""Title"",""Args"":[]}}', '{{""Key"":""Batch {{0
 
             Assert.Equal(HttpStatusCode.OK, viewed.StatusCode);
             Assert.Empty((await client.GetFromJsonAsync<JsonElement>("/api/Notification")).GetProperty("notifications").EnumerateArray());
+        }
+    
+        [PostgresFact]
+        public async Task The_primary_service_settings_carry_the_started_services_defaults()
+        {
+            var client = await host.SignedIn();
+
+            var settings = await client.GetFromJsonAsync<JsonElement>("/api/ServiceSettings/get-primary-settings");
+
+            Assert.True(settings.GetProperty("runSecondaryService").GetProperty("defaultValue").GetBoolean());
+        }
+
+        [PostgresFact]
+        public async Task A_connection_test_runs_on_the_service_which_reports_a_connection_it_does_not_know()
+        {
+            var client = await host.SignedIn();
+
+            var started = await client.PostAsJsonAsync("/api/TestConnection/start", new { connectionId = 999, testConnectionType = 0 });
+            var testId = (await started.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("testId").GetString();
+            JsonElement result;
+            var end = DateTime.UtcNow.AddSeconds(30);
+            while (!(result = await client.GetFromJsonAsync<JsonElement>("/api/TestConnection/" + testId)).GetProperty("completed").GetBoolean())
+            {
+                Assert.True(DateTime.UtcNow < end, result.ToString());
+                await Task.Delay(200);
+            }
+
+            Assert.Equal("The connection was not found.", Assert.Single(result.GetProperty("results").EnumerateArray()).GetProperty("message").GetString());
         }
     }
 }

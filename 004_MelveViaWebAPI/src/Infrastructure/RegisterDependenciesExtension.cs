@@ -83,7 +83,9 @@ using ObbeNo.Domain.PrimaryServiceRegistry;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Resources;
 using ObbeNo.Domain.RetryFailedItems;
+#endif
 using ObbeNo.Domain.Settings;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
 using ObbeNo.Domain.UsersExport;
 #endif
@@ -273,7 +275,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
-            services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
             services.AddSingleton<IResourcesManager, ResourcesManager>();
@@ -289,8 +290,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
-            services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
-            services.AddSingleton<IServiceSettingsHelper, ServiceSettingsHelper>();
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
@@ -300,6 +299,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
             services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
+            services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
+            services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
+            services.AddSingleton<IServiceSettingsHelper, ServiceSettingsHelper>();
             // Jwt
             services.AddKeyedSingleton<IJwtSecretProvider>(AppMetadataType.ManagementServer,
                 (sp, _) => ActivatorUtilities.CreateInstance<JwtSecretProvider>(sp, AppMetadataType.ManagementServer, InstanceIdSource.Portal));
