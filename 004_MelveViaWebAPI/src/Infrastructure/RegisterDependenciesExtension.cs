@@ -244,7 +244,6 @@ namespace MelveVia.Web.API.Infrastructure
 #if NOT_YET_BUILT
             services.AddSingleton<IUserManager, UserManager>();
             services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
-            services.AddSingleton<IWebEventsToBrowser, WebEventsToBrowser>();
 #endif
             // Each resolve creates a new RestClient, so no client state is shared between
             // consumers.
@@ -299,6 +298,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
             services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
+            services.AddSingleton<IWebEventsToBrowser, WebEventsToBrowser>();
             services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
             services.AddSingleton<IServiceSettingsHelper, ServiceSettingsHelper>();
