@@ -48,6 +48,16 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
+        public async Task The_services_callbacks_take_only_the_service_scheme()
+        {
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsync("/api/Command/secondarymigrationservicesupdated", null);
+
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+
+        [PostgresFact]
         public async Task A_users_notification_is_listed_until_it_is_viewed()
         {
             var client = await host.SignedIn();

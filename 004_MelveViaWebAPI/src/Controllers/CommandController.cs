@@ -7,6 +7,7 @@ using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using ActionResult = Microsoft.AspNetCore.Mvc.ActionResult;
 using ObbeNo.Domain.AzureActiveDirectory;
 using System.Runtime.ExceptionServices;
 using System.Text.Json;

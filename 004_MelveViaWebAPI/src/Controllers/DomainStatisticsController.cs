@@ -41,7 +41,7 @@ public class DomainStatisticsController :ControllerBase
     [ProducesResponseType<ProblemDetails>(404)]
     [ProducesResponseType<ProblemDetails>(409)]
     [AuthorizationTypeFilter(AuthorizationCheckType.ProjectDataAccess)]
-    [AuditTypeFilter(actionName: "Audit_Calculate_Migration_Time_Estimate_Action", errorName: "Audit_Calculate_Migration_Time_Estimate_Error")]
+    [AuditTypeFilter("Audit_Calculate_Migration_Time_Estimate_Action", "Audit_Calculate_Migration_Time_Estimate_Error")]
     public CalculateMigrationTimeEstimateResponse CalculateMigrationTimeEstimate([FromBody][AuthorizationMap(ParameterMap.ComplexObject)] CalculateMigrationTimeEstimateRequest request)
     {
         // The 409 listed above can only come from the helper, since this action adds no checks of

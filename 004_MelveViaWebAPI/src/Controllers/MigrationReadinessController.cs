@@ -1,4 +1,4 @@
-using MelveVia.Grpc.Common.Models;
+using MigrationReadinessScanState = MelveVia.Grpc.Common.Models.MigrationReadinessScanState;
 
 using MelveVia.Web.API.Attributes;
 using MelveVia.Web.API.DTO.Request;

@@ -1,6 +1,7 @@
 using System.Text.Json.Serialization;
 using MelveVia.Migrate.Migration.Core;
 using FluentValidation;
+using MelveVia.Grpc.Common.Models.Enums;
 using ObbeNo.Common.Models;
 
 namespace MelveVia.Web.API.DTO.Request
