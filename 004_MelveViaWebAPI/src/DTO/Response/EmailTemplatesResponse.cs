@@ -1,4 +1,3 @@
-using MelveVia.Email.Notifications.API.DTO.Response;
 
 namespace MelveVia.Web.API.DTO.Response
 {
