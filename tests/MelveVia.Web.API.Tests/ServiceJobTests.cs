@@ -9,8 +9,7 @@ namespace MelveVia.Web.API.Tests
     // reads what the programs keep for the portal: remote servers (api/RemoteConnection), the
     // migration services (api/ServiceManager), their settings (api/ServiceSettings), connection
     // tests (api/TestConnection), project maintenance (api/ProjectMaintenance) and notifications
-    // (api/Notification). The service keeps its own database, so it knows no connection of the
-    // web API's.
+    // (api/Notification).
     public class ServiceJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -86,11 +85,16 @@ SELECT 2, ""Id"", 0, '{{""Key"":""Title"",""Args"":[]}}', '{{""Key"":""Batch {{0
         }
 
         [PostgresFact]
-        public async Task A_connection_test_runs_on_the_service_which_reports_a_connection_it_does_not_know()
+        public async Task A_connection_test_runs_on_the_service_which_reports_another_connection_of_the_same_server()
         {
+            MelveVia.Migrate.Common.InstanceHelper.WriteInstanceId("webapi-tests");
             var client = await host.SignedIn();
+            var imap = new { serverAddress = "imap.example.com", serverPort = 993, startTls = true, testUsername = "tester", testPassword = "secret" };
+            await client.PostAsJsonAsync("/api/ImapConnections", new { name = "First", connectionType = 0, settings = imap });
+            var second = await client.PostAsJsonAsync("/api/ImapConnections", new { name = "Second", connectionType = 0, settings = imap });
+            var connectionId = (await second.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
 
-            var started = await client.PostAsJsonAsync("/api/TestConnection/start", new { connectionId = 999, testConnectionType = 0 });
+            var started = await client.PostAsJsonAsync("/api/TestConnection/start", new { connectionId, testConnectionType = 0 });
             var testId = (await started.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("testId").GetString();
             JsonElement result;
             var end = DateTime.UtcNow.AddSeconds(30);
@@ -100,7 +104,8 @@ SELECT 2, ""Id"", 0, '{{""Key"":""Title"",""Args"":[]}}', '{{""Key"":""Batch {{0
                 await Task.Delay(200);
             }
 
-            Assert.Equal("The connection was not found.", Assert.Single(result.GetProperty("results").EnumerateArray()).GetProperty("message").GetString());
+            var collision = result.GetProperty("results").EnumerateArray().Single(r => r.GetProperty("name").GetString() == "Collision");
+            Assert.Equal("Other connections use the same domain: First", collision.GetProperty("message").GetString());
         }
     }
 }

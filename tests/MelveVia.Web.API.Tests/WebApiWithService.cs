@@ -4,21 +4,18 @@ using System.Net.Sockets;
 using System.Text;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
-using Npgsql;
 using ObbeNo.DataAccess;
 
 namespace MelveVia.Web.API.Tests
 {
     // The started web API with the migration service (037) started as its README says, from its own
-    // output folder, on a database of its own and free ports that the web API's settings name; the
-    // web API's gRPC clients find the primary through the master registry, where the primary's
-    // machine is written as the service writes it into its own.
+    // output folder, on the same database and free ports that the web API's settings name; the web
+    // API's gRPC clients find the primary through the master registry.
     public sealed class WebApiWithService : WebApiHost
     {
         private readonly int _primaryPort = FreePort(), _secondaryPort = FreePort(), _resultsPort = FreePort();
         private readonly StringBuilder _output = new();
         private readonly Process _process;
-        private string _serviceDatabase;
 
         public WebApiWithService()
         {
@@ -32,7 +29,7 @@ namespace MelveVia.Web.API.Tests
             var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
             info.ArgumentList.Add(Path.Combine(folder, "MelveVia.MigrationService.dll"));
             foreach (var argument in Ports().Select(p => $"--GrpcServicePortsConfig:{p.Key}={p.Value}")
-                .Append("--ConnectionStrings:SqlConnection=" + new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(ServiceDatabase()))
+                .Append("--ConnectionStrings:SqlConnection=" + new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(ConnectionString))
                 .Append("--ServiceConfig:MaxUsersPerNode=0"))
             {
                 info.ArgumentList.Add(argument);
@@ -53,8 +50,6 @@ namespace MelveVia.Web.API.Tests
 
                 Thread.Sleep(100);
             }
-
-            Execute($"INSERT INTO MasterRegistry (Id, MasterEndpoint, Timestamp) VALUES (1, '{Environment.MachineName}', now())");
         }
 
         public string Output
@@ -81,26 +76,6 @@ namespace MelveVia.Web.API.Tests
             }
 
             base.Dispose(disposing);
-            if (disposing && _serviceDatabase != null)
-            {
-                NpgsqlConnection.ClearAllPools();
-                Server($"DROP DATABASE IF EXISTS {_serviceDatabase} WITH (FORCE)");
-            }
-        }
-
-        private string ServiceDatabase()
-        {
-            _serviceDatabase = new NpgsqlConnectionStringBuilder(ConnectionString).Database + "_service";
-            Server($"CREATE DATABASE {_serviceDatabase}");
-            return new NpgsqlConnectionStringBuilder(ConnectionString) { Database = _serviceDatabase }.ConnectionString;
-        }
-
-        private static void Server(string sql)
-        {
-            using var connection = new NpgsqlConnection(Environment.GetEnvironmentVariable(PostgresFactAttribute.Variable));
-            connection.Open();
-            using var command = new NpgsqlCommand(sql, connection);
-            command.ExecuteNonQuery();
         }
 
         private Dictionary<string, int> Ports() => new()

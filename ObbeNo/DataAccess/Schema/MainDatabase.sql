@@ -3,6 +3,9 @@
 -- it only adds what is missing, so it can run again on a database it set up.
 -- The Identity tables follow Entity Framework's names (quoted); the other names are unquoted,
 -- so PostgreSQL keeps them in lower case and Dapper maps them to the entities' properties.
+-- They go into the public schema: the schema melvevia below would otherwise come first in the
+-- search path of a role named melvevia ("$user"), and a second run would create them there again.
+SET search_path = public;
 
 CREATE TABLE IF NOT EXISTS SchemaVersions (
     Id serial PRIMARY KEY,
