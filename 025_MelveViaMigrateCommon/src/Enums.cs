@@ -270,6 +270,7 @@ namespace MelveVia.Migrate.Common
     {
         Default = 0,
         Explicit = 1,
+        Custom = Explicit,
     }
 
     public enum BackingFileOperation
@@ -287,7 +288,8 @@ namespace MelveVia.Migrate.Common
         /// <summary>
         /// All is 0, so a default RecipientType means every recipient kind.
         /// </summary>
-        All=0, To=1, Cc=2, Bcc=3, From=4
+        All=0, To=1, Cc=2, Bcc=3, From=4,
+        ALL = All, TO = To, CC = Cc, BCC = Bcc, SENDER = From
     }
 
     /// <summary>

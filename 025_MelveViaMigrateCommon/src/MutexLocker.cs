@@ -13,6 +13,7 @@ namespace MelveVia.Migrate.Common
     {
         private static readonly Logger logger;
         public const string StatsMutexTemplate = @"Global\ObbeNo.MigrationStats.Processor.{0}";
+        public const string DocumentMutexId = @"Global\ObbeNo.Document.";
         private static MutexSecurity mutexAccess;
 
         static MutexLocker()

@@ -37,7 +37,7 @@ public static class StreamExtensions
     /// </summary>
     /// <returns>Number of bytes read</returns>
     /// <remarks>IMPORTANT, DANGEROUSLY, BUFFER DOESN'T RESET! It rewrite existed date</remarks>
-    public static int FillBufferFromStream(this Stream stream, byte[] buffer, int bufferPos)
+    public static int FillBufferFromStream(this Stream stream, byte[] buffer, int bufferPos = 0)
     {
         // Reads until the buffer is full or the stream returns 0. A short count therefore means
         // end of stream.

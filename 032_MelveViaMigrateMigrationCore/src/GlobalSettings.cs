@@ -104,7 +104,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// <summary>
         /// Gets or sets the id which is for internal use.
         /// </summary>
-        [PrimaryKey(inCreationSceme: true)]
+        [PrimaryKey(true)]
         public string Id { get => ID; set { } } ////read only id
 
         /// <summary>

@@ -840,7 +840,7 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return MimeType == MimeTypes.GDRIVE_SHORTCUT;
+                return MimeType == MimeTypes.MimeTypeShortcut;
             }
         }
 

@@ -647,7 +647,7 @@ namespace MelveVia.Migrate.Migration.Core
             string[] exceptionHeaders = { "x-mimetrack", "x-auto-generated-message-id", "x-auto-original-message-id" };
             HashSet<string> exceptionHeadersSet = new HashSet<string>(exceptionHeaders, StringComparer.OrdinalIgnoreCase);
 
-            var headerCollection = StringUtil.GetMessageHeaderCollection(emailMessage.Header, keepComment: true);
+            var headerCollection = StringUtil.GetMessageHeaderCollection(emailMessage.Header);
 
             HashSet<string> headersToRemove = new HashSet<string>();
 

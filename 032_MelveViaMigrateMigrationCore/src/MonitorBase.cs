@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Utils;
+using MelveVia.Migrate.Common.Exceptions;
 using Microsoft.Extensions.Logging;
 using MelveVia.Migrate.Migration.Core.Coop;
 using MelveVia.Migrate.Migration.Core.CustomExceptions;

@@ -1532,7 +1532,7 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
-        [PrimaryKey(autoGenerate: true, autoIncrement: true, ignore: false)]
+        [PrimaryKey(true)]
         public virtual string? UserId { get; set; }
         
         /// <summary>

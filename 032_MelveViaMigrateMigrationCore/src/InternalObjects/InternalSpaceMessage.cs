@@ -20,21 +20,21 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects
         }
 
         /// <summary>
-        /// Auto-increment primary key, so the database assigns the Id when the row is inserted.
+        /// Primary key of the stored message.
         /// </summary>
-        [PrimaryKey(autoIncrement: true)]
+        [PrimaryKey(true)]
         public override string Id { get; set; }
 
         public string ThreadId { get; set; }
 
         /// <summary>
-        /// Message text can exceed a normal column, so it is stored as long text with custom
-        /// overflow handling. The same applies to FormattedText.
+        /// Message text can exceed a normal column, so it is stored as long text.
+        /// The same applies to FormattedText.
         /// </summary>
-        [LongText(customOverflow: true)]
+        [LongText(true)]
         public string Text { get; set; }
 
-        [LongText(customOverflow: true)]
+        [LongText(true)]
         public string FormattedText { get; set; }
         public string Sender { get; set; }
 

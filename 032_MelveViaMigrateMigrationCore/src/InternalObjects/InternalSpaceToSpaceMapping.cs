@@ -37,7 +37,7 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects
         /// Source Space Members 
         /// field with serialized member ids and role
         /// </summary>
-        [LongText(customOverflow: true)]
+        [LongText(true)]
         public string Members { get; set; } = string.Empty;
 
         /// <summary>

@@ -17,9 +17,9 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects
         }
 
         /// <summary>
-        /// Auto-increment primary key, assigned by the database on insert.
+        /// Primary key of the stored tab.
         /// </summary>
-        [PrimaryKey(autoIncrement: true)]
+        [PrimaryKey(true)]
         public override string Id { get; set; }
 
         public string DisplayName { get; set; }

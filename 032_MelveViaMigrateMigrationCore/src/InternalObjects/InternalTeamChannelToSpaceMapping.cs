@@ -37,7 +37,7 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects
         /// Source Channel Members 
         /// field with serialized member ids and role
         /// </summary>
-        [LongText(customOverflow: true)]
+        [LongText(true)]
         public string ChannelMembers { get; set; } = string.Empty;
 
         /// <summary>

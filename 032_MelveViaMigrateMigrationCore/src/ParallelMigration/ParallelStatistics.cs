@@ -11,14 +11,14 @@ namespace MelveVia.Migrate.Migration.Core.ParallelMigration
         /// </summary>
         public const string DATE_TIME_FORMAT = "yyyy-MM-dd HH:mm:ss";
 
-        [PrimaryKey(dbGenerated: true, unique: true)]
+        [PrimaryKey(true)]
         public string Id { get; set; }
 
         /// <summary>
         /// The index is unique on UserId alone, yet the controller expects a row per user and
         /// migration type; the database must permit that combination.
         /// </summary>
-        [CreateIndex(isUnique: true)]
+        [CreateIndex(true)]
         public string UserId { get; set; }
 
         public long SizeImported { get; set; }
