@@ -1,11 +1,9 @@
 using MelveVia.Migrate.Common.Mappers;
 using MelveVia.Web.API.DTO;
 using MelveVia.Web.API.DTO.Connections;
-#if NOT_YET_BUILT
 using MelveVia.Web.API.DTO.ConfigurationSettings;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Destination;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Source;
-#endif
 using MelveVia.Web.API.DTO.Enums;
 using MelveVia.Web.API.Mappers;
 #if NOT_YET_BUILT
@@ -242,6 +240,7 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Request.UpdateColumnVisibilityPreferenceRequest, ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences.ConnectionBatchUserColumnPreferencesModel>,
             UpdateColumnVisibilityPreferenceRequestToModelMapper>();
+#endif
 
         //Mapperul pentru setări batch.
         services.AddSingleton<
@@ -473,6 +472,7 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<ZimbraSettingsExportAdvancedDto, ObbeNo.Domain.ConfigurationModels.Domain.ZimbraSettingsExportAdvanced>,
             ZimbraSettingsExportAdvancedDtoToZimbraSettingsExportAdvancedMapper>();
+#if NOT_YET_BUILT
 
         // Live TotalStatistics from the migration core and archived TotalStatisticArchiveEntry
         // rows both produce TotalMigrationStatisticsDto. The response shape is the same whether

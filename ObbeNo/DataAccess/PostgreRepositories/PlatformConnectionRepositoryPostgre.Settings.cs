@@ -5,13 +5,13 @@ namespace ObbeNo.DataAccess.PostgreRepositories;
 
 public partial class PlatformConnectionRepositoryPostgre
 {
-    public int Insert(PlatformConnectionEntry entry, string settings)
+    public int Insert(PlatformConnectionEntry entry, string settings, string settingsType)
     {
         ArgumentNullException.ThrowIfNull(entry);
         using var connection = OpenConnection();
         return connection.ExecuteScalar<int>(@"
-INSERT INTO PlatformConnections (CustomerId, Name, Domain, Platform, ConnectionType, TestStatus, CreatedOn, Settings)
-VALUES (@CustomerId, @Name, @Domain, @Platform, @ConnectionType, @TestStatus, @CreatedOn, @settings)
+INSERT INTO PlatformConnections (CustomerId, Name, Domain, Platform, ConnectionType, TestStatus, CreatedOn, Settings, SettingsType)
+VALUES (@CustomerId, @Name, @Domain, @Platform, @ConnectionType, @TestStatus, @CreatedOn, @settings, @settingsType)
 RETURNING Id", new
         {
             entry.CustomerId,
@@ -21,7 +21,8 @@ RETURNING Id", new
             ConnectionType = (int)entry.ConnectionType,
             TestStatus = (int)entry.TestStatus,
             entry.CreatedOn,
-            settings
+            settings,
+            settingsType
         });
     }
 
@@ -46,5 +47,11 @@ WHERE Id = @Id", new
     {
         using var connection = OpenConnection();
         return connection.ExecuteScalar<string?>("SELECT Settings FROM PlatformConnections WHERE Id = @id", new { id });
+    }
+
+    public string? GetSettingsType(int id)
+    {
+        using var connection = OpenConnection();
+        return connection.ExecuteScalar<string?>("SELECT SettingsType FROM PlatformConnections WHERE Id = @id", new { id });
     }
 }

@@ -141,8 +141,10 @@ CREATE TABLE IF NOT EXISTS PlatformConnections (
     CreatedOn timestamptz NOT NULL DEFAULT now()
 );
 CREATE INDEX IF NOT EXISTS IX_PlatformConnections_CustomerId ON PlatformConnections (CustomerId);
--- A connection's settings: JSON of its ObbeNo.Domain details model, encrypted (ObbeNo.Common.EncryptionManager.ConnectionEncryption).
+-- A connection's settings: JSON of its ObbeNo.Domain details model (SettingsType names the model's class),
+-- encrypted (ObbeNo.Common.EncryptionManager.ConnectionEncryption).
 ALTER TABLE PlatformConnections ADD COLUMN IF NOT EXISTS Settings text;
+ALTER TABLE PlatformConnections ADD COLUMN IF NOT EXISTS SettingsType text;
 
 CREATE TABLE IF NOT EXISTS PlatformConnectionFiles (
     Id serial PRIMARY KEY,

@@ -87,7 +87,7 @@ public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatfo
             TestStatus = PlatformConnectionStatus.NotRun,
             CreatedOn = DateTime.UtcNow
         };
-        entry.Id = _platformConnectionRepository.Insert(entry, Encrypt(details));
+        entry.Id = _platformConnectionRepository.Insert(entry, Encrypt(details), typeof(TDetails).Name);
 
         return ToUnencryptedEntry(entry, details);
     }
