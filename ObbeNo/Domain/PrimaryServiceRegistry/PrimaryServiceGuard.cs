@@ -13,8 +13,8 @@ namespace ObbeNo.Domain.PrimaryServiceRegistry;
 /// </summary>
 public class PrimaryServiceGuard : IPrimaryServiceGuard, IDisposable
 {
-    internal static readonly TimeSpan AliveInterval = TimeSpan.FromMinutes(1);
-    internal static readonly TimeSpan AliveTimeout = TimeSpan.FromMinutes(3);
+    public static readonly TimeSpan AliveInterval = TimeSpan.FromMinutes(1);
+    public static readonly TimeSpan AliveTimeout = TimeSpan.FromMinutes(3);
 
     private static readonly Logger Logger = LogManager.GetLogger(nameof(PrimaryServiceGuard));
 
@@ -40,7 +40,7 @@ public class PrimaryServiceGuard : IPrimaryServiceGuard, IDisposable
         catch (Exception ex)
         {
             // Before the database is set up there is no registry yet; the next call registers.
-            Logger.Error(ex, "Failed to read the master registry");
+            Logger.Warn("Failed to read the master registry: {0}", ex.Message);
             return;
         }
 
@@ -84,7 +84,7 @@ public class PrimaryServiceGuard : IPrimaryServiceGuard, IDisposable
     /// Whether the registry names a primary on another machine that has marked itself alive within
     /// the timeout.
     /// </summary>
-    internal static bool IsOtherPrimaryAlive(MasterRegistryEntry? entry, DateTime utcNow)
+    public static bool IsOtherPrimaryAlive(MasterRegistryEntry? entry, DateTime utcNow)
     {
         return entry != null
                && !string.IsNullOrEmpty(entry.MasterEndpoint)
