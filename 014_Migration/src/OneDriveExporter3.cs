@@ -151,7 +151,7 @@ internal class OneDriveExporter3 : OneDriveServiceReader
         {
             if (_configuration.SharePointOnlineMigrationApi)
             {
-                var sharePointUrl = new InternalObjectCache(_configuration)
+                var sharePointUrl = new InternalObjectCache(_configuration, _userId)
                 {
                     Value = _config.AuthenticateUrl,
                     UserId = _userId,

@@ -59,7 +59,7 @@ internal sealed class OneDriveExporter4 : OneDriveExporterBase, IOneDriveExporte
 
 		if (_documentLibrary == null)
 		{
-			var library = new InternalObjectCache(_configuration) { UserId = _userId };
+			var library = new InternalObjectCache(_configuration, _userId) { UserId = _userId };
 			library.Load(nameof(MigrationApiExportDocumentLibrary));
 			_documentLibrary = Newtonsoft.Json.JsonConvert.DeserializeObject<MigrationApiExportDocumentLibrary>(library.Value);
 		}

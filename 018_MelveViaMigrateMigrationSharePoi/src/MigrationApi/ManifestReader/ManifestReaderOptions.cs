@@ -220,6 +220,19 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
             return $"{"source"}{nodeId.Replace("-", string.Empty)}".ToLowerInvariant();
         }
 
+        /// <summary>
+        /// Removes the node's export container (GetManifestContainerName), retrying through the
+        /// executer; a container that is not there is no error.
+        /// </summary>
+        public static void Delete(ICloudBlobClientWrapper blobClientWrapper, Migrate.Common.IRetryExecuter retryExecuter, string nodeId)
+        {
+            Migrate.Common.ThrowIf.Argument.IsNull(blobClientWrapper, nameof(blobClientWrapper));
+            Migrate.Common.ThrowIf.Argument.IsNull(retryExecuter, nameof(retryExecuter));
+
+            var deleter = new ContainerDeleter { blobClientWrapper = blobClientWrapper, containerName = GetManifestContainerName(nodeId) };
+            retryExecuter.Execute(deleter.DeleteContainer, $"Delete export container {deleter.containerName}");
+        }
+
         #endregion Public Methods
 
         #region Nested Types

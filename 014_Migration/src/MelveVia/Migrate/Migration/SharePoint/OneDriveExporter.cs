@@ -22,7 +22,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
     {
         public OneDriveExporter(
             Configuration configuration,
-            IOneDriveServiceReader oneDriveServiceReader,
+            Microsoft.Interfaces.IOneDriveServiceReader oneDriveServiceReader,
             UserConfiguration userConfiguration,
             IImportMonitor monitor,
             IUserStatistics statistics,

@@ -39,7 +39,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
         private static readonly Logger Logger = LogManager.GetLogger(nameof(OneDriveExporterBase));
         protected Configuration _configuration;
         protected IImportMonitor _monitor;
-        protected IOneDriveServiceReader _oneDriveServiceReader;
+        protected Microsoft.Interfaces.IOneDriveServiceReader _oneDriveServiceReader;
         protected IGraphService _graphService;
         protected IUserStatistics _statistics;
         protected UserConfiguration _user;
@@ -76,7 +76,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
 
         public abstract void ResolveExporterSpecific(InternalSharePointItem internalSharePointItem);
 
-        protected OneDriveExporterBase(IOneDriveServiceReader oneDriveServiceReader, IUserStatistics statistics, IImportMonitor monitor,
+        protected OneDriveExporterBase(Microsoft.Interfaces.IOneDriveServiceReader oneDriveServiceReader, IUserStatistics statistics, IImportMonitor monitor,
             Configuration configuration, UserConfiguration userConfiguration, IExportBatchManager exportBatchManager,
             IFailedItemManager failedItemManager,
             IGraphService graphService,
@@ -229,7 +229,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
 
             if (_configuration.SharePointOnlineMigrationApi)
             {
-                var oCache = new InternalObjectCache(_configuration)
+                var oCache = new InternalObjectCache(_configuration, _userId)
                 {
                     Value = _oneDriveServiceReader.Config.AuthenticateUrl, UserId = _userId, Id = ListNames.SharePointSiteBaseUrl
                 };
@@ -1182,7 +1182,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                     throw new SharePointExporterException("Authentication url for site/root folder url is missing");
                 }
 
-                var oCache = new InternalObjectCache(_configuration)
+                var oCache = new InternalObjectCache(_configuration, _userId)
                 {
                     Value = _oneDriveServiceReader?.Config?.AuthenticateUrl,
                     UserId = _userId,

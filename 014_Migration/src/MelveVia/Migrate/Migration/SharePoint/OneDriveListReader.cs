@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace MelveVia.Migrate.Migration.SharePoint
 {
-	internal sealed class OneDriveListReader : OneDriveReaderBase, IOneDriveServiceReader
+	internal sealed class OneDriveListReader : OneDriveReaderBase, Microsoft.Interfaces.IOneDriveServiceReader
 	{
 		#region Constructor
 

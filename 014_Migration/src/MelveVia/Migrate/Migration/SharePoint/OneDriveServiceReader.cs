@@ -28,7 +28,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
     /// Reads a personal drive or a team site as a migration source. SetUp must run before any other
     /// member, because it fills _config, _request and the library list.
     /// </summary>
-    public class OneDriveServiceReader : IOneDriveServiceReader
+    public class OneDriveServiceReader : Microsoft.Interfaces.IOneDriveServiceReader
     {
         protected readonly string _adminUserName;
         protected string _serviceTargetUrl;
@@ -179,23 +179,23 @@ namespace MelveVia.Migrate.Migration.SharePoint
 
                     Log.Debug("Group Collection Resource Url: {0}", resourceUrl);
                     var onedriveResponse = JsonConvert.DeserializeObject<OneDriveGroupCollection.Data>(_request.GetRequest(resourceUrl, 0, true, true));
-                    Log.Debug("Group Collection Next Href: {0}", onedriveResponse?.D?.Next);
+                    Log.Debug("Group Collection Next Href: {0}", onedriveResponse?.Page?.Next);
 
-                    if (onedriveResponse?.D?.Results == null)
+                    if (onedriveResponse?.Page?.Results == null)
                     {
                         Log.Warn("{name}", "No GROUPS FOUND");
                         break;
                     }
                     else
                     {
-                        results.AddRange(onedriveResponse.D.Results);
-                        if (onedriveResponse.D.Next == null)
+                        results.AddRange(onedriveResponse.Page.Results);
+                        if (onedriveResponse.Page.Next == null)
                         {
                             break;
                         }
                     }
 
-                    resourceUrl = onedriveResponse.D.Next;
+                    resourceUrl = onedriveResponse.Page.Next;
                 } while (true);
 
                 Log.Debug("Finished Fetching users and groups: {0} records.", results.Count);
@@ -226,23 +226,23 @@ namespace MelveVia.Migrate.Migration.SharePoint
 
                     Log.Debug("Site User Collection Resource Url: {0}", resourceUrl);
                     var onedriveResponse = JsonConvert.DeserializeObject<OneDriveUserCollection.Data>(_request.GetRequest(resourceUrl, 0, true, true));
-                    Log.Debug("Site User Collection Next Href: {0}", onedriveResponse?.D?.Next);
+                    Log.Debug("Site User Collection Next Href: {0}", onedriveResponse?.Page?.Next);
 
-                    if (onedriveResponse?.D?.Results == null)
+                    if (onedriveResponse?.Page?.Results == null)
                     {
                         Log.Warn("{name}", "No USERS FOUND");
                         break;
                     }
                     else
                     {
-                        results.AddRange(onedriveResponse.D?.Results);
-                        if (string.IsNullOrEmpty(onedriveResponse.D?.Next))
+                        results.AddRange(onedriveResponse.Page?.Results);
+                        if (string.IsNullOrEmpty(onedriveResponse.Page?.Next))
                         {
                             break;
                         }
                     }
 
-                    resourceUrl = onedriveResponse.D.Next;
+                    resourceUrl = onedriveResponse.Page.Next;
                 } while (true);
                 Log.Debug("Finished Fetching site's user collection: {0} records.", results.Count);
             }

@@ -237,7 +237,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
         public IOneDriveExporter CreateOneDriveExporter(
             UserConfiguration userConfiguration,
             IUserStatistics userStatistics,
-            IOneDriveServiceReader oneDriveServiceReader,
+            Microsoft.Interfaces.IOneDriveServiceReader oneDriveServiceReader,
             IImportMonitor importMonitor,
             IExportBatchManager exportBatchManager,
             IFailedItemManager failedItemManager,
@@ -419,7 +419,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
         /// <param name="forceCheckSiteGlobalAdministrator">Value to force check site administrator login.</param>
         /// <param name="isSiteMigration">Indicates if it's a site migration.</param>
         /// <returns>One Drive service reader instance created.</returns>
-        public IOneDriveServiceReader CreateOneDriveServiceReader(Configuration configuration, string importName, string userIdExport, bool forceCheckSiteGlobalAdministrator, bool isSiteMigration)
+        public Microsoft.Interfaces.IOneDriveServiceReader CreateOneDriveServiceReader(Configuration configuration, string importName, string userIdExport, bool forceCheckSiteGlobalAdministrator, bool isSiteMigration)
         {
             // The reader works on the export side: admin name, domain and admin URL all come from
             // the export settings of the given configuration, not from the resolver.

@@ -8,7 +8,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.EnvironmentScan;
 /// <summary>
 /// Adds SharePoint library scanning and site details to the OneDrive reader contract.
 /// </summary>
-public interface ISharePointReportServiceReader : IOneDriveServiceReader
+public interface ISharePointReportServiceReader : Microsoft.Interfaces.IOneDriveServiceReader
 {
     /// <summary>
     /// Passes each scanned file or folder in the library to the processItem callback.

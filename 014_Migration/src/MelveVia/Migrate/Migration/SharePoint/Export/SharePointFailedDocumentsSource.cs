@@ -17,14 +17,14 @@ public class SharePointFailedDocumentsSource
     private static readonly Logger logger = LogManager.GetCurrentClassLogger();
     private readonly Configuration _configuration;
     private readonly UserConfiguration _user;
-    private readonly IOneDriveServiceReader _oneDriveServiceReader;
+    private readonly Microsoft.Interfaces.IOneDriveServiceReader _oneDriveServiceReader;
     private readonly Dictionary<string, List<(FailedItemRetry Retry, O365FailedDocumentItem DocumentItem)>> _libraryDocuments;
 
     public SharePointFailedDocumentsSource(
         Configuration configuration,
         UserConfiguration user,
         IFailedItemManager failedItemManager,
-        IOneDriveServiceReader oneDriveServiceReader)
+        Microsoft.Interfaces.IOneDriveServiceReader oneDriveServiceReader)
     {
         _configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
         _user = user ?? throw new ArgumentNullException(nameof(user));
