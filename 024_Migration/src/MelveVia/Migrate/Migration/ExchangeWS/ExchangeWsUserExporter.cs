@@ -28,7 +28,7 @@ using Drive = Microsoft.Graph.Models.Drive;
 using Site = Microsoft.Graph.Models.Site;
 using User = Microsoft.Graph.Models.User;
 using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
-using IOneDriveServiceReader = MelveVia.Migrate.Migration.SharePoint.IOneDriveServiceReader;
+using IOneDriveServiceReader = MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveServiceReader;
 
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {
