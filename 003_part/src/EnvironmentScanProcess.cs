@@ -174,7 +174,7 @@ public sealed partial class EnvironmentScanProcessor
         stopwatch.Start();
 
         // Run the potentially slow operation on a background thread
-        await Task.Run(() => orchestrator.Scan(options));
+        await Task.Run(() => orchestrator.RunScan(options));
 
         stopwatch.Stop();
 

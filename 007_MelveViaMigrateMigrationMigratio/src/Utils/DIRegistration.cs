@@ -151,6 +151,9 @@ namespace MelveVia.Migrate.Migration.MigrationWorker.Core.Utils
 
             services.AddSingleton<ISharedFolderOwnerRecognizerFactory, SharedFolderOwnerRecognizerFactory>();
 
+            // The backup platforms' exporters (Amazon S3 and Google Cloud Storage backups) resolve it.
+            services.AddSingleton<MelveVia.Migrate.Migration.Backup.Interfaces.IBackupDependencyFactory, MelveVia.Migrate.Migration.Backup.Services.BackupDependencyFactory>();
+
             return services;
         }
     }
