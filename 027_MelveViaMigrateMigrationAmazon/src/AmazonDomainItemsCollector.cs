@@ -5,6 +5,7 @@ using System.Threading;
 using MelveVia.Migrate.Common.MigrationReadiness;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.DomainItems;
+using PlatformType = MelveVia.Migrate.Migration.Core.DomainItems.PlatformType;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.Amazon

@@ -23,6 +23,34 @@ namespace MelveVia.Migrate.Migration.Amazon {
         }
 
         /// <summary>
+        /// Runs each data kind the user is set to process; a document user (IsDocument) exports
+        /// its documents.
+        /// </summary>
+        protected override void ProcessAccount(IUserStatistics statistics) {
+            if (_user.ProcessDocuments || IsDocument()) {
+                ProcessDocuments(_user, statistics);
+            }
+            if (_user.ProcessMail) {
+                ProcessMailOrChat(_user, statistics, StorageObjectType.Mail);
+            }
+            if (_user.ProcessGoogleChat) {
+                ProcessMailOrChat(_user, statistics, StorageObjectType.GoogleChat);
+            }
+            if (_user.ProcessCalendar) {
+                ProcessCalendar(_user, statistics);
+            }
+            if (_user.ProcessContacts) {
+                ProcessAddressBook(_user, statistics);
+            }
+            if (_user.ProcessTasks) {
+                ProcessTask(_user, statistics);
+            }
+            if (_user.ProcessNotes) {
+                ProcessNote(_user, statistics);
+            }
+        }
+
+        /// <summary>
         /// Failed-item reprocessing is handed to the base class as not supported for this source.
         /// </summary>
         protected override void ProcessAccountFailedItems(IUserStatistics statistics) {

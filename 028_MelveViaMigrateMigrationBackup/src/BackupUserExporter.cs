@@ -21,6 +21,14 @@ public abstract class BackupUserExporter : UserExporterBase
         _backupDependencyFactory = backupDependencyFactory ?? throw new ArgumentNullException(nameof(backupDependencyFactory));
     }
 
+    /// <summary>
+    /// A backup run takes the same steps as ProcessAccountFailedItems below.
+    /// </summary>
+    protected override void ProcessAccount(IUserStatistics statistics)
+    {
+        ProcessAccountFailedItems(statistics);
+    }
+
     protected override void ProcessAccountFailedItems(IUserStatistics statistics)
     {
         _logger.Trace("Starting ProcessAccountFailedItems for BackupUserExporter");

@@ -7,6 +7,7 @@ using System.Data;
 using System.Globalization;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.TotalStats;
+using TotalStatistics = MelveVia.Migrate.Migration.Core.TotalStats.TotalStatistics;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Report.EnvironmentScan;
 using System.IO;

@@ -4,6 +4,7 @@ using System.Reflection;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.TotalStats;
+using TotalStatistics = MelveVia.Migrate.Migration.Core.TotalStats.TotalStatistics;
 
 public class ReportGenerator
 {

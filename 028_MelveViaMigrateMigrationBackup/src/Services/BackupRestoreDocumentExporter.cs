@@ -7,7 +7,6 @@ namespace MelveVia.Migrate.Migration.Backup.Services
     using System.Threading.Tasks;
 
     using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Common.Diagnostics;
     using MelveVia.Migrate.Common.Exceptions;
     using MelveVia.Migrate.Common.Utils;
     using MelveVia.Migrate.Migration.Backup.Exceptions;

@@ -1,7 +1,5 @@
 using MelveVia.Migrate.Common;
-using MelveVia.Migrate.Common.Infrastructure.Resilience;
 using MelveVia.Migrate.Common.Mappers;
-using MelveVia.Migrate.Common.Settings;
 using MelveVia.Migrate.Migration.Backup.Interfaces;
 using MelveVia.Migrate.Migration.Backup.Models;
 using MelveVia.Migrate.Migration.Backup.Utils;

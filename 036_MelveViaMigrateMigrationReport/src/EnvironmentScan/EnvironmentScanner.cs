@@ -371,6 +371,21 @@ namespace MelveVia.Migrate.Migration.Report.EnvironmentScan
         #endregion
 
         /// <summary>
+        /// Runs the action for the process's own item to scan or, when the options name none, for
+        /// every item to scan of the configuration, as many at once as _scanParallelOptions allows;
+        /// each finished item is reported through ItemScanCompletedEvent.
+        /// </summary>
+        protected void ProcessItems(Action<ItemToScan> processItem)
+        {
+            var items = Options?.ItemToScan != null ? new List<ItemToScan> { Options.ItemToScan } : GetItemsToScan();
+            Parallel.ForEach(items, _scanParallelOptions, item =>
+            {
+                processItem(item);
+                ItemScanCompletedFire(item);
+            });
+        }
+
+        /// <summary>
         /// The DB client is disposed after the query, so the returned list must not depend on an
         /// open connection.
         /// </summary>

@@ -37,6 +37,7 @@ namespace MelveVia.Grpc.Common.Models.Enums
         GOOGLE_DRIVE = GoogleApps,
         GoogleWorkspace = GoogleApps,
         FILESYSTEM = FileSystem,
+        File = FileSystem,
         LocalFiles = FileSystem,
         SharePointOnPremises = SharePoint,
         OnPremiseSharepoint = SharePoint,

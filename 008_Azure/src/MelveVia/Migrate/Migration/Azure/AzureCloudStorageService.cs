@@ -409,7 +409,7 @@ namespace MelveVia.Migrate.Migration.Azure
         {
             using (var stream = DownloadObject(objectName, StreamType.Memory).Stream)
             {
-                return stream.CopyAsByteArray(doUnderlyingStreamReset: true);
+                return stream.CopyAsByteArray(true);
             }
         }
 
@@ -654,7 +654,7 @@ namespace MelveVia.Migrate.Migration.Azure
 
             // Each id gets up to 6 retries, with delays starting at 1 second and capped at 10
             // seconds. Up to 50 ids run at once.
-            var retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(retries: 6, retryDelayInMs: 1000, maximumDelayInMs: 10000));
+            var retryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(6, 1000, 10000));
             ParallelOptions options = new ParallelOptions { MaxDegreeOfParallelism = 50 };
 
             Parallel.ForEach(objectIds, options, id =>

@@ -76,6 +76,36 @@ namespace MelveVia.Migrate.Migration.Azure
         }
 
         /// <summary>
+        /// Uploads the stream as a blob of this container, overwriting a blob of the same name;
+        /// each attempt sends the whole stream again. Returns false when every attempt fails.
+        /// </summary>
+        public bool UploadFile(string fileName, string contentType, System.IO.Stream stream)
+        {
+            ThrowIf.Argument.IsEmpty(fileName, nameof(fileName));
+            ThrowIf.Argument.IsNull(stream, nameof(stream));
+            try
+            {
+                _retryExecuter.Execute(() =>
+                {
+                    if (stream.CanSeek)
+                    {
+                        stream.Position = 0;
+                    }
+                    _container.GetBlobClient(fileName).Upload(stream, new BlobUploadOptions
+                    {
+                        HttpHeaders = new BlobHttpHeaders { ContentType = contentType }
+                    });
+                }, nameof(UploadFile));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Log.Warn(ex, "Upload of '{0}' to container '{1}' failed.", fileName, _containerName);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Returns a link for the whole account's blob service, valid for 31 days from now, with
         /// read, write and list rights on the service, its containers and blobs. It is not limited
         /// to this container.

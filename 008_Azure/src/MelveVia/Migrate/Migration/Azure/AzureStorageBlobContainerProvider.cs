@@ -38,7 +38,7 @@ namespace MelveVia.Migrate.Migration.Azure
         /// </summary>
         public BlobContainerClient CreateContainer()
         {
-            var container = AzureClientHelper.GetBlobServiceClient(_azureEnvironment, _accountName, _accountKey)
+            var container = AzureClientHelper.GetBlobServiceClient(_azureEnvironment, _accountName, _accountKey, 3)
                 .GetBlobContainerClient(_containerName);
             container.CreateIfNotExists();
             return container;

@@ -35,6 +35,37 @@ namespace MelveVia.Migrate.Migration.Azure
         }
 
         /// <summary>
+        /// Runs each data kind the user is set to process, in the order of the methods below.
+        /// </summary>
+        protected override void ProcessAccount(IUserStatistics statistics)
+        {
+            if (_user.ProcessDocuments)
+            {
+                ProcessDocuments(_user, statistics);
+            }
+            if (_user.ProcessMail)
+            {
+                ProcessMailboxes(_user, statistics);
+            }
+            if (_user.ProcessCalendar)
+            {
+                ProcessCalendars(_user, statistics);
+            }
+            if (_user.ProcessContacts)
+            {
+                ProcessAddressBooks(_user, statistics);
+            }
+            if (_user.ProcessTasks)
+            {
+                ProcessTasks(_user, statistics);
+            }
+            if (_user.ProcessNotes)
+            {
+                ProcessNotes(_user, statistics);
+            }
+        }
+
+        /// <summary>
         /// Retrying failed items per account is not supported for this source, so it defers to the
         /// base handling.
         /// </summary>
