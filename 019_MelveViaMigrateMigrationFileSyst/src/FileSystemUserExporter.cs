@@ -96,7 +96,7 @@ namespace MelveVia.Migrate.Migration.FileSystem
         {
             // The top-level folder is handled before permissions load, so a failure to load
             // permissions below still comes after it.
-            FolderUtils.ProcessTopLevelFolder(_configuration, _monitor, statistics, _user);
+            FolderUtils.ProcessTopLevelFolder(_configuration, _monitor, statistics, _user, DocumentLocationType.FileSystem);
 
             try
             {
@@ -367,7 +367,7 @@ namespace MelveVia.Migrate.Migration.FileSystem
                         string existingMigrationHistoryFilePath = null;
                         if (!ha && DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration,
                                 _user.ImportName,
-                                targetFolderPath, ref existingMigrationHistoryFilePath))
+                                targetFolderPath, out existingMigrationHistoryFilePath))
                         {
 
                             ha = FileUtils.ForceRemigration(_configuration, fileInfo.FullName,

@@ -20,7 +20,7 @@ namespace MelveVia.Migrate.Common
         /// <summary>
         /// When caseInsensitive is true, string keys compare without regard to case.
         /// </summary>
-        public HybridSet(bool caseInsensitive)
+        public HybridSet(bool caseInsensitive = false)
         {
             hybridDictionary = new HybridDictionary(caseInsensitive);
         }

@@ -337,7 +337,7 @@ public static partial class StringUtil
         return upper ? result.ToUpper() : result;
     }
 
-    public static string SHA1(string input)
+    public static string SHA1(this string input)
     {
         using var sha1 = System.Security.Cryptography.SHA1.Create();
         return ByteArrayToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(input)));

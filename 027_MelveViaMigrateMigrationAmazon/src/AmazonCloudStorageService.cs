@@ -348,7 +348,7 @@ public sealed class AmazonCloudStorageService : CloudStorageService
                 }
 
                 // Create empty response to protect against null exceptions
-                var emptyHolder = CreateStream(StreamType.StandardStream);
+                (IHashedStream outStreamHolder, bool requiresEncryption) emptyHolder = CreateStream(StreamType.StandardStream);
                 return emptyHolder.outStreamHolder;
             }
             catch (Exception ex)

@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Backup.Interfaces;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;

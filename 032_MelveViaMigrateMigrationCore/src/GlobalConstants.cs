@@ -10,5 +10,12 @@ namespace MelveVia.Migrate.Migration.Core
         /// application name and the user follow it.
         /// </summary>
         public const string CENTRAL_STORE_MIGRATION_MAP_MUTEX = "CentralStoreMigrationMap_";
+
+        /// <summary>
+        /// The drive's root item: the id and the path of the folder a backup restore puts its
+        /// folders under.
+        /// </summary>
+        public const string RootFolderDriveItemId = "root";
+        public const string BackupRestoreRootFolderPath = "/";
     }
 }

@@ -55,7 +55,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 			ThrowIf.Argument.IsNull(importMonitor, nameof(importMonitor));
 
 			// Each exporter gets its own provider, with a fixed batch size of 5 per request.
-			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, batchSize: 5);
+			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, 5);
 			// Init runs before the exporter is built, so the storage service is ready before any
 			// download.
 			storageService.Init();
@@ -89,7 +89,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 			ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
 			ThrowIf.Argument.IsNull(importMonitor, nameof(importMonitor));
 
-			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, batchSize: 5);
+			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, 5);
 			storageService.Init();
 			return new BackupRestoreMailsExporter(_cloudStorageItemExporterFactory, configuration, userConfiguration, userStatistics, storageService, importMonitor, apiProvider, _failedItemManager);
 		}
@@ -126,7 +126,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 			ThrowIf.Argument.IsNull(storageService, nameof(storageService));
 			ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
 
-			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, batchSize: 5);
+			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, 5);
 			storageService.Init();
 			return new BackupRestoreAppointmentExporter(configuration, userConfiguration, userStatistics, storageService, apiProvider, _cloudStorageItemExporterFactory);
 		}
@@ -145,7 +145,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 			ThrowIf.Argument.IsNull(storageService, nameof(storageService));
 			ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
 
-			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, batchSize: 5);
+			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, 5);
 			storageService.Init();
 			return new BackupRestoreCalendarExporter(configuration, userConfiguration, userStatistics, storageService, apiProvider, _failedItemManager);
 		}
@@ -163,7 +163,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 			ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
 			ThrowIf.Argument.IsNull(importMonitor, nameof(importMonitor));
 
-			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, batchSize: 5);
+			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, 5);
 			storageService.Init();
 			return new BackupRestoreContactsExporter(_cloudStorageItemExporterFactory, configuration, userConfiguration, userStatistics, storageService, importMonitor, apiProvider, _failedItemManager);
 		}
@@ -184,7 +184,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 			ThrowIf.Argument.IsNull(userStatistics, nameof(userStatistics));
 			ThrowIf.Argument.IsNull(importMonitor, nameof(importMonitor));
 
-			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, batchSize: 5);
+			var apiProvider = new BackupItemsProvider(_httpClientFactory, _secretManager, 5);
 			storageService.Init();
 			var documentProcessor = BuildRestoreDocumentJsonMetadataProcessor(configuration, userStatistics, importMonitor);
 			return new BackupRestoreChatAttachmentsExporter(configuration, userConfiguration, userStatistics, storageService, importMonitor, apiProvider, documentProcessor, _failedItemManager);

@@ -28,7 +28,7 @@ public class BackupRestoreCalendarExporter : CloudStorageExporter, IBackupRestor
         IFailedItemManager failedItemManager)
         : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Event)
     {
-        _isDeltaMigration = _configuration.MigrationType == Enums.MigrationType.DeltaMigration;
+        _isDeltaMigration = _configuration.MigrationType == Core.Enums.MigrationType.DeltaMigration;
         _failedItemManager = failedItemManager ?? throw new ArgumentNullException(nameof(failedItemManager));
 
         _exportEmailAddress = EmailAddressUtil.GetEmail(_userConfiguration.ExportName, _configuration.ExportDomain);

@@ -46,7 +46,7 @@ public class BackupRestoreChatAttachmentsExporter : CloudStorageExporter, IBacku
                                           throw new ArgumentNullException(nameof(backupRestoreDocumentProcessor));
         _exportEmailAddress = EmailAddressUtil.GetEmail(_userConfiguration.ExportName, _configuration.ExportDomain);
         _importEmailAddress = EmailAddressUtil.GetEmail(_userConfiguration.ImportName, _configuration.ImportDomain);
-        _isDeltaMigration = _configuration.MigrationType == Enums.MigrationType.DeltaMigration;
+        _isDeltaMigration = _configuration.MigrationType == Core.Enums.MigrationType.DeltaMigration;
     }
 
     public void Process()

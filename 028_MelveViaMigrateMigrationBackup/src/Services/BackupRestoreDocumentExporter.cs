@@ -188,7 +188,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
                         // On a retry only documents whose id was recorded as failed are restored;
                         // folders are always re-listed so the mapping cache is rebuilt for their
                         // children.
-                        items = response.Result.Items.Where(x => this.failedDocumentIds.Contains(x.Id));
+                        items = response.Result.Items.Where(x => this.failedDocumentIds.Contains(x.Id)).ToList();
                     }
 
                     if (isFolder)

@@ -38,7 +38,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
             _userId = userId;
             // Opened read-only and not against the backup store, yet it is still used to save
             // documents below.
-            _dbAccess = dbAccessCreator.Create(configuration, typeof(InternalDocument), userId, readOnly: true, isBackup: false);
+            _dbAccess = dbAccessCreator.Create(configuration, typeof(InternalDocument), userId, true, false);
         }
 
         public void SetPermissionsAndFolderNames(IDictionary<string, BackupItemMapping> foldersMapping, InternalDocument rootFolder, PermissionAnalyzer permissionAnalyzer = null)

@@ -25,5 +25,6 @@ namespace MelveVia.Migrate.Migration.Core.Enums
         Std = RunMigration,
         FailedItems = RunFailedItemsOnly,
         Retry = RunFailedItemsOnly,
+        DeltaMigration = Incremental,
     }
 }

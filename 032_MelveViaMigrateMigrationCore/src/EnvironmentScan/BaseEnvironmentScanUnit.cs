@@ -49,6 +49,12 @@ public class BaseEnvironmentScanUnit : InternalBase
     public string ParentId { get; set; } = string.Empty;
     public string Limitations { get; set; } = string.Empty;
     public string LimitationsReason { get; set; } = string.Empty;
+
+    /// <summary>
+    /// Whether the validation found a limitation (Limitations names one other than None).
+    /// </summary>
+    [NotPersistable]
+    public bool IsLimited => !string.IsNullOrEmpty(Limitations) && Limitations != LimitationState.None.ToString();
     public DateTime DateCreated { get; set; }
     public DateTime DateModified { get; set; }
     public string SourcePlatform { get; set; } = string.Empty;
