@@ -17,7 +17,7 @@ namespace MelveVia.Web.API.Tests
     {
         private readonly int _primaryPort = FreePort(), _secondaryPort = FreePort(), _resultsPort = FreePort();
         private readonly StringBuilder _output = new();
-        private readonly Process _process;
+        private Process? _process;
         private string _serviceDatabase;
 
         public WebApiWithService()
@@ -78,6 +78,7 @@ namespace MelveVia.Web.API.Tests
                 _process.Kill(true);
                 _process.WaitForExit();
                 _process.Dispose();
+                _process = null;
             }
 
             base.Dispose(disposing);
