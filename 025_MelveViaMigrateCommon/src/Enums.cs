@@ -14,6 +14,7 @@ namespace MelveVia.Migrate.Common
         /// The Description attribute carries the display name for this platform.
         /// </summary>
         [Description("Redis")]Redis,
+        [Description("SQLite")]Sqlite,
     }
 
     /// <summary>
@@ -195,6 +196,11 @@ namespace MelveVia.Migrate.Common
         Memory = 0,
         EncryptedFile = 1,
         Rfc822EncryptedFile = 2,
+
+        // Other spellings that callers use for the values above.
+        MemoryStream = Memory,
+        DiskStream = EncryptedFile, Disk = EncryptedFile, StandardStream = EncryptedFile, Compressed = EncryptedFile,
+        File = Rfc822EncryptedFile, Raw = Rfc822EncryptedFile,
     }
 
     public enum TimePeriod

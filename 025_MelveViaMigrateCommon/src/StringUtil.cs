@@ -97,7 +97,7 @@ public static partial class StringUtil
     }
 
 
-    public static bool IsValidEmail(string inputEmail)
+    public static bool IsValidEmail(this string inputEmail)
     {
         return !string.IsNullOrWhiteSpace(inputEmail)
                && EmailRegex.IsMatch(inputEmail)
@@ -337,7 +337,7 @@ public static partial class StringUtil
         return upper ? result.ToUpper() : result;
     }
 
-    public static string SHA1(string input)
+    public static string SHA1(this string input)
     {
         using var sha1 = System.Security.Cryptography.SHA1.Create();
         return ByteArrayToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(input)));
@@ -1838,7 +1838,7 @@ public static partial class StringUtil
         return cleanData;
     }
 
-    public static string TrimFromEnd(string input, string value)
+    public static string TrimFromEnd(this string input, string value)
     {
         if (!input.EndsWith(value))
         {
@@ -1991,7 +1991,7 @@ public static partial class StringUtil
         return base64String.Substring(startIndex, endIndex - startIndex);
     }
 
-    public static string SafelyTruncateUtf16String(string input, int maxLength)
+    public static string SafelyTruncateUtf16String(this string input, int maxLength)
     {
         if (string.IsNullOrEmpty(input) ||
             maxLength is <= 0 ||

@@ -15,6 +15,11 @@ namespace MelveVia.Migrate.Migration.Core
     public class DatabaseCreator
     {
         /// <summary>
+        /// The companion file SQLite keeps beside a database (its rollback journal).
+        /// </summary>
+        public const string SQLiteDbTempExtension = "-journal";
+
+        /// <summary>
         /// Maps each table type to the inheritedMembers flag passed when its db access is built.
         /// </summary>
         private static readonly Dictionary<Type, bool> MigrationDataTypes;

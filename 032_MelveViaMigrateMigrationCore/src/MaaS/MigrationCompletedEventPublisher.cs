@@ -23,7 +23,7 @@ namespace MelveVia.Migrate.Migration.Core.MaaS
 		/// Shared by item and job publishing: up to 10 retries with backoff between 2500 and 10000
 		/// ms.
 		/// </summary>
-		private readonly RetryExecuterBase RetryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(retryTimes: 10, minimumBackoffMilliseconds: 2500, maximumBackoffMilliseconds: 10000));
+		private readonly RetryExecuterBase RetryExecuter = new RetryExecuterBase(new RetryExecuterManualConfiguration(10, 2500, 10000));
 
 		public void MigrationItemCompleted(Configuration configuration, string userId, object item, string importedId, MessageType messageType, UserType sourceUserType)
 		{
