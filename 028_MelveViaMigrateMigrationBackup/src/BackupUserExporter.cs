@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Backup.Interfaces;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
@@ -19,6 +20,14 @@ public abstract class BackupUserExporter : UserExporterBase
         : base(configuration)
     {
         _backupDependencyFactory = backupDependencyFactory ?? throw new ArgumentNullException(nameof(backupDependencyFactory));
+    }
+
+    /// <summary>
+    /// A backup run takes the same steps as ProcessAccountFailedItems below.
+    /// </summary>
+    protected override void ProcessAccount(IUserStatistics statistics)
+    {
+        ProcessAccountFailedItems(statistics);
     }
 
     protected override void ProcessAccountFailedItems(IUserStatistics statistics)
