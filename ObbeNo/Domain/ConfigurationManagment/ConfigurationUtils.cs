@@ -18,7 +18,11 @@ public static class ConfigurationUtils
         configuration.ApplicationName = configurationId.ToString();
         using var stream = new MemoryStream();
         configuration.SaveXml(stream);
-        return Encoding.UTF8.GetString(stream.ToArray());
+        // The writer puts a byte order mark first; the reader drops it, so the stored text is
+        // plain XML, whatever encoding a file of it is later written in.
+        stream.Position = 0;
+        using var reader = new StreamReader(stream, Encoding.UTF8);
+        return reader.ReadToEnd();
     }
 
     public static Configuration DeserializeConfiguration(string configuration, Guid configurationId, bool slaveSide)
