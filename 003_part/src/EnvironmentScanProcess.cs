@@ -6,7 +6,6 @@ using MelveVia.Migrate.Migration.Core.EnvironmentScan;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.MailScan.Orchestration;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan.Report;
 using MelveVia.Migrate.Migration.Core.Extensions;
-using MelveVia.Migrate.Migration.Core.Extensions.OAuth.Microsoft;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
@@ -23,7 +22,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using NLog;
 using ObbeNo.Common;
-using ObbeNo.Common.Interfaces;
 using ObbeNo.Common.User;
 using ObbeNo.Common.Utils;
 using ObbeNo.DataAccess;
@@ -174,7 +172,7 @@ public sealed partial class EnvironmentScanProcessor
         stopwatch.Start();
 
         // Run the potentially slow operation on a background thread
-        await Task.Run(() => orchestrator.Scan(options));
+        await Task.Run(() => orchestrator.RunScan(options));
 
         stopwatch.Stop();
 
