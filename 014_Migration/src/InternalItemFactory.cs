@@ -16,11 +16,11 @@ internal static class InternalItemFactory
     /// <summary>
     /// Builds an <see cref="InternalSharePointItem"/> from SharePoint client object properties.
     /// </summary>
-public static InternalSharePointItem BuildInternalItem(Configuration configuration, List<RoleAssignment > roleAssignments, ListItem listItem, bool hasUniqueRoleAssignments, Microsoft.SharePoint.Client.ObjectSharingSettings objectSharingSettings)
+public static InternalSharePointItem BuildInternalItem(Configuration configuration, string userId, List<RoleAssignment > roleAssignments, ListItem listItem, bool hasUniqueRoleAssignments, Microsoft.SharePoint.Client.ObjectSharingSettings objectSharingSettings)
     {
         // Created and Modified are converted to UTC, so a missing or unparsable value throws here
         // rather than producing a default date.
-        var result = new InternalSharePointItem(configuration)
+        var result = new InternalSharePointItem(configuration, userId)
         {
             HasUniqueRoleAssignments = hasUniqueRoleAssignments,
             ItemId = listItem.Id,

@@ -438,7 +438,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 
             // Every item is mapped and reported, even when it was not scanned; unscanned items
             // carry null permissions and sharing settings.
-            var mappedItem = InternalItemFactory.BuildInternalItem(ConfigurationResolver.Configuration, roleAssignments, item,
+            var mappedItem = InternalItemFactory.BuildInternalItem(ConfigurationResolver.Configuration, userId, roleAssignments, item,
                 ItemHasUniquePermissions(item), sharingLinkSettings);
 
             // A true result from the delegate stops the scan of the remaining items in this

@@ -97,6 +97,75 @@ internal sealed class OneDriveRestClient : ThrottlingRetryHandler, IOneDriveRest
     }
 
     /// <inheritdoc/>
+    public Stream GetStream(InternalDocument document, long from, long to, string tempFile, int retryCount = 0)
+    {
+        // The file is read at its own address (the tenant's URL plus the document's server-relative
+        // location); a range is asked for only when to lies past from. Without a temp file the bytes
+        // are held in memory.
+        var url = new Uri(new Uri(ConfigurationResolver.SharePointUrl), document.StreamLocation).AbsoluteUri;
+        if (Logger.IsTraceEnabled)
+            Logger.Trace("GetStream: {0} {1}-{2} retryCount {3}", url, from, to, retryCount);
+        try
+        {
+            var webRequest = (HttpWebRequest)WebRequest.Create(url);
+            webRequest.UserAgent = VersionHelper.SharePointThrottleUserAgent();
+
+            if (!ConfigurationResolver.IsSharePointOnPremise)
+            {
+                var accessToken = AuthenticationManager.GetSharePointAccessToken(url)?.AccessToken;
+                if (string.IsNullOrEmpty(accessToken))
+                {
+                    throw new ObtainTokenAccessException(
+                        @"An error has occurred when attempting to obtain SharePoint Online token for the request");
+                }
+                webRequest.Headers.Add("Authorization", "Bearer " + accessToken);
+                webRequest.KeepAlive = false;
+            }
+            else
+            {
+                webRequest.ConfigureNtlmAuthentication(url, Credentials);
+            }
+
+            webRequest.Method = "GET";
+            webRequest.Timeout = ConfigurationResolver.Timeout;
+            if (to > from)
+            {
+                webRequest.AddRange(from, to);
+            }
+
+            Stream target = string.IsNullOrEmpty(tempFile) ? new MemoryStream() : File.Create(tempFile);
+            try
+            {
+                using (var httpResponse = webRequest.GetResponse())
+                using (var body = httpResponse.GetResponseStream() ?? throw new InvalidOperationException())
+                {
+                    body.CopyTo(target);
+                }
+            }
+            catch
+            {
+                target.Dispose();
+                throw;
+            }
+
+            target.Position = 0;
+            UpdateThrottlingState(false);
+            return target;
+        }
+        catch (Exception e)
+        {
+            if (retryCount < ConfigurationResolver.RetryCount)
+            {
+                retryCount++;
+                if (e is WebException webException) HandleWebException(url, retryCount, webException, null, null, null);
+                return GetStream(document, from, to, tempFile, retryCount);
+            }
+
+            throw CheckSuccessfulForbiddenException(e);
+        }
+    }
+
+    /// <inheritdoc/>
     public string PostRequest(string url, string json, int retryCount)
     {
         // A null body becomes empty, so ContentLength is 0 and the request stream is never opened.

@@ -1991,7 +1991,7 @@ public static partial class StringUtil
         return base64String.Substring(startIndex, endIndex - startIndex);
     }
 
-    public static string SafelyTruncateUtf16String(string input, int maxLength)
+    public static string SafelyTruncateUtf16String(this string input, int maxLength)
     {
         if (string.IsNullOrEmpty(input) ||
             maxLength is <= 0 ||

@@ -93,6 +93,10 @@ namespace MelveVia.Migrate.Migration.Core
         TeamMemberFolder = 68,
         UserAndRoom = 69,
         UserTeams = 70,
+        ChannelMailbox = 71,
+        Files = 72,
+        Conversations = 73,
+        TeamUser = 74,
 
         // Other spellings that callers use for the values above.
         Account = User,
