@@ -58,7 +58,7 @@ internal sealed class OneDriveRestClient : ThrottlingRetryHandler, IOneDriveRest
             {
                 // On-premises requests use NTLM credentials and ask the server to allow a
                 // cross-site binding.
-                webRequest.ConfigureNtlmAuthentication(url, Credentials);
+                WebRequestHelper.ConfigureNtlmAuthentication(webRequest, url, Credentials);
                 webRequest.Headers.Add("Prefer", "binding=CrossSiteIfRequired");
             }
 
@@ -123,7 +123,7 @@ internal sealed class OneDriveRestClient : ThrottlingRetryHandler, IOneDriveRest
             }
             else
             {
-                webRequest.ConfigureNtlmAuthentication(url, Credentials);
+                WebRequestHelper.ConfigureNtlmAuthentication(webRequest, url, Credentials);
             }
 
             webRequest.Method = "GET";
@@ -193,7 +193,7 @@ internal sealed class OneDriveRestClient : ThrottlingRetryHandler, IOneDriveRest
             }
             else
             {
-                webRequest.ConfigureNtlmAuthentication(url, Credentials);
+                WebRequestHelper.ConfigureNtlmAuthentication(webRequest, url, Credentials);
                 webRequest.Headers.Add("Prefer", "binding=CrossSiteIfRequired");
             }
 

@@ -47,7 +47,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
 
             var originalSource = new List<PathInternalDocument>();
             var notfound = new List<PathInternalDocument>();
-            // One instance is reused across iterations through ref, so each lookup overwrites it.
+            // Each lookup writes the found item into the one variable.
             var item = new InternalSharePointItemImport();
             foreach (var duplicateOriginalLocationItem in duplicatePathsDocuments)
             {
@@ -56,7 +56,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                     userId,
                     duplicateOriginalLocationItem.Document.OriginalLocation,
                     this.listId,
-                    ref item))
+                    out item))
                 {
                     // A found item must have a Path. Without one, the target name cannot be
                     // derived, so the method throws.
