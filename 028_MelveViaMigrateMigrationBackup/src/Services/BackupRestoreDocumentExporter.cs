@@ -7,7 +7,6 @@ namespace MelveVia.Migrate.Migration.Backup.Services
     using System.Threading.Tasks;
 
     using MelveVia.Migrate.Common;
-    using MelveVia.Migrate.Common.Diagnostics;
     using MelveVia.Migrate.Common.Exceptions;
     using MelveVia.Migrate.Common.Utils;
     using MelveVia.Migrate.Migration.Backup.Exceptions;
@@ -189,7 +188,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
                         // On a retry only documents whose id was recorded as failed are restored;
                         // folders are always re-listed so the mapping cache is rebuilt for their
                         // children.
-                        items = response.Result.Items.Where(x => this.failedDocumentIds.Contains(x.Id));
+                        items = response.Result.Items.Where(x => this.failedDocumentIds.Contains(x.Id)).ToList();
                     }
 
                     if (isFolder)
