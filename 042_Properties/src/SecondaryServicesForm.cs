@@ -118,7 +118,7 @@ public sealed class SecondaryServicesForm : SingletonForm
 
             ((DataGridViewImageColumn)this.dataGridViewSecondaryServices.Columns[StringResolver.GetString(232540464)]).DefaultCellStyle.NullValue = null;
 
-            this.Text = $"{VersionHelper.GetZenroVoVersionName()}{StringResolver.GetString(232540427)}";
+            this.Text = $"{VersionHelper.GetCloudMigratorVersionName()}{StringResolver.GetString(232540427)}";
 
             this.masterDataManagerService.Init(StringResolver.GetString(232540897), true);
             new Thread(CheckForNewVersion) { Name = StringResolver.GetString(232540868), IsBackground = true }.Start();
@@ -198,7 +198,11 @@ public sealed class SecondaryServicesForm : SingletonForm
                 Thread.CurrentThread.Join(4000);
             }
 
+#if NOT_YET_BUILT
             string responseText = new WebRequestHelper(MelveVia.Migrate.Common.UI.ConfigurationProvider.Data).MakeGetRequest(StringResolver.GetString(232540941));
+#else
+            string responseText = null;
+#endif
 
             var currentVersion = VersionHelper.GetAppVersion();
 
@@ -251,13 +255,13 @@ public sealed class SecondaryServicesForm : SingletonForm
             {
                 updateForm.LabelStatus.BackColor = MaterialSkinManager.BANNER_SUCCESS;
                 updateForm.LabelStatus.ForeColor = Color.White;
-                updateForm.LabelStatus.Text = String.Format(StringResolver.GetString(232541291), VersionHelper.GetZenroVoVersionName());
+                updateForm.LabelStatus.Text = String.Format(StringResolver.GetString(232541291), VersionHelper.GetCloudMigratorVersionName());
             }
             else if (currentVersion < newVersion)
             {
                 updateForm.LabelStatus.BackColor = MaterialSkinManager.BANNER_ERROR;
                 updateForm.LabelStatus.ForeColor = Color.White;
-                updateForm.LabelStatus.Text = String.Format(StringResolver.GetString(232541279), VersionHelper.GetZenroVoVersionName());
+                updateForm.LabelStatus.Text = String.Format(StringResolver.GetString(232541279), VersionHelper.GetCloudMigratorVersionName());
             }
             else if (currentVersion > newVersion)
             {
@@ -317,7 +321,7 @@ public sealed class SecondaryServicesForm : SingletonForm
 
                 // A failed or null call result becomes an empty list, so every row already shown
                 // is marked ConnectionLost on this pass.
-                var migratorsData = connectedServerCallResult.State == ServiceCallState.Succeeded && connectedServerCallResult.Value != null
+                var migratorsData = connectedServerCallResult.State == ServiceCallState.Success && connectedServerCallResult.Value != null
                     ? connectedServerCallResult.Value
                     : new List<ActiveSecondaryServiceData>();
 
@@ -390,8 +394,9 @@ public sealed class SecondaryServicesForm : SingletonForm
         try
         {
             var shConfBuilder = new ConfigurationBuilder();
-            shConfBuilder.AddJsonFile(StringResolver.GetString(232541513));
-            var shConfigurationModule = new Autofac.Configuration.ConfigurationModule(shConfBuilder.Build());
+            shConfBuilder.AddJsonFile(StringResolver.GetString(232541513)).AddEnvironmentVariables();
+            var shConfiguration = shConfBuilder.Build();
+            var shConfigurationModule = new Autofac.Configuration.ConfigurationModule(shConfiguration);
 
             var confBuilder = new ConfigurationBuilder();
             // The second JSON file depends on the configured database provider. Its module is
@@ -409,6 +414,8 @@ public sealed class SecondaryServicesForm : SingletonForm
             var configurationModule = new Autofac.Configuration.ConfigurationModule(confBuilder.Build());
             var builder = new ContainerBuilder();
 
+            // The connection string provider reads ConnectionStrings:SqlConnection from it.
+            builder.RegisterInstance(shConfiguration).As<IConfiguration>();
             builder.RegisterModule(shConfigurationModule);
             builder.RegisterModule(configurationModule);
 
@@ -533,7 +540,8 @@ public sealed class SecondaryServicesForm : SingletonForm
     {
         // The dictionary indexer throws KeyNotFoundException for any status missing from
         // _statusIcons, so a new status value needs an entry there as well as a case below.
-        e.Value = _statusIcons[taskData.Status];
+        // As a bitmap: Mono's image cell paints images only, no icons.
+        e.Value = _statusIcons[taskData.Status].ToBitmap();
         var cell = this.dataGridViewSecondaryServices.Rows[e.RowIndex].Cells[e.ColumnIndex];
 
         if (cell != null)
@@ -550,7 +558,7 @@ public sealed class SecondaryServicesForm : SingletonForm
                     cell.ToolTipText = StringResolver.GetString(232542090);
                     break;
                 case SecondaryServiceStatus.SecondaryServiceStatusOk:
-                    cell.ToolTipText = StringResolver.GetString(232542060) + VersionHelper.GetZenroVoVersionName() + StringResolver.GetString(232542074);
+                    cell.ToolTipText = StringResolver.GetString(232542060) + VersionHelper.GetCloudMigratorVersionName() + StringResolver.GetString(232542074);
                     break;
                 default:
                     throw new ArgumentException(StringResolver.GetString(232541847));
@@ -1009,7 +1017,10 @@ public sealed class SecondaryServicesForm : SingletonForm
         var uptime = response.Uptime;
         // Uptime gets a day part only when it is one day or longer. For example 1 day, 2 h, 5 min
         // gives "1.02:05".
-        mtData.Uptime = uptime.Days > 0 ? uptime.ToString(@"d\.hh\:mm") : uptime.ToString(StringResolver.GetString(232539564));
+        // The shorter format is a hidden string. The stand-in decoder's text (s and the id's
+        // digits) is no TimeSpan format, so it is quoted and shown as it stands, like the other
+        // hidden texts.
+        mtData.Uptime = uptime.Days > 0 ? uptime.ToString(@"d\.hh\:mm") : uptime.ToString("'" + StringResolver.GetString(232539564) + "'");
         return mtData;
     }
 

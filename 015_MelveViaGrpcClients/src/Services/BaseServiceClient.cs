@@ -58,6 +58,10 @@ public abstract class BaseServiceClient
 
     protected CallInvoker BuildChannelCallInvoker(string host, int port)
     {
+#if NETFRAMEWORK
+        // .NET Framework's (and Mono's) HttpClient has no HTTP/2: the console's channel is Grpc.Core's.
+        return new Channel(host, port, ChannelCredentials.Insecure).Intercept(new ClientLoggingInterceptor());
+#endif
         var handler = new HttpClientHandler();
 
         // Plain HTTP with insecure credentials; the channel's transport is unencrypted.

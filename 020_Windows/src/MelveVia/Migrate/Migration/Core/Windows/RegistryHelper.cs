@@ -18,6 +18,7 @@ public static class RegistryHelper
     private const string ResultsGeneratorPathValue = "ResultsGeneratorPath";
     private const string MigrationInProcessValue = "MigrationInProcess";
     private const string GeneralizationStateValue = "GeneralizationState";
+    private const string CheckUpdatesValue = "CheckUpdates";
 
     private static readonly Logger Logger = LogManager.GetLogger(nameof(RegistryHelper));
 
@@ -50,6 +51,37 @@ public static class RegistryHelper
         catch (Exception ex)
         {
             Logger.Trace(ex, "Failed to write {0}", MigrationInProcessValue);
+        }
+    }
+
+    /// <summary>
+    /// The user's answer in the console's update window (true once it was closed with OK), kept
+    /// under the current user's key.
+    /// </summary>
+    public static bool GetCheckUpdatesFlag()
+    {
+        try
+        {
+            using var key = Registry.CurrentUser.OpenSubKey(ProductKey, false);
+            return key?.GetValue(CheckUpdatesValue) is int flag && flag != 0;
+        }
+        catch (Exception ex)
+        {
+            Logger.Trace(ex, "Failed to read {0}", CheckUpdatesValue);
+            return false;
+        }
+    }
+
+    public static void MarkCheckUpdatesFlag(bool value)
+    {
+        try
+        {
+            using var key = Registry.CurrentUser.CreateSubKey(ProductKey);
+            key?.SetValue(CheckUpdatesValue, value ? 1 : 0, RegistryValueKind.DWord);
+        }
+        catch (Exception ex)
+        {
+            Logger.Trace(ex, "Failed to write {0}", CheckUpdatesValue);
         }
     }
 
