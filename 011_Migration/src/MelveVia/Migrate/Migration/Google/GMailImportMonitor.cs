@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Exception = System.Exception;
+using SemaphoreLocker = MelveVia.Migrate.Migration.ExchangeWS.SemaphoreLocker;
 
 namespace MelveVia.Migrate.Migration.Google
 {
@@ -92,7 +93,7 @@ namespace MelveVia.Migrate.Migration.Google
                 EmailPermission = GroupPermissionLevel.OnlyDomainUsers
             };
 
-            _googleUserImporter.GetOrCreateUserDataCache(statistics).CreateGroup(googleGroup);
+            _googleUserImporter.GetOrCreateUserDataCache(statistics).CheckGroupMigrated(googleGroup);
         }
 
         /// <summary>
@@ -396,7 +397,7 @@ namespace MelveVia.Migrate.Migration.Google
                 }
                 return;
             }
-            _googleUserImporter.GetOrCreateUserDataCache(statistics).WriteGroup(group);
+            _googleUserImporter.GetOrCreateUserDataCache(statistics).MigrateGroup(group);
         }
 
         public void ProcessSites(IUserStatistics statistics)
@@ -672,7 +673,7 @@ namespace MelveVia.Migrate.Migration.Google
                 }
 
                 var googleAdminService = GoogleAdminServiceFactory.GetAdminService(_configuration,
-                    _configuration.ImportDomain, _configuration.GMailAdminName);
+                    _configuration.ImportDomain, _configuration.GMailAdminName, false);
                 googleAdminService.LoadCachedGroups(User.ImportName, System.Threading.CancellationToken.None, out var groupEmailAddresses, out _);
 
                 // Without the group list, nothing is filtered.
@@ -771,6 +772,14 @@ namespace MelveVia.Migrate.Migration.Google
             }
             
             return result;
+        }
+
+        /// <summary>
+        /// The destination Google account's address: the import name with the import domain.
+        /// </summary>
+        public string GetUserStableId(UserConfiguration user)
+        {
+            return AsUserEmailHelper.ImportExportAsEmailAddress(user.ImportName, _configuration.ImportDomain);
         }
 
         public IDictionary<string, long> GetApiStats() => GoogleExtensions.ApiStats;

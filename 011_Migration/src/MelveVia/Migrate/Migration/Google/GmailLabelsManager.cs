@@ -9,9 +9,9 @@ using Google.Apis.Gmail.v1.Data;
 using Google.Apis.Requests;
 using Google.GData.Extensions.Apps;
 using NLog;
-using Label = Google.Apis.Gmail.v1.Data.Label;
 
 namespace MelveVia.Migrate.Migration.Google;
+using Label = global::Google.Apis.Gmail.v1.Data.Label;
 
 /// <summary>
 /// Creates mail labels and applies them to migrated messages.

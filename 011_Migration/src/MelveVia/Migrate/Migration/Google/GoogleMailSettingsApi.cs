@@ -8,6 +8,7 @@ using System.Collections.Generic;
 
 namespace MelveVia.Migrate.Migration.Google
 {
+    using Label = global::Google.Apis.Gmail.v1.Data.Label;
     /// <summary>
     /// Wraps the Gmail settings calls for one side of a migration. Every method maps the user name
     /// to an address and builds a Gmail service for that address before sending its request.

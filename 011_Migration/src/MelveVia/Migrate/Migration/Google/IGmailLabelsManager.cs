@@ -4,6 +4,7 @@ using MelveVia.Migrate.Migration.Core.Coop;
 using Google.Apis.Gmail.v1.Data;
 
 namespace MelveVia.Migrate.Migration.Google;
+using Label = global::Google.Apis.Gmail.v1.Data.Label;
 
 public interface IGmailLabelsManager
 {

@@ -18,6 +18,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ChannelMessageReaction = MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.Reaction;
+using InternalChatMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
+using ChatAttachment = MelveVia.Migrate.Migration.Core.InternalObjects.ChatAttachment;
 
 namespace MelveVia.Migrate.Migration.Google
 {

@@ -10,6 +10,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using InternalChatMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
+using ChatAttachment = MelveVia.Migrate.Migration.Core.InternalObjects.ChatAttachment;
 
 namespace MelveVia.Migrate.Migration.Google.Import.Spaces
 {

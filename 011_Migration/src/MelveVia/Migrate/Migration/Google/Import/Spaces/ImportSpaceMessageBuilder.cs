@@ -11,6 +11,7 @@ using MelveVia.Migrate.Migration.Google.Import.Spaces.Interfaces;
 using NLog;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using Thread = Google.Apis.HangoutsChat.v1.Data.Thread;
+using InternalChatMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
 
 namespace MelveVia.Migrate.Migration.Google.Import.Spaces
 {

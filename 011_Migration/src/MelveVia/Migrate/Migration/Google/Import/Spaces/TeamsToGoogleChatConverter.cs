@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
+using InternalChatMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
 
 namespace MelveVia.Migrate.Migration.Google.Import.Spaces;
 

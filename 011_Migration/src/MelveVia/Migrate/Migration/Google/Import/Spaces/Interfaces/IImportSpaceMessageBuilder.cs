@@ -3,6 +3,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using Google.Apis.HangoutsChat.v1.Data;
+using InternalChatMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
 
 namespace MelveVia.Migrate.Migration.Google.Import.Spaces.Interfaces;
 
