@@ -38,5 +38,13 @@ namespace MelveVia.Migrate.Migration.Core
         {
             return DbAccessFactory.BuildDbAccess(databaseProvider, connectionString, databaseName, type, inheritedMembers, ignoreCase);
         }
+
+        /// <summary>
+        /// Reads through the migration item repository that the program registers.
+        /// </summary>
+        public ObbeNo.Common.IExportUserDbClient CreateUserService()
+        {
+            return new ObbeNo.Common.ExportUserDbClient(MelveVia.Migrate.Common.DI.DIProvider.Resolve<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationItemRepository>());
+        }
     }
 }

@@ -132,6 +132,14 @@ internal sealed class DbAccessFactoryWrapper : IDbAccessCreator
 	}
 
 	/// <summary>
+	/// Reads through the migration item repository that the program registers.
+	/// </summary>
+	public ObbeNo.Common.IExportUserDbClient CreateUserService()
+	{
+		return new ObbeNo.Common.ExportUserDbClient(MelveVia.Migrate.Common.DI.DIProvider.Resolve<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationItemRepository>());
+	}
+
+	/// <summary>
 	/// Each call creates a new wrapper, and they all share the same command list instance.
 	/// </summary>
 	private IDbAccess DecoratedDbAccess(IDbAccess dbAccess)

@@ -25,5 +25,10 @@ namespace MelveVia.Migrate.Migration.Core.Interfaces
         /// The ignoreCase flag defaults to false, so matching is case sensitive by default.
         /// </summary>
         IDbAccess Create(DatabaseProvider databaseProvider, string connectionString, string databaseName, Type type, bool inheritedMembers, bool ignoreCase = false);
+
+        /// <summary>
+        /// A client of the main database's migration items (the environment scan's items).
+        /// </summary>
+        ObbeNo.Common.IExportUserDbClient CreateUserService();
     }
 }
