@@ -411,7 +411,7 @@ namespace MelveVia.Migrate.Common
         /// </summary>
         /// <param name="iCal"></param>
         /// <param name="matches"></param>
-        public static string[] GetItems(string[] iCal, string[] matches)
+        public static string[] GetItems(string[] iCal, params string[] matches)
         {
             List<string> newarr = new();
             foreach (string s in iCal)

@@ -97,7 +97,7 @@ public static partial class StringUtil
     }
 
 
-    public static bool IsValidEmail(string inputEmail)
+    public static bool IsValidEmail(this string inputEmail)
     {
         return !string.IsNullOrWhiteSpace(inputEmail)
                && EmailRegex.IsMatch(inputEmail)
@@ -1838,7 +1838,7 @@ public static partial class StringUtil
         return cleanData;
     }
 
-    public static string TrimFromEnd(string input, string value)
+    public static string TrimFromEnd(this string input, string value)
     {
         if (!input.EndsWith(value))
         {
