@@ -14,6 +14,7 @@ namespace MelveVia.Migrate.Common
         /// The Description attribute carries the display name for this platform.
         /// </summary>
         [Description("Redis")]Redis,
+        [Description("SQLite")]Sqlite,
     }
 
     /// <summary>
@@ -195,6 +196,11 @@ namespace MelveVia.Migrate.Common
         Memory = 0,
         EncryptedFile = 1,
         Rfc822EncryptedFile = 2,
+
+        // Other spellings that callers use for the values above.
+        MemoryStream = Memory,
+        DiskStream = EncryptedFile, Disk = EncryptedFile, StandardStream = EncryptedFile, Compressed = EncryptedFile,
+        File = Rfc822EncryptedFile, Raw = Rfc822EncryptedFile,
     }
 
     public enum TimePeriod
@@ -270,6 +276,7 @@ namespace MelveVia.Migrate.Common
     {
         Default = 0,
         Explicit = 1,
+        Custom = Explicit,
     }
 
     public enum BackingFileOperation
@@ -287,7 +294,8 @@ namespace MelveVia.Migrate.Common
         /// <summary>
         /// All is 0, so a default RecipientType means every recipient kind.
         /// </summary>
-        All=0, To=1, Cc=2, Bcc=3, From=4
+        All=0, To=1, Cc=2, Bcc=3, From=4,
+        ALL = All, TO = To, CC = Cc, BCC = Bcc, SENDER = From
     }
 
     /// <summary>
