@@ -1,5 +1,8 @@
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.LicenseV2;
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using ObbeNo.Domain.License;
 using Xunit;
@@ -19,6 +22,19 @@ namespace MelveVia.Web.API.Tests
             Assert.False(manager.CheckLicense("KEY-1").Success);
             Assert.Null(manager.UpdateLicense(projectId, "KEY-1").LicenseInfo!.DomainLicense);
             Assert.Equal(Guid.Empty, manager.GetLicenseInfo(projectId).Value.ProjectId);
+        }
+
+        [PostgresFact]
+        public async Task Without_the_licence_server_a_checked_key_has_no_licence_data()
+        {
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsJsonAsync("/api/License/check-license", new { key = "KEY-2", domain = "example.com", destinationPlatform = 7 });
+
+            var licence = await response.Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal((int)LicenseStatus.Undefined, licence.GetProperty("state").GetInt32());
+            Assert.Equal(JsonValueKind.Null, licence.GetProperty("data").ValueKind);
         }
 
         [Fact]

@@ -62,7 +62,9 @@ using ObbeNo.Domain.Connections.ParameterModels;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
 using ObbeNo.Domain.BatchConfigSettingsHashing;
+#endif
 using ObbeNo.Domain.ConfigurationManagment;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.CoExistence;
 using ObbeNo.Domain.Dependencies;
@@ -232,8 +234,8 @@ namespace MelveVia.Web.API.Infrastructure
             // Scoped
 #if NOT_YET_BUILT
             services.AddScoped<IDataAccessDependencies, DataAccessDependencies>();
-            services.AddSingleton<IConfigurationProvider, ConfigurationProvider>();
 #endif
+            services.AddSingleton<ObbeNo.Domain.Interfaces.IConfigurationProvider, ObbeNo.Domain.ConfigurationManagment.ConfigurationProvider>();
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
 #if NOT_YET_BUILT
@@ -269,7 +271,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IAzureAdService, AzureAdService>();
-            services.AddSingleton<ILicenseHelper, LicenseHelper>();
             services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
@@ -298,6 +299,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
             services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
+            services.AddSingleton<ILicenseHelper, LicenseHelper>();
             services.AddSingleton<IWebEventsToBrowser, WebEventsToBrowser>();
             services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
