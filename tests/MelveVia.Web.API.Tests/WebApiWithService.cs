@@ -15,7 +15,7 @@ namespace MelveVia.Web.API.Tests
     {
         private readonly int _primaryPort = FreePort(), _secondaryPort = FreePort(), _resultsPort = FreePort();
         private readonly StringBuilder _output = new();
-        private readonly Process _process;
+        private Process? _process;
 
         public WebApiWithService()
         {
@@ -73,6 +73,7 @@ namespace MelveVia.Web.API.Tests
                 _process.Kill(true);
                 _process.WaitForExit();
                 _process.Dispose();
+                _process = null;
             }
 
             base.Dispose(disposing);
