@@ -8,6 +8,8 @@ namespace MelveVia.Web.API
     {
         public static string ApplicationControllerNullMessage => nameof(ApplicationControllerNullMessage);
 
+        public static string BatchConfigSettingsControllerNull => nameof(BatchConfigSettingsControllerNull);
+
         public static string ApiExceptionDuplicateConnectionName => nameof(ApiExceptionDuplicateConnectionName);
 
         public static string ApiExceptionGetConnectionFailed => nameof(ApiExceptionGetConnectionFailed);

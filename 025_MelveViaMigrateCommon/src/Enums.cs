@@ -264,6 +264,9 @@ namespace MelveVia.Migrate.Common
         CommonApplicationData = 2,
         [Description("Other Folder (Specify Below)")]
         OtherFolder = 3,
+
+        // Other spellings that callers use for the values above.
+        Common = CommonApplicationData,
     }
 
     public enum ProxyType

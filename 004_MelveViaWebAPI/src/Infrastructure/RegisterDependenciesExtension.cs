@@ -232,8 +232,8 @@ namespace MelveVia.Web.API.Infrastructure
             // Scoped
 #if NOT_YET_BUILT
             services.AddScoped<IDataAccessDependencies, DataAccessDependencies>();
-            services.AddSingleton<IConfigurationProvider, ConfigurationProvider>();
 #endif
+            services.AddSingleton<ObbeNo.Domain.Interfaces.IConfigurationProvider, ObbeNo.Domain.ConfigurationManagment.ConfigurationProvider>();
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
 #if NOT_YET_BUILT
@@ -253,7 +253,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
             services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
             services.AddScoped<IConnectionBatchesProgressHelper, ConnectionBatchesProgressHelper>();
+#endif
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
+#if NOT_YET_BUILT
             services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
             services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
 #endif
@@ -264,8 +266,8 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IFileUploadHelper, FileUploadHelper>();
             services.AddSingleton<IDomainReplacementHelper, DomainReplacementHelper>();
             services.AddSingleton<ISettingsMetadataResolver, SettingsMetadataResolver>();
+            services.AddSingleton<IConnectionConfigurationHelper, ObbeNo.Domain.ConfigurationManagment.ConnectionConfigurationHelper>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IConnectionConfigurationHelper, ConnectionConfigurationHelper>();
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IAzureAdService, AzureAdService>();
@@ -276,8 +278,10 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
-            services.AddSingleton<IResourcesManager, ResourcesManager>();
-            services.AddSingleton<IConfigurationFilesManager, ConfigurationFilesManager>();
+#endif
+            services.AddSingleton<ObbeNo.Domain.Resources.ResourcesFolter.IResourcesManager, ObbeNo.Domain.Resources.ResourcesManager>();
+            services.AddSingleton<IConfigurationFilesManager, ObbeNo.Domain.ConfigurationManagment.ConfigurationFilesManager>();
+#if NOT_YET_BUILT
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
@@ -326,7 +330,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IMigrationValidatorFactory<IMigrationScheduleExtractValidator>, ScheduleMigrationValidatorFactory>();
             services.AddSingleton<IRetryFailedItemsSupportService, RetryFailedItemsSupportService>();
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
-            services.AddSingleton<IModelValidationService, FluentValidationModelValidator>();
+#endif
+            services.AddSingleton<IModelValidationService, ObbeNo.Domain.Validation.FluentValidationModelValidator>();
+#if NOT_YET_BUILT
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();
 #endif

@@ -83,7 +83,7 @@ public class ConfigurationProvider : IConfigurationProvider
     /// <summary>
     /// The settings model's properties with the Configuration property each one stands for.
     /// </summary>
-    internal static IEnumerable<(PropertyInfo Property, PropertyInfo ConfigurationProperty)> GetMappedProperties(Type settingsType)
+    public static IEnumerable<(PropertyInfo Property, PropertyInfo ConfigurationProperty)> GetMappedProperties(Type settingsType)
     {
         foreach (var property in settingsType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite))
         {

@@ -63,7 +63,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             SaveAllFilesPaths(domain, settingsType);
 
             var properties = new Dictionary<string, object?>();
-            foreach (var (property, configurationProperty) in ConfigurationProvider.GetMappedProperties(typeof(TDomain)))
+            foreach (var (property, configurationProperty) in ObbeNo.Domain.ConfigurationManagment.ConfigurationProvider.GetMappedProperties(typeof(TDomain)))
             {
                 var value = property.GetValue(domain);
                 if (value != null)

@@ -116,13 +116,13 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             // MaxCpu is hidden only when GeneralAdvanced is among the requested models. The
             // customer must also lack a tested Exchange connection. The check adds a user and
             // repository lookup, so it is skipped for the other models.
-            if (filtredResourceNames.Contains(nameof(BatchConfigSettings.GeneralAdvanced)) && !CheckIfUserHaveExchange())
+            if (filtredResourceNames.Contains(nameof(BatchConfigSettingsDto.GeneralAdvanced)) && !CheckIfUserHaveExchange())
             {
                 hiddenSettings.Add(new HiddenConfigSetting
                 {
                     Source = source,
                     Destination = destination,
-                    ModelName = nameof(BatchConfigSettings.GeneralAdvanced),
+                    ModelName = nameof(BatchConfigSettingsDto.GeneralAdvanced),
                     PropertyName = nameof(GeneralMigrationAdvanced.MaxCpu)
                 });
             }

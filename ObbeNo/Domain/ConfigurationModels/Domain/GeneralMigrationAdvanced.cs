@@ -308,6 +308,12 @@ public class GeneralMigrationAdvanced
     [Range(5, 600)]
     public int? CollectCpuUsageInterval { get; set; }
 
+    /// <summary>
+    /// The CPU limit that the batch settings hide unless the customer has a tested Exchange
+    /// connection; the engine's Configuration has no setting of this name, so it is not stored.
+    /// </summary>
+    public int? MaxCpu { get; set; }
+
     [Localization("Configuration.GeneralMigrationAdvanced_MigrationHistoryInterval", "Configuration.GeneralMigrationAdvanced_MigrationHistoryInterval_Description")]
     [SettingsSection("Proxy")]
     public int? MigrationHistoryInterval { get; set; }

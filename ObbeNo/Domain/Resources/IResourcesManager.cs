@@ -2,7 +2,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.HiddenConfigSettings;
 
-namespace ObbeNo.Domain.Interfaces;
+namespace ObbeNo.Domain.Resources.ResourcesFolter;
 
 /// <summary>
 /// The resources the product keeps in its common folder.

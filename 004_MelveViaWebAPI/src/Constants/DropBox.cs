@@ -1,0 +1,23 @@
+namespace MelveVia.Web.API.Constants
+{
+    /// <summary>
+    /// The Dropbox OAuth values the web API's connection helper reads.
+    /// </summary>
+    public static class DropBox
+    {
+        /// <summary>The app key, the same one the Dropbox export's token managers use.</summary>
+        public const string ClientId = "YOUR_DROPBOX_CLIENT_ID";
+
+        /// <summary>
+        /// No redirect: Dropbox shows the authorization code to the user, who enters it in the
+        /// connection's settings.
+        /// </summary>
+        public const string RedirectUri = "";
+
+        /// <summary>
+        /// The AuthData identifier the PKCE data is saved under; the worker's
+        /// ConnectionBasedDropboxTokenManager reads it by the name of DropboxPKCE.
+        /// </summary>
+        public const string AuthDataDropBox = nameof(MelveVia.Migrate.Migration.Core.DropboxPKCE);
+    }
+}
