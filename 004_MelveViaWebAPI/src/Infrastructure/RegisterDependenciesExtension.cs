@@ -62,7 +62,9 @@ using ObbeNo.Domain.Connections.ParameterModels;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
 using ObbeNo.Domain.BatchConfigSettingsHashing;
+#endif
 using ObbeNo.Domain.ConfigurationManagment;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.CoExistence;
 using ObbeNo.Domain.Dependencies;
@@ -271,7 +273,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IAzureAdService, AzureAdService>();
-            services.AddSingleton<ILicenseHelper, LicenseHelper>();
             services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
@@ -302,6 +303,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
             services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
+            services.AddSingleton<ILicenseHelper, LicenseHelper>();
             services.AddSingleton<IWebEventsToBrowser, WebEventsToBrowser>();
             services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
