@@ -10,6 +10,8 @@ namespace MelveVia.Web.API
 
         public static string ArchiveControllerNullMessage => nameof(ArchiveControllerNullMessage);
 
+        public static string BatchConfigSettingsControllerNull => nameof(BatchConfigSettingsControllerNull);
+
         public static string ApiExceptionDuplicateConnectionName => nameof(ApiExceptionDuplicateConnectionName);
 
         public static string ApiExceptionGetConnectionFailed => nameof(ApiExceptionGetConnectionFailed);
