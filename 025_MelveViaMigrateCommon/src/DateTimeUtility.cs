@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Common
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("DateTimeUtility");
 
-        public static string ToStringWithoutFractionalDigits(TimeSpan timeSpan)
+        public static string ToStringWithoutFractionalDigits(this TimeSpan timeSpan)
         {
             // Days are shown only when at least one, e.g. 1.02:03:04 versus 02:03:04; fractions
             // are always dropped.

@@ -113,6 +113,9 @@ namespace MelveVia.Migrate.Common
         Information = 3,
         Debug = 4,
         Trace = 5,
+
+        // Another spelling that a caller uses (the scan process loads its configuration at it).
+        Detail = Trace,
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 
 namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
@@ -14,7 +15,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
         /// </summary>
         public IItemStatistics GetItemStatistics(Configuration configuration, string importName)
         {
-            return new ItemStatistics(StatisticsManager.GetUserStatistics(configuration, importName));
+            return new ItemStatistics((UserStatistics)DIProvider.Resolve<IStatisticsManager>().GetUserStatistics(configuration, importName));
         }
     }
 }

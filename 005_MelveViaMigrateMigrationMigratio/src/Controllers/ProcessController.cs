@@ -352,9 +352,9 @@ public sealed class ProcessController : IProcessController, IDisposable
 
         var itemStateService = new ItemStateCheckService(adminService, exportAdminService, calendarResourceService);
         var itemStateHelper = new ItemStateCheckHelper(
-            cfg: itemStateCfg,
+            configuration: itemStateCfg,
             itemStateCheckService: itemStateService,
-            statsManager: _statisticsManager);
+            statisticsManager: _statisticsManager);
         itemStateHelper.CheckItemsState(user);
     }
 

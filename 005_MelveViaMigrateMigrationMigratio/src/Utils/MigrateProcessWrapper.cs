@@ -80,7 +80,7 @@ public class MigrateProcessWrapper
         // The retry flag must be in the shared arguments before any worker is created, because
         // StartProcess copies those arguments into every command line.
         ApplyParallelParameters(retryFailedItems);
-        CacheCleaner.CleanupCacheFiles(_configuration, _userConfiguration.ImportName);
+        CacheCleaner.CleanupCacheFiles(_configuration, _userConfiguration.ImportName, startup: true);
 
         if (isRestart)
         {
@@ -393,7 +393,7 @@ public class MigrateProcessWrapper
 
     public void ClearCache()
     {
-        CacheCleaner.CleanupCacheFiles(_configuration, _userConfiguration.ImportName);
+        CacheCleaner.CleanupCacheFiles(_configuration, _userConfiguration.ImportName, startup: false);
     }
 
     private void ApplyParallelParameters(bool retryFailedItems)
