@@ -79,7 +79,7 @@ namespace MelveVia.Migrate.Migration.Core
                 cachedConnections[cacheName] = connection;
 
                 return connection;
-            });
+            }, nameof(RedisConnectionHelper));
         }
 
         private static void RegisterConnectionEvents(string cacheName, ConnectionMultiplexer connectionMultiplexer)
@@ -128,7 +128,7 @@ namespace MelveVia.Migrate.Migration.Core
                         log.Warn(ex, "Unable to shutdown connection {0}", connection.Key);
                     }
                 }
-            });
+            }, nameof(RedisConnectionHelper));
         }
 
         /// <summary>
