@@ -45,15 +45,6 @@ namespace MelveVia.Migrate.Common
         }
 
         /// <summary>
-        /// The date as a folder or file name part, "yyyy-MM-dd HH-mm-ss" (e.g. "2020-01-31
-        /// 13-05-00"), which ConvertFolderStringToDate reads back.
-        /// </summary>
-        public static string FormatAsFolderString(this DateTime dateTime)
-        {
-            return dateTime.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.CurrentCulture);
-        }
-
-        /// <summary>
         /// Converts a string returned from <see cref="FormatDateFolder"/> back into a <see cref="DateTime"/>
         /// </summary>
         /// <param name="dateString"></param>

@@ -196,17 +196,10 @@ namespace MelveVia.Migrate.Common
         EncryptedFile = 1,
         Rfc822EncryptedFile = 2,
 
-        // Values that callers name and that had no member of their own.
-        Raw = 3,
-        Compressed = 4,
-
-        // Other spellings that callers use for the values above (the storage services' CreateStream
-        // makes an RFC 822 temp file for File, a memory stream for Memory, a temp file otherwise).
-        File = Rfc822EncryptedFile,
+        // Other spellings that callers use for the values above.
         MemoryStream = Memory,
-        DiskStream = EncryptedFile,
-        Disk = EncryptedFile,
-        StandardStream = EncryptedFile,
+        DiskStream = EncryptedFile, Disk = EncryptedFile, StandardStream = EncryptedFile, Compressed = EncryptedFile,
+        File = Rfc822EncryptedFile, Raw = Rfc822EncryptedFile,
     }
 
     public enum TimePeriod
