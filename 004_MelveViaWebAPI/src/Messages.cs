@@ -8,6 +8,8 @@ namespace MelveVia.Web.API
     {
         public static string ApplicationControllerNullMessage => nameof(ApplicationControllerNullMessage);
 
+        public static string ArchiveControllerNullMessage => nameof(ArchiveControllerNullMessage);
+
         public static string ApiExceptionDuplicateConnectionName => nameof(ApiExceptionDuplicateConnectionName);
 
         public static string ApiExceptionGetConnectionFailed => nameof(ApiExceptionGetConnectionFailed);
@@ -21,6 +23,14 @@ namespace MelveVia.Web.API
         public static string AuditConnectionUpdateAction => nameof(AuditConnectionUpdateAction);
 
         public static string AuditConnectionUpdateError => nameof(AuditConnectionUpdateError);
+
+        public static string FailedToFetchRemoteConnections => nameof(FailedToFetchRemoteConnections);
+
+        public static string PleaseProvideValidConfigId => nameof(PleaseProvideValidConfigId);
+
+        public static string RemotePrimaryServerIsUnavailable => nameof(RemotePrimaryServerIsUnavailable);
+
+        public static string SomethingWentWrong => nameof(SomethingWentWrong);
 
         /// <summary>
         /// Keys of the migration requests' validation messages.

@@ -14,6 +14,7 @@ namespace MelveVia.Migrate.Common
         /// The Description attribute carries the display name for this platform.
         /// </summary>
         [Description("Redis")]Redis,
+        [Description("SQLite")]Sqlite,
     }
 
     /// <summary>
@@ -275,6 +276,7 @@ namespace MelveVia.Migrate.Common
     {
         Default = 0,
         Explicit = 1,
+        Custom = Explicit,
     }
 
     public enum BackingFileOperation
@@ -292,7 +294,8 @@ namespace MelveVia.Migrate.Common
         /// <summary>
         /// All is 0, so a default RecipientType means every recipient kind.
         /// </summary>
-        All=0, To=1, Cc=2, Bcc=3, From=4
+        All=0, To=1, Cc=2, Bcc=3, From=4,
+        ALL = All, TO = To, CC = Cc, BCC = Bcc, SENDER = From
     }
 
     /// <summary>
