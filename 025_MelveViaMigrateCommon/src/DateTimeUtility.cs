@@ -9,7 +9,7 @@ namespace MelveVia.Migrate.Common
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("DateTimeUtility");
 
-        public static string ToStringWithoutFractionalDigits(TimeSpan timeSpan)
+        public static string ToStringWithoutFractionalDigits(this TimeSpan timeSpan)
         {
             // Days are shown only when at least one, e.g. 1.02:03:04 versus 02:03:04; fractions
             // are always dropped.
@@ -42,6 +42,15 @@ namespace MelveVia.Migrate.Common
         {
             DateTimeFormatInfo dfi = CultureInfo.CurrentCulture.DateTimeFormat;
             return dateTime.ToLocalTime().ToString(dfi.ShortDatePattern);
+        }
+
+        /// <summary>
+        /// The date as a folder or file name part, "yyyy-MM-dd HH-mm-ss" (e.g. "2020-01-31
+        /// 13-05-00"), which ConvertFolderStringToDate reads back.
+        /// </summary>
+        public static string FormatAsFolderString(this DateTime dateTime)
+        {
+            return dateTime.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.CurrentCulture);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using Xunit;
 namespace MelveVia.Tests.Connectors
 {
     // The file scan's HTML report as the scan process writes it: the summary page, dated in the
-    // file-name form, with the run state from the error ratio (up to 5 % of the items is a warning,
+    // folder form, with the run state from the error ratio (up to 5 % of the items is a warning,
     // more is an error). The per-user rows go through MutexLocker's named mutex, which only
     // Windows has, so they are not asserted here.
     public class ScanReportTests
@@ -32,7 +32,7 @@ namespace MelveVia.Tests.Connectors
         public void The_summary_page_is_written_with_the_run_state_of_its_error_ratio()
         {
             var html = WriteReport(3, 100);
-            Assert.Contains("20260131_130500", html);
+            Assert.Contains("2026-01-31 13-05-00", html);
             Assert.Contains("state-warning", html);
 
             Assert.Contains("state-error", WriteReport(6, 100));
