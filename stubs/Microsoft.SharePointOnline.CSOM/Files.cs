@@ -81,7 +81,7 @@ namespace Microsoft.SharePoint.Client
             var serverRelative = SpServer.Normalize(url);
             Context.Enqueue(() =>
             {
-                if (SpPaths.Resolve(Context.Server, serverRelative).Web == null)
+                if (SpSites.FindWebContaining(Context.Server, serverRelative) == null)
                 {
                     throw SpStore.NotFound("File Not Found. The folder " + serverRelative);
                 }

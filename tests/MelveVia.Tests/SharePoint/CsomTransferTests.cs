@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Enums;
+using MelveVia.Migrate.Migration.Microsoft.Interfaces;
+using MelveVia.Migrate.Migration.SharePoint.Common;
+using Xunit;
+
+namespace MelveVia.Tests.SharePoint
+{
+    // The CSOM service against the CSOM stand-in (a site is a folder here): the import side makes
+    // a folder and uploads a file into it, the export side reads the file back by its location.
+    // An on-premises context first asks the site for its forms return address; a local listener
+    // answers that probe.
+    public class CsomTransferTests : IDisposable
+    {
+        private readonly string _root = Directory.CreateTempSubdirectory("sp-csom-").FullName;
+        private readonly HttpListener _site = new HttpListener();
+        private readonly string _siteUrl;
+
+        public CsomTransferTests()
+        {
+            Environment.SetEnvironmentVariable("SHAREPOINT_LOCAL_ROOT", _root);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _siteUrl = $"http://localhost:{port}/sites/team";
+            _site.Prefixes.Add($"http://localhost:{port}/");
+            _site.Start();
+            _site.BeginGetContext(Answer, null);
+        }
+
+        private void Answer(IAsyncResult result)
+        {
+            if (!_site.IsListening) return;
+            var context = _site.EndGetContext(result);
+            var body = Encoding.UTF8.GetBytes($"<a href=\"{_siteUrl}/client_spsend.aspx?data=1\">");
+            context.Response.OutputStream.Write(body);
+            context.Response.Close();
+            _site.BeginGetContext(Answer, null);
+        }
+
+        public void Dispose()
+        {
+            _site.Close();
+            Directory.Delete(_root, true);
+        }
+
+        // An on-premises export connection, so the context is opened with the resolver's
+        // credentials and no token.
+        private static IOneDriveCsom CreateCsom()
+        {
+            var configuration = new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.SharePoint2016,
+                SharePointOnPremiseAdminNameExport = "admin",
+                SharePointOnPremiseAdminPasswordExport = "password",
+                SharePointOnPremiseDomainNameExport = "contoso",
+            };
+            var resolver = new ConfigurationResolver(configuration, Direction.Export);
+            // The service is internal; the factory creates it the same way, from the resolver.
+            var type = typeof(ConfigurationResolver).Assembly.GetType("OneDriveCsomService", true);
+            return (IOneDriveCsom)Activator.CreateInstance(type, resolver);
+        }
+
+        [Fact]
+        public void A_file_uploaded_into_a_new_folder_is_read_back_from_its_location()
+        {
+            var csom = CreateCsom();
+            var site = _siteUrl;
+            var bytes = Encoding.UTF8.GetBytes("quarterly figures");
+
+            var library = csom.CreateDocumentLibrary(site, "Shared Documents", false, false);
+            var folder = csom.CreateFolder(site, "Shared Documents/Reports");
+            var document = new InternalDocument { FileName = "q1.txt", FileSize = bytes.Length };
+            var uploaded = csom.UploadFileChunk(site, document, new MemoryStream(bytes), null,
+                "Shared Documents/Reports/q1.txt", Guid.NewGuid(), null, null);
+
+            Assert.NotNull(library);
+            Assert.NotEqual(Guid.Empty, folder.UniqueId);
+            Assert.EndsWith("/Shared Documents/Reports/q1.txt", uploaded.ServerRelativeUrl);
+
+            var export = new InternalDocument { StreamLocation = uploaded.ServerRelativeUrl };
+            using var stream = csom.DownloadFileFromSharePoint(site, export, UserType.User, null);
+            using var reader = new StreamReader(stream);
+            Assert.Equal("quarterly figures", reader.ReadToEnd());
+        }
+    }
+}
