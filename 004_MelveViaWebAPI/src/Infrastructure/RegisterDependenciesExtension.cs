@@ -62,7 +62,9 @@ using ObbeNo.Domain.Connections.ParameterModels;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
 using ObbeNo.Domain.BatchConfigSettingsHashing;
+#endif
 using ObbeNo.Domain.ConfigurationManagment;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.CoExistence;
 using ObbeNo.Domain.Dependencies;
@@ -232,8 +234,8 @@ namespace MelveVia.Web.API.Infrastructure
             // Scoped
 #if NOT_YET_BUILT
             services.AddScoped<IDataAccessDependencies, DataAccessDependencies>();
-            services.AddSingleton<IConfigurationProvider, ConfigurationProvider>();
 #endif
+            services.AddSingleton<ObbeNo.Domain.Interfaces.IConfigurationProvider, ObbeNo.Domain.ConfigurationManagment.ConfigurationProvider>();
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
 #if NOT_YET_BUILT
@@ -253,7 +255,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
             services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
             services.AddScoped<IConnectionBatchesProgressHelper, ConnectionBatchesProgressHelper>();
+#endif
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
+#if NOT_YET_BUILT
             services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
             services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
 #endif
@@ -264,20 +268,21 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IFileUploadHelper, FileUploadHelper>();
             services.AddSingleton<IDomainReplacementHelper, DomainReplacementHelper>();
             services.AddSingleton<ISettingsMetadataResolver, SettingsMetadataResolver>();
+            services.AddSingleton<IConnectionConfigurationHelper, ObbeNo.Domain.ConfigurationManagment.ConnectionConfigurationHelper>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IConnectionConfigurationHelper, ConnectionConfigurationHelper>();
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IAzureAdService, AzureAdService>();
-            services.AddSingleton<ILicenseHelper, LicenseHelper>();
             services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
-            services.AddSingleton<IResourcesManager, ResourcesManager>();
-            services.AddSingleton<IConfigurationFilesManager, ConfigurationFilesManager>();
+#endif
+            services.AddSingleton<ObbeNo.Domain.Resources.ResourcesFolter.IResourcesManager, ObbeNo.Domain.Resources.ResourcesManager>();
+            services.AddSingleton<IConfigurationFilesManager, ObbeNo.Domain.ConfigurationManagment.ConfigurationFilesManager>();
+#if NOT_YET_BUILT
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
@@ -298,6 +303,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
             services.AddSingleton<IServiceManagerHelper, ServiceManagerHelper>();
             services.AddSingleton<INotificationsHelper, NotificationsHelper>();
+            services.AddSingleton<ILicenseHelper, LicenseHelper>();
             services.AddSingleton<IWebEventsToBrowser, WebEventsToBrowser>();
             services.AddSingleton<ITestConnectionHelper, TestConnectionHelper>();
             services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
@@ -326,7 +332,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IMigrationValidatorFactory<IMigrationScheduleExtractValidator>, ScheduleMigrationValidatorFactory>();
             services.AddSingleton<IRetryFailedItemsSupportService, RetryFailedItemsSupportService>();
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
-            services.AddSingleton<IModelValidationService, FluentValidationModelValidator>();
+#endif
+            services.AddSingleton<IModelValidationService, ObbeNo.Domain.Validation.FluentValidationModelValidator>();
+#if NOT_YET_BUILT
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();
 #endif
