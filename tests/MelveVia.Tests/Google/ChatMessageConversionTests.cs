@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.InternalObjects;
+using MelveVia.Migrate.Migration.Google.Import.Spaces;
+using Xunit;
+using InternalChatMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
+
+namespace MelveVia.Tests.Google
+{
+    // A Teams channel message becomes a Google Chat text: subject in bold, HTML to Chat markup,
+    // mentions as <users/ID> where the user is known, and the uploaded attachments' links below.
+    public class ChatMessageConversionTests
+    {
+        private static ChannelMessage.Mention MentionOf(int id, string email) => new()
+        {
+            Id = id,
+            Mentioned = new ChannelMessage.Mentioned { User = new ChannelMessage.User { Id = email } },
+        };
+
+        private static string Convert(string body, Dictionary<string, string> users, params ChannelMessage.Mention[] mentions)
+        {
+            var message = new InternalChatMessage { Body = body, Mentions = new List<ChannelMessage.Mention>(mentions) };
+            return TeamsToGoogleChatConverter.FormatTeamsChannelMessage(message, new List<InternalDocumentRecord>(), users, new Configuration());
+        }
+
+        [Fact]
+        public void A_Teams_message_becomes_Chat_markup_with_its_mentions_and_attachment_links()
+        {
+            var message = new InternalChatMessage
+            {
+                Subject = "Release <b>plan</b>",
+                Body = "<p>Hi <at id=\"0\">Ann Lee</at>, see <b>this</b> <a href=\"https://example.test/x\">doc</a></p><attachment id=\"att1\"></attachment>",
+                Mentions = new List<ChannelMessage.Mention> { MentionOf(0, "ann@contoso.test") },
+            };
+            var records = new List<InternalDocumentRecord> { new() { SourceId = "att1", DestinationLocation = "https://drive.test/file/1" } };
+
+            var text = TeamsToGoogleChatConverter.FormatTeamsChannelMessage(message, records,
+                new Dictionary<string, string> { ["ann@contoso.test"] = "111" }, new Configuration());
+
+            Assert.Equal("📝 *Release plan*\n\nHi <users/111>, see *this* <https://example.test/x|doc>\n\n📎 *Attachments:*\nhttps://drive.test/file/1",
+                text.Replace("\r\n", "\n"));
+        }
+
+        [Fact]
+        public void An_unknown_mention_falls_back_to_a_user_named_like_it_else_to_plain_text()
+        {
+            var users = new Dictionary<string, string> { ["bob.roe@contoso.test"] = "222" };
+
+            Assert.Equal("Hi <users/222>", Convert("<p>Hi <at id=\"0\">Bob Roe</at></p>", users, MentionOf(0, "robert@old.test")));
+            Assert.Equal("Hi Zed Doe", Convert("<p>Hi <at id=\"0\">Zed Doe</at></p>", users, MentionOf(0, "zed@old.test")));
+        }
+
+        [Theory]
+        [InlineData("*bold* and _it_", true)]
+        [InlineData("*bold and _it_", false)]
+        [InlineData("```a * b```", true)]
+        [InlineData("", true)]
+        public void Chat_markup_is_valid_only_when_its_markers_pair_up_outside_code_blocks(string text, bool valid)
+        {
+            Assert.Equal(valid, TeamsToGoogleChatConverter.ValidateGoogleChatFormat(text));
+        }
+    }
+}
