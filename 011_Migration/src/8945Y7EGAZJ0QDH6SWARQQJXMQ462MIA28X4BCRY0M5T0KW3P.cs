@@ -46,14 +46,6 @@ internal interface IOffice365GroupSync
 
     void ProvisionGroup(string groupName, List<string> members, string owner, GoogleDriveFileImporter importer);
 }
-/// <summary>
-/// Combines request interception, failed-response handling and client setup into one object for
-/// Google HTTP clients.
-/// </summary>
-internal interface IGoogleHttpHandler : Google.Apis.Http.IHttpExecuteInterceptor, Google.Apis.Http.IHttpUnsuccessfulResponseHandler, Google.Apis.Http.IConfigurableHttpClientInitializer
-{
-    string GetUserAgent();
-}
 internal delegate string StringTransform(string value);
 internal delegate List<string> StringListProvider(string key);
 internal delegate void FileProcessedCallback(Google.Apis.Drive.v2.Data.File file, string sourceId, string destinationId);
