@@ -9,6 +9,11 @@ namespace MelveVia.Migrate.Common
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("DateTimeUtility");
 
+        /// <summary>
+        /// The date as it goes into report file names: no characters that a path forbids.
+        /// </summary>
+        public static string FormatAsFolderString(this DateTime date) => date.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture);
+
         public static string ToStringWithoutFractionalDigits(TimeSpan timeSpan)
         {
             // Days are shown only when at least one, e.g. 1.02:03:04 versus 02:03:04; fractions
@@ -42,6 +47,15 @@ namespace MelveVia.Migrate.Common
         {
             DateTimeFormatInfo dfi = CultureInfo.CurrentCulture.DateTimeFormat;
             return dateTime.ToLocalTime().ToString(dfi.ShortDatePattern);
+        }
+
+        /// <summary>
+        /// The date as a folder or file name part, "yyyy-MM-dd HH-mm-ss" (e.g. "2020-01-31
+        /// 13-05-00"), which ConvertFolderStringToDate reads back.
+        /// </summary>
+        public static string FormatAsFolderString(this DateTime dateTime)
+        {
+            return dateTime.ToString("yyyy-MM-dd HH-mm-ss", CultureInfo.CurrentCulture);
         }
 
         /// <summary>
