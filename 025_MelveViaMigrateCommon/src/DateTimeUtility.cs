@@ -9,11 +9,6 @@ namespace MelveVia.Migrate.Common
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("DateTimeUtility");
 
-        /// <summary>
-        /// The date as it goes into report file names: no characters that a path forbids.
-        /// </summary>
-        public static string FormatAsFolderString(this DateTime date) => date.ToString("yyyyMMdd_HHmmss", CultureInfo.InvariantCulture);
-
         public static string ToStringWithoutFractionalDigits(TimeSpan timeSpan)
         {
             // Days are shown only when at least one, e.g. 1.02:03:04 versus 02:03:04; fractions
