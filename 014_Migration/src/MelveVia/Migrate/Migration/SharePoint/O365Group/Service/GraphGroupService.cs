@@ -69,4 +69,30 @@ public partial class GraphGroupService : IGraphGroupService
             RemoveAdminO365GroupPermissions(serviceExport, true);
         }
     }
+
+    /// <summary>
+    /// Takes back the roles this process granted on one side: "owner" entries leave the owners,
+    /// any other role the members; each revoked entry leaves PermissionsToRemove.
+    /// </summary>
+    private static void RemoveAdminO365GroupPermissions(IGraphService service, bool isExport)
+    {
+        foreach (var cleanup in O365GroupHelper.PermissionsToRemove.Where(p => p.IsExport == isExport).ToList())
+        {
+            foreach (var permission in cleanup.PermissionsAdded)
+            {
+                if (permission == "owner")
+                {
+                    service.Groups.RemoveGroupOwner(cleanup.ActiveDirectoryUserId, cleanup.GroupId);
+                }
+                else
+                {
+                    service.Groups.RemoveGroupMember(cleanup.GroupId, cleanup.ActiveDirectoryUserId);
+                }
+
+                Logger.Info("Removed {role} rights of {email} from group {group}", permission, cleanup.Email, cleanup.GroupId);
+            }
+
+            O365GroupHelper.PermissionsToRemove.Remove(cleanup);
+        }
+    }
 }
