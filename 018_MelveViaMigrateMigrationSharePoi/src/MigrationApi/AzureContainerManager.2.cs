@@ -125,7 +125,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
 		/// Encrypts the source into the target with AES (the base64 key, a new IV, PKCS7 padding) and
 		/// returns the IV as base64.
 		/// </summary>
-		private static string Encrypt(Stream source, Stream target, string encryptionKey)
+		internal static string Encrypt(Stream source, Stream target, string encryptionKey)
 		{
 			using var aes = Aes.Create();
 			aes.Key = Convert.FromBase64String(encryptionKey);

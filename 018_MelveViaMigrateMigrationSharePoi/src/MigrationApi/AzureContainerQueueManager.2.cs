@@ -109,16 +109,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                 return string.Empty;
             }
 
-            using var aes = Aes.Create();
-            aes.Key = Convert.FromBase64String(encryptionKey);
-            aes.GenerateIV();
-            using (var cryptoStream = new CryptoStream(target, aes.CreateEncryptor(aes.Key, aes.IV), CryptoStreamMode.Write, leaveOpen: true))
-            {
-                source.CopyTo(cryptoStream);
-                cryptoStream.FlushFinalBlock();
-            }
-
-            var iv = Convert.ToBase64String(aes.IV);
+            var iv = AzureContainerManager.Encrypt(source, target, encryptionKey);
             cloudBlobItem.Metadata[IvMetadataKey] = iv;
             return iv;
         }
