@@ -25,4 +25,17 @@ public static class StringBuilderExtensions
     {
         builder.AppendFormat("{0}", WindowsEndOfLine);
     }
+
+    /// <summary>
+    /// Appends one quoted CSV field, with a comma before it unless it is the line's first; quotes
+    /// inside the value are doubled.
+    /// </summary>
+    public static void AppendQuotedComma(this StringBuilder builder, string value)
+    {
+        if (builder.Length > 0)
+        {
+            builder.Append(',');
+        }
+        builder.Append('"').Append(value?.Replace("\"", "\"\"")).Append('"');
+    }
 }

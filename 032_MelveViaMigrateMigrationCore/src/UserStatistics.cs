@@ -178,6 +178,34 @@ namespace MelveVia.Migrate.Migration.Core
         public int TotalExportFailure { get; set; }
         public int TotalImportWarnings { get; set; }
         public int TotalExportWarnings { get; set; }
+
+        /// <summary>
+        /// The counts that the migration process resets before a (re)start: the totals, the retry
+        /// figures and, per item type, our and their count and backlog (005's statistic rules).
+        /// </summary>
+        public int OurCount { get; set; }
+        public int OurBacklog { get; set; }
+        public int TheirCount { get; set; }
+        public int TheirBacklog { get; set; }
+        public long RetriedItems { get; set; }
+        public int RetriedFailures { get; set; }
+        public int RetriedUsers { get; set; }
+        public int ExchangeOurCount { get; set; }
+        public int ExchangeOurBacklog { get; set; }
+        public int ExchangeTheirCount { get; set; }
+        public int ExchangeTheirBacklog { get; set; }
+        public int SharePointOurCount { get; set; }
+        public int SharePointOurBacklog { get; set; }
+        public int SharePointTheirCount { get; set; }
+        public int SharePointTheirBacklog { get; set; }
+        public int ContentManagerOurCount { get; set; }
+        public int ContentManagerOurBacklog { get; set; }
+        public int ContentManagerTheirCount { get; set; }
+        public int ContentManagerTheirBacklog { get; set; }
+        public int LinkOurCount { get; set; }
+        public int LinkOurBacklog { get; set; }
+        public int LinkTheirCount { get; set; }
+        public int LinkTheirBacklog { get; set; }
         
         /// <summary>
         /// Status texts: the one parallel migration keeps while it runs, and the closing ones of

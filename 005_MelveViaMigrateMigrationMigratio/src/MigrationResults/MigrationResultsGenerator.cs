@@ -532,7 +532,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.MigrationResults
             }
             else
             {
-                dbAccess = DbAccessFactory.CreateNonCached(configuration, typeof(T), userId);
+                dbAccess = DbAccessFactory.CreateNonCached(configuration, typeof(T), userId, true);
             }
             
             IEnumerable<T> itemResults;

@@ -155,7 +155,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
             // the latest archive, which can be null when there is no repository, no archive or no
             // entry for this user. ProcessMainStats falls back to zeroing when this is null.
             Dictionary<string, object> mainProperties = isRestart
-                ? new UserStatistics(userId, this.configuration, loadItemCounts: true).AsDictionary()
+                ? new UserStatistics(userId, this.configuration, forceNonLocal: true).AsDictionary()
                 : this.GetArchivedUserStatistic()?.AsDictionary();
 
             Logger.Trace("Main stat archive found with ID: {MainStatId}", mainProperties);
@@ -520,7 +520,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
             ParallelStatsStatusType statusType)
         {
             // The child ID depends only on the user and the type, so repeat runs update the same
-            // row through isUpdateIfFound instead of adding a new one.
+            // row through allowUpdate instead of adding a new one.
             var childId = $"{StringUtil.SHA1(this.userId)}:{parallelMigrationType}";
             var newParallelMigration = new ParallelStatistics
             {
@@ -538,8 +538,8 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
 
             // Both stores get the same row. The flushing store is the one read back later for
             // child restarts, so it has to hold the figures as soon as they are written.
-            FlushingParallelStatsDb.Save(newParallelMigration, isUpdateIfFound: true);
-            ParallelStatsDb.Save(newParallelMigration, isUpdateIfFound: true);
+            FlushingParallelStatsDb.Save(newParallelMigration, allowUpdate: true);
+            ParallelStatsDb.Save(newParallelMigration, allowUpdate: true);
         }
 
         /// <summary>
@@ -689,9 +689,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
                 return this.userStatsDb ??= DbAccessFactory.Create(
                     this.configuration,
                     typeof(UserStatistics),
-                    isProcessStatsContext: false,
-                    isSqliteContext: false,
-                    isParallelStats: false);
+                    sqlite: false);
             }
         }
 
@@ -705,9 +703,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
                 return this.parallelStatsDb ??= DbAccessFactory.Create(
                     this.configuration,
                     typeof(ParallelStatistics),
-                    isProcessStatsContext: false,
-                    isSqliteContext: false,
-                    isParallelStats: false);
+                    sqlite: false);
             }
         }
 
@@ -721,9 +717,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
                 return this.flushingParallelStatsDb ??= DbAccessFactory.Create(
                     this.configuration,
                     typeof(ParallelStatistics),
-                    isProcessStatsContext: false,
-                    isSqliteContext: true,
-                    isParallelStats: false);
+                    sqlite: true);
             }
         }
 
