@@ -47,7 +47,7 @@ internal sealed partial class GoogleDriveFileImporter : UserImporterBase
         : base(configuration, user, false)
     {
         _googleAdminService = googleAdminService;
-        _googleUserDriveChecker = new GoogleUserDriveChecker(configuration);
+        _googleUserDriveChecker = new GoogleUserDriveChecker(configuration, false);
         _userId = user.ImportName;
         _isTeamDrive = isTeamDrive;
 
@@ -67,7 +67,7 @@ internal sealed partial class GoogleDriveFileImporter : UserImporterBase
 
         _internalDocumentTable = DbAccessFactory.Create(_configuration, typeof(InternalDocument), _userId);
         _googleServiceFactory = new GoogleServiceFactory(_configuration);
-        _googleDriveAclReader = new GoogleDriveAclReader(_configuration);
+        _googleDriveAclReader = new GoogleDriveAclReader(_configuration, false);
         _filesMigrated = new SqliteBackedDictionary<string>(configuration);
 
         //Check To see if we are importing into a Team Drive or a Google Drive
@@ -138,7 +138,7 @@ internal sealed partial class GoogleDriveFileImporter : UserImporterBase
             {
                 {"UserId", _userId},
                 {"OriginalLocation", id}
-            });
+            }, false);
 
         InternalDocument document;
         var documents = new List<UploadedDocument>();

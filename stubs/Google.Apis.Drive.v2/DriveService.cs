@@ -56,6 +56,8 @@ public class FilesResource(IClientService service)
 
     public virtual InsertRequest Insert(Data.File body) => new(service, body);
 
+    public virtual InsertMediaUpload Insert(Data.File body, Stream stream, string contentType) => new(service, body, stream, contentType);
+
     public virtual PatchRequest Patch(Data.File body, string fileId) => new(service, body, fileId);
 
     public virtual UpdateMediaUpload Update(Data.File body, string fileId, Stream stream, string contentType) => new(service, body, fileId, stream, contentType);
@@ -132,6 +134,21 @@ public class FilesResource(IClientService service)
 
         [RequestParameter("setModifiedDate", RequestParameterType.Query)]
         public virtual bool? SetModifiedDate { get; set; }
+
+        [RequestParameter("supportsAllDrives", RequestParameterType.Query)]
+        public virtual bool? SupportsAllDrives { get; set; }
+    }
+
+    public class InsertMediaUpload : ResumableUpload<Data.File, Data.File>
+    {
+        public InsertMediaUpload(IClientService service, Data.File body, Stream stream, string contentType)
+            : base(service, "/upload/drive/v2/files", "POST", stream, contentType)
+        {
+            Body = body;
+        }
+
+        [RequestParameter("convert", RequestParameterType.Query)]
+        public virtual bool? Convert { get; set; }
 
         [RequestParameter("supportsAllDrives", RequestParameterType.Query)]
         public virtual bool? SupportsAllDrives { get; set; }
