@@ -52,6 +52,8 @@ public class UsersResource(IClientService service)
 
     public virtual PatchRequest Patch(User body, string userKey) => new(service, body, userKey);
 
+    public virtual InsertRequest Insert(User body) => new(service, body);
+
     public class GetRequest(IClientService service, string userKey)
         : LocalApiRequest<User>(service, "GET", "admin/directory/v1/users/{userKey}", null)
     {
@@ -83,6 +85,11 @@ public class UsersResource(IClientService service)
     {
         [RequestParameter("userKey", RequestParameterType.Path)]
         public virtual string UserKey { get; } = userKey;
+    }
+
+    public class InsertRequest(IClientService service, User body)
+        : LocalApiRequest<User>(service, "POST", "admin/directory/v1/users", body)
+    {
     }
 
     public class AliasesResource(IClientService service)

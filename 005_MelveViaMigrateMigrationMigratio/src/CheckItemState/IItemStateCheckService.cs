@@ -13,7 +13,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
         bool HasImporter { get; }
         bool HasResourceCreator { get; }
 
-        void CheckCommonUserCheckStates(IItemStatistics statistics, string userEmail, UserCheckState userState);
+        void CheckCommonUserCheckStates(Core.IItemStatistics statistics, string userEmail, UserCheckState userState);
         /// <summary>
         /// Returns whether the services pass, with any problems reported through the two out lists,
         /// which are kept apart as errors and exceptions.

@@ -80,7 +80,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 				return;
 			}
 			m_logger.Info("> GetGoogleUserState: " + userConfiguration.ImportName);
-			IItemStatistics itemStatistics = m_statisticsManager.GetItemStatistics(m_configuration.Configuration, userConfiguration.ImportName);
+			Core.IItemStatistics itemStatistics = m_statisticsManager.GetItemStatistics(m_configuration.Configuration, userConfiguration.ImportName);
 			if (!m_state.HasImporter)
 			{
 				ManageMissingImporter(itemStatistics, userConfiguration);
@@ -121,7 +121,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 			}
 		}
 
-		private void ManageMissingImporter(IItemStatistics itemStatistics, UserConfiguration importUser)
+		private void ManageMissingImporter(Core.IItemStatistics itemStatistics, UserConfiguration importUser)
 		{
 			itemStatistics.UpdateStatus("No Importer Admin", MigrationState.Fail);
 			importUser.PreMigrationStepFail = true;
@@ -132,7 +132,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		/// and return false, so creation may still be tried; InvalidCredentials records a failure
 		/// and throws. Any other state returns false with no status.
 		/// </summary>
-		private bool CheckUserEmail(string userEmail, IItemStatistics itemStatistics)
+		private bool CheckUserEmail(string userEmail, Core.IItemStatistics itemStatistics)
 		{
 			bool flag = false;
 			UserCheckState userState = UserCheckState.NotExists;
@@ -162,7 +162,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		/// Reports success as soon as CreateUser returns; a failure surfaces only as an exception,
 		/// which the caller's catch handles.
 		/// </summary>
-		private bool TryCreateUser(string userEmail, IItemStatistics itemStatistics, 
+		private bool TryCreateUser(string userEmail, Core.IItemStatistics itemStatistics, 
 			UserConfiguration importUser)
 		{
 			if (m_configuration.CreateUsers)
@@ -183,7 +183,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		/// "ChkStatus1" or "Usr_Created". Service errors are listed only when CheckServicesEnabled
 		/// is set and the check fails.
 		/// </summary>
-		private void FinalizeUserStateCheck(IItemStatistics itemStatistics, UserConfiguration importUser, bool userCreated)
+		private void FinalizeUserStateCheck(Core.IItemStatistics itemStatistics, UserConfiguration importUser, bool userCreated)
 		{
 			if (m_configuration.CheckItemsOnly)
 			{
@@ -202,7 +202,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		}
 
 		private void HandleUserCheckException(Exception ex, UserConfiguration importUser, 
-			IItemStatistics itemStatistics)
+			Core.IItemStatistics itemStatistics)
 		{
 			string msg = ex.Message;
 			if (ex.InnerException != null)
@@ -226,7 +226,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 				return;
 			}
 			m_logger.Info("GetGoogleCalendarResourceState " + resourceConfiguration.ImportName);
-			IItemStatistics itemStatistics = m_statisticsManager.GetItemStatistics(m_configuration.Configuration, 
+			Core.IItemStatistics itemStatistics = m_statisticsManager.GetItemStatistics(m_configuration.Configuration, 
 				resourceConfiguration.ImportName);
 			if (!m_state.HasResourceCreator)
 			{
@@ -265,7 +265,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 			}
 		}
 
-		private void ManageResourceMissingCreator(IItemStatistics itemStatistics, 
+		private void ManageResourceMissingCreator(Core.IItemStatistics itemStatistics, 
 			UserConfiguration calendarResourceToMigrate)
 		{
 			itemStatistics.UpdateStatus("No Importer Admin", MigrationState.Fail);
@@ -279,7 +279,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		}
 
 		private bool TryCreateResourceIfNeeded(UserConfiguration importResource, 
-			IItemStatistics itemStatistics)
+			Core.IItemStatistics itemStatistics)
 		{
 			lock (m_lock)
 				m_state.CreateResource(importResource.ImportName, importResource.GivenName, importResource.FamilyName, 
@@ -292,7 +292,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		/// Unlike the user path, this handler does not log the exception.
 		/// </summary>
 		private void HandleResourceCheckException(Exception ex, UserConfiguration importResource, 
-			IItemStatistics itemStatistics)
+			Core.IItemStatistics itemStatistics)
 		{
 			string msg = ex.Message;
 			if (ex.InnerException != null)
@@ -305,7 +305,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		{
 			if (m_configuration.CheckItemsOnly)
 			{
-				IItemStatistics itemStatistics = m_statisticsManager.GetItemStatistics(m_configuration.Configuration, 
+				Core.IItemStatistics itemStatistics = m_statisticsManager.GetItemStatistics(m_configuration.Configuration, 
 					configuration.ImportName);
 				// The status is Success even though the type is not migrated, so these items never
 				// count as failed; the type name is appended, e.g. "MigDatNotSupContact".

@@ -40,7 +40,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		/// </summary>
 		public UserCheckState UserExists(string userEmail) => m_importerAdmin.UserExists(userEmail);
 
-		public void CheckCommonUserCheckStates(IItemStatistics statistics, 
+		public void CheckCommonUserCheckStates(Core.IItemStatistics statistics, 
 			string userEmail, UserCheckState userState) =>	
 			m_importerAdmin.CheckCommonUserCheckStates(statistics.UserStatistics, userEmail, userState);
 

@@ -647,6 +647,25 @@ public class GoogleAdminService : ServiceBase
         GetGroups("", testOnly: true);
     }
 
+    /// <summary>
+    /// Creates the user in the domain (a bare name gets the domain appended), with its name and password.
+    /// </summary>
+    public void CreateUser(string userName, string givenName, string familyName, string password)
+    {
+        if (!StringUtil.IsValidEmail(userName))
+        {
+            userName = $"{userName}@{domain}";
+        }
+
+        var request = directoryService.Users.Insert(new User
+        {
+            PrimaryEmail = userName,
+            Name = new UserName { GivenName = givenName, FamilyName = familyName },
+            Password = password
+        });
+        request.ExecuteWithRetry(_configuration, null, ReturnBehaviour.Default, callerMemberName: nameof(CreateUser));
+    }
+
     public void UpdateUser(string userName, bool changePasswordNextLogin)
     {
         if (changePasswordNextLogin)

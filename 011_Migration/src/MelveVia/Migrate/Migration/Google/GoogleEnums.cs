@@ -39,7 +39,13 @@ public enum UserCheckState
     BadDomain = 4,
     Error = 5,
     Services = 6,
-    Archived = 7
+    Archived = 7,
+    // The states that 005's item-state check names: an absent user, and the failures of the check itself.
+    NotExists = DoesNotExist,
+    TaskAuthenticationError = 8,
+    InsufficientScopeError = 9,
+    GroupError = 10,
+    InvalidCredentials = 11
 }
 
 /// <summary>
