@@ -343,9 +343,9 @@ internal static class ServiceRegistration
         services.AddSingleton<IAmazonSecretsProvider, AmazonDefaultSecretsProvider>();
         services.AddSingleton<IConnectionEncryption, ConnectionEncryption>();
         services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
-        services.AddSingleton<IStatisticsManager, StatisticsManager>();
         services.AddSingleton<IUserTotalStatisticsDispatcherFactory, UserTotalStatisticsDispatcherFactory>();
 #endif
+        services.AddSingleton<IStatisticsManager, StatisticsManager>();
         services.AddSingleton<IAuditManager, AuditManager>();
         services.AddSingleton<IFeaturesConfiguration, FeaturesConfiguration>();
 

@@ -4,6 +4,8 @@ using Dapper;
 using MelveVia.Grpc.Clients.Factories;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Configs;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
 using MelveVia.Tests.DataAccess;
 using MelveVia.Tests.Programs;
 using Microsoft.Extensions.Configuration;
@@ -98,6 +100,27 @@ VALUES (@ConfigurationId, @ProjectId, 'Batch', '<MelveVia version=""1""/>', @Cus
             }
 
             return (ids.CustomerId, ids.ProjectId, ids.ConfigurationId);
+        }
+
+        // The batch's configuration as the engine saves it (the web API stores it so): its item, a
+        // source and a destination, and this test database as the statistics store.
+        public void SaveConfiguration(Guid configurationId, MigrationPlatformExport source, MigrationPlatformImport destination, params string[] items)
+        {
+            var configuration = new Configuration
+            {
+                ApplicationName = configurationId.ToString(), ConfigurationName = "Batch", MigrationPlatform = source, MigrationPlatformImport = destination,
+                SqlConnectionString = Database.ConnectionString, DatabaseProvider = DatabaseProvider.Postgre
+            };
+            foreach (var item in items)
+            {
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = item, ImportName = item });
+            }
+
+            using var stream = new MemoryStream();
+            configuration.SaveXml(stream);
+            using var connection = Database.ConnectionFactory.CreateConnection();
+            connection.Execute("UPDATE Configurations SET Configuration = @xml WHERE Id = @configurationId",
+                new { xml = Encoding.UTF8.GetString(stream.ToArray()), configurationId });
         }
 
         public void Dispose()

@@ -6,6 +6,7 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.TestConnection;
 using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan;
 using MelveVia.Migrate.Migration.MigrationProcess.Service;
 using MelveVia.Tests.DataAccess;
@@ -100,9 +101,10 @@ namespace MelveVia.Tests.Service
         }
 
         [PostgresFact]
-        public async Task The_secondary_stops_items_it_does_not_run_and_cannot_restart_an_item_without_a_process_controller()
+        public async Task The_secondary_stops_items_it_does_not_run_and_restarts_one_through_its_process_controller()
         {
             var (_, _, configurationId) = service.AddBatch("dora@example.com");
+            service.SaveConfiguration(configurationId, MigrationPlatformExport.DummyPlatform, MigrationPlatformImport.AzureStorage, "dora@example.com");
             var secondary = service.Clients.BuildSecondaryMigrationServiceClient(Environment.MachineName);
             var item = new ItemToMigrate { MigrationProcessId = configurationId.ToString(), Id = "dora@example.com" };
 
@@ -110,9 +112,11 @@ namespace MelveVia.Tests.Service
             await secondary.KillMigrationItemProcess(item.MigrationProcessId, item.Id);
             Assert.Equal(0, await secondary.GetTotalActiveMigrationWorkers());
 
-            // Either this build has no process controller, or the engine cannot load the batch's
-            // configuration: the restart is refused.
+            // The restart loads the batch's configuration and builds 005's process controller over
+            // it; here the controller's statistics store stops it (MutexLocker's Windows ACL), so
+            // no worker starts.
             await Assert.ThrowsAnyAsync<Exception>(() => secondary.RestartMigrateItem(item));
+            Assert.Contains("at MelveVia.Migrate.Migration.MigrationProcess.Controllers.ProcessController..ctor", service.Output);
             Assert.Equal(0, await secondary.GetTotalActiveMigrationWorkers());
         }
 
