@@ -35,6 +35,21 @@ namespace MelveVia.Migrate.Common
         }
 
         /// <summary>
+        /// Returns a data source for the connection string that maps <typeparamref name="T"/> onto
+        /// the PostgreSQL composite type named after it (snake case, e.g. FailedItemRetryPostge is
+        /// failed_item_retry_postge), so arrays of it can be sent as parameters. It is cached apart
+        /// from the plain one, under the bucket and the type.
+        /// </summary>
+        public static NpgsqlDataSource GetDataSource<T>(string connectionString, string bucket)
+        {
+            ThrowIf.Argument.IsEmpty(connectionString, nameof(connectionString));
+            ThrowIf.Argument.IsEmpty(bucket, nameof(bucket));
+            string normalizedConnectionString = NormalizeConnectionString(connectionString);
+            return GetOrCreateDataSource(normalizedConnectionString + "|" + bucket + "|" + typeof(T).FullName,
+                normalizedConnectionString, builder => builder.MapComposite<T>());
+        }
+
+        /// <summary>
         /// Disposes every cached pool for the given database so the next call builds a fresh one.
         /// </summary>
         public static void InvalidateDatabase(string connectionString, string database)

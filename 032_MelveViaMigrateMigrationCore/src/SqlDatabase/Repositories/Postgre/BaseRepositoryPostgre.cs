@@ -71,14 +71,14 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre
         /// rows were handed out would repeat them. The connection closes only when enumeration ends
         /// or the enumerator is disposed.
         /// </summary>
-        protected IEnumerable<T> GetListFunctionStreamed<T>(string functionName, object parameters, int commandTimeoutSeconds = 600)
+        protected IEnumerable<T> GetListFunctionStreamed<T>(string functionName, object parameters, int timeout = 600)
             where T : class
         {
             var query = QueryToExecuteFunctionWithReturnedValue(functionName, parameters);
             using (var connection = CreateConnection())
             {
                 connection.Open();
-                foreach (var item in connection.Query<T>(query, param: parameters, transaction: null, buffered: false, commandTimeout: commandTimeoutSeconds, commandType: null))
+                foreach (var item in connection.Query<T>(query, param: parameters, transaction: null, buffered: false, commandTimeout: timeout, commandType: null))
                 {
                     yield return item;
                 }

@@ -31,8 +31,8 @@ public class DomainFailedItemRetryRepositoryPostgre : BaseRepositoryPostgre<Doma
 
         // Each id is wrapped in an IdentityBigIntegerPostgre so the data source registered for
         // that type can map the array onto the function parameter.
-        var param = identityIds.Select(c => new IdentityBigIntegerPostgre { Id = c })
-            .ToArray();
+        var param = new { identityIds = identityIds.Select(c => new IdentityBigIntegerPostgre { Id = c })
+            .ToArray() };
 
         var funcName = nameof(CustomPostgreDatabaseFunctions.DeleteItemsDomainFailedItemRetry);
 
