@@ -162,6 +162,14 @@ namespace MelveVia.Migrate.Migration.Core
                 foreach (var type in MigrationDataTypes.Keys)
                     DbAccessFactory.Create(configuration, type, Configuration.DEFAULT_USER, MigrationDataTypes[type], StatisticsTypes.Contains(type));
             }
+
+            // The import domain's global migration database, where the Postgre repositories keep
+            // the failed items to retry and the document mappings.
+            if (configuration.DatabaseProvider == DatabaseProvider.Postgre && !string.IsNullOrEmpty(configuration.SqlConnectionString) &&
+                !string.IsNullOrEmpty(configuration.ImportDomain))
+            {
+                SqlDatabase.Repositories.Postgre.GlobalMigrationPostgreDatabaseCreator.Create(configuration.SqlConnectionString, configuration.ImportDomain);
+            }
             return result;
         }
 
