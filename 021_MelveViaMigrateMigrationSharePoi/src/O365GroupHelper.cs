@@ -25,7 +25,7 @@ using Channel = global::Microsoft.Graph.Models.Channel;
 
 namespace MelveVia.Migrate.Migration.SharePoint.Common;
 
-public static class O365GroupHelper
+public static partial class O365GroupHelper
 {
     /// <summary>
     /// Shared across all callers for the life of the process; CheckRemoveAdmin prunes entries from

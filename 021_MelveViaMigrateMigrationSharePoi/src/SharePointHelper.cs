@@ -17,7 +17,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
     /// Maps CSOM list, file and profile objects to internal records, and builds and encodes
     /// list-relative paths.
     /// </summary>
-    public static class SharePointHelper
+    public static partial class SharePointHelper
     {
         public const string FIELD_TYPE_TEXT = "Text";
         public const string FIELD_TYPE_NOTE = "Note";

@@ -12,7 +12,7 @@ namespace MelveVia.Migrate.Migration.Core
     /// Persisted record of one migrated document, looked up by source id so a document already
     /// migrated for a user can be found again instead of copied twice.
     /// </summary>
-    public class InternalDocumentRecord : InternalBase
+    public partial class InternalDocumentRecord : InternalBase
     {
         private const string CLOUDMIG_MIG_MANAGER_SKIP_DOCUMENT_UPDATING_PERMISSIONS = "Document {0} was migrated before from {1} to {2}; its permissions are not updated again";
 

@@ -12,7 +12,7 @@ namespace MelveVia.Migrate.Migration.Microsoft.Interfaces
         /// <summary>
         /// The progress callback receives a count and a flag on each report.
         /// </summary>
-        void InitialiseUsersCache(string user, Action<int, bool> progress);
+        void InitialiseUsersCache(string user, Action<int, bool> progress = null);
         /// <summary>
         /// Holds the users loaded by InitialiseUsersCache or GetCachedUsers.
         /// </summary>

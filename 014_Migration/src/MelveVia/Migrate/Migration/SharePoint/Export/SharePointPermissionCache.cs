@@ -14,7 +14,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Export
     /// <summary>
     /// Implementation of SharPointPermissionCache, index based in unique Ids and stores permissions such as emails and required roles.
     /// </summary>
-    public class SharePointPermissionCache : ISharePointPermissionCache, IDisposable
+    public partial class SharePointPermissionCache : ISharePointPermissionCache, IDisposable
     {
         private static readonly Logger _logger = LogManager.GetLogger(nameof(SharePointPermissionCache));
 
@@ -38,7 +38,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Export
             // The user name becomes part of the database name, so each migrating user gets a
             // separate store and summaries never mix between users.
             var databaseName = "SharePointPermissionCache_" + userName;
-            var sqliteDictionary = new SqliteBackedDictionary<SharePointFolderPermissionSummary>(configuration, userName, databaseName, addColumns: true);
+            var sqliteDictionary = new SqliteBackedDictionary<SharePointFolderPermissionSummary>(configuration, userName, databaseName);
             // A cache size of zero is set so that reads go to the SQLite store each time, which
             // means updates written back through the indexer are what later reads see.
             sqliteDictionary.CacheSize = 0;

@@ -1,5 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
@@ -56,6 +57,31 @@ public class TeamChannelTabExporter : ITeamChannelTabExporter
         // The full filter is the export list plus Website tabs, so both lists stay in step when a
         // new app is added to the export list.
         _filteredTabIds.AddRange(_filteredTabExports);
+    }
+
+    public void ExportTeamChannelTabs(Guid teamId)
+    {
+        foreach (var channel in _graphService.Teams.GetChannels(teamId))
+        {
+            foreach (var tab in _graphService.Teams.GetTeamChannelTabs(teamId, channel.Id))
+            {
+                var appId = tab.TeamsApp?.Id;
+                if (appId == null || !_filteredTabIds.Contains(appId))
+                {
+                    continue;
+                }
+
+                // The tab list carries no configuration, so exported app tabs are fetched again.
+                var fullTab = _filteredTabExports.Contains(appId) ? _graphService.Teams.GetTeamTabDetails(teamId.ToString(), channel.Id, tab.Id) ?? tab : tab;
+                var tabItem = BuildTeamChannelTab(fullTab, channel.DisplayName);
+                if (tabItem != null)
+                {
+                    _importMonitor.CheckImport(tabItem.Id, 0, _userStatistics, MessageType.TeamChannelTab);
+                }
+            }
+        }
+
+        _importMonitor.ProcessStoredIds(_userStatistics, MessageType.TeamChannelTab);
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O36
 using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
 using InternalChatMessage = global::MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
 using ChatAttachment = global::MelveVia.Migrate.Migration.Core.InternalObjects.ChatAttachment;
-using ChannelMessage = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.ChannelMessage;
+using ChannelMessage = global::MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group;
 
@@ -69,6 +69,36 @@ public class TeamMessageExporter : ITeamMessageExporter
             // UpdateUserCacheStatus is called for each page of users, so the statistics status
             // shows progress while the cache loads.
             _graph.Users.InitialiseUsersCache(_userConfiguration.ExportName, UpdateUserCacheStatus);
+        }
+    }
+
+    public void ExportChannelMessages(Guid groupId)
+    {
+        foreach (var channel in _graph.Teams.GetChannels(groupId))
+        {
+            foreach (var message in _graph.Teams.GetChannelMessages(groupId, channel.Id))
+            {
+                ExportChannelMessagesEmail(message, channel.DisplayName, false);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Exports the export user's private chat messages of the configured date range; each message
+    /// takes its chat name from the chat's details.
+    /// </summary>
+    public void ExportPrivateChatMessages()
+    {
+        var exportUserEmailAddress = AsUserEmailHelper.ImportExportAsEmailAddress(_userConfiguration.ExportName, _configuration.ExchangeWsDomainNameExport, false);
+        if (!_graph.Users.AllUsers.TryGetValue(exportUserEmailAddress, out var exportUser) || string.IsNullOrEmpty(exportUser?.UniqueId))
+        {
+            TeamMessageExporterLogger.Warn("Export user {email} was not found in the tenant users. Cannot export Teams Private Chats.", exportUserEmailAddress);
+            return;
+        }
+
+        foreach (var message in _graph.Teams.GetAllMessagesForAllChats(exportUser.UniqueId, _configuration.TeamsApiLicensingModel, _configuration.ChatMessagesFromDate, _configuration.ChatMessagesToDate))
+        {
+            ExportChannelMessagesEmail(message, string.Empty, true);
         }
     }
 

@@ -86,6 +86,59 @@ public class TeamPlannerExporter : ITeamPlannerExporter
     }
 
     /// <summary>
+    /// Saves every plan of the group with its buckets and tasks, and hands each saved plan's id to
+    /// the import monitor; a plan that fails is counted and reported, and the next one goes on.
+    /// </summary>
+    public void ExportTeamPlans(Guid groupId)
+    {
+        foreach (PlannerPlan plan in graphService.Groups.GetTeamPlans(groupId.ToString(), null))
+        {
+            var itemResult = ItemExporterBase.GetItemResultExport(configuration, plan.Id, userConfiguration.ImportName, MessageType.Information);
+            try
+            {
+                plan.Details = graphService.Planners.GetTeamPlanDetails(plan.Id);
+                var bucketIds = new List<string>();
+                foreach (PlannerBucket bucket in graphService.Planners.GetTeamPlanBuckets(plan.Id))
+                {
+                    teamPlanBuilder.BuildInternalTeamPlanBucketExport(bucket).Save(true);
+                    bucketIds.Add(bucket.Id);
+                }
+
+                var taskIds = new List<string>();
+                foreach (PlannerTask task in graphService.Planners.GetTeamPlanTasks(plan.Id))
+                {
+                    task.Details = graphService.Planners.GetTeamPlanTaskDetails(task.Id);
+                    UpdateTeamsPlanBucketDetail(task);
+                    teamPlanBuilder.BuildInternalTeamPlanTaskExport(task, graphService.Users.AllUsers).Save(true);
+                    taskIds.Add(task.Id);
+                }
+
+                InternalTeamPlan internalTeamPlan = teamPlanBuilder.BuildInternalTeamPlanExport(plan, bucketIds, taskIds);
+                UpdateChannelName(groupId, internalTeamPlan);
+                if (!internalTeamPlan.Save(true))
+                {
+                    throw new InvalidOperationException($"Unable to save team plan {plan.Title}");
+                }
+
+                itemResult.Details = $"Exported Teams plan {plan.Title} for user {userExportName}\n\nMETADATA";
+                itemResult.Save(true);
+                userStatistics.OtherExportSuccess++;
+                importMonitor.CheckImport(internalTeamPlan.Id, 0, userStatistics, MessageType.TeamPlanner);
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Error exporting team plan {0}", plan.Id);
+                itemResult.Code = 500;
+                itemResult.Details = ex.Message;
+                itemResult.Save(true);
+                userStatistics.OtherExportFailure++;
+            }
+        }
+
+        importMonitor.ProcessStoredIds(userStatistics, MessageType.TeamPlanner);
+    }
+
+    /// <summary>
     /// Sets ChannelName to the display name of the channel whose planner tab points at this plan.
     /// It leaves the name empty when no tab matches or the lookup throws.
     /// </summary>

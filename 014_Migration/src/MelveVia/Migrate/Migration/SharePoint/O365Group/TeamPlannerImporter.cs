@@ -4,6 +4,7 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.InternalObjects.TeamPlanner;
+using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
 using MelveVia.Migrate.Migration.Report;
@@ -15,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
+using Channel = Microsoft.Graph.Models.Channel;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group;
 
@@ -25,6 +27,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group;
 public class TeamPlannerImporter : ITeamPlannerImporter
 {
     private static readonly Logger logger = LogManager.GetLogger("Teams Teams Planner Importer");
+    private const string PlannerMetadataListTitle = "MigrationPlannerMetadata";
 
     private readonly IGraphConfigurationResolver graphConfigurationResolver;
     private readonly IGraphService graphService;
@@ -105,6 +108,118 @@ public class TeamPlannerImporter : ITeamPlannerImporter
         userStatistics = statistics ?? throw new ArgumentNullException(nameof(statistics));
         userName = userConfiguration.ImportName ?? throw new ArgumentNullException(nameof(userConfiguration.ImportName));
         this.destinationGroupId = destinationGroupId ?? throw new ArgumentNullException(nameof(destinationGroupId));
+    }
+
+    /// <summary>
+    /// Creates each exported plan with its buckets and tasks in the destination group, or updates
+    /// what an earlier run created (found through the state list of the group site), and adds the
+    /// plan's tab to the channel it was linked from.
+    /// </summary>
+    public void ImportTeamPlans(List<string> exportedTeamPlanIds)
+    {
+        teamMetadataManager.SetUpMetadata(PlannerMetadataListTitle);
+        string metadataListId = teamMetadataManager.GetMetadataIdByListTitle(PlannerMetadataListTitle);
+        teamMetadataEntries = teamMetadataManager.GetMetadataItems(metadataListId);
+        var newEntries = new List<TeamMetadataEntry>();
+        Configuration configuration = graphConfigurationResolver.Configuration;
+        IDictionary<string, UserGroupDetailed> allUsers = graphService.Users.AllUsers;
+
+        foreach (string planId in exportedTeamPlanIds)
+        {
+            var plan = new InternalTeamPlan(configuration, userName);
+            if (!plan.Load(planId))
+            {
+                logger.Warn("Exported team plan {0} was not found", planId);
+                continue;
+            }
+
+            try
+            {
+                string destPlanId = GetTeamMetadataDestinationId(plan.Id, TeamMetadataItemType.Plan);
+                PlannerPlan? destPlan = string.IsNullOrEmpty(destPlanId) ? null : graphService.Planners.GetTeamPlanById(destPlanId);
+                if (destPlan == null)
+                {
+                    destPlan = graphService.Planners.CreateTeamPlan(teamPlanBuilder.BuildTeamPlanImport(plan, destinationGroupId));
+                    newEntries.Add(new TeamMetadataEntry { TeamMetadataSourceId = plan.Id, TeamMetadataDestinationId = destPlan.Id, TeamMetadataItemType = TeamMetadataItemType.Plan });
+                }
+
+                destPlan.Details = graphService.Planners.GetTeamPlanDetails(destPlan.Id);
+                InternalTeamPlan destInternalPlan = teamPlanBuilder.BuildInternalTeamPlanExport(destPlan, null, null);
+                if (!string.IsNullOrEmpty(destPlanId))
+                {
+                    graphService.Planners.UpdateTeamPlan(destPlan.Id, teamPlanBuilder.BuildTeamPlanUpdate(plan, destInternalPlan), destPlan.GetEtag());
+                }
+
+                UpdatePlanDetails(plan, destInternalPlan, destPlan.Id, destPlan.Details);
+
+                var destBucketIds = new Dictionary<string, string>();
+                foreach (string bucketId in plan.BucketIds)
+                {
+                    var bucket = new InternalTeamPlanBucket(configuration, userName);
+                    if (!bucket.Load(bucketId))
+                    {
+                        continue;
+                    }
+
+                    string destBucketId = GetTeamMetadataDestinationId(bucket.Id, TeamMetadataItemType.Bucket);
+                    PlannerBucket? destBucket = string.IsNullOrEmpty(destBucketId) ? null : graphService.Planners.GetTeamPlanBucketById(destBucketId);
+                    if (destBucket == null)
+                    {
+                        destBucket = graphService.Planners.CreateTeamPlanBucket(teamPlanBuilder.BuildTeamBucketImport(bucket, destPlan.Id));
+                        newEntries.Add(new TeamMetadataEntry { TeamMetadataSourceId = bucket.Id, TeamMetadataDestinationId = destBucket.Id, TeamMetadataItemType = TeamMetadataItemType.Bucket });
+                    }
+                    else
+                    {
+                        graphService.Planners.UpdateTeamPlanBucket(destBucket.Id,
+                            teamPlanBuilder.BuildTeamBucketUpdate(bucket, teamPlanBuilder.BuildInternalTeamPlanBucketExport(destBucket)), destBucket.GetEtag());
+                    }
+
+                    destBucketIds[bucket.Id] = destBucket.Id;
+                }
+
+                foreach (string taskId in plan.TaskIds)
+                {
+                    var task = new InternalTeamPlanTask(configuration, userName);
+                    if (!task.Load(taskId))
+                    {
+                        continue;
+                    }
+
+                    destBucketIds.TryGetValue(task.BucketId ?? string.Empty, out string? taskBucketId);
+                    string destTaskId = GetTeamMetadataDestinationId(task.Id, TeamMetadataItemType.Task);
+                    PlannerTask? destTask = string.IsNullOrEmpty(destTaskId) ? null : graphService.Planners.GetTeamPlanTaskById(destTaskId);
+                    if (destTask == null)
+                    {
+                        destTask = graphService.Planners.CreateTeamPlanTask(teamPlanBuilder.BuildTeamTaskImport(task, destPlan.Id, taskBucketId, allUsers));
+                        newEntries.Add(new TeamMetadataEntry { TeamMetadataSourceId = task.Id, TeamMetadataDestinationId = destTask.Id, TeamMetadataItemType = TeamMetadataItemType.Task });
+                        PlannerTaskDetails newDetails = graphService.Planners.GetTeamPlanTaskDetails(destTask.Id);
+                        graphService.Planners.UpdateTeamPlanTaskDetails(destTask.Id, teamPlanBuilder.BuildTeamTaskDetailsImport(task, newDetails), newDetails.GetEtag());
+                    }
+                    else
+                    {
+                        destTask.Details = graphService.Planners.GetTeamPlanTaskDetails(destTask.Id);
+                        InternalTeamPlanTask destInternalTask = teamPlanBuilder.BuildInternalTeamPlanTaskExport(destTask, allUsers);
+                        graphService.Planners.UpdateTeamPlanTask(destTask.Id, teamPlanBuilder.BuildTeamTaskUpdate(task, destInternalTask, allUsers), destTask.GetEtag());
+                        graphService.Planners.UpdateTeamPlanTaskDetails(destTask.Id,
+                            teamPlanBuilder.BuildTeamTaskDetailsUpdate(task, destInternalTask, destTask.Details, allUsers), destTask.Details.GetEtag());
+                    }
+                }
+
+                UpdateTeamsTabInChannel(plan.Id, destPlan, plan.ChannelName);
+                userStatistics.OtherImportSuccess++;
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Error importing team plan {0}", plan.Title);
+                userStatistics.OtherImportFailure++;
+            }
+        }
+
+        newEntries.AddRange(importedTaskBoards);
+        if (newEntries.Count > 0)
+        {
+            teamMetadataManager.UpdateMetadata(metadataListId, newEntries);
+        }
     }
 
     private void UpdatePlanDetails(

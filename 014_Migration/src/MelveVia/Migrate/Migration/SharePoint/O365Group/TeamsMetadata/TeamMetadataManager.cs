@@ -122,6 +122,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
                         metadataListTitle,
                         true,
                         100,
+                        false,
                         false);
                     // The id comes from the CSOM result. On later calls it comes from Graph, and
                     // both are stored as strings in the same cache.
@@ -133,7 +134,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
                         string columnSchema = SharePointHelper.NoteFieldSchema(columnName);
                         // Every column is created as a note field, so all values, including the
                         // item type, are stored as text.
-                        _csom.CreateListFieldFromXml(_spWebUrl, columnName, internalSPList.Id, columnSchema);
+                        _csom.CreateListFieldFromXml(_spWebUrl, columnName, internalSPList.Id, columnSchema, false);
                     } // End of foreach
                 } // End of else
 
