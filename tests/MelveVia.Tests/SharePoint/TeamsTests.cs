@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.InternalObjects;
+using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
+using MelveVia.Migrate.Migration.Microsoft.Interfaces;
+using MelveVia.Migrate.Migration.SharePoint.Common;
+using MelveVia.Migrate.Migration.SharePoint.O365Group;
+using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
+using MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata;
+using Microsoft.Graph.Models;
+using Xunit;
+
+namespace MelveVia.Tests.SharePoint
+{
+    // Teams and Office 365 groups: a channel tab rebuilt for the destination team, the state list
+    // on the group site that maps source ids to destination ids, and the admin's temporary access
+    // to a group it does not own.
+    public class TeamsTests
+    {
+        // Answers each call by the method's name from a table; records every call it gets.
+        public class Answering : DispatchProxy
+        {
+            public Dictionary<string, Func<object[], object>> Answers { get; set; } = new();
+
+            public List<(string Name, object[] Args)> Calls { get; } = new();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add((targetMethod.Name, args));
+                if (Answers.TryGetValue(targetMethod.Name, out var answer))
+                {
+                    return answer(args);
+                }
+
+                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            }
+        }
+
+        private static (T Proxy, Answering Recorder) Fake<T>(Dictionary<string, Func<object[], object>> answers = null) where T : class
+        {
+            var proxy = DispatchProxy.Create<T, Answering>();
+            var recorder = (Answering)(object)proxy;
+            recorder.Answers = answers ?? new();
+            return (proxy, recorder);
+        }
+
+        [Fact]
+        public void A_website_tab_keeps_its_address_and_binds_its_app_and_an_update_carries_only_a_changed_name()
+        {
+            var builder = new TeamChannelTabBuilder(new Configuration(false), "team@fabrikam.test");
+            var source = new InternalTeamChannelTab
+            {
+                Id = "t1", DisplayName = "Intranet", ChannelName = "General", TeamsAppId = TeamsTabAppIdConstants.WebsiteTab,
+                TabConfiguration = new TabConfiguration { ContentUrl = "https://intranet.contoso.test/" }
+            };
+
+            var created = builder.BuildTeamsTab(source);
+
+            Assert.Equal(("Intranet", "https://intranet.contoso.test/"), (created.DisplayName, created.Configuration.ContentUrl));
+            Assert.Equal("https://graph.microsoft.com/v1.0/appCatalogs/teamsApps/" + TeamsTabAppIdConstants.WebsiteTab, created.AdditionalData["teamsApp@odata.bind"]);
+
+            var destination = new InternalTeamChannelTab { Id = "d1", DisplayName = "Old name", TeamsAppId = TeamsTabAppIdConstants.WebsiteTab };
+            var update = builder.BuildTeamsTabUpdate(source, destination);
+            Assert.Equal(("d1", "Intranet"), (update.Id, update.DisplayName));
+            Assert.Null(builder.BuildTeamsTabUpdate(source, source).DisplayName);
+
+            // A tab of an app the migration does not carry has nothing to point at.
+            Assert.Null(builder.BuildTeamsTab(new InternalTeamChannelTab { TeamsAppId = "com.microsoft.teamspace.tab.planner", TabConfiguration = new TabConfiguration() }));
+        }
+
+        [Fact]
+        public void A_missing_state_list_is_created_with_four_note_columns_and_its_rows_read_back_as_mappings()
+        {
+            var listId = Guid.NewGuid();
+            var (csom, csomCalls) = Fake<IOneDriveCsom>(new()
+            {
+                [nameof(IOneDriveCsom.GetSiteIdByUrl)] = _ => "site-1",
+                [nameof(IOneDriveCsom.CreateSharePointList)] = _ => new InternalSharePointList { Id = listId },
+                [nameof(IOneDriveCsom.ReadListItems)] = _ => new List<CustomListItem>
+                {
+                    new CustomListItem { Id = 4, Fields = new Dictionary<string, object>
+                    {
+                        [SharePointHelper.TeamsCustomList_UniqueCol_SourceItemId] = "src",
+                        [SharePointHelper.TeamsCustomList_UniqueCol_DestinationItemId] = "dst",
+                        [SharePointHelper.TeamsCustomList_UniqueCol_ItemType] = "Plan"
+                    } }
+                }
+            });
+            var (sites, _) = Fake<ISitesService>(new() { [nameof(ISitesService.GetSiteSharePointLists)] = _ => new List<List>() });
+            var (graph, _) = Fake<IGraphService>(new() { [$"get_{nameof(IGraphService.Sites)}"] = _ => sites });
+            var manager = new TeamMetadataManager(graph, csom, "https://contoso.test/sites/team");
+
+            manager.SetUpMetadata("MigrationPlannerMetadata");
+
+            var columns = csomCalls.Calls.Where(c => c.Name == nameof(IOneDriveCsom.CreateListFieldFromXml)).ToList();
+            Assert.Equal(new[] { "SourceItemId", "DestinationItemId", "ItemType", "AdditionalData" }, columns.Select(c => (string)c.Args[1]));
+            Assert.All(columns, c => Assert.Contains("Type='Note'", (string)c.Args[3]));
+            Assert.Equal(listId.ToString(), manager.GetMetadataIdByListTitle("MigrationPlannerMetadata"));
+
+            var entry = Assert.Single(manager.GetMetadataItems(listId.ToString()));
+            Assert.Equal((4, "src", "dst", TeamMetadataItemType.Plan), (entry.ListItemId, entry.TeamMetadataSourceId, entry.TeamMetadataDestinationId, entry.TeamMetadataItemType));
+        }
+
+        [Fact]
+        public void The_admin_gets_only_the_group_roles_it_lacks_and_they_are_recorded_for_removal()
+        {
+            var groupId = Guid.NewGuid();
+            var (users, _) = Fake<IUsersService>(new()
+            {
+                [$"get_{nameof(IUsersService.AllUsers)}"] = _ => new Dictionary<string, UserGroupDetailed>
+                {
+                    ["admin@contoso.test"] = new UserGroupDetailed { UniqueId = "ad-admin" }
+                }
+            });
+            var (groups, groupCalls) = Fake<IGroupsService>(new()
+            {
+                [nameof(IGroupsService.GetGroupMembers)] = _ => new List<InternalSystemGroupMember>
+                {
+                    new InternalSystemGroupMember { MemberId = "admin@contoso.test", MemberType = "member", GroupId = groupId.ToString() }
+                }
+            });
+            var (graph, _) = Fake<IGraphService>(new()
+            {
+                [$"get_{nameof(IGraphService.Users)}"] = _ => users,
+                [$"get_{nameof(IGraphService.Groups)}"] = _ => groups
+            });
+            var args = new CheckAddAdminOwnerMemberGroupArgs { IsExport = true, AdminEmail = "admin@contoso.test", GraphService = graph, GroupId = groupId };
+            O365GroupHelper.PermissionsToRemove.RemoveAll(p => p.GroupId == groupId);
+
+            O365GroupHelper.CheckAddAdminOwnerMemberGroup(args);
+
+            Assert.Equal(new[] { nameof(IGroupsService.GetGroupMembers), nameof(IGroupsService.AddGroupOwner) }, groupCalls.Calls.Select(c => c.Name));
+            var recorded = Assert.Single(O365GroupHelper.PermissionsToRemove, p => p.GroupId == groupId);
+            Assert.Equal(("ad-admin", true, "owner"), (recorded.ActiveDirectoryUserId, recorded.IsExport, recorded.PermissionsAdded.Single()));
+
+            // A group the admin owns already is left alone.
+            args.IsOwnedObject = true;
+            O365GroupHelper.CheckAddAdminOwnerMemberGroup(args);
+            Assert.Equal(2, groupCalls.Calls.Count);
+            O365GroupHelper.PermissionsToRemove.RemoveAll(p => p.GroupId == groupId);
+        }
+    }
+}
