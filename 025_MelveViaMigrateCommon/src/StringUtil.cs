@@ -1477,7 +1477,7 @@ public static partial class StringUtil
         return string.Empty;
     }
 
-    public static string GetFormattedBytes(long byteCount)
+    public static string GetFormattedBytes(this long byteCount)
     {
         return GetBytesReadable(byteCount);
     }

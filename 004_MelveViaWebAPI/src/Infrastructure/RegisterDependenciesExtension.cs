@@ -64,9 +64,9 @@ using ObbeNo.Domain.AzureActiveDirectory;
 using ObbeNo.Domain.BatchConfigSettingsHashing;
 #endif
 using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.Domain.CoExistence;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
-using ObbeNo.Domain.CoExistence;
 using ObbeNo.Domain.Dependencies;
 using ObbeNo.Domain.EmailNotifications;
 using ObbeNo.Domain.Flamingo;
@@ -75,10 +75,10 @@ using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
 using ObbeNo.Domain.Notification;
 using ObbeNo.Domain.License;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.PortalStatistics;
 #endif
 using ObbeNo.Domain.PrimaryServiceRegistry;
@@ -89,13 +89,13 @@ using ObbeNo.Domain.RetryFailedItems;
 using ObbeNo.Domain.Settings;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
-using ObbeNo.Domain.UsersExport;
 #endif
+using ObbeNo.Domain.UsersExport;
 using ObbeNo.Domain.Utils;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Validation;
-using ObbeNo.Domain.VolumeSizeValidator;
 #endif
+using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.Localization;
 #if NOT_YET_BUILT
 using ObbeNo.MigrationInterface.Grpc;
@@ -243,10 +243,8 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
 #endif
             services.AddScoped<Utils.IJwtUtils, Utils.JwtUtils>();
-#if NOT_YET_BUILT
             services.AddSingleton<IUserManager, UserManager>();
             services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
-#endif
             // Each resolve creates a new RestClient, so no client state is shared between
             // consumers.
             services.AddTransient<IRestClient>(sp => new RestClient());
@@ -282,18 +280,18 @@ namespace MelveVia.Web.API.Infrastructure
 #endif
             services.AddSingleton<ObbeNo.Domain.Resources.ResourcesFolter.IResourcesManager, ObbeNo.Domain.Resources.ResourcesManager>();
             services.AddSingleton<IConfigurationFilesManager, ObbeNo.Domain.ConfigurationManagment.ConfigurationFilesManager>();
+            services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
+            services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
+            services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
-            services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
-            services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
             services.AddScoped<IConfigurationPreprocessor, ConfigurationPreprocessor>();
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
             services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
-            services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
@@ -315,7 +313,6 @@ namespace MelveVia.Web.API.Infrastructure
                 (sp, _) => ActivatorUtilities.CreateInstance<JwtSecretProvider>(sp, AppMetadataType.ProcessServer, InstanceIdSource.Portal));
 
             services.AddSingleton<ObbeNo.Domain.Connections.Helpers.IConnectionNameValidator, ObbeNo.Domain.Connections.Helpers.ConnectionNameValidator>();
-#if NOT_YET_BUILT
             // Migration validation pipeline registrations
             services.AddSingleton(typeof(IMigrationLicenceValidator<>), typeof(MigrationLicenseValidator<>));
             services.AddSingleton(typeof(IMigrationStateValidator<>), typeof(MigrationStateValidator<>));
@@ -330,6 +327,7 @@ namespace MelveVia.Web.API.Infrastructure
             // extraction.
             services.AddSingleton<IMigrationValidatorFactory<IMigrationStartValidator>, MigrationValidatorFactory>();
             services.AddSingleton<IMigrationValidatorFactory<IMigrationScheduleExtractValidator>, ScheduleMigrationValidatorFactory>();
+#if NOT_YET_BUILT
             services.AddSingleton<IRetryFailedItemsSupportService, RetryFailedItemsSupportService>();
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
 #endif

@@ -11,9 +11,7 @@ using MelveVia.Web.API.Mappers;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using ObbeNo.Common.Mappers;
 using ObbeNo.Domain;
-#if NOT_YET_BUILT
 using MigrationMode = ObbeNo.Domain.MigrationValidation.MigrationMode;
-#endif
 
 namespace MelveVia.Web.API.Infrastructure;
 
@@ -211,7 +209,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<ObbeNo.Domain.ConfigurationModels.Connections.ConnectionDetailsZimbaModel, ZimbraConnectionSettingsDto>,
             ZimbraConnectionDetailsToDtoMapper>();
-#if NOT_YET_BUILT
 
         // The destination is the domain MigrationMode brought in by the using alias. The request
         // enum is written with its full DTO.Enums name so the two types with the same simple name
@@ -219,6 +216,7 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Enums.MigrationMode, MigrationMode>,
             ApiMigrationModeToDomainMigrationModeMapper>();
+#if NOT_YET_BUILT
 
 
         // One MigrationItem row feeds two outputs: the full item DTO here and the preview user DTO

@@ -20,7 +20,6 @@ using MelveVia.Web.API.Resources_Messages;
 using Microsoft.Extensions.Logging;
 using ObbeNo.Common;
 using ObbeNo.Common.Models;
-using ObbeNo.Common.Models.CoExistence;
 using ObbeNo.Common.Models.VolumeCap;
 using ObbeNo.Common.Notification;
 using ObbeNo.Common.User;
@@ -39,6 +38,7 @@ using ObbeNo.Domain.UsersExport;
 using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.MigrationInterface;
 using Configuration = MelveVia.Migrate.Migration.Core.Configuration;
+using IConfigurationProvider = ObbeNo.Domain.Interfaces.IConfigurationProvider;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers;
 
@@ -214,8 +214,8 @@ public class ScheduleMigrationHelper : IScheduleMigrationHelper
         response.PlatformExport = configuration.MigrationPlatform;
         response.PlatformExportName = configuration.MigrationPlatform.ToString();
         response.ConfigurationId = configurationId;
-        response.Destination = configuration.MigrationPlatformImport.DescriptionAttr();
-        response.Source = configuration.MigrationPlatform.DescriptionAttr();
+        response.Destination = configuration.MigrationPlatformImport.GetDescription();
+        response.Source = configuration.MigrationPlatform.GetDescription();
         response.EmailDateFrom = configuration.EmailFromDate;
         response.EmailDateTo = configuration.EmailToDate;
         response.AppointmentsDateFrom = configuration.AppointmentsFromDate;

@@ -1,4 +1,3 @@
-using MelveVia.Migrate.Migration.Core.Enum;
 
 namespace MelveVia.Web.API.DTO.Response.External
 {
