@@ -277,7 +277,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
             try
             {
-                _ = _retryExecuter.Execute(() => ActionProcessDocument(doc, sourceStreamGetter, null),
+                _retryExecuter.Execute(() => ActionProcessDocument(doc, sourceStreamGetter, null),
                     "[DOC ID] ProcessConcurrent " + doc.Id, isEnforceHash, false);
             }
             catch (Exception re)
@@ -300,7 +300,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                             IgnoreHashNotMatchError = true,
                         };
 
-                        _ = _retryExecuter.Execute(() => ActionProcessDocument(doc, sourceStreamGetter, options), "[DOC ID] ProcessConcurrent " + doc.Id, false, false);
+                        _retryExecuter.Execute(() => ActionProcessDocument(doc, sourceStreamGetter, options), "[DOC ID] ProcessConcurrent " + doc.Id, false, false);
                     }
                     else
                     {

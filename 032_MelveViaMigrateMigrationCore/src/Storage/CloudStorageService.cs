@@ -423,7 +423,9 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 sbK.AppendFormat("{0}/{1}/", ConstantStrings.USERS, u);
                 if (objectType != StorageObjectType.None)
                 {
-                    sbK.AppendFormat("{0}/", objectType);
+                    // The member's own name: its other spellings (Mailbox for Mail) share the
+                    // value, and ToString may give any of them.
+                    sbK.AppendFormat("{0}/", objectType.GetDescription());
                     if (fileObjectType != StorageFileObjectType.None)
                     {
                         sbK.AppendFormat("{0}/", fileObjectType);
