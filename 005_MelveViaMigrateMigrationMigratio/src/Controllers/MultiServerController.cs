@@ -12,6 +12,7 @@ using MelveVia.Migrate.Migration.MigrationProcess.Service;
 using NLog;
 using ObbeNo.Common;
 using ObbeNo.DataAccess.Repositories;
+using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.ConfigurationManagment;
 using System;
 using System.Collections.Concurrent;
