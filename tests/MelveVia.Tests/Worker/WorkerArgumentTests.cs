@@ -46,6 +46,9 @@ namespace MelveVia.Tests.Worker
                 ["ramMetricsLoggingIntervalSeconds"] = "120",
                 ["FeatureDummyPlatformEnabled"] = string.Empty,
                 ["skipId"] = "item-7",
+                ["ProcessSystemAddressBook"] = string.Empty,
+                ["IsRestarted"] = string.Empty,
+                [Args.RetryFailedItemse] = string.Empty,
                 ["LogLevel"] = DebugLevel.Trace.ToString(),
                 [Args.ParallelMigrationType] = ParallelMigrationType.RegularContent.ToString()
             });
@@ -61,12 +64,16 @@ namespace MelveVia.Tests.Worker
                 Assert.True(options.FeatureDummyPlatformEnabled);
                 Assert.False(options.FeatureFailureItemsRetryEnabled);
                 Assert.Equal("item-7", WorkerOptions.SkipId);
+                Assert.True(WorkerOptions.IsRestarted);
+                Assert.True(options.ProcessSystemAddressBook);
+                Assert.True(options.RetryFailedItems);
                 Assert.Equal("Trace", options.LogLevel);
                 Assert.Equal(ParallelMigrationType.RegularContent, options.ParallelMigrationType);
             }
             finally
             {
                 WorkerOptions.SkipId = null;
+                WorkerOptions.IsRestarted = false;
             }
         }
 
