@@ -106,6 +106,8 @@ public class ParagraphElement : IDirectResponseSchema
 {
     public virtual int? StartIndex { get; set; }
 
+    public virtual int? EndIndex { get; set; }
+
     public virtual TextRun TextRun { get; set; }
 
     public virtual string ETag { get; set; }
@@ -163,6 +165,8 @@ public class Request : IDirectResponseSchema
 
     public virtual InsertTextRequest InsertText { get; set; }
 
+    public virtual UpdateTextStyleRequest UpdateTextStyle { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
@@ -186,11 +190,52 @@ public class SubstringMatchCriteria : IDirectResponseSchema
 
 public class DeleteContentRangeRequest : IDirectResponseSchema
 {
+    public virtual Range Range { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
 public class InsertTextRequest : IDirectResponseSchema
 {
+    public virtual Location Location { get; set; }
+
+    public virtual string Text { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class UpdateTextStyleRequest : IDirectResponseSchema
+{
+    public virtual Range Range { get; set; }
+
+    public virtual TextStyle TextStyle { get; set; }
+
+    public virtual string Fields { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class Range : IDirectResponseSchema
+{
+    public virtual int? StartIndex { get; set; }
+
+    public virtual int? EndIndex { get; set; }
+
+    public virtual string SegmentId { get; set; }
+
+    public virtual string TabId { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class Location : IDirectResponseSchema
+{
+    public virtual int? Index { get; set; }
+
+    public virtual string SegmentId { get; set; }
+
+    public virtual string TabId { get; set; }
+
     public virtual string ETag { get; set; }
 }
 

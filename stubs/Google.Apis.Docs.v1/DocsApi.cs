@@ -1,6 +1,7 @@
 // Stands in for the Docs API's server side (see DocsService.cs): what the local folder does with its calls.
 // A document is its stored JSON; a batch update replaces text in every text run of every tab, header, footer
-// and footnote (replaceAllText, the request that the callers send).
+// and footnote (replaceAllText), and edits the text run at a given index (updateTextStyle, deleteContentRange,
+// insertText): the requests that the callers send.
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
@@ -19,8 +20,13 @@ internal sealed class DocsApi() : LocalApi("v1/", "docs")
             var replies = new JArray();
             foreach (var request in (JArray)call.Body["requests"])
             {
-                var replace = request["replaceAllText"] ?? throw new LocalApiException(HttpStatusCode.BadRequest, "Not served here: " + request);
-                replies.Add(new JObject { ["replaceAllText"] = new JObject { ["occurrencesChanged"] = EditorText.ReplaceAll(document, replace) } });
+                if (request["replaceAllText"] is { } replace)
+                {
+                    replies.Add(new JObject { ["replaceAllText"] = new JObject { ["occurrencesChanged"] = EditorText.ReplaceAll(document, replace) } });
+                    continue;
+                }
+                EditRun(document, (JObject)request);
+                replies.Add(new JObject());
             }
             call.Store.Write(path, document);
             return new JObject { ["documentId"] = path[1], ["replies"] = replies };
@@ -29,6 +35,50 @@ internal sealed class DocsApi() : LocalApi("v1/", "docs")
     }
 
     protected override string IdField(string[] collection) => "documentId";
+
+    /// <summary>
+    /// Edits the text run that starts at the request's index (the callers edit whole runs, last
+    /// first): updateTextStyle sets its style (all of it for fields "*", else its link),
+    /// deleteContentRange cuts the range's length from its front, insertText puts text before it.
+    /// The indices of later runs are not renumbered.
+    /// </summary>
+    private static void EditRun(JObject document, JObject request)
+    {
+        var (name, edit) = request.Properties().Select(p => (p.Name, p.Value)).First();
+        var range = edit["range"] ?? edit["location"];
+        var start = (int?)range?["startIndex"] ?? (int?)range?["index"] ?? -1;
+        var root = range?["tabId"] is { } tabId
+            ? document.SelectTokens("$..tabs[*]").FirstOrDefault(t => (string)t["tabProperties"]?["tabId"] == (string)tabId)?["documentTab"]
+            : document;
+        var segment = range?["segmentId"] is { } segmentId
+            ? root?["headers"]?[(string)segmentId] ?? root?["footers"]?[(string)segmentId] ?? root?["footnotes"]?[(string)segmentId]
+            : root?["body"];
+        var element = segment?.SelectTokens("$..elements[*]").OfType<JObject>()
+            .FirstOrDefault(e => e["textRun"] != null && (int?)e["startIndex"] == start)
+            ?? throw new LocalApiException(HttpStatusCode.BadRequest, $"No text run at {start}: {request}");
+        var run = (JObject)element["textRun"];
+        var content = (string)run["content"] ?? "";
+        switch (name)
+        {
+            case "updateTextStyle" when (string)edit["fields"] == "*":
+                run["textStyle"] = edit["textStyle"];
+                break;
+            case "updateTextStyle":
+                run["textStyle"] ??= new JObject();
+                run["textStyle"]["link"] = edit["textStyle"]?["link"];
+                break;
+            case "deleteContentRange":
+                content = content[Math.Min(content.Length, (int)range["endIndex"] - start)..];
+                break;
+            case "insertText":
+                content = (string)edit["text"] + content;
+                break;
+            default:
+                throw new LocalApiException(HttpStatusCode.BadRequest, "Not served here: " + name);
+        }
+        run["content"] = content;
+        element["endIndex"] = start + content.Length;
+    }
 }
 
 /// <summary>Replaces text in the "content" of every text run below a document, as replaceAllText does.</summary>

@@ -1,6 +1,7 @@
 // Stands in for the Drive API v2's search (see DriveApi.cs): evaluates a files.list q filter on a stored file.
 // It knows the forms the callers write: and, or, not, parentheses, "field = 'value'", "field != 'value'",
-// "trashed = false" and "'value' in parents|owners" (where 'me' in owners means a file the caller owns).
+// "trashed = false", "'value' in parents|owners" (where 'me' in owners means a file the caller owns) and
+// "properties has { key='k' and value='v' and visibility='PUBLIC' }".
 using Newtonsoft.Json.Linq;
 
 namespace Google.Apis.Drive.v2;
@@ -43,6 +44,24 @@ internal static class DriveQuery
         {
             p++;
             return !Not(t, ref p, f);
+        }
+        if (t[p].Equals("properties", StringComparison.OrdinalIgnoreCase) && p + 2 < t.Count && t[p + 1] == "has" && t[p + 2] == "{")
+        {
+            // properties has { key='k' and value='v' and visibility='PUBLIC' }: a property with all the given fields.
+            p += 3;
+            var wanted = new Dictionary<string, string>();
+            while (t[p] != "}")
+            {
+                if (t[p].Equals("and", StringComparison.OrdinalIgnoreCase))
+                {
+                    p++;
+                    continue;
+                }
+                wanted[t[p]] = Unquote(t[p + 2]);
+                p += 3;
+            }
+            p++;
+            return f["properties"] is JArray properties && properties.Any(x => wanted.All(w => string.Equals((string)x[w.Key], w.Value, StringComparison.Ordinal)));
         }
         if (t[p] == "(")
         {
@@ -91,7 +110,7 @@ internal static class DriveQuery
             {
                 i++;
             }
-            else if (c is '(' or ')' or '=')
+            else if (c is '(' or ')' or '=' or '{' or '}')
             {
                 tokens.Add(c.ToString());
                 i++;
@@ -114,7 +133,7 @@ internal static class DriveQuery
             else
             {
                 var start = i;
-                while (i < query.Length && !char.IsWhiteSpace(query[i]) && query[i] is not ('(' or ')' or '=' or '!' or '\''))
+                while (i < query.Length && !char.IsWhiteSpace(query[i]) && query[i] is not ('(' or ')' or '=' or '!' or '\'' or '{' or '}'))
                 {
                     i++;
                 }

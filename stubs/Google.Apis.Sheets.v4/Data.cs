@@ -33,6 +33,10 @@ public class SheetProperties : IDirectResponseSchema
 
 public class GridData : IDirectResponseSchema
 {
+    public virtual int? StartRow { get; set; }
+
+    public virtual int? StartColumn { get; set; }
+
     public virtual IList<RowData> RowData { get; set; }
 
     public virtual string ETag { get; set; }
@@ -54,6 +58,12 @@ public class CellData : IDirectResponseSchema
     public virtual CellFormat UserEnteredFormat { get; set; }
 
     public virtual IList<TextFormatRun> TextFormatRuns { get; set; }
+
+    public virtual string Hyperlink { get; set; }
+
+    public virtual CellFormat EffectiveFormat { get; set; }
+
+    public virtual IList<ChipRun> ChipRuns { get; set; }
 
     public virtual string ETag { get; set; }
 }
@@ -84,6 +94,31 @@ public class TextFormat : IDirectResponseSchema
 public class Link : IDirectResponseSchema
 {
     public virtual string Uri { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class ChipRun : IDirectResponseSchema
+{
+    public virtual int? StartIndex { get; set; }
+
+    public virtual Chip Chip { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class Chip : IDirectResponseSchema
+{
+    public virtual RichLinkProperties RichLinkProperties { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class RichLinkProperties : IDirectResponseSchema
+{
+    public virtual string Uri { get; set; }
+
+    public virtual string MimeType { get; set; }
 
     public virtual string ETag { get; set; }
 }

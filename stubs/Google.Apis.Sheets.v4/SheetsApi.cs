@@ -61,6 +61,18 @@ internal sealed class SheetsApi() : LocalApi("v4/", "sheets")
                 {
                     target[property.Name] = property.Value.DeepClone();
                 }
+                // A field path such as "userEnteredFormat.textFormat.link" writes that part alone.
+                foreach (var path in fields.Where(f => f.Contains('.')))
+                {
+                    var names = path.Split('.');
+                    var source = cell.SelectToken(path);
+                    var parent = target;
+                    foreach (var name in names[..^1])
+                    {
+                        parent = (JObject)(parent[name] ??= new JObject());
+                    }
+                    parent[names[^1]] = source?.DeepClone();
+                }
                 if (cell["userEnteredValue"] is JObject value)
                 {
                     target["formattedValue"] = value["stringValue"] ?? value["formulaValue"];

@@ -79,6 +79,8 @@ public class TextElement : IDirectResponseSchema
 {
     public virtual int? StartIndex { get; set; }
 
+    public virtual int? EndIndex { get; set; }
+
     public virtual TextRun TextRun { get; set; }
 
     public virtual string ETag { get; set; }
@@ -188,6 +190,8 @@ public class Request : IDirectResponseSchema
 
     public virtual UpdateLinePropertiesRequest UpdateLineProperties { get; set; }
 
+    public virtual UpdateTextStyleRequest UpdateTextStyle { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
@@ -211,11 +215,51 @@ public class SubstringMatchCriteria : IDirectResponseSchema
 
 public class DeleteTextRequest : IDirectResponseSchema
 {
+    public virtual string ObjectId { get; set; }
+
+    public virtual TableCellLocation CellLocation { get; set; }
+
+    public virtual Range TextRange { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
 public class InsertTextRequest : IDirectResponseSchema
 {
+    public virtual string ObjectId { get; set; }
+
+    public virtual TableCellLocation CellLocation { get; set; }
+
+    public virtual int? InsertionIndex { get; set; }
+
+    public virtual string Text { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class UpdateTextStyleRequest : IDirectResponseSchema
+{
+    public virtual string ObjectId { get; set; }
+
+    public virtual TableCellLocation CellLocation { get; set; }
+
+    public virtual Range TextRange { get; set; }
+
+    public virtual TextStyle Style { get; set; }
+
+    public virtual string Fields { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class Range : IDirectResponseSchema
+{
+    public virtual string Type { get; set; }
+
+    public virtual int? StartIndex { get; set; }
+
+    public virtual int? EndIndex { get; set; }
+
     public virtual string ETag { get; set; }
 }
 
@@ -268,5 +312,14 @@ public class BatchUpdatePresentationResponse : IDirectResponseSchema
 
 public class Response : IDirectResponseSchema
 {
+    public virtual ReplaceAllTextResponse ReplaceAllText { get; set; }
+
+    public virtual string ETag { get; set; }
+}
+
+public class ReplaceAllTextResponse : IDirectResponseSchema
+{
+    public virtual int? OccurrencesChanged { get; set; }
+
     public virtual string ETag { get; set; }
 }

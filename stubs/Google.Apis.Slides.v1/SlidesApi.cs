@@ -1,6 +1,7 @@
 // Stands in for the Slides API's server side (see SlidesService.cs): what the local folder does with its calls.
 // A presentation is its stored JSON; a batch update replaces text in its text runs (replaceAllText) and sets the
-// link of a shape, image or line found by object id (update...Properties), the requests that the callers send.
+// link of a shape, image or line found by object id (update...Properties), and edits the text run at a given index
+// (updateTextStyle, deleteText, insertText): the requests that the callers send.
 using System.Net;
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
@@ -25,6 +26,12 @@ internal sealed class SlidesApi() : LocalApi("v1/", "slides")
                     continue;
                 }
                 var (name, update) = request.Properties().Select(p => (p.Name, p.Value)).First();
+                if (name is "updateTextStyle" or "deleteText" or "insertText")
+                {
+                    EditRun(presentation, name, update);
+                    replies.Add(new JObject());
+                    continue;
+                }
                 var (kind, properties) = name switch
                 {
                     "updateShapeProperties" => ("shape", "shapeProperties"),
@@ -47,6 +54,45 @@ internal sealed class SlidesApi() : LocalApi("v1/", "slides")
     }
 
     protected override string IdField(string[] collection) => "presentationId";
+
+    /// <summary>
+    /// Edits the text run that starts at the request's index in an object's text (or a table
+    /// cell's); the callers edit whole runs, last first. updateTextStyle sets its style (all of it
+    /// for fields "*", else its link), deleteText cuts the range's length from its front,
+    /// insertText puts text before it. The indices of later runs are not renumbered.
+    /// </summary>
+    private static void EditRun(JObject presentation, string name, JToken edit)
+    {
+        var element = presentation.SelectTokens("$..pageElements[*]").Concat(presentation.SelectTokens("$..children[*]"))
+            .OfType<JObject>().FirstOrDefault(e => (string)e["objectId"] == (string)edit["objectId"])
+            ?? throw new LocalApiException(HttpStatusCode.BadRequest, "No object " + edit["objectId"]);
+        var text = edit["cellLocation"] is { } cell
+            ? element["table"]?["tableRows"]?[(int)cell["rowIndex"]]?["tableCells"]?[(int)cell["columnIndex"]]?["text"]
+            : element["shape"]?["text"];
+        var start = (int?)edit["textRange"]?["startIndex"] ?? (int?)edit["insertionIndex"] ?? -1;
+        var textElement = text?["textElements"]?.OfType<JObject>().FirstOrDefault(e => e["textRun"] != null && (int?)e["startIndex"] == start)
+            ?? throw new LocalApiException(HttpStatusCode.BadRequest, $"No text run at {start} in {edit["objectId"]}");
+        var run = (JObject)textElement["textRun"];
+        var content = (string)run["content"] ?? "";
+        switch (name)
+        {
+            case "updateTextStyle" when (string)edit["fields"] == "*":
+                run["style"] = edit["style"];
+                break;
+            case "updateTextStyle":
+                run["style"] ??= new JObject();
+                run["style"]["link"] = edit["style"]?["link"];
+                break;
+            case "deleteText":
+                content = content[Math.Min(content.Length, (int)edit["textRange"]["endIndex"] - start)..];
+                break;
+            default:
+                content = (string)edit["text"] + content;
+                break;
+        }
+        run["content"] = content;
+        textElement["endIndex"] = start + content.Length;
+    }
 
     private static int ReplaceAll(JToken root, JToken request)
     {
