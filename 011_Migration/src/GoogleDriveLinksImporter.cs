@@ -162,14 +162,14 @@ internal sealed partial class GoogleDriveLinksImporter : UserImporterBase, IMigr
             //get the docs for processing
             Dictionary<string,InternalDocument> intDict = new Dictionary<string, InternalDocument>();
             var docs = DbAccessFactory.Create(_configuration, typeof(InternalDocument), _userId,
-                dbPrefix: true, backup: false, readOnly: false);
+                inheritedMembers: true, forceNonLocal: false, selectOnly: false);
             // When docIds is null, every non-folder record of the user is loaded from the
             // database.
             docIds ??= docs.GetEntries(new Dictionary<string, object>()
             {
                 { "UserId", _userId },
                 { "IsFolder", false }
-            }).Select(entry => entry.Id).ToList();
+            }, false).Select(entry => entry.Id).ToList();
             _logger.Debug("Loading {IdsCount} documents for migration", docIds.Count);
             foreach (var docId in docIds)
             {

@@ -26,6 +26,32 @@ namespace MelveVia.Migrate.Migration.Core
         public const string IS_CHANNEL_EXPORT_COMPLETE = "IsChannelExportComplete";
 
         /// <summary>
+        /// The document a channel's conversation is imported as: an HTML file named after the
+        /// channel, in a folder named after the channel's document library, found again by the
+        /// channel's id (its id and its original location).
+        /// </summary>
+        public static InternalDocument CreateConversationDocument(Configuration configuration, string importUserName, string channelId,
+            string channelName, string documentLibraryId, string documentLibraryName, List<AclItem> acl)
+        {
+            return new InternalDocument(configuration, importUserName)
+            {
+                Id = channelId,
+                OriginalLocation = channelId,
+                OriginalUriLocation = channelId,
+                Title = channelName + ".html",
+                FileName = channelName + ".html",
+                Extension = ".html",
+                MimeType = "text/html",
+                FolderNames = new List<string> { documentLibraryName },
+                ParentFolders = new List<string> { documentLibraryId },
+                AclList = acl ?? new List<AclItem>(),
+                Created = DateTime.UtcNow,
+                LastModified = DateTime.UtcNow,
+                Hash = StringUtil.SHA1(channelId + "_" + DateTime.UtcNow.Ticks),
+            };
+        }
+
+        /// <summary>
         /// Handles the generation and construction of a specified HTML file with content to import that represents the Microsoft Teams Channel.
         /// </summary>        
         public static byte[] CreateFile(Configuration configuration, IUserStatistics userStatistics, string channelId, string channelName, List<string> conversationIds, string importUserName)

@@ -4,6 +4,7 @@ using MelveVia.Migrate.Migration.Core.Coop;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.MaaS;
+using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint.Interfaces;
 using MelveVia.Migrate.Migration.Google.LinkParser;
 using Google.Apis.Auth.OAuth2;
