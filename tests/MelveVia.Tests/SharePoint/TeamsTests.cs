@@ -15,7 +15,8 @@ using Xunit;
 
 namespace MelveVia.Tests.SharePoint
 {
-    // Teams and Office 365 groups: a channel tab rebuilt for the destination team, the state list
+    // Teams and Office 365 groups: a channel tab rebuilt for the destination team, what a channel
+    // message carries (reply, quoted author, rehydration footer), the state list
     // on the group site that maps source ids to destination ids, and the admin's temporary access
     // to a group it does not own.
     public class TeamsTests
@@ -69,6 +70,24 @@ namespace MelveVia.Tests.SharePoint
 
             // A tab of an app the migration does not carry has nothing to point at.
             Assert.Null(builder.BuildTeamsTab(new InternalTeamChannelTab { TeamsAppId = "com.microsoft.teamspace.tab.planner", TabConfiguration = new TabConfiguration() }));
+        }
+
+        [Fact]
+        public void A_channel_message_gives_its_reply_and_quote_author_and_a_rehydration_footer_its_two_ids()
+        {
+            var builder = new TeamMessageBuilder();
+            const string body = "<div id=\"ReplyId\" data-message=\"m-41\"></div><blockquote><span itemscope itemtype=\"http://schema.skype.com/Mention\" itemid=\"8:orgid:a1\">Ann</span> said</blockquote>";
+
+            Assert.Equal("m-41", builder.ParseReplyToId(body));
+            Assert.Equal("8:orgid:a1", builder.ParseQuoteAuthorId(body));
+            Assert.Contains(">ann@fabrikam.test<", builder.ReplaceQuoteAuthor(body.Replace(">Ann<", ">8:orgid:a1<"), "ann@fabrikam.test"));
+            Assert.Equal(string.Empty, builder.ReplaceQuoteAuthor("<p>no quote</p>", "ann@fabrikam.test"));
+
+            var identifier = string.Format(TeamMessageBuilder.MESSAGE_IDENTIFIER_TEMPLATE, "entry-9", "chat-3");
+            var footer = string.Format(TeamMessageBuilder.PRIVATE_CHAT_REHYDRATION_MESSAGE_FOOTER_TEMPLATE, "Teams Chats", identifier);
+            var parsed = builder.ParsePrivateChatRehydrationMessageIdentifier("<p>hello</p>" + footer);
+            Assert.Equal(("entry-9", "chat-3"), (parsed.LatestMessageEntryId, parsed.RehydrationMessageId));
+            Assert.Null(builder.ParsePrivateChatRehydrationMessageIdentifier("<p>hello</p>"));
         }
 
         [Fact]

@@ -20,7 +20,7 @@ using HtmlAgilityPack;
 using NLog;
 using InternalPrivateChatRehydrationMessage = MelveVia.Migrate.Migration.Core.InternalObjects.InternalPrivateChatRehydrationMessage;
 using InternalPrivateChatRehydrationMessageEntry = MelveVia.Migrate.Migration.Core.InternalObjects.InternalPrivateChatRehydrationMessageEntry;
-using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
+using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.Microsoft.Models.Teams.TeamsPrivateChatDetails;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group;
 
@@ -80,9 +80,9 @@ public partial class TeamMessageBuilder : ITeamMessageBuilder
     public const int MESSAGE_IDENTIFIER_LENGTH = 500;
 
     private readonly Logger _log = LogManager.GetLogger("O365GroupMigrator");
-    private Regex _regexToParseReplyId = new Regex(@"id=""ReplyId""\s+data-message=""([^""]+)""");
-    private Regex _regexToParseQuoteAuthorId = new Regex(@"<span[^>]+itemscope[^>]*itemid=""([^""]+)"">[^<]*</span>");
-    private Regex _regexToParseQuoteAuthorId2 = new Regex(@"<span\s+itemscope[^>]*?itemid=""([^""]+)""[^>]*?>[^<]*</span>");
+    private Regex _regexToParseReplyId = new Regex(@"id=""ReplyId""\s+data-message=""(?<ReplyId>[^""]+)""");
+    private Regex _regexToParseQuoteAuthorId = new Regex(@"<span[^>]+itemscope[^>]*itemid=""(?<Author>[^""]+)"">[^<]*</span>");
+    private Regex _regexToParseQuoteAuthorId2 = new Regex(@"<span\s+itemscope[^>]*?itemid=""(?<Author>[^""]+)""[^>]*?>[^<]*</span>");
     /// <summary>
     /// Each group runs up to the next '|' or '&lt;', so the closing tag of the hidden footer div
     /// ends the second id.

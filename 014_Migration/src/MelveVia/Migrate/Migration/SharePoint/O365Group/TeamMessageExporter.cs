@@ -16,7 +16,7 @@ using ObbeNo.Localization;
 using System.Net;
 using GraphConfigurationResolver = global::MelveVia.Migrate.Migration.Microsoft.GraphConfigurationResolver;
 using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
-using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
+using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.Microsoft.Models.Teams.TeamsPrivateChatDetails;
 using InternalChatMessage = global::MelveVia.Migrate.Migration.Core.InternalObjects.InternalChatMessage;
 using ChatAttachment = global::MelveVia.Migrate.Migration.Core.InternalObjects.ChatAttachment;
 using ChannelMessage = global::MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;

@@ -6,7 +6,7 @@ using static MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Models.Teams;
 using MelveVia.Migrate.Migration.SharePoint.Common.Models;
-using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.SharePoint.Common.Models.TeamsPrivateChatDetails;
+using TeamsPrivateChatDetails = global::MelveVia.Migrate.Migration.Microsoft.Models.Teams.TeamsPrivateChatDetails;
 
 namespace MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
 
