@@ -208,6 +208,16 @@ namespace MelveVia.Migrate.Migration.SharePoint
             }
         }
 
+        /// <summary>
+        /// Uploads one document whose content is read through the stream getter; in a managed
+        /// batch the online service adds it to the open batch, which ProcessBatch closes.
+        /// </summary>
+        private void ProcessStreamDocument(InternalDocument document, IUserStatistics statistics, DisposableStreamGetter streamGetterGetter, GetRefreshedSourceFileHash refreshFileHash, bool isManagedBatch)
+        {
+            logger.Trace("Importing {0} for {1}", document.Id, statistics?.UserExportName);
+            _onlineService.ImportFile(document, new List<UploadedDocument>(), streamGetterGetter, refreshFileHash, isManagedBatch);
+        }
+
         private SharePointDocumentLibrary? GetDocumentLibrary(bool foldersOnly)
         {
             if (!foldersOnly)
