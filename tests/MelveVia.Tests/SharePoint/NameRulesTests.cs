@@ -1,10 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
+using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using Xunit;
 
 namespace MelveVia.Tests.SharePoint
 {
     // SharePoint Online's name rules, which every destination path segment goes through before a
-    // folder or file is created (SharePointOnlinePathValidator).
+    // folder or file is created (SharePointOnlinePathValidator); and how the OneDrive export names an
+    // item's folder and picks the libraries it exports.
     public class NameRulesTests
     {
         [Theory]
@@ -54,6 +58,39 @@ namespace MelveVia.Tests.SharePoint
         {
             Assert.Equal(250L * 1024 * 1024 * 1024, SharePointOnlineValidation.MaxFileSize);
             Assert.Equal("\"*:<>?/\\|", new string(SharePointOnlineValidation.SpecialChars));
+        }
+        [Fact]
+        public void An_exported_item_is_placed_under_its_library_title_and_the_folders_below_the_library_root()
+        {
+            var toOneDrive = new Configuration(false) { MigrationPlatformImport = MigrationPlatformImport.OneDrive };
+            var toExchange = new Configuration(false) { MigrationPlatformImport = MigrationPlatformImport.Office365 };
+            const string path = "/sites/team/Shared Documents/Plans/2024/budget.xlsx";
+
+            Assert.Equal("Documents/Plans/2024", OneDriveHelper.GetFolderPathIncludingLibraryTitle(path, "/Shared Documents", "Documents", toOneDrive, string.Empty));
+            Assert.Equal("Documents", OneDriveHelper.GetFolderPathIncludingLibraryTitle("/sites/team/Shared Documents/a.txt", "/Shared Documents", "Documents", toOneDrive, string.Empty));
+            Assert.Equal("Drive/Documents/Plans/2024", OneDriveHelper.GetFolderPathIncludingLibraryTitle(path, "/Shared Documents", "Documents", toOneDrive, "Drive"));
+            // A mailbox destination keeps only the folders; an item outside the library root has no folder.
+            Assert.Equal("Plans/2024", OneDriveHelper.GetFolderPathIncludingLibraryTitle(path, "/Shared Documents", "Documents", toExchange, string.Empty));
+            Assert.Equal(string.Empty, OneDriveHelper.GetFolderPathIncludingLibraryTitle("/sites/team/Other/a.txt", "/Shared Documents", "Documents", toOneDrive, string.Empty));
+        }
+
+        [Fact]
+        public void The_documents_path_names_the_libraries_to_export_without_regard_to_case_and_reports_the_missing_ones()
+        {
+            var libraries = new List<InternalSharePointList>
+            {
+                new InternalSharePointList { Title = "Documents" },
+                new InternalSharePointList { Title = "Archive" },
+                new InternalSharePointList { Title = "Site Assets" }
+            };
+
+            var chosen = OneDriveHelper.LibrariesToProcess(" archive ;documents;Old Stuff", libraries, out var notFound);
+
+            Assert.Equal(new[] { "Documents", "Archive" }, chosen.Select(l => l.Title));
+            Assert.Equal("Unable to locate SharePoint library: old stuff", notFound);
+
+            Assert.Equal(3, OneDriveHelper.LibrariesToProcess(string.Empty, libraries, out notFound).Count);
+            Assert.Equal(string.Empty, notFound);
         }
     }
 }
