@@ -71,8 +71,8 @@ public class TeamChannelTabExporter : ITeamChannelTabExporter
                     continue;
                 }
 
-                // The tab list carries no configuration, so exported app tabs are fetched again.
-                var fullTab = _filteredTabExports.Contains(appId) ? _graphService.Teams.GetTeamTabDetails(teamId.ToString(), channel.Id, tab.Id) ?? tab : tab;
+                // The tab list carries no configuration, so each kept tab is fetched again.
+                var fullTab = _graphService.Teams.GetTeamTabDetails(teamId.ToString(), channel.Id, tab.Id) ?? tab;
                 var tabItem = BuildTeamChannelTab(fullTab, channel.DisplayName);
                 if (tabItem != null)
                 {
