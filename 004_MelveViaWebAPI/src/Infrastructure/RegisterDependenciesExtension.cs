@@ -78,9 +78,7 @@ using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.PortalStatistics;
-#endif
 using ObbeNo.Domain.PrimaryServiceRegistry;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Resources;
@@ -134,9 +132,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.Configure<ServiceConfig>(configuration.GetSection(nameof(ServiceConfig)));
 #endif
             services.Configure<ApiSettings>(configuration.GetSection(nameof(ApiSettings)));
-#if NOT_YET_BUILT
             services.Configure<ApplicationConfig>(configuration.GetSection(nameof(ApplicationConfig)));
-#endif
             services.Configure<SystemSettings>(configuration.GetSection(nameof(SystemSettings)));
 
             // DataAccess
@@ -332,10 +328,8 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
 #endif
             services.AddSingleton<IModelValidationService, ObbeNo.Domain.Validation.FluentValidationModelValidator>();
-#if NOT_YET_BUILT
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();
-#endif
             services.AddSingleton<ISystemHelper, SystemHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IBatchConfigSettingsHasher, BatchConfigSettingsHasher>();

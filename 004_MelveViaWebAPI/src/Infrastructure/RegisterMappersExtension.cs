@@ -519,12 +519,12 @@ public static class RegisterMappersExtension
             IMappingService<MelveVia.Migrate.Migration.Core.MultipleSourceAccountUserStatistics, MultipleSourceItemStatistics>,
             MultipleSourceAccountUserStatisticsToMultipleSourceItemStatisticsMapper>();
 
+#endif
         // Portal-wide statistics are mapped to a single DTO with one mapper.
         services.AddSingleton<
             IMappingService<ObbeNo.Domain.PortalStatistics.PortalStatistics, PortalStatisticsDto>,
             PortalStatisticsToPortalStatisticsDtoMapper>();
 
-#endif
         // Returns the collection that was passed in, so further registrations can be chained after
         // this call.
         return services;

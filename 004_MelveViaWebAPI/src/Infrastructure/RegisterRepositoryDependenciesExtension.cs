@@ -65,9 +65,7 @@ public static class RegisterRepositoryDependenciesExtension
         services.AddSingleton<IConfigurationReportRepository, ConfigurationReportRepositoryPostgre>();
         // The two statistics repositories live in a nested namespace that is not imported above,
         // so they are named in full.
-#if NOT_YET_BUILT
         services.AddSingleton<IDomainStatisticsRepository, ObbeNo.DataAccess.PostgreRepositories.DomainStatistics.DomainStatisticsRepositoryPostgre>();
-#endif
         services.AddSingleton<IStatisticsAggregatorRepository, ObbeNo.DataAccess.PostgreRepositories.DomainStatistics.StatisticsAggregatorRepositoryPostgre>();
         services.AddSingleton<ICentralisedObjectCacheRepository, CentralisedObjectCacheRepositoryPostgre>();
         services.AddSingleton<IMigrationReadinessRepository, MigrationReadinessRepositoryPostgre>();

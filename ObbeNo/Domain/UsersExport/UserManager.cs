@@ -11,9 +11,9 @@ public class UserManager : IUserManager
         _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
     }
 
-    public MigrationItemsSummaryInfo GetSummaryInfo(Guid configurationId)
+    public MigrationItemsSummary GetSummaryInfo(Guid configurationId)
     {
         var items = _migrationItemRepository.GetByConfigurationId(configurationId).ToList();
-        return new MigrationItemsSummaryInfo { TotalCount = items.Count, MigrateCount = items.Count(i => i.Migrate) };
+        return new MigrationItemsSummary { TotalCount = items.Count, MigrateCount = items.Count(i => i.Migrate) };
     }
 }

@@ -11,11 +11,12 @@ namespace ObbeNo.Domain.VolumeSizeValidator;
 
 /// <summary>
 /// Asks the licence tracker (<see cref="CommonGlobals.LICENSE_TRACKER"/>) for a licence's volume
-/// state at its statistics endpoint, as the engine's licence verifier reaches the tracker. Without
+/// state, as the engine's licence verifier reaches the tracker. Without
 /// a tracker, or when it gives no state, the request is refused.
 /// </summary>
 public class VolumeCapRequester : IVolumeCapRequester
 {
+    private const string VolumeEndpoint = "v2/volume";
     private static readonly TimeSpan StateLifetime = TimeSpan.FromMinutes(5);
 
     private readonly ICacheProvider _cacheProvider;
@@ -41,7 +42,7 @@ public class VolumeCapRequester : IVolumeCapRequester
         }
 
         IRestClient tracker = RestClientFactory.CreateRestClient(new RestClientOptions(CommonGlobals.LICENSE_TRACKER!) { Timeout = TimeSpan.FromSeconds(60) });
-        var request = new RestRequest(ServerLicenseVerifier.TrackerStatsEndpoint, Method.Get);
+        var request = new RestRequest(VolumeEndpoint, Method.Get);
         request.AddQueryParameter("key", parameters.LicenseKey);
         request.AddQueryParameter("domain", parameters.Domain);
         request.AddQueryParameter("type", parameters.LicenseType.ToString());

@@ -18,6 +18,7 @@ using MelveVia.Web.API.Helpers.ExceptionTypes;
 using MelveVia.Web.API.Helpers.Services;
 using CsvHelper;
 using ObbeNo.Domain.PortalStatistics;
+using IConfigurationProvider = ObbeNo.Domain.Interfaces.IConfigurationProvider;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers
 {

@@ -3,8 +3,7 @@ using System;
 namespace MelveVia.Web.API.Helpers.ExceptionTypes
 {
     /// <summary>
-    /// A call to a migration service that did not get through; GlobalExceptionHandler maps it, as
-    /// any unlisted exception, to a 500.
+    /// A call to the migration service failed on its way (the service did not answer).
     /// </summary>
     public class ServiceCommunicationException : Exception
     {

@@ -8,9 +8,10 @@ using Xunit;
 
 namespace MelveVia.Web.API.Tests
 {
-    // One test a job of the started web API that goes through the started migration service:
-    // the schedule page (api/ScheduleMigration), with its validation pipeline behind the licence.
-    public class ScheduleJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
+    // One test a job of the started web API beside the started migration service: the schedule
+    // page (api/ScheduleMigration, with its validation pipeline behind the licence) and the domain
+    // statistics that the runs leave (api/DomainStatistics).
+    public class MigrationJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
         public async Task A_batch_is_scheduled_on_the_service_and_cancelled_while_its_summary_shows_the_licence_refusal()
@@ -47,6 +48,30 @@ namespace MelveVia.Web.API.Tests
             Assert.Equal(0, host.Scalar<long>($"SELECT count(*) FROM MigrationSchedulings WHERE ConfigurationId = '{batchId}'"));
             batchDatabase.Close();
             host.Execute($"DROP DATABASE \"{batchId}\" WITH (FORCE)");
+        }
+
+        [PostgresFact]
+        public async Task The_domain_statistics_sum_each_users_items_and_the_portals_figures_wait_for_a_licence()
+        {
+            var client = await host.SignedIn();
+            var projectId = host.Scalar<Guid>($"SELECT ProjectId FROM Configurations WHERE Id = '{host.AddBatch()}'");
+            var domain = $"stats-{projectId:N}.example.com";
+            host.Execute($@"
+WITH d AS (INSERT INTO PlatformConnections (CustomerId, Name, Domain, Platform, ConnectionType, TestStatus)
+    SELECT CustomerId, 'm365 {projectId}', '{domain}', {(int)MigrationPlatformImport.Office365}, 1, 0 FROM Projects WHERE Id = '{projectId}' RETURNING Id)
+INSERT INTO ProjectConnections (ProjectId, DestinationConnectionId, CreatedBy) SELECT '{projectId}', Id, '{Guid.NewGuid()}' FROM d;
+INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, StatDate) VALUES
+    ('{domain}', 'anna', 0, 3, 300, 10, now()), ('{domain}', 'anna', 1, 2, 700, 20, now()), ('{domain}', 'bert', 0, 1, 50, 5, now())");
+
+            var users = await client.GetFromJsonAsync<JsonElement>($"/api/DomainStatistics/user-domain-statistics?projectId={projectId}&pageSize=10&pageNumber=0&sortDirection=1");
+            var portal = await client.GetAsync($"/api/DomainStatistics/domain-statistics?projectId={projectId}");
+
+            Assert.Equal(2, users.GetProperty("totalRecordsCount").GetInt32());
+            var anna = users.GetProperty("userDomainStatistics").EnumerateArray().First();
+            Assert.Equal("anna", anna.GetProperty("userId").GetString());
+            Assert.Equal(1000, anna.GetProperty("sizeInBytes").GetInt64());
+            Assert.Equal(5, anna.GetProperty("count").GetInt64());
+            Assert.Equal(HttpStatusCode.BadRequest, portal.StatusCode);
         }
     }
 }
