@@ -9,8 +9,9 @@ using Xunit;
 namespace MelveVia.Web.API.Tests
 {
     // One test a job of the started web API beside the started migration service: the schedule
-    // page (api/ScheduleMigration, with its validation pipeline behind the licence) and the domain
-    // statistics that the runs leave (api/DomainStatistics).
+    // page (api/ScheduleMigration, with its validation pipeline behind the licence), the domain
+    // statistics that the runs leave (api/DomainStatistics) and readiness scans
+    // (api/MigrationReadiness).
     public class MigrationJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -72,6 +73,28 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.Equal(1000, anna.GetProperty("sizeInBytes").GetInt64());
             Assert.Equal(5, anna.GetProperty("count").GetInt64());
             Assert.Equal(HttpStatusCode.BadRequest, portal.StatusCode);
+        }
+
+        [PostgresFact]
+        public async Task A_readiness_scan_is_handed_to_the_service_and_a_second_start_waits_for_it()
+        {
+            var client = await host.SignedIn();
+            var batchId = host.AddBatch(ConfigurationUtils.SerializeConfiguration(new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration,
+                MigrationPlatformImport = MigrationPlatformImport.Office365,
+                ExchangeWsDomainName = "example.com"
+            }, Guid.Empty));
+
+            var before = await client.GetFromJsonAsync<JsonElement>($"/api/MigrationReadiness/get-state?configurationId={batchId}");
+            var started = await client.PostAsJsonAsync("/api/MigrationReadiness/start-scan", new { configurationId = batchId });
+            var after = await client.GetFromJsonAsync<JsonElement>($"/api/MigrationReadiness/get-state?configurationId={batchId}");
+            var again = await client.PostAsJsonAsync("/api/MigrationReadiness/start-scan", new { configurationId = batchId });
+
+            Assert.True(before.GetProperty("isScanSupported").GetBoolean());
+            Assert.True(started.IsSuccessStatusCode);
+            Assert.Equal("example.com", after.GetProperty("domain").GetString());
+            Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
         }
     }
 }

@@ -279,8 +279,8 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
-#if NOT_YET_BUILT
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
+#if NOT_YET_BUILT
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
             services.AddScoped<IConfigurationPreprocessor, ConfigurationPreprocessor>();
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();

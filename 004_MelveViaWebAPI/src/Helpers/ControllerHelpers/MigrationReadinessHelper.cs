@@ -9,7 +9,6 @@ using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
-using ObbeNo.Common.Infrastructure;
 using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Models.MigrationReadiness;
@@ -27,6 +26,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ObbeNo.MigrationInterface;
+using IConfigurationProvider = ObbeNo.Domain.Interfaces.IConfigurationProvider;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers
 {
