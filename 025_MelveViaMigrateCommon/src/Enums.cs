@@ -113,6 +113,7 @@ namespace MelveVia.Migrate.Common
         Information = 3,
         Debug = 4,
         Trace = 5,
+        PACKAGE_DEEP = Trace,
 
         // Another spelling that a caller uses (the scan process loads its configuration at it).
         Detail = Trace,

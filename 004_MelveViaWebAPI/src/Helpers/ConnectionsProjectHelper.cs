@@ -20,11 +20,11 @@ using ObbeNo.Domain;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.License;
-using ObbeNo.Domain.Models.Licensing;
 using ObbeNo.Domain.Models.Scheduling;
 using ObbeNo.Domain.Notification;
 using ObbeNo.MigrationInterface;
 using System.Text.Json;
+using IConfigurationProvider = ObbeNo.Domain.Interfaces.IConfigurationProvider;
 
 namespace MelveVia.Web.API.Helpers
 {

@@ -59,13 +59,13 @@ using ObbeNo.Domain;
 using ObbeNo.Domain.Audit;
 using ObbeNo.Domain.Connections;
 using ObbeNo.Domain.Connections.ParameterModels;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.BatchConfigSettingsHashing;
 #endif
 using ObbeNo.Domain.ConfigurationManagment;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.CoExistence;
 using ObbeNo.Domain.Dependencies;
 using ObbeNo.Domain.EmailNotifications;
@@ -89,8 +89,8 @@ using ObbeNo.Domain.RetryFailedItems;
 using ObbeNo.Domain.Settings;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
-using ObbeNo.Domain.UsersExport;
 #endif
+using ObbeNo.Domain.UsersExport;
 using ObbeNo.Domain.Utils;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Validation;
@@ -239,12 +239,9 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
 #if NOT_YET_BUILT
-            services.AddScoped<IConfigurationHelper, ConfigurationHelper>();
-            services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
 #endif
             services.AddScoped<Utils.IJwtUtils, Utils.JwtUtils>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IUserManager, UserManager>();
             services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
 #endif
             // Each resolve creates a new RestClient, so no client state is shared between
@@ -252,14 +249,10 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddTransient<IRestClient>(sp => new RestClient());
             services.AddSingleton<IConnectionsHelper, ConnectionsHelper>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
-            services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
             services.AddScoped<IConnectionBatchesProgressHelper, ConnectionBatchesProgressHelper>();
 #endif
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
-            services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
 #endif
             services.AddScoped<IUserProfileHelper, UserProfileHelper>();
             services.AddScoped<IAdminUserHelper, AdminUserHelper>();
@@ -272,11 +265,9 @@ namespace MelveVia.Web.API.Infrastructure
 #if NOT_YET_BUILT
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
-            services.AddSingleton<IAzureAdService, AzureAdService>();
             services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
-            services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
 #endif
@@ -291,13 +282,22 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
-            services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
 #endif
+            services.AddScoped<IConfigurationHelper, Helpers.ControllerHelpers.ConfigurationHelper>();
+            services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
+            services.AddSingleton<IUserManager, UserManager>();
+            services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
+            services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
+            services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
+            services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
+            services.AddSingleton<IAzureAdService, AzureAdService>();
+            services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
+            services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<ILicenseValidator, LicenseValidator>();
             services.AddSingleton<IRemoteConnectionHelper, RemoteConnectionHelper>();
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();

@@ -219,6 +219,7 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Enums.MigrationMode, MigrationMode>,
             ApiMigrationModeToDomainMigrationModeMapper>();
+#endif
 
 
         // One MigrationItem row feeds two outputs: the full item DTO here and the preview user DTO
@@ -240,7 +241,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Request.UpdateColumnVisibilityPreferenceRequest, ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences.ConnectionBatchUserColumnPreferencesModel>,
             UpdateColumnVisibilityPreferenceRequestToModelMapper>();
-#endif
 
         //Mapperul pentru setări batch.
         services.AddSingleton<

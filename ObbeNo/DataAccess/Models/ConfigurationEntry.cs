@@ -36,7 +36,7 @@ public class ConfigurationEntry
 
     public MigrationPhase? MigrationPhase { get; set; }
 
-    public MigrationItemsBatchType MigrationItemsBatchType { get; set; }
+    public MigrationItemsBatchType? MigrationItemsBatchType { get; set; }
 
     public ConfigurationType ConfigurationType { get; set; }
 

@@ -9,7 +9,7 @@ namespace ObbeNo.DataAccess.PostgreRepositories;
 /// Migration items. Passwords are stored encrypted with the project's string encryption, whose
 /// output starts with its version prefix; a password without one is a plain text one.
 /// </summary>
-public class MigrationItemRepositoryPostgre : RepositoryPostgreBase, IMigrationItemRepository
+public partial class MigrationItemRepositoryPostgre : RepositoryPostgreBase, IMigrationItemRepository
 {
     /// <summary>
     /// The columns that a copy of an item takes over, all but its id and batch.

@@ -179,7 +179,7 @@ CREATE TABLE IF NOT EXISTS Configurations (
     DestinationConnectionId int,
     Status text,
     MigrationPhase int,
-    MigrationItemsBatchType int NOT NULL DEFAULT 0,
+    MigrationItemsBatchType int,
     ConfigurationType int NOT NULL DEFAULT 0,
     Tags text,
     DomainScanEnvironment boolean NOT NULL DEFAULT false,
@@ -189,6 +189,8 @@ CREATE TABLE IF NOT EXISTS Configurations (
     ModifiedBy uuid
 );
 CREATE INDEX IF NOT EXISTS IX_Configurations_ProjectId ON Configurations (ProjectId);
+-- A batch without a type takes items of every type (the web API's ConfigurationEntry).
+ALTER TABLE Configurations ALTER COLUMN MigrationItemsBatchType DROP NOT NULL, ALTER COLUMN MigrationItemsBatchType DROP DEFAULT;
 
 CREATE TABLE IF NOT EXISTS ConfigurationFiles (
     Id serial PRIMARY KEY,
@@ -228,6 +230,14 @@ CREATE TABLE IF NOT EXISTS MigrationItems (
     LinksParser boolean NOT NULL DEFAULT false
 );
 CREATE INDEX IF NOT EXISTS IX_MigrationItems_ConfigurationId ON MigrationItems (ConfigurationId);
+
+-- A user's column choices for a batch's items grid (ConnectionBatchUserColumnPreferencesService), as JSON.
+CREATE TABLE IF NOT EXISTS ConnectionBatchUserColumnPreferences (
+    UserId uuid NOT NULL,
+    ConfigurationId uuid NOT NULL REFERENCES Configurations (Id) ON DELETE CASCADE,
+    Preferences text NOT NULL,
+    PRIMARY KEY (UserId, ConfigurationId)
+);
 
 CREATE TABLE IF NOT EXISTS MigrationSchedulings (
     ConfigurationId uuid PRIMARY KEY REFERENCES Configurations (Id) ON DELETE CASCADE,

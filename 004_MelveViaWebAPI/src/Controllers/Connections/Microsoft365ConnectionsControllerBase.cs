@@ -25,6 +25,9 @@ using System.Text.Json;
 
 namespace MelveVia.Web.API.Controllers.Connections;
 
+// Inside the namespace, so that ActionResult is MVC's rather than the gRPC models' one.
+using Microsoft.AspNetCore.Mvc;
+
 public abstract class Microsoft365ConnectionsControllerBase<
     TMicrosoft365SettingsParams,
     TConnectionDetailsMicrosoft365,

@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Web.API.Attributes;
 using ObbeNo.Common.Models;
 using System;

@@ -13,6 +13,7 @@ using MelveVia.Web.API.Helpers.ExceptionTypes;
 using MelveVia.Web.API.Helpers.UserMessages;
 using Microsoft.Extensions.Logging;
 using ObbeNo.Common;
+using ObbeNo.Common.Extensions;
 using ObbeNo.Common.Notification;
 using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Models;
@@ -21,6 +22,7 @@ using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Notification;
 using ObbeNo.Domain.UsersExport;
+using IConfigurationProvider = ObbeNo.Domain.Interfaces.IConfigurationProvider;
 using ObbeNo.Domain.Utils;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers;
@@ -146,7 +148,7 @@ public class BatchMigrationItemsHelper : IBatchMigrationItemsHelper
             // imports every row.
             if (configurationEntry.MigrationItemsBatchType is not null and not MigrationItemsBatchType.All)
             {
-                UserType type = configurationEntry.MigrationItemsBatchType.Value;
+                UserType type = (UserType)configurationEntry.MigrationItemsBatchType.Value;
                 _userManager.ImportFromFile(request.ConfigurationId, locationOnDisk, type);
                 return;
             }
@@ -189,7 +191,7 @@ public class BatchMigrationItemsHelper : IBatchMigrationItemsHelper
 
         if (configurationEntry.MigrationItemsBatchType is not null and not MigrationItemsBatchType.All)
         {
-            UserType type = configurationEntry.MigrationItemsBatchType!.Value;
+            UserType type = (UserType)configurationEntry.MigrationItemsBatchType!.Value;
             users = users.Where(x => x.ExportType == type).ToList();
             batchTypeName = type.GetDescription();
         }
@@ -376,6 +378,32 @@ public class BatchMigrationItemsHelper : IBatchMigrationItemsHelper
         return new Microsoft.AspNetCore.Mvc.FileStreamResult(fileStreamToDownload, "text/csv")
         {
             FileDownloadName = fileName
+        };
+    }
+
+    public GetMigrationItemsResponse GetMigrationItems(GetMigrationItemsRequest request)
+    {
+        ThrowIf.Argument.IsNull(request, nameof(request));
+
+        // The items of the same filter as GetAllFilteredUserIds, sorted by the named column of the
+        // item (the id's order when none is named), then the requested page.
+        List<int> filteredIds = GetAllFilteredUserIds(request);
+        IEnumerable<MigrationItem> items = _migrationItemRepository.GetByIds(request.ConfigurationId, filteredIds);
+        var sortingProperty = typeof(MigrationItem).GetProperties()
+            .FirstOrDefault(p => string.Equals(p.Name, request.SortingColumn, StringComparison.OrdinalIgnoreCase));
+        if (sortingProperty != null)
+        {
+            items = request.SortingDirection == SortingDirection.Desc
+                ? items.OrderByDescending(sortingProperty.GetValue)
+                : items.OrderBy(sortingProperty.GetValue);
+        }
+
+        return new GetMigrationItemsResponse
+        {
+            MigrationItems = items.Skip(request.PageStart ?? 0).Take(request.PageLength ?? filteredIds.Count)
+                .Select(_mappingService.Map<MigrationItem, MigrationItemDto>).ToList(),
+            TotalItems = GetAllUserIds(request.ConfigurationId).Count,
+            TotalFilteredItems = filteredIds.Count
         };
     }
 

@@ -16,7 +16,6 @@ using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Notification;
 using ObbeNo.Domain.UsersExport;
 using ObbeNo.Resources.Messages;
-using SC = MelveVia.Grpc.Common.SharedConstants;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers
 {

@@ -2,7 +2,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
 using Microsoft.Extensions.Logging;
-using ObbeNo.DataAccess.Jobs;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using System;

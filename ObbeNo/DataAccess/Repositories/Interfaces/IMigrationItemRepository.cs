@@ -26,4 +26,16 @@ public interface IMigrationItemRepository
     /// Encrypts the passwords that are still stored in plain text; returns how many there were.
     /// </summary>
     int EncryptPlaintextPasswords();
+
+    /// <summary>
+    /// Adds an item to its batch; returns its id.
+    /// </summary>
+    int Insert(MigrationItem item);
+
+    /// <summary>
+    /// Writes an item's fields over the stored item of its batch with its id.
+    /// </summary>
+    void Update(MigrationItem item);
+
+    void Delete(Guid configurationId, List<int> ids);
 }

@@ -1,0 +1,8 @@
+namespace ObbeNo.Domain.UsersExport;
+
+public class MigrationItemsSummary
+{
+    public int TotalCount { get; set; }
+
+    public int MigrateCount { get; set; }
+}
