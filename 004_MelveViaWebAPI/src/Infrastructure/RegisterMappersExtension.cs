@@ -216,7 +216,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Enums.MigrationMode, MigrationMode>,
             ApiMigrationModeToDomainMigrationModeMapper>();
-#if NOT_YET_BUILT
 
 
         // One MigrationItem row feeds two outputs: the full item DTO here and the preview user DTO
@@ -238,7 +237,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Request.UpdateColumnVisibilityPreferenceRequest, ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences.ConnectionBatchUserColumnPreferencesModel>,
             UpdateColumnVisibilityPreferenceRequestToModelMapper>();
-#endif
 
         //Mapperul pentru setări batch.
         services.AddSingleton<
