@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using MelveVia.Migrate.Migration.Core;
+using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using ObbeNo.Domain.ConfigurationManagment;
 using Xunit;
@@ -10,8 +11,8 @@ namespace MelveVia.Web.API.Tests
 {
     // One test a job of the started web API beside the started migration service: the schedule
     // page (api/ScheduleMigration, with its validation pipeline behind the licence), the domain
-    // statistics that the runs leave (api/DomainStatistics) and readiness scans
-    // (api/MigrationReadiness).
+    // statistics that the runs leave (api/DomainStatistics), readiness scans
+    // (api/MigrationReadiness) and environment scans (api/EnvironmentScan, behind the licence).
     public class MigrationJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -95,6 +96,32 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.True(started.IsSuccessStatusCode);
             Assert.Equal("example.com", after.GetProperty("domain").GetString());
             Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
+        }
+
+        [PostgresFact]
+        public async Task An_environment_scan_reads_the_service_and_waits_for_a_licence_before_it_starts()
+        {
+            var client = await host.SignedIn();
+            var batchId = host.AddBatch(ConfigurationUtils.SerializeConfiguration(new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration,
+                MigrationPlatformImport = MigrationPlatformImport.Office365,
+                GoogleExportDomain = "source.example.com"
+            }, Guid.Empty));
+            host.Execute($"INSERT INTO MigrationItems (ConfigurationId, ExportName, ImportName, Migrate) VALUES ('{batchId}', 'a', 'a', true), ('{batchId}', 'b', 'b', false)");
+
+            var data = await client.GetFromJsonAsync<JsonElement>($"/api/EnvironmentScan/get-scan-data?configurationId={batchId}");
+            var started = await client.PostAsJsonAsync("/api/EnvironmentScan/start-scan", new
+            {
+                configurationId = batchId, scanType = 0, maxThreads = 4, emailFromDateTime = DateTime.UtcNow.AddYears(-1), emailToDateTime = DateTime.UtcNow,
+                filesFromDateTime = DateTime.UtcNow.AddYears(-1), filesToDateTime = DateTime.UtcNow
+            });
+            var status = await host.Services.GetRequiredService<MelveVia.Grpc.Clients.Interfaces.IGrpcClientsFactory>().BuildPrimaryMigrationServiceClient(false).GetEnvironmentScanState();
+
+            Assert.Equal("1/2", data.GetProperty("importItemsSummary").GetString());
+            Assert.False(data.GetProperty("hasLicense").GetBoolean());
+            Assert.Equal(HttpStatusCode.OK, started.StatusCode);
+            Assert.NotEqual(batchId, status.ConfigurationId);
         }
     }
 }

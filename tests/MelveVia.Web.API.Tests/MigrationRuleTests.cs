@@ -159,5 +159,16 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.All(entries.Where(e => Type(e) is not (MessageType.Ok or MessageType.Failed)),
                 e => Assert.Equal(0, e.GetProperty("count").GetInt64()));
         }
+
+        [Fact]
+        public void A_stored_scan_report_is_read_as_the_summary_of_its_source_platform()
+        {
+            var dropbox = ObbeNo.Domain.Utils.EnvironmentScanUtil.DeserializeFileScanReport(ObbeNo.Domain.Platforms.SourcePlatform.Dropbox, "{\"teamFoldersCount\":3,\"totalFileCount\":7}");
+            var imap = ObbeNo.Domain.Utils.EnvironmentScanUtil.DeserializeFileScanReport(ObbeNo.Domain.Platforms.SourcePlatform.Imap, "{\"totalFileCount\":7}");
+
+            Assert.Equal(3, Assert.IsType<MelveVia.Migrate.Migration.Core.EnvironmentScan.Dropbox.DropboxReportAnalysisData>(dropbox).TeamFoldersCount);
+            Assert.Equal(7, imap!.TotalFileCount);
+            Assert.Null(ObbeNo.Domain.Utils.EnvironmentScanUtil.DeserializeFileScanReport(ObbeNo.Domain.Platforms.SourcePlatform.Dropbox, null));
+        }
     }
 }

@@ -1,5 +1,9 @@
-namespace MelveVia.Web.API.Constants
+namespace MelveVia.Web.API.Helpers
 {
+    // Inside MelveVia.Web.API.Helpers the helpers' Constants class (Helpers/Constants.cs) hides
+    // the MelveVia.Web.API.Constants namespace, so the Dropbox values are one of its groups.
+    public static partial class Constants
+    {
     /// <summary>
     /// The Dropbox OAuth values the web API's connection helper reads.
     /// </summary>
@@ -20,4 +24,5 @@ namespace MelveVia.Web.API.Constants
         /// </summary>
         public const string AuthDataDropBox = nameof(MelveVia.Migrate.Migration.Core.DropboxPKCE);
     }
+}
 }

@@ -260,7 +260,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
-            services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
@@ -271,6 +270,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
+            services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
             services.AddScoped<IConfigurationPreprocessor, ConfigurationPreprocessor>();
