@@ -12,7 +12,8 @@ namespace MelveVia.Web.API.Tests
     // One test a job of the started web API beside the started migration service: the schedule
     // page (api/ScheduleMigration, with its validation pipeline behind the licence), the domain
     // statistics that the runs leave (api/DomainStatistics), readiness scans
-    // (api/MigrationReadiness) and environment scans (api/EnvironmentScan, behind the licence).
+    // (api/MigrationReadiness), environment scans (api/EnvironmentScan, behind the licence) and
+    // the e-mail templates (api/EmailTemplates) that the service sends.
     public class MigrationJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -122,6 +123,27 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.False(data.GetProperty("hasLicense").GetBoolean());
             Assert.Equal(HttpStatusCode.OK, started.StatusCode);
             Assert.NotEqual(batchId, status.ConfigurationId);
+        }
+
+        [PostgresFact]
+        public async Task A_projects_templates_are_listed_one_a_type_and_a_saved_one_is_kept_though_the_service_refuses_to_reload_it()
+        {
+            var client = await host.SignedIn();
+            var batchId = host.AddBatch();
+            var projectId = host.Scalar<Guid>($"SELECT ProjectId FROM Configurations WHERE Id = '{batchId}'");
+
+            var templates = await client.GetFromJsonAsync<JsonElement>($"/api/EmailTemplates/{projectId}?type=3");
+            var current = templates.GetProperty("currentEmailNotification");
+            var template = new { id = current.GetProperty("id").GetInt32(), address = "ops@example.com", subject = "Scheduled", body = "A migration is scheduled.", enable = true, data = new { configurationId = batchId } };
+            var wrongAddress = await client.PostAsJsonAsync("/api/EmailTemplates/save-template", template with { address = "not an address" });
+            var saved = await client.PostAsJsonAsync("/api/EmailTemplates/save-template", template);
+            var stored = host.Scalar<string>($"SELECT Subject || '|' || Data FROM EmailNotifications WHERE Id = {template.id}");
+
+            Assert.Equal(Enum.GetValues<ObbeNo.Common.Models.EmailNotificationType>().Length, templates.GetProperty("emailNotifications").GetArrayLength());
+            Assert.Equal("None", templates.GetProperty("projectConfigurations")[0].GetProperty("value").GetString());
+            Assert.Equal(HttpStatusCode.BadRequest, wrongAddress.StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, saved.StatusCode);
+            Assert.Equal($"Scheduled|{{\"configurationId\":\"{batchId}\"}}", stored);
         }
     }
 }

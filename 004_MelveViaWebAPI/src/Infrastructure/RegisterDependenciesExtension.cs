@@ -68,7 +68,9 @@ using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.CoExistence;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Dependencies;
+#endif
 using ObbeNo.Domain.EmailNotifications;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Flamingo;
 #endif
 using ObbeNo.Domain.Interfaces;
@@ -270,6 +272,8 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
+            services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
+            services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
@@ -278,8 +282,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
-            services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
-            services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
 #endif
             services.AddScoped<IConfigurationHelper, Helpers.ControllerHelpers.ConfigurationHelper>();

@@ -410,6 +410,14 @@ CREATE TABLE IF NOT EXISTS EmailNotifications (
     ProjectId uuid NOT NULL,
     Enable boolean NOT NULL DEFAULT false
 );
+ALTER TABLE EmailNotifications ADD COLUMN IF NOT EXISTS Type int NOT NULL DEFAULT 0;
+ALTER TABLE EmailNotifications ADD COLUMN IF NOT EXISTS Address text NOT NULL DEFAULT '';
+ALTER TABLE EmailNotifications ADD COLUMN IF NOT EXISTS Subject text NOT NULL DEFAULT '';
+ALTER TABLE EmailNotifications ADD COLUMN IF NOT EXISTS Body text NOT NULL DEFAULT '';
+ALTER TABLE EmailNotifications ADD COLUMN IF NOT EXISTS LocalTimeZone int;
+-- The settings of the template's type (JSON), when it has some.
+ALTER TABLE EmailNotifications ADD COLUMN IF NOT EXISTS Data text;
+CREATE UNIQUE INDEX IF NOT EXISTS IX_EmailNotifications_ProjectId_Type ON EmailNotifications (ProjectId, Type);
 
 CREATE TABLE IF NOT EXISTS DomainStatistics (
     Id bigserial PRIMARY KEY,

@@ -14,7 +14,7 @@ public static class MainDatabaseSchema
     /// <summary>
     /// The version of the script; raise it with every change to the script.
     /// </summary>
-    public const int Version = 4;
+    public const int Version = 5;
 
     private const string ResourceName = "ObbeNo.DataAccess.Schema.MainDatabase.sql";
 
