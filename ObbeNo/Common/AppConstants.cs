@@ -3,10 +3,11 @@ namespace ObbeNo.Common;
 public static class AppConstants
 {
     /// <summary>
-    /// A scheme for tenant API keys; the web API registers no handler under it, so no request
-    /// is authenticated with it.
+    /// The scheme of the tokens that carry no portal user: the migration service's own (the web
+    /// API's "ServiceAuth" scheme, which api/Command takes). The user-info middleware lets them
+    /// through without a user.
     /// </summary>
-    public const string TenantApiKeyAuthenticationScheme = "TenantApiKey";
+    public const string TenantApiKeyAuthenticationScheme = "ServiceAuth";
 
     public const string UserAgentHeader = "User-Agent";
 }

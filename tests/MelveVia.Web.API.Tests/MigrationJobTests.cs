@@ -13,7 +13,8 @@ namespace MelveVia.Web.API.Tests
     // page (api/ScheduleMigration, with its validation pipeline behind the licence), the domain
     // statistics that the runs leave (api/DomainStatistics), readiness scans
     // (api/MigrationReadiness), environment scans (api/EnvironmentScan, behind the licence) and
-    // the e-mail templates (api/EmailTemplates) that the service sends.
+    // the e-mail templates (api/EmailTemplates) that the service sends, and the service's
+    // callbacks (api/Command, with the service's own token).
     public class MigrationJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -144,6 +145,25 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.Equal(HttpStatusCode.BadRequest, wrongAddress.StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, saved.StatusCode);
             Assert.Equal($"Scheduled|{{\"configurationId\":\"{batchId}\"}}", stored);
+        }
+
+        [PostgresFact]
+        public async Task The_services_callbacks_pass_a_readiness_result_and_a_stopped_function_on_to_the_browser()
+        {
+            var secret = host.Services.GetRequiredKeyedService<MelveVia.Grpc.Common.Interfaces.IJwtSecretProvider>(MelveVia.Grpc.Common.Models.Enums.AppMetadataType.Auth);
+            var token = new MelveVia.Grpc.Clients.Utils.ServiceJwtProvider(Microsoft.Extensions.Options.Options.Create(new MelveVia.Grpc.Common.Configs.ServiceAuthConfig()), secret).GetToken();
+            var service = host.CreateClient();
+            service.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            var batchId = host.AddBatch();
+
+            var readiness = await service.PostAsJsonAsync("/api/Command/migrationreadinesscompleted", new { id = "scan-1", configurationId = batchId });
+            var stopped = await service.PostAsJsonAsync("/api/Command/stoppowershellfunction", new { id = "task-1", configurationId = batchId, output = new { status = new { success = false, message = "failed" } } });
+            var forged = host.CreateClient();
+            forged.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token[..^2] + "xx");
+
+            Assert.Equal(HttpStatusCode.OK, readiness.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, stopped.StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await forged.PostAsync("/api/Command/secondarymigrationservicesupdated", null)).StatusCode);
         }
     }
 }

@@ -261,7 +261,6 @@ namespace MelveVia.Web.API.Infrastructure
 #if NOT_YET_BUILT
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
-            services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
@@ -272,6 +271,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
+            services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
