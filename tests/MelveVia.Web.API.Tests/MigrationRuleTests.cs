@@ -170,5 +170,22 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.Equal(7, imap!.TotalFileCount);
             Assert.Null(ObbeNo.Domain.Utils.EnvironmentScanUtil.DeserializeFileScanReport(ObbeNo.Domain.Platforms.SourcePlatform.Dropbox, null));
         }
+
+        [PostgresFact]
+        public async Task A_co_existence_set_up_between_the_batchs_domains_keeps_its_destination_busy()
+        {
+            var validator = Validator<IMigrationCoExistenceValidator<MigrationValidationParameters>>();
+            var batchId = Batch();
+            var idle = await validator.Validate(new MigrationValidationParameters { ConfigurationId = batchId });
+            host.Execute("INSERT INTO OfficeCoExistence (Id, Status) VALUES ('source.example.com_example.com', 1) ON CONFLICT (Id) DO UPDATE SET Status = 1");
+
+            var busy = await validator.Validate(new MigrationValidationParameters { ConfigurationId = batchId });
+            var otherPair = await validator.Validate(new MigrationValidationParameters { ConfigurationId = Batch(MigrationPlatformImport.GoogleVault) });
+            host.Execute("DELETE FROM OfficeCoExistence");
+
+            Assert.True(idle.IsSuccess);
+            Assert.Equal(MigrationValidationErrorCode.MigrationAlreadyRunningForDestinationEnvironment, busy.ErrorCode);
+            Assert.True(otherPair.IsSuccess);
+        }
     }
 }
