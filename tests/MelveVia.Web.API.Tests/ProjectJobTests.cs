@@ -42,6 +42,10 @@ namespace MelveVia.Web.API.Tests
             await client.PostAsJsonAsync("/api/BatchMigrationItems/add-migration-item", new { configurationId = documents, exportName = "/shares/bob", importName = "bob@example.com", migrate = true, drive = true });
             var items = await client.GetFromJsonAsync<JsonElement>($"/api/BatchMigrationItems/migration-items?configurationId={mail}");
             var info = await client.GetAsync($"/api/Configuration/get-batch-config-info?configurationId={mail}");
+            var saved = await Upload(client, "batch.xml", Encoding.UTF8.GetBytes(_host.Scalar<string>($"SELECT Configuration FROM Configurations WHERE Id = '{mail}'")));
+            var file = (await saved.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("relativePath").GetString();
+            var uploaded = await client.PostAsJsonAsync("/api/ConnectionsProject/upload-configuration", new { configurationName = "Uploaded", configurationXmlFilePath = file, createNewProject = true });
+            var unlicensed = await client.PostAsJsonAsync("/api/ConnectionsProject/upload-configuration", new { configurationName = "Elsewhere", configurationXmlFilePath = file, createNewProject = false });
 
             Assert.Equal(HttpStatusCode.Created, project.StatusCode);
             Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
@@ -55,6 +59,10 @@ namespace MelveVia.Web.API.Tests
             Assert.Equal((MigrationPlatformExport.Imap, MigrationPlatformImport.GoogleApps), Platforms(mail));
             Assert.Equal((MigrationPlatformExport.FileSystem, MigrationPlatformImport.GoogleApps), Platforms(documents));
             Assert.Equal(1, _host.Scalar<long>($"SELECT count(*) FROM MigrationItems WHERE ConfigurationId = '{documents}' AND Drive"));
+            var result = await uploaded.Content.ReadFromJsonAsync<JsonElement>();
+            Assert.Equal((imap, workspace), (result.GetProperty("sourceConnectionId").GetInt32(), result.GetProperty("destinationConnectionId").GetInt32()));
+            Assert.Equal("Uploaded", _host.Scalar<string>($"SELECT Domain FROM Projects WHERE Id = '{result.GetProperty("projectId").GetGuid()}'"));
+            Assert.Equal(HttpStatusCode.Conflict, unlicensed.StatusCode);
         }
 
         [PostgresFact]

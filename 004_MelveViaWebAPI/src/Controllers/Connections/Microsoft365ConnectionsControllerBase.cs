@@ -344,12 +344,12 @@ public abstract class Microsoft365ConnectionsControllerBase<
 
     protected override void OnAfterCreate(CreatePlatformConnectionRequest<TMicrosoft365SettingsDto> request, PlatformConnectionUnencryptedEntry<TConnectionDetailsMicrosoft365> connectionEntry)
     {
-        SaveUploadedFileFromPropertyInfo(connectionEntry, "PfxCertificatePath");
+        SaveUploadedFileFromPropertyInfo(connectionEntry, nameof(ConnectionDetailsOfficeModel.MicrosoftGraphPfxCertificatePath));
     }
 
     protected override void OnAfterUpdate(UpdatePlatformConnectionRequest<TMicrosoft365SettingsDto> request, PlatformConnectionUnencryptedEntry<TConnectionDetailsMicrosoft365> connectionEntry)
     {
-        SaveUploadedFileFromPropertyInfo(connectionEntry, "PfxCertificatePath");
+        SaveUploadedFileFromPropertyInfo(connectionEntry, nameof(ConnectionDetailsOfficeModel.MicrosoftGraphPfxCertificatePath));
     }
 
     protected override void OnBeforeCreate(CreatePlatformConnectionRequest<TMicrosoft365SettingsDto> request)
