@@ -216,7 +216,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Enums.MigrationMode, MigrationMode>,
             ApiMigrationModeToDomainMigrationModeMapper>();
-#if NOT_YET_BUILT
 
 
         // One MigrationItem row feeds two outputs: the full item DTO here and the preview user DTO
@@ -238,7 +237,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<DTO.Request.UpdateColumnVisibilityPreferenceRequest, ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences.ConnectionBatchUserColumnPreferencesModel>,
             UpdateColumnVisibilityPreferenceRequestToModelMapper>();
-#endif
 
         //Mapperul pentru setări batch.
         services.AddSingleton<
@@ -519,12 +517,12 @@ public static class RegisterMappersExtension
             IMappingService<MelveVia.Migrate.Migration.Core.MultipleSourceAccountUserStatistics, MultipleSourceItemStatistics>,
             MultipleSourceAccountUserStatisticsToMultipleSourceItemStatisticsMapper>();
 
+#endif
         // Portal-wide statistics are mapped to a single DTO with one mapper.
         services.AddSingleton<
             IMappingService<ObbeNo.Domain.PortalStatistics.PortalStatistics, PortalStatisticsDto>,
             PortalStatisticsToPortalStatisticsDtoMapper>();
 
-#endif
         // Returns the collection that was passed in, so further registrations can be chained after
         // this call.
         return services;

@@ -25,6 +25,9 @@ using System.Text.Json;
 
 namespace MelveVia.Web.API.Controllers.Connections;
 
+// Inside the namespace, so that ActionResult is MVC's rather than the gRPC models' one.
+using Microsoft.AspNetCore.Mvc;
+
 public abstract class Microsoft365ConnectionsControllerBase<
     TMicrosoft365SettingsParams,
     TConnectionDetailsMicrosoft365,
@@ -341,12 +344,12 @@ public abstract class Microsoft365ConnectionsControllerBase<
 
     protected override void OnAfterCreate(CreatePlatformConnectionRequest<TMicrosoft365SettingsDto> request, PlatformConnectionUnencryptedEntry<TConnectionDetailsMicrosoft365> connectionEntry)
     {
-        SaveUploadedFileFromPropertyInfo(connectionEntry, "PfxCertificatePath");
+        SaveUploadedFileFromPropertyInfo(connectionEntry, nameof(ConnectionDetailsOfficeModel.MicrosoftGraphPfxCertificatePath));
     }
 
     protected override void OnAfterUpdate(UpdatePlatformConnectionRequest<TMicrosoft365SettingsDto> request, PlatformConnectionUnencryptedEntry<TConnectionDetailsMicrosoft365> connectionEntry)
     {
-        SaveUploadedFileFromPropertyInfo(connectionEntry, "PfxCertificatePath");
+        SaveUploadedFileFromPropertyInfo(connectionEntry, nameof(ConnectionDetailsOfficeModel.MicrosoftGraphPfxCertificatePath));
     }
 
     protected override void OnBeforeCreate(CreatePlatformConnectionRequest<TMicrosoft365SettingsDto> request)
