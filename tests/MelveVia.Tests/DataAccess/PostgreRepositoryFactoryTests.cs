@@ -75,6 +75,19 @@ namespace MelveVia.Tests.DataAccess
             Assert.Single(repository.GetItems(other, "ann", 0, 10));
         }
 
+        // The checks run before any connection is made.
+        [Fact]
+        public void Repositories_refuse_what_their_functions_cannot_take()
+        {
+            const string server = "Host=127.0.0.1;Username=nobody;Database=unused";
+            Assert.ThrowsAny<ArgumentException>(() => _factory.BuildDomainFailedItemRetryRepository(server, ""));
+            Assert.ThrowsAny<ArgumentException>(() => _factory.BuildIInternalDocumentMappingRepository(server, ""));
+            var failedItems = _factory.BuildDomainFailedItemRetryRepository(server, "Domain");
+            Assert.ThrowsAny<ArgumentException>(() => failedItems.GetItems(Guid.NewGuid(), "ann", -1, 10));
+            Assert.ThrowsAny<ArgumentException>(() => failedItems.MergeItems(Guid.Empty, new List<DomainFailedItemRetryEntry>()));
+            Assert.ThrowsAny<ArgumentException>(() => _factory.BuildIInternalDocumentMappingRepository(server, "Domain").TryFindExistingMigratedDocument(Array.Empty<string>()));
+        }
+
         [PostgresFact]
         public void DocumentMappings_AreFoundByConditionDeduplicatedAndCounted()
         {
