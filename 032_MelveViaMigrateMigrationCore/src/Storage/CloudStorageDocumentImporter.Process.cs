@@ -94,7 +94,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 {
                     using var source = sourceStreamGetter(options);
                     using var content = source.Stream(doc, 0, doc.FileSize);
-                    _storageService.UploadObject(refs.File, content, true, doc.Hash);
+                    _storageService.UploadObject(refs.File, content, true);
                 }
             }
 
