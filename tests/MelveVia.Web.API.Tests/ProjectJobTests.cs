@@ -79,6 +79,7 @@ namespace MelveVia.Web.API.Tests
             var imported = await client.PostAsJsonAsync("/api/BatchMigrationItems/import-users-from-file", new { configurationId = target, filePath = path });
 
             Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+            Assert.Contains("\tUser\tUser\tann@old.example\t", Encoding.UTF8.GetString(file));
             Assert.Equal(HttpStatusCode.OK, imported.StatusCode);
             using var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(await download.Content.ReadAsStreamAsync());
             Assert.Equal(2, zip.Count);

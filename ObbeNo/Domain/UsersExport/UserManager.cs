@@ -244,6 +244,7 @@ public class UserManager : IUserManager
         using (var writer = new StreamWriter(stream, leaveOpen: true))
         using (var csv = new CsvWriter(writer, new CsvConfiguration(CultureInfo.InvariantCulture) { Delimiter = "\t" }))
         {
+            csv.Context.TypeConverterCache.AddConverter<UserType>(new UserTypeNameConverter());
             csv.WriteRecords(users);
         }
 
@@ -262,5 +263,18 @@ public class UserManager : IUserManager
         }
 
         return rows;
+    }
+
+    // A user type is written under its declared name (User, not one of its aliases such as GWMUser);
+    // the reader takes any of them.
+    private sealed class UserTypeNameConverter : CsvHelper.TypeConversion.EnumConverter
+    {
+        private static readonly Dictionary<UserType, string> Names = typeof(UserType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+            .GroupBy(f => (UserType)f.GetValue(null)!).ToDictionary(g => g.Key, g => g.First().Name);
+
+        public UserTypeNameConverter() : base(typeof(UserType)) { }
+
+        public override string? ConvertToString(object? value, IWriterRow row, MemberMapData memberMapData) =>
+            value is UserType type && Names.TryGetValue(type, out var name) ? name : base.ConvertToString(value, row, memberMapData);
     }
 }
