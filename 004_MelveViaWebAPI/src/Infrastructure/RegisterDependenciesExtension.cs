@@ -59,16 +59,18 @@ using ObbeNo.Domain;
 using ObbeNo.Domain.Audit;
 using ObbeNo.Domain.Connections;
 using ObbeNo.Domain.Connections.ParameterModels;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.AzureActiveDirectory;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.BatchConfigSettingsHashing;
 #endif
 using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.CoExistence;
 #if NOT_YET_BUILT
-using ObbeNo.Domain.ConfigurationManagment.ConnectionBatchColumnPreferences;
 using ObbeNo.Domain.Dependencies;
+#endif
 using ObbeNo.Domain.EmailNotifications;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Flamingo;
 #endif
 using ObbeNo.Domain.Interfaces;
@@ -78,9 +80,7 @@ using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.PortalStatistics;
-#endif
 using ObbeNo.Domain.PrimaryServiceRegistry;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Resources;
@@ -134,9 +134,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.Configure<ServiceConfig>(configuration.GetSection(nameof(ServiceConfig)));
 #endif
             services.Configure<ApiSettings>(configuration.GetSection(nameof(ApiSettings)));
-#if NOT_YET_BUILT
             services.Configure<ApplicationConfig>(configuration.GetSection(nameof(ApplicationConfig)));
-#endif
             services.Configure<SystemSettings>(configuration.GetSection(nameof(SystemSettings)));
 
             // DataAccess
@@ -239,25 +237,18 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
 #if NOT_YET_BUILT
-            services.AddScoped<IConfigurationHelper, ConfigurationHelper>();
-            services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
 #endif
             services.AddScoped<Utils.IJwtUtils, Utils.JwtUtils>();
-            services.AddSingleton<IUserManager, UserManager>();
             services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
             // Each resolve creates a new RestClient, so no client state is shared between
             // consumers.
             services.AddTransient<IRestClient>(sp => new RestClient());
             services.AddSingleton<IConnectionsHelper, ConnectionsHelper>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
-            services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
             services.AddScoped<IConnectionBatchesProgressHelper, ConnectionBatchesProgressHelper>();
 #endif
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
 #if NOT_YET_BUILT
-            services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
-            services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
 #endif
             services.AddScoped<IUserProfileHelper, UserProfileHelper>();
             services.AddScoped<IAdminUserHelper, AdminUserHelper>();
@@ -270,11 +261,7 @@ namespace MelveVia.Web.API.Infrastructure
 #if NOT_YET_BUILT
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
-            services.AddSingleton<IAzureAdService, AzureAdService>();
-            services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
-            services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
-            services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
 #endif
@@ -283,19 +270,30 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IOfficeCoExistenceRepository, ObbeNo.DataAccess.PostgreRepositories.OfficeCoExistenceRepositoryPostgre>();
             services.AddSingleton<IScheduleMigrationHelper, ScheduleMigrationHelper>();
-#if NOT_YET_BUILT
             services.AddSingleton<IMigrationReadinessHelper, MigrationReadinessHelper>();
+            services.AddSingleton<IPowerShellUtil, AzureAdPowerShellUtil>();
+            services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
+            services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
+            services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
+#if NOT_YET_BUILT
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
             services.AddScoped<IConfigurationPreprocessor, ConfigurationPreprocessor>();
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
-            services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
-            services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
-            services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
 
 #endif
+            services.AddScoped<IConfigurationHelper, Helpers.ControllerHelpers.ConfigurationHelper>();
+            services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
+            services.AddSingleton<IUserManager, UserManager>();
+            services.AddSingleton<IConnectionsProjectHelper, ConnectionsProjectHelper>();
+            services.AddSingleton<IConnectionBatchesHelper, ConnectionBatchesHelper>();
+            services.AddSingleton<IBatchMigrationItemsHelper, BatchMigrationItemsHelper>();
+            services.AddSingleton<IMigrationItemScopeResolver, MigrationItemScopeResolver>();
+            services.AddSingleton<IAzureAdService, AzureAdService>();
+            services.AddSingleton<IConnectionBatchUserColumnPreferencesService, ConnectionBatchUserColumnPreferencesService>();
+            services.AddSingleton<IConfigurationUploader, ConfigurationUploader>();
             services.AddSingleton<ILicenseValidator, LicenseValidator>();
             services.AddSingleton<IRemoteConnectionHelper, RemoteConnectionHelper>();
             services.AddSingleton<IProjectMaintenanceHelper, ProjectMaintenanceHelper>();
@@ -332,10 +330,8 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
 #endif
             services.AddSingleton<IModelValidationService, ObbeNo.Domain.Validation.FluentValidationModelValidator>();
-#if NOT_YET_BUILT
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();
-#endif
             services.AddSingleton<ISystemHelper, SystemHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IBatchConfigSettingsHasher, BatchConfigSettingsHasher>();
