@@ -72,7 +72,10 @@ namespace MelveVia.Tests.Common
 
             Assert.StartsWith(StringUtil.StrEncryptDefaultVersion, protectedText);
             Assert.Equal("token-123", StringUtil.DeStr(protectedText, "key1" + Guid.Empty));
-            Assert.ThrowsAny<CryptographicException>(() => StringUtil.DeStr(protectedText, "key2"));
+            // A wrong key either fails the padding check or gives other bytes, never the secret.
+            string? withOtherKey = null;
+            try { withOtherKey = StringUtil.DeStr(protectedText, "key2"); } catch (CryptographicException) { }
+            Assert.NotEqual("token-123", withOtherKey);
         }
     }
 }
