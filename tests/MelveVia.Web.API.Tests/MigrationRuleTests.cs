@@ -9,6 +9,9 @@ using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.MigrationValidation;
 using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
+using ObbeNo.Domain.RetryFailedItems;
+using MelveVia.Migrate.Common.Configs;
+using static ObbeNo.Domain.RetryFailedItems.RetryFailedItemsGuard;
 using Xunit;
 
 namespace MelveVia.Web.API.Tests
@@ -105,6 +108,7 @@ INSERT INTO ""UserStatistics"" SELECT 'user' || n, {(int)MigrationState.Failed} 
             var tooMany = await items.Validate(new MigrationValidationParameters { ConfigurationId = batchId, MigrationMode = MigrationMode.RestartFailedUsers });
             var plainStart = await items.Validate(new MigrationValidationParameters { ConfigurationId = batchId, MigrationMode = MigrationMode.StartMigration });
             var failedItems = await retry.Validate(new MigrationValidationParameters { ConfigurationId = batchId, MigrationMode = MigrationMode.RestartFailedItems });
+            var guard = await Validator<IRetryFailedItemsGuardFactory>().CreateAsync(batchId);
             NpgsqlConnection.ClearAllPools();
             host.Execute($"DROP DATABASE \"{batchId}\" WITH (FORCE)");
 
@@ -112,6 +116,33 @@ INSERT INTO ""UserStatistics"" SELECT 'user' || n, {(int)MigrationState.Failed} 
             Assert.Equal(501, tooMany.Data.Get<int>("FailedUsersCount"));
             Assert.True(plainStart.IsSuccess);
             Assert.Equal(MigrationValidationErrorCode.ConfigurationIsInvalid, failedItems.ErrorCode);
+            Assert.False(guard.CanRetryMigration(out var denial));
+            Assert.Equal(MigrationRetryDenialReason.FeatureDisabled, denial);
+            Assert.False(guard.CanRetryUser("user1", MigrationState.Failed, ParallelMigrationType.NotParallel));
+        }
+
+        [Fact]
+        public void Failed_items_are_retried_from_a_platform_that_records_them_for_failed_users_and_only_when_some_failed()
+        {
+            var on = new RetryFailedItemsSupportService(new FeaturesConfiguration(true, false, false));
+            Assert.Equal(MigrationRetryDenialReason.FeatureDisabled, new RetryFailedItemsSupportService(new FeaturesConfiguration(false, false, false))
+                .GetSupportDenialReason(new Configuration { MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration }));
+            Assert.Equal(MigrationRetryDenialReason.PlatformNotSupported, on.GetSupportDenialReason(new Configuration { MigrationPlatform = MigrationPlatformExport.Imap }));
+            Assert.Equal(MigrationRetryDenialReason.PlatformNotSupported, on.GetSupportDenialReason(null));
+            Assert.Equal(MigrationRetryDenialReason.None, on.GetSupportDenialReason(new Configuration { MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration }));
+
+            var noneFailed = new RetryFailedItemsGuard(MigrationRetryDenialReason.None, 0);
+            var someFailed = new RetryFailedItemsGuard(MigrationRetryDenialReason.None, 2);
+            var unsupported = new RetryFailedItemsGuard(MigrationRetryDenialReason.PlatformNotSupported, 2);
+            Assert.False(noneFailed.CanRetryMigration(out var noneReason));
+            Assert.Equal(MigrationRetryDenialReason.NoFailedItems, noneReason);
+            Assert.True(someFailed.CanRetryMigration(out var someReason));
+            Assert.Equal(MigrationRetryDenialReason.None, someReason);
+            Assert.False(unsupported.CanRetryMigration(out var unsupportedReason));
+            Assert.Equal(MigrationRetryDenialReason.PlatformNotSupported, unsupportedReason);
+            Assert.True(someFailed.CanRetryUser("user1", MigrationState.Failed, ParallelMigrationType.Contact));
+            Assert.False(someFailed.CanRetryUser("user1", MigrationState.Success, ParallelMigrationType.NotParallel));
+            Assert.False(unsupported.CanRetryUser("user1", MigrationState.Failed, ParallelMigrationType.NotParallel));
         }
 
         [PostgresFact]

@@ -84,8 +84,8 @@ using ObbeNo.Domain.PortalStatistics;
 using ObbeNo.Domain.PrimaryServiceRegistry;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Resources;
-using ObbeNo.Domain.RetryFailedItems;
 #endif
+using ObbeNo.Domain.RetryFailedItems;
 using ObbeNo.Domain.Settings;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
@@ -277,7 +277,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
 #if NOT_YET_BUILT
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
-            services.AddScoped<IConfigurationPreprocessor, ConfigurationPreprocessor>();
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
@@ -325,10 +324,9 @@ namespace MelveVia.Web.API.Infrastructure
             // extraction.
             services.AddSingleton<IMigrationValidatorFactory<IMigrationStartValidator>, MigrationValidatorFactory>();
             services.AddSingleton<IMigrationValidatorFactory<IMigrationScheduleExtractValidator>, ScheduleMigrationValidatorFactory>();
-#if NOT_YET_BUILT
             services.AddSingleton<IRetryFailedItemsSupportService, RetryFailedItemsSupportService>();
             services.AddSingleton<IRetryFailedItemsGuardFactory, RetryFailedItemsGuardFactory>();
-#endif
+            services.AddScoped<IConfigurationPreprocessor, ConfigurationPreprocessor>();
             services.AddSingleton<IModelValidationService, ObbeNo.Domain.Validation.FluentValidationModelValidator>();
             services.AddSingleton<IPortalStatisticsFetcher, PortalStatisticsFetcher>();
             services.AddSingleton<IDomainStatisticsHelper, DomainStatisticsHelper>();

@@ -285,9 +285,9 @@ public class ArchiveHelper : IArchiveHelper
                           {
                               Id = entry.Id,
                               StartTime = entry.StartDate.ToString("dd/MM/yyyy"),
-                              CompletedTime = entry.CompletedDate.ToString("dd/MM/yyyy"),
+                              CompletedTime = entry.CompletedDate?.ToString("dd/MM/yyyy"),
                               StartDate = DateTime.SpecifyKind(entry.StartDate, DateTimeKind.Utc),
-                              CompletedDate = DateTime.SpecifyKind(entry.CompletedDate, DateTimeKind.Utc),
+                              CompletedDate = entry.CompletedDate.HasValue ? DateTime.SpecifyKind(entry.CompletedDate.Value, DateTimeKind.Utc) : null,
                               Source = entry.SourcePlatform,
                               Destination = entry.DestinationPlatform,
                               EditableLabel = entry.EditableLabel

@@ -6,6 +6,7 @@ using ObbeNo.DataAccess.Models;
 using System;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
+using StartMigrationRequest = MelveVia.Web.API.DTO.Request.StartMigrationRequest;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces
 {

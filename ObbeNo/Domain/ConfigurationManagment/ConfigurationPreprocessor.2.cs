@@ -1,0 +1,30 @@
+using MelveVia.Grpc.Common.Models;
+using MelveVia.Migrate.Migration.Core.Enums;
+using ObbeNo.DataAccess.Repositories.Interfaces;
+
+namespace ObbeNo.Domain.ConfigurationManagment;
+
+/// <summary>
+/// The web version writes the run's migration type into the stored configuration that the
+/// migration service and the worker read: only failed items in RestartFailedItems mode, the whole
+/// migration otherwise. The Configuration holds no setting for the check-users-only and
+/// restart-failed-users modes, so they change nothing here.
+/// </summary>
+public partial class ConfigurationPreprocessor : IConfigurationPreprocessor
+{
+    private readonly IConfigurationRepository _configurationRepository;
+
+    public ConfigurationPreprocessor(IConfigurationRepository configurationRepository)
+    {
+        _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
+    }
+
+    public void PrepareMigrationProcessWebVersion(UserContext userContext, Guid configurationId, bool checkUsersOnly, bool restartFailedUsers, bool restartFailedItems)
+    {
+        var entry = _configurationRepository.GetById(configurationId)
+                    ?? throw new InvalidOperationException($"Configuration {configurationId} not found");
+        var configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+        configuration.MigrationType = restartFailedItems ? MigrationType.RunFailedItemsOnly : MigrationType.RunMigration;
+        _configurationRepository.UpdateConfigurationData(configurationId, ConfigurationUtils.SerializeConfiguration(configuration, configurationId), userContext.UserId);
+    }
+}
