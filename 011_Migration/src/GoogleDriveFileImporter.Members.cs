@@ -168,7 +168,7 @@ internal sealed partial class GoogleDriveFileImporter
     /// Finds the destination item migrated before from a source id, by the origin properties the
     /// importer tags items with (also under the document's own id and earlier locations).
     /// </summary>
-    private File GetExistingDriveFile(string sourceId, DriveService driveService, string driveId, bool searchByProperties,
+    internal File GetExistingDriveFile(string sourceId, DriveService driveService, string driveId, bool searchByProperties,
         string documentId, List<string> previousOriginalLocations, bool filesOnly, bool foldersOnly)
     {
         if (string.IsNullOrEmpty(sourceId) || !searchByProperties)
@@ -206,7 +206,7 @@ internal sealed partial class GoogleDriveFileImporter
     }
 
     /// <summary>Lists the items (not trashed) whose properties match the given pairs, joined by the operator ("or"/"and").</summary>
-    private List<File> GetDriveFilesByProperties(List<KeyValuePair<string, string>> properties, DriveService driveService,
+    internal List<File> GetDriveFilesByProperties(List<KeyValuePair<string, string>> properties, DriveService driveService,
         string visibility, string driveId, string corpora, string joinOperator)
     {
         var result = new List<File>();
@@ -326,7 +326,7 @@ internal sealed partial class GoogleDriveFileImporter
     }
 
     /// <summary>The source permissions to grant, with public ones narrowed to the domain where the user may not share outside.</summary>
-    private List<AclItem> GetAclsOrDefault(InternalDocument document)
+    internal List<AclItem> GetAclsOrDefault(InternalDocument document)
     {
         var acls = document.AclList?.ToList() ?? new List<AclItem>();
         GoogleDrivePermissionsHelper.DowngradePublicPermissionsIfNotAllowedAtDestination(_email, acls, _googleUserDriveChecker);
@@ -338,7 +338,7 @@ internal sealed partial class GoogleDriveFileImporter
     /// granted, keyed by user (domain, or "anyone"). The accounts the item is written as and owners
     /// are skipped; on a Shared Drive root a role already held there is not granted again.
     /// </summary>
-    private Dictionary<string, StringValueHolder> modifyPermissions(InternalDocument document, File file, string commonUser,
+    internal Dictionary<string, StringValueHolder> modifyPermissions(InternalDocument document, File file, string commonUser,
         string targetEmail, DriveService driveService, List<AclItem> accessControlList, bool isSharedDriveRoot)
     {
         var granted = new Dictionary<string, StringValueHolder>(StringComparer.InvariantCultureIgnoreCase);
@@ -407,7 +407,7 @@ internal sealed partial class GoogleDriveFileImporter
     /// Makes the item's permissions match the given ones: a permission of someone not among them is
     /// removed (owners and organizers stay), one of someone among them is granted where missing.
     /// </summary>
-    private void modifyPermissionsLogicAlt(InternalDocument document, File file, DriveService driveService,
+    internal void modifyPermissionsLogicAlt(InternalDocument document, File file, DriveService driveService,
         Dictionary<string, StringValueHolder> permissions, List<AclItem> accessControlList)
     {
         permissions ??= new Dictionary<string, StringValueHolder>();

@@ -23,6 +23,7 @@ public class DriveService : LocalApiService
         Comments = new CommentsResource(this);
         About = new AboutResource(this);
         Revisions = new RevisionsResource(this);
+        Replies = new RepliesResource(this);
     }
 
     public override string Name => "drive";
@@ -40,6 +41,8 @@ public class DriveService : LocalApiService
     public virtual AboutResource About { get; }
 
     public virtual RevisionsResource Revisions { get; }
+
+    public virtual RepliesResource Replies { get; }
 
     public static class Scope
     {
@@ -277,6 +280,15 @@ public class DrivesResource(IClientService service)
 {
     public virtual ListRequest List() => new(service);
 
+    public virtual InsertRequest Insert(Data.Drive body, string requestId) => new(service, body, requestId);
+
+    public class InsertRequest(IClientService service, Data.Drive body, string requestId)
+        : DriveBaseServiceRequest<Data.Drive>(service, "POST", "drive/v2/drives", body)
+    {
+        [RequestParameter("requestId", RequestParameterType.Query)]
+        public virtual string RequestId { get; } = requestId;
+    }
+
     public class ListRequest(IClientService service)
         : DriveBaseServiceRequest<DriveList>(service, "GET", "drive/v2/drives", null)
     {
@@ -330,6 +342,21 @@ public class CommentsResource(IClientService service)
     {
         [RequestParameter("fileId", RequestParameterType.Path)]
         public virtual string FileId { get; } = fileId;
+    }
+}
+
+public class RepliesResource(IClientService service)
+{
+    public virtual InsertRequest Insert(CommentReply body, string fileId, string commentId) => new(service, body, fileId, commentId);
+
+    public class InsertRequest(IClientService service, CommentReply body, string fileId, string commentId)
+        : DriveBaseServiceRequest<CommentReply>(service, "POST", "drive/v2/files/{fileId}/comments/{commentId}/replies", body)
+    {
+        [RequestParameter("fileId", RequestParameterType.Path)]
+        public virtual string FileId { get; } = fileId;
+
+        [RequestParameter("commentId", RequestParameterType.Path)]
+        public virtual string CommentId { get; } = commentId;
     }
 }
 

@@ -292,7 +292,7 @@ namespace MelveVia.Migrate.Migration.Google
                 context.Database = DbAccessFactory.Create(_configuration, typeof(InternalDocument), _userId, true);
                 // A null id list means "everything of this kind for the user" and is read from the
                 // database.
-                ids ??= context.Database.GetEntries(new Dictionary<string, object> { { "UserId", _userId }, { "IsFolder", isFolder } }).Select(e => e.Id).ToList();
+                ids ??= context.Database.GetEntries(new Dictionary<string, object> { { "UserId", _userId }, { "IsFolder", isFolder } }, false).Select(e => e.Id).ToList();
 
                 _logger.Debug("Loading {IdsCount} documents for migration", ids.Count);
                 foreach (var doc in ids)
