@@ -1,7 +1,11 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
+using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Google;
 using MelveVia.Migrate.Migration.Google.EnvironmentScan.MailScan;
 using MelveVia.Migrate.Migration.Google.Takeout;
@@ -87,6 +91,52 @@ namespace MelveVia.Tests.Google
         {
             Assert.Null(GoogleTakeoutManifestHelper.ParseTakeoutManifest(
                 new MemoryStream(Encoding.UTF8.GetBytes("<html><body><div id=\"service-details-MAIL\"></div></body></html>"))));
+        }
+
+        // Drive items: who owns an item at the destination, and which Shared Drive members are added.
+        // The importer's constructor opens its Sqlite cache, which locks through the Windows-only
+        // MutexLocker: the rules are called on an importer holding only the fields they read.
+        private static object DriveImporter(bool allowAlternateUser, params string[] destinationUsers)
+        {
+            var configuration = new Configuration { GMailDomain = "dest.example", ImportGoogleAllowAlternateUser = allowAlternateUser };
+            var type = typeof(GMailImportMonitor).Assembly.GetType("MelveVia.Migrate.Migration.Google.GoogleDriveImporter", true);
+            var importer = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            void Set(string name, object value) =>
+                type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy)?.SetValue(importer, value);
+            type.BaseType.GetField("_configuration", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(importer, configuration);
+            Set("_googleDriveUserAddress", "erin@dest.example");
+            Set("_destinationUsers", destinationUsers.ToDictionary(u => u, u => u, StringComparer.OrdinalIgnoreCase));
+            Set("_destinationGroups", new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "team@dest.example" });
+            return importer;
+        }
+
+        private static T Call<T>(object importer, string name, object[] arguments) =>
+            (T)importer.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(importer, arguments);
+
+        [Fact]
+        public void A_Drive_item_keeps_its_known_owner_and_an_unknown_one_falls_back_to_the_importing_account_for_folders_or_when_allowed()
+        {
+            var importer = DriveImporter(false, "dan@dest.example");
+            var document = new InternalDocument { OwnerEmail = "dan@dest.example" };
+
+            Assert.Equal("dan@dest.example", Call<string>(importer, "ResolveNewOwnerEmail", new object[] { document, null, false }));
+            Assert.Equal("ann@dest.example", Call<string>(importer, "ResolveNewOwnerEmail", new object[] { document, "ann@dest.example", false }));
+            Assert.Equal("erin@dest.example", Call<string>(importer, "ResolveNewOwnerEmail", new object[] { document, "ann@dest.example", true }));
+            Assert.Equal("erin@dest.example", Call<string>(importer, "ResolveNewOwnerEmail", new object[] { new InternalDocument(), null, false }));
+            Assert.Equal("erin@dest.example", Call<string>(DriveImporter(true), "ResolveNewOwnerEmail", new object[] { document, null, false }));
+        }
+
+        [Theory]
+        [InlineData("not-an-address", "user", false, false)]
+        [InlineData("team@dest.example", "group", false, true)]
+        [InlineData("other@dest.example", "group", true, false)]
+        [InlineData("ann@dest.example", "user", false, false)]
+        [InlineData("ann@dest.example", "user", true, true)]
+        public void Shared_Drive_members_must_be_valid_and_exist_at_the_destination_unless_unmapped_users_are_allowed(string email, string type, bool allowUnmapped, bool added)
+        {
+            var arguments = new object[] { email, type, null, allowUnmapped };
+            Assert.Equal(added, Call<bool>(DriveImporter(false), "ValidateSharedDriveMember", arguments));
+            Assert.Equal(added, string.IsNullOrEmpty((string)arguments[2]));
         }
 
         internal static ZipFile ZipWith(params string[] names)

@@ -25,6 +25,7 @@ namespace MelveVia.Tests.Worker
             Assert.IsType<AzureImportMonitor>(Monitor(MigrationPlatformImport.AzureStorage));
             Assert.IsType<AmazonImportMonitor>(Monitor(MigrationPlatformImport.AmazonStorage));
             Assert.IsType<GCSImportMonitor>(Monitor(MigrationPlatformImport.GoogleCloudStorage));
+            Assert.IsType<MelveVia.Migrate.Migration.Google.GMailImportMonitor>(Monitor(MigrationPlatformImport.GoogleApps));
             Assert.Equal("erin@example.com", Monitor(MigrationPlatformImport.AzureStorage).User.ImportName);
 
             var error = Assert.Throws<CoreImportException>(() => Monitor(MigrationPlatformImport.Box));
