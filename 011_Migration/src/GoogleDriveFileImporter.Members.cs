@@ -147,7 +147,7 @@ internal sealed partial class GoogleDriveFileImporter
     }
 
     /// <summary>Records a written item so that later documents of this run find it (folders also as parents).</summary>
-    private void SetCacheProperties(InternalDocument document, string destinationId)
+    internal void SetCacheProperties(InternalDocument document, string destinationId)
     {
         _documentsCache?.AddOrUpdate(GetLockTitleForDocument(document), destinationId, (_, _) => destinationId);
         if (!document.IsFolder)

@@ -354,11 +354,13 @@ namespace MelveVia.Migrate.Migration.Google
 
                 try
                 {
+                    // The file importer records a failed item itself; the failure comes up here only
+                    // where a refreshed source hash can retry it.
                     using var source = context.StreamGetter(null);
                     using var stream = source.Stream(document, 0, document.StreamType == DocumentLocationType.Export ? 0 : document.FileSize);
                     _fileImporter.ImportDocument(document, stream, MigrationJobStatistics, null,
                         document.StreamType != DocumentLocationType.Export ? source.Stream : null,
-                        userEmail, true, false, true, false, true, false);
+                        userEmail, true, false, true, false, context.RefreshSourceFileHash != null, false);
                 }
                 catch (Exception exception)
                 {
@@ -369,9 +371,17 @@ namespace MelveVia.Migrate.Migration.Google
 
         /// <summary>
         /// Creates the folder at the destination (after its parents), or takes the one made for it
-        /// before, and gives back its destination id.
+        /// before, and gives back its destination id. The file importer then places the folder's
+        /// files in it.
         /// </summary>
         private string ImportFolder(InternalDocument document, IDbAccess db, Dictionary<string, InternalDocument> folderMap, string userEmail)
+        {
+            var folderId = LocateOrCreateFolder(document, db, folderMap, userEmail);
+            _fileImporter.SetCacheProperties(document, folderId);
+            return folderId;
+        }
+
+        private string LocateOrCreateFolder(InternalDocument document, IDbAccess db, Dictionary<string, InternalDocument> folderMap, string userEmail)
         {
             // A parent reached from several children at once is created once.
             lock (document)
