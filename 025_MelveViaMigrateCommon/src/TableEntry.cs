@@ -5,6 +5,17 @@ namespace MelveVia.Migrate.Common;
 /// </summary>
 public class TableEntry
 {
+	/// <summary>
+	/// Column of a document table holding the import (user) name the rows belong to.
+	/// </summary>
+	public const string TAG_IMPORT = "UserId";
+
+	/// <summary>
+	/// Column of a document table flagging the rows read from the original location. No stored
+	/// class maps a column of this name yet.
+	/// </summary>
+	public const string TAG_ORIGINAL = "IsOriginal";
+
 	private string _id;
 
 	private int _size;

@@ -915,7 +915,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
             if (!isForceRemigration && !internalSharePointItem.IsFolder)
             {
                 if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(
-                    _configuration, _user.ImportName, sourceIdUserId, ref migrationHistoryHash))
+                    _configuration, _user.ImportName, sourceIdUserId, out migrationHistoryHash))
                 {
                     // History exists for this file, so it is skipped only when the history hash
                     // still matches the current source hash and size. Otherwise it is exported

@@ -45,6 +45,102 @@ namespace MelveVia.Migrate.Migration.SharePoint
             return ProcessDocument(internalSharePointItem, id, userStatistics, fileHash, forceRemigration, null, failedItemRetry, previousOriginalLocations, true).Status.Equals(MessageTagConstants.COMPLETE);
         }
 
+        /// <summary>
+        /// Stores the item (or, with a version, that version of the file, pointing at the file)
+        /// as a document record. A document the document rules reject, or that is not saved,
+        /// comes back as processed without being complete. With saveUserStatistics the exported
+        /// size counts to the given statistics.
+        /// </summary>
+        public DocumentStatus ProcessDocument(InternalSharePointItem internalSharePointItem, string? id, IUserStatistics userStatistics, string fileHash, bool forceRemigration, FileVersionExport? version, FailedItemRetry? failedItemRetry, List<string>? previousOriginalLocations, bool saveUserStatistics)
+        {
+            ThrowIf.Argument.IsNull(internalSharePointItem, nameof(internalSharePointItem));
+            if (saveUserStatistics && userStatistics != null)
+            {
+                _userStatistics = userStatistics;
+            }
+
+            _messageId = id ?? _messageId;
+            var isFolder = internalSharePointItem.IsFolder;
+            var extension = isFolder ? string.Empty : StringUtil.GetExtensionSafe(internalSharePointItem.Name);
+            _document = new InternalDocument(_configuration, _userId)
+            {
+                Id = _messageId,
+                Title = GetSourceName(internalSharePointItem),
+                FileName = internalSharePointItem.Name,
+                Description = internalSharePointItem.Description,
+                Hash = fileHash,
+                IsFolder = isFolder,
+                Extension = extension,
+                MimeType = isFolder ? string.Empty : StringUtil.GetMimeTypeFromExtension(extension),
+                FileSize = isFolder ? 0 : internalSharePointItem.FileSize,
+                OriginalLocation = internalSharePointItem.UniqueId,
+                OriginalUriLocation = internalSharePointItem.ServerRelativeUrl,
+                ParentFolders = new List<string> { internalSharePointItem.ParentId },
+                StreamLocation = internalSharePointItem.StreamLocation,
+                StreamType = internalSharePointItem.StreamType,
+                LastModified = internalSharePointItem.LastModified,
+                LastModifiedBy = internalSharePointItem.LastModifiedBy,
+                Created = internalSharePointItem.Created,
+                CreatedBy = internalSharePointItem.CreatedBy,
+                CheckInComment = internalSharePointItem.CheckInComment,
+                AclList = internalSharePointItem.AclItems ?? new List<AclItem>(),
+                ForceRemigration = forceRemigration,
+                SourceContentHash = fileHash,
+                FolderNames = InternalDocument.SetFolderNames(_configuration, new List<string> { internalSharePointItem.Folder ?? string.Empty }, _user),
+                SharePointDocumentLibraryTitle = internalSharePointItem.LibraryIdTitle == null ? new List<SharePointDocumentLibrary>() : new List<SharePointDocumentLibrary> { internalSharePointItem.LibraryIdTitle },
+                IsSharePointLibrary = internalSharePointItem.IsSharePointLibrary,
+                IsOneNoteNotebook = internalSharePointItem.IsOneNoteNotebook,
+                PreviousOriginalLocations = previousOriginalLocations
+            };
+
+            if (version != null)
+            {
+                _document.ParentFileId = internalSharePointItem.UniqueId;
+                _document.Version = new FileVersion(version.Version, version.VersionLabel);
+                _document.FileSize = version.Size;
+                _document.StreamLocation = version.StreamLocation ?? _document.StreamLocation;
+                _document.SourceContentHash = version.ContentHash;
+                _document.LastModified = version.Created;
+                _document.LastModifiedBy = version.CreatedBy;
+                _document.CheckInComment = version.CheckInComment;
+            }
+
+            // A folder marked while its permissions were prepared, or an item under a destination
+            // folder that broke inheritance and grants more than the source, keeps its own
+            // permissions.
+            var summary = isFolder && _permissionCache != null && _permissionCache.ContainsFolderSummary(internalSharePointItem.UniqueId)
+                ? _permissionCache.GetFolderSummary(internalSharePointItem.UniqueId) : null;
+            var parentSummary = GetDestinationFolderBreakingPermission(internalSharePointItem.ParentId);
+            if (summary?.ExportedWithInheritedPermissionsDisabled == true || (parentSummary != null && DestinationIsMoreRestrictedThanSource(parentSummary, summary)))
+            {
+                _document.InheritedPermissionsDisabled = true;
+            }
+
+            InternalDocument.SetParentFolderIdsIfTopLevelFolder(_configuration, _document.ParentFolders, _user);
+            _destinationFolderProcessor?.ProcessFolderPath(_document.StreamType, _document.SharePointDocumentLibraryTitle.FirstOrDefault(), true);
+            _destinationFolderProcessor?.SetParentFolder(_document);
+
+            var documentFilter = new DocumentFilterModel
+            {
+                MessageId = _messageId,
+                UserId = _userId,
+                Created = _document.Created,
+                Extension = _document.Extension,
+                IsFolder = _document.IsFolder,
+                LastModified = _document.LastModified,
+                MimeType = _document.MimeType,
+                Title = _document.Title,
+            };
+
+            if (!DocumentFilter.CheckDocumentRules(_configuration, documentFilter) || !Save())
+            {
+                return new DocumentStatus(DOCUMENT_PROCESSED, _document);
+            }
+
+            logger.Debug("Document stored {document}", _document);
+            return new DocumentStatus(MessageTagConstants.COMPLETE, _document);
+        }
+
         private string GetSourceName(InternalSharePointItem item)
         {
             // A OneDrive import destination uses the title, falling back to empty; any other
