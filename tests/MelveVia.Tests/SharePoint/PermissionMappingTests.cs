@@ -145,5 +145,27 @@ namespace MelveVia.Tests.SharePoint
             Assert.Empty(SharePointMigrationApiExportHelper.RoleAssignments(roles, new DeploymentRoleAssignment(), map));
             Assert.Empty(SharePointMigrationApiExportHelper.RoleAssignments(null, scope, null));
         }
+        [Fact]
+        public void Google_export_keeps_one_entry_per_member_with_its_highest_role()
+        {
+            AclItem Acl(string user, string role, bool link = false) => new AclItem { User = user, Role = role, IsSharingLinkPermission = link };
+            var items = new List<AclItem>
+            {
+                Acl("a@x.com", "Permission=Read"), Acl(null, "Read"), Acl("A@x.com", "Permission=Write"),
+                Acl("b@x.com", "Read"), Acl("b@x.com", "Read"), Acl("a@x.com", "Read", true)
+            };
+
+            var kept = global::MelveVia.Migrate.Migration.SharePoint.OneDriveExporterBase.DeduplicateConflictingAclItems(items, out var conflicting, out var conflicts);
+
+            Assert.True(conflicting);
+            Assert.Equal(new[] { "Permission=Write", "Read", "Read", "Read" }, kept.Select(a => a.Role));
+            Assert.True(kept.Last().IsSharingLinkPermission);
+            Assert.Equal(new[] { true, false }, conflicts.Select(c => c.HasRoleConflict));
+
+            // Without a member listed twice there is nothing to change: null, and the caller keeps its list.
+            Assert.Null(global::MelveVia.Migrate.Migration.SharePoint.OneDriveExporterBase.DeduplicateConflictingAclItems(
+                new List<AclItem> { Acl("a@x.com", "Read"), Acl("a@x.com", "Write", true) }, out conflicting, out _));
+            Assert.False(conflicting);
+        }
     }
 }

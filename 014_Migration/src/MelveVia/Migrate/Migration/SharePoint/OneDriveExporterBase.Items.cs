@@ -83,7 +83,9 @@ namespace MelveVia.Migrate.Migration.SharePoint
         /// </summary>
         private void TransformAclRoleMembersForGoogleImport(InternalSharePointItem internalSharePointItem)
         {
-            internalSharePointItem.AclItems = DeduplicateConflictingAclItems(internalSharePointItem.AclItems, out var hadConflictingRoles, out var conflicts);
+            // A null result means no member holds two entries: the list stays as it is.
+            internalSharePointItem.AclItems = DeduplicateConflictingAclItems(internalSharePointItem.AclItems, out var hadConflictingRoles, out var conflicts)
+                ?? internalSharePointItem.AclItems;
             internalSharePointItem.HasConflictingAclRoles = hadConflictingRoles;
             foreach (var conflict in conflicts.Where(c => c.HasRoleConflict))
             {
