@@ -2,7 +2,9 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Migrate.Migration.Core;
 using NLog;
+using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.ScheduleMigration;
@@ -216,8 +218,14 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     public Dictionary<string, MigrationProcessState> GetRunningOverallMigrations() =>
         _overallMigrationsState.GetAll().Where(r => r.IsActive).ToDictionary(r => r.MigrationId, r => r.State);
 
-    public void CreateDatabase(Guid configurationId, Guid customerId, bool isRequestForDesktop = false) =>
-        throw new NotSupportedException("Creating a batch's database is the engine's (DatabaseCreator); the primary service does not do it.");
+    /// <summary>
+    /// The batch's database, created by the engine from the batch's stored configuration.
+    /// </summary>
+    public void CreateDatabase(Guid configurationId, Guid customerId, bool isRequestForDesktop = false)
+    {
+        var configuration = ConfigurationFileWriter.GetConfiguration(_configurationRepository, configurationId.ToString(), out _);
+        DatabaseCreator.CreateDatabase(ConfigurationUtils.DeserializeConfiguration(configuration.Configuration, configurationId, false));
+    }
 
     public void OAuth2Save(Guid customerId, Guid configurationId, string adminEmail, string json) =>
         throw new NotSupportedException("Saving OAuth credentials is not written.");
