@@ -85,7 +85,8 @@ namespace MelveVia.Migrate.Migration.Google
 
         /// <summary>
         /// The Shared Drive named by the user (by id or name); a missing one is created by the
-        /// admin, unless only the database is worked on.
+        /// admin. Spaces pass dbOnly for the drive their attachments go to, which is created on
+        /// first use too, so it doesn't change the lookup.
         /// </summary>
         private Drive GetOrCreateSharedDrive(string sharedDriveIdOrName, bool? dbOnly)
         {
@@ -93,11 +94,6 @@ namespace MelveVia.Migrate.Migration.Google
             if (drive != null)
             {
                 return drive;
-            }
-
-            if (dbOnly == true)
-            {
-                throw new GoogleImporterException($"Shared drive {sharedDriveIdOrName} was not found");
             }
 
             _logger.Debug("Creating Shared Drive {Name}", sharedDriveIdOrName);
