@@ -33,6 +33,8 @@ using MicrosoftTeamChannelMessageArgs = global::MelveVia.Migrate.Migration.Micro
 using UserType = global::MelveVia.Migrate.Migration.Core.UserType;
 using O365GroupHelper = global::MelveVia.Migrate.Migration.SharePoint.Common.O365GroupHelper;
 using IO365GroupImporter = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IO365GroupImporter;
+using ChannelMemberRoleType = global::MelveVia.Migrate.Migration.Core.InternalSystemGroupMemberType;
+using Team = global::Microsoft.Graph.Models.Team;
 
 internal sealed partial class TeamsGroupImporter : IO365GroupImporter
 {
@@ -178,7 +180,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                 {
 
                     _existingTeamGroupOwnerIds = _graphHelper.Users.GetCachedUserOwnedObjects(
-                        _graphHelper.Users.AllUsers[_configurationResolver.AdminUserName].UniqueId);
+                        _graphHelper.Users.AllUsers[_configurationResolver.AdminUserName].UniqueId, Direction.Import);
                 }
                 catch (Exception ex)
                 {

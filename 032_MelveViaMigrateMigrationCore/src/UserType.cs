@@ -97,6 +97,8 @@ namespace MelveVia.Migrate.Migration.Core
         Files = 72,
         Conversations = 73,
         TeamUser = 74,
+        Office365GroupDynamic = 75,
+        VivaEngage = 76,
 
         // Other spellings that callers use for the values above.
         Account = User,

@@ -25,7 +25,7 @@ public class TeamsToTeamsChatMessageBuilder
     /// </summary>
     public static ChatMessage BuildMessage(Configuration configuration,
         string userId,
-        InternalChatMessage internalChatMessage,
+        InternalObjects.InternalChatMessage internalChatMessage,
         IDictionary<string, UserGroupDetailed> allUsers,
         bool buildAttachments = false)
     {
@@ -92,7 +92,7 @@ public class TeamsToTeamsChatMessageBuilder
 
         return builtChatMessage;
     }
-    private static string BuildInlineContentHtml(Configuration c, string userId, InternalChatMessage m)
+    private static string BuildInlineContentHtml(Configuration c, string userId, InternalObjects.InternalChatMessage m)
     {
         // Links can only be built when document ids are being recorded, so otherwise nothing is
         // appended.
