@@ -145,7 +145,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// <param name="user">User details.</param>
         /// <param name="import">Whether or not this is an import operation.</param>
         /// <returns>List of replacement variables for use in script generation.</returns>
-        public static List<NameValueStringPair> GetReplacementVariables(Configuration configuration, UserConfiguration user, bool import)
+        public static List<NameValueStringPair> GetReplacementVariables(Configuration configuration, UserConfiguration user, bool import = true)
         {
             // Import reads the destination settings and export reads the *Export settings; the two
             // branches build the same tokens.

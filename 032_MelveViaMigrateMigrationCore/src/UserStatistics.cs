@@ -17,6 +17,15 @@ namespace MelveVia.Migrate.Migration.Core
     public class UserStatistics : IUserStatistics, IComparable<UserStatistics>, IComparable
     {
         public const string DATE_TIME_FORMAT = "yyyy-MM-dd HH:mm:ss";
+
+        /// <summary>
+        /// Column names of the user statistics table (its persisted properties).
+        /// </summary>
+        public static class Columns
+        {
+            public const string ExportDisplayName = nameof(UserStatistics.UserExportName);
+            public const string STATE = nameof(UserStatistics.State);
+        }
         
         #region Private Fields
         private int _successMessagesEmailExport;

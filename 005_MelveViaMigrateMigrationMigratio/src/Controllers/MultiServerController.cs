@@ -11,6 +11,7 @@ using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
 using MelveVia.Migrate.Migration.MigrationProcess.Service;
 using NLog;
 using ObbeNo.Common;
+using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Repositories;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.ConfigurationManagment;
@@ -51,7 +52,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
         private static readonly MigrationProcessState[] StoppedStates = { MigrationProcessState.Stopped, MigrationProcessState.Stopping };
 
         public MultiServerController(IContainer container, Configuration configuration, bool checkUsersOnly, UpdateUserDelegate callback = null, bool continueMigrationProcess = false)
-            : base(configuration)
+            : base(configuration, container.Resolve<MelveVia.Migrate.Migration.Core.TotalStats.ITotalStatisticsSchemaHelper>(), container.Resolve<IStatisticsManager>())
         {
             var grpcClientsFactory = container.Resolve<IGrpcClientsFactory>();
             _primaryMigrationServiceClient = grpcClientsFactory.BuildPrimaryMigrationServiceClient();

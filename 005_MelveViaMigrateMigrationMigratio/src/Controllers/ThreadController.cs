@@ -11,9 +11,7 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Common.Utils;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.LicenseV2;
-using MelveVia.Migrate.Migration.Core.Mapping;
 using MelveVia.Migrate.Migration.Core.TotalStats;
-using MelveVia.Migrate.Migration.Core.UserConfigUpdates;
 using MelveVia.Migrate.Migration.Core.Windows;
 using MelveVia.Migrate.Migration.Google;
 using MelveVia.Migrate.Migration.MigrationProcess.CheckItemState;
@@ -22,6 +20,7 @@ using MelveVia.Migrate.Migration.MigrationProcess.Powershell;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
+using ObbeNo.Common.Models.VolumeCap;
 using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.Models.MigrationReadiness;
 using ObbeNo.DataAccess.Repositories.Interfaces;
@@ -29,6 +28,7 @@ using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.MigrationInterface;
 using RestSharp;
 using NLog;
+using TotalStatistics = MelveVia.Migrate.Migration.Core.TotalStats.TotalStatistics;
 
 namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers;
 

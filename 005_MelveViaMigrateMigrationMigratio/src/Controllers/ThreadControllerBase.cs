@@ -16,6 +16,7 @@ using ObbeNo.Domain.VolumeSizeValidator;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using TotalStatistics = MelveVia.Migrate.Migration.Core.TotalStatistics;
 
 namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
 {
@@ -272,6 +273,14 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
             ClearTable(configuration, typeof(ItemResultImport), forceNonLocal);
             ClearTable(configuration, typeof(ParallelStatistics), forceNonLocal);
             statisticsManager.Clear(configuration);
+        }
+
+        /// <summary>
+        /// Clears the statistics with this controller's statistics manager and schema helper.
+        /// </summary>
+        protected void ClearStatistics(Configuration configuration, bool forceNonLocal)
+        {
+            ClearStatistics(configuration, _statisticsManager, _totalStatisticsSchema, forceNonLocal);
         }
 
         /// <summary>

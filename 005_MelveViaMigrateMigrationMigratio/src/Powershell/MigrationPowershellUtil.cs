@@ -6,7 +6,6 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Google;
 using MelveVia.Migrate.Migration.PowerShell;
-using MelveVia.Migrate.Migration.SharePoint.Indexing;
 using NLog;
 
 namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell

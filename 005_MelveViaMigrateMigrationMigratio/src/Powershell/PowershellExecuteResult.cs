@@ -1,5 +1,3 @@
-using MelveVia.Migrate.Migration.Core.Exchange;
-using MelveVia.Migrate.Migration.SharePoint.Indexing;
 
 namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell
 {

@@ -31,4 +31,13 @@ public class UserInfoProvider : IUserInfoProvider
     {
         s_CurrentUser.Value = userInfo;
     }
+
+    /// <summary>
+    /// A run started outside a request (the desktop drivers): the batch is the one whose id is the
+    /// configuration's application name; no user is set.
+    /// </summary>
+    public static void SetUserContext(string applicationName)
+    {
+        s_ConfigurationId.Value = Guid.TryParse(applicationName, out var configurationId) ? configurationId : Guid.Empty;
+    }
 }

@@ -15,5 +15,11 @@ namespace MelveVia.Grpc.Common.Models.Enums
 
         // Other spellings that callers use for the values above.
         VolumeLimit = ErrorCapLimitExceeded,
+        Volume_Cap_Reached = ErrorCapLimitExceeded,
+        // The desktop driver's Stop (asked for by a user or a schedule).
+        Scheduled = UserStopMigration,
+
+        // A desktop run stopped because its licence expired.
+        License_Expired = 4,
     }
 }
