@@ -11,7 +11,7 @@ namespace MelveVia.Web.API.Tests
 {
     // One test a job of the started web API beside the started migration service: the schedule
     // page (api/ScheduleMigration, with its validation pipeline behind the licence), the domain
-    // statistics that the runs leave (api/DomainStatistics), readiness scans
+    // statistics that the runs leave (api/DomainStatistics), the archived runs (api/Archive), readiness scans
     // (api/MigrationReadiness), environment scans (api/EnvironmentScan, behind the licence) and
     // the e-mail templates (api/EmailTemplates) that the service sends, and the service's
     // callbacks (api/Command, with the service's own token).
@@ -76,6 +76,33 @@ INSERT INTO DomainStatistics (Domain, UserId, ItemType, Count, Size, Duration, S
             Assert.Equal(1000, anna.GetProperty("sizeInBytes").GetInt64());
             Assert.Equal(5, anna.GetProperty("count").GetInt64());
             Assert.Equal(HttpStatusCode.BadRequest, portal.StatusCode);
+        }
+
+        [PostgresFact]
+        public async Task An_archived_run_is_listed_and_gives_its_end_state_items_and_parallel_parts()
+        {
+            var client = await host.SignedIn();
+            var batchId = host.AddBatch();
+            var archiveId = host.Scalar<int>($@"INSERT INTO Archives (ConfigurationId, StartDate, CompletedDate, SourcePlatform, DestinationPlatform, SerializedArchiveSummaryData)
+VALUES ('{batchId}', now() - interval '1 hour', now(), 'GoogleAppsMigration', 'Office365', '{{""State"":5,""StopReason"":1}}') RETURNING Id");
+            host.Execute($@"
+INSERT INTO ArchiveTotalStatistics (ArchiveId, SizeImported) VALUES ({archiveId}, 900);
+INSERT INTO ArchiveUserStatistics (ArchiveId, UserId, State, MigrateItemsInParallel, SizeImported) VALUES
+    ({archiveId}, 'anna@dst.org', {(int)MigrationState.Success}, true, 700), ({archiveId}, 'bert@dst.org', {(int)MigrationState.Failed}, false, 200);
+INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType, State, SizeImported) VALUES ({archiveId}, 'anna@dst.org', 1, {(int)MigrationState.Success}, 300)");
+
+            var archives = await client.GetFromJsonAsync<JsonElement>($"/api/Archive/get-archive-items?configurationId={batchId}");
+            var statistics = await client.GetFromJsonAsync<JsonElement>($"/api/Archive/archive-statistics?configurationId={batchId}&archiveId={archiveId}&sortColumn=SizeImported&sortDirection=Desc");
+
+            Assert.Equal(archiveId, Assert.Single(archives.EnumerateArray()).GetProperty("id").GetInt32());
+            var totals = statistics.GetProperty("totalMigrationStatisticsArchive");
+            Assert.Equal(MelveVia.Grpc.Common.Models.Enums.MigrationProcessState.Stopped, Enum.Parse<MelveVia.Grpc.Common.Models.Enums.MigrationProcessState>(totals.GetProperty("migrationState").GetString()));
+            Assert.Equal("UserStopMigration", totals.GetProperty("stopReason").GetString());
+            Assert.Equal(1, totals.GetProperty("completedMigrationItemsCount").GetInt32());
+            Assert.Equal(1, totals.GetProperty("failedMigrationItemsCount").GetInt32());
+            var items = statistics.GetProperty("migrationItemStatisticsArchive").EnumerateArray().ToList();
+            Assert.Equal(["anna@dst.org", "bert@dst.org"], items.Select(i => i.GetProperty("importName").GetString()));
+            Assert.Equal(300, Assert.Single(items[0].GetProperty("parallelMigrationItemStatistics").EnumerateArray()).GetProperty("sizeImportedInBytes").GetInt64());
         }
 
         [PostgresFact]

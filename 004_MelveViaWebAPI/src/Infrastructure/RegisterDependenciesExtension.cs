@@ -12,29 +12,19 @@ using MelveVia.Migrate.Common.Configs;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.LicenseV2;
-#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-#endif
 using MelveVia.Migrate.Migration.Core.PowerShell;
 using MelveVia.Migrate.Migration.Core.TotalStats;
 using MelveVia.Migrate.Migration.Core.Utils;
-#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.Core.Windows.StorageLocationManager;
-#endif
 using MelveVia.Migrate.Migration.ExchangeWS.PowerShell;
 using MelveVia.Migrate.Migration.PowerShell;
-#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.PowerShell.Exchange;
-#endif
 using MelveVia.Web.API.Helpers;
 using MelveVia.Web.API.Helpers.ConfigSettings;
-#if NOT_YET_BUILT
-#endif
 using MelveVia.Web.API.Helpers.ControllerHelpers;
 using MelveVia.Web.API.Helpers.ControllerHelpers.HelperInterfaces;
 using MelveVia.Web.API.Helpers.Services;
-#if NOT_YET_BUILT
-#endif
 using MelveVia.Web.API.Settings;
 using MelveVia.Web.API.SignalR;
 using MelveVia.Web.API.Utils;
@@ -48,8 +38,6 @@ using Microsoft.IdentityModel.Tokens;
 using ObbeNo.Common;
 using ObbeNo.Common.EncryptionManager;
 using ObbeNo.Common.Notification;
-#if NOT_YET_BUILT
-#endif
 using ObbeNo.Common.User;
 using ObbeNo.Common.Utils;
 using ObbeNo.DataAccess;
@@ -82,29 +70,19 @@ using ObbeNo.Domain.MigrationValidation.Interfaces;
 using ObbeNo.Domain.MigrationValidation.Validators;
 using ObbeNo.Domain.PortalStatistics;
 using ObbeNo.Domain.PrimaryServiceRegistry;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.Resources;
-#endif
 using ObbeNo.Domain.RetryFailedItems;
 using ObbeNo.Domain.Settings;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
-#endif
 using ObbeNo.Domain.UsersExport;
 using ObbeNo.Domain.Utils;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.Validation;
-#endif
 using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.Localization;
-#if NOT_YET_BUILT
 using ObbeNo.MigrationInterface.Grpc;
-#endif
 using RestSharp;
 using IConfiguration = Microsoft.Extensions.Configuration.IConfiguration;
-#if NOT_YET_BUILT
 using ServiceConfig = ObbeNo.MigrationInterface.Grpc.ServiceConfig;
-#endif
 
 namespace MelveVia.Web.API.Infrastructure
 {
@@ -130,9 +108,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.Configure<GrpcServicePortsConfig>(configuration.GetSection(nameof(GrpcServicePortsConfig)));
             services.Configure<GrpcServiceRetryConfig>(configuration.GetSection(nameof(GrpcServiceRetryConfig)));
             services.Configure<ServiceAuthConfig>(configuration.GetSection(nameof(ServiceAuthConfig)));
-#if NOT_YET_BUILT
             services.Configure<ServiceConfig>(configuration.GetSection(nameof(ServiceConfig)));
-#endif
             services.Configure<ApiSettings>(configuration.GetSection(nameof(ApiSettings)));
             services.Configure<ApplicationConfig>(configuration.GetSection(nameof(ApplicationConfig)));
             services.Configure<SystemSettings>(configuration.GetSection(nameof(SystemSettings)));
@@ -141,24 +117,18 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddRepositoryDependencies();
 
             // Singletons
-#if NOT_YET_BUILT
             services.AddSingleton<IMicrosoftGraphTokenProvider, MicrosoftGraphTokenProvider>();
-#endif
             // The system clock is registered as TimeProvider so that consumers take time through
             // this service rather than reading the clock directly, and a test can register a
             // different provider here.
             services.AddSingleton<TimeProvider>(TimeProvider.System);
             services.AddSingleton<ICacheProvider, MemoryCacheProvider>();
             services.AddSingleton<IConnectionStringProvider, ConnectionStringProvider>();
-#if NOT_YET_BUILT
             services.AddSingleton<IRetryExecuter, RetryExecuter>();
-#endif
             services.AddSingleton<IUserInfoProvider, UserInfoProvider>();
             services.AddSingleton<ICacheManager, CacheManager>();
             services.AddSingleton<IAuditManager, AuditManager>();
-#if NOT_YET_BUILT
             services.AddSingleton<IServerLicenseVerifier, ServerLicenseVerifier>();
-#endif
             services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
             services.AddSingleton<INotifier, SignalRNotifier>();
             services.AddSingleton<INotificationManager, NotificationManager>();
@@ -212,7 +182,6 @@ namespace MelveVia.Web.API.Infrastructure
             // WindowsStorageLocationManager is in no file: the engine's StorageLocationManager is the
             // storage location manager of the programs.
             services.AddSingleton<IStorageLocationManager, MelveVia.Migrate.Migration.Core.StorageLocationManager.StorageLocationManager>();
-#if NOT_YET_BUILT
             // The throttling manager is transient, so every resolve creates a new instance.
             services.AddTransient<IThrottlingNotificationManager, ThrottlingNotificationManager>();
             // This delegate lets singletons ask for a new throttling manager on each call instead
@@ -220,15 +189,12 @@ namespace MelveVia.Web.API.Infrastructure
             // provider that built the singleton.
             services.AddSingleton<Func<IThrottlingNotificationManager>>(sp =>
                 () => sp.GetRequiredService<IThrottlingNotificationManager>());
-#endif
             services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
             // The tools client is built once by the gRPC factory, and that single instance is
             // reused for the life of the process.
             services.AddSingleton<IToolsService>(sp => sp.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService());
-#if NOT_YET_BUILT
             services.Configure<NotificationConfiguration>(configuration.GetSection(typeof(NotificationConfiguration).Name));
 
-#endif
             // Scoped
 #if NOT_YET_BUILT
             services.AddScoped<IDataAccessDependencies, DataAccessDependencies>();
@@ -236,8 +202,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ObbeNo.Domain.Interfaces.IConfigurationProvider, ObbeNo.Domain.ConfigurationManagment.ConfigurationProvider>();
             services.AddSingleton<IApplicationHelper, ApplicationHelper>();
             services.AddScoped<IUserInfoHelper, UserInfoHelper>();
-#if NOT_YET_BUILT
-#endif
             services.AddScoped<Utils.IJwtUtils, Utils.JwtUtils>();
             services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
             // Each resolve creates a new RestClient, so no client state is shared between
@@ -248,8 +212,6 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddScoped<IConnectionBatchesProgressHelper, ConnectionBatchesProgressHelper>();
 #endif
             services.AddSingleton<IBatchConfigSettingsHelper, BatchConfigSettingsHelper>();
-#if NOT_YET_BUILT
-#endif
             services.AddScoped<IUserProfileHelper, UserProfileHelper>();
             services.AddScoped<IAdminUserHelper, AdminUserHelper>();
             services.AddScoped<IAdminAuditHelper, AdminAuditHelper>();
@@ -258,13 +220,11 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IDomainReplacementHelper, DomainReplacementHelper>();
             services.AddSingleton<ISettingsMetadataResolver, SettingsMetadataResolver>();
             services.AddSingleton<IConnectionConfigurationHelper, ObbeNo.Domain.ConfigurationManagment.ConnectionConfigurationHelper>();
-#if NOT_YET_BUILT
             services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
             services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
             services.AddSingleton<IArchiveHelper, ArchiveHelper>();
             services.AddSingleton<IDropboxConnectionHelper, DropboxConnectionHelper>();
             services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
-#endif
             services.AddSingleton<ObbeNo.Domain.Resources.ResourcesFolter.IResourcesManager, ObbeNo.Domain.Resources.ResourcesManager>();
             services.AddSingleton<IConfigurationFilesManager, ObbeNo.Domain.ConfigurationManagment.ConfigurationFilesManager>();
             services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
@@ -275,11 +235,11 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<IEmailTemplatesHelper, EmailTemplatesHelper>();
             services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
             services.AddSingleton<IEnvironmentScanHelper, EnvironmentScanHelper>();
-#if NOT_YET_BUILT
             services.AddSingleton<IPowerShellFunctionExecutor, PowerShellFunctionExecutor>();
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
+#if NOT_YET_BUILT
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
 
 #endif

@@ -6,8 +6,6 @@ using MelveVia.Web.API.DTO.ConfigurationSettings.Destination;
 using MelveVia.Web.API.DTO.ConfigurationSettings.Source;
 using MelveVia.Web.API.DTO.Enums;
 using MelveVia.Web.API.Mappers;
-#if NOT_YET_BUILT
-#endif
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using ObbeNo.Common.Mappers;
 using ObbeNo.Domain;
@@ -468,7 +466,6 @@ public static class RegisterMappersExtension
         services.AddSingleton<
             IMappingService<ZimbraSettingsExportAdvancedDto, ObbeNo.Domain.ConfigurationModels.Domain.ZimbraSettingsExportAdvanced>,
             ZimbraSettingsExportAdvancedDtoToZimbraSettingsExportAdvancedMapper>();
-#if NOT_YET_BUILT
 
         // Live TotalStatistics from the migration core and archived TotalStatisticArchiveEntry
         // rows both produce TotalMigrationStatisticsDto. The response shape is the same whether
@@ -517,7 +514,6 @@ public static class RegisterMappersExtension
             IMappingService<MelveVia.Migrate.Migration.Core.MultipleSourceAccountUserStatistics, MultipleSourceItemStatistics>,
             MultipleSourceAccountUserStatisticsToMultipleSourceItemStatisticsMapper>();
 
-#endif
         // Portal-wide statistics are mapped to a single DTO with one mapper.
         services.AddSingleton<
             IMappingService<ObbeNo.Domain.PortalStatistics.PortalStatistics, PortalStatisticsDto>,

@@ -47,9 +47,7 @@ public static class RegisterRepositoryDependenciesExtension
         services.AddSingleton<IAvailableHostedPlatformRepository, AvailableHostedPlatformRepositoryPostgre>();
         services.AddSingleton<IMigrationItemRepository, MigrationItemRepositoryPostgre>();
         services.AddSingleton<IAuthorizationRepository, AuthorizationRepositoryPostgre>();
-#if NOT_YET_BUILT
         services.AddSingleton<IRepositoryFactory, RepositoryFactoryPostgre>();
-#endif
         services.AddSingleton<IConfigurationFileRepository, ConfigurationFileRepositoryPostgre>();
         services.AddSingleton<IEnvironmentScanRepository, EnvironmentScanRepositoryPostgre>();
         services.AddSingleton<IArchiveStatisticMigrationRepository, ArchiveStatisticMigrationRepositoryPostgre>();
