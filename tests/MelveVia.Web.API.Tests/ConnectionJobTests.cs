@@ -7,7 +7,8 @@ using Xunit;
 
 namespace MelveVia.Web.API.Tests
 {
-    // One test a job of the started web API, over HTTP: the platform connections (api/<Platform>Connections),
+    // One test a job of the started web API, over HTTP: the platform connections (api/<Platform>Connections,
+    // with Dropbox's OAuth link),
     // the connection catalogue (api/Connections), file uploads (api/FileUpload) and the domain
     // replacement table (api/DomainReplacement).
     public class ConnectionJobTests : IClassFixture<WebApiHost>
@@ -22,6 +23,23 @@ namespace MelveVia.Web.API.Tests
             // Connection files are kept per instance of the product; the installer writes its id
             // to the Windows registry, here it is set in memory.
             MelveVia.Migrate.Common.InstanceHelper.WriteInstanceId("webapi-tests");
+        }
+
+        [PostgresFact]
+        public async Task A_dropbox_sources_oauth_link_keeps_its_pkce_data_which_the_save_stores_on_the_connection()
+        {
+            var client = await _host.SignedIn();
+            var created = await client.PostAsJsonAsync("/api/DropboxConnections", new { name = "Team", connectionType = Source, settings = new { teamAdminEmailAddress = "admin@team.org", testUserName = "anna@team.org", authorisationCode = "", saveWithoutOAuth = true } });
+            var connectionId = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+
+            var link = await (await client.PostAsJsonAsync("/api/DropboxConnections/generate-oauth", new { connectionId, adminEmail = "admin@team.org" })).Content.ReadFromJsonAsync<JsonElement>();
+            var saved = await client.PostAsJsonAsync("/api/DropboxConnections/oauth-save", new { connectionId, key = link.GetProperty("key").GetString() });
+            var unknown = await client.PostAsJsonAsync("/api/DropboxConnections/oauth-save", new { connectionId, key = "D_unknown" });
+
+            Assert.Contains("code_challenge_method=S256", link.GetProperty("dropBoxAuthUrl").GetString());
+            Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+            Assert.Equal(1L, _host.Scalar<long>($"SELECT count(*) FROM melvevia.auth_datas WHERE ConnectionId = {connectionId}"));
+            Assert.Equal(HttpStatusCode.NotFound, unknown.StatusCode);
         }
 
         [PostgresFact]
