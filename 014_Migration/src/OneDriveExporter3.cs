@@ -11,7 +11,7 @@ using System.Linq;
 /// <summary>
 /// SharePoint OneDrive Exchange reader
 /// </summary>
-internal class OneDriveExporter3 : OneDriveServiceReader
+internal partial class OneDriveExporter3 : OneDriveServiceReader
 {
     /// <inheritdoc/>
     public OneDriveExporter3(Configuration configuration, ISharePointAdminService sharePointAdminService, string adminName, string excWsDomainName, string domainName, string libStoragePath, string metadataPath)

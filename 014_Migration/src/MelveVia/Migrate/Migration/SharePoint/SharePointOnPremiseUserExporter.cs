@@ -43,6 +43,22 @@ public class SharePointOnPremiseUserExporter : UserExporterBase
     }
 
     /// <summary>
+    /// Sets the reader up on the user's site, then exports its documents in batches as the failed
+    /// item retry does, when the user's object type and settings call for documents.
+    /// </summary>
+    private void ProcessAccountAdvanceExportGroup(IUserStatistics statistics)
+    {
+        InitDocumentExporter(_user.ImportName, _user.ExportName, IsSitesMigration());
+
+        if (!ProceedToDocumentMigration())
+            return;
+
+        statistics.UpdateStatus("Processing Documents...", MigrationState.Processing);
+        var exportBatchManager = new ExportBatchManager(_configuration, _user.ImportName, 262144000L, 250);
+        new OneDriveExporter2(_configuration, _sharePoint, _user, _monitor, exportBatchManager, statistics, GetFailedItemManager()).Process(null, false);
+    }
+
+    /// <summary>
     /// Only public folder, SharePoint My Files and Office 365 site objects qualify, and then only
     /// for a sites migration or when the user asks for documents.
     /// </summary>
