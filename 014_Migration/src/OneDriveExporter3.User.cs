@@ -11,16 +11,15 @@ using System;
 /// </summary>
 internal partial class OneDriveExporter3
 {
-    private readonly IImportMonitor _monitor;
-    private readonly DateTime _cutoverDate;
-
+    /// <summary>
+    /// The monitor and the cutover date come as the user export hands them; no reader member reads
+    /// either.
+    /// </summary>
     public OneDriveExporter3(Configuration configuration, IImportMonitor monitor, DateTime cutoverDate)
         : base(configuration,
             new SharePointOnPremiseAdminService(configuration, new OneDriveCsomService(new ConfigurationResolver(configuration, Direction.Export))),
             configuration.SharePointOnPremiseAdminNameExport, configuration.SharePointOnPremiseDomainNameExport, null, true, null, null)
     {
-        _monitor = monitor;
-        _cutoverDate = cutoverDate;
     }
 
     /// <summary>

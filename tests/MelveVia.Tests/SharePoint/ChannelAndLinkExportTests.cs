@@ -17,8 +17,8 @@ using UserType = MelveVia.Migrate.Migration.Core.UserType;
 
 namespace MelveVia.Tests.SharePoint
 {
-    // A team's channels on their way to Google spaces (which channel is migrated, whether the team
-    // has a drive) and the Office 365 links run over the user's drives.
+    // A team's channels on their way to Google spaces (a channel with no files site, whether the
+    // team has a drive) and the Office 365 links run over the user's drives.
     public class ChannelAndLinkExportTests
     {
         private static (T Proxy, Answering Recorder) Fake<T>(Dictionary<string, Func<object[], object>> answers = null) where T : class
@@ -36,7 +36,7 @@ namespace MelveVia.Tests.SharePoint
             typeof(O365GroupExporterHelper).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(target, args);
 
         [Fact]
-        public void A_private_channel_without_a_files_site_is_not_migrated_and_a_team_without_a_files_folder_has_no_drive()
+        public void A_private_channel_without_a_files_site_is_migrated_without_a_files_record_and_a_team_without_a_files_folder_has_no_drive()
         {
             var (teams, _) = Fake<ITeamsService>(new() { ["GetChannelFileSystemInfo"] = _ => new DriveItem() });
             var (graph, _) = Fake<IGraphService>(new() { ["get_Teams"] = _ => teams });
@@ -46,10 +46,10 @@ namespace MelveVia.Tests.SharePoint
             var group = new InternalO365Group { GroupId = Guid.NewGuid(), SharePointUrl = "https://contoso.sharepoint.test/sites/team" };
             var privateChannel = new ChannelModel { Id = "c2", DisplayName = "Board", MembershipType = "private" };
 
+            // Storing a record would need the user's database: no record, and the channel goes on.
             var args = new object[] { group, privateChannel, true, null };
-            Assert.False((bool)Call(helper, "ProcessGroupMemberAndChannels", args));
+            Assert.True((bool)Call(helper, "ProcessGroupMemberAndChannels", args));
             Assert.Equal("Board", args[3]);
-            Assert.NotNull(privateChannel.ChannelMembers);
 
             // The files folder has no address: the team has no drive, and no files export starts.
             Call(helper, "ProcessSpaceChannelExport", group, "General", false, new ChannelModel { Id = "c1", DisplayName = "General", IsPrimary = true });

@@ -20,27 +20,20 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
 
         /// <summary>
         /// Records the channel's files location (the team site, or the private channel's own site)
-        /// for the channel-file export and the path manager. The channel is migrated when that
-        /// record is stored; a private channel whose site cannot be found is not.
+        /// for the channel-file export and the path manager. The channel is migrated unless that
+        /// record cannot be stored; a channel whose files site is not known gets no record (the
+        /// channel-file export would stop at its empty address) and is still migrated.
         /// <paramref name="displayName"/> is the name the channel's space and drive are named
         /// after.
         /// </summary>
         private bool ProcessGroupMemberAndChannels(InternalO365Group group, ChannelModel channel, bool isPrivateChannel, out string displayName)
         {
             displayName = channel.DisplayName;
-            // A standard channel lists no members of its own: the group's members stand for it.
-            channel.ChannelMembers ??= [];
-            if (string.IsNullOrEmpty(displayName))
-            {
-                _logger.Warn("Channel {0} has no display name", channel.Id);
-                return false;
-            }
-
             var sourceWebUrl = isPrivateChannel ? GetChannelFilesUrl(group, channel) : group.SharePointUrl;
             if (string.IsNullOrEmpty(sourceWebUrl))
             {
-                _logger.Warn("Channel {0} {1} has no files site", channel.Id, displayName);
-                return false;
+                _logger.Debug("Channel {0} {1} has no files site", channel.Id, displayName);
+                return true;
             }
 
             var userId = _userConfiguration.ImportName;
