@@ -126,7 +126,8 @@ internal sealed partial class TeamsGroupImporter
     /// <summary>
     /// Maps the source channels to the destination team's channels, creating those it lacks, and
     /// adds the missing members of private channels. Channels keeps the site each source channel's
-    /// files go to; channelsReversed the destination channel id of each source channel name.
+    /// files go to (also recorded for the channel-file export); channelsReversed the destination
+    /// channel id of each source channel name.
     /// </summary>
     /// <param name="internalO365Group"></param>
     private void TeamsAddMembers(InternalO365Group internalO365Group)
@@ -185,6 +186,19 @@ internal sealed partial class TeamsGroupImporter
                 _channels[sourceChannel.Id] = isPrivateChannel
                     ? GetPrivateChannelSiteUrl(internalO365Group.GroupId, mappedChannel.Id)
                     : internalO365Group.SharePointUrl;
+
+                // The channel-file export reads where the channel's files go from the export's record
+                new ChannelFileSystemInfoHelper(_configurationResolver.Configuration, _importName).AddUpdateChannel(
+                    new InternalChannelFileSystemInfo(_configurationResolver.Configuration, _importName)
+                    {
+                        Id = sourceChannel.Id,
+                        DisplayName = sourceChannel.DisplayName,
+                        Description = sourceChannel.Description ?? string.Empty,
+                        DestinationWebUrl = _channels[sourceChannel.Id] ?? string.Empty,
+                        IsSharedOrPrivate = isPrivateChannel,
+                        IsPrimary = sourceChannel.IsPrimary,
+                        CreatedDateTime = sourceChannel.CreatedDateTime
+                    });
             }
             catch (Exception ex) when (ex is not MicrosoftGroupTeamException)
             {
