@@ -51,7 +51,8 @@ internal sealed partial class TeamsGroupImporter
             {
                 Logger.Debug("Using team {0} from the migration history", reuseGroupId);
                 group.GroupId = reuseGroupId;
-                group.Email = _directMigrationTeamAdditionalData?.TeamEmail ?? group.Email;
+                // The team's own email; when it was not recorded, finalizing falls back on the row's
+                group.Email = _directMigrationTeamAdditionalData?.TeamEmail;
                 result.GroupIdExistsInMigrationHistory = true;
                 result.GroupExistsInDestination = true;
                 result.IsDirectMigrationFinalized = _directMigrationTeamAdditionalData?.IsFinalized ?? false;
