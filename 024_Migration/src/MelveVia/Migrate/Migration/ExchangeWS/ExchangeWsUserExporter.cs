@@ -579,6 +579,18 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                     _configuration,
                     _user);
             Init(resolverArgs, IsSiteDocumentsExport(_user));
+
+            // The mailbox is walked from the root the failed-items source starts at; a site has no
+            // mailbox folders to walk.
+            ExchangeFolderMigrator folderMigrator = null;
+            if (!IsSiteDocumentsExport(_user))
+            {
+                folderMigrator = new ExchangeFolderMigrator(_configuration, GetExchangeService(), _user);
+                folderMigrator.StartExport(_user.ExportObjectType.Equals(UserType.ArchiveMailbox) ? StandardFolder.ArchiveInbox
+                    : _configuration.MigrationPlatform == MigrationPlatformExport.DemoToOffice365 ? StandardFolder.RecoverableItemsDeletions : StandardFolder.MailboxRoot);
+            }
+
+            ProcessExportItems(statistics, folderMigrator);
         }
 
         /// <summary>
