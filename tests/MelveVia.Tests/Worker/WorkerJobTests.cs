@@ -10,7 +10,9 @@ namespace MelveVia.Tests.Worker
 {
     // The worker (006) started from its output folder as 005's process wrapper starts it
     // (ProcessUtils.CreateProcessWithPath, ChildProcessArgs, the launcher's arguments), on a batch
-    // configuration that the engine's Configuration saved.
+    // configuration that the engine's Configuration saved. Not beside the migration service's
+    // tests: a starting primary kills every MigrationWorker.exe process on the machine.
+    [Collection("MigrationServiceProcess")]
     public class WorkerJobTests
     {
         private static readonly string Folder = ProgramRun.OutputFolder("006_Utils");
