@@ -25,9 +25,7 @@ using MelveVia.Migrate.Migration.Core.MetricsLogging.RedisMetrics;
 using MelveVia.Migrate.Migration.Core.MigrationStats;
 using MelveVia.Migrate.Migration.Core.MigrationStats.Interfaces;
 using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
-#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
-#endif
 using MelveVia.Migrate.Migration.Core.PowerShell;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
@@ -38,13 +36,9 @@ using MelveVia.Migrate.Migration.ExchangeWS;
 using MelveVia.Migrate.Migration.ExchangeWS.Credentials;
 using MelveVia.Migrate.Migration.ExchangeWS.PowerShell;
 using MelveVia.Migrate.Migration.Google;
-#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.MigrationProcess.Groups;
-#endif
 using MelveVia.Migrate.Migration.PowerShell;
-#if NOT_YET_BUILT
 using MelveVia.Migrate.Migration.PowerShell.Exchange;
-#endif
 using MelveVia.Migrate.Migration.Report;
 using MelveVia.Migrate.Migration.Report.EnvironmentScan;
 using Microsoft.EntityFrameworkCore;
@@ -55,11 +49,11 @@ using NLog.Config;
 using NLog.Extensions.Logging;
 using NLog.Targets;
 using ObbeNo.Common;
-#if NOT_YET_BUILT
 using ObbeNo.Common.EncryptionManager;
+#if NOT_YET_BUILT
 using ObbeNo.Common.Interfaces;
-using ObbeNo.Common.Notification;
 #endif
+using ObbeNo.Common.Notification;
 using ObbeNo.Common.User;
 using ObbeNo.Common.Utils;
 using ObbeNo.DataAccess;
@@ -76,34 +70,34 @@ using ObbeNo.Domain.BatchConfigSettingsHashing;
 using ObbeNo.Domain.CloudStorageLogs;
 #endif
 using ObbeNo.Domain.ConfigurationManagment;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.CoExistence;
-#endif
 using ObbeNo.Domain.Crypto;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Dependencies;
+#endif
 using ObbeNo.Domain.EmailNotifications;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Flamingo;
 #endif
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.LargeFileUpload;
+#endif
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationReadiness;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.MigrationReadiness.DomainItems;
+#endif
 using ObbeNo.Domain.Notification;
+#if NOT_YET_BUILT
 using ObbeNo.Domain.Results;
 #endif
 using ObbeNo.Domain.Settings;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.TotalStatistics;
-#endif
 using ObbeNo.Domain.PrimaryServiceRegistry;
 using ObbeNo.Domain.Utils;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.VolumeSizeValidator;
-#endif
 using ObbeNo.Localization;
 using ObbeNo.MasterService;
 #if NOT_YET_BUILT
@@ -194,25 +188,31 @@ internal static class ServiceRegistration
         services.AddSingleton<IToolsDependencies, ToolsDependencies>();
         services.AddSingleton<IMigrationItemsProvider, MigrationItemsProvider>();
         services.AddSingleton<ITestConnectionDependencies, TestConnectionDependencies>();
+#endif
         services.AddSingleton<IConfigurationFilesManager, ConfigurationFilesManager>();
         services.AddSingleton<ILicenseManager, LicenseManager>();
+#if NOT_YET_BUILT
         services.AddSingleton<IResultsManager, ResultsManager>();
+#endif
+#if NOT_YET_BUILT // its INotifier (ServiceNotifier) is in no file, and nothing in the service resolves INotificationManager
         services.AddSingleton<INotificationManager, NotificationManager>();
+#endif
+#if NOT_YET_BUILT
         services.AddSingleton<IDataAccessDependencies, DataAccessDependencies>();
         services.AddSingleton<IConfigurationHelper, ConfigurationHelper>();
+#endif
         services.AddSingleton<IConnectionConfigurationHelper, ConnectionConfigurationHelper>();
         services.AddSingleton<IConfigurationPreprocessor, ConfigurationPreprocessor>();
         services.AddSingleton<IEmailNotificationsManager, EmailNotificationsManager>();
+#if NOT_YET_BUILT
         services.AddSingleton<IVolumeSizeValidator, VolumeSizeValidator>();
+#endif
         services.AddSingleton<IVolumeCapRequester, VolumeCapRequester>();
         services.AddSingleton<IOfficeCoExistenceUtils, OfficeCoExistenceUtils>();
-#endif
         services.AddSingleton<ICacheProvider, MemoryCacheProvider>();
         services.AddSingleton<ICacheManager, CacheManager>();
-#if NOT_YET_BUILT
         services.AddSingleton<IHtmlMailReportWriter, HtmlMailReportWriter>();
         services.AddSingleton<ICsvMailReportWriter, CsvMailReportWriter>();
-#endif
         services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
 #if NOT_YET_BUILT
         services.AddSingleton<IMigrationDependencies, MigrationDependencies>();
@@ -294,11 +294,9 @@ internal static class ServiceRegistration
         services.AddSingleton<IBatchConfigSettingsHasher, BatchConfigSettingsHasher>();
 #endif
 
-#if NOT_YET_BUILT
         services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
         services.AddSingleton<IMigrationHistoryWorkerManager, MigrationHistoryWorkerManager>();
         services.AddSingleton<ISharedFolderOwnerRecognizerFactory, SharedFolderOwnerRecognizerFactory>();
-#endif
 
 #if NOT_YET_BUILT
         services.AddSingleton<IMigrationUtil, MigrationUtil>();
@@ -307,28 +305,24 @@ internal static class ServiceRegistration
         services.AddSingleton<IReadinessScannerFactory, ReadinessScannerFactory>();
 #endif
 
-#if NOT_YET_BUILT
         services.AddSingleton<IGroupExporterHelperFactory, GroupExporterHelperFactory>();
+#if NOT_YET_BUILT
         services.AddSingleton<IDomainItemsCollectorFactory, DomainItemsCollectorFactory>();
+#endif
         services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
         services.AddSingleton<IEnvironmentScanReportGeneratorFactory, EnvironmentScanReportGeneratorFactory>();
         services.AddSingleton<IEnvironmentStatisticsAggregatorFactory, EnvironmentStatisticsAggregatorFactory>();
         services.AddSingleton<IHtmlFileReportWriterFactory, HtmlFileReportWriterFactory>();
-#endif
 
-#if NOT_YET_BUILT
         services.AddSingleton<IDbAccessCreator, DbAccessCreator>();
-#endif
         // The full name selects the interface from the OAuth.Microsoft namespace. Shortening it
         // may bind a different type with the same simple name from the imported namespaces.
-#if NOT_YET_BUILT
         services.AddSingleton<
             MelveVia.Migrate.Migration.Core.OAuth.Microsoft.IMicrosoftTokenManagerFactory,
             MicrosoftTokenManagerFactory>();
         services.AddSingleton<IOAuthTokenGenerator, OAuthTokenGenerator>();
         services.AddSingleton<IMicrosoftGraphTokenProvider, MicrosoftGraphTokenProvider>();
         services.AddSingleton<IAzureStorageBlobContainerProviderFactory, AzureStorageBlobContainerProviderFactory>();
-#endif
         services.AddSingleton<IServiceJwtProvider, ServiceJwtProvider>();
         services.AddSingleton<IGrpcClientsFactory, GrpcClientsFactory>();
         services.AddSingleton<IGrpcServicesFactory, GrpcServicesFactory>();
@@ -336,7 +330,6 @@ internal static class ServiceRegistration
         services.AddSingleton<INotifier, ServiceNotifier>();
 #endif
         services.AddSingleton<ILogProviderFactory, LogProviderFactory>();
-#if NOT_YET_BUILT
         services.AddSingleton<IFailedItemManager, FailedItemManager>();
         services.AddSingleton<IServerLicenseVerifier, ServerLicenseVerifier>();
         services.AddSingleton<IItemResultSaveStrategy, ItemResultSaveStrategy>();
@@ -344,7 +337,6 @@ internal static class ServiceRegistration
         services.AddSingleton<IConnectionEncryption, ConnectionEncryption>();
         services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
         services.AddSingleton<IUserTotalStatisticsDispatcherFactory, UserTotalStatisticsDispatcherFactory>();
-#endif
         services.AddSingleton<IStatisticsManager, StatisticsManager>();
         services.AddSingleton<IAuditManager, AuditManager>();
         services.AddSingleton<IFeaturesConfiguration, FeaturesConfiguration>();
@@ -352,13 +344,13 @@ internal static class ServiceRegistration
         services.AddSingleton<IConnectionStringProvider, ConnectionStringProvider>();
 #if NOT_YET_BUILT
         services.AddSingleton<IPlatformConnectionFilesManager, PlatformConnectionFilesManager>();
+#endif
         services.AddSingleton<IFailedItemSynchronizer, FailedItemSynchronizer>();
+#if NOT_YET_BUILT
         services.AddSingleton<IRedisHeartbeatService, RedisHeartbeatService>();
 #endif
         services.AddSingleton<IMigrationResultRepository, MigrationResultHddRepository>();
-#if NOT_YET_BUILT
         services.AddSingleton<IFailedItemsProvider, FailedItemsProvider>();
-#endif
         services.AddSingleton<ICryptoManager, CryptoManager>();
         services.AddSingleton<IServiceSettingsManager, ServiceSettingsManager>();
         services.AddSingleton<IServiceSettingsResolver, ServiceSettingsResolver>();
@@ -390,9 +382,7 @@ internal static class ServiceRegistration
         // Each options type binds to the section with its own name. A missing or misspelled
         // section yields default values without an error.
         services.Configure<FeatureSettings>(configuration.GetSection(nameof(FeatureSettings)));
-#if NOT_YET_BUILT
         services.Configure<NotificationConfiguration>(configuration.GetSection(nameof(NotificationConfiguration)));
-#endif
         services.Configure<ServiceConfig>(configuration.GetSection(nameof(ServiceConfig)));
         services.Configure<GrpcServicePortsConfig>(configuration.GetSection(nameof(GrpcServicePortsConfig)));
         services.Configure<GrpcServiceRetryConfig>(configuration.GetSection(nameof(GrpcServiceRetryConfig)));
@@ -447,9 +437,7 @@ internal static class ServiceRegistration
         services.AddSingleton<IMasterStateRepository, MasterStateRepositoryPostgre>();
         services.AddSingleton<IConfigurationReportRepository, ConfigurationReportRepositoryPostgre>();
         services.AddSingleton<IUserMigrationTimeRepository, UserMigrationTimeRepositoryPostgre>();
-#if NOT_YET_BUILT
         services.AddSingleton<IDomainStatisticsRepository, DomainStatisticsRepositoryPostgre>();
-#endif
         services.AddSingleton<IMigrationTimeRepository, MigrationTimeRepositoryPostgre>();
         services.AddSingleton<IMicrosoftGraphCacheRepository, MicrosoftGraphCacheRepositoryPostgre>();
         services.AddSingleton<IDomainStatisticsSqlDbManager, DomainStatisticsSqlDbManagerPostgre>();
@@ -459,9 +447,7 @@ internal static class ServiceRegistration
         services.AddSingleton<IProjectConnectionRepository, ProjectConnectionRepositoryPostgre>();
         // This is the container's repository factory. The precheck registered above uses its own
         // separately constructed instance instead.
-#if NOT_YET_BUILT
         services.AddSingleton<IRepositoryFactory, RepositoryFactoryPostgre>();
-#endif
         services.AddSingleton<IMigrationReadinessRepository, MigrationReadinessRepositoryPostgre>();
         services.AddSingleton<IDropboxCacheRepository, DropboxCacheRepositoryPostgre>();
         services.AddSingleton<IBoxCacheRepository, BoxCacheRepositoryPostgre>();

@@ -357,9 +357,7 @@ public sealed class MigrationWorker : BackgroundService
             _serviceSettingsResolver.CheckServiceSettings();
             _logger.Info("Loading settings for this service...");
             primaryServiceSettings = _serviceSettingsResolver.GetPrimaryServiceSettings();
-#if NOT_YET_BUILT // waits for the engine's WebRequestHelper (032) to build
             WebRequestHelper.SetSSLValidation(((SecondaryServiceSettings)primaryServiceSettings).ValidateSslCerts);
-#endif
             SetRedisSettings(primaryServiceSettings.RedisLocation);
             EnsureGlobalSettingsAreUpToDate();
             grpcPrimaryMigrationService = _grpcServicesFactory.BuildGrpcPrimaryMigrationService();
@@ -387,9 +385,7 @@ public sealed class MigrationWorker : BackgroundService
             // A non-primary instance loads settings keyed by this machine name. A primary instance
             // reuses the settings already loaded above.
             var secondarySetting = !_serviceConfig.Value.RunPrimaryService ? _serviceSettingsResolver.GetSecondaryServiceSettings(Environment.MachineName) : primaryServiceSettings ?? _serviceSettingsResolver.GetPrimaryServiceSettings();
-#if NOT_YET_BUILT // waits for the engine's WebRequestHelper (032) to build
             WebRequestHelper.SetSSLValidation(secondarySetting.ValidateSslCerts);
-#endif
             _logger.Info("Secondary migration service configuration loaded.");
             grpcSecondaryMigrationService = _grpcServicesFactory.BuildGrpcSecondaryMigrationService();
             grpcSecondaryMigrationService.Start();
@@ -409,7 +405,7 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
-#if NOT_YET_BUILT // waits for the engine's GlobalSettings (032) to build
+#if NOT_YET_BUILT // builds; GlobalSettings reaches its table through DbBase's MutexLocker (Windows ACL), which throws on Linux and would stop every start
             var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
             globalSettings.Load();
             // Re-encryption runs when the stored version is empty or differs from the latest. The
@@ -530,7 +526,6 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
-#if NOT_YET_BUILT // waits for the engine's GlobalSettings (032) to build
             var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
             globalSettings.Load();
             globalSettings.CheckSchema();
@@ -549,7 +544,6 @@ public sealed class MigrationWorker : BackgroundService
             globalSettings.Inst = ConfigurationPreprocessor.EncryptKey(InstanceHelper.GetInstanceId());
             globalSettings.FeatureDummyPlatformEnabled = _featureSettings.Value.FeatureDummyPlatformEnabled;
             globalSettings.Save();
-#endif
         }
         catch (Exception ex)
         {
@@ -590,7 +584,7 @@ public sealed class MigrationWorker : BackgroundService
             // Disposed after the retry loop is cancelled, since CheckForApiStartAttempt calls Set
             // on it.
             manualResetEvent.Dispose();
-#if NOT_YET_BUILT // waits for the engine's RedisConnectionHelper (032) to build
+#if NOT_YET_BUILT // builds; its MutexLocker (Windows ACL) throws on Linux and turns every stop into a failed BackgroundService
             RedisConnectionHelper.Shutdown();
 #endif
             _logger.InfoToEventLog("Migration services were stopped");
@@ -683,7 +677,6 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
-#if NOT_YET_BUILT // waits for the engine's RedisConnectionHelper (032) to build
             // The connection is fetched once and shared by every Redis memory sample. If fetching
             // it throws, neither metrics loop is started and the RAM and Redis token sources stay
             // null.
@@ -698,7 +691,6 @@ public sealed class MigrationWorker : BackgroundService
 
             _metricsScheduler.Start(() => LogRamUsage(), ramInterval, _ramMetricsCancellationTokenSource.Token);
             _metricsScheduler.Start(() => LogRedisMemory(redisConnection), redisInterval, _redisMetricsCancellationTokenSource.Token);
-#endif
         }
         catch (Exception e)
         {
