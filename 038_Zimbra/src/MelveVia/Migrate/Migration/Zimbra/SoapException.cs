@@ -61,7 +61,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
 
                 var t =
                     from el in doc.Descendants(ns + "Text")
-                    select (string)el.Element(ns + "#PCDATA");
+                    select (string)el;
 
                 foreach (string s in t)
                 {
@@ -88,7 +88,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
 
                 var t =
                     from el in doc.Descendants(ns + "Code")
-                    select (string)el.Element(ns + "#PCDATA");
+                    select (string)el;
 
                 foreach (string s in t)
                 {
