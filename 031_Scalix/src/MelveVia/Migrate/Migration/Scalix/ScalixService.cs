@@ -317,11 +317,11 @@ namespace MelveVia.Migrate.Migration.Scalix
                     }
                     else if (rdr.Name.Equals("value"))
                     {
-                        statusValue = rdr.ReadElementContentAsString();
+                        statusValue = rdr.ReadString();
                     }
                     else if (rdr.Name.Equals("text"))
                     {
-                        statusText = rdr.ReadElementContentAsString();
+                        statusText = rdr.ReadString();
                     }
                 }
             }
