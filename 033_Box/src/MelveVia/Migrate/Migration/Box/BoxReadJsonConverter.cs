@@ -30,7 +30,7 @@ public class BoxReadJsonConverter : JsonConverter
 			"folder" => jo.ToObject<BoxFolder>(serializer),
 			"file" => jo.ToObject<BoxFile>(serializer),
 			"web_link" => jo.ToObject<BoxWebLink>(serializer),
-			_ => jo.ToObject<BoxItem>(serializer),
+			_ => jo.ToObject<BoxItem>(),
 		};
 	}
 
