@@ -22,10 +22,10 @@ public static class GmailLabelUtil
 
     public static void ProcessLabels(IList<string> labels, ref IInternalMailMessage mail)
     {
-      // A null list counts as empty, so every flag becomes false and Labels becomes an empty list.
+      // A null list counts as empty, so every flag but IsRead becomes false and Labels becomes an empty list.
       if (labels == null)
         labels = new List<string>();
-      mail.IsRead = labels.Contains("UNREAD");
+      mail.IsRead = !labels.Contains("UNREAD");
       mail.IsDraft = labels.Contains("DRAFT");
       mail.IsFlagged = labels.Contains("STARRED");
       mail.IsInbox = labels.Contains("INBOX");
