@@ -20,6 +20,8 @@ namespace MelveVia.Tests.Microsoft
     // The Exchange connector's own jobs against a mailbox store in a temporary folder (the
     // stand-in's Exchange server): which endpoint the destination signs in to, the source's public
     // folder list, and whose mailbox the import monitor writes to.
+    // Registers services in the global DIProvider: one class of this collection at a time.
+    [Collection("DIProvider")]
     public class ExchangeMailboxJobTests : IDisposable
     {
         private readonly string _store = Directory.CreateTempSubdirectory("exchange-store-").FullName;

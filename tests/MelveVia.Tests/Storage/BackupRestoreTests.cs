@@ -29,6 +29,8 @@ namespace MelveVia.Tests.Storage
     // BackupItemsProvider, restores mail with the Gmail labels of the backup, gives documents their
     // parents' permissions, and reads file content back from the bucket through BackupFileService.
     // The exporters themselves stop at their stores (MutexLocker's Windows ACL) on Linux.
+    // Registers services in the global DIProvider: one class of this collection at a time.
+    [Collection("DIProvider")]
     public class BackupRestoreTests
     {
         private const string Endpoint = "https://backup.test/mails";
