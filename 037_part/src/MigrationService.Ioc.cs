@@ -127,9 +127,7 @@ using ObbeNo.ResultsProvider;
 using ObbeNo.SlaveService;
 using ObbeNo.TestConnectionService;
 using ObbeNo.ToolsService;
-#if NOT_YET_BUILT
 using ObbeNo.ToolsService.DomainItems;
-#endif
 using RestSharp;
 using System;
 #if NOT_YET_BUILT
@@ -306,9 +304,7 @@ internal static class ServiceRegistration
 #endif
 
         services.AddSingleton<IGroupExporterHelperFactory, GroupExporterHelperFactory>();
-#if NOT_YET_BUILT
         services.AddSingleton<IDomainItemsCollectorFactory, DomainItemsCollectorFactory>();
-#endif
         services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
         services.AddSingleton<IEnvironmentScanReportGeneratorFactory, EnvironmentScanReportGeneratorFactory>();
         services.AddSingleton<IEnvironmentStatisticsAggregatorFactory, EnvironmentStatisticsAggregatorFactory>();

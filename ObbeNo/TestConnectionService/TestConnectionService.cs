@@ -3,17 +3,26 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.TestConnection;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using MelveVia.Migrate.Migration.Dropbox.Export;
+using MelveVia.Migrate.Migration.ExchangeWS;
+using MelveVia.Migrate.Migration.Google;
+using MelveVia.Migrate.Migration.Imap;
+using MelveVia.Migrate.Migration.Notes;
+using MelveVia.Migrate.Migration.Oracle.Communications;
 using NLog;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
+using ObbeNo.Domain.Interfaces;
 
 namespace ObbeNo.TestConnectionService;
 
 /// <summary>
 /// Tests a customer's platform connection in the background: the connection must be the
 /// customer's, and no other connection of the customer may name the same platform and domain (a
-/// collision). The test's results are read by its task id until it completes; a stopped test
-/// completes as failed. The platform's own servers are not contacted.
+/// collision), and the platform's own connection test must pass against its server. The test's
+/// results are read by its task id until it completes; a stopped test completes as failed.
 /// </summary>
 public class TestConnectionService : ITestConnectionService
 {
@@ -21,12 +30,17 @@ public class TestConnectionService : ITestConnectionService
 
     private readonly IPlatformConnectionRepository _platformConnectionRepository;
     private readonly IConfigurationRepository _configurationRepository;
+    private readonly IConnectionConfigurationHelper _connectionConfigurationHelper;
+    private readonly IRepositoryFactory _repositoryFactory;
     private readonly ConcurrentDictionary<string, TestRun> _tests = new(StringComparer.OrdinalIgnoreCase);
 
-    public TestConnectionService(IPlatformConnectionRepository platformConnectionRepository, IConfigurationRepository configurationRepository)
+    public TestConnectionService(IPlatformConnectionRepository platformConnectionRepository, IConfigurationRepository configurationRepository,
+        IConnectionConfigurationHelper connectionConfigurationHelper, IRepositoryFactory repositoryFactory)
     {
         _platformConnectionRepository = platformConnectionRepository ?? throw new ArgumentNullException(nameof(platformConnectionRepository));
         _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
+        _connectionConfigurationHelper = connectionConfigurationHelper ?? throw new ArgumentNullException(nameof(connectionConfigurationHelper));
+        _repositoryFactory = repositoryFactory ?? throw new ArgumentNullException(nameof(repositoryFactory));
     }
 
     public Task<TestStartModel> StartTest(TestConnectionRequest request)
@@ -109,6 +123,11 @@ public class TestConnectionService : ITestConnectionService
                 test.Add(result);
             }
 
+            if (!test.Failed)
+            {
+                test.Add(TestPlatform(connection!));
+            }
+
             test.Complete(test.Failed ? new Status(false, "The connection test failed.") : new Status(true));
         }
         catch (OperationCanceledException)
@@ -120,6 +139,62 @@ public class TestConnectionService : ITestConnectionService
             Logger.Error(ex, "The connection test failed");
             test.Complete(new Status(false, ex.Message));
         }
+    }
+
+    /// <summary>
+    /// The connection's settings tested by its platform's own test, as a run would use them.
+    /// </summary>
+    private TestResultModel TestPlatform(PlatformConnectionEntry connection)
+    {
+        var result = new TestResultModel { Id = 3, Name = "Platform", Status = TestConnectionStatus.Success, Message = string.Empty };
+        try
+        {
+            var configuration = _connectionConfigurationHelper.GetConnectionConfiguration(connection.Id, connection.CustomerId);
+            if (connection.ConnectionType != PlatformConnectionType.Source)
+            {
+                result.Status = TestConnectionStatus.Warning;
+                result.Message = $"The platform {(MigrationPlatformImport)connection.Platform} has no connection test of its own.";
+                return result;
+            }
+
+            switch (configuration.MigrationPlatform)
+            {
+                case MigrationPlatformExport.Imap:
+                    // The connection holds the test user's sign-in, no administrator's.
+                    configuration.ImapAuthentication = ImapAuthentication.UserCredentials;
+                    result.Message = string.Join(", ", new ImapUserExporter(configuration).TestConnection());
+                    break;
+                case MigrationPlatformExport.Exchange2007 or MigrationPlatformExport.Exchange2010 or MigrationPlatformExport.Exchange2013
+                    or MigrationPlatformExport.Exchange2016 or MigrationPlatformExport.Exchange2019 or MigrationPlatformExport.ExchangeOnlineArchive
+                    or MigrationPlatformExport.Office365 or MigrationPlatformExport.HostedExchange:
+                    new ExchangeWsUserExporter(configuration).TestConnection();
+                    break;
+                case MigrationPlatformExport.GoogleVault:
+                    new GoogleVaultUserExporter(configuration).TestConnection();
+                    break;
+                case MigrationPlatformExport.Dropbox:
+                    new DropboxUserExporter(configuration, _repositoryFactory).TestConnection();
+                    break;
+                case MigrationPlatformExport.LotusNotes:
+                    new NotesUserExporter(configuration).TestConnection();
+                    break;
+                case MigrationPlatformExport.OracleCommunications:
+                    result.Message = string.Join(", ", new OracleCommunicationsUserExporter(configuration).TestConnection());
+                    break;
+                default:
+                    result.Status = TestConnectionStatus.Warning;
+                    result.Message = $"The platform {configuration.MigrationPlatform} has no connection test of its own.";
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Warn(ex, "The platform test of connection {0} failed", connection.Id);
+            result.Status = TestConnectionStatus.Failed;
+            result.Message = ex.GetBaseException().Message;
+        }
+
+        return result;
     }
 
     private sealed class TestRun

@@ -1,15 +1,34 @@
+using System.Collections.Concurrent;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Azure;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
+using MelveVia.Migrate.Migration.Google;
+using MelveVia.Migrate.Migration.Google.HangoutsApi;
+using MelveVia.Migrate.Migration.Google.Vault;
+using MelveVia.Migrate.Migration.Imap;
+using MelveVia.Migrate.Migration.PowerShell;
 using NLog;
+using ObbeNo.DataAccess;
+using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
+using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.Domain.Interfaces;
+using ObbeNo.ToolsService.DomainItems;
 
 namespace ObbeNo.ToolsService;
 
 /// <summary>
 /// The maintenance tools of the primary service: deleting a batch, an archived project or an
-/// archived run's report, with their files. The tools that act on a platform's token caches,
-/// mappings, spaces, mail folders or PowerShell are not written: they throw NotSupportedException.
+/// archived run's report, with their files; clearing a project's migration history, token caches
+/// and mappings through the engine's stores; a batch's IMAP folders and Google spaces; importing a
+/// batch's items from its source platform; PowerShell scripts and functions; the customer's
+/// centralised logging. A project's tools act on the configurations of its batches.
 /// </summary>
 public class ToolsService : IToolsService
 {
@@ -21,9 +40,21 @@ public class ToolsService : IToolsService
     private readonly ICustomerRepository _customerRepository;
     private readonly IStorageLocationManager _storageLocationManager;
     private readonly IEventsPublisher _eventsPublisher;
+    private readonly IMigrationItemRepository _migrationItemRepository;
+    private readonly IPlatformConnectionRepository _platformConnectionRepository;
+    private readonly IConnectionConfigurationHelper _connectionConfigurationHelper;
+    private readonly IRepositoryFactory _repositoryFactory;
+    private readonly IConnectionFactory _connectionFactory;
+    private readonly IDomainItemsCollectorFactory _domainItemsCollectorFactory;
+    private readonly IPowerShellFunctionExecutor _powerShellFunctionExecutor;
+    private readonly IRetryExecuter _retryExecuter;
+    private readonly ConcurrentDictionary<string, ImportRun> _imports = new(StringComparer.OrdinalIgnoreCase);
 
     public ToolsService(IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IArchiveStatisticMigrationRepository archiveRepository,
-        ICustomerRepository customerRepository, IStorageLocationManager storageLocationManager, IEventsPublisher eventsPublisher)
+        ICustomerRepository customerRepository, IStorageLocationManager storageLocationManager, IEventsPublisher eventsPublisher,
+        IMigrationItemRepository migrationItemRepository, IPlatformConnectionRepository platformConnectionRepository, IConnectionConfigurationHelper connectionConfigurationHelper,
+        IRepositoryFactory repositoryFactory, IConnectionFactory connectionFactory, IDomainItemsCollectorFactory domainItemsCollectorFactory,
+        IPowerShellFunctionExecutor powerShellFunctionExecutor, IRetryExecuter retryExecuter)
     {
         _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
         _projectRepository = projectRepository ?? throw new ArgumentNullException(nameof(projectRepository));
@@ -31,6 +62,14 @@ public class ToolsService : IToolsService
         _customerRepository = customerRepository ?? throw new ArgumentNullException(nameof(customerRepository));
         _storageLocationManager = storageLocationManager ?? throw new ArgumentNullException(nameof(storageLocationManager));
         _eventsPublisher = eventsPublisher ?? throw new ArgumentNullException(nameof(eventsPublisher));
+        _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
+        _platformConnectionRepository = platformConnectionRepository ?? throw new ArgumentNullException(nameof(platformConnectionRepository));
+        _connectionConfigurationHelper = connectionConfigurationHelper ?? throw new ArgumentNullException(nameof(connectionConfigurationHelper));
+        _repositoryFactory = repositoryFactory ?? throw new ArgumentNullException(nameof(repositoryFactory));
+        _connectionFactory = connectionFactory ?? throw new ArgumentNullException(nameof(connectionFactory));
+        _domainItemsCollectorFactory = domainItemsCollectorFactory ?? throw new ArgumentNullException(nameof(domainItemsCollectorFactory));
+        _powerShellFunctionExecutor = powerShellFunctionExecutor ?? throw new ArgumentNullException(nameof(powerShellFunctionExecutor));
+        _retryExecuter = retryExecuter ?? throw new ArgumentNullException(nameof(retryExecuter));
     }
 
     public void DeleteConfigBatch(DeleteConfigBatchEvent request)
@@ -66,6 +105,10 @@ public class ToolsService : IToolsService
         _ = _eventsPublisher.PublishArchivedProjectDeleted(new ArchivedProjectDeletedEvent { ProjectId = project.Id });
     }
 
+    /// <summary>
+    /// The report's files; its Archives row is deleted by the caller, in the transaction that
+    /// holds the row until this call returns.
+    /// </summary>
     public void DeleteMigrationReport(DeleteMigrationReportRequest request)
     {
         ArgumentNullException.ThrowIfNull(request);
@@ -74,56 +117,382 @@ public class ToolsService : IToolsService
             throw new ArgumentException($"Archive {request.ArchiveId} was not found.", nameof(request));
         }
 
-        _archiveRepository.DeleteArchive(request.ArchiveId);
         DeleteFolder(() => _storageLocationManager.GetArchivesFolder(request.ArchiveId));
         Logger.Info("Report of archive {0} deleted by {1}", request.ArchiveId, request.UserId);
     }
 
+    /// <summary>
+    /// Enabled: the customer's centralised-logging connection's storage grants the support access
+    /// and its link becomes the customer's logging URL. Disabled: the access is removed and the URL
+    /// cleared.
+    /// </summary>
     public EnableCentralisedLoggingResponse EnableCentralisedLogging(EnableCentralisedLoggingRequest request)
     {
         ArgumentNullException.ThrowIfNull(request);
+        var connection = _platformConnectionRepository.GetByCustomerId(request.CustomerId)
+            .FirstOrDefault(c => c.ConnectionType == PlatformConnectionType.CentralisedLogging);
+        if (request.Enabled)
+        {
+            var storage = GetLoggingStorage(connection ?? throw new CentralisedLoggingException($"Customer {request.CustomerId} has no centralised logging connection."));
+            _customerRepository.UpdateCloudLoggingUrl(request.CustomerId, storage.AddPolicy());
+        }
+        else
+        {
+            if (connection != null)
+            {
+                GetLoggingStorage(connection).RemoveSupportPolicy();
+            }
+
+            _customerRepository.DeleteCloudLoggingConnectionsByProjectId(request.CustomerId);
+        }
+
         return new EnableCentralisedLoggingResponse { CloudLoggingUrl = _customerRepository.GetById(request.CustomerId)?.CloudLoggingUrl };
     }
 
     /// <summary>
-    /// No import of items from a source platform runs on this service.
+    /// The history that the project's batches (or the one batch the request names) keep for a
+    /// multi-server run: the listed items', or all of it when no item is listed.
     /// </summary>
+    public ActionResult<DeleteMigrationHistoryResult> ClearHistory(ClearHistoryRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        var result = new DeleteMigrationHistoryResult();
+        try
+        {
+            foreach (var configuration in GetConfigurations(request))
+            {
+                var clearAll = request.Ids == null || request.Ids.Count == 0;
+                var userIds = clearAll
+                    ? _migrationItemRepository.GetByConfigurationId(Guid.Parse(configuration.ApplicationName)).Select(i => i.ImportName).Where(n => !string.IsNullOrEmpty(n)).ToList()
+                    : request.Ids;
+                result.DeletedHistoryItems.AddRange(MigrationHistoryServerManager.ClearMultiServer(configuration, userIds, clearAll).DeletedHistoryItems);
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.Error(ex, "Clearing the migration history of project {0} failed", request.ProjectId);
+            return new ActionResult<DeleteMigrationHistoryResult> { Status = new Status(false, ex.Message), Value = result };
+        }
+
+        return new ActionResult<DeleteMigrationHistoryResult>
+        {
+            Status = result.CompletedSuccessFully ? new Status(true) : new Status(false, result.AuditErrorMessage),
+            Value = result
+        };
+    }
+
+    public ActionResult<bool> ClearCacheGoogleToken(DomainToolsRequest request) =>
+        ForEachConfiguration(request, nameof(ClearCacheGoogleToken), c => DbAccessFactory.Create(c, typeof(CachedGoogleToken), InternalBase.AdminId).Clear());
+
+    public ActionResult<bool> ClearCacheOffice365Token(DomainToolsRequest request) =>
+        ForEachConfiguration(request, nameof(ClearCacheOffice365Token), c => DbAccessFactory.Create(c, typeof(MicrosoftAccessTokenCache), "MicrosoftAPIOAuth").Clear());
+
+    public ActionResult<bool> ClearCacheDropboxToken(DomainToolsRequest request) =>
+        ForEachConfiguration(request, nameof(ClearCacheDropboxToken), DropboxDatabaseHelper.Clear);
+
+    public ActionResult<bool> ClearCacheBoxToken(DomainToolsRequest request) =>
+        ForEachConfiguration(request, nameof(ClearCacheBoxToken), c => new BoxOAuthCache(c, string.Empty).Clear());
+
+    /// <summary>
+    /// The tokens and sign-in data that the connection's Dropbox token manager keeps for it.
+    /// </summary>
+    public ActionResult<bool> ClearConnectionDropboxTokens(ClearConnectionDropboxTokensRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        return Run(nameof(ClearConnectionDropboxTokens), () =>
+            _repositoryFactory.BuildAuthDataRepository(_connectionFactory.ConnectionString, InstanceHelper.GetInstanceId()).Delete(request.ConnectionId));
+    }
+
+    /// <summary>
+    /// The document mappings of the import domains of the project's batches.
+    /// </summary>
+    public ActionResult<bool> ClearGoogleDriveMappings(DomainToolsRequest request) =>
+        Run(nameof(ClearGoogleDriveMappings), () =>
+        {
+            foreach (var domain in GetConfigurations(request).Select(c => c.ImportDomain).Where(d => !string.IsNullOrEmpty(d)).Distinct(StringComparer.OrdinalIgnoreCase))
+            {
+                new RepositoryFactoryPostgre().BuildIInternalDocumentMappingRepository(_connectionFactory.ConnectionString, domain).DeleteDocumentMappings();
+            }
+        });
+
+    /// <summary>
+    /// The Vault matters recorded for each item of the project's batches.
+    /// </summary>
+    public ActionResult<bool> ClearGoogleVaultMappings(DomainToolsRequest request) =>
+        ForEachConfiguration(request, nameof(ClearGoogleVaultMappings), configuration =>
+        {
+            var vault = new GoogleVaultDbAccess(configuration);
+            foreach (var userId in _migrationItemRepository.GetByConfigurationId(Guid.Parse(configuration.ApplicationName)).Select(i => i.ImportName).Where(n => !string.IsNullOrEmpty(n)))
+            {
+                foreach (var matter in vault.GetMatters(userId).ToList())
+                {
+                    vault.DeleteMatter(matter.Id, userId);
+                }
+            }
+        });
+
+    /// <summary>
+    /// The folders of the batch's IMAP source, as its connection test lists them.
+    /// </summary>
+    public ActionResult<List<string>> GetImapFolders(BaseToolsRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        try
+        {
+            return new ActionResult<List<string>> { Status = new Status(true), Value = new ImapUserExporter(LoadConfiguration(request.ConfigurationId)).TestConnection() };
+        }
+        catch (Exception ex)
+        {
+            Logger.Error(ex, "Listing the IMAP folders of batch {0} failed", request.ConfigurationId);
+            return new ActionResult<List<string>> { Status = new Status(false, ex.Message), Value = new List<string>() };
+        }
+    }
+
+    /// <summary>
+    /// Deletes the listed spaces of the Google destination of the project's batches, as its
+    /// administrator.
+    /// </summary>
+    public ActionResult<DeleteGoogleSpaceResult> DeleteGoogleSpaces(DeleteGoogleSpaceRequest googleSpaceRequest)
+    {
+        ArgumentNullException.ThrowIfNull(googleSpaceRequest);
+        var result = new DeleteGoogleSpaceResult();
+        var configuration = GetConfigurations(googleSpaceRequest).FirstOrDefault(c => c.MigrationPlatformImport == MigrationPlatformImport.GoogleAppsMigration);
+        if (configuration == null)
+        {
+            return new ActionResult<DeleteGoogleSpaceResult> { Status = new Status(false, $"Project {googleSpaceRequest.ProjectId} has no batch into Google Workspace."), Value = result };
+        }
+
+        IGoogleHangoutsServiceWrapper chat = new GoogleHangoutsServiceWrapper(configuration, configuration.GMailAdminName, false, isAdmin: true);
+        foreach (var spaceName in googleSpaceRequest.Ids ?? new List<string>())
+        {
+            var item = new DeleteGoogleSpaceItemResult { ItemId = spaceName, Success = true };
+            try
+            {
+                chat.DeleteSpace(spaceName);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex, "Deleting space {0} failed", spaceName);
+                item.Success = false;
+                item.ExceptionMessage = ex.Message;
+            }
+
+            result.DeletedSpaces.Add(item);
+        }
+
+        return new ActionResult<DeleteGoogleSpaceResult> { Status = new Status(!result.FailedItems.Any(), result.FailedItems.Any() ? result.AuditErrorMessage : null), Value = result };
+    }
+
+    /// <summary>
+    /// Starts reading the batch's users and groups from its source platform in the background;
+    /// each becomes an item of the batch (one the batch holds under the same export name is kept,
+    /// or overwritten when the request says so).
+    /// </summary>
+    public ActionResult<ImportMigrationItemsState> RunImportMigrationItems(ImportMigrationItemsFromSourceRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        Configuration configuration;
+        try
+        {
+            configuration = LoadConfiguration(request.ConfigurationId);
+        }
+        catch (Exception ex)
+        {
+            return new ActionResult<ImportMigrationItemsState> { Status = new Status(false, ex.Message), Value = ImportMigrationItemsState.None };
+        }
+
+        var run = new ImportRun();
+        var key = request.ConfigurationId.ToString();
+        if (_imports.TryGetValue(key, out var running) && running.State == ImportMigrationItemsState.InProgress)
+        {
+            return new ActionResult<ImportMigrationItemsState> { Status = new Status(false, $"Items of batch {key} are being imported."), Value = running.State };
+        }
+
+        _imports[key] = run;
+        _ = Task.Run(() => Import(run, configuration, request.ConfigurationId, request.Overwrite));
+        return new ActionResult<ImportMigrationItemsState> { Status = new Status(true), Value = run.State };
+    }
+
     public ActionResult<ImportMigrationItemsState> CheckImportMigrationState(string configurationId) =>
-        new() { Status = new Status(true), Value = ImportMigrationItemsState.None };
+        _imports.TryGetValue(configurationId ?? string.Empty, out var run)
+            ? new ActionResult<ImportMigrationItemsState> { Status = new Status(run.Error == null, run.Error), Value = run.State }
+            : new ActionResult<ImportMigrationItemsState> { Status = new Status(true), Value = ImportMigrationItemsState.None };
 
     public void CancelImportMigrationItems(string configurationId)
     {
+        if (_imports.TryGetValue(configurationId ?? string.Empty, out var run))
+        {
+            run.Cancellation.Cancel();
+        }
     }
 
-    public ActionResult<DeleteMigrationHistoryResult> ClearHistory(ClearHistoryRequest request) => throw NotWritten(nameof(ClearHistory));
+    /// <summary>
+    /// Runs the script in a PowerShell session of its own, its replacement variables written into
+    /// it as the worker's scripts take them; the output comes back as text.
+    /// </summary>
+    public ActionResult<PowerShellReturnOutput> RunPowerShellScript(ExecutePowershellParametersDto parameters)
+    {
+        ArgumentNullException.ThrowIfNull(parameters);
+        var executer = new PowerShellExecuter();
+        try
+        {
+            var variables = (parameters.ReplacementVars ?? new List<KeyValuePair<string, string>>()).Select(v => new NameValueStringPair { Name = v.Key, Value = v.Value }).ToList();
+            return new ActionResult<PowerShellReturnOutput> { Status = new Status(true), Value = new PowerShellReturnOutput { Value = executer.PipelineInvokeLegacy(parameters.Script, variables) } };
+        }
+        catch (Exception ex) when (!parameters.ThrowException)
+        {
+            Logger.Error(ex, "Step {0}: the PowerShell script failed", parameters.Step);
+            return new ActionResult<PowerShellReturnOutput> { Status = new Status(false, ex.Message) };
+        }
+        finally
+        {
+            executer.Dispose();
+        }
+    }
 
-    public ActionResult<bool> ClearCacheGoogleToken(DomainToolsRequest request) => throw NotWritten(nameof(ClearCacheGoogleToken));
+    public ActionResult<PowerShellReturnOutput> RunPowerShellFunction(PowerShellFunctionContext context, TimeSpan? timeout = default)
+    {
+        ArgumentNullException.ThrowIfNull(context);
+        return ToOutput(_powerShellFunctionExecutor.Execute(context));
+    }
 
-    public ActionResult<bool> ClearCacheOffice365Token(DomainToolsRequest request) => throw NotWritten(nameof(ClearCacheOffice365Token));
+    /// <summary>
+    /// Runs the function in the background; when it ends, its output goes to the web API as the
+    /// function's stop event, with the request's ids and context.
+    /// </summary>
+    public ActionResult<PowerShellReturnOutput> StartPowerShellFunction(StartPowerShellFunction request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        ArgumentNullException.ThrowIfNull(request.Context);
+        _ = Task.Run(() =>
+        {
+            var run = Task.Run(() => ToOutput(_powerShellFunctionExecutor.Execute(request.Context)));
+            var output = request.Timeout == null || run.Wait(request.Timeout.Value)
+                ? run.Result
+                : new ActionResult<PowerShellReturnOutput> { Status = new Status(false, $"The function {request.Context.Function} did not end within {request.Timeout}.") };
+            return _eventsPublisher.PublishStopPowerShellFunction(new StopPowerShellFunction
+            {
+                Id = request.Id,
+                CustomerId = request.CustomerId,
+                UserId = request.UserId,
+                ConfigurationId = request.ConfigurationId,
+                ProjectId = request.ProjectId,
+                PlatformConnectionId = request.PlatformConnectionId,
+                Context = request.Context,
+                ContextParameters = request.ContextParameters,
+                Output = output
+            });
+        });
+        return new ActionResult<PowerShellReturnOutput> { Status = new Status(true), Value = new PowerShellReturnOutput { Value = request.Id } };
+    }
 
-    public ActionResult<bool> ClearCacheDropboxToken(DomainToolsRequest request) => throw NotWritten(nameof(ClearCacheDropboxToken));
+    private static ActionResult<PowerShellReturnOutput> ToOutput(PowerShellFunctionResult result) => new()
+    {
+        Status = result.Success && result.Errors.Length == 0 ? new Status(true) : new Status(false, string.Join(Environment.NewLine, result.Errors)),
+        Value = new PowerShellReturnOutput { Value = result.ToString() }
+    };
 
-    public ActionResult<bool> ClearConnectionDropboxTokens(ClearConnectionDropboxTokensRequest request) => throw NotWritten(nameof(ClearConnectionDropboxTokens));
+    private void Import(ImportRun run, Configuration configuration, Guid configurationId, bool overwrite)
+    {
+        try
+        {
+            var items = _domainItemsCollectorFactory.Create(configuration, run.Cancellation.Token).GetDomainItems();
+            var existing = _migrationItemRepository.GetByConfigurationId(configurationId).ToList();
+            var found = (items.Users ?? new HashSet<string>()).Select(u => (Name: u, Type: UserType.User))
+                .Concat(items.Groups.Keys.Select(g => (Name: g, Type: UserType.Group)));
+            foreach (var (name, type) in found)
+            {
+                run.Cancellation.Token.ThrowIfCancellationRequested();
+                var importName = name;
+                DomainReplacer.ReplaceDomainAddreses(ref importName, DomainReplacementType.User, configuration);
+                var stored = existing.FirstOrDefault(i => string.Equals(i.ExportName, name, StringComparison.OrdinalIgnoreCase));
+                var item = stored ?? new MigrationItem { ConfigurationId = configurationId, IdField = Guid.NewGuid().ToString(), ExportName = name, Migrate = true, Mail = true };
+                if (stored != null && !overwrite)
+                {
+                    continue;
+                }
 
-    public ActionResult<bool> ClearCacheBoxToken(DomainToolsRequest request) => throw NotWritten(nameof(ClearCacheBoxToken));
+                item.ExportType = type;
+                item.ImportType = type;
+                item.ImportName = importName;
+                if (stored == null)
+                {
+                    item.Id = _migrationItemRepository.Insert(item);
+                }
+                else
+                {
+                    _migrationItemRepository.Update(item);
+                }
+            }
 
-    public ActionResult<bool> ClearGoogleDriveMappings(DomainToolsRequest request) => throw NotWritten(nameof(ClearGoogleDriveMappings));
+            run.State = ImportMigrationItemsState.Completed;
+        }
+        catch (OperationCanceledException)
+        {
+            run.State = ImportMigrationItemsState.None;
+        }
+        catch (Exception ex)
+        {
+            Logger.Error(ex, "Importing the items of batch {0} failed", configurationId);
+            run.Error = ex.GetBaseException().Message;
+            run.State = ImportMigrationItemsState.None;
+        }
+    }
 
-    public ActionResult<bool> ClearGoogleVaultMappings(DomainToolsRequest request) => throw NotWritten(nameof(ClearGoogleVaultMappings));
+    private ILoggingStorageService GetLoggingStorage(PlatformConnectionEntry connection)
+    {
+        var configuration = _connectionConfigurationHelper.GetConnectionConfiguration(connection.Id, connection.CustomerId);
+        return configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleCloudStorage
+            ? new GoogleLoggerStorageService(configuration, _retryExecuter)
+            : new AzureLoggingStorageService(configuration, _retryExecuter);
+    }
 
-    public ActionResult<List<string>> GetImapFolders(BaseToolsRequest request) => throw NotWritten(nameof(GetImapFolders));
+    private Configuration LoadConfiguration(Guid configurationId)
+    {
+        var entry = _configurationRepository.GetById(configurationId)
+                    ?? throw new ArgumentException($"Migration {configurationId} was not found.", nameof(configurationId));
+        return ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+    }
 
-    public ActionResult<ImportMigrationItemsState> RunImportMigrationItems(ImportMigrationItemsFromSourceRequest request) => throw NotWritten(nameof(RunImportMigrationItems));
+    /// <summary>
+    /// The batch the request names by its application name, else every batch of the project that
+    /// has a configuration.
+    /// </summary>
+    private List<Configuration> GetConfigurations(DomainToolsRequest request)
+    {
+        if (Guid.TryParse(request.ApplicationName, out var configurationId))
+        {
+            return new List<Configuration> { LoadConfiguration(configurationId) };
+        }
 
-    public ActionResult<PowerShellReturnOutput> RunPowerShellScript(ExecutePowershellParametersDto parameters) => throw NotWritten(nameof(RunPowerShellScript));
+        return _configurationRepository.GetConfigurationsByProjectId(request.ProjectId, false)
+            .Where(c => !string.IsNullOrEmpty(c.Configuration))
+            .Select(c => ConfigurationUtils.DeserializeConfiguration(c.Configuration, c.Id, false))
+            .ToList();
+    }
 
-    public ActionResult<PowerShellReturnOutput> RunPowerShellFunction(PowerShellFunctionContext context, TimeSpan? timeout = default) => throw NotWritten(nameof(RunPowerShellFunction));
+    private ActionResult<bool> ForEachConfiguration(DomainToolsRequest request, string tool, Action<Configuration> action)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        return Run(tool, () => GetConfigurations(request).ForEach(action));
+    }
 
-    public ActionResult<PowerShellReturnOutput> StartPowerShellFunction(StartPowerShellFunction request) => throw NotWritten(nameof(StartPowerShellFunction));
-
-    public ActionResult<DeleteGoogleSpaceResult> DeleteGoogleSpaces(DeleteGoogleSpaceRequest googleSpaceRequest) => throw NotWritten(nameof(DeleteGoogleSpaces));
-
-    private static NotSupportedException NotWritten(string tool) => new($"The tool {tool} is not written.");
+    /// <summary>
+    /// A failed tool answers its error, which the caller reports.
+    /// </summary>
+    private static ActionResult<bool> Run(string tool, Action action)
+    {
+        try
+        {
+            action();
+            return new ActionResult<bool> { Status = new Status(true), Value = true };
+        }
+        catch (Exception ex)
+        {
+            Logger.Error(ex, "The tool {0} failed", tool);
+            return new ActionResult<bool> { Status = new Status(false, ex.Message), Value = false };
+        }
+    }
 
     /// <summary>
     /// Deletes the folder and what it holds; a failure is logged, the deletion of the records
@@ -144,5 +513,17 @@ public class ToolsService : IToolsService
         {
             Logger.Warn(ex, "Failed to delete folder {0}", folder);
         }
+    }
+
+    /// <summary>
+    /// An import of a batch's items: its state and the cancellation that stops it.
+    /// </summary>
+    private sealed class ImportRun
+    {
+        public volatile ImportMigrationItemsState State = ImportMigrationItemsState.InProgress;
+
+        public volatile string Error;
+
+        public CancellationTokenSource Cancellation { get; } = new();
     }
 }

@@ -448,3 +448,8 @@ public class Media : IDirectResponseSchema
 
     public virtual string ETag { get; set; }
 }
+
+public class Empty : IDirectResponseSchema
+{
+    public virtual string ETag { get; set; }
+}

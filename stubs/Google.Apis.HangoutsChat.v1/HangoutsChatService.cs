@@ -47,6 +47,8 @@ public class SpacesResource(IClientService service)
 
     public virtual PatchRequest Patch(Space body, string name) => new(service, body, name);
 
+    public virtual DeleteRequest Delete(string name) => new(service, name);
+
     public class ListRequest(IClientService service)
         : LocalApiRequest<ListSpacesResponse>(service, "GET", "v1/spaces", null)
     {
@@ -107,6 +109,16 @@ public class SpacesResource(IClientService service)
 
         [RequestParameter("updateMask", RequestParameterType.Query)]
         public virtual string UpdateMask { get; set; }
+
+        [RequestParameter("useAdminAccess", RequestParameterType.Query)]
+        public virtual bool? UseAdminAccess { get; set; }
+    }
+
+    public class DeleteRequest(IClientService service, string name)
+        : LocalApiRequest<Empty>(service, "DELETE", "v1/{+name}", null)
+    {
+        [RequestParameter("name", RequestParameterType.Path)]
+        public virtual string Name { get; } = name;
 
         [RequestParameter("useAdminAccess", RequestParameterType.Query)]
         public virtual bool? UseAdminAccess { get; set; }

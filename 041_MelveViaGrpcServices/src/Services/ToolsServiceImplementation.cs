@@ -73,16 +73,19 @@ namespace MelveVia.Grpc.Services.Services
         }
 
         /// <summary>
-        /// Only the request is null-checked here, not the context. The reply is always Ok and
-        /// IToolsService is never called, so the request's contents have no effect.
+        /// Only the request is null-checked here, not the context. The reply carries the
+        /// customer's logging URL that IToolsService gives; its status is Ok whenever the call
+        /// returns.
         /// </summary>
         public override async Task<EnableCentralLoggingResponse> EnableCentralisedLogging(EnableCentralLoggingRequest request, ServerCallContext context)
         {
             EnsureArg.IsNotNull(request, nameof(request));
-            return await Grpcexecuter().Execute(requestEnable => new ValueTask<EnableCentralLoggingResponse>(new EnableCentralLoggingResponse()
+            return await Grpcexecuter().Execute(requestEnable =>
             {
-                ResponseStatus = new ResponseStatus() { Status = Proto.Enums.Status.Ok }
-            }), request, GetExecutionKey(StringCache.gi(-1159027788)));
+                var response = _toolsService.EnableCentralisedLogging(requestEnable.FromGrpcModel()).ToGrpcModel();
+                response.ResponseStatus = new ResponseStatus() { Status = Proto.Enums.Status.Ok };
+                return new ValueTask<EnableCentralLoggingResponse>(response);
+            }, request, GetExecutionKey(StringCache.gi(-1159027788)));
         }
 
         public override async Task<ToolResponseStatus> ClearCacheBoxToken(ClearCacheBoxTokenRequest request, ServerCallContext context)

@@ -29,4 +29,10 @@ public class CustomerRepositoryPostgre : RepositoryPostgreBase, ICustomerReposit
         return connection.QuerySingleOrDefault<CustomerEntry>(
             "UPDATE Customers SET CloudLoggingUrl = NULL WHERE Id = @customerId RETURNING *", new { customerId });
     }
+
+    public void UpdateCloudLoggingUrl(Guid customerId, string cloudLoggingUrl)
+    {
+        using var connection = OpenConnection();
+        connection.Execute("UPDATE Customers SET CloudLoggingUrl = @cloudLoggingUrl WHERE Id = @customerId", new { customerId, cloudLoggingUrl });
+    }
 }

@@ -74,6 +74,24 @@ public class ConnectionConfigurationHelper : IConnectionConfigurationHelper
         }
     }
 
+    public Configuration GetConnectionConfiguration(int connectionId, Guid customerId)
+    {
+        var connection = GetCustomerConnection(connectionId, customerId);
+        var configuration = new Configuration();
+        if (connection.ConnectionType == PlatformConnectionType.Source)
+        {
+            configuration.MigrationPlatform = (MigrationPlatformExport)connection.Platform;
+            ConnectionConfigMapHelper.Apply(configuration, ReadSettings(connection), PlatformConnectionType.Source);
+        }
+        else
+        {
+            configuration.MigrationPlatformImport = (MigrationPlatformImport)connection.Platform;
+            ConnectionConfigMapHelper.Apply(configuration, ReadSettings(connection), PlatformConnectionType.Destination);
+        }
+
+        return configuration;
+    }
+
     private PlatformConnectionEntry GetCustomerConnection(int connectionId, Guid customerId)
     {
         var connection = _platformConnectionRepository.GetById(connectionId);

@@ -17,4 +17,10 @@ public interface IConnectionConfigurationHelper
     /// Copies the files of the two connections to the batch's files.
     /// </summary>
     void MergeConnectionFiles(int sourceConnectionId, int destinationConnectionId, Guid configurationId);
+
+    /// <summary>
+    /// A new configuration with the platform and settings of one connection of the customer, on
+    /// the side the connection takes (a centralised-logging connection's storage as the destination).
+    /// </summary>
+    Configuration GetConnectionConfiguration(int connectionId, Guid customerId);
 }

@@ -38,5 +38,10 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces
         /// Counts the mappings for the given import name.
         /// </summary>
         long CountDocumentMappingsForUser(string importName);
+
+        /// <summary>
+        /// Deletes every mapping of the domain.
+        /// </summary>
+        void DeleteDocumentMappings();
     }
 }

@@ -12,4 +12,9 @@ public interface ICustomerRepository
     /// Turns the customer's centralised logging off and returns the customer as it is now.
     /// </summary>
     CustomerEntry? DeleteCloudLoggingConnectionsByProjectId(Guid customerId);
+
+    /// <summary>
+    /// Sets the customer's centralised logging URL.
+    /// </summary>
+    void UpdateCloudLoggingUrl(Guid customerId, string cloudLoggingUrl);
 }

@@ -128,4 +128,10 @@ CREATE OR REPLACE FUNCTION CountInternalDocumentMappingsForUser(p_import_name te
 RETURNS bigint LANGUAGE sql STABLE AS $$
     SELECT count(*) FROM ""InternalDocumentRecord"" WHERE ""UserId"" = p_import_name
 $$;";
+
+    public static string DeleteInternalDocumentMappings() => @"
+CREATE OR REPLACE FUNCTION DeleteInternalDocumentMappings()
+RETURNS void LANGUAGE sql AS $$
+    DELETE FROM ""InternalDocumentRecord""
+$$;";
 }

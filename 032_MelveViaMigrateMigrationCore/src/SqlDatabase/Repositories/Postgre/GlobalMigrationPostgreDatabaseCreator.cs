@@ -87,6 +87,7 @@ END $$;";
                          CustomPostgreDatabaseFunctions.GetInternalDocumentMappings,
                          CustomPostgreDatabaseFunctions.GetDeduplicatedInternalDocumentRecordsForUser,
                          CustomPostgreDatabaseFunctions.CountInternalDocumentMappingsForUser,
+                         CustomPostgreDatabaseFunctions.DeleteInternalDocumentMappings,
                      })
             {
                 connection.Execute(function());

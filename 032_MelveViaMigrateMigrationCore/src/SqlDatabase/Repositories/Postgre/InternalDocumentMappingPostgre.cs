@@ -75,4 +75,9 @@ public class InternalDocumentMappingPostgre : BaseRepositoryPostgre<InternalDocu
             nameof(CustomPostgreDatabaseFunctions.CountInternalDocumentMappingsForUser),
             new { importName = importName });
     }
+
+    public void DeleteDocumentMappings()
+    {
+        ExecuteFunction(nameof(CustomPostgreDatabaseFunctions.DeleteInternalDocumentMappings), null);
+    }
 }

@@ -624,5 +624,17 @@ namespace MelveVia.Migrate.Migration.Google.HangoutsApi
 
             return request.ExecuteWithRetry(_configuration);
         }
+
+        /// <summary>
+        /// As an administrator the space is deleted with admin access, whoever its members are.
+        /// </summary>
+        public void DeleteSpace(string spaceName)
+        {
+            ThrowIf.Argument.IsEmpty(spaceName, nameof(spaceName));
+            SpacesResource.DeleteRequest request = _service.Spaces.Delete(spaceName);
+            request.UseAdminAccess = IsAdmin ? true : null;
+            request.ExecuteWithRetry(_configuration);
+            _logger.Trace("Deleted space: {spaceName}", spaceName);
+        }
     }
 }

@@ -70,4 +70,9 @@ public interface IGoogleHangoutsServiceWrapper
     /// The update mask names the fields of the space to change.
     /// </summary>
     Space UpdateSpace(string spaceName, Space space, string updateMask);
+
+    /// <summary>
+    /// Deletes the space with its messages and members.
+    /// </summary>
+    void DeleteSpace(string spaceName);
 }
