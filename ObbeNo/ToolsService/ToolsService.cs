@@ -262,12 +262,13 @@ public class ToolsService : IToolsService
             return new ActionResult<DeleteGoogleSpaceResult> { Status = new Status(false, $"Project {googleSpaceRequest.ProjectId} has no batch into Google Workspace."), Value = result };
         }
 
-        IGoogleHangoutsServiceWrapper chat = new GoogleHangoutsServiceWrapper(configuration, configuration.GMailAdminName, false, isAdmin: true);
+        IGoogleHangoutsServiceWrapper chat = null;
         foreach (var spaceName in googleSpaceRequest.Ids ?? new List<string>())
         {
             var item = new DeleteGoogleSpaceItemResult { ItemId = spaceName, Success = true };
             try
             {
+                chat ??= new GoogleHangoutsServiceWrapper(configuration, configuration.GMailAdminName, false, isAdmin: true);
                 chat.DeleteSpace(spaceName);
             }
             catch (Exception ex)

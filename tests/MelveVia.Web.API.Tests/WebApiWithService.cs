@@ -11,7 +11,7 @@ namespace MelveVia.Web.API.Tests
     // The started web API with the migration service (037) started as its README says, from its own
     // output folder, on the same database and free ports that the web API's settings name; the web
     // API's gRPC clients find the primary through the master registry.
-    public sealed class WebApiWithService : WebApiHost
+    public class WebApiWithService : WebApiHost
     {
         private readonly int _primaryPort = FreePort(), _secondaryPort = FreePort(), _resultsPort = FreePort();
         private readonly StringBuilder _output = new();
