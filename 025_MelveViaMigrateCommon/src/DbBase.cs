@@ -194,9 +194,9 @@ namespace MelveVia.Migrate.Common
                     _logger.Warn("The database filename is: {FileName}", dataSource);
                 }
 
-                // Every SQLite data source gets the long-path prefix, and
-                // GetSqliteDataSourceFileLocation removes it again.
-                _connectionStringHelper.AddOrUpdate("data source", @"\\\\?\" + dataSource);
+                // Every SQLite data source on Windows gets the long-path prefix, and
+                // GetSqliteDataSourceFileLocation removes it again; other systems have no such prefix.
+                _connectionStringHelper.AddOrUpdate("data source", (OperatingSystem.IsWindows() ? @"\\\\?\" : "") + dataSource);
             }
 
             return _connectionStringHelper.GetConnectionString();

@@ -176,22 +176,22 @@ public class FolderContext
     public string GetDomainHistoryFolder(string domainName)
     {
         // Domain paths always sit under CommonApplicationData and ignore the configured storage
-        // location and custom folder. The backslashes tie them to Windows.
+        // location and custom folder.
         string baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-            + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
-        return $"{baseFolder}{DomainsFolderPart}{domainName}\\{HistoryFolderPart}";
+            + $"{Path.DirectorySeparatorChar}{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}{Path.DirectorySeparatorChar}";
+        return $"{baseFolder}{DomainsFolderPart}{domainName}{Path.DirectorySeparatorChar}{HistoryFolderPart}";
     }
 
     public string GetDomainFailedItemFolder(string domainName, string configurationId)
     {
-        string baseFolder = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
+        string baseFolder = $"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}{Path.DirectorySeparatorChar}{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}{Path.DirectorySeparatorChar}";
         return $"{baseFolder}{DomainsFolderPart}{domainName}{Path.DirectorySeparatorChar}{FailedItemsFolderPart}{configurationId}{Path.DirectorySeparatorChar}";
     }
 
     public string GetDomainFailedItemFileFolder(string domainName)
     {
         string baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-            + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
+            + $"{Path.DirectorySeparatorChar}{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}{Path.DirectorySeparatorChar}";
         // Unlike the other domain paths, this one has no trailing separator.
         return $"{baseFolder}{FailedItemFilesFolderPart}{domainName}";
     }
@@ -199,8 +199,8 @@ public class FolderContext
     public string GetDomainStaticFolder(string domainName)
     {
         string baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)
-            + $"\\{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}\\";
-        return $"{baseFolder}{DomainsFolderPart}{domainName}\\{StaticFolderPart}";
+            + $"{Path.DirectorySeparatorChar}{CLOUD_TECHNOLOGY_SOLUTION_FOLDER_NAME}{Path.DirectorySeparatorChar}";
+        return $"{baseFolder}{DomainsFolderPart}{domainName}{Path.DirectorySeparatorChar}{StaticFolderPart}";
     }
 
     /// <summary>

@@ -60,7 +60,10 @@ namespace MelveVia.Migrate.Common
         {
             try
             {
-                if (string.IsNullOrEmpty(MelveVia.Migrate.Common.InstanceHelper._instanceId))
+                // Off Windows, the installer's registry value is the MELVEVIA_INSTANCE_ID environment variable.
+                if (string.IsNullOrEmpty(MelveVia.Migrate.Common.InstanceHelper._instanceId) && !OperatingSystem.IsWindows())
+                    MelveVia.Migrate.Common.InstanceHelper._instanceId = Environment.GetEnvironmentVariable("MELVEVIA_INSTANCE_ID");
+                else if (string.IsNullOrEmpty(MelveVia.Migrate.Common.InstanceHelper._instanceId))
                 {
                     using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
                     using (var registryKey = baseKey.OpenSubKey(@"Software\Classes\CLSID\{3d5757c6-6550-4bc1-a94a-f06ec001d490}", false))

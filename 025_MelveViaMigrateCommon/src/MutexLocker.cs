@@ -21,7 +21,8 @@ namespace MelveVia.Migrate.Common
             logger = LogManager.GetLogger("MutexLocker");
 
             // The rule grants full control to everyone, so processes running as different accounts
-            // can open the same global mutex.
+            // can open the same global mutex. It is a Windows ACL; elsewhere the mutex has none.
+            if (!OperatingSystem.IsWindows()) return;
             MutexAccessRule rule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
             mutexAccess = new MutexSecurity();
             mutexAccess.AddAccessRule(rule);
@@ -51,7 +52,7 @@ namespace MelveVia.Migrate.Common
             // Sanitizing turns every slash and backslash into "_". That includes any "Global\"
             // prefix, so callers should not count on that prefix surviving.
             mutexName = SanitizeMutexName(mutexName);
-            using (Mutex mutex = MutexAcl.Create(false, mutexName, out bool createdNew, mutexAccess))
+            using (Mutex mutex = Create(mutexName))
             {
                 bool aquired = false;
                 try
@@ -109,7 +110,7 @@ namespace MelveVia.Migrate.Common
         public static bool ExecuteIfLockObtained(Action action, string mutexName)
         {
             mutexName = SanitizeMutexName(mutexName);
-            using (Mutex mutex = MutexAcl.Create(false, mutexName, out bool createdNew, mutexAccess))
+            using (Mutex mutex = Create(mutexName))
             {
                 bool aquired = false;
                 try
@@ -140,7 +141,7 @@ namespace MelveVia.Migrate.Common
         public static Mutex GetAndWait(string mutexName)
         {
             mutexName = SanitizeMutexName(mutexName);
-            Mutex mutex = MutexAcl.Create(false, mutexName, out _, mutexAccess);
+            Mutex mutex = Create(mutexName);
             try
             {
                 while (!mutex.WaitOne(0, false))
@@ -154,6 +155,8 @@ namespace MelveVia.Migrate.Common
             }
             return mutex;
         }
+
+        private static Mutex Create(string name) => OperatingSystem.IsWindows() ? MutexAcl.Create(false, name, out _, mutexAccess) : new Mutex(false, name);
 
         private static string SanitizeMutexName(string input)
         {

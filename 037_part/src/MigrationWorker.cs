@@ -405,7 +405,6 @@ public sealed class MigrationWorker : BackgroundService
     {
         try
         {
-#if NOT_YET_BUILT // builds; GlobalSettings reaches its table through DbBase's MutexLocker (Windows ACL), which throws on Linux and would stop every start
             var globalSettings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
             globalSettings.Load();
             // Re-encryption runs when the stored version is empty or differs from the latest. The
@@ -429,7 +428,6 @@ public sealed class MigrationWorker : BackgroundService
 
                 _logger.Debug("Upgraded DB to encryption version {0}", globalSettings.EncryptionVersion);
             }
-#endif
         }
         catch (Exception ex)
         {
@@ -584,9 +582,7 @@ public sealed class MigrationWorker : BackgroundService
             // Disposed after the retry loop is cancelled, since CheckForApiStartAttempt calls Set
             // on it.
             manualResetEvent.Dispose();
-#if NOT_YET_BUILT // builds; its MutexLocker (Windows ACL) throws on Linux and turns every stop into a failed BackgroundService
             RedisConnectionHelper.Shutdown();
-#endif
             _logger.InfoToEventLog("Migration services were stopped");
         }
         catch (Exception e)

@@ -7,7 +7,7 @@ namespace MelveVia.Migrate.Migration.Core.Windows;
 /// The values the installed product keeps in the Windows registry: where the installer put the
 /// migration worker and the results generator, whether a migration is in process, and whether
 /// Windows' setup has finished generalizing the machine. A value that is missing, or cannot be
-/// read (as where there is no registry), reads as null.
+/// read, reads as null; off Windows the two folders come from environment variables.
 /// </summary>
 public static class RegistryHelper
 {
@@ -28,14 +28,14 @@ public static class RegistryHelper
     public static int? GetGeneralizationState() => ReadValue(SysprepStatusKey, GeneralizationStateValue) is int state ? state : null;
 
     /// <summary>
-    /// The folder of the migration worker's executable.
+    /// The folder of the migration worker's executable (off Windows, MELVEVIA_MIGRATION_WORKER_PATH).
     /// </summary>
-    public static string GetMigrationWorkerInstallationPath() => ReadValue(ProductKey, MigrationWorkerPathValue) as string;
+    public static string GetMigrationWorkerInstallationPath() => Environment.OSVersion.Platform == PlatformID.Win32NT ? ReadValue(ProductKey, MigrationWorkerPathValue) as string : Environment.GetEnvironmentVariable("MELVEVIA_MIGRATION_WORKER_PATH");
 
     /// <summary>
-    /// The folder of the results generator's executable.
+    /// The folder of the results generator's executable (off Windows, MELVEVIA_RESULTS_GENERATOR_PATH).
     /// </summary>
-    public static string GetResultsGeneratorInstallationPath() => ReadValue(ProductKey, ResultsGeneratorPathValue) as string;
+    public static string GetResultsGeneratorInstallationPath() => Environment.OSVersion.Platform == PlatformID.Win32NT ? ReadValue(ProductKey, ResultsGeneratorPathValue) as string : Environment.GetEnvironmentVariable("MELVEVIA_RESULTS_GENERATOR_PATH");
 
     /// <summary>
     /// Records the migration in process (empty when none is).
