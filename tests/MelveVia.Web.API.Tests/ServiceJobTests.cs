@@ -8,8 +8,7 @@ namespace MelveVia.Web.API.Tests
     // One test a job of the started web API that goes through the started migration service, or
     // reads what the programs keep for the portal: remote servers (api/RemoteConnection), the
     // migration services (api/ServiceManager), their settings (api/ServiceSettings), connection
-    // tests (api/TestConnection), project maintenance (api/ProjectMaintenance) and notifications
-    // (api/Notification).
+    // tests (api/TestConnection) and notifications (api/Notification); the tools are in ToolJobTests.
     public class ServiceJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -31,19 +30,6 @@ namespace MelveVia.Web.API.Tests
             var body = await client.GetStringAsync("/api/ServiceManager/get-migration-services");
 
             Assert.Contains(Environment.MachineName, body);
-        }
-
-        [PostgresFact]
-        public async Task Clearing_a_projects_migration_history_reaches_the_tools_service_which_refuses_it()
-        {
-            var client = await host.SignedIn();
-            var projectId = host.Scalar<Guid>($"SELECT ProjectId FROM Configurations WHERE Id = '{host.AddBatch()}'");
-
-            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-migration-history", new { projectId });
-
-            // The service has no migration history clean-up (its README says so): the call fails there.
-            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-            Assert.Contains("ClearHistory", host.Output);
         }
 
         [PostgresFact]

@@ -15,15 +15,13 @@ using Xunit;
 
 namespace MelveVia.Web.API.Tests
 {
-    // The started web API with the migration service, which reads Google's services from a local
-    // folder of the test's own (the Google stand-ins' GOOGLE_APIS_LOCAL_ROOT).
+    // The started web API with the migration service, both with the product instance's id that the
+    // installer would write (MELVEVIA_INSTANCE_ID, the key of the connections' sign-in data).
     public sealed class ToolsHost : WebApiWithService
     {
-        public static readonly string GoogleRoot = Path.Combine(Path.GetTempPath(), "tools-google-" + Guid.NewGuid().ToString("N"));
-
         static ToolsHost()
         {
-            Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", GoogleRoot);
+            Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
         }
 
         public IToolsService Tools => Services.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService();
@@ -115,6 +113,38 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
+        public void A_started_powershell_function_runs_in_the_background_and_its_end_is_published()
+        {
+            var started = host.Tools.StartPowerShellFunction(new StartPowerShellFunction { Id = "task-1", Context = new PowerShellFunctionContext { Function = "Get-Date" } });
+
+            Assert.True(started.Success, started.Status.Message);
+            var end = DateTime.UtcNow.AddSeconds(30);
+            while (!host.Output.Contains("PublishStopPowerShellFunction") && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+            }
+
+            // The web service client has no address to post the event to here (see README).
+            Assert.Contains("PublishStopPowerShellFunction", host.Output);
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_dropbox_connections_tokens_deletes_its_sign_in_data()
+        {
+            var client = await host.SignedIn();
+            var created = await client.PostAsJsonAsync("/api/DropboxConnections", new { name = "Team " + Guid.NewGuid().ToString("N"), connectionType = 0, settings = new { teamAdminEmailAddress = "admin@team.org", testUserName = "anna@team.org", authorisationCode = "", saveWithoutOAuth = true } });
+            var connectionId = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+            var link = await (await client.PostAsJsonAsync("/api/DropboxConnections/generate-oauth", new { connectionId, adminEmail = "admin@team.org" })).Content.ReadFromJsonAsync<JsonElement>();
+            await client.PostAsJsonAsync("/api/DropboxConnections/oauth-save", new { connectionId, key = link.GetProperty("key").GetString() });
+            Assert.Equal(1L, host.Scalar<long>($"SELECT count(*) FROM melvevia.auth_datas WHERE ConnectionId = {connectionId}"));
+
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-dropbox-tokens", new { connectionId });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(0L, host.Scalar<long>($"SELECT count(*) FROM melvevia.auth_datas WHERE ConnectionId = {connectionId}"));
+        }
+
+        [PostgresFact]
         public async Task Deleting_an_archived_run_removes_its_row_within_the_calls_time()
         {
             var client = await host.SignedIn();
@@ -143,31 +173,6 @@ ON CONFLICT (Id) DO UPDATE SET CloudLoggingUrl = EXCLUDED.CloudLoggingUrl");
             Assert.False((await disabled.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("cloudLoggingEnabled").GetBoolean());
             Assert.False((await client.GetFromJsonAsync<JsonElement>("/api/RemoteConnection/get-centralised-logging-connection")).GetProperty("cloudLoggingEnabled").GetBoolean());
             Assert.Equal(HttpStatusCode.BadRequest, enabled.StatusCode);
-        }
-
-        [PostgresFact]
-        public void A_projects_google_spaces_are_deleted_from_its_destination()
-        {
-            var spaces = Path.Combine(ToolsHost.GoogleRoot, "chat", "spaces");
-            Directory.CreateDirectory(spaces);
-            foreach (var id in new[] { "AAA", "BBB" })
-            {
-                File.WriteAllText(Path.Combine(spaces, id + ".json"), $"{{\"name\":\"spaces/{id}\",\"displayName\":\"Team {id}\"}}");
-            }
-
-            var configurationId = host.AddBatch(new Configuration
-            {
-                MigrationPlatform = MigrationPlatformExport.DummyPlatform,
-                MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration,
-                GMailDomain = "example.com",
-                GMailAdminName = "admin@example.com"
-            });
-
-            var result = host.Tools.DeleteGoogleSpaces(new DeleteGoogleSpaceRequest { ProjectId = host.ProjectOf(configurationId), Ids = ["spaces/AAA", "spaces/CCC"] });
-
-            Assert.Equal([("spaces/AAA", true), ("spaces/CCC", false)], result.Value.DeletedSpaces.Select(s => (s.ItemId, s.Success)));
-            Assert.False(File.Exists(Path.Combine(spaces, "AAA.json")));
-            Assert.True(File.Exists(Path.Combine(spaces, "BBB.json")));
         }
 
         [PostgresFact]

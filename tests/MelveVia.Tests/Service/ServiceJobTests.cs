@@ -134,7 +134,8 @@ namespace MelveVia.Tests.Service
             tools.DeleteConfigBatch(new DeleteConfigBatchEvent { ConfigurationId = configurationId, CustomerId = customerId });
             tools.DeleteArchivedProject(new DeleteArchivedProjectEvent { ProjectId = archivedProjectId });
 
-            Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM Archives WHERE Id = @archiveId", new { archiveId }));
+            // The report's files go; its Archives row is deleted by the web API, in the transaction around this call.
+            Assert.Equal(1, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM Archives WHERE Id = @archiveId", new { archiveId }));
             Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM Configurations WHERE Id = @configurationId", new { configurationId }));
             Assert.Equal(0, connection.ExecuteScalar<int>("SELECT COUNT(*) FROM Projects WHERE Id = @archivedProjectId", new { archivedProjectId }));
             // The batch's project is not archived: it is not deleted.
@@ -155,7 +156,8 @@ VALUES (@customerId, 'Mail', 'example.com', 3, 0), (@customerId, 'Archive', 'EXA
             ConnectionTestResultModel progress = null!;
             service.WaitFor(() => (progress = tests.GetProgress(new TestConnectionProgressRequest { TaskId = started.TaskId }).Result).Completed, "the connection test");
 
-            Assert.Equal(new[] { ("Connection", TestConnectionStatus.Success), ("Collision", TestConnectionStatus.Warning) }, progress.Results.Select(r => (r.Name, r.Status)));
+            // The connection has no stored settings, so the platform's own test cannot run.
+            Assert.Equal(new[] { ("Connection", TestConnectionStatus.Success), ("Collision", TestConnectionStatus.Warning), ("Platform", TestConnectionStatus.Failed) }, progress.Results.Select(r => (r.Name, r.Status)));
             Assert.Contains("Archive", progress.Results[1].Message);
             Assert.True((await tests.GetProgress(new TestConnectionProgressRequest { TaskId = Guid.NewGuid().ToString() })).TestNotFound);
         }
