@@ -164,8 +164,9 @@ namespace MelveVia.Migrate.Migration.Core
             }
 
             // The import domain's global migration database, where the Postgre repositories keep
-            // the failed items to retry and the document mappings.
-            if (configuration.DatabaseProvider == DatabaseProvider.Postgre && !string.IsNullOrEmpty(configuration.SqlConnectionString) &&
+            // the failed items to retry and the document mappings (for a split layout too, whose
+            // central half is on the PostgreSQL server).
+            if ((configuration.DatabaseProvider == DatabaseProvider.Postgre || configuration.UsesNonLocalDb) && !string.IsNullOrEmpty(configuration.SqlConnectionString) &&
                 !string.IsNullOrEmpty(configuration.ImportDomain))
             {
                 SqlDatabase.Repositories.Postgre.GlobalMigrationPostgreDatabaseCreator.Create(configuration.SqlConnectionString, configuration.ImportDomain);

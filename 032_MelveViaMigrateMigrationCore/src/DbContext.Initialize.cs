@@ -20,7 +20,12 @@ namespace MelveVia.Migrate.Migration.Core
             _inheritedMembers = inheritedMembers;
             _ignoreCase = ignoreCase;
             _folderContext = initializeParams.FolderContext;
-            _databaseProvider = initializeParams.DatabaseProvider;
+            // In the split layout (UseHybridDb with the SQLite3 provider) the central half is the
+            // PostgreSQL server of the connection string, whose databases the schema savers create:
+            // a context sent there reads and writes it through that server's provider.
+            _databaseProvider = initializeParams.UseHybridDb && forceNonLocal && initializeParams.DatabaseProvider == DatabaseProvider.SQLite3
+                ? DatabaseProvider.Postgre
+                : initializeParams.DatabaseProvider;
             _databaseSchema = _settings.GetDatabaseName();
             _domainDatabaseSchema = _settings.GetDomainDatabase();
 

@@ -1,10 +1,16 @@
+using System.Text.Json;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using NLog;
+using ObbeNo.Common.Models.VolumeCap;
+using ObbeNo.DataAccess;
+using ObbeNo.DataAccess.Models;
 using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.ScheduleMigration;
@@ -36,6 +42,10 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IProjectRepository _projectRepository;
     private readonly IMigrationItemRepository _migrationItemRepository;
     private readonly IPlatformConnectionRepository _platformConnectionRepository;
+    private readonly IConnectionFactory _connectionFactory;
+    private readonly IVolumeCapRequester _volumeCapRequester;
+    private readonly IArchiveStatisticMigrationRepository _archiveRepository;
+    private readonly IStatisticsAggregatorRepository _statisticsAggregatorRepository;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -43,7 +53,8 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IScheduleMigrationManager scheduleMigrationManager, IEventsSubscriber eventsSubscriber, IEventsPublisher eventsPublisher,
         IServiceSettingsResolver serviceSettingsResolver, IServiceSettingsDefaultsCache serviceSettingsDefaultsCache, IEnvironmentScanService environmentScanService,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
-        IPlatformConnectionRepository platformConnectionRepository)
+        IPlatformConnectionRepository platformConnectionRepository, IConnectionFactory connectionFactory,
+        IVolumeCapRequester volumeCapRequester, IArchiveStatisticMigrationRepository archiveRepository, IStatisticsAggregatorRepository statisticsAggregatorRepository)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -58,6 +69,10 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _projectRepository = projectRepository ?? throw new ArgumentNullException(nameof(projectRepository));
         _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
         _platformConnectionRepository = platformConnectionRepository ?? throw new ArgumentNullException(nameof(platformConnectionRepository));
+        _connectionFactory = connectionFactory ?? throw new ArgumentNullException(nameof(connectionFactory));
+        _volumeCapRequester = volumeCapRequester ?? throw new ArgumentNullException(nameof(volumeCapRequester));
+        _archiveRepository = archiveRepository ?? throw new ArgumentNullException(nameof(archiveRepository));
+        _statisticsAggregatorRepository = statisticsAggregatorRepository ?? throw new ArgumentNullException(nameof(statisticsAggregatorRepository));
     }
 
     public void Initialize()
@@ -201,14 +216,31 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _overallMigrationsState.Get(applicationName)?.GetInfo() ?? new MigrationStateInfo { State = MigrationProcessState.None };
 
     /// <summary>
-    /// The volume cap comes from the licence server, which the primary does not ask: its state is
-    /// reported as unknown (Error).
+    /// The run's state with its volume cap, which the licence tracker gives for the batch's project:
+    /// its licence key and domain, as the web API's volume-cap check asks it. A cap the tracker
+    /// does not give is reported as unknown (Error).
     /// </summary>
     public MigrationStateInfoExtended GetMigrationProcessStateInfoExtended(string applicationName) => new()
     {
         MigrationStateInfo = GetMigrationProcessStateInfo(applicationName),
-        VolumeCapState = new VolumeCapState { Status = VolumeCapStatus.Error }
+        VolumeCapState = GetVolumeCapState(applicationName)
     };
+
+    private VolumeCapState GetVolumeCapState(string migrationId)
+    {
+        try
+        {
+            var projectId = ConfigurationFileWriter.GetConfiguration(_configurationRepository, migrationId, out _).ProjectId;
+            var parameters = new VolumeCapRequestParameters(_projectRepository.GetById(projectId)?.Domain ?? string.Empty,
+                _projectRepository.GetLicense(projectId)?.LicenseKey ?? string.Empty, MelveVia.Migrate.Migration.Core.LicenseV2.LicenseType.Migrate);
+            return _volumeCapRequester.GetVolumeState(parameters, false);
+        }
+        catch (LicenseException ex)
+        {
+            Logger.Warn("The volume cap of migration {0} is unknown: {1}", migrationId, ex.Message);
+            return new VolumeCapState { Status = VolumeCapStatus.Error };
+        }
+    }
 
     public List<ActiveSecondaryServiceData> GetConnectedServers() => _slavesManager.GetServers();
 
@@ -219,12 +251,20 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _overallMigrationsState.GetAll().Where(r => r.IsActive).ToDictionary(r => r.MigrationId, r => r.State);
 
     /// <summary>
-    /// The batch's database, created by the engine from the batch's stored configuration.
+    /// The batch's database, created by the engine from the batch's stored configuration on this
+    /// service's PostgreSQL server, in the split layout the engine's schema savers take: SQLite for
+    /// the local half, the server for the batch's (and its import domain's) databases.
     /// </summary>
     public void CreateDatabase(Guid configurationId, Guid customerId, bool isRequestForDesktop = false)
     {
         var configuration = ConfigurationFileWriter.GetConfiguration(_configurationRepository, configurationId.ToString(), out _);
-        DatabaseCreator.CreateDatabase(ConfigurationUtils.DeserializeConfiguration(configuration.Configuration, configurationId, false));
+        var batch = ConfigurationUtils.DeserializeConfiguration(configuration.Configuration, configurationId, false);
+        batch.SqlConnectionString = _connectionFactory.ConnectionString;
+        batch.DatabaseProvider = DatabaseProvider.SQLite3;
+        batch.MultiServerMigration = true;
+        FolderStructure.CreateRequiredFolders(batch, false);
+        DatabaseCreator.CreateDatabase(batch);
+        Logger.Info("The database of batch {0} is created", configurationId);
     }
 
     public void OAuth2Save(Guid customerId, Guid configurationId, string adminEmail, string json) =>
@@ -420,6 +460,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private void OnRunEnded(MigrationRun run)
     {
         Logger.Info("Migration {0} ended: {1}", run.MigrationId, run.State);
+        ArchiveRun(run);
         PublishState(run);
         foreach (var server in _slavesManager.GetServers().Where(s => s.Status != SecondaryServiceStatus.Offline))
         {
@@ -427,6 +468,43 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         }
 
         NotifyProgress(run);
+    }
+
+    /// <summary>
+    /// Archives the ended run as api/Archive lists it: its times, platforms and end state (with the
+    /// stop reason and the volume cap), and the statistics the engine kept in the batch's database;
+    /// what its items migrated goes into the statistics of the batch's import domain.
+    /// </summary>
+    private void ArchiveRun(MigrationRun run)
+    {
+        try
+        {
+            var entry = ConfigurationFileWriter.GetConfiguration(_configurationRepository, run.MigrationId, out var configurationId);
+            var configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+            var info = run.GetInfo();
+            var archiveId = _archiveRepository.AddArchive(new ArchiveEntry
+            {
+                ConfigurationId = configurationId,
+                StartDate = info.StartTime,
+                CompletedDate = info.CompletedTime,
+                SourcePlatform = configuration.MigrationPlatform.ToString(),
+                DestinationPlatform = configuration.MigrationPlatformImport.ToString(),
+                SerializedArchiveSummaryData = JsonSerializer.Serialize(new ArchiveSummaryData
+                {
+                    State = info.State, StopReason = info.StopReason, VolumeCap = GetVolumeCapState(run.MigrationId)
+                })
+            });
+            if (!string.IsNullOrEmpty(configuration.ImportDomain))
+            {
+                _statisticsAggregatorRepository.AddRunStatistics(configuration.ImportDomain, run.MigrationId, info.StartTime, info.CompletedTime);
+            }
+
+            Logger.Info("Migration {0} is archived ({1})", run.MigrationId, archiveId);
+        }
+        catch (Exception ex)
+        {
+            Logger.Error(ex, "Migration {0} could not be archived", run.MigrationId);
+        }
     }
 
     private void NotifyProgress(MigrationRun run)

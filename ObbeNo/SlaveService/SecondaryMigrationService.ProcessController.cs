@@ -3,14 +3,15 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.MigrationProcess.Controllers;
 using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using ObbeNo.Domain.UsersExport;
 using ObbeNo.MigrationService.Common;
 
 namespace ObbeNo.SlaveService;
 
 /// <summary>
 /// The half of the secondary service that builds with the engine: a migration's process
-/// controller, over its configuration as the web API stores it, written to the batch's
-/// configuration file and loaded by the engine.
+/// controller, over its configuration as the web API stores it, with the batch's items, written to
+/// the batch's configuration file and loaded by the engine.
 /// </summary>
 public partial class SecondaryMigrationService
 {
@@ -23,6 +24,16 @@ public partial class SecondaryMigrationService
 
         var configuration = new Configuration();
         configuration.Load(path, true, true, DebugLevel.Information.ToString());
+        // The batch's items, which the web API keeps beside its configuration, as the engine's
+        // users: the process controller and each item's worker find their item in the file.
+        configuration.UserConfigurations.AddRange(_migrationItemRepository.GetByConfigurationId(configurationEntry.Id).Select(UserManager.ToUserConfiguration));
+        configuration.Save(path);
+        configuration = new Configuration();
+        configuration.Load(path, true, true, DebugLevel.Information.ToString());
+        if (configuration.MultiServerMigration && configuration.MigrationHistoryLocation == DatabasePlatform.Sqlite)
+        {
+            _historyToSend[migrationId] = configuration;
+        }
 
         controller = new ProcessController(_featuresConfiguration, configuration, _serviceProvider.GetRequiredService<IStatisticsManager>(),
             false, false, path, _serviceConfig, (ids, complete, _, code) => OnItemsUpdated(migrationId, ids, complete, code), _archiveRepository)

@@ -6,6 +6,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Configs;
+using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.MigrationProcess.Interfaces;
 using Microsoft.Extensions.Options;
 using NLog;
@@ -31,9 +32,11 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
     private readonly IConfigurationRepository _configurationRepository;
     private readonly IProjectRepository _projectRepository;
     private readonly IArchiveStatisticMigrationRepository _archiveRepository;
+    private readonly IMigrationItemRepository _migrationItemRepository;
     private readonly IStorageLocationManager _storageLocationManager;
     private readonly IServiceProvider _serviceProvider;
     private readonly ConcurrentDictionary<string, IProcessController> _controllers = new(StringComparer.OrdinalIgnoreCase);
+    private readonly ConcurrentDictionary<string, Configuration> _historyToSend = new(StringComparer.OrdinalIgnoreCase);
     private readonly object _gate = new();
 
     /// <summary>
@@ -42,7 +45,7 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
     /// </summary>
     public SecondaryMigrationService(IEventsPublisher eventsPublisher, IOptions<ServiceConfig> serviceConfig, IFeaturesConfiguration featuresConfiguration,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IArchiveStatisticMigrationRepository archiveRepository,
-        IStorageLocationManager storageLocationManager, IServiceProvider serviceProvider)
+        IStorageLocationManager storageLocationManager, IServiceProvider serviceProvider, IMigrationItemRepository migrationItemRepository)
     {
         _eventsPublisher = eventsPublisher ?? throw new ArgumentNullException(nameof(eventsPublisher));
         _serviceConfig = serviceConfig ?? throw new ArgumentNullException(nameof(serviceConfig));
@@ -52,6 +55,7 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
         _archiveRepository = archiveRepository ?? throw new ArgumentNullException(nameof(archiveRepository));
         _storageLocationManager = storageLocationManager ?? throw new ArgumentNullException(nameof(storageLocationManager));
         _serviceProvider = serviceProvider ?? throw new ArgumentNullException(nameof(serviceProvider));
+        _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
     }
 
     public void StartItemMigration(ItemToMigrate item)
@@ -123,11 +127,37 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
         }
     }
 
+    /// <summary>
+    /// One pass of the secondary's loop: its heartbeat to the primary (the items it runs, and the
+    /// pending operation it is busy with), then that operation. The workers of a multi-server batch
+    /// whose history location is SQLite keep the migration history in local files; it is sent to
+    /// Redis, where the workers of every server read it. A migration that has ended here is sent a
+    /// last time, then dropped.
+    /// </summary>
     public void ExecutePendingOperations(bool usePrimaryService, uint maxMigrationProcesses, Guid migrationLogicalServiceId)
     {
+        var pending = _historyToSend.ToList();
         var heartbeat = BuildHeartbeat(usePrimaryService, maxMigrationProcesses, migrationLogicalServiceId,
             _controllers.ToDictionary(c => c.Key, c => c.Value.CurrentlyProcessingItems), _serviceConfig.Value);
+        if (pending.Count > 0)
+        {
+            heartbeat.PendingOperation = PendingOperation.ProcessingMigrationHistory;
+        }
+
         _eventsPublisher.PublishSecondaryServiceHeartbeat(heartbeat).GetAwaiter().GetResult();
+        foreach (var (migrationId, configuration) in pending)
+        {
+            var ended = !_controllers.ContainsKey(migrationId);
+            foreach (var user in configuration.UserConfigurations)
+            {
+                MigrationHistoryServerManager.SendToRedis(configuration, user.ImportName);
+            }
+
+            if (ended)
+            {
+                _historyToSend.TryRemove(migrationId, out _);
+            }
+        }
     }
 
     public static HeartbeatEventArgs BuildHeartbeat(bool usePrimaryService, uint maxMigrationProcesses, Guid sessionId,

@@ -9,9 +9,10 @@ using ObbeNo.DataAccess;
 namespace MelveVia.Web.API.Tests
 {
     // The started web API with the migration service (037) started as its README says, from its own
-    // output folder, on the same database and free ports that the web API's settings name; the web
-    // API's gRPC clients find the primary through the master registry.
-    public sealed class WebApiWithService : WebApiHost
+    // output folder, on the same database and free ports that the web API's settings name, with the
+    // worker's folder (MELVEVIA_MIGRATION_WORKER_PATH); the web API's gRPC clients find the primary
+    // through the master registry.
+    public class WebApiWithService : WebApiHost
     {
         private readonly int _primaryPort = FreePort(), _secondaryPort = FreePort(), _resultsPort = FreePort();
         private readonly StringBuilder _output = new();
@@ -27,10 +28,12 @@ namespace MelveVia.Web.API.Tests
             var testProject = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", ".."));
             var folder = Path.GetFullPath(Path.Combine(testProject, "..", "..", "037_part", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
             var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
+            // The secondary starts each item's worker (006) from its own output folder.
+            info.Environment["MELVEVIA_MIGRATION_WORKER_PATH"] = Path.GetFullPath(Path.Combine(testProject, "..", "..", "006_Utils", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
             info.ArgumentList.Add(Path.Combine(folder, "MelveVia.MigrationService.dll"));
             foreach (var argument in Ports().Select(p => $"--GrpcServicePortsConfig:{p.Key}={p.Value}")
                 .Append("--ConnectionStrings:SqlConnection=" + new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(ConnectionString))
-                .Append("--ServiceConfig:MaxUsersPerNode=0"))
+                .Append("--ServiceConfig:MaxUsersPerNode=" + MaxUsersPerNode))
             {
                 info.ArgumentList.Add(argument);
             }
@@ -51,6 +54,11 @@ namespace MelveVia.Web.API.Tests
                 Thread.Sleep(100);
             }
         }
+
+        /// <summary>
+        /// The items the secondary may run at once (none: the jobs that only hand a batch over).
+        /// </summary>
+        protected virtual int MaxUsersPerNode => 0;
 
         public string Output
         {

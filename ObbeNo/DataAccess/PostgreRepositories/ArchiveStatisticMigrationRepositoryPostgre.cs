@@ -134,6 +134,78 @@ ORDER BY UserId, ParallelMigrationType", new { archiveId, userIds = userIds.ToAr
         connection.Execute("DELETE FROM Archives WHERE Id = @archiveId", new { archiveId });
     }
 
+    /// <summary>
+    /// The items' statistics, their parallel parts and the sources of multi-source items, as the
+    /// engine keeps them in the batch's database, go into the archive's tables with the items'
+    /// totals, in one transaction: the columns both sides have a value for, a state or a parallel
+    /// part's type (which the engine keeps as its name) as its number.
+    /// </summary>
+    public int AddArchive(ArchiveEntry archive)
+    {
+        ArgumentNullException.ThrowIfNull(archive);
+
+        List<IDictionary<string, object>> users, parallel, sources;
+        using (var batch = ConnectionFactory.CreateConnection(archive.ConfigurationId.ToString()))
+        {
+            users = ReadEngineTable(batch, "UserStatistics");
+            parallel = ReadEngineTable(batch, "ParallelStatistics");
+            sources = ReadEngineTable(batch, "MultipleSourceAccountUserStatistics");
+        }
+
+        var totals = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        foreach (var (column, value) in users.SelectMany(u => u).Where(c => c.Value is int or long))
+        {
+            totals[column] = (totals.TryGetValue(column, out var sum) ? (long)sum : 0L) + Convert.ToInt64(value);
+        }
+
+        using var connection = OpenConnection();
+        using var transaction = connection.BeginTransaction();
+        var archiveId = connection.ExecuteScalar<int>(@"
+INSERT INTO Archives (ConfigurationId, StartDate, CompletedDate, SourcePlatform, DestinationPlatform, EditableLabel, SerializedArchiveSummaryData)
+VALUES (@ConfigurationId, @StartDate, @CompletedDate, @SourcePlatform, @DestinationPlatform, @EditableLabel, @SerializedArchiveSummaryData) RETURNING Id", archive, transaction);
+        InsertArchiveRows(connection, transaction, "archiveuserstatistics", archiveId, users);
+        InsertArchiveRows(connection, transaction, "archiveparallelstatistics", archiveId, parallel);
+        InsertArchiveRows(connection, transaction, "archivemultiplesourcestatistics", archiveId, sources);
+        InsertArchiveRows(connection, transaction, "archivetotalstatistics", archiveId, [totals]);
+        transaction.Commit();
+        return archiveId;
+    }
+
+    /// <summary>
+    /// The rows of one of the engine's tables; none when the run never made it.
+    /// </summary>
+    private static List<IDictionary<string, object>> ReadEngineTable(IDbConnection batch, string table) =>
+        batch.ExecuteScalar<string>("SELECT to_regclass(@name)::text", new { name = $"\"{table}\"" }) == null
+            ? []
+            : batch.Query($"SELECT * FROM \"{table}\"").Cast<IDictionary<string, object>>().ToList();
+
+    private static void InsertArchiveRows(IDbConnection connection, IDbTransaction transaction, string table, int archiveId, List<IDictionary<string, object>> rows)
+    {
+        var columns = connection.Query<string>("SELECT column_name FROM information_schema.columns WHERE table_schema = 'public' AND table_name = @table",
+            new { table }, transaction).ToList();
+        foreach (var row in rows)
+        {
+            var values = new DynamicParameters(new { archiveId });
+            var names = columns.Where(column => column != "archiveid" && row.Any(c => c.Value != null && string.Equals(c.Key, column, StringComparison.OrdinalIgnoreCase))).ToList();
+            foreach (var column in names)
+            {
+                var value = row.First(c => c.Value != null && string.Equals(c.Key, column, StringComparison.OrdinalIgnoreCase)).Value;
+                values.Add(column, column switch
+                {
+                    "state" => ToNumber<MigrationState>(value),
+                    "parallelmigrationtype" => ToNumber<ParallelMigrationType>(value),
+                    _ => value,
+                });
+            }
+
+            connection.Execute($"INSERT INTO {table} (archiveid{string.Concat(names.Select(n => ", " + n))}) VALUES (@archiveId{string.Concat(names.Select(n => ", @" + n))})",
+                values, transaction);
+        }
+    }
+
+    private static int ToNumber<TEnum>(object value) where TEnum : struct, Enum =>
+        value is string name && Enum.TryParse<TEnum>(name, true, out var parsed) ? Convert.ToInt32(parsed) : value is string ? 0 : Convert.ToInt32(value);
+
     private static void AddSourceAccounts(IDbConnection connection, int archiveId, List<UserStatisticArchiveEntry> items)
     {
         if (items.Count == 0)

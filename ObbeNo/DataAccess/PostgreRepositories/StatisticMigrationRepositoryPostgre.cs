@@ -8,7 +8,8 @@ namespace ObbeNo.DataAccess.PostgreRepositories;
 
 /// <summary>
 /// Reads the engine's "UserStatistics" and "ParallelStatistics" tables in the batch's database.
-/// The engine names tables and columns after its classes and their properties, quoted.
+/// The engine names tables and columns after its classes and their properties, quoted, and keeps a
+/// state as its name (text); a copied older database may hold its number.
 /// </summary>
 public class StatisticMigrationRepositoryPostgre : RepositoryPostgreBase, IStatisticMigrationRepository
 {
@@ -36,7 +37,7 @@ public class StatisticMigrationRepositoryPostgre : RepositoryPostgreBase, IStati
     public int GetFailedUsersCount(string configurationId)
     {
         using var connection = ConnectionFactory.CreateConnection(configurationId);
-        return connection.ExecuteScalar<int>(@"SELECT COUNT(*)::int FROM ""UserStatistics"" WHERE ""State"" = @failed", new { failed = (int)MigrationState.Failed });
+        return connection.ExecuteScalar<int>(@"SELECT COUNT(*)::int FROM ""UserStatistics"" WHERE ""State""::text = ANY(@failed)", new { failed = StateValues([MigrationState.Failed]) });
     }
 
     public UserStatisticEntry? GetUserStatisticEntry(string configurationId, string userId)
@@ -50,11 +51,11 @@ public class StatisticMigrationRepositoryPostgre : RepositoryPostgreBase, IStati
         var parameters = new DynamicParameters(new
         {
             search = ListQuery.ContainsPattern(filter),
-            states = states?.Count > 0 ? states.Select(s => (int)s).ToArray() : null,
+            states = states?.Count > 0 ? StateValues(states) : null,
         });
         const string where = @"
 WHERE (@search::text IS NULL OR ""UserId"" ILIKE @search OR ""UserExportName"" ILIKE @search)
-  AND (@states::int[] IS NULL OR ""State"" = ANY(@states))";
+  AND (@states::text[] IS NULL OR ""State""::text = ANY(@states))";
 
         using var connection = ConnectionFactory.CreateConnection(configurationId);
         var total = connection.ExecuteScalar<int>(@"SELECT COUNT(*)::int FROM ""UserStatistics""");
@@ -82,7 +83,10 @@ SELECT * FROM ""ParallelStatistics"" WHERE ""UserId"" = ANY(@userIds) ORDER BY "
 
         using var connection = ConnectionFactory.CreateConnection(configurationId);
         return connection.Query<ParallelStatisticEntry>(@"
-SELECT * FROM ""ParallelStatistics"" WHERE ""State"" = ANY(@states) ORDER BY ""UserId"", ""ParallelMigrationType""",
-            new { states = states.Select(s => (int)s).ToArray() }).ToList();
+SELECT * FROM ""ParallelStatistics"" WHERE ""State""::text = ANY(@states) ORDER BY ""UserId"", ""ParallelMigrationType""",
+            new { states = StateValues(states) }).ToList();
     }
+
+    private static string[] StateValues(IEnumerable<MigrationState> states) =>
+        states.SelectMany(s => new[] { s.ToString(), ((int)s).ToString() }).ToArray();
 }

@@ -209,7 +209,7 @@ public class UserManager : IUserManager
         LinksParser = item.ProcessLinksParser
     };
 
-    private static UserConfiguration ToUserConfiguration(MigrationItem item) => new()
+    public static UserConfiguration ToUserConfiguration(MigrationItem item) => new()
     {
         NodeId = item.IdField,
         GivenName = item.Name,

@@ -40,4 +40,10 @@ public interface IArchiveStatisticMigrationRepository
     void UpdateLabel(int archiveId, string label);
 
     void DeleteArchive(int archiveId);
+
+    /// <summary>
+    /// Archives a run of the batch: the archive's row, and what the engine keeps of the run in the
+    /// batch's database, under the new archive's id. Returns that id.
+    /// </summary>
+    int AddArchive(ArchiveEntry archive);
 }
