@@ -187,8 +187,16 @@ public class ToolsService : IToolsService
     public ActionResult<bool> ClearCacheOffice365Token(DomainToolsRequest request) =>
         ForEachConfiguration(request, nameof(ClearCacheOffice365Token), c => DbAccessFactory.Create(c, typeof(MicrosoftAccessTokenCache), "MicrosoftAPIOAuth").Clear());
 
+    /// <summary>
+    /// The batch's Dropbox token file, and the token store its token helper reads and writes
+    /// (DropboxDatabaseHelper.GetToken and SaveToken), which is on the batch's database server.
+    /// </summary>
     public ActionResult<bool> ClearCacheDropboxToken(DomainToolsRequest request) =>
-        ForEachConfiguration(request, nameof(ClearCacheDropboxToken), DropboxDatabaseHelper.Clear);
+        ForEachConfiguration(request, nameof(ClearCacheDropboxToken), c =>
+        {
+            DropboxDatabaseHelper.Clear(c);
+            DbAccessFactory.Create(c, typeof(DropboxOAuthCache), InternalBase.AdminId).Clear();
+        });
 
     public ActionResult<bool> ClearCacheBoxToken(DomainToolsRequest request) =>
         ForEachConfiguration(request, nameof(ClearCacheBoxToken), c => new BoxOAuthCache(c, string.Empty).Clear());
@@ -457,7 +465,7 @@ public class ToolsService : IToolsService
 
     /// <summary>
     /// A batch's stores are on the service's database server, as the web API sets them when it
-    /// creates the batch; the stored configuration does not carry them.
+    /// creates the batch; a stored configuration that does not name them gets them.
     /// </summary>
     private Configuration WithDatabase(Configuration configuration)
     {

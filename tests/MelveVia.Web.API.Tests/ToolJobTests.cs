@@ -1,11 +1,16 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Enums;
+using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
+using MelveVia.Migrate.Migration.Google.Vault;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 using MelveVia.Tests.Shared;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,30 +21,64 @@ using Xunit;
 namespace MelveVia.Web.API.Tests
 {
     // The started web API with the migration service, both with the product instance's id that the
-    // installer would write (MELVEVIA_INSTANCE_ID, the key of the connections' sign-in data).
+    // installer would write (MELVEVIA_INSTANCE_ID, the key of the connections' sign-in data); the
+    // service reads Google's services from a local folder of the test's own (GOOGLE_APIS_LOCAL_ROOT).
     public sealed class ToolsHost : WebApiWithService
     {
+        public static readonly string GoogleRoot = Path.Combine(Path.GetTempPath(), "tools-google-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> _databases = new();
+
         static ToolsHost()
         {
             Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
+            Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", GoogleRoot);
         }
 
         public IToolsService Tools => Services.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService();
 
-        // A batch of the administrator's project whose configuration is the given one.
-        public Guid AddBatch(Configuration configuration)
+        // A batch of the administrator's project whose configuration is the given one, with the
+        // service's database server as the web API sets it, and its database, which the primary
+        // creates (as on the batch's creation); returns the configuration as the service loads it.
+        public async Task<(Guid Id, Configuration Configuration)> AddBatch(Configuration configuration)
         {
             var id = AddBatch();
-            using var connection = new NpgsqlConnection(ConnectionString);
-            connection.Open();
-            using var command = new NpgsqlCommand("UPDATE Configurations SET Configuration = @data WHERE Id = @id", connection);
-            command.Parameters.AddWithValue("data", ConfigurationUtils.SerializeConfiguration(configuration, id));
-            command.Parameters.AddWithValue("id", id);
-            command.ExecuteNonQuery();
-            return id;
+            configuration.SqlConnectionString = ConnectionString;
+            configuration.DatabaseProvider = MelveVia.Migrate.Common.DatabaseProvider.Postgre;
+            configuration.MultiServerMigration = true;
+            var stored = ConfigurationUtils.SerializeConfiguration(configuration, id);
+            using (var connection = new NpgsqlConnection(ConnectionString))
+            {
+                connection.Open();
+                using var command = new NpgsqlCommand("UPDATE Configurations SET Configuration = @data WHERE Id = @id", connection);
+                command.Parameters.AddWithValue("data", stored);
+                command.Parameters.AddWithValue("id", id);
+                command.ExecuteNonQuery();
+            }
+
+            _databases.Add(id.ToString());
+            _databases.Add(configuration.ImportDomain);
+            await Services.GetRequiredService<IGrpcClientsFactory>().BuildPrimaryMigrationServiceClient().CreateDatabase(id.ToString(), Scalar<Guid>($"SELECT \"CustomerId\" FROM \"AspNetUsers\" WHERE \"UserName\" = '{AdminLogin}'").ToString());
+            return (id, ConfigurationUtils.DeserializeConfiguration(stored, id, false));
         }
 
         public Guid ProjectOf(Guid configurationId) => Scalar<Guid>($"SELECT ProjectId FROM Configurations WHERE Id = '{configurationId}'");
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (Directory.Exists(GoogleRoot))
+            {
+                Directory.Delete(GoogleRoot, true);
+            }
+
+            if (disposing && ConnectionString != null)
+            {
+                foreach (var database in _databases.Where(d => !string.IsNullOrEmpty(d)))
+                {
+                    Execute(new NpgsqlConnectionStringBuilder(ConnectionString) { Database = "postgres" }.ConnectionString, $"DROP DATABASE IF EXISTS \"{database.ToLowerInvariant()}\" WITH (FORCE)");
+                }
+            }
+        }
     }
 
     // One test a job of the tools service and the connection test, each from the started web API
@@ -49,6 +88,8 @@ namespace MelveVia.Web.API.Tests
         private static Configuration Imap(int port, string password) => new()
         {
             MigrationPlatform = MigrationPlatformExport.Imap,
+            MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration,
+            GMailDomain = Domain("imap"),
             ImapServerAddress = "127.0.0.1",
             ImapServerPort = port,
             ImapSSL = false,
@@ -75,11 +116,11 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
-        public void A_batchs_imap_folders_are_listed_from_its_source_server()
+        public async Task A_batchs_imap_folders_are_listed_from_its_source_server()
         {
             using var dovecot = new DovecotServer(("anna", "right-Passw0rd"));
             dovecot.Append("anna", "right-Passw0rd", "Projects", DovecotServer.Message("b@example.com", "anna@example.com", "Plan", "Text"));
-            var configurationId = host.AddBatch(Imap(dovecot.Port, "right-Passw0rd"));
+            var (configurationId, _) = await host.AddBatch(Imap(dovecot.Port, "right-Passw0rd"));
 
             var folders = host.Tools.GetImapFolders(new BaseToolsRequest { ConfigurationId = configurationId, ApplicationName = configurationId.ToString() });
 
@@ -178,32 +219,227 @@ ON CONFLICT (Id) DO UPDATE SET CloudLoggingUrl = EXCLUDED.CloudLoggingUrl");
         [PostgresFact]
         public async Task Clearing_a_projects_google_drive_mappings_empties_its_import_domains_mappings()
         {
-            var domain = "drive" + Guid.NewGuid().ToString("N");
-            GlobalMigrationPostgreDatabaseCreator.Create(host.ConnectionString, domain);
-            var domainDatabase = new NpgsqlConnectionStringBuilder(host.ConnectionString) { Database = domain }.ConnectionString;
-            try
+            var domain = Domain("drive");
+            var (configurationId, _) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = domain });
+            using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(host.ConnectionString) { Database = domain }.ConnectionString))
             {
-                using (var connection = new NpgsqlConnection(domainDatabase))
-                {
-                    connection.Open();
-                    using var insert = new NpgsqlCommand(@"INSERT INTO ""InternalDocumentRecord"" (""Id"", ""UserId"", ""SourceId"") VALUES ('r1', 'ann@example.com', 'doc1')", connection);
-                    insert.ExecuteNonQuery();
-                }
-
-                var configurationId = host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = domain });
-                var client = await host.SignedIn();
-
-                var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-google-drive-mappings", new { projectId = host.ProjectOf(configurationId) });
-
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                Assert.Equal(0L, new RepositoryFactoryPostgre().BuildIInternalDocumentMappingRepository(host.ConnectionString, domain).CountDocumentMappingsForUser("ann@example.com"));
+                connection.Open();
+                using var insert = new NpgsqlCommand(@"INSERT INTO ""InternalDocumentRecord"" (""Id"", ""UserId"", ""SourceId"") VALUES ('r1', 'ann@example.com', 'doc1')", connection);
+                insert.ExecuteNonQuery();
             }
-            finally
+
+            var client = await host.SignedIn();
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-google-drive-mappings", new { projectId = host.ProjectOf(configurationId) });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(0L, new RepositoryFactoryPostgre().BuildIInternalDocumentMappingRepository(host.ConnectionString, domain).CountDocumentMappingsForUser("ann@example.com"));
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_projects_migration_history_deletes_its_items_history_in_redis_and_the_domains_files()
+        {
+            var domain = Domain("history");
+            var (configurationId, configuration) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.Imap, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = domain, MigrationHistoryLocation = DatabasePlatform.Sqlite });
+            host.Execute($"INSERT INTO MigrationItems (ConfigurationId, ExportName, ImportName) VALUES ('{configurationId}', 'ann@source.org', 'ann@{domain}')");
+            var redis = RedisConnectionHelper.GetCachedConnection(configuration, "tests").GetDatabase((int)RedisDatabase.MigrationHistory);
+            redis.ListRightPush(MigrationHistoryHelper.GetKey(configuration, $"ann@{domain}"), "entry");
+            var folder = configuration.StorageContext.GetDomainHistoryFolder(domain);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, $"ann@{domain}.db"), "history");
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-migration-history", new { projectId = host.ProjectOf(configurationId) });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.False(redis.KeyExists(MigrationHistoryHelper.GetKey(configuration, $"ann@{domain}")));
+            Assert.Empty(Directory.GetFiles(folder));
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_projects_google_tokens_empties_its_batches_token_cache()
+        {
+            var (configurationId, configuration) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = Domain("tokens") });
+            new CachedGoogleToken(configuration, "ann@example.com", "mail", Direction.Out) { Token = "token", Expiry = DateTime.UtcNow.AddHours(1) }.Save();
+            var cached = new CachedGoogleToken(configuration, "ann@example.com", "mail", Direction.Out);
+            Assert.True(cached.Load(cached.Id));
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-google-tokens", new { projectId = host.ProjectOf(configurationId) });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.False(cached.Load(cached.Id));
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_projects_office_365_tokens_empties_its_batches_token_cache()
+        {
+            var (configurationId, configuration) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.Office365, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = Domain("office") });
+            new MicrosoftAccessTokenCache(configuration) { Id = "ann@example.com", AccessToken = "token", ExpiredAtUtc = DateTime.UtcNow.AddHours(1) }.Save();
+            var cached = new MicrosoftAccessTokenCache(configuration);
+            Assert.True(cached.Load("ann@example.com"));
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-office-tokens", new { projectId = host.ProjectOf(configurationId) });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.False(cached.Load("ann@example.com"));
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_projects_box_tokens_empties_its_batches_token_cache()
+        {
+            var (configurationId, configuration) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.Box, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = Domain("box") });
+            new BoxOAuthCache(configuration, "ann@example.com") { AccessToken = "token", RefreshToken = "refresh" }.Save();
+            var cached = new BoxOAuthCache(configuration, "ann@example.com");
+            Assert.True(cached.Load(cached.Id));
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-box-tokens", new { projectId = host.ProjectOf(configurationId) });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.False(cached.Load(cached.Id));
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_batchs_dropbox_token_cache_empties_it()
+        {
+            var (configurationId, configuration) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.Dropbox, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = Domain("dropbox") });
+            DropboxDatabaseHelper.SaveToken(configuration, "ann@example.com", "token", "bearer", "team", "refresh", 3600);
+            Assert.NotNull(DropboxDatabaseHelper.GetToken(configuration, "ann@example.com"));
+
+            var result = host.Tools.ClearCacheDropboxToken(new DomainToolsRequest { ProjectId = host.ProjectOf(configurationId) });
+
+            Assert.True(result.Success, result.Status.Message);
+            Assert.Null(DropboxDatabaseHelper.GetToken(configuration, "ann@example.com"));
+        }
+
+        [PostgresFact]
+        public async Task Clearing_a_projects_google_vault_mappings_deletes_its_items_matters()
+        {
+            var domain = Domain("vault");
+            var (configurationId, configuration) = await host.AddBatch(new Configuration { MigrationPlatform = MigrationPlatformExport.GoogleVault, MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration, GMailDomain = domain });
+            host.Execute($"INSERT INTO MigrationItems (ConfigurationId, ExportName, ImportName) VALUES ('{configurationId}', 'ann@source.org', 'ann@{domain}')");
+            var vault = new GoogleVaultDbAccess(configuration);
+            vault.SaveMatter(new InternalMatter(configuration, $"ann@{domain}") { Id = "matter-1", MatterId = "matter-1", Name = "Ann" });
+            Assert.Single(vault.GetMatters($"ann@{domain}"));
+            var client = await host.SignedIn();
+
+            var response = await client.PostAsJsonAsync("/api/ProjectMaintenance/clear-google-vault-mappings", new { projectId = host.ProjectOf(configurationId) });
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Empty(vault.GetMatters($"ann@{domain}"));
+        }
+
+        [PostgresFact]
+        public async Task A_projects_google_spaces_are_deleted_from_its_destination()
+        {
+            var spaces = Path.Combine(ToolsHost.GoogleRoot, "chat", "spaces");
+            Directory.CreateDirectory(spaces);
+            foreach (var id in new[] { "AAA", "BBB" })
             {
-                NpgsqlConnection.ClearAllPools();
-                host.Execute($"DROP DATABASE IF EXISTS {domain} WITH (FORCE)");
+                File.WriteAllText(Path.Combine(spaces, id + ".json"), $"{{\"name\":\"spaces/{id}\",\"displayName\":\"Team {id}\"}}");
+            }
+
+            var domain = Domain("spaces");
+            var (configurationId, _) = await host.AddBatch(new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.Office365,
+                MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration,
+                GMailDomain = domain,
+                GMailAdminName = "admin@" + domain,
+                ImportGoogleServiceAccountEmail = "migration@project.iam.gserviceaccount.com",
+                GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JsonKey,
+                ImportGoogleJsonPath = JsonKey()
+            });
+
+            var result = host.Tools.DeleteGoogleSpaces(new DeleteGoogleSpaceRequest { ProjectId = host.ProjectOf(configurationId), Ids = ["spaces/AAA", "spaces/CCC"] });
+
+            Assert.Equal([("spaces/AAA", true), ("spaces/CCC", false)], result.Value.DeletedSpaces.Select(s => (s.ItemId, s.Success)));
+            Assert.False(File.Exists(Path.Combine(spaces, "AAA.json")));
+            Assert.True(File.Exists(Path.Combine(spaces, "BBB.json")));
+        }
+
+        [PostgresFact]
+        public async Task A_batchs_items_are_imported_from_its_google_source()
+        {
+            var domain = Domain("import");
+            var (configurationId, client) = await GoogleSource(domain, 2);
+            host.Execute($"INSERT INTO MigrationItems (ConfigurationId, ExportName, ImportName) VALUES ('{configurationId}', 'user0@{domain}', 'kept')");
+
+            var started = await client.PostAsJsonAsync("/api/BatchMigrationItems/import-users-from-source", new { configurationId, overwrite = false });
+            await Until(async () => !await client.GetFromJsonAsync<bool>($"/api/BatchMigrationItems/check-import-users?configurationId={configurationId}"));
+
+            Assert.Equal(HttpStatusCode.OK, started.StatusCode);
+            Assert.Equal(ImportMigrationItemsState.Completed, host.Tools.CheckImportMigrationState(configurationId.ToString()).Value);
+            Assert.Equal([$"admin@{domain}>admin@{domain}", $"user0@{domain}>kept", $"user1@{domain}>user1@{domain}"],
+                host.Scalar<string[]>($"SELECT array_agg(ExportName || '>' || ImportName ORDER BY ExportName) FROM MigrationItems WHERE ConfigurationId = '{configurationId}'"));
+        }
+
+        [PostgresFact]
+        public async Task A_cancelled_item_import_stops_before_its_sources_users_are_all_stored()
+        {
+            var (configurationId, client) = await GoogleSource(Domain("cancel"), 2000);
+
+            await client.PostAsJsonAsync("/api/BatchMigrationItems/import-users-from-source", new { configurationId, overwrite = false });
+            await Until(() => Task.FromResult(host.Scalar<long>($"SELECT count(*) FROM MigrationItems WHERE ConfigurationId = '{configurationId}'") > 0));
+            host.Tools.CancelImportMigrationItems(configurationId.ToString());
+            await Until(async () => !await client.GetFromJsonAsync<bool>($"/api/BatchMigrationItems/check-import-users?configurationId={configurationId}"));
+
+            Assert.Equal(ImportMigrationItemsState.None, host.Tools.CheckImportMigrationState(configurationId.ToString()).Value);
+            Assert.InRange(host.Scalar<long>($"SELECT count(*) FROM MigrationItems WHERE ConfigurationId = '{configurationId}'"), 1L, 1999L);
+        }
+
+        // A batch from a Google Workspace source, whose directory (the stand-in's folder) holds the
+        // given number of users of the domain and its administrator.
+        private async Task<(Guid, HttpClient)> GoogleSource(string domain, int users)
+        {
+            var folder = Path.Combine(ToolsHost.GoogleRoot, "directory", "users");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+
+            Directory.CreateDirectory(folder);
+            foreach (var user in Enumerable.Range(0, users).Select(i => "user" + i).Append("admin"))
+            {
+                File.WriteAllText(Path.Combine(folder, $"{domain}-{user}.json"), $"{{\"id\":\"{domain}-{user}\",\"primaryEmail\":\"{user}@{domain}\",\"customerId\":\"C01\"}}");
+            }
+
+            var (configurationId, _) = await host.AddBatch(new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration,
+                MigrationPlatformImport = MigrationPlatformImport.GoogleAppsMigration,
+                GoogleExportDomain = domain,
+                GoogleExportAdminName = "admin@" + domain,
+                ExportGoogleServiceAccountEmail = "migration@project.iam.gserviceaccount.com",
+                GoogleExportAuthenticationMethod = GoogleAuthenticationMethod.JsonKey,
+                GoogleCloudStorageAuthenticationMethodExport = GoogleAuthenticationMethod.JsonKey,
+                GoogleCloudStorageJsonKeyPathExport = JsonKey(),
+                GMailDomain = Domain("destination")
+            });
+            return (configurationId, await host.SignedIn());
+        }
+
+        // A service account's key file as Google gives it (its private key is this test's own).
+        private static string JsonKey()
+        {
+            var path = Path.Combine(ToolsHost.GoogleRoot, Guid.NewGuid().ToString("N") + ".json");
+            Directory.CreateDirectory(ToolsHost.GoogleRoot);
+            File.WriteAllText(path, new JsonObject { ["type"] = "service_account", ["private_key"] = System.Security.Cryptography.RSA.Create(2048).ExportPkcs8PrivateKeyPem() }.ToJsonString());
+            return path;
+        }
+
+        private static async Task Until(Func<Task<bool>> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(60);
+            while (!await condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "Timed out.");
+                await Task.Delay(20);
             }
         }
+
+        private static string Domain(string name) => $"{name}{Guid.NewGuid():N}.org";
 
         private async Task<JsonElement> TestConnection(HttpClient client, string name, int port, string password)
         {

@@ -148,7 +148,7 @@ INSERT INTO Configurations (Id, ProjectId, Name, Configuration, CreatedBy) SELEC
             }
         }
 
-        private static void Execute(string connectionString, string sql)
+        protected static void Execute(string connectionString, string sql)
         {
             using var connection = new NpgsqlConnection(connectionString);
             connection.Open();
