@@ -47,6 +47,8 @@ internal sealed class WebServiceHttpClient : IWebServiceWebClient
 
     public async Task MakePostRequest(string url, string data)
     {
+        // The web API's address (host and port) is the one it writes into the master registry.
+        url = $"{Uri.UriSchemeHttp}://{_grpcServiceConfig.GetPrimaryServiceUrl()}{url}";
         await _retryPolicy.ExecuteAsync(async () =>
         {
             var response = await MakePostRequestAsync(url, data);

@@ -13,6 +13,8 @@ using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
 using MelveVia.Migrate.Migration.Google.Vault;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 using MelveVia.Tests.Shared;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using ObbeNo.Domain.ConfigurationManagment;
@@ -32,6 +34,18 @@ namespace MelveVia.Web.API.Tests
         {
             Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
             Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", GoogleRoot);
+        }
+
+        private readonly List<string> _requests = new();
+
+        protected override bool Kestrel => true;
+
+        /// <summary>
+        /// The web API's answered requests (path and status), in the order they ended.
+        /// </summary>
+        public List<string> Requests
+        {
+            get { lock (_requests) { return _requests.ToList(); } }
         }
 
         public IToolsService Tools => Services.GetRequiredService<IGrpcClientsFactory>().BuildToolsClientService();
@@ -61,6 +75,12 @@ namespace MelveVia.Web.API.Tests
             return (id, ConfigurationUtils.DeserializeConfiguration(stored, id, false));
         }
 
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            base.ConfigureWebHost(builder);
+            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter>(new RequestRecorder(_requests)));
+        }
+
         public Guid ProjectOf(Guid configurationId) => Scalar<Guid>($"SELECT ProjectId FROM Configurations WHERE Id = '{configurationId}'");
 
         protected override void Dispose(bool disposing)
@@ -79,6 +99,22 @@ namespace MelveVia.Web.API.Tests
                 }
             }
         }
+    }
+
+    public sealed class RequestRecorder(List<string> requests) : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use(async (context, nextMiddleware) =>
+            {
+                await nextMiddleware();
+                lock (requests)
+                {
+                    requests.Add($"{context.Request.Path} {context.Response.StatusCode}");
+                }
+            });
+            next(app);
+        };
     }
 
     // One test a job of the tools service and the connection test, each from the started web API
@@ -154,19 +190,18 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
-        public void A_started_powershell_function_runs_in_the_background_and_its_end_is_published()
+        public void A_started_powershell_functions_end_reaches_the_web_api()
         {
-            var started = host.Tools.StartPowerShellFunction(new StartPowerShellFunction { Id = "task-1", Context = new PowerShellFunctionContext { Function = "Get-Date" } });
+            var started = host.Tools.StartPowerShellFunction(new StartPowerShellFunction { Id = "task-1", ConfigurationId = Guid.NewGuid(), Context = new PowerShellFunctionContext { Function = "Get-Date" } });
 
             Assert.True(started.Success, started.Status.Message);
             var end = DateTime.UtcNow.AddSeconds(30);
-            while (!host.Output.Contains("PublishStopPowerShellFunction") && DateTime.UtcNow < end)
+            while (!host.Requests.Contains("/api/Command/stoppowershellfunction 200") && DateTime.UtcNow < end)
             {
-                Thread.Sleep(200);
+                Thread.Sleep(100);
             }
 
-            // The web service client has no address to post the event to here (see README).
-            Assert.Contains("PublishStopPowerShellFunction", host.Output);
+            Assert.Contains("/api/Command/stoppowershellfunction 200", host.Requests);
         }
 
         [PostgresFact]

@@ -49,6 +49,11 @@ namespace MelveVia.Web.API.Tests
                 return;
             }
 
+            if (Kestrel)
+            {
+                UseKestrel(0);
+            }
+
             Execute(_serverConnectionString, $"CREATE DATABASE {_databaseName}");
             _connectionString = new NpgsqlConnectionStringBuilder(_serverConnectionString) { Database = _databaseName }.ConnectionString;
             Execute(_connectionString, MainDatabaseSchema.Script);
@@ -64,6 +69,12 @@ namespace MelveVia.Web.API.Tests
         /// Log-ins allowed per minute (the program's hidden rate-limit keys, as the stand-in names them).
         /// </summary>
         protected virtual int LoginLimit => 1000;
+
+        /// <summary>
+        /// The web API listens on a free port of this machine (Kestrel), which it writes into the
+        /// master registry for the migration service's events; else the test server serves it in process.
+        /// </summary>
+        protected virtual bool Kestrel => false;
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {

@@ -8,7 +8,8 @@ namespace MelveVia.Grpc.Clients.Services;
 
 /// <summary>
 /// Each Publish method keeps the same order: argument check, trace log, then a POST of the JSON
-/// body. A null request throws before anything is logged or sent.
+/// body to the web API's callback of the event (api/Command). A null request throws before
+/// anything is logged or sent.
 /// </summary>
 public class WebServiceClient : IWebServiceClient
 {
@@ -44,7 +45,7 @@ public class WebServiceClient : IWebServiceClient
         // Serialization uses the default System.Text.Json options, so property names keep their
         // declared casing and the endpoint has to match that.
         await _webServiceWebClient.MakePostRequest(
-            "/v1/notification/archived-project-deleted",
+            "/api/Command/archiveprojectdeleted",
             JsonSerializer.Serialize(request));
     }
 
@@ -57,7 +58,7 @@ public class WebServiceClient : IWebServiceClient
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishEnvironmentScanStateChanged");
         await _webServiceWebClient.MakePostRequest(
-            "/v1/notification/environment-scan-state-changed",
+            "/api/Command/environmentscanstatechanged",
             JsonSerializer.Serialize(request));
     }
 
@@ -70,7 +71,7 @@ public class WebServiceClient : IWebServiceClient
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishExportRedisMigrationHistoryCompleted");
         await _webServiceWebClient.MakePostRequest(
-            "/v1/notification/export-redis-migration-history-completed",
+            "/api/Command/exportredismigrationhistorycompleted",
             JsonSerializer.Serialize(request));
     }
 
@@ -83,7 +84,7 @@ public class WebServiceClient : IWebServiceClient
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishGenerateReportCompleted");
         await _webServiceWebClient.MakePostRequest(
-            "/v1/notification/generate-report-completed",
+            "/api/Command/generatereportcompleted",
             JsonSerializer.Serialize(request));
     }
 
@@ -95,10 +96,8 @@ public class WebServiceClient : IWebServiceClient
     {
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishNewNotification");
-        // A new notification goes to the rabbitmq notify path, not the notification prefix used by
-        // most of the other events.
         await _webServiceWebClient.MakePostRequest(
-            "/v1/rabbitmq/notify", JsonSerializer.Serialize(request));
+            "/api/Command/newnotification", JsonSerializer.Serialize(request));
     }
 
     /// <summary>
@@ -110,7 +109,7 @@ public class WebServiceClient : IWebServiceClient
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishOverallStateChanged");
         await _webServiceWebClient.MakePostRequest(
-            "/v1/notification/overall-migration-state-changed", JsonSerializer.Serialize(request));
+            "/api/Command/overallstatechanged", JsonSerializer.Serialize(request));
     }
 
     /// <summary>
@@ -121,11 +120,8 @@ public class WebServiceClient : IWebServiceClient
     {
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishPollingMigrationReadinessScan");
-        // The method is named for polling readiness scans, yet it posts to the migrate insights
-        // path. Keep the method-to-path pairing as written unless the service side changes with
-        // it.
         await _webServiceWebClient.MakePostRequest(
-            "/v1/migrate/fetch-migration-environment-insights", JsonSerializer.Serialize(request));
+            "/api/Command/pollingmigrationreadinessscan", JsonSerializer.Serialize(request));
     }
 
     /// <summary>
@@ -136,10 +132,8 @@ public class WebServiceClient : IWebServiceClient
     {
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishMigrationReadinessCompleted");
-        // The completion request is posted to the polling-insights path, so this method and the
-        // one above do not share a path prefix.
         await _webServiceWebClient.MakePostRequest(
-            "/v1/psm/polling-migration-insights", JsonSerializer.Serialize(request));
+            "/api/Command/migrationreadinesscompleted", JsonSerializer.Serialize(request));
     }
 
     /// <summary>
@@ -152,7 +146,7 @@ public class WebServiceClient : IWebServiceClient
         // The body is an empty string, not serialized JSON, so the endpoint must accept an empty
         // POST body.
         await _webServiceWebClient.MakePostRequest(
-            "/v1/rabbitmq/update-secondary-migration-services", string.Empty);
+            "/api/Command/secondarymigrationservicesupdated", string.Empty);
     }
 
     /// <summary>
@@ -164,7 +158,7 @@ public class WebServiceClient : IWebServiceClient
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishStopPowerShellFunction");
         await _webServiceWebClient.MakePostRequest(
-            "/v1/power-shell/stop-function", JsonSerializer.Serialize(request));
+            "/api/Command/stoppowershellfunction", JsonSerializer.Serialize(request));
     }
 
     /// <summary>
@@ -176,6 +170,6 @@ public class WebServiceClient : IWebServiceClient
         EnsureArg.IsNotNull(request, nameof(request));
         _logger.Trace("PublishLargeFileUploadCompleted");
         await _webServiceWebClient.MakePostRequest(
-            "/v1/file/large-file-upload-completed", JsonSerializer.Serialize(request));
+            "/api/Command/largefileuploadcompleted", JsonSerializer.Serialize(request));
     }
 }
