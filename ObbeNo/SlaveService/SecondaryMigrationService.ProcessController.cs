@@ -25,8 +25,11 @@ public partial class SecondaryMigrationService
         var configuration = new Configuration();
         configuration.Load(path, true, true, DebugLevel.Information.ToString());
         // The batch's items, which the web API keeps beside its configuration, as the engine's
-        // users: the process controller and each item's worker find their item in the file.
-        configuration.UserConfigurations.AddRange(_migrationItemRepository.GetByConfigurationId(configurationEntry.Id).Select(UserManager.ToUserConfiguration));
+        // users (those the configuration does not hold already): the process controller and each
+        // item's worker find their item in the file.
+        configuration.UserConfigurations.AddRange(_migrationItemRepository.GetByConfigurationId(configurationEntry.Id)
+            .Where(i => !configuration.UserConfigurations.Any(u => string.Equals(u.ImportName, i.ImportName, StringComparison.OrdinalIgnoreCase)))
+            .Select(UserManager.ToUserConfiguration).ToList());
         configuration.Save(path);
         configuration = new Configuration();
         configuration.Load(path, true, true, DebugLevel.Information.ToString());
