@@ -29,14 +29,13 @@ namespace MelveVia.Web.API.Tests
     {
         public static readonly string GoogleRoot = Path.Combine(Path.GetTempPath(), "tools-google-" + Guid.NewGuid().ToString("N"));
         private readonly List<string> _databases = new();
+        private readonly List<string> _requests = new();
 
         static ToolsHost()
         {
             Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
             Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", GoogleRoot);
         }
-
-        private readonly List<string> _requests = new();
 
         protected override bool Kestrel => true;
 
@@ -57,7 +56,7 @@ namespace MelveVia.Web.API.Tests
         {
             var id = AddBatch();
             configuration.SqlConnectionString = ConnectionString;
-            configuration.DatabaseProvider = MelveVia.Migrate.Common.DatabaseProvider.Postgre;
+            configuration.DatabaseProvider = DatabaseProvider.Postgre;
             configuration.MultiServerMigration = true;
             var stored = ConfigurationUtils.SerializeConfiguration(configuration, id);
             using (var connection = new NpgsqlConnection(ConnectionString))
@@ -95,26 +94,27 @@ namespace MelveVia.Web.API.Tests
             {
                 foreach (var database in _databases.Where(d => !string.IsNullOrEmpty(d)))
                 {
-                    Execute(new NpgsqlConnectionStringBuilder(ConnectionString) { Database = "postgres" }.ConnectionString, $"DROP DATABASE IF EXISTS \"{database.ToLowerInvariant()}\" WITH (FORCE)");
+                    Execute(Environment.GetEnvironmentVariable(PostgresFactAttribute.Variable), $"DROP DATABASE IF EXISTS \"{database.ToLowerInvariant()}\" WITH (FORCE)");
                 }
             }
         }
-    }
 
-    public sealed class RequestRecorder(List<string> requests) : IStartupFilter
-    {
-        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        // Records each request's path and status once the web API has answered it.
+        private sealed class RequestRecorder(List<string> requests) : IStartupFilter
         {
-            app.Use(async (context, nextMiddleware) =>
+            public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
             {
-                await nextMiddleware();
-                lock (requests)
+                app.Use(async (context, nextMiddleware) =>
                 {
-                    requests.Add($"{context.Request.Path} {context.Response.StatusCode}");
-                }
-            });
-            next(app);
-        };
+                    await nextMiddleware();
+                    lock (requests)
+                    {
+                        requests.Add($"{context.Request.Path} {context.Response.StatusCode}");
+                    }
+                });
+                next(app);
+            };
+        }
     }
 
     // One test a job of the tools service and the connection test, each from the started web API
