@@ -13,6 +13,7 @@ using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Logging;
 using ObbeNo.Common.User;
+using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.Interfaces;
 
@@ -275,10 +276,18 @@ internal sealed class AuthorizationFilterInternal : ActionFilterAttribute
             parameters,
             ParameterMap.ConfigurationParameter);
 
+        // 4. The connections, archives, audits, users and customers the request names
+        var resourceIds = new ResourceAccessIds();
+        resourceIds.ConnectionIds.AddRange(this.GetParameterValues(context.ActionArguments, parameters, ParameterMap.ConnectionId).OfType<int>());
+        resourceIds.ArchiveIds.AddRange(this.GetParameterValues(context.ActionArguments, parameters, ParameterMap.ArchiveId).OfType<int>());
+        resourceIds.AuditIds.AddRange(this.GetParameterValues(context.ActionArguments, parameters, ParameterMap.AuditId).OfType<int>());
+        resourceIds.UserIds.AddRange(this.GetParameterValues(context.ActionArguments, parameters, ParameterMap.UserId).OfType<string>().Where(id => id.Length > 0));
+        resourceIds.CustomerIds.AddRange(this.GetParameterValues(context.ActionArguments, parameters, ParameterMap.CustomerId).OfType<Guid>().Where(id => id != Guid.Empty));
+
         // The customer id always comes from the signed-in user, never from the request. Project
         // and configuration ids come from the action arguments and are null when no mapped
-        // parameter or property supplies them.
-        var hasAccess = await this._authorizationRepository.CheckUserResourceAccess(customerId, projectId, configurationId, userClaimsName, authorizationCheckType);
+        // parameter or property supplies them; each other mapped id must belong to the customer.
+        var hasAccess = await this._authorizationRepository.CheckUserResourceAccess(customerId, projectId, configurationId, userClaimsName, authorizationCheckType, resourceIds);
         if (hasAccess is false)
         {
             // Only the outcome is logged here; the caller turns the false result into the
@@ -393,6 +402,34 @@ internal sealed class AuthorizationFilterInternal : ActionFilterAttribute
         }
 
         return value;
+    }
+
+    /// <summary>
+    /// The values of every parameter tagged with <paramref name="parameterMap"/>, and of every
+    /// property so tagged on the first parameter marked ComplexObject; null values are left out.
+    /// </summary>
+    private IEnumerable<object> GetParameterValues(IDictionary<string, object> actionArguments, List<ParameterInfo> parameters, ParameterMap parameterMap)
+    {
+        foreach (var parameter in parameters.Where(p => this.GetParameterMap(p) == parameterMap))
+        {
+            if (actionArguments.TryGetValue(parameter.Name!, out var value) && value != null)
+            {
+                yield return value;
+            }
+        }
+
+        var complexParameter = parameters.FirstOrDefault(p => this.GetParameterMap(p) == ParameterMap.ComplexObject);
+        if (complexParameter != null && actionArguments.TryGetValue(complexParameter.Name!, out var complexObject) && complexObject != null)
+        {
+            foreach (var property in complexObject.GetType().GetProperties()
+                         .Where(prop => prop.GetCustomAttributes<AuthorizationMapAttribute>().FirstOrDefault()?.ParameterMap == parameterMap))
+            {
+                if (property.GetValue(complexObject) is { } value)
+                {
+                    yield return value;
+                }
+            }
+        }
     }
 
     /// <summary>

@@ -239,10 +239,7 @@ namespace MelveVia.Web.API.Infrastructure
             services.AddSingleton<ITotalStatisticsFactory, TotalStatisticsFactory>();
             services.AddSingleton<IStatisticsHelper, StatisticsHelper>();
             services.AddSingleton<ObbeNo.DataAccess.Repositories.Interfaces.IMigrationResultRepository, ObbeNo.DataAccess.Repositories.MigrationResultHddRepository>();
-#if NOT_YET_BUILT
             services.AddSingleton<IPlatformConnectionCreator, PlatformConnectionCreator>();
-
-#endif
             services.AddScoped<IConfigurationHelper, Helpers.ControllerHelpers.ConfigurationHelper>();
             services.AddSingleton<IAllowedActionsHelper, AllowedActionsHelper>();
             services.AddSingleton<IUserManager, UserManager>();

@@ -34,6 +34,26 @@ public static class ConnectionConfigMapHelper
     }
 
     /// <summary>
+    /// The reverse of <see cref="Apply"/>: sets each setting of <paramref name="details"/> that
+    /// names a configuration property for the side from that property's value.
+    /// </summary>
+    public static void Read(object configuration, ConnectionsDetailsBase details, PlatformConnectionType side)
+    {
+        ArgumentNullException.ThrowIfNull(configuration);
+        ArgumentNullException.ThrowIfNull(details);
+
+        foreach (var property in details.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite))
+        {
+            var map = property.GetCustomAttributes<ConnectionConfigMapAttribute>().FirstOrDefault(a => a.PlatformConnectionType == side);
+            var source = map == null ? null : configuration.GetType().GetProperty(map.PropertyName, BindingFlags.Public | BindingFlags.Instance);
+            if (source?.GetValue(configuration) is { } value)
+            {
+                property.SetValue(details, Convert(value, property.PropertyType));
+            }
+        }
+    }
+
+    /// <summary>
     /// The value as the configuration property's type: name/value pairs become their values (the
     /// special folder names), other values are converted as their types allow.
     /// </summary>

@@ -8,19 +8,25 @@ using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.Attributes;
 using ObbeNo.Domain.ConfigurationModels.Connections;
+using ObbeNo.Domain.Connections;
+using ObbeNo.Domain.Connections.Exceptions;
 using ObbeNo.Domain.License;
+using ObbeNo.Domain.UsersExport;
 using ObbeNo.Domain.Utils;
 
 namespace ObbeNo.Domain.ConfigurationManagment;
 
 /// <summary>
-/// Takes an uploaded configuration file (from the temp folder) into a batch. Its source and
-/// destination are the customer's connections of the configuration's platforms whose settings are
-/// the configuration's; the batch goes into a new project named after it, or into the project
-/// licensed for the destination's domain.
+/// Takes an uploaded configuration file (from the temp folder) into a batch with its items. Its
+/// source and destination are the customer's connections of the configuration's platforms whose
+/// settings are the configuration's, created from them where the customer has none; the batch goes
+/// into a new project named after it, or into the project licensed for the destination's domain.
 /// </summary>
 public class ConfigurationUploader : IConfigurationUploader
 {
+    // A name in use is followed by "name (1)" … "name (99)".
+    private const int MaxNameNumber = 99;
+
     private readonly IStorageLocationManager _storageLocationManager;
     private readonly IUserInfoProvider _userInfoProvider;
     private readonly IProjectRepository _projectRepository;
@@ -29,10 +35,13 @@ public class ConfigurationUploader : IConfigurationUploader
     private readonly IConfigurationRepository _configurationRepository;
     private readonly IConnectionEncryption _connectionEncryption;
     private readonly ILicenseManager _licenseManager;
+    private readonly IPlatformConnectionCreator _platformConnectionCreator;
+    private readonly IUserManager _userManager;
 
     public ConfigurationUploader(IStorageLocationManager storageLocationManager, IUserInfoProvider userInfoProvider, IProjectRepository projectRepository,
         IProjectConnectionRepository projectConnectionRepository, IPlatformConnectionRepository platformConnectionRepository,
-        IConfigurationRepository configurationRepository, IConnectionEncryption connectionEncryption, ILicenseManager licenseManager)
+        IConfigurationRepository configurationRepository, IConnectionEncryption connectionEncryption, ILicenseManager licenseManager,
+        IPlatformConnectionCreator platformConnectionCreator, IUserManager userManager)
     {
         _storageLocationManager = storageLocationManager ?? throw new ArgumentNullException(nameof(storageLocationManager));
         _userInfoProvider = userInfoProvider ?? throw new ArgumentNullException(nameof(userInfoProvider));
@@ -42,6 +51,8 @@ public class ConfigurationUploader : IConfigurationUploader
         _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
         _connectionEncryption = connectionEncryption ?? throw new ArgumentNullException(nameof(connectionEncryption));
         _licenseManager = licenseManager ?? throw new ArgumentNullException(nameof(licenseManager));
+        _platformConnectionCreator = platformConnectionCreator ?? throw new ArgumentNullException(nameof(platformConnectionCreator));
+        _userManager = userManager ?? throw new ArgumentNullException(nameof(userManager));
     }
 
     public bool UploadConfiguration(string configurationName, string configurationFilePath, bool createNewProject,
@@ -63,24 +74,42 @@ public class ConfigurationUploader : IConfigurationUploader
             return false;
         }
 
+        var projects = _projectRepository.GetProjectsByCustomerId(user.CustomerId).ToList();
+        string? projectName = null;
+        if (createNewProject)
+        {
+            projectName = FreeName(configurationName.Trim(), name => projects.Any(p => string.Equals(p.Domain, name, StringComparison.OrdinalIgnoreCase)));
+            if (projectName is null)
+            {
+                errorCode = UploadConfigurationErrorCode.AllProjectsExist;
+                return false;
+            }
+        }
+
         var source = FindConnection(configuration, PlatformConnectionType.Source, (int)configuration.MigrationPlatform, user.CustomerId);
         var destination = FindConnection(configuration, PlatformConnectionType.Destination, (int)configuration.MigrationPlatformImport, user.CustomerId);
+        var isExistingSource = source is not null;
+        var isExistingDestination = destination is not null;
+        try
+        {
+            source ??= CreateConnection(configurationName.Trim(), PlatformConnectionType.Source, (int)configuration.MigrationPlatform, configuration);
+            destination ??= CreateConnection(configurationName.Trim(), PlatformConnectionType.Destination, (int)configuration.MigrationPlatformImport, configuration);
+        }
+        catch (UnsupportedConnectionTypeException)
+        {
+            errorCode = UploadConfigurationErrorCode.InvalidConfiguration;
+            return false;
+        }
+
         if (source is null || destination is null)
         {
             return false;
         }
 
-        var projects = _projectRepository.GetProjectsByCustomerId(user.CustomerId).ToList();
         ProjectEntry? project;
         if (createNewProject)
         {
-            if (projects.Any(p => string.Equals(p.Domain, configurationName.Trim(), StringComparison.OrdinalIgnoreCase)))
-            {
-                errorCode = UploadConfigurationErrorCode.AllProjectsExist;
-                return false;
-            }
-
-            project = new ProjectEntry { Id = Guid.NewGuid(), CustomerId = user.CustomerId, Domain = configurationName.Trim(), CreatedOn = DateTime.UtcNow, CreatedBy = user.UserId };
+            project = new ProjectEntry { Id = Guid.NewGuid(), CustomerId = user.CustomerId, Domain = projectName!, CreatedOn = DateTime.UtcNow, CreatedBy = user.UserId };
             _projectRepository.Insert(project);
         }
         else
@@ -106,6 +135,9 @@ public class ConfigurationUploader : IConfigurationUploader
                 .First(p => p.SourceConnectionId == source.Id && p.DestinationConnectionId == destination.Id);
         }
 
+        // The batch's items are its MigrationItems rows, as for a batch made in the portal.
+        var items = configuration.UserConfigurations;
+        configuration.UserConfigurations = [];
         var configurationId = Guid.NewGuid();
         configuration.ApplicationName = configurationId.ToString();
         configuration.ConfigurationName = configurationName;
@@ -120,6 +152,10 @@ public class ConfigurationUploader : IConfigurationUploader
             DestinationConnectionId = destination.Id,
             Status = "Ready"
         }, user.UserId);
+        foreach (var item in items)
+        {
+            _userManager.Add(item, configurationId);
+        }
 
         result = new UploadConfigurationResult
         {
@@ -129,10 +165,28 @@ public class ConfigurationUploader : IConfigurationUploader
             DestinationConnectionId = destination.Id,
             ProjectConnectionId = pair.Id,
             GoDirectlyToBatchScreen = true,
-            IsExistingSourceConnection = true,
-            IsExistingDestinationConnection = true
+            IsExistingSourceConnection = isExistingSource,
+            IsExistingDestinationConnection = isExistingDestination
         };
         return true;
+    }
+
+    // The name, or the first "name (n)" that is not taken; null when every one is.
+    private static string? FreeName(string name, Func<string, bool> isTaken)
+    {
+        return Enumerable.Range(0, MaxNameNumber + 1)
+            .Select(n => n == 0 ? name : $"{name} ({n})")
+            .FirstOrDefault(candidate => !isTaken(candidate));
+    }
+
+    // A connection of the customer made from the configuration's settings of the side, under the
+    // first free name.
+    private PlatformConnectionEntry? CreateConnection(string name, PlatformConnectionType side, int platform, Configuration configuration)
+    {
+        var taken = _platformConnectionRepository.GetByCustomerId(_userInfoProvider.CurrentUser.CustomerId)
+            .Where(c => c.ConnectionType == side).Select(c => c.Name).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        var free = FreeName(name, taken.Contains);
+        return free == null ? null : _platformConnectionRepository.GetById(_platformConnectionCreator.Create(free, side, platform, configuration).Id);
     }
 
     // The customer's connection of the side and platform whose settings, written into a batch's

@@ -31,4 +31,10 @@ public interface IPlatformConnectionService<in TParams, TDetails>
     /// with the id.
     /// </summary>
     PlatformConnectionUnencryptedEntry<TDetails>? Update(int id, string name, TParams settings, IReadOnlyCollection<string> resetSecrets);
+
+    /// <summary>
+    /// Changes some of the connection's stored settings (the values an Azure AD application set-up
+    /// writes back), keeping the others. Null when there is no connection with the id.
+    /// </summary>
+    PlatformConnectionUnencryptedEntry<TDetails>? UpdateSettings(int id, Action<TDetails> update);
 }

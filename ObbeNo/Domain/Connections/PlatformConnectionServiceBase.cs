@@ -17,7 +17,7 @@ namespace ObbeNo.Domain.Connections;
 /// <typeparamref name="TDetails"/>, encrypted, beside the connection's row. A derived service says
 /// which platform stands for each side and how the request's settings become the stored ones.
 /// </summary>
-public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatformConnectionService<TParams, TDetails>
+public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatformConnectionService<TParams, TDetails>, IConfigurationConnectionStore
     where TParams : IPlatformConnectionSettingsParams
     where TDetails : ConnectionsDetailsBase
 {
@@ -71,18 +71,65 @@ public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatfo
         ArgumentNullException.ThrowIfNull(settings);
 
         EnsureSupported(connectionType);
+        var details = ToDetails(settings);
+        return Insert(name, connectionType, SelectPlatform(connectionType, details), details);
+    }
+
+    public PlatformConnectionUnencryptedEntry<TDetails>? UpdateSettings(int id, Action<TDetails> update)
+    {
+        ArgumentNullException.ThrowIfNull(update);
+
+        var stored = Get(id);
+        if (stored == null)
+        {
+            return null;
+        }
+
+        update(stored.Settings);
+        var entry = _platformConnectionRepository.GetById(id)!;
+        entry.Domain = GetDomain(stored.Settings);
+        // New settings have not been tested yet.
+        entry.TestStatus = PlatformConnectionStatus.NotRun;
+        _platformConnectionRepository.Update(entry, Encrypt(stored.Settings));
+
+        return ToUnencryptedEntry(entry, stored.Settings);
+    }
+
+    public bool Keeps(PlatformConnectionType connectionType, int platform) => connectionType switch
+    {
+        PlatformConnectionType.Source => SourcePlatforms.Any(p => (int)p == platform),
+        PlatformConnectionType.Destination => DestinationPlatforms.Any(p => (int)p == platform),
+        _ => false
+    };
+
+    public PlatformConnectionSetting Create(string name, PlatformConnectionType connectionType, int platform, Configuration configuration)
+    {
+        ArgumentException.ThrowIfNullOrWhiteSpace(name);
+        ArgumentNullException.ThrowIfNull(configuration);
+
+        if (!Keeps(connectionType, platform))
+        {
+            throw new UnsupportedConnectionTypeException($"{typeof(TDetails).Name} connections cannot be platform {platform} of type {connectionType}.");
+        }
+
+        var details = Activator.CreateInstance<TDetails>();
+        ConnectionConfigMapHelper.Read(configuration, details, connectionType);
+        return Insert(name, connectionType, platform, details);
+    }
+
+    private PlatformConnectionUnencryptedEntry<TDetails> Insert(string name, PlatformConnectionType connectionType, int platform, TDetails details)
+    {
         if (_connectionNameValidator.ConnectionNameExistsForCustomerAndPlatformType(name, connectionType))
         {
             throw new DuplicateConnectionNameException(name);
         }
 
-        var details = ToDetails(settings);
         var entry = new PlatformConnectionEntry
         {
             CustomerId = _userInfoProvider.CurrentUser.CustomerId,
             Name = name.Trim(),
             Domain = GetDomain(details),
-            Platform = SelectPlatform(connectionType, details),
+            Platform = platform,
             ConnectionType = connectionType,
             TestStatus = PlatformConnectionStatus.NotRun,
             CreatedOn = DateTime.UtcNow
@@ -154,11 +201,7 @@ public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatfo
 
     private void EnsureOwnPlatform(PlatformConnectionEntry entry)
     {
-        var own = IsDestination(entry.ConnectionType)
-            ? DestinationPlatforms.Any(p => (int)p == entry.Platform)
-            : entry.ConnectionType == PlatformConnectionType.Source && SourcePlatforms.Any(p => (int)p == entry.Platform);
-
-        if (!own)
+        if (!Keeps(entry.ConnectionType, entry.Platform))
         {
             throw new UnsupportedConnectionTypeException($"Connection {entry.Id} is no {typeof(TDetails).Name} connection.");
         }
