@@ -1,37 +1,137 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using System.Web;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace MelveVia.Web.API.Tests
 {
-    // One test a job of the started web API, over HTTP: Microsoft 365 connections
-    // (api/Microsoft365Connections and its online archive), whose Azure AD actions reach the Azure
-    // AD stand-in: this host has no tenant, so the sign-in callback reports the refusal.
-    public class Microsoft365JobTests : IClassFixture<WebApiHost>
+    // One test a job of the started web API with the migration service, over HTTP: Microsoft 365
+    // connections (api/Microsoft365Connections and its online archive) and their Azure AD
+    // applications and sign-ins, which MSAL asks of Azure AD (no sign-in endpoint can be reached
+    // from here) and the service's PowerShell functions carry out.
+    public class Microsoft365JobTests : IClassFixture<WebApiWithService>
     {
-        private readonly WebApiHost _host;
+        private static readonly object Settings = new { adminUsername = "admin@contoso.example", domainName = "contoso.example", testUsername = "test@contoso.example", sharePointAdminUrl = "https://contoso-admin.sharepoint.com" };
 
-        public Microsoft365JobTests(WebApiHost host) => _host = host;
+        private readonly WebApiWithService _host;
+
+        public Microsoft365JobTests(WebApiWithService host) => _host = host;
 
         [PostgresFact]
-        public async Task A_microsoft_365_destination_is_created_and_its_delegated_sign_in_is_refused_without_a_tenant()
+        public async Task A_microsoft_365_destination_and_an_online_archive_are_created_and_a_wrong_sharepoint_url_refused()
         {
             var client = await _host.SignedIn();
-            var settings = new { adminUsername = "admin@contoso.example", domainName = "contoso.example", testUsername = "test@contoso.example", sharePointAdminUrl = "https://contoso-admin.sharepoint.com" };
-
-            var created = await client.PostAsJsonAsync("/api/Microsoft365Connections", new { name = "Tenant", connectionType = 1, settings });
-            var archive = await client.PostAsJsonAsync("/api/Microsoft365OnlineArchiveConnections", new { name = "Archive", connectionType = 1, settings });
-            var wrongUrl = await client.PostAsJsonAsync("/api/Microsoft365Connections", new { name = "Other", connectionType = 1, settings = new { settings.adminUsername, settings.domainName, settings.testUsername, sharePointAdminUrl = "https://contoso.example" } });
+            var created = await client.PostAsJsonAsync("/api/Microsoft365Connections", new { name = "Tenant", connectionType = 1, settings = Settings });
+            var archive = await client.PostAsJsonAsync("/api/Microsoft365OnlineArchiveConnections", new { name = "Archive", connectionType = 1, settings = Settings });
+            var wrongUrl = await client.PostAsJsonAsync("/api/Microsoft365Connections", new { name = "Other", connectionType = 1, settings = new { adminUsername = "a@contoso.example", domainName = "contoso.example", testUsername = "t@contoso.example", sharePointAdminUrl = "https://contoso.example" } });
             var id = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
-            var state = Uri.EscapeDataString(JsonSerializer.Serialize(new { ConnectionId = id, UserId = Guid.NewGuid(), RedirectBase = "http://localhost" }));
-            var callback = await _host.CreateClient().GetStringAsync($"/api/Microsoft365Connections/callback?code=abc&state={state}");
 
             Assert.Equal(HttpStatusCode.Created, created.StatusCode);
             Assert.Equal(HttpStatusCode.Created, archive.StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, wrongUrl.StatusCode);
             Assert.Equal("contoso.example", (await client.GetFromJsonAsync<JsonElement>($"/api/Microsoft365Connections/{id}")).GetProperty("settings").GetProperty("domainName").GetString());
-            Assert.Contains("validation failed.No Azure AD tenant", callback);
+        }
+
+        [PostgresFact]
+        public async Task The_oauth2_link_asks_the_tenant_for_the_delegated_app_with_its_callback_and_state()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Link");
+
+            var link = new Uri(await client.GetStringAsync($"/api/Microsoft365Connections/oauth2/{id}?microsoftGraphClientIdDelegated=0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11&redirectBase=https://portal.example"));
+            var query = HttpUtility.ParseQueryString(link.Query);
+            var state = JsonDocument.Parse(query["state"]!).RootElement;
+
+            Assert.Equal("/contoso.example/oauth2/v2.0/authorize", link.AbsolutePath);
+            Assert.Equal("0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11", query["client_id"]);
+            Assert.Equal("code", query["response_type"]);
+            Assert.Equal("https://portal.example/api/Microsoft365Connections/callback", query["redirect_uri"]);
+            Assert.Contains("https://graph.microsoft.com/.default", query["scope"]);
+            Assert.Equal(id, state.GetProperty("ConnectionId").GetInt32());
+            Assert.Equal("https://portal.example", state.GetProperty("RedirectBase").GetString());
+        }
+
+        [PostgresFact]
+        public async Task The_callback_exchanges_its_code_through_msal_and_shows_what_the_sign_in_endpoint_answers_here()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Callback");
+            await client.PostAsJsonAsync("/api/Microsoft365Connections/update-delegated-credentials", new { platformConnectionId = id, clientId = "0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11", clientSecret = "secret" });
+            var state = Uri.EscapeDataString(JsonSerializer.Serialize(new { ConnectionId = id, UserId = Guid.NewGuid(), RedirectBase = "https://portal.example" }));
+
+            var page = await _host.CreateClient().GetStringAsync($"/api/Microsoft365Connections/callback?code=abc&state={state}");
+
+            // MSAL cannot reach the tenant's token endpoint: its error is the page's message.
+            Assert.Contains("validation failed.", page);
+            Assert.Contains("login.microsoftonline.com", page);
+        }
+
+        [PostgresFact]
+        public async Task Delegated_credentials_are_written_into_the_connection()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Delegated");
+
+            var updated = await client.PostAsJsonAsync("/api/Microsoft365Connections/update-delegated-credentials", new { platformConnectionId = id, clientId = "5c7d0e4a-9b1f-4f3e-8a2d-6e0c1b2a3f44", clientSecret = "secret" });
+            var connection = await client.GetFromJsonAsync<JsonElement>($"/api/Microsoft365Connections/{id}");
+
+            Assert.Equal(HttpStatusCode.OK, updated.StatusCode);
+            Assert.Equal("5c7d0e4a-9b1f-4f3e-8a2d-6e0c1b2a3f44", connection.GetProperty("settings").GetProperty("delegatedPermissionsClientId").GetString());
+            Assert.Contains("delegatedPermissionsClientSecret", connection.GetProperty("setSecrets").EnumerateArray().Select(s => s.GetString()));
+        }
+
+        [PostgresFact]
+        public async Task A_stopped_app_registration_writes_the_apps_id_and_certificate_into_the_connection()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Registered");
+            var service = Service();
+            var appResult = JsonSerializer.Serialize(new { ClientId = "7e1f2a3b-4c5d-4e6f-8a9b-0c1d2e3f4a5b", CertificatePath = "/certificates/contoso.pfx", CertificatePassword = "pfx-password", ScriptResult = true });
+
+            var stopped = await service.PostAsJsonAsync("/api/Command/stoppowershellfunction", new
+            {
+                id = "task-1",
+                platformConnectionId = id,
+                context = new { function = "CreateAppRegistrationInternal" },
+                contextParameters = new { IsDelegated = false },
+                output = new { status = new { success = true }, value = new { value = appResult } }
+            });
+            var settings = (await client.GetFromJsonAsync<JsonElement>($"/api/Microsoft365Connections/{id}")).GetProperty("settings");
+
+            Assert.Equal(HttpStatusCode.OK, stopped.StatusCode);
+            Assert.Equal("7e1f2a3b-4c5d-4e6f-8a9b-0c1d2e3f4a5b", settings.GetProperty("applicationPermissionsClientId").GetString());
+            Assert.Equal("/certificates/contoso.pfx", settings.GetProperty("pfxCertificatePath").GetString());
+        }
+
+        [PostgresFact]
+        public async Task Creating_the_app_starts_its_powershell_function_on_the_service()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Create");
+
+            var started = await client.PostAsJsonAsync("/api/Microsoft365Connections/create-ad-app", new { platformConnectionId = id, azureEnvironment = 0, domain = "contoso.example", graphToken = "graph-token" });
+
+            Assert.Equal(HttpStatusCode.OK, started.StatusCode);
+            Assert.True(Guid.TryParse((await started.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("value").GetString(), out _));
+        }
+
+        private static async Task<int> Connection(HttpClient client, string name)
+        {
+            var created = await client.PostAsJsonAsync("/api/Microsoft365Connections", new { name, connectionType = 1, settings = Settings });
+            created.EnsureSuccessStatusCode();
+            return (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+        }
+
+        // A client that calls back as the migration service does, with its own token.
+        private HttpClient Service()
+        {
+            var secret = _host.Services.GetRequiredKeyedService<MelveVia.Grpc.Common.Interfaces.IJwtSecretProvider>(MelveVia.Grpc.Common.Models.Enums.AppMetadataType.Auth);
+            var token = new MelveVia.Grpc.Clients.Utils.ServiceJwtProvider(Microsoft.Extensions.Options.Options.Create(new MelveVia.Grpc.Common.Configs.ServiceAuthConfig()), secret).GetToken();
+            var service = _host.CreateClient();
+            service.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
+            return service;
         }
     }
 }

@@ -87,6 +87,34 @@ namespace MelveVia.Web.API.Tests
             Assert.NotEqual("Secret-1", _host.Scalar<string>($"SELECT Password FROM MigrationItems WHERE ConfigurationId = '{target}'"));
         }
 
+        [PostgresFact]
+        public async Task An_uploaded_configuration_with_no_matching_connections_creates_them_and_its_items()
+        {
+            var client = await _host.SignedIn();
+            var configuration = new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.Imap, ImapServerAddress = "imap.upload.example", ImapServerPort = 143,
+                MigrationPlatformImport = MigrationPlatformImport.AzureStorage, AzureStorageDomainNameImport = "upload.example", AzureStorageAccountNameImport = "uploads"
+            };
+            configuration.UserConfigurations.Add(new UserConfiguration { NodeId = Guid.NewGuid().ToString(), ExportName = "cy@upload.example", ImportName = "cy", ProcessUser = true, ProcessMail = true });
+            var saved = await Upload(client, "new.xml", Encoding.UTF8.GetBytes(ConfigurationUtils.SerializeConfiguration(configuration, Guid.Empty)));
+            var file = (await saved.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("relativePath").GetString();
+
+            var uploaded = await client.PostAsJsonAsync("/api/ConnectionsProject/upload-configuration", new { configurationName = "Fresh", configurationXmlFilePath = file, createNewProject = true });
+            var result = await uploaded.Content.ReadFromJsonAsync<JsonElement>();
+            var source = await client.GetFromJsonAsync<JsonElement>($"/api/ImapConnections/{result.GetProperty("sourceConnectionId").GetInt32()}");
+            var destination = await client.GetFromJsonAsync<JsonElement>($"/api/AzureStorageConnections/{result.GetProperty("destinationConnectionId").GetInt32()}");
+            var items = await client.GetFromJsonAsync<JsonElement>($"/api/BatchMigrationItems/migration-items?configurationId={result.GetProperty("configurationId").GetGuid()}");
+
+            Assert.Equal(HttpStatusCode.OK, uploaded.StatusCode);
+            Assert.False(result.GetProperty("isExistingSourceConnection").GetBoolean());
+            Assert.False(result.GetProperty("isExistingDestinationConnection").GetBoolean());
+            Assert.Equal("imap.upload.example", source.GetProperty("settings").GetProperty("serverAddress").GetString());
+            Assert.Equal("upload.example", destination.GetProperty("settings").GetProperty("domainName").GetString());
+            Assert.Equal(1, items.GetProperty("totalItems").GetInt32());
+            Assert.Equal("cy@upload.example", items.GetProperty("migrationItems")[0].GetProperty("exportName").GetString());
+        }
+
         private (MigrationPlatformExport, MigrationPlatformImport) Platforms(Guid batchId)
         {
             var configuration = ConfigurationUtils.DeserializeConfiguration(_host.Scalar<string>($"SELECT Configuration FROM Configurations WHERE Id = '{batchId}'"), batchId, false);
