@@ -96,7 +96,9 @@ namespace MelveVia.Web.API.Tests
             Assert.Contains(connections.GetProperty("connections").EnumerateArray(), c => c.GetProperty("id").GetInt32() == id && c.GetProperty("platformId").GetInt32() == 18);
             Assert.Contains(withProjects.GetProperty("connections").EnumerateArray(), c => c.GetProperty("id").GetInt32() == id && c.GetProperty("numberOfConnectedProjects").GetInt32() == 0);
             Assert.Equal(HttpStatusCode.OK, (await client.DeleteAsync($"/api/Connections?connectionId={id}")).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"/api/Connections?connectionId={id}")).StatusCode);
+            // A deleted connection is no longer the customer's, so reading it is refused.
+            Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync($"/api/Connections?connectionId={id}")).StatusCode);
+            Assert.DoesNotContain((await client.GetFromJsonAsync<JsonElement>("/api/Connections/existing-connections?connectionType=0")).GetProperty("connections").EnumerateArray(), c => c.GetProperty("id").GetInt32() == id);
         }
 
         [PostgresFact]
