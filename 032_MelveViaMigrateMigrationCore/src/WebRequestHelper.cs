@@ -142,6 +142,14 @@ namespace MelveVia.Migrate.Migration.Core
             request.ConnectionGroupName = "NTLM" + networkCredentials?.Domain + @"\" + networkCredentials?.UserName;
         }
 
+        /// <summary>
+        /// A GET of a public URL: no credentials, the connection kept alive, retried as the full form retries.
+        /// </summary>
+        public string MakeGetRequest(string url)
+        {
+            return MakeGetRequest(url, string.Empty, null, null, true, 0);
+        }
+
         public string MakeGetRequest(string url, string prefix, string userName, string password, bool keepAlive, int retryCount, string domain = null)
         {
             try
@@ -571,7 +579,7 @@ namespace MelveVia.Migrate.Migration.Core
                         refreshToken.Invoke();
                         return true;
 
-                    case HttpStatusCode.TooManyRequests: // 429
+                    case (HttpStatusCode)HTTP_STATUS_TOO_MANY_REQUESTS: // 429
                     case (HttpStatusCode)HTTP_STATUS_CLIENT_CLOSED_REQUEST: // 499
                     case HttpStatusCode.InternalServerError: // 500
                     case HttpStatusCode.BadGateway: // 502
@@ -590,7 +598,7 @@ namespace MelveVia.Migrate.Migration.Core
                             return true;
                         }
 
-                        Logger.Trace("HTTP Status {0}, Retry-After {1}", nameof(HttpStatusCode.TooManyRequests), retryAfter);
+                        Logger.Trace("HTTP Status {0}, Retry-After {1}", "TooManyRequests", retryAfter);
                         throw new RetryAfterTimeException(retry * 1000);
 
                     default:
@@ -623,7 +631,7 @@ namespace MelveVia.Migrate.Migration.Core
                     refreshToken.Invoke();
                     return true;
 
-                case HttpStatusCode.TooManyRequests: // 429
+                case (HttpStatusCode)HTTP_STATUS_TOO_MANY_REQUESTS: // 429
                 case (HttpStatusCode)HTTP_STATUS_CLIENT_CLOSED_REQUEST: // 499
                 case HttpStatusCode.InternalServerError: // 500
                 case HttpStatusCode.BadGateway: // 502
@@ -647,7 +655,7 @@ namespace MelveVia.Migrate.Migration.Core
                         return true;
                     }
 
-                    Logger.Trace("HTTP Status {0}, Retry-After {1}", nameof(HttpStatusCode.TooManyRequests), retryAfter);
+                    Logger.Trace("HTTP Status {0}, Retry-After {1}", "TooManyRequests", retryAfter);
                     throw new RetryAfterTimeException(retry * 1000);
 
                 default:

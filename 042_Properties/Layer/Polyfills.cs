@@ -168,3 +168,85 @@ internal static class FrameworkPolyfills
         }
     }
 }
+
+internal static class RuntimePolyfills
+{
+    extension(OperatingSystem)
+    {
+        public static bool IsWindows() => Environment.OSVersion.Platform == PlatformID.Win32NT;
+    }
+
+    extension(Convert)
+    {
+        public static string ToHexString(byte[] inArray) => BitConverter.ToString(inArray).Replace("-", string.Empty);
+    }
+
+    extension(SHA256)
+    {
+        public static byte[] HashData(byte[] source)
+        {
+            using (var sha = SHA256.Create())
+            {
+                return sha.ComputeHash(source);
+            }
+        }
+    }
+
+    extension(Random)
+    {
+        public static Random Shared => SharedRandom.Value;
+    }
+
+    private static readonly System.Threading.ThreadLocal<Random> SharedRandom = new System.Threading.ThreadLocal<Random>(() => new Random(Guid.NewGuid().GetHashCode()));
+
+    public static long NextInt64(this Random random, long minValue, long maxValue)
+    {
+        if (minValue > maxValue)
+        {
+            throw new ArgumentOutOfRangeException(nameof(minValue));
+        }
+
+        ulong range = (ulong)(maxValue - minValue);
+        byte[] bytes = new byte[8];
+        random.NextBytes(bytes);
+        return range == 0 ? minValue : minValue + (long)(BitConverter.ToUInt64(bytes, 0) % range);
+    }
+
+    extension(RandomNumberGenerator)
+    {
+        public static string GetString(ReadOnlySpan<char> choices, int length)
+        {
+            var result = new char[length];
+            byte[] data = RandomNumberGenerator.GetBytes(4 * length);
+            for (int i = 0; i < length; i++)
+            {
+                result[i] = choices[(int)(BitConverter.ToUInt32(data, 4 * i) % (uint)choices.Length)];
+            }
+
+            return new string(result);
+        }
+    }
+
+    extension(Enum)
+    {
+        public static bool TryParse(Type enumType, string value, bool ignoreCase, out object result)
+        {
+            try
+            {
+                result = Enum.Parse(enumType, value, ignoreCase);
+                return true;
+            }
+            catch (ArgumentException)
+            {
+                result = null;
+                return false;
+            }
+        }
+    }
+
+    public static bool Equals(this System.Text.StringBuilder builder, ReadOnlySpan<char> span) => builder.ToString().AsSpan().SequenceEqual(span);
+
+    public static void Write(this System.IO.Stream stream, ReadOnlySpan<byte> buffer) => stream.Write(buffer.ToArray(), 0, buffer.Length);
+
+    public static string[] Split(this string value, string separator, StringSplitOptions options) => value.Split(new[] { separator }, options);
+}

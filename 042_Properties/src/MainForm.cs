@@ -455,11 +455,9 @@ public sealed partial class MainForm : SingletonForm
             dataGridView.AutoGenerateColumns = false;
             dataGridView.DataSource = GetBindingList();
             dataGridView.DoubleBuffered(true);
-#if NOT_YET_BUILT
             var settings = new GlobalSettings(_connectionFactory.ConnectionString, _connectionFactory.DatabaseProvider);
             settings.Load();
             _installerUrl = settings.InstallerUrl;
-#endif
 
             _logger.Debug("Installer download url {@Url}", _installerUrl);
             // linkLabel2.Text is used as a format string with the app version as argument 0.

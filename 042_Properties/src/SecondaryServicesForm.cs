@@ -198,11 +198,7 @@ public sealed class SecondaryServicesForm : SingletonForm
                 Thread.CurrentThread.Join(4000);
             }
 
-#if NOT_YET_BUILT
             string responseText = new WebRequestHelper(MelveVia.Migrate.Common.UI.ConfigurationProvider.Data).MakeGetRequest(StringResolver.GetString(232540941));
-#else
-            string responseText = null;
-#endif
 
             var currentVersion = VersionHelper.GetAppVersion();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -10,6 +11,8 @@ using Autofac;
 using MelveVia.Grpc.Clients.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
+using ObbeNo.DataAccess;
 using ObbeNo.MigrationService.Manager.UI;
 using Xunit;
 
@@ -37,7 +40,45 @@ namespace MelveVia.Console.Tests
 
             Assert.Equal(Environment.MachineName, list.Single().MachineName);
             Assert.True(list[0].IsPrimaryService);
+
+            // The grid shows that row, with the primary's mark.
+            var grid = (DataGridView)typeof(SecondaryServicesForm).GetField("dataGridViewSecondaryServices", Private).GetValue(form);
+            Pump(() => grid.Rows.Count > 0);
+            var row = grid.Rows.Cast<DataGridViewRow>().Single();
+            Assert.Same(list[0], row.DataBoundItem);
+            Assert.NotNull(row.Cells[StringResolver.GetString(232540464)].Value);
             form.Hide();
+        }
+
+        [ConsoleFact]
+        public void TheManualUpdateCheckRequestsTheVersionAndReportsWhyItGotNone()
+        {
+            var form = new SecondaryServicesForm(new MigratorCommandLineOptions());
+            form.Show();
+            var shown = ReadMessageBox(() => ((ToolStripMenuItem)typeof(SecondaryServicesForm).GetField("menuItemCheckUpdates", Private).GetValue(form)).PerformClick());
+
+            // The version's address is a hidden string (the stand-in's text is no URI), so the
+            // request fails before it leaves the machine, and the check reports the request's error.
+            var requestError = Assert.Throws<UriFormatException>(() => new Uri(StringResolver.GetString(232540941)));
+            Assert.StartsWith("Unable to verify if new version", shown);
+            Assert.EndsWith("ERROR: " + requestError.Message, shown);
+            form.Hide();
+        }
+
+        [ConsoleFact]
+        public void TheMachineUpdateReadsTheInstallerUrlFromTheGlobalSettings()
+        {
+            var form = new SecondaryServicesForm(new MigratorCommandLineOptions());
+            var container = ((Lazy<Autofac.IContainer>)typeof(SecondaryServicesForm).GetField("_migratorServiceContainer", Private).GetValue(form)).Value;
+            var connectionFactory = container.Resolve<IConnectionFactory>();
+            var url = "http://127.0.0.1/" + Guid.NewGuid().ToString("N") + "/installer.msi";
+            new GlobalSettings(connectionFactory.ConnectionString, connectionFactory.DatabaseProvider) { InstallerUrl = url }.Save();
+
+            var update = new MainForm(container, new List<ServiceInfo> { new ServiceInfo { MachineName = Environment.MachineName, Version = new Version() } });
+            update.Show();
+
+            Assert.Equal(url, typeof(MainForm).GetField("_installerUrl", Private).GetValue(update));
+            update.Hide();
         }
 
         [ConsoleFact]
@@ -89,6 +130,27 @@ namespace MelveVia.Console.Tests
 
             Assert.Contains(VersionHelper.GetAppVersion().ToString(), shown);
             form.Hide();
+        }
+
+        // Runs the action on the window's thread and returns the text of the message box it shows,
+        // which is closed.
+        private static string ReadMessageBox(Action action)
+        {
+            string shown = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+                if (box != null && shown == null)
+                {
+                    shown = (string)box.GetType().GetField("msgbox_text", Private).GetValue(box);
+                    box.Close();
+                }
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+            return shown;
         }
 
         private static void Pump(Func<bool> condition)

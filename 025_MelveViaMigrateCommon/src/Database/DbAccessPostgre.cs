@@ -484,8 +484,8 @@ public class DbAccessPostgre : DbBase, IDbAccess
 
         using IDbConnection connection = GetConnection();
         return connection.Query<string>(query.ToString(),
-                new Dictionary<string, object>(
-                    constraints.Select(i => new KeyValuePair<string, object>(i.Key, NormalizePostgreTimestampValue(i.Value, i.Key)))))
+                constraints.Select(i => new KeyValuePair<string, object>(i.Key, NormalizePostgreTimestampValue(i.Value, i.Key)))
+                    .ToDictionary(i => i.Key, i => i.Value))
             .Select(i => new TableEntry
             {
                 Id = i
