@@ -309,10 +309,16 @@ namespace MelveVia.Migrate.Common
 			return numberOfBytesRead;
 		}
 
+		/// <summary>
+		/// Set while a subclass writes bytes that the source did not hold: they count in the
+		/// destination hash only.
+		/// </summary>
+		protected bool SkipSourceHash { get; set; }
+
 		public override void Write(byte[] buffer, int offset, int count)
 		{
 			// Hashes see plaintext, before Transform changes the caller's buffer in place.
-			if (m_sourceHashAlgorithm != null)
+			if (m_sourceHashAlgorithm != null && !SkipSourceHash)
 			{
 				lock (m_sourceLock)
 				{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace MelveVia.Migrate.Common
@@ -11,8 +12,10 @@ namespace MelveVia.Migrate.Common
     /// attachment (HasAttachments) are known once the message is written. A line without its end
     /// is held back until more data or CompleteWrite comes, so the content, its length and its
     /// hashes are complete only after CompleteWrite.
-    /// modifyMessageIds is kept in ModifyMessageIds; no rewriting rule for Message-IDs is in the
-    /// repository, so lines pass on unchanged.
+    /// With modifyMessageIds, a message whose header block has no Message-ID gets one made from its
+    /// headers (MessageIdHelper.AutoGenerateId) before the line that ends the block; that line
+    /// counts in the destination hash only. Data whose first lines are no header fields (such as
+    /// compressed content) passes on unchanged.
     /// </summary>
     public class Rfc822CryptoStream : ResettableCryptoStream
     {
@@ -20,6 +23,7 @@ namespace MelveVia.Migrate.Common
         private readonly bool _detectAttachments;
         private readonly MemoryStream _pendingLine = new MemoryStream();
         private bool _inHeaders = true;
+        private bool _isMessage = true;
         private string _lastHeaderName;
 
         public Rfc822CryptoStream(Stream stream, FileHashType sourceType = FileHashType.None,
@@ -84,7 +88,18 @@ namespace MelveVia.Migrate.Common
         {
             byte[] line = _pendingLine.ToArray();
             _pendingLine.SetLength(0);
-            Inspect(Encoding.UTF8.GetString(line).TrimEnd('\r', '\n'));
+            string text = Encoding.UTF8.GetString(line).TrimEnd('\r', '\n');
+            if (ModifyMessageIds && _inHeaders && text.Length == 0 && _isMessage && Headers.Count > 0 &&
+                !Headers.ContainsKey("Message-ID"))
+            {
+                string id = MelveVia.Migrate.Migration.Core.MessageIdHelper.AutoGenerateId(Headers);
+                byte[] added = Encoding.ASCII.GetBytes("Message-ID: <" + id + ">" + Encoding.ASCII.GetString(line));
+                SkipSourceHash = true;
+                base.Write(added, 0, added.Length);
+                SkipSourceHash = false;
+            }
+
+            Inspect(text);
             // The base class encrypts the buffer in place, so it gets the copy.
             base.Write(line, 0, line.Length);
         }
@@ -97,7 +112,7 @@ namespace MelveVia.Migrate.Common
                 {
                     _inHeaders = false;
                 }
-                else if (_collectHeaders)
+                else if (_collectHeaders || ModifyMessageIds)
                 {
                     CollectHeaderLine(line);
                 }
@@ -122,8 +137,9 @@ namespace MelveVia.Migrate.Common
             }
 
             int colon = line.IndexOf(':');
-            if (colon <= 0)
+            if (colon <= 0 || line.Take(colon).Any(c => c < 33 || c > 126))
             {
+                _isMessage = false;
                 return;
             }
 

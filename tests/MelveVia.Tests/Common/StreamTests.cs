@@ -66,6 +66,51 @@ namespace MelveVia.Tests.Common
         private static string Header(Rfc822CryptoStream stream, string name) => Assert.Single(stream.Headers[name]);
 
         [Fact]
+        public void A_stored_message_without_a_Message_ID_is_given_one_made_from_its_headers_as_it_downloads()
+        {
+            // As the Azure and Amazon sources download a stored message (CloudStorageService's
+            // file streams): the id is written before the line that ends the header block.
+            byte[] source = Encoding.ASCII.GetBytes("From: a@contoso.com\r\nSubject: Plan\r\n\r\nBody\r\n");
+            var headers = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>>
+            {
+                ["From"] = new() { "a@contoso.com" },
+                ["Subject"] = new() { "Plan" },
+            };
+            string expected = "From: a@contoso.com\r\nSubject: Plan\r\nMessage-ID: <" + MelveVia.Migrate.Migration.Core.MessageIdHelper.AutoGenerateId(headers) + ">\r\n\r\nBody\r\n";
+
+            var (content, sourceHash, destinationHash) = Download(source);
+
+            Assert.Equal(expected, Encoding.ASCII.GetString(content));
+            // The source hash is still the stored message's, which the source's checksum is
+            // compared with; the destination hash is that of the message as imported.
+            Assert.Equal(Convert.ToHexString(SHA1.HashData(source)), sourceHash, ignoreCase: true);
+            Assert.Equal(Convert.ToHexString(MD5.HashData(content)), destinationHash, ignoreCase: true);
+
+            // A message that has its id, and content that is no message (compressed data), pass unchanged.
+            byte[] withId = Encoding.ASCII.GetBytes("Message-ID: <x@y>\r\nSubject: Plan\r\n\r\nBody\r\n");
+            Assert.Equal(withId, Download(withId).Content);
+            using var packed = new MemoryStream();
+            using (var gzip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionLevel.Fastest, true))
+            {
+                gzip.Write(source);
+            }
+
+            Assert.Equal(packed.ToArray(), Download(packed.ToArray()).Content);
+        }
+
+        private static (byte[] Content, string SourceHash, string DestinationHash) Download(byte[] data)
+        {
+            var wrapper = new HashedRfc822CryptoStreamWrapper(Path.GetTempFileName(), FileHashType.SHA1, FileHashType.MD5, true);
+            var stream = (Rfc822CryptoStream)wrapper.Stream;
+            stream.Write((byte[])data.Clone(), 0, data.Length);
+            stream.CompleteWrite();
+            stream.Seek(0, SeekOrigin.Begin);
+            var result = (stream.CopyAsByteArray(true), wrapper.SourceHash, wrapper.DestinationHash);
+            stream.Dispose();
+            return result;
+        }
+
+        [Fact]
         public void Stored_secrets_decrypt_only_with_their_key()
         {
             string protectedText = StringUtil.EncStr("token-123", "key1" + Guid.Empty);

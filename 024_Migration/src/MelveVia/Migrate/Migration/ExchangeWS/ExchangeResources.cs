@@ -1,8 +1,13 @@
+using MelveVia.Migrate.Migration.Pst;
+
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {
     // Stand-ins for the resource classes of the Exchange connector, whose resources the repository
     // does not hold. They decode nothing: each text is its member's name (shared PLAN, hidden
-    // strings), and Languages.Instance[id] gives the letter s followed by the id's digits.
+    // strings), and Languages.Instance[id] gives the letter s followed by the id's digits. The
+    // folder and message classes and the folder path delimiter are no texts: they hold the values
+    // the code beside them uses (RestConstants' classes, the crawl's IPF. classes, slash-separated
+    // folder paths; "IPM.Note" is the class the importer gives mail).
 
     internal static class Core_Resources
     {
@@ -26,31 +31,31 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
         public const string constErrWsIgnoreException = nameof(constErrWsIgnoreException);
         public const string constErrWsNestExNotSupplied = nameof(constErrWsNestExNotSupplied);
         public const string constErrWsRemainingNames = nameof(constErrWsRemainingNames);
-        public const string constExchangePropValueAppointmentMessage = nameof(constExchangePropValueAppointmentMessage);
-        public const string constExchangePropValueCalendarMessage = nameof(constExchangePropValueCalendarMessage);
-        public const string constExchangePropValueContactMessage = nameof(constExchangePropValueContactMessage);
-        public const string constExchangePropValueDistListMessage = nameof(constExchangePropValueDistListMessage);
-        public const string constExchangePropValueNoteMessage = nameof(constExchangePropValueNoteMessage);
-        public const string constExchangePropValueTaskMessage = nameof(constExchangePropValueTaskMessage);
-        public const string constPublicFolderClassAppointment = nameof(constPublicFolderClassAppointment);
-        public const string constPublicFolderClassContacts = nameof(constPublicFolderClassContacts);
+        public const string constExchangePropValueAppointmentMessage = RestConstants.Event;
+        public const string constExchangePropValueCalendarMessage = "IPM.Note";
+        public const string constExchangePropValueContactMessage = RestConstants.Contact;
+        public const string constExchangePropValueDistListMessage = "IPM.DistList";
+        public const string constExchangePropValueNoteMessage = RestConstants.Note;
+        public const string constExchangePropValueTaskMessage = RestConstants.Task;
+        public const string constPublicFolderClassAppointment = RestConstants.IpmAppointment;
+        public const string constPublicFolderClassContacts = RestConstants.IpmContact;
         public const string constPublicFolderClassForms = nameof(constPublicFolderClassForms);
         public const string constPublicFolderClassGAL = nameof(constPublicFolderClassGAL);
         public const string constPublicFolderClassNormal = nameof(constPublicFolderClassNormal);
         public const string constPublicFolderClassStorage = nameof(constPublicFolderClassStorage);
-        public const string constPublicFolderClassTasks = nameof(constPublicFolderClassTasks);
+        public const string constPublicFolderClassTasks = RestConstants.IpmTask;
         public const string constPublicFolderNameNonIpmSubtree = nameof(constPublicFolderNameNonIpmSubtree);
         public const string constPublicFolderNameSearchFolders = nameof(constPublicFolderNameSearchFolders);
-        public const string constWsFolderDelim = nameof(constWsFolderDelim);
+        public const string constWsFolderDelim = "/";
         public const string constWsFolderNameCalendarMain = nameof(constWsFolderNameCalendarMain);
         public const string constWsFolderNameContactMain = nameof(constWsFolderNameContactMain);
         public const string constWsFolderNameStickNotesMain = nameof(constWsFolderNameStickNotesMain);
         public const string constWsFolderNameTaskMain = nameof(constWsFolderNameTaskMain);
-        public const string constWsFolderTypeAppointments = nameof(constWsFolderTypeAppointments);
-        public const string constWsFolderTypeContacts = nameof(constWsFolderTypeContacts);
-        public const string constWsFolderTypeMail = nameof(constWsFolderTypeMail);
-        public const string constWsFolderTypeNotes = nameof(constWsFolderTypeNotes);
-        public const string constWsFolderTypeTasks = nameof(constWsFolderTypeTasks);
+        public const string constWsFolderTypeAppointments = RestConstants.IpmAppointment;
+        public const string constWsFolderTypeContacts = RestConstants.IpmContact;
+        public const string constWsFolderTypeMail = "IPF.Note";
+        public const string constWsFolderTypeNotes = RestConstants.IpmNote;
+        public const string constWsFolderTypeTasks = RestConstants.IpmTask;
         public const string constWsOnlyPublic = nameof(constWsOnlyPublic);
     }
 
