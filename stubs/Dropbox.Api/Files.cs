@@ -121,14 +121,14 @@ public class FilesUserRoutes
 
         var name = display.Length == 0 ? string.Empty : Path.GetFileName(full);
         var id = _client.Store.ItemId(full);
-        // Only team folders are shared namespaces; a member's home is not.
+        // Team folders and folders with members are shared namespaces; a member's home is not.
         var ns = _client.Store.NamespaceOf(full);
         var parentFolder = Path.GetDirectoryName(full);
         var parent = parentFolder == null ? null : _client.Store.NamespaceOf(parentFolder);
-        var parentShared = parent is { IsTeamFolder: true } ? parent.Id : null;
+        var parentShared = parent is { IsShared: true } ? parent.Id : null;
         if (Directory.Exists(full))
         {
-            var sharedFolderId = ns is { IsTeamFolder: true } && ns.Folder == full ? ns.Id : null;
+            var sharedFolderId = ns is { IsShared: true } && ns.Folder == full ? ns.Id : null;
             var folderSharing = sharedFolderId == null && parentShared == null ? null : new FolderSharingInfo(parentShared, sharedFolderId);
             return new FolderMetadata(name, id, display.ToLowerInvariant(), display, sharedFolderId, parentShared) { SharingInfo = folderSharing };
         }
@@ -137,7 +137,8 @@ public class FilesUserRoutes
         return new FileMetadata(name, id, display.ToLowerInvariant(), display, (ulong)info.Length, info.LastWriteTimeUtc,
             info.LastWriteTimeUtc.Ticks.ToString("x"), ContentHash(full), parentShared)
         {
-            SharingInfo = parentShared == null ? null : new FileSharingInfo(parentShared)
+            SharingInfo = parentShared == null ? null : new FileSharingInfo(parentShared),
+            HasExplicitSharedMembers = _client.Store.GrantsOf(full).Count > 0,
         };
     }
 
@@ -225,10 +226,10 @@ public class FileMetadata : Metadata
 
     public bool IsDownloadable => true;
 
-    /// <summary>Sharing is not kept in a local folder, so no file has members of its own.</summary>
-    public bool? HasExplicitSharedMembers => false;
+    /// <summary>True when the store records grants for the file itself.</summary>
+    public bool? HasExplicitSharedMembers { get; internal init; }
 
-    /// <summary>Set for a file inside a team folder.</summary>
+    /// <summary>Set for a file inside a shared folder.</summary>
     public FileSharingInfo SharingInfo { get; internal init; }
 
     /// <summary>Set on the metadata of an export: the format it was exported as.</summary>
@@ -285,10 +286,10 @@ public class FolderMetadata : Metadata
 
     public string Id { get; }
 
-    /// <summary>The namespace id when the folder is a team folder's top folder.</summary>
+    /// <summary>The namespace id when the folder is the top folder of a team folder or shared folder.</summary>
     public string SharedFolderId { get; }
 
-    /// <summary>Set for a team folder and the folders inside one.</summary>
+    /// <summary>Set for a shared folder and the folders inside one.</summary>
     public FolderSharingInfo SharingInfo { get; internal init; }
 }
 

@@ -1,5 +1,6 @@
-// Stand-in for the Dropbox.Api package (not served): the sharing routes of a member client and their results. A
-// local folder keeps no sharing: a member's home namespace has its member as owner, and nothing else has members.
+// Stand-in for the Dropbox.Api package (not served): the sharing routes of a member client and their results. The
+// members of a shared folder or file are those the team's local folder records (see TeamStore.cs): the member whose
+// Dropbox holds it as owner, then its grants (team members as users, groups, other addresses as invitees).
 namespace Dropbox.Api.Sharing;
 
 public class SharingUserRoutes
@@ -14,14 +15,8 @@ public class SharingUserRoutes
     public Task<SharedFolderMembers> ListFolderMembersAsync(ListFolderMembersArgs arg)
     {
         var ns = Namespace(arg.SharedFolderId);
-        var users = new List<UserMembershipInfo>();
-        var owner = ns.TeamMemberId == null ? null : _client.Store.Members().FirstOrDefault(m => m.TeamMemberId == ns.TeamMemberId);
-        if (owner != null)
-        {
-            users.Add(new UserMembershipInfo(AccessLevel.Owner, new UserInfo(owner.AccountId, owner.Email, owner.TeamMemberId, true)));
-        }
-
-        return Task.FromResult(new SharedFolderMembers(users, new List<GroupMembershipInfo>(), new List<InviteeMembershipInfo>(), null));
+        var (users, groups, invitees) = Members(ns.TeamMemberId, _client.Store.GrantsOf(ns.Folder));
+        return Task.FromResult(new SharedFolderMembers(users, groups, invitees, null));
     }
 
     public Task<SharedFolderMembers> ListFolderMembersContinueAsync(ListFolderMembersContinueArg arg)
@@ -29,10 +24,19 @@ public class SharingUserRoutes
         return Task.FromResult(new SharedFolderMembers(new List<UserMembershipInfo>(), new List<GroupMembershipInfo>(), new List<InviteeMembershipInfo>(), null));
     }
 
+    /// <summary>The file's owner and grants, and with IncludeInherited the grants of the shared folder it is in.</summary>
     public Task<SharedFileMembers> ListFileMembersAsync(ListFileMembersArg arg)
     {
-        _client.Files.Resolve(arg.File, true);
-        return Task.FromResult(new SharedFileMembers(new List<UserFileMembershipInfo>(), new List<GroupMembershipInfo>(), new List<InviteeMembershipInfo>(), null));
+        var file = _client.Files.Resolve(arg.File, true);
+        var ns = _client.Store.NamespaceOf(file);
+        var grants = _client.Store.GrantsOf(file);
+        if (arg.IncludeInherited && ns is { IsShared: true })
+        {
+            grants.AddRange(_client.Store.GrantsOf(ns.Folder));
+        }
+
+        var (users, groups, invitees) = Members(ns?.TeamMemberId, grants);
+        return Task.FromResult(new SharedFileMembers(users.Select(u => new UserFileMembershipInfo(u.AccessType, u.User)).ToList(), groups, invitees, null));
     }
 
     public Task<SharedFileMembers> ListFileMembersContinueAsync(ListFileMembersContinueArg arg)
@@ -45,13 +49,51 @@ public class SharingUserRoutes
         var ns = Namespace(arg.SharedFolderId);
         var access = ns.TeamMemberId == _client.Member.TeamMemberId ? AccessLevel.Owner : AccessLevel.Editor;
         var display = "/" + Path.GetFileName(ns.Folder);
-        return Task.FromResult(new SharedFolderMetadata(ns.Name, ns.Id, display.ToLowerInvariant(), access, ns.IsTeamFolder, ns.IsTeamFolder));
+        return Task.FromResult(new SharedFolderMetadata(ns.Name, ns.Id, display.ToLowerInvariant(), access, ns.IsTeamFolder, ns.IsTeamFolder)
+        {
+            AccessInheritance = new AccessInheritance(_client.Store.InheritsAccess(ns.Folder)),
+        });
     }
 
     private TeamStore.NamespaceEntry Namespace(string sharedFolderId)
     {
         return _client.Store.Namespaces().FirstOrDefault(n => n.Id == sharedFolderId)
                ?? throw new ApiException<string>("invalid_id", "access_error/invalid_id/");
+    }
+
+    private (List<UserMembershipInfo> Users, List<GroupMembershipInfo> Groups, List<InviteeMembershipInfo> Invitees) Members(string ownerId, IEnumerable<TeamStore.Grant> grants)
+    {
+        var team = _client.Store.Members();
+        var teamGroups = _client.Store.Groups();
+        var users = new List<UserMembershipInfo>();
+        var groups = new List<GroupMembershipInfo>();
+        var invitees = new List<InviteeMembershipInfo>();
+        var owner = ownerId == null ? null : team.FirstOrDefault(m => m.TeamMemberId == ownerId);
+        if (owner != null)
+        {
+            users.Add(new UserMembershipInfo(AccessLevel.Owner, new UserInfo(owner.AccountId, owner.Email, owner.TeamMemberId, true)));
+        }
+
+        foreach (var grant in grants)
+        {
+            var access = AccessLevel.Of(grant.Access);
+            var group = grant.Group == null ? null : teamGroups.FirstOrDefault(g => g.Name == grant.Group);
+            var member = grant.Email == null ? null : team.FirstOrDefault(m => string.Equals(m.Email, grant.Email, StringComparison.OrdinalIgnoreCase));
+            if (group != null)
+            {
+                groups.Add(new GroupMembershipInfo(access, new GroupInfo { GroupId = group.Id, GroupName = group.Name, GroupManagementType = "company_managed", GroupType = "team", MemberCount = (uint)group.Emails.Count, SameTeam = true }));
+            }
+            else if (member != null && member != owner)
+            {
+                users.Add(new UserMembershipInfo(access, new UserInfo(member.AccountId, member.Email, member.TeamMemberId, true)));
+            }
+            else if (member == null && grant.Email != null)
+            {
+                invitees.Add(new InviteeMembershipInfo(access, new InviteeInfo(grant.Email)));
+            }
+        }
+
+        return (users, groups, invitees);
     }
 }
 
@@ -67,6 +109,8 @@ public class AccessLevel
     {
         _tag = tag;
     }
+
+    internal static AccessLevel Of(string tag) => new(tag);
 
     public bool IsOwner => _tag == "owner";
 
@@ -312,13 +356,17 @@ public class SharedFolderMetadata
 
     public bool IsInsideTeamFolder { get; }
 
-    /// <summary>Members of the folders above always reach a folder of a local store.</summary>
-    public AccessInheritance AccessInheritance { get; } = new();
+    public AccessInheritance AccessInheritance { get; internal init; } = new(true);
 }
 
 public class AccessInheritance
 {
-    public bool IsInherit => true;
+    internal AccessInheritance(bool inherit)
+    {
+        IsInherit = inherit;
+    }
 
-    public bool IsNoInherit => false;
+    public bool IsInherit { get; }
+
+    public bool IsNoInherit => !IsInherit;
 }

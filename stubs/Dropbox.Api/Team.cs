@@ -1,6 +1,5 @@
 // Stand-in for the Dropbox.Api package (not served): the team routes and their results (members, namespaces,
-// groups, features), read from the team's local folder (see DropboxClient.cs). The folder holds no groups, so
-// group listings are empty.
+// groups, features), read from the team's local folder (see DropboxClient.cs and TeamStore.cs).
 using Dropbox.Api.Users;
 
 namespace Dropbox.Api.Team;
@@ -33,7 +32,7 @@ public class TeamTeamRoutes
         return Task.FromResult(arg.Members.Select(selector =>
         {
             var member = members.FirstOrDefault(m => selector.Matches(m));
-            return member == null ? new MembersGetInfoItem(selector.Value, null) : new MembersGetInfoItem(selector.Value, ToInfo(member));
+            return member == null ? new MembersGetInfoItem(selector.Value, null) : new MembersGetInfoItem(selector.Value, ToInfo(member, _store));
         }).ToList());
     }
 
@@ -53,7 +52,7 @@ public class TeamTeamRoutes
 
     private List<NamespaceMetadata> Namespaces()
     {
-        return _store.Namespaces().Select(n => new NamespaceMetadata(n.Name, n.Id,
+        return _store.Namespaces().Where(n => n.IsTeamFolder || !n.IsShared).Select(n => new NamespaceMetadata(n.Name, n.Id,
             n.IsTeamFolder ? NamespaceType.TeamFolder : NamespaceType.TeamMemberFolder, n.TeamMemberId)).ToList();
     }
 
@@ -65,9 +64,15 @@ public class TeamTeamRoutes
         return Task.FromResult(new FeaturesGetValuesBatchResult(values));
     }
 
+    /// <summary>The members of the group that are members of the team, in one page.</summary>
     public Task<GroupsMembersListResult> GroupsMembersListAsync(GroupsMembersListArg arg)
     {
-        return Task.FromResult(new GroupsMembersListResult(new List<GroupMemberInfo>(), string.Empty, false));
+        var id = (arg.Group as GroupSelector.GroupId)?.Value;
+        var group = _store.Groups().FirstOrDefault(g => g.Id == id)
+                    ?? throw new ApiException<string>("group_not_found", "group_not_found/");
+        var members = _store.Members().Where(m => group.Emails.Contains(m.Email, StringComparer.OrdinalIgnoreCase))
+            .Select(m => new GroupMemberInfo(ToInfo(m, _store).Profile, new GroupAccessType())).ToList();
+        return Task.FromResult(new GroupsMembersListResult(members, string.Empty, false));
     }
 
     public Task<GroupsMembersListResult> GroupsMembersListContinueAsync(GroupsMembersListContinueArg arg)
@@ -79,14 +84,15 @@ public class TeamTeamRoutes
     {
         var members = _store.Members();
         var size = limit == 0 ? 1000 : (int)limit;
-        var page = members.Skip(offset).Take(size).Select(ToInfo).ToList();
+        var page = members.Skip(offset).Take(size).Select(m => ToInfo(m, _store)).ToList();
         var next = offset + page.Count;
         return new MembersListResult(page, Paging.Write(next, size), next < members.Count);
     }
 
-    internal static TeamMemberInfo ToInfo(TeamStore.MemberEntry member)
+    internal static TeamMemberInfo ToInfo(TeamStore.MemberEntry member, TeamStore store)
     {
-        var profile = new MemberProfile(member.TeamMemberId, member.AccountId, member.Email, new Name(member.Email), member.HomeNamespaceId, new List<string>());
+        var groups = store.Groups().Where(g => g.Emails.Contains(member.Email, StringComparer.OrdinalIgnoreCase)).Select(g => g.Id).ToList();
+        var profile = new MemberProfile(member.TeamMemberId, member.AccountId, member.Email, new Name(member.Email), member.HomeNamespaceId, groups);
         return new TeamMemberInfo(profile, member.IsAdmin ? AdminTier.TeamAdmin : AdminTier.MemberOnly);
     }
 }

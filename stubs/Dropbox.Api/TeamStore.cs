@@ -1,5 +1,9 @@
 // Stand-in for the Dropbox.Api package (not served): the local folder that holds the team's Dropbox (see
 // DropboxClient.cs). Ids are derived from names and paths, so they stay the same from one run to the next.
+// Sharing is kept in the folder too: `groups/<name>` lists a group's member emails (one a line), and `sharing`
+// holds one grant a line, "<path in the folder>\t<access>\t<email or group:name>" (access: owner, editor,
+// viewer, viewer_no_comment), or "<path>\tno_inherit" for a folder that does not inherit its parents' members.
+// A folder of a member's Dropbox with grants is a shared folder of its own.
 using System.Security.Cryptography;
 using System.Text;
 using Dropbox.Api.Auth;
@@ -34,7 +38,11 @@ internal sealed class TeamStore
 
     public sealed record MemberEntry(string Email, string TeamMemberId, string AccountId, string Home, string HomeNamespaceId, bool IsAdmin);
 
-    public sealed record NamespaceEntry(string Id, string Name, string Folder, bool IsTeamFolder, string TeamMemberId);
+    public sealed record NamespaceEntry(string Id, string Name, string Folder, bool IsTeamFolder, string TeamMemberId, bool IsShared);
+
+    public sealed record Grant(string Access, string Email, string Group);
+
+    public sealed record GroupEntry(string Id, string Name, List<string> Emails);
 
     public List<MemberEntry> Members()
     {
@@ -63,16 +71,56 @@ internal sealed class TeamStore
 
     public List<NamespaceEntry> Namespaces()
     {
-        var list = Members().Select(m => new NamespaceEntry(m.HomeNamespaceId, m.Email, m.Home, false, m.TeamMemberId)).ToList();
+        var members = Members();
+        var list = members.Select(m => new NamespaceEntry(m.HomeNamespaceId, m.Email, m.Home, false, m.TeamMemberId, false)).ToList();
         var team = Path.Combine(Root, "team");
         if (Directory.Exists(team))
         {
             list.AddRange(Directory.GetDirectories(team).OrderBy(d => d, StringComparer.Ordinal)
-                .Select(d => new NamespaceEntry(NamespaceId("team/" + Path.GetFileName(d)), Path.GetFileName(d), d, true, null)));
+                .Select(d => new NamespaceEntry(NamespaceId("team/" + Path.GetFileName(d)), Path.GetFileName(d), d, true, null, true)));
+        }
+
+        foreach (var folder in SharingLines().Where(l => l.Length == 3).Select(l => FullPath(l[0])).Distinct().Where(Directory.Exists))
+        {
+            var owner = members.FirstOrDefault(m => folder.StartsWith(m.Home + Path.DirectorySeparatorChar, StringComparison.Ordinal));
+            if (owner != null)
+            {
+                list.Add(new NamespaceEntry(NamespaceId("shared/" + Relative(folder)), Path.GetFileName(folder), folder, false, owner.TeamMemberId, true));
+            }
         }
 
         return list;
     }
+
+    /// <summary>The grants recorded for a file or folder.</summary>
+    public List<Grant> GrantsOf(string fullPath)
+    {
+        return SharingLines().Where(l => l.Length == 3 && FullPath(l[0]) == fullPath)
+            .Select(l => l[2].StartsWith("group:", StringComparison.Ordinal) ? new Grant(l[1], null, l[2].Substring(6)) : new Grant(l[1], l[2], null))
+            .ToList();
+    }
+
+    /// <summary>False for a folder recorded as not inheriting its parents' members.</summary>
+    public bool InheritsAccess(string fullPath) => !SharingLines().Any(l => l.Length == 2 && l[1] == "no_inherit" && FullPath(l[0]) == fullPath);
+
+    public List<GroupEntry> Groups()
+    {
+        var groups = Path.Combine(Root, "groups");
+        return !Directory.Exists(groups)
+            ? new List<GroupEntry>()
+            : Directory.GetFiles(groups).OrderBy(f => f, StringComparer.Ordinal).Select(f => new GroupEntry("g:" + Hash("group:" + Path.GetFileName(f)), Path.GetFileName(f),
+                File.ReadAllLines(f).Select(l => l.Trim()).Where(l => l.Length > 0).ToList())).ToList();
+    }
+
+    private List<string[]> SharingLines()
+    {
+        var file = Path.Combine(Root, "sharing");
+        return File.Exists(file) ? File.ReadAllLines(file).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t').Select(p => p.Trim()).ToArray()).ToList() : new List<string[]>();
+    }
+
+    private string FullPath(string relative) => Path.GetFullPath(Path.Combine(Root, relative.Trim('/')));
+
+    private string Relative(string fullPath) => Path.GetRelativePath(Root, fullPath).Replace('\\', '/');
 
     /// <summary>The namespace whose folder holds the path, if any.</summary>
     public NamespaceEntry NamespaceOf(string fullPath)
@@ -82,7 +130,7 @@ internal sealed class TeamStore
     }
 
     /// <summary>A file or folder id: "id:" and a hash of its place in the store.</summary>
-    public string ItemId(string fullPath) => "id:" + Hash("item:" + Path.GetRelativePath(Root, fullPath).Replace('\\', '/'));
+    public string ItemId(string fullPath) => "id:" + Hash("item:" + Relative(fullPath));
 
     /// <summary>Finds a file or folder by its id, anywhere in the store.</summary>
     public string FindById(string id)
