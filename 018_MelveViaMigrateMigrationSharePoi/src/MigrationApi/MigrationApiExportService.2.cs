@@ -41,7 +41,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                 var messages = new List<MigrationApiMessage>();
                 foreach (var jobId in JobIdIsCompleteStatus.Where(job => !job.Value).Select(job => job.Key).ToList())
                 {
-                    progressTokens.TryGetValue(jobId, out var nextToken);
+                    var nextToken = progressTokens.TryGetValue(jobId, out var token) ? token : string.Empty;
                     var progress = _oneDriveCsom.GetMigrationJobProgress(_migrationExportConfiguration.SiteUrl, jobId, nextToken);
                     progressTokens[jobId] = progress?.NextToken;
                     messages.AddRange(MigrationProgressEventRouter.ParseLogs(progress?.Logs));

@@ -51,7 +51,9 @@ public partial class MigrationJobProgressMonitor
         var jobId = job.GetRecordId();
         try
         {
-            jobProgressTokens.TryGetValue(jobId, out var nextToken);
+            // The first read starts from the beginning of the log: an empty token, as null ends
+            // the read before it starts.
+            var nextToken = jobProgressTokens.TryGetValue(jobId, out var token) ? token : string.Empty;
             var progress = oneDriveCsom.GetMigrationJobProgress(job.GetDisplayName(), jobId, nextToken);
             if (!string.IsNullOrEmpty(progress?.NextToken))
             {

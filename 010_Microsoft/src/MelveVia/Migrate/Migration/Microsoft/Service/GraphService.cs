@@ -286,7 +286,14 @@ namespace MelveVia.Migrate.Migration.Microsoft.Service
             WebRequestHelper.SetDefaultWebProxy(_configurationResolver.Configuration);
             // The proxy must be set before this call because WebRequest.DefaultWebProxy is read
             // here.
-            var graphHttpClient = GraphClientFactory.Create(graphMiddlewares, version, nationalCloud, WebRequest.DefaultWebProxy);
+            // GetNationalCloud gives the cloud's base address, which the factory does not take as a
+            // cloud name: the client is made for the global cloud and given that address.
+            var isAddress = Uri.TryCreate(nationalCloud, UriKind.Absolute, out var baseAddress);
+            var graphHttpClient = GraphClientFactory.Create(graphMiddlewares, version, isAddress ? "Global" : nationalCloud, WebRequest.DefaultWebProxy);
+            if (isAddress)
+            {
+                graphHttpClient.BaseAddress = baseAddress;
+            }
 
             // 30 * 60 * 1000 ms is 1,800,000 ms, which is 30 minutes per request, long enough for
             // large transfers.

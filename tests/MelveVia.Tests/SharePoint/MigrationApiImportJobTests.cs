@@ -1,0 +1,161 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Common.DI;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Enums;
+using MelveVia.Migrate.Migration.Core.Interfaces;
+using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
+using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
+using MelveVia.Migrate.Migration.ExchangeWS.Credentials;
+using MelveVia.Migrate.Migration.SharePoint;
+using MelveVia.Migrate.Migration.SharePoint.Common;
+using MelveVia.Migrate.Migration.SharePoint.Common.Interfaces;
+using MelveVia.Migrate.Migration.SharePoint.DeploymentManifest;
+using MelveVia.Migrate.Migration.SharePoint.MigrationApi;
+using MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper;
+using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
+using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Models;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using UserConfiguration = MelveVia.Migrate.Migration.Core.UserConfiguration;
+using UserType = MelveVia.Migrate.Migration.Core.UserType;
+
+namespace MelveVia.Tests.SharePoint
+{
+    // A OneDrive file through the SharePoint Migration API: the parts of 018's import service, as
+    // it joins them for a library, pack the file into the containers the site provisions on a
+    // blob server of the test's own (Azurite, which .ci/run installs) and follow the job that the
+    // CSOM stand-in runs; the file and its list item are read back from the user's drive. (The
+    // worker's OneDrive import reaches these parts only after Microsoft Graph has named the
+    // user's drive, a service that has no counterpart here.)
+    [Collection("DIProvider")]
+    public class MigrationApiImportJobTests : IDisposable
+    {
+        private readonly string _root = Directory.CreateTempSubdirectory("sp-migration-").FullName;
+        private readonly Process _blobServer;
+
+        public MigrationApiImportJobTests()
+        {
+            _blobServer = Process.Start(new ProcessStartInfo("azurite-blob", $"--blobHost 127.0.0.1 --blobPort 0 --location {_root}/blobs --silent --skipApiVersionCheck --loose")
+            {
+                RedirectStandardOutput = true,
+            })!;
+            string line;
+            while ((line = _blobServer.StandardOutput.ReadLine()) != null && !line.Contains("listens on "))
+            {
+            }
+
+            var endpoint = Regex.Match(line ?? string.Empty, @"http://\S+").Value;
+            Environment.SetEnvironmentVariable("SHAREPOINT_LOCAL_ROOT", Path.Combine(_root, "sites"));
+            Environment.SetEnvironmentVariable("SHAREPOINT_MIGRATION_STORAGE",
+                $"DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint={endpoint}/devstoreaccount1;");
+        }
+
+        public void Dispose()
+        {
+            _blobServer.Kill();
+            _blobServer.WaitForExit();
+            Directory.Delete(_root, true);
+        }
+
+        [Fact]
+        public void A_onedrive_file_packed_into_a_migration_job_lands_in_the_drive_with_its_list_item()
+        {
+            var services = new ServiceCollection();
+            services.AddSingleton<IStatisticsManager, StatisticsManager>();
+            services.AddSingleton<IMicrosoftTokenManagerFactory, MicrosoftTokenManagerFactory>();
+            services.AddSingleton<IOAuthTokenGenerator, OAuthTokenGenerator>();
+            services.AddSingleton<IMicrosoftGraphTokenProvider, MicrosoftGraphTokenProvider>();
+            services.AddSingleton<IRepositoryFactory, RepositoryFactoryPostgre>();
+            DIProvider.Init(services);
+            var configuration = new Configuration
+            {
+                ApplicationName = Guid.NewGuid().ToString(),
+                ConfigurationName = "Batch",
+                MigrationPlatform = MigrationPlatformExport.DropboxStorage,
+                ExchangeWsDomainName = "contoso.com",
+                ExchangeWsAdminName = "admin@contoso.com",
+                ExchangeWsAdminPassword = "secret",
+                ExchangeWsAuthenticationMethod = ExchangeWSAuthenticationMethod.AzureAppCertificateAuthentication,
+                MicrosoftGraphClientId = "app-1",
+                MicrosoftGraphPfxCertificatePath = "app-1.pfx",
+                SharePointAdminUrl = "https://contoso-admin.sharepoint.com",
+                SharePointOnlineMigrationApi = true,
+                SharePointOnlineMigrationApiStorage = SharePointMigrationApiStorage.Office365,
+            };
+            var user = new UserConfiguration(configuration) { ExportName = "alice@source.example", ImportName = "alice", ProcessDocuments = true };
+            configuration.UserConfigurations.Add(user);
+            FolderStructure.CreateRequiredFolders(configuration, true);
+
+            // The user's drive: a personal site whose Documents library the stand-in makes on first use.
+            const string drive = "https://contoso-my.sharepoint.com/personal/alice_contoso_com";
+            Directory.CreateDirectory(Path.Combine(_root, "sites", "contoso-my.sharepoint.com", "personal", "alice_contoso_com", "Documents"));
+
+            // The Migration API's parts as MigrationApiImportService joins them for the library.
+            var resolver = new ConfigurationResolver(configuration, Direction.Import);
+            var csom = new OneDriveSharePointObjectFactory(resolver).CreateOneDriveCsom();
+            var library = csom.GetMigrationApiConfiguration(drive, "Documents");
+            var statistics = DIProvider.Resolve<IStatisticsManager>().GetUserStatistics(configuration, "alice");
+            var retry = new RetryExecuterBase(new RetryExecuterManualConfiguration(1, 1000, 10000));
+            var containers = new AzureContainerOffice365Manager(configuration, csom, new AzureServiceWrapperO365(), retry);
+            containers.SetCurrentSite(drive);
+            var builder = new MigrationApiManifestBuilder(containers, configuration.SharePointOnlineMigrationApiMaxPackageSize, configuration.SharePointOnlineMigrationApiMaxPackageItems);
+            builder.SetConfiguration(library);
+            var jobStore = DbAccessFactory.Create(configuration, typeof(InternalSharePointMigrationApiImportJob), "alice", true, true, false);
+            jobStore.CheckSchema();
+            var jobs = new MigrationApiJobManager(resolver, statistics, containers, jobStore, csom, retry, "alice");
+            // The progress monitor's own TrackJob makes a record whose kind is a hidden string
+            // (020's ResourceStrings, whose resource is not in the repository): a recorder stands
+            // in for it and keeps the job it is handed.
+            var progress = DispatchProxy.Create<IMigrationProgressMonitor, TeamsTests.Answering>();
+            builder.Initialise(jobs);
+            jobs.Initialise(builder, progress, library, false, UserType.User, "alice");
+
+            // One file as ImportFileInternal packs it: its content encrypted into the package's data
+            // container, its manifest entry queued for the package.
+            var content = Encoding.UTF8.GetBytes("Quarterly figures, second draft.");
+            var package = builder.GetCreateManifestContainer(false, content.Length, "drive/doc-1", false);
+            var iv = containers.UploadObject(package.DataContainer.GetBlockBlobReference("f-1"), new MemoryStream(content), package.EncryptionKey, "doc-1");
+            builder.RecordItem("drive/doc-1", 200);
+            var uniqueId = Guid.NewGuid();
+            builder.Containers.Add(new PackageWrapper
+            {
+                Container = package,
+                ManifestArguments = new ManifestArguments
+                {
+                    Id = "f-1", AzureId = "f-1", InitializationVector = iv, ListItemUniqueId = uniqueId.ToString(), ListItemId = 7,
+                    Path = "figures.txt", Name = "figures.txt", Title = "Figures", OriginalLocation = "drive/doc-1", SpObjectType = SPObjectType.SPFile,
+                    ParentFolderId = library.RootFolderId.ToString(), Version = "1.0", TimeCreated = new DateTime(2024, 3, 1, 9, 0, 0), TimeLastModified = new DateTime(2024, 3, 2, 10, 30, 0),
+                },
+            });
+
+            // Closed as DrainPendingJobsQueue closes them: the package becomes a job, which the
+            // stand-in runs as it is created; its log reads as MigrationProgressEventRouter reads it.
+            builder.Close(builder.ThrowIfError);
+            jobs.Close(jobs.ThrowIfError);
+            var tracked = ((TeamsTests.Answering)(object)progress).Calls.Single(c => c.Name == "TrackJob");
+            Assert.Equal(drive, tracked.Args[1]);
+            var log = MigrationProgressEventRouter.ParseLogs(csom.GetMigrationJobProgress(drive, (Guid)tracked.Args[0], string.Empty).Logs);
+            Assert.Equal(new[] { MigrationStatus.JobQueued, MigrationStatus.JobStart, MigrationStatus.JobEnd }, log.Select(m => m.Event));
+            Assert.Equal(0, log.Last().TotalErrors);
+
+            var libraryFolder = Path.Combine(_root, "sites", "contoso-my.sharepoint.com", "personal", "alice_contoso_com", "Documents");
+            Assert.Equal(content, File.ReadAllBytes(Path.Combine(libraryFolder, "figures.txt")));
+            var item = JObject.Parse(File.ReadAllText(Path.Combine(libraryFolder, ".splist.json")))["Items"]!.Single(i => (string)i["Path"] == "figures.txt");
+            Assert.Equal(uniqueId, (Guid)item["UniqueId"]!);
+            Assert.Equal(7, (int)item["Id"]!);
+            Assert.Equal("Figures", (string)item["Values"]!["Title"]!["Value"]!);
+            Assert.Equal(new DateTime(2024, 3, 1, 9, 0, 0), (DateTime)item["Created"]!);
+        }
+    }
+}
