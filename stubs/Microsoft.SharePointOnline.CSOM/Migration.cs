@@ -261,7 +261,10 @@ namespace Microsoft.SharePoint.Client
                     catch (Exception ex)
                     {
                         errors++;
-                        logs.Add(Log("JobError", jobId, new { Id = (string)spObject.Elements().FirstOrDefault()?.Attribute("Id") ?? (string)spObject.Attribute("Id"), Message = ex.Message, ErrorCode = "0x80070057" }));
+                        // The item's own id: a file's or folder's, which a list item names as its DocId.
+                        var failed = spObject.Elements().FirstOrDefault();
+                        var id = (string)failed?.Attribute("DocId") ?? (string)failed?.Attribute("Id") ?? (string)spObject.Attribute("Id");
+                        logs.Add(Log("JobError", jobId, new { Id = id, Message = ex.Message, ErrorCode = "0x80070057" }));
                     }
                 }
             }
