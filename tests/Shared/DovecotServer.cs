@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using MailKit;
 using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
@@ -100,7 +101,7 @@ namespace MelveVia.Tests.Shared
 
             foreach (var message in messages)
             {
-                target.Append(message);
+                target.Append(new AppendRequest(message));
             }
 
             client.Disconnect(true);
