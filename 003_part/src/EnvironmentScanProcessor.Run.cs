@@ -1,5 +1,6 @@
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using System.IO;
 using System.Threading.Tasks;
 
 using ScanProcess = MelveVia.Migrate.Migration.Core.EnvironmentScan;
@@ -19,6 +20,10 @@ public sealed partial class EnvironmentScanProcessor
         var options = arguments.Options;
         var item = options.ItemToScan;
         Logger.Info("Scanning {0} ({1})", item.ExportUserName, options.ReportType);
+        // The scan's stores are kept in the batch's folders and its scan folders, which SQLite does not create.
+        FolderStructure.CreateRequiredFolders(cfg, false);
+        Directory.CreateDirectory(cfg.StorageContext.GetEnvironmentScanDataFolder(cfg.ApplicationName));
+        Directory.CreateDirectory(cfg.StorageContext.GetEnvironmentScanStatisticsFolder(cfg.ApplicationName));
 
         if (item.ScanEmails || item.ScanCalendar || item.ScanContacts || item.ScanTasks || item.ScanNotes)
         {

@@ -4,6 +4,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.MigrationProcess.Models;
 using MelveVia.Tests.Programs;
+using MelveVia.Tests.Shared;
 using Xunit;
 
 namespace MelveVia.Tests.Worker
@@ -17,18 +18,23 @@ namespace MelveVia.Tests.Worker
     {
         private static readonly string Folder = ProgramRun.OutputFolder("006_Utils");
 
-        private static string SaveConfiguration(MigrationPlatformExport source, MigrationPlatformImport destination, string item)
+        private static (string Path, Configuration Configuration) SaveConfiguration(MigrationPlatformExport source, MigrationPlatformImport destination, string item, Action<Configuration, UserConfiguration>? setUp = null)
         {
             var configuration = new Configuration
             {
                 ApplicationName = Guid.NewGuid().ToString(), ConfigurationName = "Batch", MigrationPlatform = source, MigrationPlatformImport = destination
             };
-            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = item, ImportName = item });
+            var user = new UserConfiguration(configuration) { ExportName = item, ImportName = item };
+            configuration.UserConfigurations.Add(user);
+            setUp?.Invoke(configuration, user);
             var path = Path.Combine(Directory.CreateTempSubdirectory("worker-job").FullName, "configuration.xml");
             using var file = File.Create(path);
             configuration.SaveXml(file);
-            return path;
+            return (path, configuration);
         }
+
+        // The item's state as the worker recorded it, read back from the batch's statistics store.
+        private static UserStatistics RecordedState(Configuration configuration, string item) => new(item, configuration, false);
 
         private static (int ExitCode, string Output) RunWorker(string item, string configurationFile, bool dummyPlatformEnabled = true)
         {
@@ -56,20 +62,51 @@ namespace MelveVia.Tests.Worker
         }
 
         [Fact]
-        public void One_item_runs_from_the_workers_start_into_its_exporter()
+        public void An_imap_item_runs_from_the_workers_start_to_the_licence_check_which_fails_it_and_records_its_state()
         {
-            var file = SaveConfiguration(MigrationPlatformExport.DummyPlatform, MigrationPlatformImport.AzureStorage, "erin@example.com");
+            using var imap = new DovecotServer(("erin", "erin-pass"));
+            imap.Append("erin", "erin-pass", "INBOX", DovecotServer.Message("ann@example.com", "erin@example.com", "Agenda", "Monday at ten."),
+                DovecotServer.Message("bob@example.com", "erin@example.com", "Minutes", "Attached."));
+            var (file, configuration) = SaveConfiguration(MigrationPlatformExport.ImapImport, MigrationPlatformImport.AzureStorage, "erin", (c, u) =>
+            {
+                c.ImapServerAddress = "127.0.0.1";
+                c.ImapServerPort = imap.Port;
+                c.ImapSSL = false;
+                c.ImapAuthentication = ImapAuthentication.LoginUser;
+                u.Password = "erin-pass";
+            });
 
-            var (exitCode, output) = RunWorker("erin@example.com", file);
+            var (exitCode, output) = RunWorker("erin", file);
 
-            // The runner loads the batch, finds the item and hands it to the dummy platform's
-            // exporter; here the exporter's statistics store (MutexLocker's Windows ACL) stops the
-            // run, and the worker exits with Failed.
-            Assert.Contains("Export User:     erin@example.com", output);
-            Assert.Contains("Import Platform: Azure", output);
-            Assert.Contains("|DummyArchiveUserExporter|Start time UTC", output);
-            Assert.Contains("at MelveVia.Migrate.Migration.Core.UserExporterBase.Process", output);
+            // The runner loads the batch, finds the item and hands it to the IMAP exporter, whose
+            // licence check refuses it (no licence tracker): the item is recorded as failed.
+            Assert.Contains($"Using userExporter for {MigrationPlatformExport.ImapImport} for user: erin", output);
+            Assert.Contains("There is no license key", output);
             Assert.Equal((int)ResultStatus.Failed, exitCode);
+            var state = RecordedState(configuration, "erin");
+            Assert.Equal(MigrationState.Failed, state.State);
+            Assert.Contains("licence", state.Status);
+        }
+
+        [Fact]
+        public void A_file_system_item_runs_from_the_workers_start_to_the_licence_check_which_fails_it_and_records_its_state()
+        {
+            var folder = Directory.CreateTempSubdirectory("worker-files").FullName;
+            File.WriteAllText(Path.Combine(folder, "report.txt"), "figures");
+            var (file, configuration) = SaveConfiguration(MigrationPlatformExport.FileSystem, MigrationPlatformImport.AzureStorage, "erin", (_, u) =>
+            {
+                u.DocumentsPath = folder;
+                u.ProcessDocuments = true;
+            });
+
+            var (exitCode, output) = RunWorker("erin", file);
+
+            Assert.Contains("Using userExporter for FileSystem for user: erin", output);
+            Assert.Contains("There is no license key", output);
+            Assert.Equal((int)ResultStatus.Failed, exitCode);
+            var state = RecordedState(configuration, "erin");
+            Assert.Equal(MigrationState.Failed, state.State);
+            Assert.Contains("licence", state.Status);
         }
 
         [Fact]
@@ -84,11 +121,10 @@ namespace MelveVia.Tests.Worker
         }
 
         [Fact]
-        public void The_runner_picks_the_exporter_by_source_platform_and_refuses_what_it_may_not_run()
+        public void The_runner_refuses_an_item_not_in_the_batch_and_the_dummy_platform_while_its_feature_is_off()
         {
-            // An item that is not in the batch, and the dummy platform while its feature is off,
-            // end before any exporter runs; a file-system source gets the file-system exporter.
-            var dummy = SaveConfiguration(MigrationPlatformExport.DummyPlatform, MigrationPlatformImport.AzureStorage, "erin@example.com");
+            // Both end before any exporter runs.
+            var (dummy, _) = SaveConfiguration(MigrationPlatformExport.DummyPlatform, MigrationPlatformImport.AzureStorage, "erin@example.com");
             var (exitCode, output) = RunWorker("nobody@example.com", dummy);
             Assert.Contains("Could not find user nobody@example.com in the configuration", output);
             Assert.Equal((int)ResultStatus.Failed, exitCode);
@@ -97,12 +133,6 @@ namespace MelveVia.Tests.Worker
             Assert.Contains("Dummy platform is disabled", output);
             Assert.DoesNotContain("|DummyArchiveUserExporter|", output);
             Assert.Equal((int)ResultStatus.Failed, exitCode);
-
-            var fileSystem = SaveConfiguration(MigrationPlatformExport.FileSystem, MigrationPlatformImport.AzureStorage, "erin@example.com");
-            (_, output) = RunWorker("erin@example.com", fileSystem);
-            Assert.Contains("Using userExporter for FileSystem for user: erin@example.com", output);
-            Assert.Contains("|Start time UTC", output);
-            Assert.DoesNotContain("|DummyArchiveUserExporter|", output);
         }
     }
 }
