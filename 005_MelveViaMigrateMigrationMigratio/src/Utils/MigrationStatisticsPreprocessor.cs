@@ -232,7 +232,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
                     // The Sp and NonCm children leave them alone.
                     UserStatsDb.SaveSingleObject(
                         mainUserStats,
-                        new Dictionary<string, object> { { "linkParserUserStatistics", new LinkParserUserStatistics() } });
+                        new Dictionary<string, object> { { nameof(UserStatistics.LinkParserStats), new LinkParserUserStatistics() } });
                     break;
             }
         }

@@ -49,7 +49,7 @@ namespace MelveVia.Tests.Service
                 "--GrpcServicePortsConfig:SecondaryServicePort=" + Ports.SecondaryServicePort,
                 "--GrpcServicePortsConfig:ResultsLogsServicePort=" + Ports.ResultsLogsServicePort,
                 "--ServiceConfig:MaxUsersPerNode=0"
-            ]);
+            ], new Dictionary<string, string> { ["MELVEVIA_MIGRATION_WORKER_PATH"] = ProgramRun.OutputFolder("006_Utils") });
             _process.OutputDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.ErrorDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.BeginOutputReadLine();
@@ -116,6 +116,11 @@ VALUES (@ConfigurationId, @ProjectId, 'Batch', '<MelveVia version=""1""/>', @Cus
                 configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = item, ImportName = item });
             }
 
+            SaveConfiguration(configurationId, configuration);
+        }
+
+        public void SaveConfiguration(Guid configurationId, Configuration configuration)
+        {
             using var stream = new MemoryStream();
             configuration.SaveXml(stream);
             using var connection = Database.ConnectionFactory.CreateConnection();

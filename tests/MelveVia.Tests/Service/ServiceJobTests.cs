@@ -101,10 +101,24 @@ namespace MelveVia.Tests.Service
         }
 
         [PostgresFact]
-        public async Task The_secondary_stops_items_it_does_not_run_and_restarts_one_through_its_process_controller()
+        public async Task The_secondary_stops_items_it_does_not_run_and_starts_one_in_a_worker_from_the_settings_folder()
         {
             var (_, _, configurationId) = service.AddBatch("dora@example.com");
-            service.SaveConfiguration(configurationId, MigrationPlatformExport.DummyPlatform, MigrationPlatformImport.AzureStorage, "dora@example.com");
+            var folder = Directory.CreateTempSubdirectory("secondary-item").FullName;
+            File.WriteAllText(Path.Combine(folder, "notes.txt"), "figures");
+            var configuration = new Configuration
+            {
+                ApplicationName = configurationId.ToString(), ConfigurationName = "Batch", MigrationPlatform = MigrationPlatformExport.FileSystem,
+                MigrationPlatformImport = MigrationPlatformImport.AzureStorage, SqlConnectionString = service.Database.ConnectionString, DatabaseProvider = DatabaseProvider.Postgre
+            };
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "dora@example.com", ImportName = "dora@example.com", DocumentsPath = folder, ProcessDocuments = true });
+            service.SaveConfiguration(configurationId, configuration);
+            // The batch's own database, where its items' statistics are kept, as the primary creates it with the batch.
+            using (var connection = service.Database.ConnectionFactory.CreateConnection())
+            {
+                connection.Execute($"CREATE DATABASE \"{configurationId}\"");
+            }
+
             var secondary = service.Clients.BuildSecondaryMigrationServiceClient(Environment.MachineName);
             var item = new ItemToMigrate { MigrationProcessId = configurationId.ToString(), Id = "dora@example.com" };
 
@@ -112,12 +126,16 @@ namespace MelveVia.Tests.Service
             await secondary.KillMigrationItemProcess(item.MigrationProcessId, item.Id);
             Assert.Equal(0, await secondary.GetTotalActiveMigrationWorkers());
 
-            // The restart loads the batch's configuration and builds 005's process controller over
-            // it; here the controller's statistics store stops it (MutexLocker's Windows ACL), so
-            // no worker starts.
-            await Assert.ThrowsAnyAsync<Exception>(() => secondary.RestartMigrateItem(item));
-            Assert.Contains("at MelveVia.Migrate.Migration.MigrationProcess.Controllers.ProcessController..ctor", service.Output);
-            Assert.Equal(0, await secondary.GetTotalActiveMigrationWorkers());
+            // The start loads the batch's configuration, builds 005's process controller over it
+            // and starts a worker from the folder MELVEVIA_MIGRATION_WORKER_PATH names (the
+            // fixture sets it); the worker's licence check refuses the item, and the worker records
+            // that in the batch's statistics.
+            Assert.Equal(MelveVia.Grpc.Proto.Enums.Status.Ok, (await secondary.StartItemMigration(item)).Status);
+            service.WaitFor(() => service.Output.Contains("There is no license key"), "the worker to reach its licence check");
+            service.WaitFor(() => secondary.GetTotalActiveMigrationWorkers().GetAwaiter().GetResult() == 0, "the worker to end");
+            var state = new UserStatistics("dora@example.com", configuration, true);
+            Assert.Equal(MigrationState.Failed, state.State);
+            Assert.Contains("licence", state.Status);
         }
 
         [PostgresFact]
