@@ -20,9 +20,6 @@ namespace MelveVia.Web.API.Tests
         public ConnectionJobTests(WebApiHost host)
         {
             _host = host;
-            // Connection files are kept per instance of the product; the installer writes its id
-            // to the Windows registry, here it is set in memory.
-            MelveVia.Migrate.Common.InstanceHelper.WriteInstanceId("webapi-tests");
         }
 
         [PostgresFact]

@@ -19,7 +19,6 @@ namespace MelveVia.Web.API.Tests
         public ProjectJobTests(WebApiWithService host)
         {
             _host = host;
-            MelveVia.Migrate.Common.InstanceHelper.WriteInstanceId("webapi-tests");
         }
 
         [PostgresFact]

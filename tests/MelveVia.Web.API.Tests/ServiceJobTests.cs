@@ -8,8 +8,8 @@ namespace MelveVia.Web.API.Tests
     // One test a job of the started web API that goes through the started migration service, or
     // reads what the programs keep for the portal: remote servers (api/RemoteConnection), the
     // migration services (api/ServiceManager), their settings (api/ServiceSettings), connection
-    // tests (api/TestConnection), project maintenance (api/ProjectMaintenance) and notifications
-    // (api/Notification).
+    // tests (api/TestConnection), project maintenance (api/ProjectMaintenance), notifications
+    // (api/Notification) and the installer URL the service keeps (api/GlobalSettings).
     public class ServiceJobTests(WebApiWithService host) : IClassFixture<WebApiWithService>
     {
         [PostgresFact]
@@ -85,9 +85,18 @@ SELECT 2, ""Id"", 0, '{{""Key"":""Title"",""Args"":[]}}', '{{""Key"":""Batch {{0
         }
 
         [PostgresFact]
+        public async Task The_installer_url_is_the_one_the_started_service_keeps_in_the_global_settings()
+        {
+            var client = await host.SignedIn();
+
+            var answer = await client.GetFromJsonAsync<JsonElement>("/api/GlobalSettings/installer-url");
+
+            Assert.Equal(MelveVia.Migrate.Common.VersionHelper.BuildInstallerUrl(), answer.GetProperty("installerUrl").GetString());
+        }
+
+        [PostgresFact]
         public async Task A_connection_test_runs_on_the_service_which_reports_another_connection_of_the_same_server()
         {
-            MelveVia.Migrate.Common.InstanceHelper.WriteInstanceId("webapi-tests");
             var client = await host.SignedIn();
             var imap = new { serverAddress = "imap.example.com", serverPort = 993, startTls = true, testUsername = "tester", testPassword = "secret" };
             await client.PostAsJsonAsync("/api/ImapConnections", new { name = "First", connectionType = 0, settings = imap });

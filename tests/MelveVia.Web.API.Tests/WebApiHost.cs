@@ -49,6 +49,9 @@ namespace MelveVia.Web.API.Tests
                 return;
             }
 
+            // The product instance's id (connection files, Dropbox's OAuth data), which the
+            // installer writes into the Windows registry, is read here from its setting.
+            Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
             Execute(_serverConnectionString, $"CREATE DATABASE {_databaseName}");
             _connectionString = new NpgsqlConnectionStringBuilder(_serverConnectionString) { Database = _databaseName }.ConnectionString;
             Execute(_connectionString, MainDatabaseSchema.Script);
