@@ -32,9 +32,10 @@ namespace MelveVia.Migrate.Common
 
         // Values that callers name and that had no member of their own.
         Memory = 3,
-        Auto_Detect = 4,
 
-        // Other spellings that callers use for the values above.
+        // Other spellings that callers use for the values above. The default, Auto_Detect, is the
+        // one storage every exporter's and the message store's switches handle: memory.
+        Auto_Detect = Memory,
         InMemory = Memory,
         None = Memory,
         BackingFile = EncryptedFile,

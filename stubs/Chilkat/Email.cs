@@ -66,7 +66,15 @@ public class Email : IDisposable
     public string Mailer
     {
         get => _message.Headers["X-Mailer"];
-        set => _message.Headers["X-Mailer"] = value;
+        set
+        {
+            // No mailer (as a message without the header loads back) leaves no header.
+            _message.Headers.Remove("X-Mailer");
+            if (value != null)
+            {
+                _message.Headers.Add("X-Mailer", value);
+            }
+        }
     }
 
     /// <summary>The plain text body, or the HTML body when there is no plain one.</summary>

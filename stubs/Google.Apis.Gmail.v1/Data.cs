@@ -4,14 +4,20 @@ using Google.Apis.Requests;
 
 namespace Google.Apis.Gmail.v1.Data;
 
+// Its JSON names are the API's, as callers that serialize it themselves (the mail upload's
+// metadata) write it.
 public class Message : IDirectResponseSchema
 {
+    [Newtonsoft.Json.JsonProperty("id")]
     public virtual string Id { get; set; }
 
+    [Newtonsoft.Json.JsonProperty("threadId")]
     public virtual string ThreadId { get; set; }
 
+    [Newtonsoft.Json.JsonProperty("labelIds")]
     public virtual IList<string> LabelIds { get; set; }
 
+    [Newtonsoft.Json.JsonProperty("raw")]
     public virtual string Raw { get; set; }
 
     public virtual int? SizeEstimate { get; set; }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using Google.Apis.Gmail.v1;
@@ -13,7 +15,8 @@ using Message = Google.Apis.Gmail.v1.Data.Message;
 namespace MelveVia.Migrate.Migration.Google;
 
 // The request half of the mail service: the multipart upload of one message to the Gmail import
-// or insert endpoint, and the handling of a failed web request that the group upload shares. It
+// or insert endpoint, through the user's Gmail service, and the handling of a failed request that
+// the group upload shares. It
 // was not among the recovered files and is written here from its callers (SendIndividualMail,
 // SendMailToGroup) and from the request the group upload and GetEmailMessage build.
 public partial class GoogleMailService
@@ -22,78 +25,55 @@ public partial class GoogleMailService
 
     /// <summary>
     /// Posts the message as multipart/related: the JSON metadata (labels) first, then the RFC 822
-    /// bytes. A failed request is retried up to GMailRetryCount times unless HandleWebException
-    /// marks it fatal.
+    /// bytes, through the user's Gmail service that the caller hands in, whose client signs the
+    /// request as that user. A failed request is retried up to GMailRetryCount times unless
+    /// HandleResponse marks it fatal.
     /// </summary>
     private BatchResult SendGmailRequest(GMailMessage message, string url, Stream dataStream, Message messageObject,
         int retryCount, GmailService gmailService, FailedItemRetry failedItemRetry, string apiName)
     {
         var id = message.Guid;
+        BatchResult result;
         try
         {
             var boundary = "MelveVia_" + Guid.NewGuid().ToString("N");
-            var head = WritePostHead(messageObject, boundary);
-            var tail = Encoding.ASCII.GetBytes($"\r\n--{boundary}--\r\n");
             if (dataStream.CanSeek)
             {
                 dataStream.Position = 0;
             }
 
-            var request = (HttpWebRequest)WebRequest.Create(url);
-            request.UserAgent = VersionHelper.GetUserAgent();
-            request.Method = "POST";
-            request.ContentType = $"multipart/related; boundary={boundary}";
-            request.ContentLength = head.Length + dataStream.Length + tail.Length;
-            request.KeepAlive = false;
-            request.AllowAutoRedirect = true;
-            request.Timeout = _configuration.GMailTimeout;
-            request.ReadWriteTimeout = _configuration.GMailTimeout;
-            request.AllowWriteStreamBuffering = false;
-
-            if (string.IsNullOrEmpty(_mailOAuthParameters.AccessToken) || DateTime.UtcNow >= _mailOAuthParameters.TokenExpiry)
-            {
-                var tokenHelper = new GoogleTokenHelper(_configuration, _direction);
-                OAuthUtil.GetServiceAccountAccessToken(_mailOAuthParameters, tokenHelper.OAuth2TokenIssued);
-            }
-
-            request.Headers.Set("Authorization", $"{_mailOAuthParameters.TokenType} {_mailOAuthParameters.AccessToken}");
+            using var body = new MemoryStream();
+            body.Write(WritePostHead(messageObject, boundary));
+            dataStream.CopyTo(body);
+            body.Write(Encoding.ASCII.GetBytes($"\r\n--{boundary}--\r\n"));
+            using var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = new ByteArrayContent(body.ToArray()) };
+            request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse($"multipart/related; boundary={boundary}");
+            request.Headers.TryAddWithoutValidation("User-Agent", VersionHelper.GetUserAgent());
             GoogleExtensions.ApiStats.IncrementApiLogCount("API/Import" + apiName);
-            using (var writer = request.GetRequestStream())
+
+            using var response = gmailService.HttpClient.SendAsync(request).GetAwaiter().GetResult();
+            if (response.IsSuccessStatusCode)
             {
-                writer.Write(head, 0, head.Length);
-                dataStream.CopyTo(writer);
-                writer.Write(tail, 0, tail.Length);
+                return new BatchResult(id, (int)response.StatusCode, "Created", failedItem: failedItemRetry);
             }
 
-            using var response = (HttpWebResponse)request.GetResponse();
-            return new BatchResult(id, (int)response.StatusCode, "Created", failedItem: failedItemRetry);
-        }
-        catch (WebException ex)
-        {
-            var result = HandleWebException(id, retryCount, ex, _mailOAuthParameters, _userId, _isExport);
-            if (retryCount <= _configuration.GMailRetryCount && result is not { Fatal: true })
-            {
-                return SendGmailRequest(message, url, dataStream, messageObject, retryCount + 1, gmailService, failedItemRetry, apiName);
-            }
-
-            if (result != null)
-            {
-                result.FailedItem ??= failedItemRetry;
-                return result;
-            }
-
-            return new BatchResult(id, (int)HttpStatusCode.InternalServerError, ex.Message, failedItem: failedItemRetry);
+            result = HandleResponse(id, retryCount, (int)response.StatusCode, response.Content.ReadAsStringAsync().GetAwaiter().GetResult(),
+                _mailOAuthParameters, _userId, _isExport);
         }
         catch (Exception ex)
         {
             _logger.Debug("Unable to send message: {Id}, Message: {ExMessage}", id, ex.Message);
-            if (retryCount <= _configuration.GMailRetryCount)
-            {
-                return SendGmailRequest(message, url, dataStream, messageObject, retryCount + 1, gmailService, failedItemRetry, apiName);
-            }
-
-            return new BatchResult(id, (int)HttpStatusCode.InternalServerError, ex.Message, failedItem: failedItemRetry);
+            result = new BatchResult(id, (int)HttpStatusCode.InternalServerError, ex.Message);
         }
+
+        if (retryCount <= _configuration.GMailRetryCount && result is not { Fatal: true })
+        {
+            return SendGmailRequest(message, url, dataStream, messageObject, retryCount + 1, gmailService, failedItemRetry, apiName);
+        }
+
+        result ??= new BatchResult(id, (int)HttpStatusCode.InternalServerError, "The request failed without a response");
+        result.FailedItem ??= failedItemRetry;
+        return result;
     }
 
     /// <summary>
@@ -112,7 +92,6 @@ public partial class GoogleMailService
             return null;
         }
 
-        var code = (int)response.StatusCode;
         string body;
         try
         {
@@ -124,6 +103,11 @@ public partial class GoogleMailService
             body = readException.Message;
         }
 
+        return HandleResponse(id, retryCount, (int)response.StatusCode, body, parameters, userId, isExport);
+    }
+
+    private BatchResult HandleResponse(string id, int retryCount, int code, string body, OAuth2Parameters parameters, string userId, bool isExport)
+    {
         _logger.Debug("Request for {Id} of {UserId} ({Direction}) failed with {Code}: {Body}", id, userId,
             isExport ? "export" : "import", code, body);
 
