@@ -8,8 +8,8 @@ using Xunit;
 namespace MelveVia.Tests.Common
 {
     // The connection and database-file rules under DbBase, DbSchemaSaver and the PostgreSQL pools.
-    // DbBase itself cannot be built on Linux: its constructor's table lock (MutexLocker) sets a
-    // Windows access rule, and SQLite data sources get the Windows long-path prefix (see README).
+    // The schema saver is given a data source in the form DbBase writes on Windows (with the
+    // long-path prefix, which the saver strips).
     public class DatabaseHelperTests
     {
         [Fact]

@@ -15,9 +15,8 @@ namespace MelveVia.Tests.Connectors
     // The Oracle Communications export (009): address books paged from the contacts REST interface
     // and handed on as vCard lines, calendars listed over CalDAV, and the requests themselves. The
     // server's answers are text written here. The items the exporters make open a store once a
-    // user is given, and every store needs MutexLocker (Windows only), so the exporters run here
-    // without a user, as the connection test runs them; the vCard processor, which always makes
-    // contacts, is not run.
+    // user is given; the exporters run here without a user, as the connection test runs them; the
+    // vCard processor, which always makes contacts, is not run.
     public class OracleCommunicationsExportTests
     {
         private const string Prefix = ")]}'";

@@ -10,14 +10,14 @@ namespace MelveVia.Tests.Connectors
 {
     // The file scan's HTML report as the scan process writes it: the summary page, dated in the
     // folder form, with the run state from the error ratio (up to 5 % of the items is a warning,
-    // more is an error). The per-user rows go through MutexLocker's named mutex, which only
-    // Windows has, so they are not asserted here.
+    // more is an error), with the row of each user the scan wrote (here a Dropbox source's columns:
+    // root folder, files, folders).
     public class ScanReportTests
     {
         private static string WriteReport(long errors, long files)
         {
             var folder = Directory.CreateTempSubdirectory("scanreport").FullName;
-            var configuration = new Configuration(false) { ApplicationName = "ScanTest" };
+            var configuration = new Configuration(false) { ApplicationName = "ScanTest", MigrationPlatform = MigrationPlatformExport.Dropbox };
             var writer = new HtmlFileReportWriter(configuration, folder) { ReportFileName = "report.html" };
 
             writer.WriteSingleUserFileReportRow(new ScanProcessUserContextBase("jdoe", "jdoe@example.test", "/data/jdoe", "User") { UserFilesCount = files });
@@ -29,10 +29,11 @@ namespace MelveVia.Tests.Connectors
         }
 
         [Fact]
-        public void The_summary_page_is_written_with_the_run_state_of_its_error_ratio()
+        public void The_summary_page_is_written_with_the_users_rows_and_the_run_state_of_its_error_ratio()
         {
             var html = WriteReport(3, 100);
             Assert.Contains("2026-01-31 13-05-00", html);
+            Assert.Contains("<td>/data/jdoe</td><td class='num'>100</td><td class='num'>0</td>", html);
             Assert.Contains("state-warning", html);
 
             Assert.Contains("state-error", WriteReport(6, 100));

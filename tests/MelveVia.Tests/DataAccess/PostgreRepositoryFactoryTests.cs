@@ -92,8 +92,7 @@ namespace MelveVia.Tests.DataAccess
         public void DocumentMappings_AreFoundByConditionDeduplicatedAndCounted()
         {
             string connectionString = CreateGlobalDatabase(out string domain);
-            // The engine's data access takes a Windows-only lock (MutexLocker), so the rows are written
-            // here as it writes them.
+            // The rows as the engine's data access writes them.
             var start = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             using (var connection = new NpgsqlConnection(connectionString))
             {

@@ -94,8 +94,8 @@ namespace MelveVia.Tests.Google
         }
 
         // Drive items: who owns an item at the destination, and which Shared Drive members are added.
-        // The importer's constructor opens its Sqlite cache, which locks through the Windows-only
-        // MutexLocker: the rules are called on an importer holding only the fields they read.
+        // The importer's constructor opens its Sqlite cache and the destination's services: the
+        // rules are called on an importer holding only the fields they read.
         private static object DriveImporter(bool allowAlternateUser, params string[] destinationUsers)
         {
             var configuration = new Configuration { GMailDomain = "dest.example", ImportGoogleAllowAlternateUser = allowAlternateUser };

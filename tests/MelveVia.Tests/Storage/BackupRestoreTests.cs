@@ -28,7 +28,6 @@ namespace MelveVia.Tests.Storage
     // Backup restore (028): every restore exporter pages its items from the backup API through
     // BackupItemsProvider, restores mail with the Gmail labels of the backup, gives documents their
     // parents' permissions, and reads file content back from the bucket through BackupFileService.
-    // The exporters themselves stop at their stores (MutexLocker's Windows ACL) on Linux.
     // Registers services in the global DIProvider: one class of this collection at a time.
     [Collection("DIProvider")]
     public class BackupRestoreTests

@@ -10,8 +10,8 @@ namespace MelveVia.Tests.Storage
 {
     // The file archive export (002), which the worker's MigrationRunner starts for a legacy file
     // archive source: which users it exports and how an archive path is refused. Past these checks
-    // the archive writer opens its duplicate store (MutexLocker's Windows ACL); the mbox/eml
-    // parsing behind it is in Engine/MailArchiveParserTests.
+    // the archive writer opens its duplicate store; the mbox/eml parsing behind it is in
+    // Engine/MailArchiveParserTests.
     // Registers services in the global DIProvider: one class of this collection at a time.
     [Collection("DIProvider")]
     public class FileArchiveExportTests

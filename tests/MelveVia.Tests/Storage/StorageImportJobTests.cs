@@ -9,7 +9,7 @@ namespace MelveVia.Tests.Storage
 {
     // The storage import as the worker starts it: the import platform's monitor, whose PreProcess
     // opens the bucket and stores the user's record before any item. Past its first checks it
-    // needs the cloud and the database, whose stores build a Windows ACL (MutexLocker).
+    // needs the cloud.
     public class StorageImportJobTests
     {
         [Fact]
