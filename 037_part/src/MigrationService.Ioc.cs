@@ -260,8 +260,10 @@ internal static class ServiceRegistration
         services.AddSingleton<IMasterServiceDependencies, MasterServiceDependencies>();
         services.AddSingleton<IMasterEventsManager, MasterEventsManager>();
         services.AddSingleton<IEmailNotificationsMonitor, EmailNotificationsMonitor>();
+#endif
         services.AddSingleton<IEmailBuilder, EmailBuilder>();
         services.AddSingleton<IEmailSender, EmailSender>();
+#if NOT_YET_BUILT
         services.AddSingleton<IReportManager, ReportManager>();
         services.AddSingleton<IOfficeCoExistenceService, OfficeCoExistenceService>();
         services.AddSingleton<ICloudStorageConfigurationFilesWatcher, CloudStorageConfigurationFilesWatcher>();

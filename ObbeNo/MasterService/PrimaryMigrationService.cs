@@ -3,6 +3,8 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
+using Newtonsoft.Json;
 using NLog;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.DataAccess.Repositories.Interfaces;
@@ -36,6 +38,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IProjectRepository _projectRepository;
     private readonly IMigrationItemRepository _migrationItemRepository;
     private readonly IPlatformConnectionRepository _platformConnectionRepository;
+    private readonly IMicrosoftGraphTokenProvider _microsoftGraphTokenProvider;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -43,7 +46,8 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IScheduleMigrationManager scheduleMigrationManager, IEventsSubscriber eventsSubscriber, IEventsPublisher eventsPublisher,
         IServiceSettingsResolver serviceSettingsResolver, IServiceSettingsDefaultsCache serviceSettingsDefaultsCache, IEnvironmentScanService environmentScanService,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
-        IPlatformConnectionRepository platformConnectionRepository)
+        IPlatformConnectionRepository platformConnectionRepository,
+        IMicrosoftGraphTokenProvider microsoftGraphTokenProvider)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -58,6 +62,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _projectRepository = projectRepository ?? throw new ArgumentNullException(nameof(projectRepository));
         _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
         _platformConnectionRepository = platformConnectionRepository ?? throw new ArgumentNullException(nameof(platformConnectionRepository));
+        _microsoftGraphTokenProvider = microsoftGraphTokenProvider ?? throw new ArgumentNullException(nameof(microsoftGraphTokenProvider));
     }
 
     public void Initialize()
@@ -227,14 +232,59 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         DatabaseCreator.CreateDatabase(ConfigurationUtils.DeserializeConfiguration(configuration.Configuration, configurationId, false));
     }
 
-    public void OAuth2Save(Guid customerId, Guid configurationId, string adminEmail, string json) =>
-        throw new NotSupportedException("Saving OAuth credentials is not written.");
+    /// <summary>
+    /// The OAuth token response (JSON) of the batch's Dropbox or Box administrator, into the
+    /// batch's token cache where the platform's connector reads it (under the admin's address).
+    /// </summary>
+    public void OAuth2Save(Guid customerId, Guid configurationId, string adminEmail, string json)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(adminEmail);
+        ArgumentException.ThrowIfNullOrEmpty(json);
+        var configuration = LoadConfiguration(configurationId);
+        if (configuration.MigrationPlatform == MigrationPlatformExport.Dropbox)
+        {
+            var token = JsonConvert.DeserializeObject<DropboxOAuthCache>(json);
+            if (token.ExpiredAtUtc == default && token.ExpiresIn > 0)
+            {
+                token.ExpiredAtUtc = DateTime.UtcNow.AddSeconds(token.ExpiresIn);
+            }
 
-    public void MicrosoftGraphDeviceFlowDataSave(Guid configurationId, string json) =>
-        throw new NotSupportedException("Saving Microsoft Graph device flow data is not written.");
+            DropboxDatabaseHelper.SaveToken(configuration, adminEmail, token);
+        }
+        else if (configuration.MigrationPlatform == MigrationPlatformExport.Box || configuration.MigrationPlatformImport == MigrationPlatformImport.Box)
+        {
+            BoxTokenHelper.OAuth2TokenSave(configuration, adminEmail, JsonConvert.DeserializeObject<BoxOAuthCache>(json));
+        }
+        else
+        {
+            throw new ArgumentException($"The batch {configurationId} migrates neither from Dropbox nor from or to Box.", nameof(configurationId));
+        }
+    }
 
-    public void MicrosoftGraphTokenOAuth2Save(Guid customerId, Guid configurationId, string tokenIdentifier, string json) =>
-        throw new NotSupportedException("Saving Microsoft Graph tokens is not written.");
+    /// <summary>
+    /// The device code, user code and message of a Microsoft Graph device flow, into the batch's
+    /// device flow cache.
+    /// </summary>
+    public void MicrosoftGraphDeviceFlowDataSave(Guid configurationId, string json)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(json);
+        var data = new MicrosoftGraphDeviceFlowOAuthCache(LoadConfiguration(configurationId));
+        JsonConvert.PopulateObject(json, data);
+        data.Id = configurationId.ToString();
+        data.Save();
+    }
+
+    /// <summary>
+    /// A delegated Microsoft Graph token (the token response, JSON) where the token manager reads
+    /// it back by its identifier: the batch's destination connection's when the batch runs on
+    /// several servers, else the batch's token cache.
+    /// </summary>
+    public void MicrosoftGraphTokenOAuth2Save(Guid customerId, Guid configurationId, string tokenIdentifier, string json)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(json);
+        var token = JsonConvert.DeserializeObject<MicrosoftGraphToken>(json);
+        _microsoftGraphTokenProvider.SaveToken(LoadConfiguration(configurationId), PlatformType.Destination, tokenIdentifier, token);
+    }
 
     public void ScheduleMigration(Guid configurationId)
     {
@@ -471,6 +521,12 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         ParallelMigrationType = item.ParallelMigrationType,
         RetryFailedItemsMode = item.RetryFailedItemsMode
     };
+
+    private Configuration LoadConfiguration(Guid configurationId)
+    {
+        var entry = ConfigurationFileWriter.GetConfiguration(_configurationRepository, configurationId.ToString(), out _);
+        return ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+    }
 
     private string GetConnectionName(int? connectionId) =>
         connectionId.HasValue ? _platformConnectionRepository.GetById(connectionId.Value)?.Name : null;

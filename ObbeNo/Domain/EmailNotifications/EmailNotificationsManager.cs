@@ -77,11 +77,16 @@ public class EmailNotificationsManager : IEmailNotificationsManager
     }
 
     /// <summary>
-    /// None is known: the mails are rendered by the migration service's sender, which is not in
-    /// the repository, so no place holder can be listed.
+    /// The place holders the migration service fills into a template of the type, each described
+    /// by the text of the key <c>EmailNotificationParameter_</c> + its name.
     /// </summary>
     public IReadOnlyCollection<EmailNotificationParameter> GetParameters(ILocalizationProvider localizationProvider, EmailNotificationType type)
-        => Array.Empty<EmailNotificationParameter>();
+    {
+        ArgumentNullException.ThrowIfNull(localizationProvider);
+        return EmailNotificationParameters.For(type)
+            .Select(name => new EmailNotificationParameter { Name = name, Description = localizationProvider.Get("EmailNotificationParameter_" + name) })
+            .ToList();
+    }
 
     /// <summary>
     /// The model of the template's type, with its stored settings.

@@ -22,12 +22,17 @@ namespace MelveVia.Tests.Service
     // its own secondary. MaxUsersPerNode is 0, so the secondary takes no items and a started
     // migration keeps its items waiting. The tests call it through the gRPC clients (015) that the
     // web API uses, which find the primary through the master registry.
-    public sealed class MigrationServiceProcess : IDisposable
+    public class MigrationServiceProcess : IDisposable
     {
         private readonly StringBuilder _output = new();
         private readonly Process? _process;
 
-        public MigrationServiceProcess()
+        public MigrationServiceProcess() : this([])
+        {
+        }
+
+        // More settings for the service, as its command line takes them.
+        protected MigrationServiceProcess(params string[] settings)
         {
             Database = new EmptyPostgresDatabase();
             if (Database.ConnectionString == null)
@@ -48,7 +53,8 @@ namespace MelveVia.Tests.Service
                 "--GrpcServicePortsConfig:PrimaryServicePort=" + Ports.PrimaryServicePort,
                 "--GrpcServicePortsConfig:SecondaryServicePort=" + Ports.SecondaryServicePort,
                 "--GrpcServicePortsConfig:ResultsLogsServicePort=" + Ports.ResultsLogsServicePort,
-                "--ServiceConfig:MaxUsersPerNode=0"
+                "--ServiceConfig:MaxUsersPerNode=0",
+                ..settings
             ]);
             _process.OutputDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.ErrorDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
@@ -123,7 +129,7 @@ VALUES (@ConfigurationId, @ProjectId, 'Batch', '<MelveVia version=""1""/>', @Cus
                 new { xml = Encoding.UTF8.GetString(stream.ToArray()), configurationId });
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             if (_process != null)
             {

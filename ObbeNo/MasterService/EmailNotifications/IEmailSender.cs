@@ -1,0 +1,11 @@
+using MimeKit;
+
+namespace ObbeNo.MasterService.EmailNotifications;
+
+/// <summary>
+/// Sends the e-mail notifications through the SMTP server of the settings.
+/// </summary>
+public interface IEmailSender
+{
+    Task SendAsync(MimeMessage message);
+}
