@@ -522,10 +522,16 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         RetryFailedItemsMode = item.RetryFailedItemsMode
     };
 
+    /// <summary>
+    /// The batch's stored configuration, with the batch's folder of static data (where its token
+    /// caches are) made.
+    /// </summary>
     private Configuration LoadConfiguration(Guid configurationId)
     {
         var entry = ConfigurationFileWriter.GetConfiguration(_configurationRepository, configurationId.ToString(), out _);
-        return ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+        var configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+        Directory.CreateDirectory(configuration.StorageContext.GetStaticFolder(configuration.ApplicationName));
+        return configuration;
     }
 
     private string GetConnectionName(int? connectionId) =>
