@@ -100,8 +100,8 @@ using ObbeNo.Domain.Utils;
 using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.Localization;
 using ObbeNo.MasterService;
-#if NOT_YET_BUILT
 using ObbeNo.MasterService.CoExistence;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.Dependencies;
 #endif
 using ObbeNo.MasterService.EmailNotifications;
@@ -265,7 +265,9 @@ internal static class ServiceRegistration
         services.AddSingleton<IEmailSender, EmailSender>();
 #if NOT_YET_BUILT
         services.AddSingleton<IReportManager, ReportManager>();
+#endif
         services.AddSingleton<IOfficeCoExistenceService, OfficeCoExistenceService>();
+#if NOT_YET_BUILT
         services.AddSingleton<ICloudStorageConfigurationFilesWatcher, CloudStorageConfigurationFilesWatcher>();
         services.AddSingleton<ICommonDependencies, CommonDependencies>();
 #endif

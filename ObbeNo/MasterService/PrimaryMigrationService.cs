@@ -39,6 +39,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IMigrationItemRepository _migrationItemRepository;
     private readonly IPlatformConnectionRepository _platformConnectionRepository;
     private readonly IMicrosoftGraphTokenProvider _microsoftGraphTokenProvider;
+    private readonly IOfficeCoExistenceService _officeCoExistenceService;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -47,7 +48,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IServiceSettingsResolver serviceSettingsResolver, IServiceSettingsDefaultsCache serviceSettingsDefaultsCache, IEnvironmentScanService environmentScanService,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
         IPlatformConnectionRepository platformConnectionRepository,
-        IMicrosoftGraphTokenProvider microsoftGraphTokenProvider)
+        IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -63,6 +64,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
         _platformConnectionRepository = platformConnectionRepository ?? throw new ArgumentNullException(nameof(platformConnectionRepository));
         _microsoftGraphTokenProvider = microsoftGraphTokenProvider ?? throw new ArgumentNullException(nameof(microsoftGraphTokenProvider));
+        _officeCoExistenceService = officeCoExistenceService ?? throw new ArgumentNullException(nameof(officeCoExistenceService));
     }
 
     public void Initialize()
@@ -319,11 +321,9 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     public void StopMigrationReadinessScan(MigrationReadinessScanRequest request) =>
         throw new NotSupportedException("Migration readiness scans are not written.");
 
-    public void StartOfficeCoExistenceProcess(StartOfficeCoExistence request) =>
-        throw new NotSupportedException("Office 365 co-existence is not written.");
+    public void StartOfficeCoExistenceProcess(StartOfficeCoExistence request) => _officeCoExistenceService.Start(request);
 
-    public void StopOfficeCoExistenceProcess(StopOfficeCoExistence request) =>
-        throw new NotSupportedException("Office 365 co-existence is not written.");
+    public void StopOfficeCoExistenceProcess(StopOfficeCoExistence request) => _officeCoExistenceService.Stop(request);
 
     public UploadLargeFileStatus UploadLargeFile(UploadLargeFileRequest request) =>
         throw new NotSupportedException("Large file uploads are not written.");

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Dapper;
+using MelveVia.Grpc.Common.Models;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
@@ -193,6 +194,33 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
 
             var token = new MicrosoftGraphTokenProvider(new RepositoryFactoryPostgre()).GetToken(configuration, PlatformType.Destination, "delegated-1");
             Assert.Equal(("rt-1", "Files.Read.All"), (token.RefreshToken, token.Scope));
+        }
+
+        [PostgresFact]
+        public async Task A_co_existence_set_up_records_its_domain_pair_state_and_stops()
+        {
+            var (customerId, projectId, configurationId) = service.AddBatch("anna@example.com");
+            var certificate = Path.GetTempFileName();
+            File.WriteAllBytes(certificate, [1, 2, 3]);
+            service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.Office365, c =>
+            {
+                c.GoogleExportDomain = "gmail.example.com";
+                c.ExchangeWsDomainName = "example.com";
+                c.MicrosoftGraphClientId = "app-1";
+                c.MicrosoftGraphPfxCertificatePath = certificate;
+            });
+            var client = service.Clients.BuildPrimaryMigrationServiceClient();
+            using var connection = service.Database.ConnectionFactory.CreateConnection();
+
+            await client.StartOfficeCoExistenceProcess(new StartOfficeCoExistence { CustomerId = customerId, ProjectId = projectId, ConfigurationId = configurationId });
+
+            // Its PowerShell scripts are not in the repository, so the first step fails: the pair
+            // is Idle again, with no completion date.
+            service.WaitFor(() => service.Output.Contains("Co-existence of gmail.example.com_example.com failed"), "the set-up to end");
+            Assert.Equal((0, (DateTime?)null), connection.QuerySingle<(int, DateTime?)>("SELECT Status, CompletedOn FROM OfficeCoExistence WHERE Id = 'gmail.example.com_example.com'"));
+
+            await client.StopOfficeCoExistenceProcess(new StopOfficeCoExistence { ConfigurationId = configurationId });
+            await Assert.ThrowsAsync<global::Grpc.Core.RpcException>(() => client.StartOfficeCoExistenceProcess(new StartOfficeCoExistence { ConfigurationId = service.AddBatch("bert@example.com").ConfigurationId }));
         }
     }
 }

@@ -5,5 +5,10 @@ namespace ObbeNo.DataAccess.Models.OfficeCoExistence;
 /// </summary>
 public enum OfficeCoExistenceStatus
 {
-    Idle
+    Idle,
+
+    // The steps of a set-up under way, in their order.
+    GettingRelationships,
+    CreatingRelationship,
+    GettingMailContacts
 }
