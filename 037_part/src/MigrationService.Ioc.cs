@@ -86,9 +86,7 @@ using ObbeNo.Domain.LargeFileUpload;
 #endif
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationReadiness;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.MigrationReadiness.DomainItems;
-#endif
 using ObbeNo.Domain.Notification;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Results;
@@ -107,9 +105,9 @@ using ObbeNo.MasterService.Dependencies;
 using ObbeNo.MasterService.EmailNotifications;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.Events;
+using ObbeNo.MasterService.MigrationReadiness;
 #if NOT_YET_BUILT
 using ObbeNo.MasterService.MigrationHistory;
-using ObbeNo.MasterService.MigrationReadiness;
 using ObbeNo.MasterService.Report;
 using ObbeNo.MasterService.RedisHeartbeat;
 #endif
@@ -305,14 +303,12 @@ internal static class ServiceRegistration
 #if NOT_YET_BUILT
         services.AddSingleton<IMigrationUtil, MigrationUtil>();
         services.AddSingleton<IWindowUpdatesLogManager, WindowUpdatesLogManager>();
+#endif
         services.AddSingleton<IMigrationReadinessScanService, MigrationReadinessScanService>();
         services.AddSingleton<IReadinessScannerFactory, ReadinessScannerFactory>();
-#endif
 
         services.AddSingleton<IGroupExporterHelperFactory, GroupExporterHelperFactory>();
-#if NOT_YET_BUILT
         services.AddSingleton<IDomainItemsCollectorFactory, DomainItemsCollectorFactory>();
-#endif
         services.AddSingleton<IPowerShellExecuterFactory, ExchangePowerShellExecuterFactory>();
         services.AddSingleton<IEnvironmentScanReportGeneratorFactory, EnvironmentScanReportGeneratorFactory>();
         services.AddSingleton<IEnvironmentStatisticsAggregatorFactory, EnvironmentStatisticsAggregatorFactory>();

@@ -40,6 +40,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IPlatformConnectionRepository _platformConnectionRepository;
     private readonly IMicrosoftGraphTokenProvider _microsoftGraphTokenProvider;
     private readonly IOfficeCoExistenceService _officeCoExistenceService;
+    private readonly IMigrationReadinessScanService _migrationReadinessScanService;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -48,7 +49,8 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IServiceSettingsResolver serviceSettingsResolver, IServiceSettingsDefaultsCache serviceSettingsDefaultsCache, IEnvironmentScanService environmentScanService,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
         IPlatformConnectionRepository platformConnectionRepository,
-        IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService)
+        IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService,
+        IMigrationReadinessScanService migrationReadinessScanService)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -65,6 +67,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _platformConnectionRepository = platformConnectionRepository ?? throw new ArgumentNullException(nameof(platformConnectionRepository));
         _microsoftGraphTokenProvider = microsoftGraphTokenProvider ?? throw new ArgumentNullException(nameof(microsoftGraphTokenProvider));
         _officeCoExistenceService = officeCoExistenceService ?? throw new ArgumentNullException(nameof(officeCoExistenceService));
+        _migrationReadinessScanService = migrationReadinessScanService ?? throw new ArgumentNullException(nameof(migrationReadinessScanService));
     }
 
     public void Initialize()
@@ -315,11 +318,16 @@ public class PrimaryMigrationService : IPrimaryMigrationService
 
     public EnvironmentMigrationScanStatusModel GetEnvironmentScanStatus() => _environmentScanService.GetStatus();
 
-    public void StartMigrationReadinessScan(MigrationReadinessScanRequest request) =>
-        throw new NotSupportedException("Migration readiness scans are not written.");
+    /// <summary>
+    /// The scan runs on after the call returns; its end is published to the web API.
+    /// </summary>
+    public void StartMigrationReadinessScan(MigrationReadinessScanRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        _ = _migrationReadinessScanService.Start(request);
+    }
 
-    public void StopMigrationReadinessScan(MigrationReadinessScanRequest request) =>
-        throw new NotSupportedException("Migration readiness scans are not written.");
+    public void StopMigrationReadinessScan(MigrationReadinessScanRequest request) => _migrationReadinessScanService.Stop(request);
 
     public void StartOfficeCoExistenceProcess(StartOfficeCoExistence request) => _officeCoExistenceService.Start(request);
 
@@ -523,14 +531,14 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     };
 
     /// <summary>
-    /// The batch's stored configuration, with the batch's folder of static data (where its token
-    /// caches are) made.
+    /// The batch's stored configuration, with the batch's folders (where its local token caches
+    /// are) made.
     /// </summary>
     private Configuration LoadConfiguration(Guid configurationId)
     {
         var entry = ConfigurationFileWriter.GetConfiguration(_configurationRepository, configurationId.ToString(), out _);
         var configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
-        Directory.CreateDirectory(configuration.StorageContext.GetStaticFolder(configuration.ApplicationName));
+        BatchFolders.Create(configuration);
         return configuration;
     }
 

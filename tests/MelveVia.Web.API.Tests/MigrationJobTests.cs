@@ -51,7 +51,6 @@ namespace MelveVia.Web.API.Tests
             Assert.Equal(HttpStatusCode.OK, cancelled.StatusCode);
             Assert.Equal(0, host.Scalar<long>($"SELECT count(*) FROM MigrationSchedulings WHERE ConfigurationId = '{batchId}'"));
             batchDatabase.Close();
-            host.Execute($"DROP DATABASE \"{batchId}\" WITH (FORCE)");
         }
 
         [PostgresFact]
@@ -106,7 +105,7 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
         }
 
         [PostgresFact]
-        public async Task A_readiness_scan_is_handed_to_the_service_and_a_second_start_waits_for_it()
+        public async Task A_readiness_scan_runs_on_the_service_and_its_tests_show_by_group_once_it_completed()
         {
             var client = await host.SignedIn();
             var batchId = host.AddBatch(ConfigurationUtils.SerializeConfiguration(new Configuration
@@ -118,13 +117,24 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
 
             var before = await client.GetFromJsonAsync<JsonElement>($"/api/MigrationReadiness/get-state?configurationId={batchId}");
             var started = await client.PostAsJsonAsync("/api/MigrationReadiness/start-scan", new { configurationId = batchId });
-            var after = await client.GetFromJsonAsync<JsonElement>($"/api/MigrationReadiness/get-state?configurationId={batchId}");
+            var end = DateTime.UtcNow.AddSeconds(60);
+            JsonElement after;
+            while ((after = await client.GetFromJsonAsync<JsonElement>($"/api/MigrationReadiness/get-state?configurationId={batchId}&includeTests=true"))
+                   .GetProperty("status").GetInt32() is 60 or 70 && DateTime.UtcNow < end)
+            {
+                await Task.Delay(200);
+            }
+
             var again = await client.PostAsJsonAsync("/api/MigrationReadiness/start-scan", new { configurationId = batchId });
 
             Assert.True(before.GetProperty("isScanSupported").GetBoolean());
             Assert.True(started.IsSuccessStatusCode);
-            Assert.Equal("example.com", after.GetProperty("domain").GetString());
-            Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
+            // Neither Google nor Microsoft 365 is reached here, so their users' tests fail: the scan
+            // completes with warnings, its tests under their groups' titles.
+            Assert.Equal((20, "example.com"), (after.GetProperty("status").GetInt32(), after.GetProperty("domain").GetString()));
+            var groups = after.GetProperty("tests").EnumerateArray().Where(t => t.GetProperty("isGroupSection").GetBoolean()).Select(t => t.GetProperty("title").GetString());
+            Assert.Equal(["HR_ReadinessSettings", "HR_ReadinessDomainData", "HR_ReadinessUserList"], groups);
+            Assert.True(again.IsSuccessStatusCode);
         }
 
         [PostgresFact]

@@ -42,6 +42,24 @@ ON CONFLICT (ConfigurationId) DO UPDATE SET ImportDomain = EXCLUDED.ImportDomain
         transaction.Commit();
     }
 
+    public void Update(MigrationReadinessEntry entry)
+    {
+        ArgumentNullException.ThrowIfNull(entry);
+        using var connection = OpenConnection();
+        connection.Execute(@"
+UPDATE MigrationReadiness SET ImportDomain = @ImportDomain, Status = @Status, IsCompleted = @IsCompleted, Warnings = @Warnings,
+    ResultsPath = @ResultsPath, CompletedDate = @CompletedDate WHERE ConfigurationId = @ConfigurationId", entry);
+    }
+
+    public void AddTest(MigrationReadinessTestEntry test)
+    {
+        ArgumentNullException.ThrowIfNull(test);
+        using var connection = OpenConnection();
+        test.Id = connection.ExecuteScalar<int>(@"
+INSERT INTO MigrationReadinessTests (ConfigurationId, ValidatorType, Title, Message, Status)
+VALUES (@ConfigurationId, @ValidatorType, @Title, @Message, @Status) RETURNING Id", test);
+    }
+
     public bool IsOtherRunning(Guid configurationId)
     {
         using var connection = OpenConnection();

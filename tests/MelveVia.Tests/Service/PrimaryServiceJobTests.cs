@@ -29,7 +29,7 @@ namespace MelveVia.Tests.Service
         public SmtpListener Smtp { get; }
 
         // A batch's configuration as the engine saves it, between the given platforms, as the web
-        // API stores it.
+        // API stores it, with its stores on this test's database server.
         public Configuration SaveConfiguration(Guid configurationId, MigrationPlatformExport source, MigrationPlatformImport destination, Action<Configuration> settings)
         {
             var configuration = new Configuration
@@ -44,6 +44,14 @@ namespace MelveVia.Tests.Service
             connection.Execute("UPDATE Configurations SET Configuration = @xml WHERE Id = @configurationId",
                 new { xml = Encoding.UTF8.GetString(stream.ToArray()), configurationId });
             return configuration;
+        }
+
+        // The batch's stores local (the engine's default provider, no server), as the web API's
+        // batches have them.
+        public static void LocalStores(Configuration configuration)
+        {
+            configuration.SqlConnectionString = null;
+            configuration.DatabaseProvider = new Configuration().DatabaseProvider;
         }
 
         public override void Dispose()
@@ -197,6 +205,34 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
         }
 
         [PostgresFact]
+        public async Task A_Dropbox_administrator_token_is_saved_into_the_batch_token_cache()
+        {
+            var (customerId, _, configurationId) = service.AddBatch("anna@example.com");
+            var configuration = service.SaveConfiguration(configurationId, MigrationPlatformExport.Dropbox, MigrationPlatformImport.AzureStorage, PrimaryServiceProcess.LocalStores);
+
+            await service.Clients.BuildPrimaryMigrationServiceClient().OAuth2Save(customerId.ToString(), configurationId.ToString(), "admin@example.com",
+                "{\"access_token\":\"at-2\",\"refresh_token\":\"rt-2\",\"expires_in\":14400,\"team_id\":\"team-2\",\"token_type\":\"bearer\"}");
+
+            var token = DropboxDatabaseHelper.GetToken(configuration, "admin@example.com");
+            Assert.Equal(("at-2", "rt-2", "team-2"), (token.AccessToken, token.RefreshToken, token.TeamId));
+            Assert.InRange(token.ExpiredAtUtc, DateTime.UtcNow.AddHours(3), DateTime.UtcNow.AddHours(4));
+        }
+
+        [PostgresFact]
+        public async Task Microsoft_Graph_device_flow_data_is_saved_for_the_batch()
+        {
+            var (customerId, _, configurationId) = service.AddBatch("anna@example.com");
+            var configuration = service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.Office365, PrimaryServiceProcess.LocalStores);
+
+            await service.Clients.BuildPrimaryMigrationServiceClient().SaveMicrosoftGraphDeviceFlowData(customerId.ToString(), configurationId.ToString(),
+                "{\"device_code\":\"dc-3\",\"user_code\":\"UC3\",\"Message\":\"Open the page and enter UC3\"}");
+
+            var data = new MicrosoftGraphDeviceFlowOAuthCache(configuration);
+            Assert.True(data.Load(configurationId.ToString()));
+            Assert.Equal(("dc-3", "UC3"), (data.DeviceCode, data.UserCode));
+        }
+
+        [PostgresFact]
         public async Task A_co_existence_set_up_records_its_domain_pair_state_and_stops()
         {
             var (customerId, projectId, configurationId) = service.AddBatch("anna@example.com");
@@ -221,6 +257,48 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
 
             await client.StopOfficeCoExistenceProcess(new StopOfficeCoExistence { ConfigurationId = configurationId });
             await Assert.ThrowsAsync<global::Grpc.Core.RpcException>(() => client.StartOfficeCoExistenceProcess(new StartOfficeCoExistence { ConfigurationId = service.AddBatch("bert@example.com").ConfigurationId }));
+        }
+
+        [PostgresFact]
+        public async Task A_readiness_scan_stores_its_tests_by_group_and_completes_with_its_result_file()
+        {
+            var (customerId, _, configurationId) = service.AddBatch("anna@source.example.com");
+            service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleApps, c =>
+            {
+                PrimaryServiceProcess.LocalStores(c);
+                c.GoogleExportDomain = "source.example.com";
+                c.GMailDomain = "source.example.com";
+                c.UseMyContacts = !new Configuration().UseMyContacts;
+                c.DocumentsMigrationType = DocumentMigrationType.Drive;
+                c.UserConfigurations.Add(new UserConfiguration(c) { ExportName = "anna", ImportName = "anna" });
+            });
+            using var connection = service.Database.ConnectionFactory.CreateConnection();
+            connection.Execute("INSERT INTO MigrationReadiness (ConfigurationId, ImportDomain, Status) VALUES (@configurationId, 'source.example.com', 60)", new { configurationId });
+
+            await service.Clients.BuildPrimaryMigrationServiceClient().StartMigrationReadinessScan(new MigrationReadinessScanRequest
+            {
+                Id = "scan-1", ConfigurationId = configurationId, CustomerId = customerId
+            });
+
+            service.WaitFor(() => connection.ExecuteScalar<bool>("SELECT IsCompleted FROM MigrationReadiness WHERE ConfigurationId = @configurationId", new { configurationId }),
+                "the scan to complete");
+            var entry = connection.QuerySingle<(int Status, long Warnings, string ResultsPath)>(
+                "SELECT Status, Warnings, ResultsPath FROM MigrationReadiness WHERE ConfigurationId = @configurationId", new { configurationId });
+            var tests = connection.Query<(int Group, string Title, string Message, int Status)>(
+                "SELECT ValidatorType, Title, Message, Status FROM MigrationReadinessTests WHERE ConfigurationId = @configurationId ORDER BY Id", new { configurationId }).ToList();
+
+            // Settings: the contacts setting changed from its default (Info); the source and
+            // destination users can't be read here (Google is not reached): failed tests; the
+            // batch migrates anna to herself (the same-user check fails); Drive's checks fail.
+            Assert.Equal(20, entry.Status);
+            Assert.Contains(tests, t => t is { Group: 0, Status: 0 } && t.Title == "Settings_Prefix_Contact: Settings_UseMyContacts" && t.Message.StartsWith("UseMyContacts = "));
+            Assert.Equal(["ReadinessSourceData", "ReadinessDestinationData"], tests.Where(t => t.Group == 1).Select(t => t.Title));
+            Assert.All(tests.Where(t => t.Group == 1), t => Assert.Equal(30, t.Status));
+            Assert.Contains(tests, t => t is { Group: 2, Title: "ReadinessSameUser", Message: "UserCheckSameUser_Failed", Status: 30 });
+            Assert.Equal(3, tests.Count(t => t.Group == 4));
+            Assert.NotEqual(0, entry.Warnings & (1 << 14));
+            Assert.Contains("ReadinessSameUser", File.ReadAllText(entry.ResultsPath));
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(entry.ResultsPath)!, "UserCheckSameAccount.csv")));
         }
     }
 }

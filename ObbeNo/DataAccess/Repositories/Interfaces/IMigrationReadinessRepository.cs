@@ -17,6 +17,16 @@ public interface IMigrationReadinessRepository
     void Insert(MigrationReadinessEntry entry);
 
     /// <summary>
+    /// Writes the scan's state, keeping its tests.
+    /// </summary>
+    void Update(MigrationReadinessEntry entry);
+
+    /// <summary>
+    /// Adds a test of the batch's scan; its id is set.
+    /// </summary>
+    void AddTest(MigrationReadinessTestEntry test);
+
+    /// <summary>
     /// Whether a readiness scan of another batch is pending or in progress.
     /// </summary>
     bool IsOtherRunning(Guid configurationId);
