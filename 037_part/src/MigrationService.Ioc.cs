@@ -106,8 +106,8 @@ using ObbeNo.MasterService.EmailNotifications;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.Events;
 using ObbeNo.MasterService.MigrationReadiness;
-#if NOT_YET_BUILT
 using ObbeNo.MasterService.MigrationHistory;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.Report;
 using ObbeNo.MasterService.RedisHeartbeat;
 #endif
@@ -298,6 +298,7 @@ internal static class ServiceRegistration
 
         services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
         services.AddSingleton<IMigrationHistoryWorkerManager, MigrationHistoryWorkerManager>();
+        services.AddSingleton<IMigrationHistoryExporter, MigrationHistoryExporter>();
         services.AddSingleton<ISharedFolderOwnerRecognizerFactory, SharedFolderOwnerRecognizerFactory>();
 
 #if NOT_YET_BUILT

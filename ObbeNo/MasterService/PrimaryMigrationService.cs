@@ -9,6 +9,7 @@ using NLog;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.MasterService.EnvironmentScan;
+using ObbeNo.MasterService.MigrationHistory;
 using ObbeNo.MasterService.ScheduleMigration;
 using ObbeNo.MasterService.ServiceSettings;
 using ObbeNo.MigrationService.Common;
@@ -41,6 +42,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IMicrosoftGraphTokenProvider _microsoftGraphTokenProvider;
     private readonly IOfficeCoExistenceService _officeCoExistenceService;
     private readonly IMigrationReadinessScanService _migrationReadinessScanService;
+    private readonly IMigrationHistoryExporter _migrationHistoryExporter;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -50,7 +52,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
         IPlatformConnectionRepository platformConnectionRepository,
         IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService,
-        IMigrationReadinessScanService migrationReadinessScanService)
+        IMigrationReadinessScanService migrationReadinessScanService, IMigrationHistoryExporter migrationHistoryExporter)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -68,6 +70,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _microsoftGraphTokenProvider = microsoftGraphTokenProvider ?? throw new ArgumentNullException(nameof(microsoftGraphTokenProvider));
         _officeCoExistenceService = officeCoExistenceService ?? throw new ArgumentNullException(nameof(officeCoExistenceService));
         _migrationReadinessScanService = migrationReadinessScanService ?? throw new ArgumentNullException(nameof(migrationReadinessScanService));
+        _migrationHistoryExporter = migrationHistoryExporter ?? throw new ArgumentNullException(nameof(migrationHistoryExporter));
     }
 
     public void Initialize()
@@ -307,10 +310,9 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         throw new NotSupportedException("Failure item reports are not written.");
 
     public void ExportMigrationHistoryFromRedisToSqlite(ExportMigrationHistoryRequest command) =>
-        throw new NotSupportedException("Exporting the migration history is not written.");
+        _migrationHistoryExporter.Export(command, _overallMigrationsState.GetAll().Any(r => r.IsActive));
 
-    public ExportMigrationHistoryFromRedisToSqliteState CheckExportMigrationHistoryState() =>
-        throw new NotSupportedException("Exporting the migration history is not written.");
+    public ExportMigrationHistoryFromRedisToSqliteState CheckExportMigrationHistoryState() => _migrationHistoryExporter.State;
 
     public void StartEnvironmentScan(EnvironmentScanRequest request) => _environmentScanService.Start(request);
 

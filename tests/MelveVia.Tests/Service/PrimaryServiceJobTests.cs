@@ -3,6 +3,7 @@ using System.Net.Sockets;
 using System.Text;
 using Dapper;
 using MelveVia.Grpc.Common.Models;
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
@@ -230,6 +231,41 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
             var data = new MicrosoftGraphDeviceFlowOAuthCache(configuration);
             Assert.True(data.Load(configurationId.ToString()));
             Assert.Equal(("dc-3", "UC3"), (data.DeviceCode, data.UserCode));
+        }
+
+        [PostgresFact]
+        public async Task The_migration_history_of_an_import_domain_is_exported_from_Redis_into_the_batch_history_store()
+        {
+            var (customerId, projectId, configurationId) = service.AddBatch("anna@example.com");
+            var configuration = service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleApps, c =>
+            {
+                c.GMailDomain = "history.example.com";
+                c.MultiServerMigration = true;
+                c.MigrationHistoryLocation = DatabasePlatform.Sqlite;
+            });
+            using var connection = service.Database.ConnectionFactory.CreateConnection();
+            // The batch's own database, as its run leaves it.
+            connection.Execute($"CREATE DATABASE \"{configurationId}\"");
+            using var redis = StackExchange.Redis.ConnectionMultiplexer.Connect("127.0.0.1");
+            var key = MigrationHistoryHelper.GetKey(configuration, "anna@example.com");
+            redis.GetDatabase(0).ListRightPush(key, [new MigrationHistoryCache { Id = "item-1", Hash = "h1" }.GetBytes(), new MigrationHistoryCache { Id = "item-2", Hash = "h2" }.GetBytes()]);
+            var client = service.Clients.BuildPrimaryMigrationServiceClient();
+
+            await client.ExportMigrationHistoryFromRedisToSqlite(new ExportMigrationHistoryRequest { CustomerId = customerId, ProjectId = projectId, ImportDomain = "history.example.com" });
+
+            var end = DateTime.UtcNow.AddSeconds(60);
+            ExportMigrationHistoryFromRedisToSqliteState state;
+            while ((state = await client.CheckExportMigrationHistoryStateAsync()) == ExportMigrationHistoryFromRedisToSqliteState.InProgress && DateTime.UtcNow < end)
+            {
+                await Task.Delay(100);
+            }
+
+            redis.GetDatabase(0).KeyDelete(key);
+            Assert.Equal(ExportMigrationHistoryFromRedisToSqliteState.Success, state);
+            var history = new MigrationHistoryCache(configuration, "anna@example.com", "item-2");
+            Assert.True(history.Load("item-2"));
+            Assert.Equal("h2", history.Hash);
+            connection.Execute($"DROP DATABASE \"{configurationId}\" WITH (FORCE)");
         }
 
         [PostgresFact]
