@@ -107,8 +107,8 @@ using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.Events;
 using ObbeNo.MasterService.MigrationReadiness;
 using ObbeNo.MasterService.MigrationHistory;
-#if NOT_YET_BUILT
 using ObbeNo.MasterService.Report;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.RedisHeartbeat;
 #endif
 using ObbeNo.MasterService.ScheduleMigration;
@@ -261,9 +261,7 @@ internal static class ServiceRegistration
 #endif
         services.AddSingleton<IEmailBuilder, EmailBuilder>();
         services.AddSingleton<IEmailSender, EmailSender>();
-#if NOT_YET_BUILT
         services.AddSingleton<IReportManager, ReportManager>();
-#endif
         services.AddSingleton<IOfficeCoExistenceService, OfficeCoExistenceService>();
 #if NOT_YET_BUILT
         services.AddSingleton<ICloudStorageConfigurationFilesWatcher, CloudStorageConfigurationFilesWatcher>();

@@ -10,6 +10,7 @@ using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.MigrationHistory;
+using ObbeNo.MasterService.Report;
 using ObbeNo.MasterService.ScheduleMigration;
 using ObbeNo.MasterService.ServiceSettings;
 using ObbeNo.MigrationService.Common;
@@ -43,6 +44,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IOfficeCoExistenceService _officeCoExistenceService;
     private readonly IMigrationReadinessScanService _migrationReadinessScanService;
     private readonly IMigrationHistoryExporter _migrationHistoryExporter;
+    private readonly IReportManager _reportManager;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -52,7 +54,8 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
         IPlatformConnectionRepository platformConnectionRepository,
         IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService,
-        IMigrationReadinessScanService migrationReadinessScanService, IMigrationHistoryExporter migrationHistoryExporter)
+        IMigrationReadinessScanService migrationReadinessScanService, IMigrationHistoryExporter migrationHistoryExporter,
+        IReportManager reportManager)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -71,6 +74,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _officeCoExistenceService = officeCoExistenceService ?? throw new ArgumentNullException(nameof(officeCoExistenceService));
         _migrationReadinessScanService = migrationReadinessScanService ?? throw new ArgumentNullException(nameof(migrationReadinessScanService));
         _migrationHistoryExporter = migrationHistoryExporter ?? throw new ArgumentNullException(nameof(migrationHistoryExporter));
+        _reportManager = reportManager ?? throw new ArgumentNullException(nameof(reportManager));
     }
 
     public void Initialize()
@@ -303,11 +307,9 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     public void CancelScheduleMigration(ScheduleType scheduleType, Guid configurationId) =>
         _scheduleMigrationManager.Cancel(scheduleType, configurationId);
 
-    public void GenerateReportProcessingMigration(Guid configurationId, string migrationItemId) =>
-        throw new NotSupportedException("Migration reports are not written.");
+    public void GenerateReportProcessingMigration(Guid configurationId, string migrationItemId) => _reportManager.GenerateReport(configurationId, migrationItemId);
 
-    public void GenerateFailureItemsReport(Guid configurationId, string migrationItemId) =>
-        throw new NotSupportedException("Failure item reports are not written.");
+    public void GenerateFailureItemsReport(Guid configurationId, string migrationItemId) => _reportManager.GenerateFailureItemsReport(configurationId, migrationItemId);
 
     public void ExportMigrationHistoryFromRedisToSqlite(ExportMigrationHistoryRequest command) =>
         _migrationHistoryExporter.Export(command, _overallMigrationsState.GetAll().Any(r => r.IsActive));

@@ -30,6 +30,17 @@ WHERE ConfigurationId = @configurationId AND ReportType = @reportType AND Migrat
             new { configurationId, reportType = (int)reportType, migrationItemId = migrationItemId ?? string.Empty });
     }
 
+    public void Save(ConfigurationReportEntry entry)
+    {
+        ArgumentNullException.ThrowIfNull(entry);
+        using var connection = OpenConnection();
+        connection.Execute(@"
+INSERT INTO ConfigurationReports (ConfigurationId, ReportType, MigrationItemId, ReportData, GeneratedOn)
+VALUES (@ConfigurationId, @ReportType, @MigrationItemId, @ReportData, @GeneratedOn)
+ON CONFLICT (ConfigurationId, ReportType, MigrationItemId) DO UPDATE SET ReportData = EXCLUDED.ReportData, GeneratedOn = EXCLUDED.GeneratedOn",
+            new { entry.ConfigurationId, ReportType = (int)entry.ReportType, MigrationItemId = entry.MigrationItemId ?? string.Empty, entry.ReportData, entry.GeneratedOn });
+    }
+
     private ConfigurationReportEntry? Get(Guid configurationId, ConfigurationReportType reportType, string? migrationItemId)
     {
         using var connection = OpenConnection();

@@ -269,6 +269,67 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
         }
 
         [PostgresFact]
+        public async Task A_batch_migration_report_is_made_from_its_statistics_into_its_reports_and_its_latest_archive()
+        {
+            var (_, _, configurationId) = service.AddBatch("anna@example.com", "bert@example.com");
+            var configuration = service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleApps,
+                c => c.GMailDomain = "report.example.com");
+            using var connection = service.Database.ConnectionFactory.CreateConnection();
+            // The batch's own database with its users' statistics, and its archived run, as its run leaves them.
+            connection.Execute($"CREATE DATABASE \"{configurationId}\"");
+            var statisticsStore = DbAccessFactory.Create(configuration, typeof(UserStatistics), forceNonLocal: true);
+            foreach (var (user, mails) in new[] { ("anna@example.com", 3), ("bert@example.com", 5) })
+            {
+                statisticsStore.Save(new UserStatistics(configuration, false) { UserId = user, EmailImportSuccess = mails });
+            }
+
+            var archiveId = Random.Shared.Next(1_000_000, int.MaxValue);
+            connection.Execute("INSERT INTO Archives (Id, ConfigurationId, StartDate) VALUES (@archiveId, @configurationId, now())", new { archiveId, configurationId });
+
+            await service.Clients.BuildPrimaryMigrationServiceClient().GenerateReportProcessingMigration(configurationId.ToString(), string.Empty);
+
+            service.WaitFor(() => connection.ExecuteScalar<int>("SELECT COUNT(*) FROM ConfigurationReports WHERE ConfigurationId = @configurationId AND ReportType = 0",
+                new { configurationId }) == 1, "the report");
+            var report = connection.ExecuteScalar<byte[]>("SELECT ReportData FROM ConfigurationReports WHERE ConfigurationId = @configurationId", new { configurationId });
+            using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(report));
+            var statistics = new StreamReader(zip.GetEntry("UserStatistics.csv")!.Open()).ReadToEnd();
+            Assert.Contains("anna@example.com", statistics);
+            Assert.Contains("bert@example.com", statistics);
+            Assert.Equal(["ItemResultExport-anna@example.com.csv", "ItemResultExport-bert@example.com.csv"], zip.Entries.Select(e => e.Name).Where(n => n.StartsWith("ItemResultExport-")).Order());
+            var archiveFolder = new MelveVia.Migrate.Migration.Core.Windows.StorageLocationManager.WindowsStorageLocationManager().GetArchivesFolder(archiveId);
+            Assert.Equal(zip.Entries.Select(e => e.Name).Order(), Directory.GetFiles(archiveFolder).Select(Path.GetFileName).Order());
+            Directory.Delete(archiveFolder, true);
+            connection.Execute($"DROP DATABASE \"{configurationId}\" WITH (FORCE)");
+        }
+
+        [PostgresFact]
+        public async Task A_failed_items_report_lists_the_failed_imports_a_file_a_user()
+        {
+            var (_, _, configurationId) = service.AddBatch("anna@example.com");
+            var configuration = service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleApps, _ => { });
+            using var connection = service.Database.ConnectionFactory.CreateConnection();
+            // The batch's own database with the failed imports, as its run leaves them.
+            connection.Execute($"CREATE DATABASE \"{configurationId}\"");
+            var failures = DbAccessFactory.Create(configuration, typeof(ItemResultImportFailure), forceNonLocal: true);
+            foreach (var id in new[] { "mail-1", "mail-2" })
+            {
+                failures.Save(new ItemResultImportFailure(configuration, "anna@example.com") { Id = id, Code = ItemResult.RESULT_FAILURE });
+            }
+
+            await service.Clients.BuildPrimaryMigrationServiceClient().GenerateFailureItemsReport(configurationId.ToString(), string.Empty);
+
+            service.WaitFor(() => connection.ExecuteScalar<int>("SELECT COUNT(*) FROM ConfigurationReports WHERE ConfigurationId = @configurationId AND ReportType = 1",
+                new { configurationId }) == 1, "the report");
+            var report = connection.ExecuteScalar<byte[]>("SELECT ReportData FROM ConfigurationReports WHERE ConfigurationId = @configurationId", new { configurationId });
+            using var zip = new System.IO.Compression.ZipArchive(new MemoryStream(report));
+            var rows = new StreamReader(Assert.Single(zip.Entries).Open()).ReadToEnd();
+            Assert.Equal("ItemResultImportFailure-anna@example.com.csv", zip.Entries[0].Name);
+            Assert.Contains("mail-1", rows);
+            Assert.Contains("mail-2", rows);
+            connection.Execute($"DROP DATABASE \"{configurationId}\" WITH (FORCE)");
+        }
+
+        [PostgresFact]
         public async Task A_co_existence_set_up_records_its_domain_pair_state_and_stops()
         {
             var (customerId, projectId, configurationId) = service.AddBatch("anna@example.com");

@@ -17,4 +17,9 @@ public interface IConfigurationReportRepository
     /// when it was not generated.
     /// </summary>
     ConfigurationReportSizeEntry? GetReportSize(Guid configurationId, ConfigurationReportType reportType, string? migrationItemId);
+
+    /// <summary>
+    /// Stores the report, replacing the batch's (or the item's) report of its kind.
+    /// </summary>
+    void Save(ConfigurationReportEntry entry);
 }
