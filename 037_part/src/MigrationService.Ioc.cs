@@ -81,9 +81,7 @@ using ObbeNo.Domain.Flamingo;
 #endif
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.LargeFileUpload;
-#endif
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationReadiness;
 using ObbeNo.Domain.MigrationReadiness.DomainItems;
@@ -214,7 +212,9 @@ internal static class ServiceRegistration
         services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
 #if NOT_YET_BUILT
         services.AddSingleton<IMigrationDependencies, MigrationDependencies>();
+#endif
         services.AddSingleton<ILargeFileUploadManager, LargeFileUploadManager>();
+#if NOT_YET_BUILT
         services.AddSingleton<ILargeFileUploadProcessor, LargeFileUploadProcessor>();
 #endif
         services.AddSingleton<IVaultSemaphorePostgreSqlHelper, VaultSemaphorePostgreSqlHelper>();

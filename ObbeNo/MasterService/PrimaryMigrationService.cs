@@ -7,6 +7,7 @@ using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
 using Newtonsoft.Json;
 using NLog;
 using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.Domain.LargeFileUpload;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.MigrationHistory;
@@ -45,6 +46,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IMigrationReadinessScanService _migrationReadinessScanService;
     private readonly IMigrationHistoryExporter _migrationHistoryExporter;
     private readonly IReportManager _reportManager;
+    private readonly ILargeFileUploadManager _largeFileUploadManager;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -55,7 +57,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IPlatformConnectionRepository platformConnectionRepository,
         IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService,
         IMigrationReadinessScanService migrationReadinessScanService, IMigrationHistoryExporter migrationHistoryExporter,
-        IReportManager reportManager)
+        IReportManager reportManager, ILargeFileUploadManager largeFileUploadManager)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -75,6 +77,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _migrationReadinessScanService = migrationReadinessScanService ?? throw new ArgumentNullException(nameof(migrationReadinessScanService));
         _migrationHistoryExporter = migrationHistoryExporter ?? throw new ArgumentNullException(nameof(migrationHistoryExporter));
         _reportManager = reportManager ?? throw new ArgumentNullException(nameof(reportManager));
+        _largeFileUploadManager = largeFileUploadManager ?? throw new ArgumentNullException(nameof(largeFileUploadManager));
     }
 
     public void Initialize()
@@ -337,8 +340,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
 
     public void StopOfficeCoExistenceProcess(StopOfficeCoExistence request) => _officeCoExistenceService.Stop(request);
 
-    public UploadLargeFileStatus UploadLargeFile(UploadLargeFileRequest request) =>
-        throw new NotSupportedException("Large file uploads are not written.");
+    public UploadLargeFileStatus UploadLargeFile(UploadLargeFileRequest request) => _largeFileUploadManager.Upload(request);
 
     public PrimaryServiceSettingsDefaults GetPrimaryServiceSettingsDefaults() => _serviceSettingsDefaultsCache.GetPrimaryDefaults();
 

@@ -330,6 +330,31 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
         }
 
         [PostgresFact]
+        public async Task A_large_file_upload_starts_for_the_batch_named_and_ends_failed_without_its_storage_account()
+        {
+            var (_, _, configurationId) = service.AddBatch("anna@example.com");
+            service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleCloudStorage, c =>
+            {
+                c.GoogleCloudStorageBucketNameImport = "bucket-1";
+                c.GoogleCloudStorageServiceAccountEmailImport = "uploader@project.example.com";
+                PrimaryServiceProcess.LocalStores(c);
+            });
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[4096]);
+            var client = service.Clients.BuildPrimaryMigrationServiceClient();
+
+            var status = await client.UploadLargeFile(new UploadLargeFileRequest { LookUpKey = configurationId.ToString(), FilePath = file, FileName = "users.zip", DeleteFileAfterUpload = true });
+
+            // Google Cloud Storage can't be had here, and the batch names no certificate of its
+            // service account: the upload ends Failed and the file stays.
+            Assert.Equal((LargeFileUploadState.InProgress, "users.zip"), (status.State, status.FileName));
+            service.WaitFor(() => service.Output.Contains($"The upload {status.Id} of users.zip ended: Failed"), "the upload to end");
+            Assert.True(File.Exists(file));
+            await Assert.ThrowsAsync<global::Grpc.Core.RpcException>(() => client.UploadLargeFile(new UploadLargeFileRequest { LookUpKey = Guid.NewGuid().ToString(), FilePath = file, FileName = "users.zip" }));
+            File.Delete(file);
+        }
+
+        [PostgresFact]
         public async Task A_co_existence_set_up_records_its_domain_pair_state_and_stops()
         {
             var (customerId, projectId, configurationId) = service.AddBatch("anna@example.com");
