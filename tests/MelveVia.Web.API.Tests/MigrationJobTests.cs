@@ -164,7 +164,7 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
         }
 
         [PostgresFact]
-        public async Task A_projects_templates_are_listed_one_a_type_and_a_saved_one_is_kept_though_the_service_refuses_to_reload_it()
+        public async Task A_projects_templates_are_listed_one_a_type_with_their_place_holders_and_a_saved_one_is_reloaded_on_the_service()
         {
             var client = await host.SignedIn();
             var batchId = host.AddBatch();
@@ -180,7 +180,8 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
             Assert.Equal(Enum.GetValues<ObbeNo.Common.Models.EmailNotificationType>().Length, templates.GetProperty("emailNotifications").GetArrayLength());
             Assert.Equal("None", templates.GetProperty("projectConfigurations")[0].GetProperty("value").GetString());
             Assert.Equal(HttpStatusCode.BadRequest, wrongAddress.StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, saved.StatusCode);
+            Assert.Equal(["project", "date", "schedule"], current.GetProperty("parameters").EnumerateArray().Select(p => p.GetProperty("name").GetString()));
+            Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
             Assert.Equal($"Scheduled|{{\"configurationId\":\"{batchId}\"}}", stored);
         }
 
