@@ -81,14 +81,10 @@ using ObbeNo.Domain.Flamingo;
 #endif
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.Jwt;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.LargeFileUpload;
-#endif
 using ObbeNo.Domain.License;
 using ObbeNo.Domain.MigrationReadiness;
-#if NOT_YET_BUILT
 using ObbeNo.Domain.MigrationReadiness.DomainItems;
-#endif
 using ObbeNo.Domain.Notification;
 #if NOT_YET_BUILT
 using ObbeNo.Domain.Results;
@@ -100,17 +96,17 @@ using ObbeNo.Domain.Utils;
 using ObbeNo.Domain.VolumeSizeValidator;
 using ObbeNo.Localization;
 using ObbeNo.MasterService;
-#if NOT_YET_BUILT
 using ObbeNo.MasterService.CoExistence;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.Dependencies;
 #endif
 using ObbeNo.MasterService.EmailNotifications;
 using ObbeNo.MasterService.EnvironmentScan;
 using ObbeNo.MasterService.Events;
-#if NOT_YET_BUILT
-using ObbeNo.MasterService.MigrationHistory;
 using ObbeNo.MasterService.MigrationReadiness;
+using ObbeNo.MasterService.MigrationHistory;
 using ObbeNo.MasterService.Report;
+#if NOT_YET_BUILT
 using ObbeNo.MasterService.RedisHeartbeat;
 #endif
 using ObbeNo.MasterService.ScheduleMigration;
@@ -214,7 +210,9 @@ internal static class ServiceRegistration
         services.AddSingleton<ILocalizationProvider, ResourceLocalizationProvider>();
 #if NOT_YET_BUILT
         services.AddSingleton<IMigrationDependencies, MigrationDependencies>();
+#endif
         services.AddSingleton<ILargeFileUploadManager, LargeFileUploadManager>();
+#if NOT_YET_BUILT
         services.AddSingleton<ILargeFileUploadProcessor, LargeFileUploadProcessor>();
 #endif
         services.AddSingleton<IVaultSemaphorePostgreSqlHelper, VaultSemaphorePostgreSqlHelper>();
@@ -258,10 +256,12 @@ internal static class ServiceRegistration
         services.AddSingleton<IMasterServiceDependencies, MasterServiceDependencies>();
         services.AddSingleton<IMasterEventsManager, MasterEventsManager>();
         services.AddSingleton<IEmailNotificationsMonitor, EmailNotificationsMonitor>();
+#endif
         services.AddSingleton<IEmailBuilder, EmailBuilder>();
         services.AddSingleton<IEmailSender, EmailSender>();
         services.AddSingleton<IReportManager, ReportManager>();
         services.AddSingleton<IOfficeCoExistenceService, OfficeCoExistenceService>();
+#if NOT_YET_BUILT
         services.AddSingleton<ICloudStorageConfigurationFilesWatcher, CloudStorageConfigurationFilesWatcher>();
         services.AddSingleton<ICommonDependencies, CommonDependencies>();
 #endif
@@ -294,14 +294,15 @@ internal static class ServiceRegistration
 
         services.AddSingleton<IExchangePowershellUtil, ExchangePowershellUtil>();
         services.AddSingleton<IMigrationHistoryWorkerManager, MigrationHistoryWorkerManager>();
+        services.AddSingleton<IMigrationHistoryExporter, MigrationHistoryExporter>();
         services.AddSingleton<ISharedFolderOwnerRecognizerFactory, SharedFolderOwnerRecognizerFactory>();
 
 #if NOT_YET_BUILT
         services.AddSingleton<IMigrationUtil, MigrationUtil>();
         services.AddSingleton<IWindowUpdatesLogManager, WindowUpdatesLogManager>();
+#endif
         services.AddSingleton<IMigrationReadinessScanService, MigrationReadinessScanService>();
         services.AddSingleton<IReadinessScannerFactory, ReadinessScannerFactory>();
-#endif
 
         services.AddSingleton<IGroupExporterHelperFactory, GroupExporterHelperFactory>();
         services.AddSingleton<IDomainItemsCollectorFactory, DomainItemsCollectorFactory>();

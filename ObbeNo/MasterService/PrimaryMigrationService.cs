@@ -5,14 +5,19 @@ using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Models.Events;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
+using Newtonsoft.Json;
 using NLog;
 using ObbeNo.Common.Models.VolumeCap;
 using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.VolumeSizeValidator;
+using ObbeNo.Domain.LargeFileUpload;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.MasterService.EnvironmentScan;
+using ObbeNo.MasterService.MigrationHistory;
+using ObbeNo.MasterService.Report;
 using ObbeNo.MasterService.ScheduleMigration;
 using ObbeNo.MasterService.ServiceSettings;
 using ObbeNo.MigrationService.Common;
@@ -46,6 +51,12 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     private readonly IVolumeCapRequester _volumeCapRequester;
     private readonly IArchiveStatisticMigrationRepository _archiveRepository;
     private readonly IStatisticsAggregatorRepository _statisticsAggregatorRepository;
+    private readonly IMicrosoftGraphTokenProvider _microsoftGraphTokenProvider;
+    private readonly IOfficeCoExistenceService _officeCoExistenceService;
+    private readonly IMigrationReadinessScanService _migrationReadinessScanService;
+    private readonly IMigrationHistoryExporter _migrationHistoryExporter;
+    private readonly IReportManager _reportManager;
+    private readonly ILargeFileUploadManager _largeFileUploadManager;
     private readonly object _dispatchGate = new();
     private bool _initialized;
 
@@ -54,7 +65,10 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         IServiceSettingsResolver serviceSettingsResolver, IServiceSettingsDefaultsCache serviceSettingsDefaultsCache, IEnvironmentScanService environmentScanService,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IMigrationItemRepository migrationItemRepository,
         IPlatformConnectionRepository platformConnectionRepository, IConnectionFactory connectionFactory,
-        IVolumeCapRequester volumeCapRequester, IArchiveStatisticMigrationRepository archiveRepository, IStatisticsAggregatorRepository statisticsAggregatorRepository)
+        IVolumeCapRequester volumeCapRequester, IArchiveStatisticMigrationRepository archiveRepository, IStatisticsAggregatorRepository statisticsAggregatorRepository,
+        IMicrosoftGraphTokenProvider microsoftGraphTokenProvider, IOfficeCoExistenceService officeCoExistenceService,
+        IMigrationReadinessScanService migrationReadinessScanService, IMigrationHistoryExporter migrationHistoryExporter,
+        IReportManager reportManager, ILargeFileUploadManager largeFileUploadManager)
     {
         _overallMigrationsState = overallMigrationsState ?? throw new ArgumentNullException(nameof(overallMigrationsState));
         _migrationBalancer = migrationBalancer ?? throw new ArgumentNullException(nameof(migrationBalancer));
@@ -73,6 +87,12 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         _volumeCapRequester = volumeCapRequester ?? throw new ArgumentNullException(nameof(volumeCapRequester));
         _archiveRepository = archiveRepository ?? throw new ArgumentNullException(nameof(archiveRepository));
         _statisticsAggregatorRepository = statisticsAggregatorRepository ?? throw new ArgumentNullException(nameof(statisticsAggregatorRepository));
+        _microsoftGraphTokenProvider = microsoftGraphTokenProvider ?? throw new ArgumentNullException(nameof(microsoftGraphTokenProvider));
+        _officeCoExistenceService = officeCoExistenceService ?? throw new ArgumentNullException(nameof(officeCoExistenceService));
+        _migrationReadinessScanService = migrationReadinessScanService ?? throw new ArgumentNullException(nameof(migrationReadinessScanService));
+        _migrationHistoryExporter = migrationHistoryExporter ?? throw new ArgumentNullException(nameof(migrationHistoryExporter));
+        _reportManager = reportManager ?? throw new ArgumentNullException(nameof(reportManager));
+        _largeFileUploadManager = largeFileUploadManager ?? throw new ArgumentNullException(nameof(largeFileUploadManager));
     }
 
     public void Initialize()
@@ -267,14 +287,59 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         Logger.Info("The database of batch {0} is created", configurationId);
     }
 
-    public void OAuth2Save(Guid customerId, Guid configurationId, string adminEmail, string json) =>
-        throw new NotSupportedException("Saving OAuth credentials is not written.");
+    /// <summary>
+    /// The OAuth token response (JSON) of the batch's Dropbox or Box administrator, into the
+    /// batch's token cache where the platform's connector reads it (under the admin's address).
+    /// </summary>
+    public void OAuth2Save(Guid customerId, Guid configurationId, string adminEmail, string json)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(adminEmail);
+        ArgumentException.ThrowIfNullOrEmpty(json);
+        var configuration = LoadConfiguration(configurationId);
+        if (configuration.MigrationPlatform == MigrationPlatformExport.Dropbox)
+        {
+            var token = JsonConvert.DeserializeObject<DropboxOAuthCache>(json);
+            if (token.ExpiredAtUtc == default && token.ExpiresIn > 0)
+            {
+                token.ExpiredAtUtc = DateTime.UtcNow.AddSeconds(token.ExpiresIn);
+            }
 
-    public void MicrosoftGraphDeviceFlowDataSave(Guid configurationId, string json) =>
-        throw new NotSupportedException("Saving Microsoft Graph device flow data is not written.");
+            DropboxDatabaseHelper.SaveToken(configuration, adminEmail, token);
+        }
+        else if (configuration.MigrationPlatform == MigrationPlatformExport.Box || configuration.MigrationPlatformImport == MigrationPlatformImport.Box)
+        {
+            BoxTokenHelper.OAuth2TokenSave(configuration, adminEmail, JsonConvert.DeserializeObject<BoxOAuthCache>(json));
+        }
+        else
+        {
+            throw new ArgumentException($"The batch {configurationId} migrates neither from Dropbox nor from or to Box.", nameof(configurationId));
+        }
+    }
 
-    public void MicrosoftGraphTokenOAuth2Save(Guid customerId, Guid configurationId, string tokenIdentifier, string json) =>
-        throw new NotSupportedException("Saving Microsoft Graph tokens is not written.");
+    /// <summary>
+    /// The device code, user code and message of a Microsoft Graph device flow, into the batch's
+    /// device flow cache.
+    /// </summary>
+    public void MicrosoftGraphDeviceFlowDataSave(Guid configurationId, string json)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(json);
+        var data = new MicrosoftGraphDeviceFlowOAuthCache(LoadConfiguration(configurationId));
+        JsonConvert.PopulateObject(json, data);
+        data.Id = configurationId.ToString();
+        data.Save();
+    }
+
+    /// <summary>
+    /// A delegated Microsoft Graph token (the token response, JSON) where the token manager reads
+    /// it back by its identifier: the batch's destination connection's when the batch runs on
+    /// several servers, else the batch's token cache.
+    /// </summary>
+    public void MicrosoftGraphTokenOAuth2Save(Guid customerId, Guid configurationId, string tokenIdentifier, string json)
+    {
+        ArgumentException.ThrowIfNullOrEmpty(json);
+        var token = JsonConvert.DeserializeObject<MicrosoftGraphToken>(json);
+        _microsoftGraphTokenProvider.SaveToken(LoadConfiguration(configurationId), PlatformType.Destination, tokenIdentifier, token);
+    }
 
     public void ScheduleMigration(Guid configurationId)
     {
@@ -285,17 +350,14 @@ public class PrimaryMigrationService : IPrimaryMigrationService
     public void CancelScheduleMigration(ScheduleType scheduleType, Guid configurationId) =>
         _scheduleMigrationManager.Cancel(scheduleType, configurationId);
 
-    public void GenerateReportProcessingMigration(Guid configurationId, string migrationItemId) =>
-        throw new NotSupportedException("Migration reports are not written.");
+    public void GenerateReportProcessingMigration(Guid configurationId, string migrationItemId) => _reportManager.GenerateReport(configurationId, migrationItemId);
 
-    public void GenerateFailureItemsReport(Guid configurationId, string migrationItemId) =>
-        throw new NotSupportedException("Failure item reports are not written.");
+    public void GenerateFailureItemsReport(Guid configurationId, string migrationItemId) => _reportManager.GenerateFailureItemsReport(configurationId, migrationItemId);
 
     public void ExportMigrationHistoryFromRedisToSqlite(ExportMigrationHistoryRequest command) =>
-        throw new NotSupportedException("Exporting the migration history is not written.");
+        _migrationHistoryExporter.Export(command, _overallMigrationsState.GetAll().Any(r => r.IsActive));
 
-    public ExportMigrationHistoryFromRedisToSqliteState CheckExportMigrationHistoryState() =>
-        throw new NotSupportedException("Exporting the migration history is not written.");
+    public ExportMigrationHistoryFromRedisToSqliteState CheckExportMigrationHistoryState() => _migrationHistoryExporter.State;
 
     public void StartEnvironmentScan(EnvironmentScanRequest request) => _environmentScanService.Start(request);
 
@@ -303,20 +365,22 @@ public class PrimaryMigrationService : IPrimaryMigrationService
 
     public EnvironmentMigrationScanStatusModel GetEnvironmentScanStatus() => _environmentScanService.GetStatus();
 
-    public void StartMigrationReadinessScan(MigrationReadinessScanRequest request) =>
-        throw new NotSupportedException("Migration readiness scans are not written.");
+    /// <summary>
+    /// The scan runs on after the call returns; its end is published to the web API.
+    /// </summary>
+    public void StartMigrationReadinessScan(MigrationReadinessScanRequest request)
+    {
+        ArgumentNullException.ThrowIfNull(request);
+        _ = _migrationReadinessScanService.Start(request);
+    }
 
-    public void StopMigrationReadinessScan(MigrationReadinessScanRequest request) =>
-        throw new NotSupportedException("Migration readiness scans are not written.");
+    public void StopMigrationReadinessScan(MigrationReadinessScanRequest request) => _migrationReadinessScanService.Stop(request);
 
-    public void StartOfficeCoExistenceProcess(StartOfficeCoExistence request) =>
-        throw new NotSupportedException("Office 365 co-existence is not written.");
+    public void StartOfficeCoExistenceProcess(StartOfficeCoExistence request) => _officeCoExistenceService.Start(request);
 
-    public void StopOfficeCoExistenceProcess(StopOfficeCoExistence request) =>
-        throw new NotSupportedException("Office 365 co-existence is not written.");
+    public void StopOfficeCoExistenceProcess(StopOfficeCoExistence request) => _officeCoExistenceService.Stop(request);
 
-    public UploadLargeFileStatus UploadLargeFile(UploadLargeFileRequest request) =>
-        throw new NotSupportedException("Large file uploads are not written.");
+    public UploadLargeFileStatus UploadLargeFile(UploadLargeFileRequest request) => _largeFileUploadManager.Upload(request);
 
     public PrimaryServiceSettingsDefaults GetPrimaryServiceSettingsDefaults() => _serviceSettingsDefaultsCache.GetPrimaryDefaults();
 
@@ -549,6 +613,18 @@ public class PrimaryMigrationService : IPrimaryMigrationService
         ParallelMigrationType = item.ParallelMigrationType,
         RetryFailedItemsMode = item.RetryFailedItemsMode
     };
+
+    /// <summary>
+    /// The batch's stored configuration, with the batch's folders (where its local token caches
+    /// are) made.
+    /// </summary>
+    private Configuration LoadConfiguration(Guid configurationId)
+    {
+        var entry = ConfigurationFileWriter.GetConfiguration(_configurationRepository, configurationId.ToString(), out _);
+        var configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+        BatchFolders.Create(configuration);
+        return configuration;
+    }
 
     private string GetConnectionName(int? connectionId) =>
         connectionId.HasValue ? _platformConnectionRepository.GetById(connectionId.Value)?.Name : null;

@@ -19,7 +19,7 @@ using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.Interfaces;
-using ObbeNo.ToolsService.DomainItems;
+using ObbeNo.Domain.MigrationReadiness.DomainItems;
 
 namespace ObbeNo.ToolsService;
 
@@ -405,7 +405,8 @@ public class ToolsService : IToolsService
     {
         try
         {
-            var items = _domainItemsCollectorFactory.Create(configuration, run.Cancellation.Token).GetDomainItems();
+            var items = (_domainItemsCollectorFactory.Create(configuration, MelveVia.Migrate.Migration.Core.PlatformType.Source, run.Cancellation.Token)
+                ?? throw new NotSupportedException($"The source platform {configuration.MigrationPlatform} has no domain-item collector.")).GetDomainItems();
             var existing = _migrationItemRepository.GetByConfigurationId(configurationId).ToList();
             var found = (items.Users ?? new HashSet<string>()).Select(u => (Name: u, Type: UserType.User))
                 .Concat(items.Groups.Keys.Select(g => (Name: g, Type: UserType.Group)));

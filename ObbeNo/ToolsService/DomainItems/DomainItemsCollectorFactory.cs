@@ -13,22 +13,16 @@ using MelveVia.Migrate.Migration.Groupwise.DomainItems;
 using MelveVia.Migrate.Migration.Notes.DomainItems;
 using MelveVia.Migrate.Migration.Scalix.DomainItems;
 using MelveVia.Migrate.Migration.Zimbra.DomainItems;
+using ObbeNo.Domain.MigrationReadiness.DomainItems;
 using PlatformType = MelveVia.Migrate.Migration.Core.PlatformType;
+using ItemsSide = MelveVia.Migrate.Migration.Core.DomainItems.PlatformType;
 
 namespace ObbeNo.ToolsService.DomainItems;
 
 /// <summary>
-/// Builds the domain-item collector of a batch's source platform: the users and groups of the
-/// source domain, read from the platform's own service.
+/// Picks the collector of a batch's users and groups on its source or destination platform (the
+/// connectors' <c>DomainItems</c> collectors); null for a platform that has none.
 /// </summary>
-public interface IDomainItemsCollectorFactory
-{
-    /// <summary>
-    /// Throws NotSupportedException for a platform without a collector.
-    /// </summary>
-    IDomainItemsCollector Create(Configuration configuration, CancellationToken token);
-}
-
 public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
 {
     private readonly IGroupExporterHelperFactory _groupExporterHelperFactory;
@@ -42,21 +36,25 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
         _repositoryFactory = repositoryFactory ?? throw new ArgumentNullException(nameof(repositoryFactory));
     }
 
-    public IDomainItemsCollector Create(Configuration configuration, CancellationToken token)
+    public IDomainItemsCollector? Create(Configuration configuration, PlatformType platformType, CancellationToken token)
     {
         ArgumentNullException.ThrowIfNull(configuration);
+        return platformType == PlatformType.Source ? CreateSource(configuration, token) : CreateDestination(configuration, token);
+    }
 
-        const PlatformType source = PlatformType.Source;
-        const MelveVia.Migrate.Migration.Core.DomainItems.PlatformType sourceSide = MelveVia.Migrate.Migration.Core.DomainItems.PlatformType.Source;
-        return configuration.MigrationPlatform switch
+    private IDomainItemsCollector? CreateSource(Configuration configuration, CancellationToken token)
+    {
+        var platform = configuration.MigrationPlatform;
+        if (PlatformVersionHelper.IsExchangeWSExportPlatform(platform))
         {
-            MigrationPlatformExport.GoogleAppsMigration => new GoogleDomainItemsCollector(configuration, source, token),
-            MigrationPlatformExport.GoogleVault => new GoogleVaultDomainItemsCollector(configuration, source, token),
-            MigrationPlatformExport.GoogleCloudStorage => new GoogleCloudStorageDomainItemsCollector(configuration, source, token),
-            MigrationPlatformExport.Exchange2007 or MigrationPlatformExport.Exchange2010 or MigrationPlatformExport.Exchange2013
-                or MigrationPlatformExport.Exchange2016 or MigrationPlatformExport.Exchange2019 or MigrationPlatformExport.ExchangeOnlineArchive
-                or MigrationPlatformExport.Office365 or MigrationPlatformExport.HostedExchange
-                => new ExchangeDomainItemsCollector(configuration, sourceSide, token, _groupExporterHelperFactory, _powerShellExecuterFactory),
+            return new ExchangeDomainItemsCollector(configuration, ItemsSide.Source, token, _groupExporterHelperFactory, _powerShellExecuterFactory);
+        }
+
+        return platform switch
+        {
+            MigrationPlatformExport.GoogleAppsMigration => new GoogleDomainItemsCollector(configuration, PlatformType.Source, token),
+            MigrationPlatformExport.GoogleVault => new GoogleVaultDomainItemsCollector(configuration, PlatformType.Source, token),
+            MigrationPlatformExport.GoogleCloudStorage => new GoogleCloudStorageDomainItemsCollector(configuration, PlatformType.Source, token),
             MigrationPlatformExport.SharePoint2007 or MigrationPlatformExport.SharePoint2010 or MigrationPlatformExport.SharePoint2013
                 or MigrationPlatformExport.SharePoint2016 or MigrationPlatformExport.SharePoint2019
                 => new SharePointDomainItemsCollector(configuration, token),
@@ -67,10 +65,29 @@ public class DomainItemsCollectorFactory : IDomainItemsCollectorFactory
             MigrationPlatformExport.Scalix => new ScalixDomainItemsCollector(configuration, token),
             MigrationPlatformExport.Zimbra => new ZimbraDomainItemsCollector(configuration, token),
             MigrationPlatformExport.Box => new BoxDomainItemsCollector(configuration, token),
-            MigrationPlatformExport.Dropbox => new DropboxDomainItemsCollector(configuration, sourceSide, _repositoryFactory, token),
-            MigrationPlatformExport.AzureStorage => new AzureDomainItemsCollector(configuration, sourceSide, token),
-            MigrationPlatformExport.AmazonStorage => new AmazonDomainItemsCollector(configuration, sourceSide, token),
-            _ => throw new NotSupportedException($"The source platform {configuration.MigrationPlatform} has no domain-item collector.")
+            MigrationPlatformExport.Dropbox => new DropboxDomainItemsCollector(configuration, ItemsSide.Source, _repositoryFactory, token),
+            MigrationPlatformExport.AzureStorage => new AzureDomainItemsCollector(configuration, ItemsSide.Source, token),
+            MigrationPlatformExport.AmazonStorage => new AmazonDomainItemsCollector(configuration, ItemsSide.Source, token),
+            _ => null
+        };
+    }
+
+    private IDomainItemsCollector? CreateDestination(Configuration configuration, CancellationToken token)
+    {
+        var platform = configuration.MigrationPlatformImport;
+        if (PlatformVersionHelper.IsExchangeWSImportPlatform(platform))
+        {
+            return new ExchangeDomainItemsCollector(configuration, ItemsSide.Destination, token, _groupExporterHelperFactory, _powerShellExecuterFactory);
+        }
+
+        return platform switch
+        {
+            MigrationPlatformImport.GoogleApps => new GoogleDomainItemsCollector(configuration, PlatformType.Destination, token),
+            MigrationPlatformImport.GoogleCloudStorage => new GoogleCloudStorageDomainItemsCollector(configuration, PlatformType.Destination, token),
+            MigrationPlatformImport.AzureStorage => new AzureDomainItemsCollector(configuration, ItemsSide.Destination, token),
+            MigrationPlatformImport.AmazonStorage => new AmazonDomainItemsCollector(configuration, ItemsSide.Destination, token),
+            MigrationPlatformImport.DropBox => new DropboxDomainItemsCollector(configuration, ItemsSide.Destination, _repositoryFactory, token),
+            _ => null
         };
     }
 }
