@@ -1,4 +1,3 @@
-using System.Text.Json;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
@@ -553,7 +552,7 @@ public class PrimaryMigrationService : IPrimaryMigrationService
                 CompletedDate = info.CompletedTime,
                 SourcePlatform = configuration.MigrationPlatform.ToString(),
                 DestinationPlatform = configuration.MigrationPlatformImport.ToString(),
-                SerializedArchiveSummaryData = JsonSerializer.Serialize(new ArchiveSummaryData
+                SerializedArchiveSummaryData = System.Text.Json.JsonSerializer.Serialize(new ArchiveSummaryData
                 {
                     State = info.State, StopReason = info.StopReason, VolumeCap = GetVolumeCapState(run.MigrationId)
                 })
