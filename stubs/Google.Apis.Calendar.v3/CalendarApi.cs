@@ -1,6 +1,8 @@
 // Stands in for the Calendar API v3's server side (see CalendarService.cs): what the local folder does with its
-// calls. A new calendar also enters the calendar list; an import replaces the event of the same iCalUID; event
-// lists answer the iCalUID, time range, deleted and event type filters.
+// calls. Calendars are the domain's; each user's calendar list is users/<user>/calendarList, and the user's primary
+// calendar (id: the address, 'primary' to them, in UTC) is made on first use. A new calendar also enters the
+// calendar list; an import replaces the event of the same iCalUID; event lists answer the iCalUID, time range,
+// deleted and event type filters.
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
 
@@ -13,12 +15,24 @@ internal sealed class CalendarApi() : LocalApi("calendar/v3/", "calendar")
     public override JToken Handle(LocalCall call)
     {
         var s = call.Segments;
+        if (call.User is { } user)
+        {
+            // 'me' and 'primary' are the caller's own list and calendar.
+            s = s.Select((p, i) => p == "primary" && i == 1 && s[0] == "calendars" || p == "me" && i == 1 && s[0] == "users" ? user : p).ToArray();
+            call = call.With(s);
+            if (call.Store.Read(new[] { "calendars", user }) == null)
+            {
+                var primary = new JObject { ["id"] = user, ["summary"] = user, ["timeZone"] = "UTC" };
+                call.Store.Write(new[] { "calendars", user }, primary);
+                call.Store.Write(new[] { "users", user, "calendarList", user }, new JObject(primary) { ["primary"] = true, ["accessRole"] = "owner" });
+            }
+        }
         if (s is ["calendars"] && call.Method == "POST")
         {
             var calendar = call.Body;
             calendar["id"] ??= call.Store.NewId() + "@group.calendar.google.com";
             var created = Create(call, s, calendar);
-            call.Store.Write(new[] { "users", "me", "calendarList", (string)created["id"] }, new JObject
+            call.Store.Write(new[] { "users", call.User ?? "me", "calendarList", (string)created["id"] }, new JObject
             {
                 ["id"] = created["id"],
                 ["summary"] = created["summary"],

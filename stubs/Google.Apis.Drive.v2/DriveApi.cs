@@ -1,5 +1,7 @@
 // Stands in for the Drive API v2's server side (see DriveService.cs): what the local folder does with its calls.
-// One store is one drive: 'root' and 'appdata' are its two top folders, and a file without parents lies in root.
+// One store is one user's drive (the user whose token the call carries): 'root' and 'appdata' are its two top
+// folders, and a file without parents lies in root; a new file is that user's, who may download it. About tells
+// the domain's sharing policy as stored in about.json (Google's default, allowed with a warning, until then).
 // Lists answer the q filters that the callers write (see DriveQuery).
 using System.Security.Cryptography;
 using System.Text;
@@ -12,6 +14,8 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
 {
     private const string FolderType = "application/vnd.google-apps.folder";
 
+    public override bool KeepsUsersApart => true;
+
     protected override string ItemsField(string[] collection) => "items";
 
     protected override string IdField(string[] collection) => collection[^1] == "comments" ? "commentId" : "id";
@@ -22,7 +26,9 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
         switch (s[0])
         {
             case "about" when call.Method == "GET":
-                return call.Store.Read(s) ?? new JObject { ["rootFolderId"] = "root" };
+                var about = new JObject { ["rootFolderId"] = "root", ["domainSharingPolicy"] = "allowedWithWarning", ["canCreateDrives"] = true };
+                about.Merge(call.Store.Read(s));
+                return about;
             case "permissionIds" when s.Length == 2:
                 return new JObject { ["id"] = PermissionId(s[1]) };
             case "files" when s.Length == 2 && call.Method == "GET" && s[1] is "root" or "appdata":
@@ -69,6 +75,11 @@ internal sealed class DriveApi() : LocalApi("drive/v2/", "drive")
             item["parents"] ??= new JArray(new JObject { ["id"] = "root", ["isRoot"] = true });
             item["labels"] ??= new JObject { ["trashed"] = false };
             item["ownedByMe"] ??= true;
+            item["owners"] ??= new JArray(new JObject
+            {
+                ["emailAddress"] = call.User, ["displayName"] = call.User, ["permissionId"] = PermissionId(call.User), ["isAuthenticatedUser"] = true,
+            });
+            item["capabilities"] ??= new JObject { ["canDownload"] = true };
             item["version"] = 1;
         }
         else

@@ -11,6 +11,9 @@ public class LocalApi(string prefix, string name)
     /// <summary>The API's name, which names its folder in the store.</summary>
     public string Name { get; } = name;
 
+    /// <summary>True where each user has a store of their own (LocalStore.For's user folder).</summary>
+    public virtual bool KeepsUsersApart => false;
+
     public string[] Route(string path)
     {
         if (path.StartsWith(prefix, StringComparison.Ordinal))

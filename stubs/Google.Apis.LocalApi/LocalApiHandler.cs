@@ -28,7 +28,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
         var contentType = request.Content?.Headers.ContentType;
         if (contentType?.MediaType == "multipart/mixed")
         {
-            return Batch(request.RequestUri, contentType, body);
+            return Batch(request.RequestUri, contentType, body, request.Headers.Authorization?.ToString());
         }
         var headers = request.Headers.Concat(request.Content?.Headers ?? Enumerable.Empty<KeyValuePair<string, IEnumerable<string>>>())
             .ToDictionary(h => h.Key, h => string.Join(",", h.Value), StringComparer.OrdinalIgnoreCase);
@@ -37,7 +37,8 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
 
     private HttpResponseMessage Send(string method, Uri uri, Dictionary<string, string> headers, string contentType, byte[] body)
     {
-        var store = LocalStore.For(uri, api.Name);
+        var user = LocalStore.UserOf(headers.GetValueOrDefault("Authorization"));
+        var store = LocalStore.For(uri, api.Name, api.KeepsUsersApart ? user : null);
         try
         {
             var query = LocalCall.ParseQuery(uri.Query);
@@ -49,7 +50,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
             }
             if (query.TryGetValue("upload_id", out var uploadIds))
             {
-                return ContinueUpload(store, uploadIds[0], headers, body);
+                return ContinueUpload(store, user, uploadIds[0], headers, body);
             }
             if (isUpload && LocalCall.First(query, "uploadType") == "resumable")
             {
@@ -75,6 +76,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
             {
                 Range = LocalCall.ParseRange(headers),
                 Origin = new Uri(uri.GetLeftPart(UriPartial.Authority)),
+                User = user,
             };
             return Respond(call);
         }
@@ -102,7 +104,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
         return (parts[0].type, parts[0].Item2, parts.Count > 1 ? parts[1].type : null, parts.Count > 1 ? parts[1].Item2 : null);
     }
 
-    private HttpResponseMessage ContinueUpload(LocalStore store, string id, Dictionary<string, string> headers, byte[] chunk)
+    private HttpResponseMessage ContinueUpload(LocalStore store, string user, string id, Dictionary<string, string> headers, byte[] chunk)
     {
         var session = store.ReadUpload(id) ?? throw new LocalApiException(HttpStatusCode.NotFound, "No upload session " + id);
         var received = store.AppendUpload(id, chunk);
@@ -132,6 +134,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
             "application/json", bodyText == null ? Array.Empty<byte>() : Encoding.UTF8.GetBytes(bodyText), media, (string)session["contentType"])
         {
             Origin = new Uri(uri.GetLeftPart(UriPartial.Authority)),
+            User = user,
         };
         try
         {
@@ -196,7 +199,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
     }
 
     /// <summary>Answers a multipart/mixed batch: each part is one embedded HTTP request, answered in the same order.</summary>
-    private HttpResponseMessage Batch(Uri uri, MediaTypeHeaderValue contentType, byte[] body)
+    private HttpResponseMessage Batch(Uri uri, MediaTypeHeaderValue contentType, byte[] body, string authorization)
     {
         var boundary = contentType.Parameters.First(p => p.Name == "boundary").Value.Trim('"');
         var text = Encoding.UTF8.GetString(body);
@@ -219,7 +222,7 @@ public sealed class LocalApiHandler(LocalApi api) : HttpMessageHandler
                 .Select(l => l[1].Trim()).FirstOrDefault();
             var start = lines[blank + 1].Split(' ');
             var innerUri = new Uri(uri, start[1]);
-            var innerHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var innerHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["Authorization"] = authorization };
             string innerType = null;
             var at = blank + 2;
             for (; at < lines.Count && lines[at].Length > 0; at++)

@@ -27,6 +27,9 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
     /// <summary>The scheme and host that the call was sent to.</summary>
     public Uri Origin { get; init; }
 
+    /// <summary>The user whose token the call carries (LocalStore.UserOf), or null.</summary>
+    public string User { get; init; }
+
     public string Path => string.Join("/", Segments);
 
     public string this[string name] => First(Query, name);
@@ -68,7 +71,7 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
     }
 
     /// <summary>The same call on other path segments (an API that keeps a resource elsewhere than its path says).</summary>
-    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range, Origin = Origin };
+    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range, Origin = Origin, User = User };
 
     public LocalApiException NotFound() => new(HttpStatusCode.NotFound, "Not found: " + Path);
 }

@@ -1,7 +1,9 @@
 // Shared by the Google API stand-ins (see LocalApiService.cs): the local folder that holds one API host's data.
 // Its place is the folder named by the GOOGLE_APIS_LOCAL_ROOT environment variable (else the user's local
 // application data folder), then the API's name; a BaseUri set in an initializer to a host other than Google's
-// picks the folder of that host instead. Each resource is a JSON file at its REST path; media content sits beside it.
+// picks the folder of that host instead. An API that keeps each user's data apart (Drive, People, Tasks) has a
+// folder per user below that, accounts/<user>, the user whose token the call carries (see UserOf).
+// Each resource is a JSON file at its REST path; media content sits beside it.
 using Newtonsoft.Json.Linq;
 
 namespace Stubs.GoogleApis;
@@ -12,19 +14,42 @@ public sealed class LocalStore
     private static long _counter;
     private readonly string _folder;
 
-    private LocalStore(string folder)
+    private LocalStore(string folder, LocalStore domain = null)
     {
         _folder = folder;
+        Domain = domain ?? this;
     }
+
+    /// <summary>The API's folder that all its users share (this store where it keeps no users apart).</summary>
+    public LocalStore Domain { get; }
 
     public static string Root => Environment.GetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT") is { Length: > 0 } root
         ? root
         : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GoogleApisLocal");
 
-    public static LocalStore For(Uri uri, string api) => new(System.IO.Path.Combine(Root,
-        uri.Host.EndsWith(".googleapis.com", StringComparison.OrdinalIgnoreCase) || uri.Host.EndsWith(".google.com", StringComparison.OrdinalIgnoreCase)
-            ? api
-            : uri.IsDefaultPort ? uri.Host : uri.Host + "_" + uri.Port));
+    public static LocalStore For(Uri uri, string api, string user = null)
+    {
+        var domain = new LocalStore(System.IO.Path.Combine(Root,
+            uri.Host.EndsWith(".googleapis.com", StringComparison.OrdinalIgnoreCase) || uri.Host.EndsWith(".google.com", StringComparison.OrdinalIgnoreCase)
+                ? api
+                : uri.IsDefaultPort ? uri.Host : uri.Host + "_" + uri.Port));
+        return user == null ? domain : new(System.IO.Path.Combine(domain._folder, "accounts", Uri.EscapeDataString(user.ToLowerInvariant())), domain);
+    }
+
+    /// <summary>
+    /// The user a bearer token was issued for: the local sign-in (011's LocalGoogleAccessTokenRequester) issues
+    /// "local.&lt;user, base64url&gt;.&lt;random&gt;" to a credential that acts as a user; other tokens name none.
+    /// </summary>
+    public static string UserOf(string authorization)
+    {
+        var parts = authorization?.Split(' ').Last().Split('.');
+        if (parts is not ["local", { Length: > 0 } user, _])
+        {
+            return null;
+        }
+        user = user.Replace('-', '+').Replace('_', '/');
+        return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(user.PadRight(user.Length + (4 - user.Length % 4) % 4, '=')));
+    }
 
     /// <summary>A new id; ids sort in the order they were made.</summary>
     public string NewId() => $"{DateTime.UtcNow.Ticks:x15}{Interlocked.Increment(ref _counter) % 0x1000:x3}";

@@ -1,6 +1,6 @@
 // Stands in for the People API's server side (see PeopleServiceService.cs): what the local folder does with its
-// calls. One store holds one account's contacts (people/...), contact groups and other contacts; the domain
-// directory is the folder directoryPeople, which no call here writes.
+// calls. Each user's store holds that account's contacts (people/...), contact groups and other contacts; the
+// domain directory is the folder directoryPeople that all users share, which no call here writes.
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
 
@@ -9,6 +9,8 @@ namespace Google.Apis.PeopleService.v1;
 internal sealed class PeopleServiceApi() : LocalApi("v1/", "people")
 {
     private static readonly string[] People = { "people" };
+
+    public override bool KeepsUsersApart => true;
 
     protected override string IdField(string[] collection) => "resourceName";
 
@@ -54,7 +56,7 @@ internal sealed class PeopleServiceApi() : LocalApi("v1/", "people")
                 }
                 return new JObject();
             case "listDirectoryPeople":
-                return Page(call, "people", call.Store.List(new[] { "directoryPeople" }));
+                return Page(call, "people", call.Store.Domain.List(new[] { "directoryPeople" }));
         }
         if (s is ["people", _, "connections"])
         {

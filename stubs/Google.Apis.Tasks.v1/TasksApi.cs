@@ -1,6 +1,6 @@
 // Stands in for the Tasks API's server side (see TasksService.cs): what the local folder does with its calls.
-// The default list (@default) is made on first use, as each account has one; inserts and moves take their parent
-// from the query; lists leave deleted tasks out unless asked.
+// Each user has a store of their own. The default list (@default) is made on first use, as each account has one;
+// inserts and moves take their parent from the query; lists leave deleted tasks out unless asked.
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
 
@@ -8,6 +8,8 @@ namespace Google.Apis.Tasks.v1;
 
 internal sealed class TasksApi() : LocalApi("tasks/v1/", "tasks")
 {
+    public override bool KeepsUsersApart => true;
+
     protected override string ItemsField(string[] collection) => "items";
 
     public override JToken Handle(LocalCall call)

@@ -9,7 +9,8 @@ namespace MelveVia.Migrate.Migration.Google.Auth;
 /// Hands out a local access token for an hour without reaching a sign-in service, as the Google
 /// Data stand-in's OAuthUtil does. ServiceAccountCredential2 uses it when no requester is
 /// registered and the Google API stand-ins serve from a local folder (GOOGLE_APIS_LOCAL_ROOT is
-/// set); the stand-in services do not check tokens.
+/// set); the stand-in services do not check tokens. A token for a credential that acts as a user
+/// names that user (base64url between the dots), so the stand-ins know whose data a call asks for.
 /// </summary>
 public sealed class LocalGoogleAccessTokenRequester : IGoogleAccessTokenRequester
 {
@@ -23,7 +24,9 @@ public sealed class LocalGoogleAccessTokenRequester : IGoogleAccessTokenRequeste
         taskCancellationToken.ThrowIfCancellationRequested();
         return Task.FromResult(new TokenResponse
         {
-            AccessToken = "local." + Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('='),
+            AccessToken = "local." + (string.IsNullOrEmpty(credentialArguments?.UserId) ? ""
+                : Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentialArguments.UserId)).TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".")
+                + Convert.ToBase64String(Guid.NewGuid().ToByteArray()).TrimEnd('=').Replace('+', '-').Replace('/', '_'),
             TokenType = "Bearer",
             ExpiresInSeconds = 3600,
             IssuedUtc = DateTime.UtcNow
