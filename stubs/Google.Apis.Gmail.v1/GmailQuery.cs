@@ -1,5 +1,5 @@
 // Stands in for Gmail's search (see GmailApi.cs): evaluates a messages.list q on a stored message. It knows the
-// terms the callers write: in:/label: (with OR inside parentheses), -in:, after:, before: and rfc822msgid:.
+// terms the callers write: in:/label: (with OR inside parentheses), -in:, is:, after:, before: and rfc822msgid:.
 // An in:/label: term names a label by its id or its name, in any case and with '-' for spaces and punctuation.
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -60,6 +60,7 @@ internal static class GmailQuery
                 || labels.Any(l => Token((string)l["name"]) == Token(value) && GmailApi.HasLabel(message, (string)l["id"])),
             "after" => DateTimeOffset.TryParse(value.Replace('/', '-'), out var after) && date >= after,
             "before" => DateTimeOffset.TryParse(value.Replace('/', '-'), out var before) && date < before,
+            "is" => GmailApi.HasLabel(message, value),
             "rfc822msgid" => headers.Any(h => h.name.Equals("Message-ID", StringComparison.OrdinalIgnoreCase) && h.value.Trim('<', '>') == value.Trim('<', '>')),
             _ => true,
         };

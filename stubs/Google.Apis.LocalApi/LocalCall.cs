@@ -34,9 +34,12 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
 
     public string this[string name] => First(Query, name);
 
-    public JObject Body => body.Length == 0 || contentType?.Contains("json") == false && body[0] != (byte)'{'
+    /// <summary>The JSON body, parsed once, so that what a handler sets on it stays for the rest of the call.</summary>
+    public JObject Body => _body ??= body.Length == 0 || contentType?.Contains("json") == false && body[0] != (byte)'{'
         ? null
         : JObject.Parse(Encoding.UTF8.GetString(body));
+
+    private JObject _body;
 
     public byte[] RawBody => body;
 

@@ -1,5 +1,13 @@
 // Stands in for the Vault API's server side (see VaultService.cs): what the local folder does with its calls.
-// Matters open when made, close and delete by state; holds and exports are kept under their matter.
+// Matters open when made, close and delete by state; holds and exports are kept under their matter. A mail export
+// completes at once: the accounts' messages in the Gmail stand-in's store and their messages in the Chat stand-in's
+// spaces (as chats, label CHAT), within its dates and matching its terms (Gmail's search terms, is:chat, AND), go
+// into an mbox in a zip, with a metadata XML (each message's id and labels) and a counts CSV, as the files of its
+// cloudStorageSink in the Cloud Storage stand-in (LocalStorageServer.cs). Other corpora complete with no files.
+using System.IO.Compression;
+using System.Text;
+using System.Xml.Linq;
+using Google.Apis.Gmail.v1;
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
 
@@ -32,8 +40,84 @@ internal sealed class VaultApi() : LocalApi("v1/", "vault")
         if (s is ["matters", _, "exports"] && call.Method == "POST")
         {
             call.Body["matterId"] = s[1];
-            call.Body["status"] ??= "IN_PROGRESS";
+            var export = Create(call, s, call.Body);
+            export["status"] = "COMPLETED";
+            export["cloudStorageSink"] = new JObject { ["files"] = (string)export["query"]?["corpus"] == "MAIL" ? MailFiles(export) : new JArray() };
+            call.Store.Write(s.Append((string)export["id"]), export);
+            return export;
         }
         return Rest(call);
     }
+
+    private static JArray MailFiles(JObject export)
+    {
+        var query = export["query"];
+        var from = (DateTimeOffset?)query["startTimeDateTimeOffset"] ?? DateTimeOffset.MinValue;
+        var to = (DateTimeOffset?)query["endTimeDateTimeOffset"] ?? DateTimeOffset.MaxValue;
+        var terms = ((string)query["terms"] ?? "").Replace(" AND ", " ");
+        var gmail = LocalStore.For(new Uri("https://gmail.googleapis.com/"), "gmail");
+        var chat = LocalStore.For(new Uri("https://chat.googleapis.com/"), "chat");
+        var mbox = new StringBuilder();
+        var metadata = new XElement("Documents");
+        var counts = new StringBuilder("Email,AccountStatus,SuccessCount,MessageErrorCount,ChatErrorCount\n");
+        foreach (var email in query["accountInfo"]?["emails"]?.Values<string>() ?? Enumerable.Empty<string>())
+        {
+            var labels = gmail.List(new[] { "users", email, "labels" });
+            var messages = gmail.List(new[] { "users", email, "messages" }).Concat(Chats(chat, email))
+                .Where(m => DateTimeOffset.FromUnixTimeMilliseconds((long)m["internalDate"]) is var date && date >= from && date < to)
+                .Select(m => (m, source: GmailApi.FromBase64Url((string)m["raw"])))
+                .Where(x => GmailQuery.Matches(terms, x.m, GmailApi.Headers(x.source), labels))
+                .ToList();
+            foreach (var (message, source) in messages)
+            {
+                var text = Encoding.UTF8.GetString(source).Replace("\r\n", "\n");
+                mbox.Append("From ").Append(email).Append(' ').Append(DateTimeOffset.FromUnixTimeMilliseconds((long)message["internalDate"]).ToString("ddd MMM dd HH:mm:ss yyyy", System.Globalization.CultureInfo.InvariantCulture)).Append('\n')
+                    .Append(System.Text.RegularExpressions.Regex.Replace(text, "^(>*From )", ">$1", System.Text.RegularExpressions.RegexOptions.Multiline)).Append(text.EndsWith('\n') ? "\n" : "\n\n");
+                var names = ((JArray)message["labelIds"]).Values<string>()
+                    .Select(id => labels.FirstOrDefault(l => (string)l["id"] == id)?["name"]?.ToString() ?? "^" + id);
+                metadata.Add(new XElement("Document", new XAttribute("DocID", message["id"]), new XElement("Tags",
+                    Tag("Rfc822MessageId", GmailApi.Headers(source).FirstOrDefault(h => h.name.Equals("Message-ID", StringComparison.OrdinalIgnoreCase)).value?.Trim()),
+                    Tag("Labels", string.Join(",", names)))));
+            }
+            counts.Append(email).Append(",Exported,").Append(messages.Count).Append(",0,0\n");
+        }
+        var id = (string)export["id"];
+        var bucket = "vault-" + export["matterId"];
+        using var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+        {
+            using var entry = archive.CreateEntry(id + "-1.mbox").Open();
+            entry.Write(Encoding.UTF8.GetBytes(mbox.ToString()));
+        }
+        return new JArray(
+            File(LocalStorageApi.Put(bucket, id + "-1.zip", zip.ToArray(), "application/zip")),
+            File(LocalStorageApi.Put(bucket, id + "-metadata.xml", Encoding.UTF8.GetBytes(new XElement("Root", new XElement("Batch", metadata)).ToString()), "text/xml")),
+            File(LocalStorageApi.Put(bucket, id + "-counts.csv", Encoding.UTF8.GetBytes(counts.ToString()), "text/csv")));
+    }
+
+    /// <summary>The messages of the spaces the account is a member of, as RFC 822 chats that Gmail would hold.</summary>
+    private static IEnumerable<JObject> Chats(LocalStore chat, string email) =>
+        chat.List(new[] { "spaces" })
+            .Where(space => chat.List(((string)space["name"] + "/members").Split('/'))
+                .Any(m => string.Equals((string)m["member"]?["name"], "users/" + email, StringComparison.OrdinalIgnoreCase)))
+            .SelectMany(space => chat.List(((string)space["name"] + "/messages").Split('/')).Select(message =>
+            {
+                var sent = DateTimeOffset.TryParse((string)message["createTime"], out var time) ? time : DateTimeOffset.UtcNow;
+                var sender = ((string)message["sender"]?["name"])?.Replace("users/", "") ?? email;
+                var source = $"Message-ID: <{((string)message["name"]).Replace('/', '.')}@chat.google.com>\r\nFrom: {sender}\r\n"
+                    + $"Subject: {space["displayName"]}\r\nDate: {sent:R}\r\nContent-Type: text/plain; charset=UTF-8\r\n\r\n{message["text"]}\r\n";
+                return new JObject
+                {
+                    ["id"] = message["name"], ["labelIds"] = new JArray("CHAT"), ["internalDate"] = sent.ToUnixTimeMilliseconds(),
+                    ["raw"] = GmailApi.ToBase64Url(Encoding.UTF8.GetBytes(source)),
+                };
+            }));
+
+    private static XElement Tag(string name, string value) =>
+        new("Tag", new XAttribute("TagName", name), new XAttribute("TagDataType", "Text"), new XAttribute("TagValue", value ?? ""));
+
+    private static JObject File(JObject item) => new()
+    {
+        ["bucketName"] = item["bucket"], ["objectName"] = item["name"], ["size"] = long.Parse((string)item["size"]), ["md5Hash"] = item["md5Hash"],
+    };
 }

@@ -90,7 +90,13 @@ public class GoogleServices(Configuration configuration) : GoogleBaseService(con
 
         // The accessStorageAsUser flag is passed in the same argument position that the other
         // builders fill with true.
-        return new StorageService(GetInitializer(configuration, serviceEmail, userEmail, certificatePath, scope, isExport, accessStorageAsUser));
+        var initializer = GetInitializer(configuration, serviceEmail, userEmail, certificatePath, scope, isExport, accessStorageAsUser);
+        // A Cloud Storage server on this machine (an emulator), as Google's storage clients find one.
+        if (Environment.GetEnvironmentVariable("STORAGE_EMULATOR_HOST") is { Length: > 0 } emulator)
+        {
+            initializer.BaseUri = emulator.TrimEnd('/') + "/storage/v1/";
+        }
+        return new StorageService(initializer);
     }
     
     public static VaultService GetVaultService(Configuration configuration, string serviceEmail, string certificatePath, string userEmail, bool isExport)

@@ -25,6 +25,7 @@ public partial class GoogleVaultRequestManager
 
         var internalMatter = new InternalMatter(_configuration, _importUserId)
         {
+            Id = matter.MatterId,
             MatterId = matter.MatterId,
             Name = matter.Name,
             Description = matter.Description,

@@ -1,0 +1,145 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Google.Apis.Gmail.v1;
+using Google.Apis.Gmail.v1.Data;
+using MelveVia.Migrate.Common.DI;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Interfaces;
+using MelveVia.Migrate.Migration.Google;
+using MelveVia.Migrate.Migration.Google.Auth;
+using MelveVia.Migrate.Migration.MigrationWorker.Core.Utils;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using MelveVia.Migrate.Migration.MigrationWorker.Core;
+using Stubs.GoogleApis;
+using Xunit;
+using static MelveVia.Tests.Storage.BackupRestoreTests;
+
+namespace MelveVia.Tests.Google
+{
+    // Google jobs from the worker's runner, behind the licence check: the exporter that
+    // MigrationRunner picks for the source, its account step with the import monitor that
+    // UserExporterBase.Process builds for the destination after the check, on data put into the
+    // Google stand-ins (GOOGLE_APIS_LOCAL_ROOT), read back from the destination's stand-in.
+    [Collection("DIProvider")]
+    public class GoogleJobTests : IDisposable
+    {
+        private readonly string _root = Directory.CreateTempSubdirectory("google-job").FullName;
+        private readonly string _previousRoot = Environment.GetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT");
+
+        public GoogleJobTests() => Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", _root);
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", _previousRoot);
+            DIProvider.Init(new ServiceCollection());
+            RegisterStatistics();
+        }
+
+        // The worker's start for one item of a saved batch: its container (007 DIRegistration, as
+        // Program.Main builds it, with Google's sign-in left to the local one: no token server is
+        // reached from here), the batch as MigrationRunner loads it, and its folders.
+        private (Configuration, UserConfiguration) Worker(Configuration batch, string item)
+        {
+            var file = Path.Combine(_root, Guid.NewGuid().ToString("N") + ".xml");
+            using (var stream = File.Create(file))
+            {
+                batch.SaveXml(stream);
+            }
+            var services = DIRegistration.Build(MigrationWorkerRunner.GetWorkerOptions(new[] { "/Name:" + item, "/File:" + file }));
+            services.RemoveAll<IGoogleAccessTokenRequester>();
+            DIProvider.Init(services);
+            var configuration = DIProvider.Resolve<MelveVia.Migrate.Migration.Core.ConfigProvider.IConfigurationProvider>().GetConfiguration();
+            FolderStructure.CreateRequiredFolders(configuration, true);
+            return (configuration, configuration.LocateProcessingUser(item));
+        }
+
+        // As UserExporterBase.Process goes on past the licence check: the import monitor for the
+        // destination (isInitial false), then the account step.
+        private static IUserStatistics Run(Action<UserConfiguration, IImportMonitor, IUserStatistics> account, Configuration configuration, UserConfiguration user)
+        {
+            var statistics = new UserStatistics();
+            using var monitor = new ImportMonitorFactory().GetImportMonitor(configuration, user, statistics, false);
+            account(user, monitor, statistics);
+            return statistics;
+        }
+
+        private sealed class Vault(Configuration configuration) : GoogleVaultUserExporter(configuration)
+        {
+            public void Account(UserConfiguration user, IImportMonitor monitor, IUserStatistics statistics)
+            {
+                _user = user;
+                _monitor = monitor;
+                ProcessAccount(statistics);
+            }
+        }
+
+        // The service account's key files, as the connections name them (a JSON key and a .p12);
+        // the local sign-in reads them and signs nothing.
+        private Configuration Connections(MigrationPlatformExport source, MigrationPlatformImport destination)
+        {
+            using var rsa = System.Security.Cryptography.RSA.Create(2048);
+            var json = Path.Combine(_root, "key.json");
+            File.WriteAllText(json, new Newtonsoft.Json.Linq.JObject { ["private_key"] = rsa.ExportPkcs8PrivateKeyPem() }.ToString());
+            var p12 = Path.Combine(_root, "key.p12");
+            var request = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=migration", rsa, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
+            File.WriteAllBytes(p12, request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)).Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pfx, "notasecret"));
+            var configuration = new Configuration
+            {
+                ApplicationName = Guid.NewGuid().ToString("N"),
+                MigrationPlatform = source,
+                MigrationPlatformImport = destination,
+                ExportGoogleJsonPath = json, ImportGoogleJsonPath = json, ExportGoogleCertificatePath = p12, ImportGoogleCertificatePath = p12,
+                GoogleCloudStorageJsonKeyPathImport = json, GoogleCloudStorageJsonKeyPathExport = json,
+                GoogleCloudStoragePrivateKeyPathImport = p12, GoogleCloudStoragePrivateKeyPathExport = p12,
+            };
+            return configuration;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact(Skip = "Open (issue 37): the export completes and its metadata and counts are read, then ProcessMessageStreams reopens the downloaded zip (OpenCryptoStreamThatDeletesOnDispose) while DownloadVaultExportFile's stream still holds it (File.Open with no sharing), so the zip is never read")]
+        public void A_Google_Vault_export_of_a_users_mail_lands_in_the_destination_bucket()
+        {
+            using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", FreePort());
+            Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", storage.Address);
+            try
+            {
+                // The user's mailbox in the Gmail stand-in: one message that she sent.
+                var gmail = new GmailService(new global::Google.Apis.Services.BaseClientService.Initializer());
+                var raw = "From: ann@source.example\r\nTo: bob@source.example\r\nSubject: Quarterly figures\r\n"
+                    + "Date: Tue, 4 Jun 2024 10:00:00 +0000\r\nMessage-ID: <q2@source.example>\r\n\r\nThe figures are in.\r\n";
+                gmail.Users.Messages.Send(new Message { Raw = Convert.ToBase64String(Encoding.UTF8.GetBytes(raw)).TrimEnd('=').Replace('+', '-').Replace('/', '_') }, "ann@source.example").Execute();
+
+                var configuration = Connections(MigrationPlatformExport.GoogleVault, MigrationPlatformImport.GoogleCloudStorageImport);
+                configuration.GoogleExportDomain = "source.example";
+                configuration.GoogleExportAdminName = "admin@source.example";
+                configuration.GoogleExportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
+                configuration.GoogleCloudStorageBucketNameImport = "archive-bucket";
+                configuration.GoogleCloudStorageDomainNameImport = "archive.example";
+                configuration.GoogleCloudStorageServiceAccountEmailImport = "archiver@project.example";
+                configuration.EmailFromDate = new DateTime(2020, 1, 1);
+                configuration.EmailToDate = DateTime.Today;
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann", ProcessMail = true });
+                var (batch, user) = Worker(configuration, "ann");
+
+                Run(new Vault(batch).Account, batch, user);
+
+                var objects = Directory.GetFiles(Path.Combine(_root, "storage", "b", "archive-bucket"), "*.media", SearchOption.AllDirectories);
+                Assert.Contains(objects, o => File.ReadAllText(o).Contains("The figures are in."));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", null);
+            }
+        }
+    }
+}
