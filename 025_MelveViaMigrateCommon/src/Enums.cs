@@ -32,7 +32,9 @@ namespace MelveVia.Migrate.Common
 
         // Values that callers name and that had no member of their own.
         Memory = 3,
-        Auto_Detect = 4,
+
+        // The default setting: every reader's switch handles it as the in-memory mode.
+        Auto_Detect = Memory,
 
         // Other spellings that callers use for the values above.
         InMemory = Memory,

@@ -66,7 +66,11 @@ public class Email : IDisposable
     public string Mailer
     {
         get => _message.Headers["X-Mailer"];
-        set => _message.Headers["X-Mailer"] = value;
+        set
+        {
+            if (value == null) _message.Headers.Remove("X-Mailer");
+            else _message.Headers["X-Mailer"] = value;
+        }
     }
 
     /// <summary>The plain text body, or the HTML body when there is no plain one.</summary>

@@ -106,7 +106,7 @@ namespace MelveVia.Tests.Google
             return port;
         }
 
-        [Fact(Skip = "Open (issue 37): the export completes and its metadata and counts are read, then ProcessMessageStreams reopens the downloaded zip (OpenCryptoStreamThatDeletesOnDispose) while DownloadVaultExportFile's stream still holds it (File.Open with no sharing), so the zip is never read")]
+        [Fact]
         public void A_Google_Vault_export_of_a_users_mail_lands_in_the_destination_bucket()
         {
             using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", FreePort());

@@ -487,7 +487,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                 {
                     using VaultEncryptedExportFile mEncryptedDownloadedArchiveFile = mExportFileProcessorCommon.DownloadVaultExportFile(
                         vaultArchiveFileModel.Export,
-                        vaultArchiveFileModel.File);
+                        vaultArchiveFileModel.File, true);
 
                     using VaultEncryptedExportFile? openedArchiveFile
                         = mExportFileProcessorCommon.OpenCryptoStreamThatDeletesOnDispose(
@@ -656,7 +656,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                     {
                         using VaultEncryptedExportFile mEncryptedDownloadedArchiveFile = mExportFileProcessorCommon.DownloadVaultExportFile(
                             vaultArchiveFileModel.Export,
-                            vaultArchiveFileModel.File);
+                            vaultArchiveFileModel.File, true);
 
                         using VaultEncryptedExportFile? openedArchiveFile
                             = mExportFileProcessorCommon.OpenCryptoStreamThatDeletesOnDispose(

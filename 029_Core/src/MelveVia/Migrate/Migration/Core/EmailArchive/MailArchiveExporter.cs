@@ -113,7 +113,7 @@ public partial class MailArchiveExporter : IMailArchiveExporter, IDisposable
                 _userConfiguration.ImportName, true, false, false);
         }
 
-        using MboxoBinaryParser parser = new MboxoBinaryParser(stream, FileSystemArchiveFormatType.Unknown, strategyLogName);
+        using MboxoBinaryParser parser = new MboxoBinaryParser(stream, FileSystemArchiveFormatType.Unknown);
         ProcessMessages(filePath, folderName, hasCachedLabels, parser, isChat);
     }
 
