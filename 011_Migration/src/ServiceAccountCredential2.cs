@@ -38,9 +38,10 @@ internal sealed class ServiceAccountCredential2 : IGoogleHttpHandler, IHttpExecu
             ServiceAccountCredentialRequester = MelveVia.Migrate.Common.DI.DIProvider.Resolve<IGoogleAccessTokenRequester>();
         }
 
-        if (ServiceAccountCredentialRequester == null)
+        if (ServiceAccountCredentialRequester == null || LocalGoogleAccessTokenRequester.IsLocalRun)
         {
-            // Against the local stand-ins no sign-in service is reached: the token is local.
+            // Against the local stand-ins no sign-in service is reached, whatever is registered:
+            // the token is local.
             ServiceAccountCredentialRequester = LocalGoogleAccessTokenRequester.IsLocalRun
                 ? new LocalGoogleAccessTokenRequester()
                 : new CertificateBasedGoogleAccessTokenRequester();

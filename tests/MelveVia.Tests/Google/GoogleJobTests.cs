@@ -7,10 +7,8 @@ using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Google;
-using MelveVia.Migrate.Migration.Google.Auth;
 using MelveVia.Migrate.Migration.MigrationWorker.Core.Utils;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using MelveVia.Migrate.Migration.MigrationWorker.Core;
 using Stubs.GoogleApis;
 using Xunit;
@@ -38,8 +36,8 @@ namespace MelveVia.Tests.Google
         }
 
         // The worker's start for one item of a saved batch: its container (007 DIRegistration, as
-        // Program.Main builds it, with Google's sign-in left to the local one: no token server is
-        // reached from here), the batch as MigrationRunner loads it, and its folders.
+        // Program.Main builds it; with GOOGLE_APIS_LOCAL_ROOT set Google's sign-in is the local
+        // one, no token server is reached), the batch as MigrationRunner loads it, and its folders.
         private (Configuration, UserConfiguration) Worker(Configuration batch, string item)
         {
             var file = Path.Combine(_root, Guid.NewGuid().ToString("N") + ".xml");
@@ -48,7 +46,6 @@ namespace MelveVia.Tests.Google
                 batch.SaveXml(stream);
             }
             var services = DIRegistration.Build(MigrationWorkerRunner.GetWorkerOptions(new[] { "/Name:" + item, "/File:" + file }));
-            services.RemoveAll<IGoogleAccessTokenRequester>();
             DIProvider.Init(services);
             var configuration = DIProvider.Resolve<MelveVia.Migrate.Migration.Core.ConfigProvider.IConfigurationProvider>().GetConfiguration();
             FolderStructure.CreateRequiredFolders(configuration, true);
@@ -71,6 +68,19 @@ namespace MelveVia.Tests.Google
             {
                 _user = user;
                 _monitor = monitor;
+                ProcessAccount(statistics);
+            }
+        }
+
+        // Process sets up the source's services before the licence check (InitTests does the same
+        // for the connection test), and ProcessAccount sets them up again for the user.
+        private sealed class Google(Configuration configuration) : GoogleUserExporter(configuration)
+        {
+            public void Account(UserConfiguration user, IImportMonitor monitor, IUserStatistics statistics)
+            {
+                _user = user;
+                _monitor = monitor;
+                InitTests();
                 ProcessAccount(statistics);
             }
         }
@@ -104,6 +114,60 @@ namespace MelveVia.Tests.Google
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        [Fact]
+        public void Two_Google_users_Drive_files_are_kept_apart_at_the_destination()
+        {
+            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleApps);
+            configuration.GoogleExportDomain = "source.example";
+            configuration.GoogleExportAdminName = configuration.GoogleExportTestName = "admin@source.example";
+            configuration.GoogleExportAuthenticationMethod = configuration.GoogleCloudStorageAuthenticationMethodExport = GoogleAuthenticationMethod.JSON;
+            configuration.GMailDomain = "dest.example";
+            configuration.GMailAdminName = "admin@dest.example";
+            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
+            // The two domains' users in the directory.
+            var directory = new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService(new global::Google.Apis.Services.BaseClientService.Initializer());
+            foreach (var email in new[] { "admin", "ann", "bob" }.SelectMany(n => new[] { n + "@source.example", n + "@dest.example" }))
+            {
+                directory.Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User
+                {
+                    PrimaryEmail = email, CustomerId = "C" + email.Split('@')[1].Length,
+                    Name = new global::Google.Apis.Admin.Directory.directory_v1.Data.UserName { GivenName = email.Split('@')[0], FamilyName = "Example" },
+                }).Execute();
+            }
+            foreach (var name in new[] { "ann", "bob" })
+            {
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+                {
+                    ExportName = name, ImportName = name, ProcessDocuments = true,
+                    ProcessMail = false, ProcessContacts = false, ProcessCalendar = false, ProcessTasks = false, ProcessGoogleChat = false,
+                });
+            }
+            foreach (var name in new[] { "ann", "bob" })
+            {
+                var (batch, user) = Worker(configuration, name);
+                if (name == "ann")
+                {
+                    // Each user's own file in their source Drive, put there as that user.
+                    using var services = new GoogleServiceFactory(batch);
+                    foreach (var owner in new[] { "ann", "bob" })
+                    {
+                        services.Drive(owner + "@source.example", true).Files.Insert(new global::Google.Apis.Drive.v2.Data.File { Title = owner + "-notes.txt" },
+                            new MemoryStream(Encoding.UTF8.GetBytes("Notes of " + owner)), "text/plain").Upload();
+                    }
+                }
+                Run(new Google(batch).Account, batch, user);
+            }
+
+            foreach (var (name, other) in new[] { ("ann", "bob"), ("bob", "ann") })
+            {
+                var drive = LocalStore.For(new Uri("https://www.googleapis.com/"), "drive", name + "@dest.example");
+                var files = drive.List(new[] { "files" });
+                var file = Assert.Single(files, f => (string)f["title"] == name + "-notes.txt");
+                Assert.Equal("Notes of " + name, Encoding.UTF8.GetString(drive.ReadMedia(new[] { "files", (string)file["id"] })));
+                Assert.DoesNotContain(files, f => (string)f["title"] == other + "-notes.txt");
+            }
         }
 
         [Fact]

@@ -68,7 +68,7 @@ public static class GoogleExtensions
 
         do
         {
-            var result = req.ExecuteWithRetry(configuration, statusCodes, behaviour, fileId, maxRetry, isExport, scope, retryableStatusCodes, callerMemberName);
+            var result = req.ExecuteWithRetry<PermissionList>(configuration, statusCodes, behaviour, fileId, maxRetry, isExport, scope, retryableStatusCodes, callerMemberName);
 
             if (result != null)
             {
