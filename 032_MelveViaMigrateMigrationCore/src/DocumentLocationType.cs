@@ -10,7 +10,7 @@ namespace MelveVia.Migrate.Migration.Core
         GoogleDrive,
         GoogleStorage,
         GoogleVault,
-        GoogleVaultZip,
+        GoogleVaultZip = GoogleVault,
         Takeout,
         GoogleCalendar,
         GoogleAppointmentAttachment,

@@ -3,7 +3,10 @@
 // completes at once: the accounts' messages in the Gmail stand-in's store and their messages in the Chat stand-in's
 // spaces (as chats, label CHAT), within its dates and matching its terms (Gmail's search terms, is:chat, AND), go
 // into an mbox in a zip, with a metadata XML (each message's id and labels) and a counts CSV, as the files of its
-// cloudStorageSink in the Cloud Storage stand-in (LocalStorageServer.cs). Other corpora complete with no files.
+// cloudStorageSink in the Cloud Storage stand-in (LocalStorageServer.cs). A Drive export likewise zips the accounts'
+// files in the Drive stand-in's store (each "<title>_<id><extension>"), modified within its dates, owned by the
+// account for "owner:me" and trashed ones alone for "in:trash", with a metadata XML (each file's id, title, owner,
+// collaborators, viewers and dates, and its file in the zip). Other corpora complete with no files.
 using System.IO.Compression;
 using System.Text;
 using System.Xml.Linq;
@@ -42,7 +45,10 @@ internal sealed class VaultApi() : LocalApi("v1/", "vault")
             call.Body["matterId"] = s[1];
             var export = Create(call, s, call.Body);
             export["status"] = "COMPLETED";
-            export["cloudStorageSink"] = new JObject { ["files"] = (string)export["query"]?["corpus"] == "MAIL" ? MailFiles(export) : new JArray() };
+            export["cloudStorageSink"] = new JObject
+            {
+                ["files"] = (string)export["query"]?["corpus"] switch { "MAIL" => MailFiles(export), "DRIVE" => DriveFiles(export), _ => new JArray() },
+            };
             call.Store.Write(s.Append((string)export["id"]), export);
             return export;
         }
@@ -93,6 +99,53 @@ internal sealed class VaultApi() : LocalApi("v1/", "vault")
             File(LocalStorageApi.Put(bucket, id + "-1.zip", zip.ToArray(), "application/zip")),
             File(LocalStorageApi.Put(bucket, id + "-metadata.xml", Encoding.UTF8.GetBytes(new XElement("Root", new XElement("Batch", metadata)).ToString()), "text/xml")),
             File(LocalStorageApi.Put(bucket, id + "-counts.csv", Encoding.UTF8.GetBytes(counts.ToString()), "text/csv")));
+    }
+
+    private static JArray DriveFiles(JObject export)
+    {
+        var query = export["query"];
+        var from = (DateTimeOffset?)query["startTimeDateTimeOffset"] ?? DateTimeOffset.MinValue;
+        var to = (DateTimeOffset?)query["endTimeDateTimeOffset"] ?? DateTimeOffset.MaxValue;
+        var terms = (string)query["terms"] ?? "";
+        var metadata = new XElement("Documents");
+        var id = (string)export["id"];
+        using var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+        {
+            foreach (var email in query["accountInfo"]?["emails"]?.Values<string>() ?? Enumerable.Empty<string>())
+            {
+                var drive = LocalStore.For(new Uri("https://www.googleapis.com/"), "drive", email);
+                foreach (var file in drive.List(new[] { "files" }))
+                {
+                    var path = new[] { "files", (string)file["id"] };
+                    var content = drive.ReadMedia(path);
+                    var modified = (DateTimeOffset?)file["modifiedDate"] ?? DateTimeOffset.MinValue;
+                    var owned = file["owners"]?.Any(o => string.Equals((string)o["emailAddress"], email, StringComparison.OrdinalIgnoreCase)) == true;
+                    if (content == null || modified < from || modified >= to || terms.Contains("owner:me") && !owned
+                        || ((bool?)file["labels"]?["trashed"] == true) != terms.Contains("in:trash"))
+                    {
+                        continue;
+                    }
+                    var title = (string)file["title"] ?? (string)file["id"];
+                    var name = Path.GetFileNameWithoutExtension(title) + "_" + file["id"] + Path.GetExtension(title);
+                    using (var entry = archive.CreateEntry(name).Open())
+                    {
+                        entry.Write(content);
+                    }
+                    var permissions = drive.List(path.Append("permissions").ToArray());
+                    string Holders(params string[] roles) => string.Join(";", permissions.Where(p => roles.Contains((string)p["role"])).Select(p => (string)p["emailAddress"]));
+                    metadata.Add(new XElement("Document", new XAttribute("DocID", file["id"]),
+                        new XElement("Tags", Tag("#Title", title), Tag("#Author", (string)file["owners"]?.FirstOrDefault()?["emailAddress"]),
+                            Tag("Collaborators", Holders("writer")), Tag("Viewers", Holders("reader", "commenter")),
+                            Tag("#DateCreated", ((DateTimeOffset?)file["createdDate"])?.ToString("o")), Tag("#DateModified", modified.ToString("o"))),
+                        new XElement("Files", new XElement("File", new XElement("ExternalFile", new XAttribute("FileName", name), new XAttribute("Hash", (string)file["md5Checksum"] ?? ""))))));
+                }
+            }
+        }
+        var bucket = "vault-" + export["matterId"];
+        return new JArray(
+            File(LocalStorageApi.Put(bucket, id + "-1.zip", zip.ToArray(), "application/zip")),
+            File(LocalStorageApi.Put(bucket, id + "-metadata.xml", Encoding.UTF8.GetBytes(new XElement("Root", new XElement("Batch", metadata)).ToString()), "text/xml")));
     }
 
     /// <summary>The messages of the spaces the account is a member of, as RFC 822 chats that Gmail would hold.</summary>

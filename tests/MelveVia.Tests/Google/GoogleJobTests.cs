@@ -171,7 +171,7 @@ namespace MelveVia.Tests.Google
         }
 
         [Fact]
-        public void A_Google_Vault_export_of_a_users_mail_lands_in_the_destination_bucket()
+        public void A_Google_Vault_export_of_a_users_mail_and_Drive_files_lands_in_the_destination_bucket()
         {
             using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", FreePort());
             Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", storage.Address);
@@ -190,15 +190,25 @@ namespace MelveVia.Tests.Google
                 configuration.GoogleCloudStorageBucketNameImport = "archive-bucket";
                 configuration.GoogleCloudStorageDomainNameImport = "archive.example";
                 configuration.GoogleCloudStorageServiceAccountEmailImport = "archiver@project.example";
-                configuration.EmailFromDate = new DateTime(2020, 1, 1);
-                configuration.EmailToDate = DateTime.Today;
-                configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann", ProcessMail = true });
+                configuration.EmailFromDate = configuration.DocumentsFromDate = new DateTime(2020, 1, 1);
+                configuration.EmailToDate = configuration.DocumentsToDate = DateTime.Today.AddDays(1);
+                // Settings with no default, which the batch and the connection give.
+                configuration.DocumentsThreadCount = 2;
+                configuration.GoogleCloudStorageMaxFileSizeImport = 1 << 30;
+                configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann", ProcessMail = true, ProcessDocuments = true });
                 var (batch, user) = Worker(configuration, "ann");
+                // And a file in her Drive.
+                using (var services = new GoogleServiceFactory(batch))
+                {
+                    services.Drive("ann@source.example", true).Files.Insert(new global::Google.Apis.Drive.v2.Data.File { Title = "budget.txt" },
+                        new MemoryStream(Encoding.UTF8.GetBytes("The budget is set.")), "text/plain").Upload();
+                }
 
                 Run(new Vault(batch).Account, batch, user);
 
                 var objects = Directory.GetFiles(Path.Combine(_root, "storage", "b", "archive-bucket"), "*.media", SearchOption.AllDirectories);
                 Assert.Contains(objects, o => File.ReadAllText(o).Contains("The figures are in."));
+                Assert.Contains(objects, o => File.ReadAllText(o) == "The budget is set.");
             }
             finally
             {

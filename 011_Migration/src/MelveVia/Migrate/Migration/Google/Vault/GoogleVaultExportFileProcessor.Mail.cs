@@ -7,7 +7,9 @@ namespace MelveVia.Migrate.Migration.Google.Vault;
 
 /// <summary>
 /// The mail half of the Vault export file processor: an extracted mbox goes to the mail archive
-/// exporter, and the item metadata of an export's XML file is cached as labels per message id.
+/// exporter, and the item metadata of an export's XML file is cached as labels per message id; a
+/// Drive file's metadata is cached under its file's name in the archive, where
+/// GoogleVaultDocumentExporter looks for it.
 /// </summary>
 public partial class GoogleVaultExportFileProcessor
 {
@@ -42,13 +44,23 @@ public partial class GoogleVaultExportFileProcessor
         {
             var tags = document?.Tags ?? Array.Empty<Tag>();
             var messageId = GetTagValue(tags, "Rfc822MessageId", false);
-            if (string.IsNullOrEmpty(messageId))
+            var file = document?.Files?.FirstOrDefault()?.ExternalFile;
+            if (!string.IsNullOrEmpty(messageId))
             {
-                continue;
+                cached.Add(_exportFileProcessorCommon.CreateObjectCache($"{MessageIdHelper.WrapInAngleBrackets(messageId)}:Labels",
+                    GetTagValue(tags, "Labels", true)));
+            }
+            else if (!string.IsNullOrEmpty(file?.FileName))
+            {
+                cached.Add(_exportFileProcessorCommon.CreateObjectCache(file.FileName, new VaultDriveMetadata
+                {
+                    DocId = document.DocID, Hash = file.Hash, Title = GetTagValue(tags, "#Title", false),
+                    Author = GetTagValue(tags, "#Author", false), Collaborators = GetTagValue(tags, "Collaborators", false),
+                    Viewers = GetTagValue(tags, "Viewers", false), DateCreated = GetTagValue(tags, "#DateCreated", false),
+                    DateModified = GetTagValue(tags, "#DateModified", false), Labels = GetTagValue(tags, "Labels", true),
+                }.ToString()));
             }
 
-            cached.Add(_exportFileProcessorCommon.CreateObjectCache($"{MessageIdHelper.WrapInAngleBrackets(messageId)}:Labels",
-                GetTagValue(tags, "Labels", true)));
             if (cached.Count == MetadataBatchSize)
             {
                 _exportFileProcessorCommon.BulkInsertCachedObjects(cached);
@@ -75,4 +87,23 @@ public class Document
     [XmlArray("Tags")]
     [XmlArrayItem("Tag")]
     public Tag[] Tags { get; set; }
+
+    /// <summary>A Drive document's file in the export's archive.</summary>
+    [XmlArray("Files")]
+    [XmlArrayItem("File")]
+    public DocumentFile[] Files { get; set; }
+}
+
+public class DocumentFile
+{
+    public ExternalFile ExternalFile { get; set; }
+}
+
+public class ExternalFile
+{
+    [XmlAttribute]
+    public string FileName { get; set; }
+
+    [XmlAttribute]
+    public string Hash { get; set; }
 }
