@@ -1,22 +1,32 @@
 // Stands in for the Docs API's server side (see DocsService.cs): what the local folder does with its calls.
-// A document is its stored JSON; a batch update replaces text in every text run of every tab, header, footer
-// and footnote (replaceAllText), and edits the text run at a given index (updateTextStyle, deleteContentRange,
-// insertText): the requests that the callers send.
+// A document is a file of the caller's Drive (see EditorFiles.cs): an uploaded Word file is read into its
+// paragraphs and their text runs with their links, text into a paragraph a line. A batch update replaces text in
+// every text run of every tab, header, footer and footnote (replaceAllText), and edits the text run at a given
+// index (updateTextStyle, deleteContentRange, insertText): the requests that the callers send.
 using System.Net;
+using System.Text;
+using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Google.Apis.Docs.v1;
 
-internal sealed class DocsApi() : LocalApi("v1/", "docs")
+internal sealed class DocsApi() : LocalApi("v1/", "drive")
 {
+    public override bool KeepsUsersApart => true;
+
     public override JToken Handle(LocalCall call)
     {
         var s = call.Segments;
+        if (s is ["documents", _] && call.Method == "GET")
+        {
+            return Document(call, s[1]);
+        }
         if (s is ["documents", _] && s[1].EndsWith(":batchUpdate"))
         {
             var path = new[] { "documents", s[1][..^":batchUpdate".Length] };
-            var document = Get(call, path);
+            var document = Document(call, path[1]);
             var replies = new JArray();
             foreach (var request in (JArray)call.Body["requests"])
             {
@@ -28,13 +38,54 @@ internal sealed class DocsApi() : LocalApi("v1/", "docs")
                 EditRun(document, (JObject)request);
                 replies.Add(new JObject());
             }
-            call.Store.Write(path, document);
+            EditorFiles.Write(call, path[1], document);
             return new JObject { ["documentId"] = path[1], ["replies"] = replies };
         }
         return Rest(call);
     }
 
     protected override string IdField(string[] collection) => "documentId";
+
+    private static JObject Document(LocalCall call, string id)
+    {
+        var document = EditorFiles.Read(call, id, (content, title) => new JObject
+        {
+            ["title"] = title,
+            ["body"] = new JObject { ["content"] = Paragraphs(EditorFiles.IsPackage(content) ? FromWord(content) : FromText(content)) },
+        });
+        document["documentId"] = id;
+        return document;
+    }
+
+    /// <summary>The paragraphs of a Word file, each its runs' text and link.</summary>
+    private static IEnumerable<(string text, string url)[]> FromWord(byte[] content)
+    {
+        using var word = WordprocessingDocument.Open(new MemoryStream(content), false);
+        var main = word.MainDocumentPart;
+        return main.Document.Body.Descendants<W.Paragraph>().Select(p => p.Descendants<W.Run>()
+            .Select(r => (string.Concat(r.Elements<W.Text>().Select(t => t.Text)), r.Ancestors<W.Hyperlink>().FirstOrDefault()?.Id?.Value))
+            .Where(r => r.Item1.Length > 0)
+            .Select(r => (r.Item1, r.Value == null ? null : main.HyperlinkRelationships.FirstOrDefault(h => h.Id == r.Value)?.Uri.ToString()))
+            .ToArray()).ToList();
+    }
+
+    private static IEnumerable<(string text, string url)[]> FromText(byte[] content) =>
+        content.Length == 0 ? [] : Encoding.UTF8.GetString(content).TrimEnd('\n').Split('\n')
+            .Select(l => l.TrimEnd('\r') is { Length: > 0 } line ? new[] { (line, (string)null) } : []);
+
+    /// <summary>Paragraphs as the body's structural elements, indexed from 1, each ending in a newline.</summary>
+    private static JArray Paragraphs(IEnumerable<(string text, string url)[]> paragraphs)
+    {
+        var index = 1;
+        var content = new JArray();
+        foreach (var runs in paragraphs)
+        {
+            var start = index;
+            var elements = new JArray(runs.Append(("\n", null)).Select(r => EditorFiles.Run(ref index, r.text, r.url, "textStyle")));
+            content.Add(new JObject { ["startIndex"] = start, ["endIndex"] = index, ["paragraph"] = new JObject { ["elements"] = elements } });
+        }
+        return content;
+    }
 
     /// <summary>
     /// Edits the text run that starts at the request's index (the callers edit whole runs, last

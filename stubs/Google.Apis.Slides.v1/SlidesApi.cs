@@ -1,22 +1,32 @@
 // Stands in for the Slides API's server side (see SlidesService.cs): what the local folder does with its calls.
-// A presentation is its stored JSON; a batch update replaces text in its text runs (replaceAllText) and sets the
+// A presentation is a file of the caller's Drive (see EditorFiles.cs): an uploaded PowerPoint file is read into its
+// slides' shapes and their text runs with their links. A batch update replaces text in its text runs (replaceAllText) and sets the
 // link of a shape, image or line found by object id (update...Properties), and edits the text run at a given index
 // (updateTextStyle, deleteText, insertText): the requests that the callers send.
 using System.Net;
+using DocumentFormat.OpenXml.Packaging;
 using Newtonsoft.Json.Linq;
 using Stubs.GoogleApis;
+using A = DocumentFormat.OpenXml.Drawing;
+using P = DocumentFormat.OpenXml.Presentation;
 
 namespace Google.Apis.Slides.v1;
 
-internal sealed class SlidesApi() : LocalApi("v1/", "slides")
+internal sealed class SlidesApi() : LocalApi("v1/", "drive")
 {
+    public override bool KeepsUsersApart => true;
+
     public override JToken Handle(LocalCall call)
     {
         var s = call.Segments;
+        if (s is ["presentations", _] && call.Method == "GET")
+        {
+            return Presentation(call, s[1]);
+        }
         if (s is ["presentations", _] && s[1].EndsWith(":batchUpdate"))
         {
             var path = new[] { "presentations", s[1][..^":batchUpdate".Length] };
-            var presentation = Get(call, path);
+            var presentation = Presentation(call, path[1]);
             var replies = new JArray();
             foreach (JObject request in (JArray)call.Body["requests"])
             {
@@ -47,13 +57,49 @@ internal sealed class SlidesApi() : LocalApi("v1/", "slides")
                 current.Merge(update[properties]);
                 replies.Add(new JObject());
             }
-            call.Store.Write(path, presentation);
+            EditorFiles.Write(call, path[1], presentation);
             return new JObject { ["presentationId"] = path[1], ["replies"] = replies };
         }
         return Rest(call);
     }
 
     protected override string IdField(string[] collection) => "presentationId";
+
+    private static JObject Presentation(LocalCall call, string id)
+    {
+        var presentation = EditorFiles.Read(call, id, (content, title) => new JObject
+        {
+            ["title"] = title, ["slides"] = EditorFiles.IsPackage(content) ? FromPowerPoint(content) : new JArray(),
+        });
+        presentation["presentationId"] = id;
+        return presentation;
+    }
+
+    /// <summary>The slides of a PowerPoint file: each shape's text runs (a paragraph's ending in a newline) and their links.</summary>
+    private static JArray FromPowerPoint(byte[] content)
+    {
+        using var powerPoint = PresentationDocument.Open(new MemoryStream(content), false);
+        var part = powerPoint.PresentationPart;
+        return new JArray(part.Presentation.SlideIdList.Elements<P.SlideId>().Select(slideId =>
+        {
+            var slide = (SlidePart)part.GetPartById(slideId.RelationshipId);
+            var shapes = slide.Slide.Descendants<P.Shape>().Where(shape => shape.TextBody != null).Select(shape =>
+            {
+                var index = 0;
+                var elements = new JArray(shape.TextBody.Elements<A.Paragraph>().SelectMany(p => p.Elements<A.Run>()
+                        .Select(r => (r.Text?.Text ?? "", r.RunProperties?.GetFirstChild<A.HyperlinkOnClick>()?.Id?.Value))
+                        .Select(r => (r.Item1, r.Value == null ? null : slide.HyperlinkRelationships.FirstOrDefault(h => h.Id == r.Value)?.Uri.ToString()))
+                        .Append(("\n", null)))
+                    .Select(r => EditorFiles.Run(ref index, r.Item1, r.Item2, "style")));
+                return new JObject
+                {
+                    ["objectId"] = "shape" + shape.NonVisualShapeProperties.NonVisualDrawingProperties.Id.Value,
+                    ["shape"] = new JObject { ["text"] = new JObject { ["textElements"] = elements } },
+                };
+            });
+            return new JObject { ["objectId"] = "slide" + slideId.Id.Value, ["pageElements"] = new JArray(shapes) };
+        }));
+    }
 
     /// <summary>
     /// Edits the text run that starts at the request's index in an object's text (or a table

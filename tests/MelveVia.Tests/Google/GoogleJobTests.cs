@@ -6,13 +6,19 @@ using Google.Apis.Gmail.v1.Data;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
+using DocumentFormat.OpenXml.Packaging;
 using MelveVia.Migrate.Migration.Google;
+using MelveVia.Migrate.Migration.Google.LinkParser;
 using MelveVia.Migrate.Migration.MigrationWorker.Core.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using MelveVia.Migrate.Migration.MigrationWorker.Core;
 using Stubs.GoogleApis;
 using Xunit;
 using static MelveVia.Tests.Storage.BackupRestoreTests;
+using A = DocumentFormat.OpenXml.Drawing;
+using P = DocumentFormat.OpenXml.Presentation;
+using W = DocumentFormat.OpenXml.Wordprocessing;
+using X = DocumentFormat.OpenXml.Spreadsheet;
 
 namespace MelveVia.Tests.Google
 {
@@ -114,6 +120,86 @@ namespace MelveVia.Tests.Google
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        // The link updater's mapping of migrated files, as GoogleDriveLinksImporter takes one
+        // handed in: one source file and its copy.
+        private sealed class Mapping : ILinkMappingProvider
+        {
+            public int Count => 1;
+
+            public bool TryGetMapping(string sourceFileId, out DocumentMappingEntry mapping)
+            {
+                mapping = sourceFileId == "1SourceFileIdAbCdEfGhIjKlMn" ? new DocumentMappingEntry { SourceId = sourceFileId, DestinationId = "9CopyFileIdZyXwVuTsRqPoNm" } : null;
+                return mapping != null;
+            }
+
+            public bool IsDestinationId(string fileId) => fileId == "9CopyFileIdZyXwVuTsRqPoNm";
+        }
+
+        // A Word, an Excel and a PowerPoint file, each with a link to the source file.
+        private static IEnumerable<(byte[] content, string type)> OfficeFilesLinkingTo(string url)
+        {
+            var docx = new MemoryStream();
+            using (var word = WordprocessingDocument.Create(docx, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = word.AddMainDocumentPart();
+                main.Document = new W.Document(new W.Body(new W.Paragraph(new W.Run(new W.Text("See")),
+                    new W.Hyperlink(new W.Run(new W.Text("the plan"))) { Id = main.AddHyperlinkRelationship(new Uri(url), true).Id })));
+            }
+            yield return (docx.ToArray(), "document");
+
+            var xlsx = new MemoryStream();
+            using (var excel = SpreadsheetDocument.Create(xlsx, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            {
+                var book = excel.AddWorkbookPart();
+                var sheet = book.AddNewPart<WorksheetPart>();
+                sheet.Worksheet = new X.Worksheet(
+                    new X.SheetData(new X.Row(new X.Cell(new X.InlineString(new X.Text("the plan"))) { CellReference = "B2", DataType = X.CellValues.InlineString }) { RowIndex = 2 }),
+                    new X.Hyperlinks(new X.Hyperlink { Reference = "B2", Id = sheet.AddHyperlinkRelationship(new Uri(url), true).Id }));
+                book.Workbook = new X.Workbook(new X.Sheets(new X.Sheet { Name = "Plans", SheetId = 1, Id = book.GetIdOfPart(sheet) }));
+            }
+            yield return (xlsx.ToArray(), "spreadsheet");
+
+            var pptx = new MemoryStream();
+            using (var deck = PresentationDocument.Create(pptx, DocumentFormat.OpenXml.PresentationDocumentType.Presentation))
+            {
+                var part = deck.AddPresentationPart();
+                var slide = part.AddNewPart<SlidePart>();
+                slide.Slide = new P.Slide(new P.CommonSlideData(new P.ShapeTree(new P.Shape(
+                    new P.NonVisualShapeProperties(new P.NonVisualDrawingProperties { Id = 2, Name = "Title" }),
+                    new P.TextBody(new A.Paragraph(new A.Run(new A.RunProperties(new A.HyperlinkOnClick { Id = slide.AddHyperlinkRelationship(new Uri(url), true).Id }), new A.Text("the plan"))))))));
+                part.Presentation = new P.Presentation(new P.SlideIdList(new P.SlideId { Id = 256, RelationshipId = part.GetIdOfPart(slide) }));
+            }
+            yield return (pptx.ToArray(), "presentation");
+        }
+
+        [Fact]
+        public void Links_to_migrated_files_are_rewritten_in_Office_files_converted_on_upload_to_Drive()
+        {
+            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleApps);
+            configuration.GMailDomain = "dest.example";
+            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann" });
+            var (batch, _) = Worker(configuration, "ann");
+            using var services = new GoogleServiceFactory(batch);
+            var drive = LocalStore.For(new Uri("https://www.googleapis.com/"), "drive", "ann@dest.example");
+            foreach (var (content, type) in OfficeFilesLinkingTo("https://docs.google.com/document/d/1SourceFileIdAbCdEfGhIjKlMn/edit"))
+            {
+                // As GoogleDriveFileImporter uploads it: converted to the Google type.
+                var upload = services.Drive("ann@dest.example", false).Files.Insert(new global::Google.Apis.Drive.v2.Data.File { Title = "plan", MimeType = "application/vnd.google-apps." + type },
+                    new MemoryStream(content), "application/octet-stream");
+                upload.Convert = true;
+                upload.Upload();
+
+                var mapping = new Mapping();
+                var result = new GoogleLinkUpdater(services, mapping, batch, new GoogleLinkUrlScanner(mapping))
+                    .UpdateLinks(upload.ResponseBody.Id, "application/vnd.google-apps." + type, "ann@dest.example");
+
+                Assert.False(result.Failed, type + ": " + result.FailureReason);
+                Assert.Equal(1, result.LinksReplaced);
+                Assert.Contains("9CopyFileIdZyXwVuTsRqPoNm", Encoding.UTF8.GetString(drive.ReadMedia(new[] { "files", upload.ResponseBody.Id })));
+            }
         }
 
         [Fact]
