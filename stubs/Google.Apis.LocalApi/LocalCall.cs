@@ -27,13 +27,19 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
     /// <summary>The scheme and host that the call was sent to.</summary>
     public Uri Origin { get; init; }
 
+    /// <summary>The user whose token the call carries (LocalStore.UserOf), or null.</summary>
+    public string User { get; init; }
+
     public string Path => string.Join("/", Segments);
 
     public string this[string name] => First(Query, name);
 
-    public JObject Body => body.Length == 0 || contentType?.Contains("json") == false && body[0] != (byte)'{'
+    /// <summary>The JSON body, parsed once, so that what a handler sets on it stays for the rest of the call.</summary>
+    public JObject Body => _body ??= body.Length == 0 || contentType?.Contains("json") == false && body[0] != (byte)'{'
         ? null
         : JObject.Parse(Encoding.UTF8.GetString(body));
+
+    private JObject _body;
 
     public byte[] RawBody => body;
 
@@ -68,7 +74,7 @@ public sealed class LocalCall(string method, string[] segments, Dictionary<strin
     }
 
     /// <summary>The same call on other path segments (an API that keeps a resource elsewhere than its path says).</summary>
-    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range, Origin = Origin };
+    public LocalCall With(string[] path) => new(Method, path, Query, Store, contentType, body, Media, MediaType) { Range = Range, Origin = Origin, User = User };
 
     public LocalApiException NotFound() => new(HttpStatusCode.NotFound, "Not found: " + Path);
 }
