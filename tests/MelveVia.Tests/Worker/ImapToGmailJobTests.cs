@@ -85,9 +85,7 @@ namespace MelveVia.Tests.Worker
             // As MigrationWorkerRunner starts: the worker's container over its arguments, the
             // configuration it loads, the runner's folders and its exporter for the source.
             string[] arguments = ["/Name:erin@example.com", "/File:" + file, "/AssemblyName:MelveVia.Library", "/ParallelMigrationType:All"];
-            // Google's sign-in is not rebuilt: its stand-in hands out local tokens.
             var services = DIRegistration.Build(MigrationWorkerRunner.GetWorkerOptions(arguments));
-            services.AddSingleton<IGoogleAccessTokenRequester, LocalGoogleAccessTokenRequester>();
             DIProvider.Init(services);
             var loaded = DIProvider.Resolve<MelveVia.Migrate.Migration.Core.ConfigProvider.IConfigurationProvider>().GetConfiguration();
             FolderStructure.CreateRequiredFolders(loaded, true);
