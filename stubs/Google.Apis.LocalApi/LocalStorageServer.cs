@@ -58,14 +58,19 @@ public sealed class LocalApiServer : IDisposable
     private readonly string _host;
 
     /// <param name="host">The API's own host, whose folder the calls are served from.</param>
-    public LocalApiServer(LocalApi api, string host, int port)
+    /// <param name="root">The folder they are served from (else GOOGLE_APIS_LOCAL_ROOT's at each call).</param>
+    public LocalApiServer(LocalApi api, string host, int port, string root = null)
     {
         _handler = new HttpMessageInvoker(new LocalApiHandler(api));
         _host = host;
         Address = $"http://127.0.0.1:{port}";
         _listener.Prefixes.Add(Address + "/");
         _listener.Start();
-        _ = Task.Run(Serve);
+        _ = Task.Run(() =>
+        {
+            LocalStore.ServerRoot.Value = root;
+            return Serve();
+        });
     }
 
     public string Address { get; }

@@ -23,9 +23,12 @@ public sealed class LocalStore
     /// <summary>The API's folder that all its users share (this store where it keeps no users apart).</summary>
     public LocalStore Domain { get; }
 
-    public static string Root => Environment.GetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT") is { Length: > 0 } root
+    /// <summary>The folder that a LocalApiServer given one serves its calls from.</summary>
+    internal static readonly AsyncLocal<string> ServerRoot = new();
+
+    public static string Root => ServerRoot.Value ?? (Environment.GetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT") is { Length: > 0 } root
         ? root
-        : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GoogleApisLocal");
+        : System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GoogleApisLocal"));
 
     public static LocalStore For(Uri uri, string api, string user = null)
     {

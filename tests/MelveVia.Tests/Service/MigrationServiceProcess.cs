@@ -27,12 +27,17 @@ namespace MelveVia.Tests.Service
         private readonly StringBuilder _output = new();
         private readonly Process? _process;
 
-        public MigrationServiceProcess() : this([])
+        public MigrationServiceProcess() : this(new Dictionary<string, string>())
         {
         }
 
         // More settings for the service, as its command line takes them.
-        protected MigrationServiceProcess(params string[] settings)
+        protected MigrationServiceProcess(params string[] settings) : this(new Dictionary<string, string>(), settings)
+        {
+        }
+
+        // And environment variables of its own.
+        protected MigrationServiceProcess(Dictionary<string, string> environment, params string[] settings)
         {
             Database = new EmptyPostgresDatabase();
             if (Database.ConnectionString == null)
@@ -55,7 +60,7 @@ namespace MelveVia.Tests.Service
                 "--GrpcServicePortsConfig:ResultsLogsServicePort=" + Ports.ResultsLogsServicePort,
                 "--ServiceConfig:MaxUsersPerNode=0",
                 ..settings
-            ], new Dictionary<string, string> { ["MELVEVIA_MIGRATION_WORKER_PATH"] = ProgramRun.OutputFolder("006_Utils") });
+            ], new Dictionary<string, string>(environment) { ["MELVEVIA_MIGRATION_WORKER_PATH"] = ProgramRun.OutputFolder("006_Utils") });
             _process.OutputDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.ErrorDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.BeginOutputReadLine();

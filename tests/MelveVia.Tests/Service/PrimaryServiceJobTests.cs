@@ -9,25 +9,35 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 using MelveVia.Tests.DataAccess;
+using MelveVia.Tests.Programs;
 using MimeKit;
+using Stubs.GoogleApis;
 using Xunit;
 
 namespace MelveVia.Tests.Service
 {
-    // The migration service with its e-mail notifications sent to an SMTP listener of the test's own.
+    // The migration service with its e-mail notifications sent to an SMTP listener of the test's own,
+    // and Google's services from the stand-ins' folder of its own, its Cloud Storage served there
+    // by the stand-in's server (STORAGE_EMULATOR_HOST).
     public sealed class PrimaryServiceProcess : MigrationServiceProcess
     {
-        public PrimaryServiceProcess() : this(new SmtpListener())
+        public static readonly string GoogleRoot = Directory.CreateTempSubdirectory("primary-google-").FullName;
+
+        public PrimaryServiceProcess() : this(new SmtpListener(), new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", ServiceControllerProcess.FreePort(), GoogleRoot))
         {
         }
 
-        private PrimaryServiceProcess(SmtpListener smtp) : base("--NotificationConfiguration:SmtpHost=127.0.0.1",
-            "--NotificationConfiguration:SmtpPort=" + smtp.Port, "--NotificationConfiguration:SenderAddress=service@example.com")
+        private PrimaryServiceProcess(SmtpListener smtp, LocalApiServer storage) : base(
+            new Dictionary<string, string> { ["GOOGLE_APIS_LOCAL_ROOT"] = GoogleRoot, ["STORAGE_EMULATOR_HOST"] = storage.Address },
+            "--NotificationConfiguration:SmtpHost=127.0.0.1", "--NotificationConfiguration:SmtpPort=" + smtp.Port, "--NotificationConfiguration:SenderAddress=service@example.com")
         {
             Smtp = smtp;
+            Storage = storage;
         }
 
         public SmtpListener Smtp { get; }
+
+        public LocalApiServer Storage { get; }
 
         // A batch's configuration as the engine saves it, between the given platforms, as the web
         // API stores it, with its stores on this test's database server.
@@ -59,6 +69,8 @@ namespace MelveVia.Tests.Service
         {
             base.Dispose();
             Smtp.Dispose();
+            Storage.Dispose();
+            Directory.Delete(GoogleRoot, true);
         }
     }
 
@@ -330,28 +342,62 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
         }
 
         [PostgresFact]
-        public async Task A_large_file_upload_starts_for_the_batch_named_and_ends_failed_without_its_storage_account()
+        public async Task A_large_file_is_uploaded_into_the_batch_bucket_and_its_signed_link_comes_with_the_end_event()
         {
             var (_, _, configurationId) = service.AddBatch("anna@example.com");
+            // The storage service account's key, with which the link is signed.
+            var key = Path.Combine(PrimaryServiceProcess.GoogleRoot, "uploader.p12");
+            using (var rsa = System.Security.Cryptography.RSA.Create(2048))
+            {
+                var request = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=uploader", rsa, System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
+                File.WriteAllBytes(key, request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1)).Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pkcs12, "notasecret"));
+            }
+
             service.SaveConfiguration(configurationId, MigrationPlatformExport.GoogleAppsMigration, MigrationPlatformImport.GoogleCloudStorage, c =>
             {
                 c.GoogleCloudStorageBucketNameImport = "bucket-1";
                 c.GoogleCloudStorageServiceAccountEmailImport = "uploader@project.example.com";
+                c.GoogleCloudStoragePrivateKeyPathImport = key;
                 PrimaryServiceProcess.LocalStores(c);
             });
             var file = Path.GetTempFileName();
-            File.WriteAllBytes(file, new byte[4096]);
+            var content = Encoding.UTF8.GetBytes("anna@example.com,bert@example.com");
+            File.WriteAllBytes(file, content);
+            // The web API's callbacks, at the address the web API writes into the master registry.
+            using var web = new HttpListener();
+            var port = ServiceControllerProcess.FreePort();
+            web.Prefixes.Add($"http://127.0.0.1:{port}/");
+            web.Start();
+            using var connection = service.Database.ConnectionFactory.CreateConnection();
+            connection.Execute("UPDATE MasterRegistry SET PrimaryServiceUrl = @url", new { url = $"127.0.0.1:{port}" });
             var client = service.Clients.BuildPrimaryMigrationServiceClient();
 
-            var status = await client.UploadLargeFile(new UploadLargeFileRequest { LookUpKey = configurationId.ToString(), FilePath = file, FileName = "users.zip", DeleteFileAfterUpload = true });
+            try
+            {
+                var status = await client.UploadLargeFile(new UploadLargeFileRequest { LookUpKey = configurationId.ToString(), FilePath = file, FileName = "users.zip", DeleteFileAfterUpload = true });
+                Assert.Equal((LargeFileUploadState.InProgress, "users.zip"), (status.State, status.FileName));
+                var callback = await web.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(60));
+                var ended = System.Text.Json.JsonDocument.Parse(new StreamReader(callback.Request.InputStream).ReadToEnd()).RootElement;
+                callback.Response.Close();
 
-            // Google Cloud Storage can't be had here, and the batch names no certificate of its
-            // service account: the upload ends Failed and the file stays.
-            Assert.Equal((LargeFileUploadState.InProgress, "users.zip"), (status.State, status.FileName));
-            service.WaitFor(() => service.Output.Contains($"The upload {status.Id} of users.zip ended: Failed"), "the upload to end");
-            Assert.True(File.Exists(file));
+                Assert.Equal("/api/Command/largefileuploadcompleted", callback.Request.Url!.AbsolutePath);
+                Assert.Equal(status.Id, ended.GetProperty("Id").GetGuid());
+                Assert.True(ended.GetProperty("State").GetInt32() == (int)LargeFileUploadState.Success, service.Output);
+                var link = new Uri(ended.GetProperty("SignedUrl").GetString()!);
+                Assert.Equal($"/bucket-1/{status.Id}/users.zip", link.AbsolutePath);
+                Assert.Contains("uploader%40project.example.com", link.Query);
+                Assert.Contains("X-Goog-Signature=", link.Query);
+                var uploaded = Directory.GetFiles(Path.Combine(PrimaryServiceProcess.GoogleRoot, "storage", "b", "bucket-1"), "*.media", SearchOption.AllDirectories);
+                Assert.Equal(content, File.ReadAllBytes(Assert.Single(uploaded, f => f.Contains(status.Id.ToString()))));
+                Assert.False(File.Exists(file));
+            }
+            finally
+            {
+                connection.Execute("UPDATE MasterRegistry SET PrimaryServiceUrl = NULL");
+                File.Delete(file);
+            }
+
             await Assert.ThrowsAsync<global::Grpc.Core.RpcException>(() => client.UploadLargeFile(new UploadLargeFileRequest { LookUpKey = Guid.NewGuid().ToString(), FilePath = file, FileName = "users.zip" }));
-            File.Delete(file);
         }
 
         [PostgresFact]

@@ -405,12 +405,12 @@ public sealed class GoogleServiceFactory : IDisposable
                 : _configuration.GoogleCloudStoragePrivateKeyPathExport;
         }
         
-        // A Takeout side that uses certificate authentication gets the private key path for that
-        // side.
+        // A Takeout side (or a Cloud Storage destination) that uses certificate authentication gets
+        // the private key path for that side.
         if ((configuration.MigrationPlatform == MigrationPlatformExport.GoogleTakeout
              && configuration.GoogleCloudStorageAuthenticationMethodExport ==
              GoogleAuthenticationMethod.ServiceAccounCertificate) && export
-            || (configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleTakeout 
+            || (configuration.MigrationPlatformImport is MigrationPlatformImport.GoogleTakeout or MigrationPlatformImport.GoogleCloudStorage
                 && _configuration.GoogleCloudStorageAuthenticationMethodImport ==
                 GoogleAuthenticationMethod.ServiceAccounCertificate && !export))
         {
@@ -419,12 +419,12 @@ public sealed class GoogleServiceFactory : IDisposable
                 : _configuration.GoogleCloudStoragePrivateKeyPathExport;
         }
         
-        // A Takeout side that uses JSON key authentication gets the JSON key path for that side.
-        // If the method is neither certificate nor JSON key, control falls through to the general
-        // settings.
+        // A Takeout side (or a Cloud Storage destination) that uses JSON key authentication gets
+        // the JSON key path for that side. If the method is neither certificate nor JSON key,
+        // control falls through to the general settings.
         if ((configuration.MigrationPlatform == MigrationPlatformExport.GoogleTakeout
              && configuration.GoogleCloudStorageAuthenticationMethodExport == GoogleAuthenticationMethod.JsonKey) && export
-            || (configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleTakeout 
+            || (configuration.MigrationPlatformImport is MigrationPlatformImport.GoogleTakeout or MigrationPlatformImport.GoogleCloudStorage
                 && _configuration.GoogleCloudStorageAuthenticationMethodImport == GoogleAuthenticationMethod.JsonKey && !export))
         {
             return !export
