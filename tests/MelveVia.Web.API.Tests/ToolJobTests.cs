@@ -24,10 +24,12 @@ namespace MelveVia.Web.API.Tests
 {
     // The started web API with the migration service, both with the product instance's id that the
     // installer would write (MELVEVIA_INSTANCE_ID, the key of the connections' sign-in data); the
-    // service reads Google's services from a local folder of the test's own (GOOGLE_APIS_LOCAL_ROOT).
+    // service reads Google's services from a local folder of the test's own (GOOGLE_APIS_LOCAL_ROOT)
+    // and Azure's blob service from a port of this machine (AZURE_BLOB_EMULATOR_HOST).
     public sealed class ToolsHost : WebApiWithService
     {
         public static readonly string GoogleRoot = Path.Combine(Path.GetTempPath(), "tools-google-" + Guid.NewGuid().ToString("N"));
+        public static readonly int BlobPort = FreePort();
         private readonly List<string> _databases = new();
         private readonly List<string> _requests = new();
 
@@ -35,6 +37,7 @@ namespace MelveVia.Web.API.Tests
         {
             Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
             Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", GoogleRoot);
+            Environment.SetEnvironmentVariable("AZURE_BLOB_EMULATOR_HOST", $"http://127.0.0.1:{BlobPort}");
         }
 
         protected override bool Kestrel => true;
@@ -236,19 +239,57 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
-        public async Task Centralised_logging_is_disabled_and_without_a_logging_connection_cannot_be_enabled()
+        public async Task Centralised_logging_enabled_grants_the_logging_connections_storage_and_keeps_its_link_until_disabled()
         {
             var client = await host.SignedIn();
-            host.Execute($@"INSERT INTO Customers (Id, Name, CloudLoggingUrl) SELECT ""CustomerId"", 'Local', 'https://logs.example/' FROM ""AspNetUsers"" WHERE ""UserName"" = '{WebApiHost.AdminLogin}'
-ON CONFLICT (Id) DO UPDATE SET CloudLoggingUrl = EXCLUDED.CloudLoggingUrl");
+            host.Execute($@"INSERT INTO Customers (Id, Name) SELECT ""CustomerId"", 'Local' FROM ""AspNetUsers"" WHERE ""UserName"" = '{WebApiHost.AdminLogin}' ON CONFLICT (Id) DO NOTHING");
+            var without = await client.PostAsJsonAsync("/api/RemoteConnection/enable-centralised-logging", new { enabled = true });
+            // The customer's logging storage: an Azure storage account on Azurite (which .ci/run
+            // installs), at the port AZURE_BLOB_EMULATOR_HOST names, with its development account.
+            var blobs = Path.Combine(ToolsHost.GoogleRoot, "blobs");
+            using var azurite = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("azurite-blob",
+                $"--blobHost 127.0.0.1 --blobPort {ToolsHost.BlobPort} --location {blobs} --silent --skipApiVersionCheck --loose") { RedirectStandardOutput = true })!;
+            try
+            {
+                while (azurite.StandardOutput.ReadLine() is { } line && !line.Contains("listens on "))
+                {
+                }
 
-            var disabled = await client.PostAsJsonAsync("/api/RemoteConnection/enable-centralised-logging", new { enabled = false });
-            var enabled = await client.PostAsJsonAsync("/api/RemoteConnection/enable-centralised-logging", new { enabled = true });
+                var created = await client.PostAsJsonAsync("/api/AzureStorageConnections", new
+                {
+                    name = "Logs", connectionType = (int)PlatformConnectionType.CentralisedLogging,
+                    settings = new { domainName = Domain("logs"), storageAccountName = "devstoreaccount1", azureEnvironment = 0, containerName = "service-logs",
+                        storageAccountKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==" }
+                });
+                var connectionId = (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
 
-            Assert.Equal(HttpStatusCode.OK, disabled.StatusCode);
-            Assert.False((await disabled.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("cloudLoggingEnabled").GetBoolean());
-            Assert.False((await client.GetFromJsonAsync<JsonElement>("/api/RemoteConnection/get-centralised-logging-connection")).GetProperty("cloudLoggingEnabled").GetBoolean());
-            Assert.Equal(HttpStatusCode.BadRequest, enabled.StatusCode);
+                var enabled = await client.PostAsJsonAsync("/api/RemoteConnection/enable-centralised-logging", new { enabled = true });
+
+                Assert.Equal(HttpStatusCode.BadRequest, without.StatusCode);
+                Assert.Equal(HttpStatusCode.OK, enabled.StatusCode);
+                var link = new Uri((await enabled.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("cloudLoggingUrl").GetString()!);
+                var shown = await client.GetFromJsonAsync<JsonElement>("/api/RemoteConnection/get-centralised-logging-connection");
+                Assert.True(shown.GetProperty("cloudLoggingEnabled").GetBoolean());
+                Assert.Equal(connectionId, shown.GetProperty("platformConnectionEntry").GetProperty("id").GetInt32());
+                // The link is the account's, signed for the support access: it lists the storage's
+                // containers, the logging container among them, and writes into them.
+                Assert.Equal(link.AbsoluteUri, shown.GetProperty("cloudLoggingUrl").GetString());
+                Assert.Equal($"127.0.0.1:{ToolsHost.BlobPort}", link.Authority);
+                var support = new Azure.Storage.Blobs.BlobServiceClient(link);
+                Assert.Contains("service-logs", support.GetBlobContainers().Select(c => c.Name));
+                await support.GetBlobContainerClient("service-logs").UploadBlobAsync("support.txt", BinaryData.FromString("read"));
+
+                var disabled = await client.PostAsJsonAsync("/api/RemoteConnection/enable-centralised-logging", new { enabled = false });
+
+                Assert.Equal(HttpStatusCode.OK, disabled.StatusCode);
+                Assert.False((await client.GetFromJsonAsync<JsonElement>("/api/RemoteConnection/get-centralised-logging-connection")).GetProperty("cloudLoggingEnabled").GetBoolean());
+                host.Execute($"DELETE FROM PlatformConnections WHERE Id = {connectionId}");
+            }
+            finally
+            {
+                azurite.Kill();
+                azurite.WaitForExit();
+            }
         }
 
         [PostgresFact]

@@ -94,7 +94,7 @@ namespace MelveVia.Web.API.Tests
             ["ResultsLogsServicePort"] = _resultsPort
         };
 
-        private static int FreePort()
+        protected static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -50,6 +50,12 @@ public static class AzureClientHelper
     public static string BuildBlobEndpoint(AzureEnvironment region, string accountName)
     {
         ThrowIf.Argument.IsEmpty(accountName, nameof(accountName));
+        // A blob server on this machine (such as Azurite), which serves each account under its path.
+        if (Environment.GetEnvironmentVariable("AZURE_BLOB_EMULATOR_HOST") is { Length: > 0 } emulator)
+        {
+            return emulator.TrimEnd('/') + "/" + accountName;
+        }
+
         var endpointSuffix = AzureClientHelper.BuildEndpointSuffix(region);
         return "https://" + accountName + ".blob." + endpointSuffix;
     }

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.Attributes;
 using ObbeNo.Common.EncryptionManager;
 using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Models;
@@ -9,6 +10,7 @@ using ObbeNo.Domain.ConfigurationModels.Connections;
 using ObbeNo.Domain.Connections.Exceptions;
 using ObbeNo.Domain.Connections.Helpers;
 using ObbeNo.Domain.Connections.ParameterModels;
+using ObbeNo.Domain.Utils;
 
 namespace ObbeNo.Domain.Connections;
 
@@ -62,8 +64,15 @@ public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatfo
     /// </summary>
     protected virtual int SelectPlatform(PlatformConnectionType connectionType, TDetails details)
     {
-        return IsDestination(connectionType) ? (int)DestinationPlatforms.First() : (int)SourcePlatforms.First();
+        return connectionType == PlatformConnectionType.CentralisedLogging ? (int)LoggingPlatforms.First()
+            : IsDestination(connectionType) ? (int)DestinationPlatforms.First() : (int)SourcePlatforms.First();
     }
+
+    /// <summary>
+    /// The destination platforms that may keep the centralised logs (a centralised-logging connection is one of them).
+    /// </summary>
+    private IEnumerable<MigrationPlatformImport> LoggingPlatforms =>
+        DestinationPlatforms.Where(p => AttributesHelper.ReadEnumAttribute<PlatformCentralisedLoggingAttribute>(p) != null);
 
     public PlatformConnectionUnencryptedEntry<TDetails> Create(string name, PlatformConnectionType connectionType, TParams settings)
     {
@@ -99,6 +108,7 @@ public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatfo
     {
         PlatformConnectionType.Source => SourcePlatforms.Any(p => (int)p == platform),
         PlatformConnectionType.Destination => DestinationPlatforms.Any(p => (int)p == platform),
+        PlatformConnectionType.CentralisedLogging => LoggingPlatforms.Any(p => (int)p == platform),
         _ => false
     };
 
@@ -190,6 +200,7 @@ public abstract class PlatformConnectionServiceBase<TParams, TDetails> : IPlatfo
         {
             PlatformConnectionType.Source => SourcePlatforms.Count > 0,
             PlatformConnectionType.Destination => DestinationPlatforms.Count > 0,
+            PlatformConnectionType.CentralisedLogging => LoggingPlatforms.Any(),
             _ => false
         };
 

@@ -297,7 +297,7 @@ public class RemoteConnectionHelper(ILogger<RemoteConnectionHelper> logger, IGrp
 
             var platformConnectionsList = new List<ConnectionDto>();
 
-            var platformConnections = allConnections.Where(m => m.ConnectionType == PlatformConnectionType.Export).OrderBy(a => a.Platform).ThenBy(b => b.Name);
+            var platformConnections = allConnections.Where(m => m.ConnectionType == PlatformConnectionType.CentralisedLogging).OrderBy(a => a.Platform).ThenBy(b => b.Name);
 
             if (platformConnections.Any())
             {
@@ -361,7 +361,7 @@ public class RemoteConnectionHelper(ILogger<RemoteConnectionHelper> logger, IGrp
                 throw new CentralisedLoggingException(message);
             }
 
-            if (connection.ConnectionType != PlatformConnectionType.Export)
+            if (connection.ConnectionType != PlatformConnectionType.CentralisedLogging)
             {
                 var message = $"Current connection is not 'export'. Connection type : {connection.ConnectionType.ToString()}";
                 logger.LogWarning(message);
