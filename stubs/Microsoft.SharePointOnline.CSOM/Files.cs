@@ -141,6 +141,9 @@ namespace Microsoft.SharePoint.Client
 
         internal ItemSnapshot Item { get; init; }
 
+        /// <summary>A list's root folder: the list, with no item.</summary>
+        internal ItemSnapshot Root { get; init; }
+
         internal SpServer Server { get; init; }
 
         internal Dictionary<string, object> Properties { get; init; } = new Dictionary<string, object>();
@@ -149,6 +152,7 @@ namespace Microsoft.SharePoint.Client
         {
             Url = location.RootUrl,
             UniqueId = list.RootFolderId,
+            Root = new ItemSnapshot(location, list, null),
             Server = location.Web.Server,
             Properties = list.RootFolderProperties.ToDictionary(p => p.Key, p => p.Value?.ToValue()),
         };
@@ -242,7 +246,7 @@ namespace Microsoft.SharePoint.Client
 
         public string Name => SpSites.LeafName(Snapshot.Url);
 
-        public ListItem ListItemAllFields => _item ?? Child(ref _listItemAllFields, () => new ListItem(Context, () => Snapshot.Item, null));
+        public ListItem ListItemAllFields => _item ?? Child(ref _listItemAllFields, () => new ListItem(Context, () => Snapshot.Item ?? Snapshot.Root, null));
 
         public Folder ParentFolder => Child(ref _parentFolder, () => new Folder(Context, () => FolderSnapshot.ByUrl(Context, SpSites.ParentUrl(Snapshot.Url))));
 

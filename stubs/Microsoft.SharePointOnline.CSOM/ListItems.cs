@@ -185,8 +185,10 @@ namespace Microsoft.SharePoint.Client
         private void SetSnapshot(ItemSnapshot snapshot)
         {
             _snapshot = snapshot;
-            ServerObjectIsNull = snapshot?.Item == null;
-            _values = snapshot?.Item == null ? null : SpItems.Values(snapshot);
+            // A library's root folder has no item of its own; its fields are only the count of its files.
+            ServerObjectIsNull = snapshot?.Item == null && snapshot?.List?.BaseType != 1;
+            _values = snapshot?.Item != null ? SpItems.Values(snapshot)
+                : ServerObjectIsNull == false ? new Dictionary<string, object> { ["SMTotalFileCount"] = SpItems.FileCount(snapshot.List, null) } : null;
             if (_values != null)
             {
                 foreach (var change in _pending)
@@ -283,6 +285,10 @@ namespace Microsoft.SharePoint.Client
                 {
                     values["SMTotalFileStreamSize"] = item.Size;
                 }
+                else
+                {
+                    values["SMTotalFileCount"] = FileCount(list, item.Path);
+                }
             }
 
             foreach (var stored in item.Values)
@@ -293,6 +299,10 @@ namespace Microsoft.SharePoint.Client
 
             return values;
         }
+
+        /// <summary>The number of files in a library's folder and its subfolders (the root's when the path is null).</summary>
+        internal static FieldLookupValue FileCount(ListRecord list, string path) =>
+            new FieldLookupValue { LookupId = list.Items.Count(i => !i.IsFolder && (path == null || i.Path.StartsWith(path + "/", StringComparison.Ordinal))) };
 
         /// <summary>One value of an item, as a query orders by it.</summary>
         internal static object Value(ListRecord list, ItemRecord item, string name) => name switch

@@ -5,7 +5,9 @@
 // reads its package as SharePoint does (Manifest.xml and UserGroup.xml from the metadata container, the files from
 // the data container, each decrypted with the job's AES-256 key and the IV in its metadata) and applies it to the
 // site's lists and files when it is created; its log (JobQueued, JobStart, a JobError per object that failed,
-// JobEnd) is what the job's progress reports.
+// JobEnd) is what the job's progress reports. An export (read) job writes the libraries under its URLs, with their
+// permissions and the site's users and groups, as manifests into the manifest container it is given, and logs each
+// upload (FinishManifestFileUpload) before JobEnd.
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Xml.Linq;
@@ -71,6 +73,7 @@ namespace Microsoft.SharePoint.Client
             var result = new ClientResult<SPAsyncReadJobInfo>();
             Context.Enqueue(() =>
             {
+                var folders = new List<(WebLocation Web, ListLocation List, ItemSnapshot Item)>();
                 foreach (var url in urls ?? Array.Empty<string>())
                 {
                     var server = Context.Server;
@@ -85,9 +88,17 @@ namespace Microsoft.SharePoint.Client
                     {
                         throw new ServerException("The URL " + url + " is not in the site " + Location.AbsoluteUrl + ".", "System.ArgumentException", -2147024809);
                     }
+
+                    folders.Add(found);
                 }
 
                 var job = NewJob("Export", urls, azureContainerManifestUri, azureQueueReportUri, encryptionOption, JsonConvert.SerializeObject(readOptions));
+                var logs = SpMigrationExport.Run(job, Location, folders, readOptions?.IncludeDirectDescendantsOnly == true, azureContainerManifestUri, encryptionOption?.AES256CBCKey);
+                Location.MutateSite(site =>
+                {
+                    site.Jobs.First(j => j.Id == job).Logs.AddRange(logs);
+                    return 0;
+                });
                 result.Value = new SPAsyncReadJobInfo { JobId = job };
             });
             return result;
@@ -333,6 +344,151 @@ namespace Microsoft.SharePoint.Client
             }
 
             return log.ToString(Formatting.None);
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.Client
+{
+    /// <summary>
+    /// An export (read) job: the libraries under its URLs written as a package into its manifest container, as the
+    /// job's export reader reads it: the main manifest, the site's users and groups (Export.extended.xml), and a
+    /// satellite manifest (Export-1.extended.xml) with the libraries, their folders, files and list items (each item
+    /// with the scope of its permissions), the site's roles and each scope's role assignments; each encrypted with
+    /// the job's key and the IV in the blob's metadata, its upload logged as FinishManifestFileUpload.
+    /// </summary>
+    internal static class SpMigrationExport
+    {
+        private static readonly XNamespace M = "http://schemas.microsoft.com/sharepoint/2009/05/migration";
+        private static readonly XNamespace U = "urn:deployment-usergroupmap-schema";
+
+        internal static List<string> Run(Guid jobId, WebLocation site, List<(WebLocation Web, ListLocation List, ItemSnapshot Item)> folders, bool directOnly, string manifestUri, byte[] key)
+        {
+            var logs = new List<string> { SpMigrationImport.Log("JobStart", jobId, null) };
+            var objects = 0;
+            try
+            {
+                var container = new BlobContainerClient(new Uri(manifestUri));
+                var principals = site.Site().Principals;
+                var groups = principals.Where(p => p.PrincipalType == (int)Utilities.PrincipalType.SharePointGroup).ToList();
+                var map = new XElement(U + "UserGroupMap",
+                    new XElement(U + "Users", principals.Except(groups).Select(p => new XElement(U + "User", new XAttribute("Id", p.Id), new XAttribute("Name", p.Title ?? string.Empty),
+                        new XAttribute("Login", p.LoginName ?? string.Empty), new XAttribute("Email", p.Email ?? string.Empty),
+                        new XAttribute("IsDomainGroup", p.PrincipalType == (int)Utilities.PrincipalType.SecurityGroup), new XAttribute("IsSiteAdmin", p.IsSiteAdmin)))),
+                    new XElement(U + "Groups", groups.Select(g => new XElement(U + "Group", new XAttribute("Id", g.Id), new XAttribute("Name", g.Title ?? string.Empty),
+                        g.Members.Select(m => new XElement(U + "Member", new XAttribute("UserId", m)))))));
+                logs.Add(Upload(container, jobId, "Export.extended.xml", map, key));
+
+                var package = new XElement(M + "SPObjects");
+                var scopes = new Dictionary<Guid, List<RoleAssignmentRecord>>();
+                var libraries = new HashSet<Guid>();
+                foreach (var (web, location, folder) in folders.Where(f => f.List != null))
+                {
+                    var list = SpLists.Read(location, true);
+                    var webRecord = web.Web();
+                    var listScope = Scope(location, list, null, scopes);
+                    if (libraries.Add(list.Id))
+                    {
+                        package.Add(SpObject(list.Id, "SPDocumentLibrary", webRecord.Id, web, location.Reference.Url, new XElement(M + "DocumentLibrary",
+                            new XAttribute("Id", list.Id), new XAttribute("Title", list.Title), new XAttribute("RootFolderId", list.RootFolderId), new XAttribute("RootFolderUrl", location.RootUrl),
+                            new XAttribute("ScopeId", listScope), new XAttribute("BaseType", list.BaseType), new XAttribute("EnableVersioning", list.EnableVersioning),
+                            new XAttribute("Created", list.Created), new XAttribute("Modified", list.LastItemModifiedDate))));
+                        objects++;
+                    }
+
+                    var under = folder?.Item.Path;
+                    foreach (var item in list.Items.Where(i => under == null || i.Path.StartsWith(under + "/", StringComparison.Ordinal))
+                                 .Where(i => !directOnly || Parent(i) == under).OrderBy(i => i.Path, StringComparer.Ordinal))
+                    {
+                        var parentId = Parent(item) is { } parent ? list.Items.First(i => i.Path == parent).UniqueId : list.RootFolderId;
+                        var url = location.Reference.Url + "/" + item.Path;
+                        var people = new object[]
+                        {
+                            new XAttribute("Id", item.UniqueId), new XAttribute("Url", url), new XAttribute("Name", SpSites.LeafName(url)), new XAttribute("ParentWebId", webRecord.Id),
+                            new XAttribute("ParentWebUrl", web.Url), new XAttribute("ListItemIntId", item.Id), new XAttribute("Author", item.AuthorId), new XAttribute("ModifiedBy", item.EditorId),
+                            new XAttribute("TimeCreated", item.Created), new XAttribute("TimeLastModified", item.Modified),
+                        };
+                        package.Add(item.IsFolder
+                            ? SpObject(item.UniqueId, "SPFolder", parentId, web, url, new XElement(M + "Folder", people, new XAttribute("ParentFolderId", parentId), new XAttribute("ContainingDocumentLibrary", list.Id)))
+                            : SpObject(item.UniqueId, "SPFile", parentId, web, url, new XElement(M + "File", people, new XAttribute("ListId", list.Id), new XAttribute("ParentId", parentId),
+                                new XAttribute("Version", item.UIVersionLabel), new XAttribute("Size", item.Size), new XAttribute("ContentLength", item.Size))));
+                        package.Add(SpObject(item.UniqueId, "SPListItem", list.Id, web, url, new XElement(M + "ListItem",
+                            new XAttribute("Id", item.UniqueId), new XAttribute("DocId", item.UniqueId), new XAttribute("IntId", item.Id), new XAttribute("Name", SpSites.LeafName(url)),
+                            new XAttribute("FileUrl", url), new XAttribute("DirName", SpSites.ParentUrl("/" + url).TrimStart('/')), new XAttribute("DocType", item.IsFolder ? "Folder" : "File"),
+                            new XAttribute("ParentFolderId", parentId), new XAttribute("ParentListId", list.Id), new XAttribute("ParentWebId", webRecord.Id),
+                            new XAttribute("ScopeId", Scope(location, list, item, scopes)), new XAttribute("Version", item.UIVersionLabel), new XAttribute("Author", item.AuthorId),
+                            new XAttribute("ModifiedBy", item.EditorId), new XAttribute("TimeCreated", item.Created), new XAttribute("TimeLastModified", item.Modified),
+                            new XElement(M + "Fields", item.Values.Select(v => new XElement(M + "Field", new XAttribute("Name", v.Key), new XAttribute("Value", SpItems.Text(v.Value?.ToValue()) ?? string.Empty)))))));
+                        objects += 2;
+                    }
+                }
+
+                package.Add(new XElement(M + "DeploymentRoles", site.Site().RoleDefinitions.Select(r => new XElement(M + "Role",
+                    new XAttribute("RoleId", r.Id), new XAttribute("Title", r.Name), new XAttribute("Type", ((RoleType)r.RoleTypeKind).ToString())))));
+                package.Add(new XElement(M + "DeploymentRoleAssignments", scopes.Select(scope => new XElement(M + "RoleAssignment", new XAttribute("ScopeId", scope.Key),
+                    scope.Value.SelectMany(a => a.RoleDefinitionIds.Select(role => new XElement(M + "Assignment", new XAttribute("RoleId", role), new XAttribute("PrincipalId", a.PrincipalId))))))));
+                logs.Add(Upload(container, jobId, "Export-1.extended.xml", package, key));
+            }
+            catch (Exception ex)
+            {
+                logs.Add(SpMigrationImport.Log("JobFatalError", jobId, new { ex.Message }));
+                return logs;
+            }
+
+            logs.Add(SpMigrationImport.Log("JobEnd", jobId, new { ObjectsProcessed = objects.ToString(CultureInfo.InvariantCulture), TotalErrors = 0 }));
+            return logs;
+        }
+
+        private static string Parent(ItemRecord item) => item.Path.Contains('/') ? item.Path.Substring(0, item.Path.LastIndexOf('/')) : null;
+
+        private static XElement SpObject(Guid id, string type, Guid parentId, WebLocation web, string url, XElement item) =>
+            new XElement(M + "SPObject", new XAttribute("Id", id), new XAttribute("ObjectType", type), new XAttribute("ParentId", parentId),
+                new XAttribute("ParentWebId", web.Web().Id), new XAttribute("ParentWebUrl", web.Url), new XAttribute("Url", url), item);
+
+        /// <summary>
+        /// The scope of an item's permissions (of the list's when the item is null): the item or folder with its own
+        /// role assignments, else the list, else the web that has them; its assignments are kept by its id.
+        /// </summary>
+        private static Guid Scope(ListLocation location, ListRecord list, ItemRecord item, Dictionary<Guid, List<RoleAssignmentRecord>> scopes)
+        {
+            var owner = item == null ? null : list.Items.Where(i => i.HasUniqueRoleAssignments && (i == item || item.Path.StartsWith(i.Path + "/", StringComparison.Ordinal)))
+                .OrderByDescending(i => i.Path.Length).FirstOrDefault();
+            var (id, assignments) = owner != null ? (owner.UniqueId, owner.RoleAssignments)
+                : list.HasUniqueRoleAssignments ? (list.Id, list.RoleAssignments) : (WebScope(location.Web), SpSites.EffectiveAssignments(location.Web));
+            var scope = SpStore.StableId("scope:" + id);
+            scopes[scope] = assignments;
+            return scope;
+        }
+
+        private static Guid WebScope(WebLocation web)
+        {
+            for (var current = web; ; current = current.ParentWeb())
+            {
+                var record = current.Web();
+                if (record.HasUniqueRoleAssignments || current.IsRootWeb)
+                {
+                    return record.Id;
+                }
+            }
+        }
+
+        /// <summary>Writes a manifest into the container, encrypted when there is a key; returns its upload's log.</summary>
+        private static string Upload(BlobContainerClient container, Guid jobId, string name, XElement manifest, byte[] key)
+        {
+            var content = System.Text.Encoding.UTF8.GetBytes(new XDocument(new XDeclaration("1.0", "utf-8", null), manifest).ToString());
+            var metadata = new Dictionary<string, string>();
+            if (key is { Length: > 0 })
+            {
+                using var aes = Aes.Create();
+                aes.Key = key;
+                var iv = RandomNumberGenerator.GetBytes(16);
+                content = aes.EncryptCbc(content, iv);
+                metadata["IV"] = Convert.ToBase64String(iv);
+            }
+
+            var path = jobId + "/" + name;
+            container.GetBlobClient(path).Upload(new BinaryData(content), new Azure.Storage.Blobs.Models.BlobUploadOptions { Metadata = metadata });
+            return SpMigrationImport.Log("FinishManifestFileUpload", jobId, new { ManifestFileName = path });
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Text.RegularExpressions;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.AzureUtils;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
@@ -21,6 +23,7 @@ using MelveVia.Migrate.Migration.SharePoint.DeploymentManifest;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.AzureServiceWrapper;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Interfaces;
+using MelveVia.Migrate.Migration.SharePoint.MigrationApi.ManifestReader;
 using MelveVia.Migrate.Migration.SharePoint.MigrationApi.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -35,7 +38,9 @@ namespace MelveVia.Tests.SharePoint
     // blob server of the test's own (Azurite, which .ci/run installs) and follow the job that the
     // CSOM stand-in runs; the file and its list item are read back from the user's drive. (The
     // worker's OneDrive import reaches these parts only after Microsoft Graph has named the
-    // user's drive, a service that has no counterpart here.)
+    // user's drive, a service that has no counterpart here.) And the other way: a site's library
+    // read through 018's export service, whose manifest container is on the same blob server
+    // (AZURE_BLOB_EMULATOR_HOST), as the OneDrive exporter runs it for a library.
     [Collection("DIProvider")]
     public class MigrationApiImportJobTests : IDisposable
     {
@@ -56,18 +61,23 @@ namespace MelveVia.Tests.SharePoint
             var endpoint = Regex.Match(line ?? string.Empty, @"http://\S+").Value;
             Environment.SetEnvironmentVariable("SHAREPOINT_LOCAL_ROOT", Path.Combine(_root, "sites"));
             Environment.SetEnvironmentVariable("SHAREPOINT_MIGRATION_STORAGE",
-                $"DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint={endpoint}/devstoreaccount1;");
+                $"DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey={DevelopmentKey};BlobEndpoint={endpoint}/devstoreaccount1;");
+            Environment.SetEnvironmentVariable("AZURE_BLOB_EMULATOR_HOST", endpoint);
         }
+
+        // The key of Azurite's development account, devstoreaccount1.
+        private const string DevelopmentKey = "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==";
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("AZURE_BLOB_EMULATOR_HOST", null);
             _blobServer.Kill();
             _blobServer.WaitForExit();
             Directory.Delete(_root, true);
         }
 
-        [Fact]
-        public void A_onedrive_file_packed_into_a_migration_job_lands_in_the_drive_with_its_list_item()
+        // The worker's services that these parts resolve.
+        private static void Services()
         {
             var services = new ServiceCollection();
             services.AddSingleton<IStatisticsManager, StatisticsManager>();
@@ -76,6 +86,12 @@ namespace MelveVia.Tests.SharePoint
             services.AddSingleton<IMicrosoftGraphTokenProvider, MicrosoftGraphTokenProvider>();
             services.AddSingleton<IRepositoryFactory, RepositoryFactoryPostgre>();
             DIProvider.Init(services);
+        }
+
+        [Fact]
+        public void A_onedrive_file_packed_into_a_migration_job_lands_in_the_drive_with_its_list_item()
+        {
+            Services();
             var configuration = new Configuration
             {
                 ApplicationName = Guid.NewGuid().ToString(),
@@ -154,6 +170,93 @@ namespace MelveVia.Tests.SharePoint
             Assert.Equal(7, (int)item["Id"]!);
             Assert.Equal("Figures", (string)item["Values"]!["Title"]!["Value"]!);
             Assert.Equal(new DateTime(2024, 3, 1, 9, 0, 0), (DateTime)item["Created"]!);
+        }
+
+        // Reads a package as the export's manifest reader does (ManifestReaderBase: the user and
+        // group map, the SPObjects of each manifest) and keeps what it read. The export's own
+        // reader, ManifestReaderExport, keeps each item in the batch's store, which 021's
+        // ListItemCsomHelper looks up under a column named by a hidden string, so it stops at the
+        // first item; this one stands in for its store.
+        private sealed class ReadManifests(Configuration configuration) : ManifestReaderBase(configuration, "team", false)
+        {
+            public readonly List<SPGenericObject> Objects = new();
+            public readonly List<ManifestReaderExportOptions> Options = new();
+
+            protected override void SaveManifest(IEnumerable<SPGenericObject> spGenericObjects, IManifestReaderOptions options)
+            {
+                Objects.AddRange(spGenericObjects);
+                Options.Add((ManifestReaderExportOptions)options);
+            }
+        }
+
+        [Fact]
+        public void A_sites_file_and_its_permissions_are_read_through_an_export_job()
+        {
+            Services();
+            var configuration = new Configuration
+            {
+                ApplicationName = Guid.NewGuid().ToString(),
+                ConfigurationName = "Batch",
+                MigrationPlatform = MigrationPlatformExport.SharePointOnline,
+                ExchangeWsDomainNameExport = "contoso.com",
+                ExchangeWsAdminNameExport = "admin@contoso.com",
+                ExchangeWsAdminPasswordExport = "secret",
+                ExchangeWsAuthenticationMethodExport = ExchangeWSAuthenticationMethod.AzureAppCertificateAuthentication,
+                MicrosoftGraphClientIdExport = "app-1",
+                MicrosoftGraphPfxCertificatePathExport = "app-1.pfx",
+                SharePointAdminUrlExport = "https://contoso-admin.sharepoint.com",
+                SharePointOnlineMigrationApiExport = true,
+                SharePointOnlineMigrationApiStorage = SharePointMigrationApiStorage.AzureStorage,
+                SharePointOnlineMigrationApiStorageAccountNameExport = "devstoreaccount1",
+                SharePointOnlineMigrationApiStorageAccountKeyExport = DevelopmentKey,
+            };
+            var user = new UserConfiguration(configuration) { ExportName = "team", ImportName = "team", ProcessDocuments = true };
+            configuration.UserConfigurations.Add(user);
+            FolderStructure.CreateRequiredFolders(configuration, true);
+
+            // The team site, made on first use with its groups' permissions, and a file in its
+            // library, shared with Bob for contributing (it then has permissions of its own).
+            const string site = "https://contoso.sharepoint.com/sites/team";
+            var library = Path.Combine(_root, "sites", "contoso.sharepoint.com", "sites", "team", "Shared Documents");
+            Directory.CreateDirectory(Path.Combine(library, "Plans"));
+            File.WriteAllText(Path.Combine(library, "Plans", "budget.txt"), "The budget is set.");
+            using (var context = new global::Microsoft.SharePoint.Client.ClientContext(site))
+            {
+                context.Load(context.Web);
+                context.ExecuteQuery();
+                global::Microsoft.SharePoint.Client.Web.ShareObject(context, site + "/Shared Documents/Plans/budget.txt", "bob@contoso.com", "role:1073741827", 0, false, false, false, null, null, false);
+                context.ExecuteQuery();
+            }
+
+            // The export service as OneDriveSharePointObjectFactory.CreateMigrationApiExportService
+            // joins it (its manifest container on the batch's storage account), run for the library
+            // as the OneDrive exporter runs it (ProcessLibrary).
+            var resolver = new ConfigurationResolver(configuration, Direction.Export);
+            var csom = new OneDriveSharePointObjectFactory(resolver).CreateOneDriveCsom();
+            var reader = new ReadManifests(configuration);
+            var export = new MigrationApiExportService(reader, new AzureServiceWrapper(AzureClientHelper.GetBlobServiceClient(resolver.AzureEnvironment, resolver.AzureAccountName, resolver.AzureAccountKey, resolver.RetryCount)),
+                csom, configuration, user.NodeId, new RetryExecuterBase(new RetryExecuterManualConfiguration(1, 1000, 10000)), "team");
+            var list = csom.GetMigrationApiConfiguration(site, "Shared Documents");
+            export.Process(new MigrationApiExportConfiguration(list.SiteUrl, list.ListId, list.ListUrl));
+
+            var stored = JObject.Parse(File.ReadAllText(Path.Combine(library, ".splist.json")))["Items"]!;
+            var fileId = (string)stored.Single(i => (string)i["Path"] == "Plans/budget.txt")["UniqueId"];
+            var file = reader.Objects.Select(o => o.Item).OfType<SPFile>().Single();
+            Assert.Equal(("budget.txt", "Shared Documents/Plans/budget.txt", fileId, (int)stored.Single(i => (string)i["Path"] == "Plans/budget.txt")["Id"]!, list.ListId.ToString()),
+                (file.Name, file.Url, file.Id, file.ListItemIntId, file.ListId));
+            Assert.Equal("18", file.AnyAttr.Single(a => a.Name == "Size").Value);
+            Assert.Equal(list.ListId.ToString(), reader.Objects.Select(o => o.Item).OfType<SPDocumentLibrary>().Single().Id);
+            // Its permissions, as the export reader makes them of its list item's scope.
+            var options = Assert.Single(reader.Options);
+            string[] Permissions(string scope) => SharePointMigrationApiExportHelper.RoleAssignments(options.DeploymentRoles,
+                    options.DeploymentRoleAssignments.SelectMany(a => a.RoleAssignment).Single(a => a.ScopeId == scope), options.UsersGroupsMap)
+                .SelectMany(a => a.RoleDefinitionBindings.Select(r => a.Member.Title + ": " + r.RoleTypeKind)).OrderBy(p => p, StringComparer.Ordinal).ToArray();
+            var items = reader.Objects.Select(o => o.Item).OfType<SPListItem>().ToList();
+            Assert.Equal(new[] { "bob@contoso.com: Contributor", "team Members: Editor", "team Owners: Administrator", "team Visitors: Reader" },
+                Permissions(items.Single(i => i.DocId == fileId).ScopeId));
+            Assert.Equal(new[] { "team Members: Editor", "team Owners: Administrator", "team Visitors: Reader" },
+                Permissions(items.Single(i => i.DocType == ListItemDocType.Folder).ScopeId));
+            Assert.Contains(export.UsersGroupsMap.UserCollection, u => u.LoginName.EndsWith("bob@contoso.com"));
         }
     }
 }
