@@ -4,7 +4,8 @@ namespace ObbeNo.MasterService;
 
 /// <summary>
 /// The folders of a batch that its local stores (the engine's SQLite files) are in, made as the
-/// engine's <see cref="FolderStructure"/> makes them when a worker starts.
+/// engine's <see cref="FolderStructure"/> makes them when a worker starts, without its clearing of
+/// the static folder, whose files a running worker of the batch may be using.
 /// </summary>
 internal static class BatchFolders
 {

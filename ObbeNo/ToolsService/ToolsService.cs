@@ -461,22 +461,7 @@ public class ToolsService : IToolsService
     {
         var entry = _configurationRepository.GetById(configurationId)
                     ?? throw new ArgumentException($"Migration {configurationId} was not found.", nameof(configurationId));
-        return WithDatabase(ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false));
-    }
-
-    /// <summary>
-    /// A batch's stores are on the service's database server, as the web API sets them when it
-    /// creates the batch; a stored configuration that does not name them gets them.
-    /// </summary>
-    private Configuration WithDatabase(Configuration configuration)
-    {
-        if (string.IsNullOrEmpty(configuration.SqlConnectionString))
-        {
-            configuration.SqlConnectionString = _connectionFactory.ConnectionString;
-            configuration.DatabaseProvider = _connectionFactory.DatabaseProvider;
-        }
-
-        return configuration;
+        return ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
     }
 
     /// <summary>
@@ -492,7 +477,7 @@ public class ToolsService : IToolsService
 
         return _configurationRepository.GetConfigurationsByProjectId(request.ProjectId, false)
             .Where(c => !string.IsNullOrEmpty(c.Configuration))
-            .Select(c => WithDatabase(ConfigurationUtils.DeserializeConfiguration(c.Configuration, c.Id, false)))
+            .Select(c => ConfigurationUtils.DeserializeConfiguration(c.Configuration, c.Id, false))
             .ToList();
     }
 

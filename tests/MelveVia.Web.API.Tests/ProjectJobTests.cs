@@ -112,6 +112,10 @@ namespace MelveVia.Web.API.Tests
             Assert.Equal("upload.example", destination.GetProperty("settings").GetProperty("domainName").GetString());
             Assert.Equal(1, items.GetProperty("totalItems").GetInt32());
             Assert.Equal("cy@upload.example", items.GetProperty("migrationItems")[0].GetProperty("exportName").GetString());
+            var batchId = result.GetProperty("configurationId").GetGuid();
+            var stored = ConfigurationUtils.DeserializeConfiguration(_host.Scalar<string>($"SELECT Configuration FROM Configurations WHERE Id = '{batchId}'"), batchId, false);
+            Assert.True(stored.MultiServerMigration);
+            Assert.Contains("Host=", stored.SqlConnectionString);
         }
 
         private (MigrationPlatformExport, MigrationPlatformImport) Platforms(Guid batchId)

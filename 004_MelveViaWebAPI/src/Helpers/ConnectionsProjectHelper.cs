@@ -517,6 +517,7 @@ namespace MelveVia.Web.API.Helpers
             }
             else if (result != null)
             {
+                _primaryServiceClient.CreateDatabase(result.ConfigurationId.ToString(), _userInfoProvider.CurrentUser.CustomerId.ToString(), false);
                 return new UploadConfigurationConnectionsResponse
                 {
                     ProjectId = result.ProjectId,

@@ -4,6 +4,7 @@ using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Migrate.Migration.Core;
 using ObbeNo.Common.EncryptionManager;
 using ObbeNo.Common.User;
+using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.Attributes;
@@ -37,11 +38,12 @@ public class ConfigurationUploader : IConfigurationUploader
     private readonly ILicenseManager _licenseManager;
     private readonly IPlatformConnectionCreator _platformConnectionCreator;
     private readonly IUserManager _userManager;
+    private readonly IConnectionFactory _connectionFactory;
 
     public ConfigurationUploader(IStorageLocationManager storageLocationManager, IUserInfoProvider userInfoProvider, IProjectRepository projectRepository,
         IProjectConnectionRepository projectConnectionRepository, IPlatformConnectionRepository platformConnectionRepository,
         IConfigurationRepository configurationRepository, IConnectionEncryption connectionEncryption, ILicenseManager licenseManager,
-        IPlatformConnectionCreator platformConnectionCreator, IUserManager userManager)
+        IPlatformConnectionCreator platformConnectionCreator, IUserManager userManager, IConnectionFactory connectionFactory)
     {
         _storageLocationManager = storageLocationManager ?? throw new ArgumentNullException(nameof(storageLocationManager));
         _userInfoProvider = userInfoProvider ?? throw new ArgumentNullException(nameof(userInfoProvider));
@@ -53,6 +55,7 @@ public class ConfigurationUploader : IConfigurationUploader
         _licenseManager = licenseManager ?? throw new ArgumentNullException(nameof(licenseManager));
         _platformConnectionCreator = platformConnectionCreator ?? throw new ArgumentNullException(nameof(platformConnectionCreator));
         _userManager = userManager ?? throw new ArgumentNullException(nameof(userManager));
+        _connectionFactory = connectionFactory ?? throw new ArgumentNullException(nameof(connectionFactory));
     }
 
     public bool UploadConfiguration(string configurationName, string configurationFilePath, bool createNewProject,
@@ -141,6 +144,10 @@ public class ConfigurationUploader : IConfigurationUploader
         var configurationId = Guid.NewGuid();
         configuration.ApplicationName = configurationId.ToString();
         configuration.ConfigurationName = configurationName;
+        // The batch's stores are on this server, as for a batch made in the portal.
+        configuration.SqlConnectionString = _connectionFactory.ConnectionString;
+        configuration.DatabaseProvider = _connectionFactory.DatabaseProvider;
+        configuration.MultiServerMigration = true;
         _configurationRepository.Insert(new ConfigurationEntry
         {
             Id = configurationId,
