@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using Newtonsoft.Json.Linq;
+using MelveVia.Tests.Programs;
 using Xunit;
 
 namespace MelveVia.Tests.Engine
@@ -25,7 +25,7 @@ namespace MelveVia.Tests.Engine
         {
             var requests = new List<JObject>();
             using var listener = new HttpListener();
-            var url = $"http://127.0.0.1:{FreePort()}/";
+            var url = $"http://127.0.0.1:{ServiceControllerProcess.FreePort()}/";
             listener.Prefixes.Add(url);
             listener.Start();
             // The service answers in the JSON form its client reads (camelCase).
@@ -95,15 +95,6 @@ namespace MelveVia.Tests.Engine
             }
 
             return buffer.ToArray();
-        }
-
-        private static int FreePort()
-        {
-            var socket = new TcpListener(IPAddress.Loopback, 0);
-            socket.Start();
-            var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-            socket.Stop();
-            return port;
         }
     }
 }

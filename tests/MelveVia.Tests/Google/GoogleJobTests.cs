@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Google.Apis.Gmail.v1;
 using Google.Apis.Gmail.v1.Data;
@@ -13,6 +11,7 @@ using MelveVia.Migrate.Migration.MigrationWorker.Core.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using MelveVia.Migrate.Migration.MigrationWorker.Core;
 using Stubs.GoogleApis;
+using MelveVia.Tests.Programs;
 using Xunit;
 using static MelveVia.Tests.Storage.BackupRestoreTests;
 using A = DocumentFormat.OpenXml.Drawing;
@@ -111,15 +110,6 @@ namespace MelveVia.Tests.Google
                 GoogleCloudStoragePrivateKeyPathImport = p12, GoogleCloudStoragePrivateKeyPathExport = p12,
             };
             return configuration;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         // The link updater's mapping of migrated files, as GoogleDriveLinksImporter takes one
@@ -259,7 +249,7 @@ namespace MelveVia.Tests.Google
         [Fact]
         public void A_Google_Vault_export_of_a_users_mail_and_Drive_files_lands_in_the_destination_bucket()
         {
-            using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", FreePort());
+            using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", ServiceControllerProcess.FreePort());
             Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", storage.Address);
             try
             {
