@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using MelveVia.Migrate.Migration.Core;
+using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using ObbeNo.Domain.ConfigurationManagment;
@@ -193,6 +194,11 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
             var service = host.CreateClient();
             service.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
             var batchId = host.AddBatch();
+            var hubToken = (await (await (await host.SignedIn()).PostAsync("/api/Account/hub-token", null)).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("accessToken").GetString();
+            var pushed = new TaskCompletionSource<JsonElement>();
+            await using var browser = Hub(hubToken);
+            browser.On<JsonElement>("OnMigrationReadinessComplete", result => pushed.TrySetResult(result));
+            await browser.StartAsync();
 
             var readiness = await service.PostAsJsonAsync("/api/Command/migrationreadinesscompleted", new { id = "scan-1", configurationId = batchId });
             var stopped = await service.PostAsJsonAsync("/api/Command/stoppowershellfunction", new { id = "task-1", configurationId = batchId, output = new { status = new { success = false, message = "failed" } } });
@@ -202,6 +208,26 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
             Assert.Equal(HttpStatusCode.OK, readiness.StatusCode);
             Assert.Equal(HttpStatusCode.OK, stopped.StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, (await forged.PostAsync("/api/Command/secondarymigrationservicesupdated", null)).StatusCode);
+            Assert.Equal(batchId, (await pushed.Task.WaitAsync(TimeSpan.FromSeconds(30))).GetProperty("configurationId").GetGuid());
+            var claims = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().ReadJwtToken(hubToken).Claims.Where(c => c.Type is not ("exp" or "nbf" or "iat"));
+            var expired = Hub(Sign(claims, DateTime.UtcNow.AddMinutes(-1)));
+            Assert.Contains("401", (await Assert.ThrowsAsync<HttpRequestException>(() => expired.StartAsync())).Message);
+        }
+
+        // A portal's hub connection, as a browser opens it: the hub token as access_token, over long polling on the test host.
+        private HubConnection Hub(string token) => new HubConnectionBuilder()
+            .WithUrl(new Uri(host.Server.BaseAddress, MelveVia.Web.API.AppRoutes.Hubs), Microsoft.AspNetCore.Http.Connections.HttpTransportType.LongPolling, options =>
+            {
+                options.AccessTokenProvider = () => Task.FromResult(token);
+                options.HttpMessageHandlerFactory = _ => host.Server.CreateHandler();
+            }).Build();
+
+        // The hub token's claims under the web API's key, expiring at the given time.
+        private string Sign(IEnumerable<System.Security.Claims.Claim> claims, DateTime expires)
+        {
+            var provider = host.Services.GetRequiredKeyedService<MelveVia.Grpc.Common.Interfaces.IJwtSecretProvider>(MelveVia.Grpc.Common.Models.Enums.AppMetadataType.WebAPI);
+            return new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(null, null, claims, expires.AddMinutes(-1), expires,
+                new Microsoft.IdentityModel.Tokens.SigningCredentials(new Microsoft.IdentityModel.Tokens.SymmetricSecurityKey(provider.GetSecretKey()) { KeyId = provider.GetKeyId() }, Microsoft.IdentityModel.Tokens.SecurityAlgorithms.HmacSha256)));
         }
     }
 }

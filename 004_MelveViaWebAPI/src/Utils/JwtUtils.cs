@@ -7,6 +7,7 @@ using MelveVia.Migrate.Common;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.IdentityModel.Tokens;
+using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories;
 
@@ -43,7 +44,9 @@ namespace MelveVia.Web.API.Utils
         {
             AppClaimTypes.UserId,
             AppClaimTypes.Role,
-            JwtRegisteredClaimNames.Sid, // Sid is the standard “Session ID” claim name
+            CredentialClaimTypes.SessionId,
+            CredentialClaimTypes.CustomerId,
+            ClaimTypes.NameIdentifier, // the claims transformation finds the user's login by it
         };
 
         /// <summary>
