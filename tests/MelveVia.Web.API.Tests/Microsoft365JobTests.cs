@@ -2,20 +2,32 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Web;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
+using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
+using MelveVia.Migrate.Migration.Microsoft;
 using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using ObbeNo.Domain.ConfigurationManagment;
+using Stubs.MicrosoftIdentity;
 using Xunit;
 
 namespace MelveVia.Web.API.Tests
 {
     // One test a job of the started web API with the migration service, over HTTP: Microsoft 365
     // connections (api/Microsoft365Connections and its online archive) and their Azure AD
-    // applications and sign-ins, which MSAL asks of Azure AD (no sign-in endpoint can be reached
-    // from here) and the service's PowerShell functions carry out.
+    // applications and sign-ins, which MSAL asks of the sign-in stand-in of this machine
+    // (MICROSOFT_IDENTITY_EMULATOR_HOST) and the service's PowerShell functions carry out.
     public class Microsoft365JobTests : IClassFixture<WebApiWithService>
     {
+        private const string DelegatedClientId = "0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11";
+        private static readonly LocalAuthorityServer Authority = new(WebApiWithService.FreePort());
         private static readonly object Settings = new { adminUsername = "admin@contoso.example", domainName = "contoso.example", testUsername = "test@contoso.example", sharePointAdminUrl = "https://contoso-admin.sharepoint.com" };
 
         private readonly WebApiWithService _host;
+
+        static Microsoft365JobTests() => Environment.SetEnvironmentVariable("MICROSOFT_IDENTITY_EMULATOR_HOST", Authority.Address);
 
         public Microsoft365JobTests(WebApiWithService host) => _host = host;
 
@@ -54,18 +66,67 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
-        public async Task The_callback_exchanges_its_code_through_msal_and_shows_what_the_sign_in_endpoint_answers_here()
+        public async Task The_links_code_is_exchanged_at_the_callback_and_its_token_kept_for_the_batch_and_a_made_up_code_refused()
         {
             var client = await _host.SignedIn();
             var id = await Connection(client, "Callback");
-            await client.PostAsJsonAsync("/api/Microsoft365Connections/update-delegated-credentials", new { platformConnectionId = id, clientId = "0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11", clientSecret = "secret" });
-            var state = Uri.EscapeDataString(JsonSerializer.Serialize(new { ConnectionId = id, UserId = Guid.NewGuid(), RedirectBase = "https://portal.example" }));
+            await client.PostAsJsonAsync("/api/Microsoft365Connections/update-delegated-credentials", new { platformConnectionId = id, clientId = DelegatedClientId, clientSecret = "secret" });
+            var source = await client.PostAsJsonAsync("/api/ImapConnections", new { name = "Mail", connectionType = 0, settings = new { serverAddress = "imap.example.com", serverPort = 993, startTls = true, testUsername = "t", testPassword = "p" } });
+            var sourceId = (await source.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+            var project = await client.PostAsJsonAsync("/api/ConnectionsProject/create-project", new { name = "Tenant move", sourceConnectionId = sourceId, destinationConnectionId = id });
+            var projectId = (await project.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("projectId").GetString();
+            var batch = await client.PostAsJsonAsync("/api/ConnectionBatches/create-connection-batch", new { projectId, batchName = "Mail", sourceConnectionId = sourceId, destinationConnectionId = id, migrationItemsBatchType = 100 });
+            var batchId = await batch.Content.ReadFromJsonAsync<Guid>();
+            await Until(() => Task.FromResult(_host.Output.Contains($"The database of batch {batchId} is created")));
 
-            var page = await _host.CreateClient().GetStringAsync($"/api/Microsoft365Connections/callback?code=abc&state={state}");
+            // The link names Microsoft's host: a browser here opens its path at the stand-in, whose
+            // sign-in redirects to the callback with a code and the state.
+            var link = new Uri(await client.GetStringAsync($"/api/Microsoft365Connections/oauth2/{id}?microsoftGraphClientIdDelegated={DelegatedClientId}"));
+            using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+            var redirect = (await browser.GetAsync(Authority.Address + link.PathAndQuery)).Headers.Location!;
+            var page = await _host.CreateClient().GetStringAsync(redirect.PathAndQuery);
+            var state = Uri.EscapeDataString(HttpUtility.ParseQueryString(link.Query)["state"]!);
+            var refused = await _host.CreateClient().GetStringAsync($"/api/Microsoft365Connections/callback?code=made-up&state={state}");
 
-            // MSAL cannot reach the tenant's token endpoint: its error is the page's message.
-            Assert.Contains("validation failed.", page);
-            Assert.Contains("login.microsoftonline.com", page);
+            // Read back where the engine reads the delegated token of the batch's destination.
+            var configuration = ConfigurationUtils.DeserializeConfiguration(_host.Scalar<string>($"SELECT Configuration FROM Configurations WHERE Id = '{batchId}'"), batchId, false);
+            var key = new ObtainGraphAccessTokenParametersDelegated
+            {
+                Scope = MicrosoftAuthenticationManager.MicrosoftGraphScope(AzureEnvironment.Default), ClientId = DelegatedClientId, ClientSecret = "secret", Tenant = "contoso.example", Environment = AzureEnvironment.Default
+            }.BuildKey();
+            var token = new MicrosoftGraphTokenProvider(new RepositoryFactoryPostgre()).GetToken(configuration, PlatformType.Destination, key);
+            NpgsqlConnection.ClearAllPools();
+            _host.Execute($"DROP DATABASE \"{batchId}\" WITH (FORCE)");
+
+            Assert.Contains("validation completed successfully.", page);
+            Assert.Equal(3, token.AccessToken.Split('.').Length);
+            Assert.NotEmpty(token.RefreshToken);
+            Assert.Equal("https://graph.microsoft.com/.default", token.Scope);
+            Assert.Contains("validation failed.The authorization code was not issued to this client", refused);
+        }
+
+        [PostgresFact]
+        public async Task A_device_code_sign_in_gives_its_graph_token_once_confirmed_and_the_delegated_app_is_started_with_it()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Device");
+
+            var started = await client.GetFromJsonAsync<JsonElement>("/api/Microsoft365Connections/generate-user-code-and-device-token?azureEnvironment=0");
+            var tokenRoute = $"/api/Microsoft365Connections/generate-graph-token/{id}?azureEnvironment=0&isImport=false&deviceCode={Uri.EscapeDataString(started.GetProperty("device_code").GetString()!)}";
+            var pending = await client.GetAsync(tokenRoute);
+            // The user enters the code at the stand-in's verification page.
+            using var browser = new HttpClient();
+            var confirmed = await browser.PostAsync(started.GetProperty("urlDeviceFlow").GetString(), new FormUrlEncodedContent(new Dictionary<string, string> { ["user_code"] = started.GetProperty("user_code").GetString()! }));
+            HttpResponseMessage token = null!;
+            await Until(async () => (token = await client.GetAsync(tokenRoute)).StatusCode != HttpStatusCode.Accepted);
+            var app = await client.PostAsJsonAsync("/api/Microsoft365Connections/create-ad-delegated-app", new { platformConnectionId = id, azureEnvironment = 0, redirectBase = "https://portal.example" });
+
+            Assert.Equal(HttpStatusCode.Accepted, pending.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, confirmed.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, token.StatusCode);
+            Assert.Equal(3, (await token.Content.ReadAsStringAsync()).Split('.').Length);
+            Assert.Equal(HttpStatusCode.OK, app.StatusCode);
+            Assert.True(Guid.TryParse((await app.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("value").GetString(), out _));
         }
 
         [PostgresFact]
@@ -122,6 +183,16 @@ namespace MelveVia.Web.API.Tests
             var created = await client.PostAsJsonAsync("/api/Microsoft365Connections", new { name, connectionType = 1, settings = Settings });
             created.EnsureSuccessStatusCode();
             return (await created.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
+        }
+
+        private static async Task Until(Func<Task<bool>> condition)
+        {
+            var end = DateTime.UtcNow.AddSeconds(60);
+            while (!await condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "Timed out.");
+                await Task.Delay(100);
+            }
         }
 
         // A client that calls back as the migration service does, with its own token.

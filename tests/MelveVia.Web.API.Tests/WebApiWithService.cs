@@ -94,7 +94,7 @@ namespace MelveVia.Web.API.Tests
             ["ResultsLogsServicePort"] = _resultsPort
         };
 
-        protected static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -131,8 +131,8 @@ public class AzureAdService : IAzureAdService
 
     public object GenerateUserCodeAndDeviceToken(AzureEnvironment azureEnvironment)
     {
-        var application = PublicClientApplicationBuilder.Create(DeviceFlowClientId)
-            .WithAuthority($"{Instance(azureEnvironment)}/organizations")
+        var application = Emulated(PublicClientApplicationBuilder.Create(DeviceFlowClientId)
+            .WithAuthority($"{Instance(azureEnvironment)}/organizations"))
             .Build();
         var codeGiven = new TaskCompletionSource<DeviceCodeResult>(TaskCreationOptions.RunContinuationsAsynchronously);
         // MSAL asks for the codes, hands them over, then polls until the user signs in or the
@@ -195,10 +195,10 @@ public class AzureAdService : IAzureAdService
         }
 
         byte[]? tokenCache = null;
-        var application = ConfidentialClientApplicationBuilder.Create(settings.MicrosoftGraphClientIdDelegated)
+        var application = Emulated(ConfidentialClientApplicationBuilder.Create(settings.MicrosoftGraphClientIdDelegated)
             .WithAuthority(Authority(settings))
             .WithRedirectUri(redirectUri)
-            .WithClientSecret(settings.MicrosoftGraphClientSecret)
+            .WithClientSecret(settings.MicrosoftGraphClientSecret))
             .Build();
         // MSAL keeps the refresh token in its cache only; the engine refreshes with it itself.
         application.UserTokenCache.SetAfterAccess(args =>
@@ -354,6 +354,27 @@ public class AzureAdService : IAzureAdService
 
         var refreshTokens = JObject.Parse(System.Text.Encoding.UTF8.GetString(tokenCache))["RefreshToken"] as JObject;
         return refreshTokens?.Properties().Select(p => (string?)p.Value["secret"]).FirstOrDefault(s => !string.IsNullOrEmpty(s)) ?? string.Empty;
+    }
+
+    // While MICROSOFT_IDENTITY_EMULATOR_HOST names a sign-in server of this machine (such as the stand-in of
+    // stubs/Microsoft.Identity.LocalAuthority), MSAL's requests go to it, path and query kept; the authority
+    // keeps its https form.
+    private static T Emulated<T>(T builder) where T : BaseAbstractApplicationBuilder<T> =>
+        Environment.GetEnvironmentVariable("MICROSOFT_IDENTITY_EMULATOR_HOST") is { Length: > 0 } emulator
+            ? builder.WithHttpClientFactory(new EmulatorHttpClientFactory(new Uri(emulator)))
+            : builder;
+
+    private sealed class EmulatorHttpClientFactory(Uri emulator) : DelegatingHandler(new HttpClientHandler()), IMsalHttpClientFactory
+    {
+        private HttpClient? _client;
+
+        public HttpClient GetHttpClient() => _client ??= new HttpClient(this);
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            request.RequestUri = new UriBuilder(request.RequestUri!) { Scheme = emulator.Scheme, Host = emulator.Host, Port = emulator.Port }.Uri;
+            return base.SendAsync(request, cancellationToken);
+        }
     }
 
     private static string GraphScope(AzureEnvironment azureEnvironment) => MicrosoftAuthenticationManager.MicrosoftGraphScope(azureEnvironment) + "/.default";
