@@ -245,7 +245,7 @@ namespace MelveVia.Migrate.Migration.Core
                         continue;
                     }
 
-                    yield return (TValue)entry.Value;
+                    yield return ToValue(entry.Value);
                 }
             }
         }
@@ -515,6 +515,13 @@ namespace MelveVia.Migrate.Migration.Core
         }
 
         /// <summary>
+        ///     A stored value as TValue: the store keeps values as JSON, which reads back untyped (a JSON
+        ///     array or object) where TValue is not a plain value.
+        /// </summary>
+        private static TValue ToValue(object stored) =>
+            stored is Newtonsoft.Json.Linq.JToken token ? token.ToObject<TValue>() : (TValue)stored;
+
+        /// <summary>
         ///     Gets a value from a key.
         /// </summary>
         /// <param name="key">
@@ -541,11 +548,9 @@ namespace MelveVia.Migrate.Migration.Core
             }
 
             TDb entry = new TDb { UserId = this._userId };
-            // A loaded value is cast to TValue, so a stored value of another type throws
-            // InvalidCastException here.
             if (this._dbAccess.Load(entry, key))
             {
-                value = (TValue)entry.Value;
+                value = ToValue(entry.Value);
                 return true;
             }
 
@@ -603,7 +608,7 @@ namespace MelveVia.Migrate.Migration.Core
                     continue;
                 }
 
-                yield return new KeyValuePair<string, TValue>(entry.Id, (TValue)entry.Value);
+                yield return new KeyValuePair<string, TValue>(entry.Id, ToValue(entry.Value));
             }
         }
 

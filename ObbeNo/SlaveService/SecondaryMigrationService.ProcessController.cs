@@ -33,6 +33,7 @@ public partial class SecondaryMigrationService
         configuration.Save(path);
         configuration = new Configuration();
         configuration.Load(path, true, true, DebugLevel.Information.ToString());
+        ConfigurationFileWriter.WriteFiles(_configurationFileRepository, configuration, configurationEntry.Id);
         if (configuration.MultiServerMigration && configuration.MigrationHistoryLocation == DatabasePlatform.Sqlite)
         {
             _historyToSend[migrationId] = configuration;

@@ -33,6 +33,7 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
     private readonly IProjectRepository _projectRepository;
     private readonly IArchiveStatisticMigrationRepository _archiveRepository;
     private readonly IMigrationItemRepository _migrationItemRepository;
+    private readonly IConfigurationFileRepository _configurationFileRepository;
     private readonly IStorageLocationManager _storageLocationManager;
     private readonly IServiceProvider _serviceProvider;
     private readonly ConcurrentDictionary<string, IProcessController> _controllers = new(StringComparer.OrdinalIgnoreCase);
@@ -45,7 +46,8 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
     /// </summary>
     public SecondaryMigrationService(IEventsPublisher eventsPublisher, IOptions<ServiceConfig> serviceConfig, IFeaturesConfiguration featuresConfiguration,
         IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IArchiveStatisticMigrationRepository archiveRepository,
-        IStorageLocationManager storageLocationManager, IServiceProvider serviceProvider, IMigrationItemRepository migrationItemRepository)
+        IStorageLocationManager storageLocationManager, IServiceProvider serviceProvider, IMigrationItemRepository migrationItemRepository,
+        IConfigurationFileRepository configurationFileRepository)
     {
         _eventsPublisher = eventsPublisher ?? throw new ArgumentNullException(nameof(eventsPublisher));
         _serviceConfig = serviceConfig ?? throw new ArgumentNullException(nameof(serviceConfig));
@@ -56,6 +58,7 @@ public partial class SecondaryMigrationService : ISecondaryMigrationService, ISe
         _storageLocationManager = storageLocationManager ?? throw new ArgumentNullException(nameof(storageLocationManager));
         _serviceProvider = serviceProvider ?? throw new ArgumentNullException(nameof(serviceProvider));
         _migrationItemRepository = migrationItemRepository ?? throw new ArgumentNullException(nameof(migrationItemRepository));
+        _configurationFileRepository = configurationFileRepository ?? throw new ArgumentNullException(nameof(configurationFileRepository));
     }
 
     public void StartItemMigration(ItemToMigrate item)

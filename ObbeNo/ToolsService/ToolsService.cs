@@ -20,6 +20,7 @@ using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.ConfigurationManagment;
 using ObbeNo.Domain.Interfaces;
 using ObbeNo.Domain.MigrationReadiness.DomainItems;
+using ObbeNo.MigrationService.Common;
 
 namespace ObbeNo.ToolsService;
 
@@ -48,13 +49,14 @@ public class ToolsService : IToolsService
     private readonly IDomainItemsCollectorFactory _domainItemsCollectorFactory;
     private readonly IPowerShellFunctionExecutor _powerShellFunctionExecutor;
     private readonly IRetryExecuter _retryExecuter;
+    private readonly IConfigurationFileRepository _configurationFileRepository;
     private readonly ConcurrentDictionary<string, ImportRun> _imports = new(StringComparer.OrdinalIgnoreCase);
 
     public ToolsService(IConfigurationRepository configurationRepository, IProjectRepository projectRepository, IArchiveStatisticMigrationRepository archiveRepository,
         ICustomerRepository customerRepository, IStorageLocationManager storageLocationManager, IEventsPublisher eventsPublisher,
         IMigrationItemRepository migrationItemRepository, IPlatformConnectionRepository platformConnectionRepository, IConnectionConfigurationHelper connectionConfigurationHelper,
         IRepositoryFactory repositoryFactory, IConnectionFactory connectionFactory, IDomainItemsCollectorFactory domainItemsCollectorFactory,
-        IPowerShellFunctionExecutor powerShellFunctionExecutor, IRetryExecuter retryExecuter)
+        IPowerShellFunctionExecutor powerShellFunctionExecutor, IRetryExecuter retryExecuter, IConfigurationFileRepository configurationFileRepository)
     {
         _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
         _projectRepository = projectRepository ?? throw new ArgumentNullException(nameof(projectRepository));
@@ -70,6 +72,7 @@ public class ToolsService : IToolsService
         _domainItemsCollectorFactory = domainItemsCollectorFactory ?? throw new ArgumentNullException(nameof(domainItemsCollectorFactory));
         _powerShellFunctionExecutor = powerShellFunctionExecutor ?? throw new ArgumentNullException(nameof(powerShellFunctionExecutor));
         _retryExecuter = retryExecuter ?? throw new ArgumentNullException(nameof(retryExecuter));
+        _configurationFileRepository = configurationFileRepository ?? throw new ArgumentNullException(nameof(configurationFileRepository));
     }
 
     public void DeleteConfigBatch(DeleteConfigBatchEvent request)
@@ -461,7 +464,9 @@ public class ToolsService : IToolsService
     {
         var entry = _configurationRepository.GetById(configurationId)
                     ?? throw new ArgumentException($"Migration {configurationId} was not found.", nameof(configurationId));
-        return ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+        var configuration = ConfigurationUtils.DeserializeConfiguration(entry.Configuration, configurationId, false);
+        ConfigurationFileWriter.WriteFiles(_configurationFileRepository, configuration, configurationId);
+        return configuration;
     }
 
     /// <summary>

@@ -135,7 +135,7 @@ namespace MelveVia.Web.API.Tests
             Assert.Contains(rows.EnumerateArray(), r => r.GetProperty("name").GetString() == "old.example.com" && r.GetProperty("value").GetString() == "new.example.com");
         }
 
-        private static Task<HttpResponseMessage> Upload(HttpClient client, string fileName, byte[] content, string accept, string? platform = null, Guid? configurationId = null)
+        internal static Task<HttpResponseMessage> Upload(HttpClient client, string fileName, byte[] content, string accept, string? platform = null, Guid? configurationId = null)
         {
             var form = new MultipartFormDataContent();
             var file = new ByteArrayContent(content);

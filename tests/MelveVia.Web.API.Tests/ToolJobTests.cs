@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using MelveVia.Grpc.Clients.Interfaces;
@@ -16,8 +17,10 @@ using MelveVia.Tests.Shared;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using Npgsql;
 using ObbeNo.Domain.ConfigurationManagment;
+using Stubs.GoogleApis;
 using Xunit;
 
 namespace MelveVia.Web.API.Tests
@@ -25,11 +28,13 @@ namespace MelveVia.Web.API.Tests
     // The started web API with the migration service, both with the product instance's id that the
     // installer would write (MELVEVIA_INSTANCE_ID, the key of the connections' sign-in data); the
     // service reads Google's services from a local folder of the test's own (GOOGLE_APIS_LOCAL_ROOT)
-    // and Azure's blob service from a port of this machine (AZURE_BLOB_EMULATOR_HOST).
+    // and Azure's blob service and the Cloud Storage stand-in's server from ports of this machine
+    // (AZURE_BLOB_EMULATOR_HOST, STORAGE_EMULATOR_HOST).
     public sealed class ToolsHost : WebApiWithService
     {
         public static readonly string GoogleRoot = Path.Combine(Path.GetTempPath(), "tools-google-" + Guid.NewGuid().ToString("N"));
         public static readonly int BlobPort = FreePort();
+        public static readonly LocalApiServer Storage = new(new LocalStorageApi(), "storage.googleapis.com", FreePort());
         private readonly List<string> _databases = new();
         private readonly List<string> _requests = new();
 
@@ -38,6 +43,7 @@ namespace MelveVia.Web.API.Tests
             Environment.SetEnvironmentVariable("MELVEVIA_INSTANCE_ID", "webapi-tests");
             Environment.SetEnvironmentVariable("GOOGLE_APIS_LOCAL_ROOT", GoogleRoot);
             Environment.SetEnvironmentVariable("AZURE_BLOB_EMULATOR_HOST", $"http://127.0.0.1:{BlobPort}");
+            Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", Storage.Address);
         }
 
         protected override bool Kestrel => true;
@@ -452,6 +458,33 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
+        public async Task A_batchs_items_are_imported_from_its_cloud_storage_bucket_with_its_connections_uploaded_key()
+        {
+            var client = await host.SignedIn();
+            var (domain, bucket) = (Domain("bucket"), "archive-" + Guid.NewGuid().ToString("N"));
+            // A user object as a Cloud Storage import leaves it in the bucket (users/<address>, with its id).
+            var store = LocalStore.For(new Uri("https://storage.googleapis.com/"), "storage");
+            string[] user = ["b", bucket, "o", $"users/ann@{domain}"];
+            store.Write(user, new JObject { ["bucket"] = bucket, ["name"] = $"users/ann@{domain}", ["metadata"] = new JObject { ["x-gcs-Id"] = $"ann@{domain}" } });
+            store.WriteMedia(user, Encoding.UTF8.GetBytes($"{{\"ImportName\":\"ann@{domain}\"}}"));
+            var key = new JsonObject { ["type"] = "service_account", ["client_email"] = "reader@project.iam.gserviceaccount.com", ["private_key"] = System.Security.Cryptography.RSA.Create(2048).ExportPkcs8PrivateKeyPem() };
+            var upload = await (await ConnectionJobTests.Upload(client, "key.json", Encoding.UTF8.GetBytes(key.ToJsonString()), ".json", "Google")).Content.ReadFromJsonAsync<JsonElement>();
+            var source = await Id(client.PostAsJsonAsync("/api/GoogleCloudConnections", new { name = bucket, connectionType = 0, settings = new { domainName = domain, jsonKeyPath = upload.GetProperty("relativePath").GetString(), googleAuthenticationMethod = 1, bucketName = bucket } }));
+            var destination = await Id(client.PostAsJsonAsync("/api/Microsoft365Connections", new { name = "Tenant " + bucket, connectionType = 1, settings = new { adminUsername = "admin@contoso.example", domainName = "contoso.example", testUsername = "test@contoso.example", sharePointAdminUrl = "https://contoso-admin.sharepoint.com" } }));
+            var project = (await (await client.PostAsJsonAsync("/api/ConnectionsProject/create-project", new { name = bucket, sourceConnectionId = source, destinationConnectionId = destination })).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("projectId").GetString();
+            var configurationId = await (await client.PostAsJsonAsync("/api/ConnectionBatches/create-connection-batch", new { projectId = project, batchName = "Restore", sourceConnectionId = source, destinationConnectionId = destination, migrationItemsBatchType = 100 })).Content.ReadFromJsonAsync<Guid>();
+            await client.PostAsJsonAsync("/api/BatchConfigSettings/save-source-settings", new { configurationId, sourceAdvancedSettings = new { pageSize = 100 } });
+
+            await client.PostAsJsonAsync("/api/BatchMigrationItems/import-users-from-source", new { configurationId, overwrite = false });
+            await Until(async () => !await client.GetFromJsonAsync<bool>($"/api/BatchMigrationItems/check-import-users?configurationId={configurationId}"));
+
+            Assert.Equal(ImportMigrationItemsState.Completed, host.Tools.CheckImportMigrationState(configurationId.ToString()).Value);
+            Assert.Equal([$"ann@{domain}"], host.Scalar<string[]>($"SELECT array_agg(ExportName) FROM MigrationItems WHERE ConfigurationId = '{configurationId}'"));
+            NpgsqlConnection.ClearAllPools();
+            host.Execute($"DROP DATABASE \"{configurationId}\" WITH (FORCE)");
+        }
+
+        [PostgresFact]
         public async Task A_cancelled_item_import_stops_before_its_sources_users_are_all_stored()
         {
             var (configurationId, client) = await GoogleSource(Domain("cancel"), 2000);
@@ -516,6 +549,8 @@ namespace MelveVia.Web.API.Tests
         }
 
         private static string Domain(string name) => $"{name}{Guid.NewGuid():N}.org";
+
+        private static async Task<int> Id(Task<HttpResponseMessage> created) => (await (await created).Content.ReadFromJsonAsync<JsonElement>()).GetProperty("id").GetInt32();
 
         private async Task<JsonElement> TestConnection(HttpClient client, string name, int port, string password)
         {

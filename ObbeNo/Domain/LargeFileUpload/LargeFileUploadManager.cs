@@ -6,6 +6,7 @@ using MelveVia.Migrate.Migration.Google.LargeFileUpload;
 using NLog;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 using ObbeNo.Domain.ConfigurationManagment;
+using ObbeNo.MigrationService.Common;
 
 namespace ObbeNo.Domain.LargeFileUpload;
 
@@ -23,12 +24,15 @@ public class LargeFileUploadManager : ILargeFileUploadManager
     private readonly IConfigurationRepository _configurationRepository;
     private readonly IRetryExecuter _retryExecuter;
     private readonly IEventsPublisher _eventsPublisher;
+    private readonly IConfigurationFileRepository _configurationFileRepository;
 
-    public LargeFileUploadManager(IConfigurationRepository configurationRepository, IRetryExecuter retryExecuter, IEventsPublisher eventsPublisher)
+    public LargeFileUploadManager(IConfigurationRepository configurationRepository, IRetryExecuter retryExecuter, IEventsPublisher eventsPublisher,
+        IConfigurationFileRepository configurationFileRepository)
     {
         _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
         _retryExecuter = retryExecuter ?? throw new ArgumentNullException(nameof(retryExecuter));
         _eventsPublisher = eventsPublisher ?? throw new ArgumentNullException(nameof(eventsPublisher));
+        _configurationFileRepository = configurationFileRepository ?? throw new ArgumentNullException(nameof(configurationFileRepository));
     }
 
     public UploadLargeFileStatus Upload(UploadLargeFileRequest request)
@@ -51,6 +55,7 @@ public class LargeFileUploadManager : ILargeFileUploadManager
             try
             {
                 var configuration = ConfigurationUtils.DeserializeConfiguration(stored.Configuration, configurationId, false);
+                ConfigurationFileWriter.WriteFiles(_configurationFileRepository, configuration, configurationId);
                 MasterService.BatchFolders.Create(configuration);
                 var storage = new LargeFileStorageService(configuration, _retryExecuter);
                 var objectName = $"{status.Id}/{request.FileName}";

@@ -29,15 +29,17 @@ public class MigrationReadinessScanService : IMigrationReadinessScanService
     private readonly IMigrationReadinessRepository _readinessRepository;
     private readonly IReadinessScannerFactory _scannerFactory;
     private readonly IEventsPublisher _eventsPublisher;
+    private readonly IConfigurationFileRepository _configurationFileRepository;
     private readonly ConcurrentDictionary<Guid, CancellationTokenSource> _running = new();
 
     public MigrationReadinessScanService(IConfigurationRepository configurationRepository, IMigrationReadinessRepository readinessRepository,
-        IReadinessScannerFactory scannerFactory, IEventsPublisher eventsPublisher)
+        IReadinessScannerFactory scannerFactory, IEventsPublisher eventsPublisher, IConfigurationFileRepository configurationFileRepository)
     {
         _configurationRepository = configurationRepository ?? throw new ArgumentNullException(nameof(configurationRepository));
         _readinessRepository = readinessRepository ?? throw new ArgumentNullException(nameof(readinessRepository));
         _scannerFactory = scannerFactory ?? throw new ArgumentNullException(nameof(scannerFactory));
         _eventsPublisher = eventsPublisher ?? throw new ArgumentNullException(nameof(eventsPublisher));
+        _configurationFileRepository = configurationFileRepository ?? throw new ArgumentNullException(nameof(configurationFileRepository));
     }
 
     public async Task Start(MigrationReadinessScanRequest request)
@@ -55,6 +57,7 @@ public class MigrationReadinessScanService : IMigrationReadinessScanService
         {
             var stored = ConfigurationFileWriter.GetConfiguration(_configurationRepository, request.ConfigurationId.ToString(), out _);
             var configuration = ConfigurationUtils.DeserializeConfiguration(stored.Configuration, request.ConfigurationId, false);
+            ConfigurationFileWriter.WriteFiles(_configurationFileRepository, configuration, request.ConfigurationId);
             entry.ImportDomain = configuration.ImportDomain;
             entry.Status = MigrationReadinessStatus.InProgress;
             entry.IsCompleted = false;

@@ -1,4 +1,5 @@
 using MelveVia.Grpc.Common.Interfaces;
+using MelveVia.Migrate.Migration.Core;
 using ObbeNo.DataAccess.Models;
 using ObbeNo.DataAccess.Repositories.Interfaces;
 
@@ -39,5 +40,30 @@ public static class ConfigurationFileWriter
         var path = storageLocationManager.GetConfigurationFilePath(customerId, configuration.Id.ToString(), runUtc);
         File.WriteAllText(path, configuration.Configuration);
         return path;
+    }
+
+    /// <summary>
+    /// The batch's files (ConfigurationFiles, each named after the setting that holds its path, such
+    /// as an uploaded key) into the batch's file store under that path, where the engine reads them
+    /// (CertificateHelper.GetFileData).
+    /// </summary>
+    public static void WriteFiles(IConfigurationFileRepository configurationFileRepository, Configuration configuration, Guid configurationId)
+    {
+        var files = configurationFileRepository.GetConfigurationFiles(configurationId)
+            .Select(f => (Path: typeof(Configuration).GetProperty(f.Name)?.GetValue(configuration) as string, f.Data))
+            .Where(f => !string.IsNullOrEmpty(f.Path) && f.Data != null)
+            .ToList();
+        // A batch without files leaves its store unopened (a batch's store may wait for its database).
+        if (files.Count == 0)
+        {
+            return;
+        }
+
+        // No cache (no user id), so each file is written at once; the store is not disposed, which would delete it.
+        var store = new GenericSqliteBackedDictionary<InternalBinaryFileData, List<byte>>(configuration, CertificateHelper.FILE_DATA, false);
+        foreach (var (path, data) in files)
+        {
+            store[path!] = data.ToList();
+        }
     }
 }

@@ -405,9 +405,9 @@ public sealed class GoogleServiceFactory : IDisposable
                 : _configuration.GoogleCloudStoragePrivateKeyPathExport;
         }
         
-        // A Takeout side (or a Cloud Storage destination) that uses certificate authentication gets
+        // A Takeout or Cloud Storage side that uses certificate authentication gets
         // the private key path for that side.
-        if ((configuration.MigrationPlatform == MigrationPlatformExport.GoogleTakeout
+        if ((configuration.MigrationPlatform is MigrationPlatformExport.GoogleTakeout or MigrationPlatformExport.GoogleCloudStorage
              && configuration.GoogleCloudStorageAuthenticationMethodExport ==
              GoogleAuthenticationMethod.ServiceAccounCertificate) && export
             || (configuration.MigrationPlatformImport is MigrationPlatformImport.GoogleTakeout or MigrationPlatformImport.GoogleCloudStorage
@@ -419,10 +419,10 @@ public sealed class GoogleServiceFactory : IDisposable
                 : _configuration.GoogleCloudStoragePrivateKeyPathExport;
         }
         
-        // A Takeout side (or a Cloud Storage destination) that uses JSON key authentication gets
+        // A Takeout or Cloud Storage side that uses JSON key authentication gets
         // the JSON key path for that side. If the method is neither certificate nor JSON key,
         // control falls through to the general settings.
-        if ((configuration.MigrationPlatform == MigrationPlatformExport.GoogleTakeout
+        if ((configuration.MigrationPlatform is MigrationPlatformExport.GoogleTakeout or MigrationPlatformExport.GoogleCloudStorage
              && configuration.GoogleCloudStorageAuthenticationMethodExport == GoogleAuthenticationMethod.JsonKey) && export
             || (configuration.MigrationPlatformImport is MigrationPlatformImport.GoogleTakeout or MigrationPlatformImport.GoogleCloudStorage
                 && _configuration.GoogleCloudStorageAuthenticationMethodImport == GoogleAuthenticationMethod.JsonKey && !export))
