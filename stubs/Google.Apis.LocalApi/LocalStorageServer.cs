@@ -69,26 +69,27 @@ public sealed class LocalApiServer : IDisposable
         _ = Task.Run(() =>
         {
             LocalStore.ServerRoot.Value = root;
-            return Serve();
+            return Serve(_listener, Answer);
         });
     }
 
     public string Address { get; }
 
-    private async Task Serve()
+    /// <summary>Answers each request the listener takes, until it stops (the sign-in stand-in's server too).</summary>
+    internal static async Task Serve(HttpListener listener, Func<HttpListenerContext, Task> answer)
     {
-        while (_listener.IsListening)
+        while (listener.IsListening)
         {
             HttpListenerContext context;
             try
             {
-                context = await _listener.GetContextAsync();
+                context = await listener.GetContextAsync();
             }
-            catch (Exception) when (!_listener.IsListening)
+            catch (Exception) when (!listener.IsListening)
             {
                 return;
             }
-            _ = Task.Run(() => Answer(context));
+            _ = Task.Run(() => answer(context));
         }
     }
 

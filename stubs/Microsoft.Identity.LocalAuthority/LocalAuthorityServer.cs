@@ -14,6 +14,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Web;
+using Stubs.GoogleApis;
 
 namespace Stubs.MicrosoftIdentity;
 
@@ -33,27 +34,10 @@ public sealed class LocalAuthorityServer : IDisposable
         Address = $"http://127.0.0.1:{port}";
         _listener.Prefixes.Add(Address + "/");
         _listener.Start();
-        _ = Task.Run(Serve);
+        _ = Task.Run(() => LocalApiServer.Serve(_listener, Answer));
     }
 
     public string Address { get; }
-
-    private async Task Serve()
-    {
-        while (_listener.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = await _listener.GetContextAsync();
-            }
-            catch (Exception) when (!_listener.IsListening)
-            {
-                return;
-            }
-            _ = Task.Run(() => Answer(context));
-        }
-    }
 
     private async Task Answer(HttpListenerContext context)
     {
