@@ -21,7 +21,7 @@ namespace MelveVia.Web.API.Tests
             Assert.Contains(validator.Validate(Request("", 0, Imap("imap.example.com", "tester"))).Errors, e => e.PropertyName == "Name");
             Assert.Contains(validator.Validate(Request("Mail", 8, Imap("imap.example.com", "tester"))).Errors, e => e.PropertyName == "ConnectionType");
             Assert.Contains(validator.Validate(Request("Mail", 0, Imap("imap_server", "tester"))).Errors, e => e.PropertyName == "Settings.ServerAddress");
-            Assert.Contains(validator.Validate(Request("Mail", 0, Imap("imap.example.com", "test+er"))).Errors, e => e.PropertyName == "Settings.TestUsername");
+            Assert.DoesNotContain(validator.Validate(Request("Mail", 0, Imap("imap.example.com", "test+er"))).Errors, e => e.PropertyName == "Settings.TestUsername");
         }
 
         [Fact]

@@ -41,8 +41,8 @@ public class ImapConnectionSettingsValidator : AbstractValidator<ImapConnectionS
         RuleFor(x => x.ServerAddress)
             .Matches("^[a-zA-Z0-9.-]+$").WithMessage("Server Address must contain only letters, numbers, and dots.");
 
-        // Only letters, digits, @ and dots are allowed, so names containing +, _ or - fail.
+        // Only letters, digits, @, dots, underscores, plus signs and hyphens are allowed.
         RuleFor(x => x.TestUsername)
-            .Matches("^[a-zA-Z0-9@.]+$").WithMessage("Test Username must be a valid email or simple username.");
+            .Matches("^[a-zA-Z0-9@._+-]+$").WithMessage("Test Username must be a valid email or simple username.");
     }
 }
