@@ -34,11 +34,15 @@ public class Microsoft365SettingsValidator<TMicrosoft365Settings>
 
         When(settings => settings.Plan == O365Plan.IMAP, () =>
         {
-            RuleFor(settings => settings.AutodiscoveryServiceUrl).NotEmpty().WithMessage("Email address is required for exchange server autodiscovery.");
-            RuleFor(settings => settings.DirectExchangeEwsUrl).NotEmpty().WithMessage("EWS Url is required for direct connections.");
+            RuleFor(settings => settings.AutodiscoveryServiceUrl).NotEmpty().WithMessage("Email address is required for exchange server autodiscovery.")
+                .When(settings => string.IsNullOrEmpty(settings.DirectExchangeEwsUrl));
+            RuleFor(settings => settings.DirectExchangeEwsUrl).NotEmpty().WithMessage("EWS Url is required for direct connections.")
+                .When(settings => string.IsNullOrEmpty(settings.AutodiscoveryServiceUrl));
             RuleFor(settings => settings.DirectExchangeEwsUrl).Matches("http(?:s?)://.+/EWS/Exchange.asmx").WithMessage(
-                    "Must be in the format 'http(s)://your server/EWS/Exchange.asmx' ");
-            RuleFor(settings => settings.AutodiscoveryServiceUrl).Matches("http(?:s?)://.+/EWS/Exchange.asmx").WithMessage("Must be in the format 'http(s)://your server/EWS/Exchange.asmx' ");
+                    "Must be in the format 'http(s)://your server/EWS/Exchange.asmx' ")
+                .When(settings => !string.IsNullOrEmpty(settings.DirectExchangeEwsUrl));
+            RuleFor(settings => settings.AutodiscoveryServiceUrl).Matches("http(?:s?)://.+").WithMessage("Must be in the format 'http(s)://your server' ")
+                .When(settings => !string.IsNullOrEmpty(settings.AutodiscoveryServiceUrl));
         });
 
         // Every other plan must leave both URLs blank, so switching away from IMAP requires
