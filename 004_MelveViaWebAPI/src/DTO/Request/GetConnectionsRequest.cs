@@ -8,7 +8,7 @@ public class GetConnectionsRequest
     public PlatformConnectionType ConnectionType { get; set; }
 }
 
-public class GetConnectionsRequestValidator : AbstractValidator<GetPlatformsRequest>
+public class GetConnectionsRequestValidator : AbstractValidator<GetConnectionsRequest>
 {
     public GetConnectionsRequestValidator()
     {
