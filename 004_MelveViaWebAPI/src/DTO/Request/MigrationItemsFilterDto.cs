@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Text.Json.Serialization;
 using MelveVia.Migrate.Migration.Core;
 using FluentValidation;
@@ -15,8 +16,19 @@ namespace MelveVia.Web.API.DTO.Request
         /// <summary>
         /// States and SortDirection are read from JSON as enum names rather than only as numbers.
         /// </summary>
-        [JsonConverter(typeof(JsonStringEnumConverter))]
+        [JsonConverter(typeof(StateListConverter))]
         public List<MigrationState> States { get; set; } = new();
+
+        private sealed class StateListConverter : JsonConverter<List<MigrationState>>
+        {
+            private static readonly JsonSerializerOptions ElementOptions = new() { Converters = { new JsonStringEnumConverter() } };
+
+            public override List<MigrationState>? Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
+                => JsonSerializer.Deserialize<List<MigrationState>>(ref reader, ElementOptions);
+
+            public override void Write(Utf8JsonWriter writer, List<MigrationState> value, JsonSerializerOptions options)
+                => JsonSerializer.Serialize(writer, value, ElementOptions);
+        }
 
         /// <summary>
         /// Used when the client sends no page size. The validator rejects zero or negative values.
