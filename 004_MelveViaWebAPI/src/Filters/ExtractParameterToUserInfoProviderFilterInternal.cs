@@ -71,9 +71,9 @@ public class ExtractParameterToUserInfoProviderFilterInternal(
     {
       PropertyInfo? property = FindPropertyRecursively(param.ParameterType, predicate);
       if(property != null && arguments.TryGetValue(param.Name!, out object? value) && value != null) {
-        // The property is read from the parameter's own value, so a match found on a nested type
-        // is read from the wrong object.
-        return property.GetValue(value);
+        // The property is read from the object in the parameter's value that holds it, so a match
+        // found on a nested type is read from that nested object.
+        return ReadPropertyValue(value, property);
       }
     }
 
@@ -115,6 +115,31 @@ public class ExtractParameterToUserInfoProviderFilterInternal(
              queue.Enqueue(pType);
           }
         }
+    }
+
+    return null;
+  }
+
+  private object? ReadPropertyValue(object root, PropertyInfo target) {
+    var queue = new Queue<object>();
+    var visited = new HashSet<Type>();
+    queue.Enqueue(root);
+    visited.Add(root.GetType());
+
+    while (queue.Count > 0) {
+      object current = queue.Dequeue();
+      if (target.DeclaringType!.IsInstanceOfType(current)) {
+        return target.GetValue(current);
+      }
+      foreach (PropertyInfo property in current.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)) {
+        if (IsSimpleType(property.PropertyType) || !property.CanRead || property.GetIndexParameters().Length > 0) {
+          continue;
+        }
+        object? child = property.GetValue(current);
+        if (child != null && visited.Add(child.GetType())) {
+          queue.Enqueue(child);
+        }
+      }
     }
 
     return null;
