@@ -106,7 +106,11 @@ public class AdminAuditHelper : IAdminAuditHelper
 
             // The last page is cut to the rows that remain. With 45 rows, start 40 and length 10,
             // this returns the 5 rows from index 40 to 44.
-            if (parameters.DisplayStart + parameters.DisplayLength >= audits.Count)
+            if (parameters.DisplayStart >= audits.Count)
+            {
+                audits = new List<AuditDto>();
+            }
+            else if (parameters.DisplayStart + parameters.DisplayLength >= audits.Count)
             {
                 audits = audits.ToList().GetRange(parameters.DisplayStart, audits.Count() - parameters.DisplayStart);
             }
