@@ -52,9 +52,8 @@ public class ApplicationHelper : IApplicationHelper
             };
             var restClient = RestClientFactory.CreateRestClient(options);
 
-            // The resource "test" is appended to the base URL given in the options when the
-            // request is sent.
-            var request = new RestRequest("test", Method.Get);
+            // No resource is appended, so the base URL given in the options is requested as is.
+            var request = new RestRequest(string.Empty, Method.Get);
 
             var response = restClient.Execute(request);
 
