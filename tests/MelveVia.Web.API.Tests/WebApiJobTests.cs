@@ -66,6 +66,7 @@ namespace MelveVia.Web.API.Tests
             Assert.Equal(HttpStatusCode.OK, (await Post(client, "/api/Account/revoke-token", cookie)).StatusCode);
 
             Assert.Equal(HttpStatusCode.Unauthorized, (await Post(_host.CreateClient(), "/api/Account/refresh-token", cookie)).StatusCode);
+            Assert.False(await (await Post(_host.CreateClient(), "/api/Account/check-refresh-token", cookie)).Content.ReadFromJsonAsync<bool>());
         }
 
         [PostgresFact]

@@ -465,8 +465,8 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 return true;
             }
             
-            // Return true if revoked but within grace period
-            if (IsWithinGracePeriod(refreshToken))
+            // Return true if revoked with a replacement but within grace period
+            if (!string.IsNullOrEmpty(refreshToken.ReplacedByToken) && IsWithinGracePeriod(refreshToken))
             {
                 return true;
             }
