@@ -228,7 +228,7 @@ public class ConnectionBatchesHelper : IConnectionBatchesHelper
         var existingEntry = _configurationRepository.GetById(existingConfigurationId) ?? throw new DatabaseException();
         Guid projectId = existingEntry.ProjectId;
 
-        ValidateConnectionBatchUniqueName(projectId, request.NewBatchName, existingConfigurationId);
+        ValidateConnectionBatchUniqueName(projectId, request.NewBatchName);
 
         Guid newConfigurationId = _configurationRepository
             .CopyMigrationItemsToNewBatchConfiguration(existingEntry.Id, request.MigrationItemIds, request.NewBatchName, (int)request.Type, _userInfoProvider.CurrentUser.UserId, request.Tags);
@@ -301,7 +301,7 @@ public class ConnectionBatchesHelper : IConnectionBatchesHelper
             return false;
         }
 
-        if (statusModel.ConfigurationId is null || statusModel.ConfigurationId == Guid.Empty)
+        if (!statusModel.Status.GetValueOrDefault().IsInProgress() || statusModel.ConfigurationId is null || statusModel.ConfigurationId == Guid.Empty)
         {
             return false;
         }
