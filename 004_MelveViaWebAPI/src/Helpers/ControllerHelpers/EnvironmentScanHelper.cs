@@ -217,7 +217,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             try
             {
                 return _migrationItemRepo.GetByConfigurationId(configurationId)
-                    .Any(mi => scanType == EnvironmentScanType.Selected_Entities || mi.Migrate);
+                    .Any(mi => scanType != EnvironmentScanType.Selected_Entities || mi.Migrate);
             }
             catch (Exception ex)
             {
@@ -241,6 +241,13 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                     {
                         string latestReport = GetLastReportFilePath(_storageManager.GetEnvironmentScanReportFolder(_userInfoProvider.CurrentUser.CustomerId, configurationId.ToString()));
                         return GetReportStream(latestReport);
+                    }
+
+                    Guid customerId = _userInfoProvider.CurrentUser.CustomerId;
+                    if (!IsPathInFolder(reportPath, _storageManager.GetEnvironmentScanReportFolder(customerId, configurationId.ToString()))
+                        && !IsPathInFolder(reportPath, _storageManager.GetEnvironmentScanReportHistoryFolder(customerId, configurationId.ToString())))
+                    {
+                        throw new InvalidOperationException(Constants.ErrorMessage.RequestNotAllowed);
                     }
 
                     return GetReportStream(reportPath);
@@ -526,7 +533,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
 
         private void SetProgressAndStatistics(ref EnvironmentScanResponse response, EnvironmentScanEntry scanEntry, EnvironmentMigrationScanStatusModel status, SourcePlatform sourcePlatform, Guid configurationId)
         {
-            response.OtherScanInProgress = status?.ConfigurationId != Guid.Empty && status?.ConfigurationId != configurationId;
+            response.OtherScanInProgress = status != null && status.ConfigurationId != Guid.Empty && status.ConfigurationId != configurationId;
             response.State = EnvironmentScannerStatus.NotStarted;
 
             if (status != null && status.ConfigurationId == configurationId)
@@ -681,6 +688,12 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             });
 
             return response;
+        }
+
+        private static bool IsPathInFolder(string path, string folder)
+        {
+            string root = Path.GetFullPath(folder).TrimEnd('/', '\\') + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
         private FileStreamResult GetReportStream(string? reportPath)
