@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Mvc;
 using ObbeNo.Common.Models;
 using ObbeNo.Common.User;
 using ObbeNo.DataAccess.Repositories.Interfaces;
+using System.Globalization;
 using System.Text;
 
 namespace MelveVia.Web.API.Helpers.ControllerHelpers;
@@ -29,7 +30,7 @@ public class RemoteConnectionHelper(ILogger<RemoteConnectionHelper> logger, IGrp
     private readonly Dictionary<string, Func<RemoteConnectionDto, object>> _sortMap = new()
     {
         { nameof(RemoteConnectionDto.MachineName).ToLower(), x => x.MachineName },
-        { nameof(RemoteConnectionDto.Uptime).ToLower(), x => x.Uptime },
+        { nameof(RemoteConnectionDto.Uptime).ToLower(), x => UptimeSortKey(x.Uptime) },
         { nameof(RemoteConnectionDto.LastMigrationStartTimeUtc).ToLower(), x => x.LastMigrationStartTimeUtc },
         { nameof(RemoteConnectionDto.NumberOfRunningTasks).ToLower(), x => x.NumberOfRunningTasks },
         { nameof(RemoteConnectionDto.Status).ToLower(), x => x.Status },
@@ -49,7 +50,7 @@ public class RemoteConnectionHelper(ILogger<RemoteConnectionHelper> logger, IGrp
                         || (x.MachineName != null && x.MachineName.Contains(request.Filter, StringComparison.OrdinalIgnoreCase))).ToList();
 
             var key = request.SortColumn.ToLower();
-            var sortKeySelector = _sortMap.ContainsKey(key) ? _sortMap[key] : _ => _.Uptime;
+            var sortKeySelector = _sortMap.ContainsKey(key) ? _sortMap[key] : _ => UptimeSortKey(_.Uptime);
 
             remoteConnections = (request.SortDirection == SortDirection.Asc
                     ? remoteConnections.OrderBy(sortKeySelector)
@@ -409,6 +410,13 @@ public class RemoteConnectionHelper(ILogger<RemoteConnectionHelper> logger, IGrp
 
     
     
+    private static object UptimeSortKey(string uptime)
+    {
+        return TimeSpan.TryParseExact(uptime, new[] { @"d\d\ hh\h\ mm\m", @"hh\h\ mm\m" }, CultureInfo.InvariantCulture, out var result)
+            ? result
+            : TimeSpan.Zero;
+    }
+
     private RemoteConnectionDto ConvertToDto(ActiveSecondaryServiceData value)
     {
         var dto = new RemoteConnectionDto
