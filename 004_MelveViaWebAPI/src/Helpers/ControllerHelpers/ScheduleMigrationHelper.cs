@@ -360,20 +360,28 @@ public class ScheduleMigrationHelper : IScheduleMigrationHelper
                 }
             }
 
-            // The schedule row is stored before the configuration lookup and the service call, so
-            // if either fails the row stays in the repository.
+            var scheduledConfigurationEntry = _configurationRepository.GetById(request.ConfigurationId);
+            if (scheduledConfigurationEntry is null)
+                throw new ConflictException(Resource.ConfigurationNotFound);
+
+            // The schedule row is stored before the service call and removed again if that call
+            // fails.
             _migrationSchedulingRepository.Insert(new MigrationSchedulingEntry
             {
                 ConfigurationId = request.ConfigurationId,
                 ScheduleType = request.ScheduleType,
                 Data = jsonString.ToString()!,
             });
-
-            var scheduledConfigurationEntry = _configurationRepository.GetById(request.ConfigurationId);
-            if (scheduledConfigurationEntry is null)
-                throw new ConflictException(Resource.ConfigurationNotFound);
                 
-            await _primaryMigrationServiceClient.ScheduleMigration(request.ConfigurationId.ToString());
+            try
+            {
+                await _primaryMigrationServiceClient.ScheduleMigration(request.ConfigurationId.ToString());
+            }
+            catch
+            {
+                _migrationSchedulingRepository.Delete(request.ConfigurationId);
+                throw;
+            }
 
             _notificationPublisher.PublishCustomerInfoNotification(Resource.SchedulingSuccessful, Resource.SchedulingSuccessful, args: [scheduledConfigurationEntry.Name], argsTitle: [scheduledConfigurationEntry.Name]);
             NotifyConfigurationChanged(request.ConfigurationId);
