@@ -161,8 +161,8 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 State = entry.State,
                 UpdatedOn = entry.UpdatedOn,
                 Version = entry.Version,
-                Offline = entry.State != MigrationServiceState.Offline
-                    && entry.UpdatedOn.AddMinutes(5) < DateTime.UtcNow,
+                Offline = entry.State == MigrationServiceState.Offline
+                    || entry.UpdatedOn.AddMinutes(5) < DateTime.UtcNow,
                 RequiresUpgrade = !isPrimary
                     && reportedVersion != null
                     && reportedVersion < appVersion,
