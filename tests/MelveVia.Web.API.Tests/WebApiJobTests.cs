@@ -109,6 +109,7 @@ namespace MelveVia.Web.API.Tests
             await admin.PostAsJsonAsync("/api/AdminUser/insert-user", new { firstName = "Bo", lastName = "Ng", username = "bo@example.com", password = "Bo-Passw0rd-123", confirmPassword = "Bo-Passw0rd-123" });
             var client = await _host.SignedIn("bo@example.com", "Bo-Passw0rd-123");
 
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/UserProfile/update-profile", new { firstName = "Bob", lastName = "Ng", login = WebApiHost.AdminLogin, phone = "555" })).StatusCode);
             Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("/api/UserProfile/update-profile", new { firstName = "Bob", lastName = "Ng", login = "bo@example.com", phone = "555" })).StatusCode);
             var profile = await client.GetFromJsonAsync<JsonElement>("/api/UserProfile/get-profile");
             Assert.Equal("Bob", profile.GetProperty("firstName").GetString());

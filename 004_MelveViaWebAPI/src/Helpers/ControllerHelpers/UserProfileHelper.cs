@@ -86,7 +86,11 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 user.UserName = request.Login;
                 user.PhoneNumber = request.Phone;
 
-                await this.userManager.UpdateAsync(user);
+                IdentityResult updateResult = await this.userManager.UpdateAsync(user);
+                if (!updateResult.Succeeded)
+                {
+                    throw new BadRequestException(ErrorMessages.ContactSystemAdministrator);
+                }
 
                 // Refreshes the cached display name so it follows the edit within the same
                 // session. It is first name and last name joined by ErrorMessages.WhiteSpace.
