@@ -59,6 +59,7 @@ namespace MelveVia.Web.API.Helpers
             }
             else if (exception is NotFoundException or FileNotFoundException)
             {
+                isClientError = exception is NotFoundException;
                 problemDetails.Title = "Not Found";
                 problemDetails.Status = StatusCodes.Status404NotFound;
                 problemDetails.Type = GetUrl(httpContext, "/problems/not-found");
