@@ -49,7 +49,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
         /// Stopping counts as stopped, so IsAlive turns false as soon as the service begins to
         /// stop.
         /// </summary>
-        private static readonly MigrationProcessState[] StoppedStates = { MigrationProcessState.Stopped, MigrationProcessState.Stopping };
+        private static readonly MigrationProcessState[] StoppedStates = { MigrationProcessState.Stopped, MigrationProcessState.Stopping, MigrationProcessState.Failed };
 
         public MultiServerController(IContainer container, Configuration configuration, bool checkUsersOnly, UpdateUserDelegate callback = null, bool continueMigrationProcess = false)
             : base(configuration, container.Resolve<MelveVia.Migrate.Migration.Core.TotalStats.ITotalStatisticsSchemaHelper>(), container.Resolve<IStatisticsManager>())
@@ -69,6 +69,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
                 // When an existing run is being continued, polling starts here instead of in
                 // OnStartSuccess. The first tick comes after 2.5 seconds, and then every 2.5
                 // seconds.
+                _userStatsAccess = DbAccessFactory.Create(_configuration, typeof(UserStatistics), "Users", false, true, false);
                 _timer = new Timer(_ => CheckEntriesStates(), null, 2500, 2500);
             }
 
@@ -204,7 +205,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
             {
                 // The flag is set before the slow preparation steps, so that IsAlive reports true
                 // throughout them. The flag is cleared only by OnStartSuccess when it succeeds, by
-                // Stop, or by the catch below.
+                // the continuation when the start request fails, by Stop, or by the catch below.
                 MigrationRequestInProgress = true;
 
                 ClearStatistics(_configuration, true);
@@ -227,10 +228,20 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Controllers
                 // Every user selected for processing is written as NotStarted before the service
                 // is asked to start the run.
                 SaveUsers(usersToAdd, "NotStarted", MigrationState.NotStarted);
-                // The continuation runs only after the service answers. If the task faults,
-                // t.Result throws inside the continuation, and the catch below does not see that
-                // exception.
-                _primaryMigrationServiceClient.Start(startMigrationRequest).ContinueWith(t => OnStartSuccess(t.Result));
+                // The continuation runs only after the service answers. If the task does not
+                // complete, the continuation logs the error and clears the pending-start flag.
+                _primaryMigrationServiceClient.Start(startMigrationRequest).ContinueWith(t =>
+                {
+                    if (t.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)
+                    {
+                        OnStartSuccess(t.Result);
+                    }
+                    else
+                    {
+                        MigrationRequestInProgress = false;
+                        _logger.Error(t.Exception, $@"Error occured when trying to start migration.");
+                    }
+                });
             }
             catch (Exception ex)
             {
