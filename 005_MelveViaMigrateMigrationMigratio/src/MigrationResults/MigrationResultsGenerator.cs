@@ -298,11 +298,15 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.MigrationResults
             WriteMultipleSourceAccountUserStatistics(configuration, directoryName, ids);
 
             var usersWithItemResults = new List<string>();
-            // Unlike the statistics files, this file is overwritten on every call rather than
-            // appended to. It is also joined to the directory without Path.Combine, so the
+            // Like the statistics files, this file is appended to, and its header is written only
+            // when the file is new. It is also joined to the directory without Path.Combine, so the
             // directory needs a trailing separator.
-            using var deviceMigrationWriter = new StreamWriter(directoryName + "DeviceMigration.csv");
-            deviceMigrationWriter.WriteLine("Name");
+            var deviceMigrationFileExists = File.Exists(directoryName + "DeviceMigration.csv");
+            using var deviceMigrationWriter = new StreamWriter(directoryName + "DeviceMigration.csv", true);
+            if (!deviceMigrationFileExists)
+            {
+                deviceMigrationWriter.WriteLine("Name");
+            }
 
             IInternalDocumentMappingRepository globalMappingRepo = null;
 
