@@ -183,7 +183,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell
             {
                 // Passes true as createUser, so the teardown script runs here whenever the
                 // configuration is an Exchange import.
-                TryRunFinalizeScript(statisticsManager, configuration, checkUsersOnly, isImport, true);
+                TryRunFinalizeScript(statisticsManager, configuration, checkUsersOnly, true, isImport);
             }
         }
         /// <summary>
