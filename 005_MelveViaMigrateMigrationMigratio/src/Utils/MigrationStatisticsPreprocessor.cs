@@ -382,11 +382,11 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Utils
             return GetTypeMapsForMigrationType(parallelMigrationType).Sum(map => GetMapCount(map));
             int GetMapCount(StatisticRule map)
             {
-                // Key mapping for the four flag combinations. useOur with isRetry gives ThirdKey,
-                // useOur alone gives FourthKey, isRetry alone gives FirstKey, and neither gives
-                // SecondKey. The totals reset the aggregate field whose name matches the flag
+                // Key mapping for the four flag combinations. useOur with isRetry gives FirstKey,
+                // useOur alone gives ThirdKey, isRetry alone gives SecondKey, and neither gives
+                // FourthKey. The totals reset the aggregate field whose name matches the flag
                 // names at each call site.
-                var key = useOur ? isRetry ? map.ThirdKey : map.FourthKey : isRetry ? map.FirstKey : map.SecondKey;
+                var key = useOur ? isRetry ? map.FirstKey : map.ThirdKey : isRetry ? map.SecondKey : map.FourthKey;
                 return key != null ? ToInt32(userStatisticsDict.GetValueOrDefault(key)) : 0;
             }
         }
