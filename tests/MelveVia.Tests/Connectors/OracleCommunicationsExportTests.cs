@@ -109,7 +109,7 @@ namespace MelveVia.Tests.Connectors
         }
 
         [Fact]
-        public void An_unreadable_list_or_an_empty_book_is_a_failure_and_a_failed_page_of_cards_is_recorded_against_its_book()
+        public void An_unreadable_list_is_a_failure_an_empty_book_is_saved_and_a_failed_page_of_cards_is_recorded_against_its_book()
         {
             var (exporter, server, records, statistics) = AddressBookExporter((action, url, query) => "{\"addressbook\":[]}");
             exporter.ProcessAddressBooks();
@@ -118,8 +118,8 @@ namespace MelveVia.Tests.Connectors
             (exporter, server, records, statistics) = AddressBookExporter((action, url, query) =>
                 action == "get contact groups" ? Book("Work") : Prefix + "{\"entry\":[],\"totalResults\":\"0\"}");
             exporter.ProcessAddressBooks();
-            Assert.Equal(1, statistics.ContactExportFailure);
-            Assert.Empty(records.Books);
+            Assert.Equal(0, statistics.ContactExportFailure);
+            Assert.Equal("Work", Assert.Single(records.Books).Name);
             Assert.DoesNotContain(server.Calls, c => c.Action == "Get VCards");
 
             (exporter, server, records, statistics) = AddressBookExporter((action, url, query) => action switch

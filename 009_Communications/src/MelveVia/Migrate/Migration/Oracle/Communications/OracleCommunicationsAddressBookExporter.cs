@@ -144,8 +144,8 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
 
         private List<AddressBookItem> GetContactGroups(string userEmail = null)
         {
-            // With an owner, the owner goes into the query string followed by a trailing slash.
-            string getAddressBooksResponse = Execute("get contact groups", ContactsEndpoint + (userEmail != null ? "addressbook/?addressBookOwner=" + userEmail + "/" : string.Empty), "GET", null, null);
+            // With an owner, the owner goes into the query string.
+            string getAddressBooksResponse = Execute("get contact groups", ContactsEndpoint + (userEmail != null ? "addressbook/?addressBookOwner=" + userEmail : string.Empty), "GET", null, null);
 
             // An empty or absent list yields an empty list rather than null.
             return ParseResponse<AddressBookListResponse>(getAddressBooksResponse)?.addressbook?.ToList() ?? new List<AddressBookItem>();
@@ -168,11 +168,10 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
             string response = Execute("Get AddressBook", GetTargetEndpoint(uri), queryParams, "GET");
             AddressBookResponse contactSearchResponse = ParseResponse<AddressBookResponse>(response);
 
-            // An empty page throws, so a book with no contacts is counted as a failure and is not
-            // saved.
+            // An empty page has nothing to export, so a book with no contacts is still saved.
             if (contactSearchResponse.entry == null || contactSearchResponse.entry.Length == 0)
             {
-                throw new OracleCommunicationExporterException("Get AddressBook returned no entries: " + response);
+                return 0;
             }
 
             AddressBookContainer contactSearch = new AddressBookContainer();
