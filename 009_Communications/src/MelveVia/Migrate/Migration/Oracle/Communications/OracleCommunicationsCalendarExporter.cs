@@ -73,7 +73,7 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
                 List<string> calendarNames = GetCalendarIds(uri, out string calendarName);
                 // The collection ending "/Calendar" is the main one and takes the main calendar
                 // name and the user's import address as its id.
-                bool mainCalendar = uri.EndsWith("/Calendar");
+                bool mainCalendar = uri.TrimEnd('/').EndsWith("/Calendar");
 
                 InternalCalendar calendar = new InternalCalendar(_configuration, UserId)
                 {
