@@ -835,9 +835,12 @@ internal sealed partial class CalendarExporter : ItemExporterBase
         }
 
         // Week index (first, second, third, fourth, last)
-        if (pattern.Index.HasValue && pattern.Index.Value != WeekIndex.First)
+        if (pattern.Index.HasValue
+            && (pattern.Type == RecurrencePatternType.RelativeMonthly
+                || pattern.Type == RecurrencePatternType.RelativeYearly
+                || pattern.Index.Value != WeekIndex.First))
         {
-            // Graph WeekIndex is 0-based (First=0). iCal BYSETPOS is 1-based; First=0 means "omit BYSETPOS".
+            // Graph WeekIndex is 0-based (First=0). iCal BYSETPOS is 1-based; First=0 omits BYSETPOS only for non-relative patterns.
             int? weekNum = ConvertWeekIndexToIntegers(pattern.Index.Value);
             if (weekNum.HasValue)
             {
@@ -1098,7 +1101,7 @@ internal sealed partial class CalendarExporter : ItemExporterBase
         CalendarRoleType.FreeBusyRead  => CalendarPermissionLevel.FreeBusyTime,
         CalendarRoleType.LimitedRead   => CalendarPermissionLevel.FreeBusyTimeSubject,
         CalendarRoleType.Read          => CalendarPermissionLevel.Reviewer,
-        CalendarRoleType.Write         => CalendarPermissionLevel.CalendarOwner,
+        CalendarRoleType.Write         => CalendarPermissionLevel.Editor,
         _                              => CalendarPermissionLevel.Editor,
     };
 }
