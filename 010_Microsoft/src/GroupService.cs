@@ -299,9 +299,12 @@ internal sealed class GroupService : GraphBaseService, IGroupsService
                 {
                     GraphService.RetryHandlerOption(nameof(Microsoft.Graph.Groups.Item.Conversations.ConversationsRequestBuilder.GetAsync), 10, ignoreHttpStatus)
                 };
-                // maxPages is sent as the page size. With the default of 0, the value 0 is still
-                // sent as Top.
-                requestConfiguration.QueryParameters.Top = maxPages;
+                // maxPages is sent as the page size. With the default of 0, no Top is sent and
+                // the API's own page size applies.
+                if (maxPages > 0)
+                {
+                    requestConfiguration.QueryParameters.Top = maxPages;
+                }
             }));
 
         var pageIterator = Microsoft.Graph.PageIterator<Conversation, ConversationCollectionResponse>
