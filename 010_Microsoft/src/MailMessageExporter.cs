@@ -225,8 +225,8 @@ internal sealed class MailMessageExporter : ItemExporterBase
             logger.Info("Starting post-sync mailbox scan for messages received after {DeltaEndDateTime}",
                 deltaEndDateTime);
 
-            // The scan logs its own failures and never rethrows, so a failed scan still leads to
-            // the completed status below.
+            // The scan logs its own failures and rethrows only thread-ending exceptions, so a
+            // failed scan otherwise still leads to the completed status below.
             await ProcessMailboxMessagesGapAndLiveChanges(
                 deltaEndDateTime,
                 userState,
@@ -255,11 +255,11 @@ internal sealed class MailMessageExporter : ItemExporterBase
     /// </summary>
     private string GetInitialSyncDateFilterForExport()
     {
-        // With no configured start date the filter uses the default DateTime text, not an ISO
+        // With no configured start date the filter uses the earliest DateTime as an ISO
         // date.
         if (_configuration.EmailFromDate == DateTime.MinValue)
         {
-            return $"receivedDateTime gt {DateTime.MinValue}";
+            return $"receivedDateTime gt {DateTime.MinValue:yyyy-MM-ddTHH:mm:ssZ}";
         }
 
         // The value is formatted with a trailing Z but not converted, so the configured date is
@@ -297,7 +297,8 @@ internal sealed class MailMessageExporter : ItemExporterBase
                             else
                                 skipped++;
                         }
-                        catch (Exception ex)
+                        catch (Exception ex) when (ex is not ImportThreadException
+                                                   && ex is not CustomExceptions.ThreadJoinTimeoutIsOverException)
                         {
                             // A failure on one message is logged and the scan moves on to the next
                             // one.
@@ -309,7 +310,8 @@ internal sealed class MailMessageExporter : ItemExporterBase
             logger.Info("Gap-items scan complete - seeded={Seeded}, skipped={Skipped}",
                 gapSeeded, skipped);
         }
-        catch (Exception e)
+        catch (Exception e) when (e is not ImportThreadException
+                                  && e is not CustomExceptions.ThreadJoinTimeoutIsOverException)
         {
             logger.Error(e, "Gap-items scan failed for '{UserId}'", _userId);
         }
