@@ -19,7 +19,7 @@ namespace MelveVia.Migrate.Migration.Microsoft.Helpers
         private static readonly Logger Logger = LogManager.GetLogger("MelveVia.Exchange.Migration.Microsoft.Helpers.MsGraphCategoryHelper");
 
         /// <summary>
-        /// Maps every local colour to one Graph value, with Red to Preset0 through Black to
+        /// Maps every local colour to one Graph value, with Red to Preset0 through DarkCranberry to
         /// Preset24. Values must stay unique, because the reverse map is built from them.
         /// </summary>
         private static readonly Dictionary<CategoryColor, global::Microsoft.Graph.Models.CategoryColor> _graphToOutlook = new Dictionary<CategoryColor, global::Microsoft.Graph.Models.CategoryColor>
@@ -36,20 +36,20 @@ namespace MelveVia.Migrate.Migration.Microsoft.Helpers
             { CategoryColor.Purple, global::Microsoft.Graph.Models.CategoryColor.Preset8 },
             { CategoryColor.Cranberry, global::Microsoft.Graph.Models.CategoryColor.Preset9 },
             { CategoryColor.Steel, global::Microsoft.Graph.Models.CategoryColor.Preset10 },
-            { CategoryColor.Grey, global::Microsoft.Graph.Models.CategoryColor.Preset11 },
-            { CategoryColor.DarkRed, global::Microsoft.Graph.Models.CategoryColor.Preset12 },
-            { CategoryColor.DarkOrange, global::Microsoft.Graph.Models.CategoryColor.Preset13 },
-            { CategoryColor.DarkBrown, global::Microsoft.Graph.Models.CategoryColor.Preset14 },
-            { CategoryColor.DarkYellow, global::Microsoft.Graph.Models.CategoryColor.Preset15 },
-            { CategoryColor.DarkGreen, global::Microsoft.Graph.Models.CategoryColor.Preset16 },
-            { CategoryColor.DarkTeal, global::Microsoft.Graph.Models.CategoryColor.Preset17 },
-            { CategoryColor.DarkOlive, global::Microsoft.Graph.Models.CategoryColor.Preset18 },
-            { CategoryColor.DarkBlue, global::Microsoft.Graph.Models.CategoryColor.Preset19 },
-            { CategoryColor.DarkPurple, global::Microsoft.Graph.Models.CategoryColor.Preset20 },
-            { CategoryColor.DarkCranberry, global::Microsoft.Graph.Models.CategoryColor.Preset21 },
-            { CategoryColor.DarkSteel, global::Microsoft.Graph.Models.CategoryColor.Preset22 },
-            { CategoryColor.DarkGrey, global::Microsoft.Graph.Models.CategoryColor.Preset23 },
-            { CategoryColor.Black, global::Microsoft.Graph.Models.CategoryColor.Preset24 }
+            { CategoryColor.Grey, global::Microsoft.Graph.Models.CategoryColor.Preset12 },
+            { CategoryColor.DarkRed, global::Microsoft.Graph.Models.CategoryColor.Preset15 },
+            { CategoryColor.DarkOrange, global::Microsoft.Graph.Models.CategoryColor.Preset16 },
+            { CategoryColor.DarkBrown, global::Microsoft.Graph.Models.CategoryColor.Preset17 },
+            { CategoryColor.DarkYellow, global::Microsoft.Graph.Models.CategoryColor.Preset18 },
+            { CategoryColor.DarkGreen, global::Microsoft.Graph.Models.CategoryColor.Preset19 },
+            { CategoryColor.DarkTeal, global::Microsoft.Graph.Models.CategoryColor.Preset20 },
+            { CategoryColor.DarkOlive, global::Microsoft.Graph.Models.CategoryColor.Preset21 },
+            { CategoryColor.DarkBlue, global::Microsoft.Graph.Models.CategoryColor.Preset22 },
+            { CategoryColor.DarkPurple, global::Microsoft.Graph.Models.CategoryColor.Preset23 },
+            { CategoryColor.DarkCranberry, global::Microsoft.Graph.Models.CategoryColor.Preset24 },
+            { CategoryColor.DarkSteel, global::Microsoft.Graph.Models.CategoryColor.Preset11 },
+            { CategoryColor.DarkGrey, global::Microsoft.Graph.Models.CategoryColor.Preset13 },
+            { CategoryColor.Black, global::Microsoft.Graph.Models.CategoryColor.Preset14 }
         };
 
         /// <summary>
