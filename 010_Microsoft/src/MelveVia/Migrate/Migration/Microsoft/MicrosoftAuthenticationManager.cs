@@ -441,8 +441,8 @@ public class MicrosoftAuthenticationManager : IMicrosoftAuthenticationManager
         var authority = $"{getAadInstanceByAzureEnvironment(parameters.Environment)}/{parameters.Tenant}";
         var cert = CertificateX509Certificate2(configuration, parameters.CertificatePath, parameters.CertificatePassword);
         // Here the Graph base URL acts as the resource, so the requested scope becomes the Graph
-        // URL followed by ".default".
-        var authenticationResult = TaskHelper.ExecuteSyncTask(() => AuthenticateWithCertificate(new Uri(authority), parameters.Scope, parameters.ClientId, cert));
+        // URL followed by "/.default".
+        var authenticationResult = TaskHelper.ExecuteSyncTask(() => AuthenticateWithCertificate(new Uri(authority), parameters.Scope.TrimEnd('/') + "/", parameters.ClientId, cert));
         if (authenticationResult is null)
         {
             throw new ObtainTokenAccessException("Failed to obtain token");
