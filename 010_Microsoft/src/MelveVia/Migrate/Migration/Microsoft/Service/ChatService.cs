@@ -164,10 +164,11 @@ namespace MelveVia.Migrate.Migration.Microsoft.Service
             catch (System.Exception ex)
             {
                 _logger.Error(ex, "Error getting chats for user {userPrincipalName}");
+                throw;
             }
 
-            // As with messages, a failure yields whatever chats were collected so far rather than
-            // throwing.
+            // Unlike messages, a failure is logged and passed on to the caller rather than
+            // yielding a partial list.
             return chats;
         }
     }
