@@ -592,7 +592,7 @@ namespace MelveVia.Migrate.Migration.Microsoft.Service
 
             var svep = folder.SingleValueExtendedProperties.FirstOrDefault(x =>
                 x.Id != null &&
-                x.Id.Equals(SingleValueExtendedProperty, StringComparison.OrdinalIgnoreCase));
+                x.Id.Equals("String 0x66b5", StringComparison.OrdinalIgnoreCase));
 
             return svep?.Value;
         }
