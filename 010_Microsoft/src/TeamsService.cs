@@ -332,7 +332,7 @@ internal sealed partial class TeamsService : GraphBaseService, ITeamsService
                     Application = new MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.Application() { Id = x.Mentioned?.Application?.Id },
                     User = new MelveVia.Migrate.Migration.Core.InternalObjects.ChannelMessage.User()
                     {
-                        Id = message.From?.User?.Id,
+                        Id = x.Mentioned?.User?.Id,
                         DisplayName = x.Mentioned?.User?.DisplayName
                     }
                 }
