@@ -23,6 +23,7 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
     private static readonly Logger Logger = LogManager.GetLogger("GoogleContactGroupImporter");
     private string _userEmail;
     private IGooglePeopleServiceWrapper _googleService;
+    private readonly Dictionary<string, string> _annotatedNames = new Dictionary<string, string>();
 
     public ContactGroupImporter(Configuration configuration, UserConfiguration user, IGooglePeopleServiceWrapper googleService) : base(configuration)
     {
@@ -142,6 +143,7 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
         {
             Logger.Debug("Group: '{GroupName}' already exists with different Id, creating with underscore suffix", annotatedGroupName);
             annotatedGroupName += "_";
+            _annotatedNames[annotatedId] = annotatedGroupName;
             index_created = true;
         }
         else
@@ -217,7 +219,8 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
             var group = new InternalGroup(configuration, statusText);
             if (group.Load(groupName))
             {
-                var googleGroup = GoogleContactGroup.CreateGroup(group.Id, group.Name);
+                var googleGroup = GoogleContactGroup.CreateGroup(group.Id,
+                    _annotatedNames.TryGetValue(group.Id, out var annotatedName) ? annotatedName : group.Name);
                 googleGroups.Add(googleGroup);
             }
         }
