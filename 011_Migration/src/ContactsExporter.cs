@@ -217,6 +217,18 @@ internal sealed class ContactsExporter
                     userResult.ContactExportSuccess++;
                 }
             }
+            else
+            {
+                lock (this._lastUpdateResultLock)
+                {
+                    userResult.ContactExportFailure++;
+                }
+
+                result.Code = 500;
+                result.Reason = "Unable to save contact";
+                result.Save(true);
+                logger.Warn("Message ID: {id}. Unable to save contact, will be skipped", entryId);
+            }
         }
         catch (Exception ex)
         {
@@ -290,6 +302,14 @@ internal sealed class ContactsExporter
             {
                 result.Save(true);
                 userResult.GroupExportSuccess++;
+            }
+            else
+            {
+                userResult.GroupExportFailure++;
+                result.Code = 500;
+                result.Reason = "Unable to save group";
+                result.Save(true);
+                logger.Warn("Message ID: {Id}. Unable to save group, will be skipped", groupId);
             }
         }
         catch (Exception ex)
