@@ -36,14 +36,18 @@ internal sealed class DriveGlobalLock : GlobalLock
                 request.ExecuteWithRetry(this.configuration, [HttpStatusCode.NotFound], ReturnBehaviour.Null, fileId: lockId, callerMemberName: "UpdateLockState");
                 lock (this.lockTimer)
                 {
-                    // If the touch throws, the timer is not re-armed, so refreshing stops after
-                    // the first failure.
+                    // The timer is re-armed after each attempt, so refreshing continues after
+                    // a failure.
                     this.timer?.Change(60000, -1);
                 }
             }
             catch (Exception ex)
             {
                 lockLog.Warn("LOCK: Unable to update lock for file: {LockId}. {ExMessage}", lockId, ex.Message);
+                lock (this.lockTimer)
+                {
+                    this.timer?.Change(60000, -1);
+                }
             }
         }
     }
