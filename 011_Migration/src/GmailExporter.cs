@@ -259,7 +259,7 @@ internal sealed class GmailExporter : IDisposable
         // The destination check runs only when the Date header parses. An unparseable date skips
         // it and the message is exported.
         if (Rfc822DateParser.TryParse(MailMessageUtils.GetHeaderValue(headers, "Date"), out var date) &&
-            this._importMonitor.HadDestinationItem(messageType, productionDepositId, date, messageId))
+            this._importMonitor?.HadDestinationItem(messageType, productionDepositId, date, messageId) == true)
         {
           GmailExporter.Logger.Debug<string>("Item with Id '{Id}' has already been migrated as identified by destination matched ID, skipping", productionDepositId);
           lock (GmailExporter.DiskAccessLock)
