@@ -314,7 +314,7 @@ internal sealed class GoogleAppointment : IGDataEntryHolder
             }
 
             //map the exported organizer to the import user
-            if (internalAppointment.FromAddress.Equals(EmailAddressUtil.GetEmail(user.ExportName, configuration.ExportDomain)))
+            if (internalAppointment.FromAddress != null && internalAppointment.FromAddress.Equals(EmailAddressUtil.GetEmail(user.ExportName, configuration.ExportDomain)))
             {
                 internalAppointment.FromAddress = importUser;
                 if (!allAppointmentCalendars.ContainsKey(importUser))
