@@ -135,8 +135,8 @@ internal sealed partial class GoogleAppointmentExporter : ItemExporterBase, IDis
 			} else
 			{
 				logger.Warn("Unexpected exception processing appointment with ID: {MessageId}. Message is: {ExMessage}. Export will be retried.", this._messageId, ex.Message);
-				// Retries pass a null download service.
-				var retVal = this.ExportAppointment(e, exceptions, calName, sourceId, convertMessage, cmType, retries + 1, null);
+				// Retries reuse the same download service.
+				var retVal = this.ExportAppointment(e, exceptions, calName, sourceId, convertMessage, cmType, retries + 1, downloadService);
 				return retVal;
 			}
 		}
