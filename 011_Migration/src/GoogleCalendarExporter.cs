@@ -284,8 +284,8 @@ internal sealed class GoogleCalendarExporter : IGoogleCalendarExporter
 								primaryName = calendarListEntry.Summary;
 							}
 							// Add throws if the name is already present. The indexer below then
-							// rewrites the same entry, so a later secondary calendar whose Summary
-							// equals an earlier name replaces it in the dictionary.
+							// rewrites the same entry. Secondary calendars never take the primary's
+							// name or an earlier name, so none replaces another in the dictionary.
 							internalCalendars.Add(name, calendarListEntry);
 							GetOwnerAndSharedInformation(calendarListEntry, ownedOrShared, out emails);
 						}
@@ -293,6 +293,11 @@ internal sealed class GoogleCalendarExporter : IGoogleCalendarExporter
 						{
 							_logger.Debug("Secondary calendar owner {CSummary} {CId}", calendarListEntry.Summary, calendarListEntry.Id);
 							name = calendarListEntry.Summary;
+							var reservedName = _configuration.IsDeprovisioningMode && !string.IsNullOrEmpty(_configuration.Deprovisioning.GoogleCalendarName) ? _configuration.Deprovisioning.GoogleCalendarName : InternalCalendar.MAIN_CALENDAR;
+							if (internalCalendars.ContainsKey(name) || name == reservedName)
+							{
+								name = $"{name} ({calendarListEntry.Id})";
+							}
 						}
 						else
 						{

@@ -15,6 +15,7 @@ using MelveVia.Tests.Programs;
 using Xunit;
 using static MelveVia.Tests.Storage.BackupRestoreTests;
 using A = DocumentFormat.OpenXml.Drawing;
+using Cal = Google.Apis.Calendar.v3.Data;
 using P = DocumentFormat.OpenXml.Presentation;
 using W = DocumentFormat.OpenXml.Wordprocessing;
 using X = DocumentFormat.OpenXml.Spreadsheet;
@@ -244,6 +245,59 @@ namespace MelveVia.Tests.Google
                 Assert.Equal("Notes of " + name, Encoding.UTF8.GetString(drive.ReadMedia(new[] { "files", (string)file["id"] })));
                 Assert.DoesNotContain(files, f => (string)f["title"] == other + "-notes.txt");
             }
+        }
+
+        [Fact]
+        public void Two_secondary_calendars_with_the_same_title_are_both_exported()
+        {
+            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleApps);
+            configuration.GoogleExportDomain = "source.example";
+            configuration.GoogleExportAdminName = configuration.GoogleExportTestName = "admin@source.example";
+            configuration.GoogleExportAuthenticationMethod = configuration.GoogleCloudStorageAuthenticationMethodExport = GoogleAuthenticationMethod.JSON;
+            configuration.GMailDomain = "dest.example";
+            configuration.GMailAdminName = "admin@dest.example";
+            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
+            configuration.MigrateAllCalendars = true;
+            configuration.AppointmentsFromDate = new DateTime(2020, 1, 1);
+            configuration.AppointmentsToDate = DateTime.Today.AddDays(1);
+            var directory = new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService(new global::Google.Apis.Services.BaseClientService.Initializer());
+            foreach (var email in new[] { "admin@source.example", "ann@source.example", "admin@dest.example", "ann@dest.example" })
+            {
+                directory.Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User
+                {
+                    PrimaryEmail = email, CustomerId = "C" + email.Split('@')[1].Length,
+                    Name = new global::Google.Apis.Admin.Directory.directory_v1.Data.UserName { GivenName = email.Split('@')[0], FamilyName = "Example" },
+                }).Execute();
+            }
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration)
+            {
+                ExportName = "ann", ImportName = "ann", ProcessCalendar = true,
+                ProcessMail = false, ProcessContacts = false, ProcessDocuments = false, ProcessTasks = false, ProcessGoogleChat = false,
+            });
+            var (batch, user) = Worker(configuration, "ann");
+            // Two calendars of hers, both titled "Team", with a meeting each.
+            using (var services = new GoogleServiceFactory(batch))
+            {
+                var calendars = services.Calendar("ann@source.example", true);
+                foreach (var meeting in new[] { "Monday meeting", "Friday meeting" })
+                {
+                    var team = calendars.Calendars.Insert(new Cal.Calendar { Summary = "Team" }).Execute();
+                    calendars.Acl.Insert(new Cal.AclRule
+                    {
+                        Role = "owner", Scope = new Cal.AclRule.ScopeData { Type = "user", Value = "ann@source.example" },
+                    }, team.Id).Execute();
+                    calendars.Events.Import(new Cal.Event
+                    {
+                        Summary = meeting, ICalUID = meeting.Replace(' ', '-') + "@source.example",
+                        Start = new Cal.EventDateTime { DateTimeRaw = "2024-06-03T10:00:00Z" },
+                        End = new Cal.EventDateTime { DateTimeRaw = "2024-06-03T11:00:00Z" },
+                    }, team.Id).Execute();
+                }
+            }
+
+            var statistics = Run(new Google(batch).Account, batch, user);
+
+            Assert.Equal(2, statistics.AppointmentExportSuccess);
         }
 
         [Fact]
