@@ -333,9 +333,8 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
 
             // A batch is sent as soon as it reaches either GMailMaxBatchCount or 100, whichever
             // comes first. The count is checked after every contact, so a system contact that adds
-            // two entries can step past a limit without sending, and that batch then grows until
-            // it hits the other limit or the loop ends.
-            if (contacts.Count != this.configuration.GMailMaxBatchCount && contacts.Count != 100)
+            // two entries and steps past a limit still sends the batch at that point.
+            if (contacts.Count < this.configuration.GMailMaxBatchCount && contacts.Count < 100)
             {
                 continue;
             }
