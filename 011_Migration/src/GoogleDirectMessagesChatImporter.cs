@@ -186,6 +186,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
         catch (Exception ex)
         {
             logger.Error(ex, "Error importing messages to space with Id {spaceName}", spaceName);
+            throw;
         }
     }
 

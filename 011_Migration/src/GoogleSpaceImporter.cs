@@ -330,6 +330,7 @@ internal sealed partial class GoogleSpaceImporter : SpaceImporterBase, IGoogleSp
         catch (Exception e)
         {
             Log.Error(e, "Error importing messages to space with Id {spaceName}", spaceName);
+            throw;
         }
     }
 
