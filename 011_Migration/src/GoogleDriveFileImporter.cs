@@ -270,8 +270,8 @@ internal sealed partial class GoogleDriveFileImporter : UserImporterBase
                         !document.IsFolder,
                         false);
 
-                    // A file may be present with the same content in the destination
-                    if (!document.IsFolder && HasSameContent(document, existingFile, _googleServiceFactory.Drive(targetEmail, false, AdminPermissionType.None)))
+                    // A file present with different content in the destination is uploaded again
+                    if (!document.IsFolder && !HasSameContent(document, existingFile, _googleServiceFactory.Drive(targetEmail, false, AdminPermissionType.None)))
                     {
                         existingFile = null;
                     }
@@ -327,10 +327,10 @@ internal sealed partial class GoogleDriveFileImporter : UserImporterBase
 
                     if (existingFile != null)
                     {
-                        // An existing file whose content differs from the source is treated as the
+                        // An existing file whose content matches the source is treated as the
                         // migrated item: it is recorded as "Item already exists" and its id is
                         // returned, with no upload and no permission or date changes.
-                        if (!document.IsFolder && !HasSameContent(document, existingFile, _googleServiceFactory.Drive(targetEmail, false, AdminPermissionType.None)))
+                        if (!document.IsFolder && HasSameContent(document, existingFile, _googleServiceFactory.Drive(targetEmail, false, AdminPermissionType.None)))
                         {
                             ProcessDocumentAfterUpload(document, existingFile);
 
@@ -352,7 +352,7 @@ internal sealed partial class GoogleDriveFileImporter : UserImporterBase
                         }
                         else
                         {
-                            // An existing file with the same content is dropped so a new copy is
+                            // An existing file with different content is dropped so a new copy is
                             // uploaded below; an existing folder is kept and later patched
                             // instead.
                             if (!document.IsFolder)
