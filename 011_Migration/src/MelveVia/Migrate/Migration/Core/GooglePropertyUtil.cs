@@ -1,10 +1,11 @@
+using System.Text;
 using Google.Apis.Drive.v2.Data;
 
 namespace MelveVia.Migrate.Migration.Core;
 
 /// <summary>
 /// Stores long values as several Drive properties, because each key plus value must fit 124
-/// characters.
+/// bytes.
 /// </summary>
 public class GooglePropertyUtil {
     // The values of the metadata properties are limited to 124 bytes (each character may have varying size).
@@ -12,9 +13,9 @@ public class GooglePropertyUtil {
     {
         var result = new List<Property>();
         var split = 2;
-        // The room for the value shrinks with the key length, e.g. a 24-character key leaves 100
-        // characters for the first part.
-        var maxLength = 124 - propertyName.Length;
+        // The room for the value shrinks with the key length, e.g. a 24-byte key leaves 100
+        // bytes for the first part.
+        var maxLength = CharsThatFit(value, 124 - Encoding.UTF8.GetByteCount(propertyName));
         result.Add(new Property
                        {
                            Key = propertyName,
@@ -26,7 +27,7 @@ public class GooglePropertyUtil {
             // Extra parts are named "-PART2", "-PART3" and so on. A longer key leaves less room,
             // so a part can hold fewer characters than the first one.
             var splitPropertyName = propertyName + "-PART" + split.ToString();
-            maxLength = 124 - splitPropertyName.Length;
+            maxLength = CharsThatFit(value, 124 - Encoding.UTF8.GetByteCount(splitPropertyName));
             result.Add(new Property
                            {
                                Key = splitPropertyName,
@@ -37,6 +38,22 @@ public class GooglePropertyUtil {
             split++;
         }
         return result;
+    }
+
+    private static int CharsThatFit(string value, int maxBytes)
+    {
+        var count = 0;
+        var bytes = 0;
+        while (count < value.Length) {
+            var step = char.IsHighSurrogate(value[count]) && count + 1 < value.Length && char.IsLowSurrogate(value[count + 1]) ? 2 : 1;
+            var size = Encoding.UTF8.GetByteCount(value.Substring(count, step));
+            if (bytes + size > maxBytes) {
+                break;
+            }
+            bytes += size;
+            count += step;
+        }
+        return count;
     }
 
     /// <summary>
