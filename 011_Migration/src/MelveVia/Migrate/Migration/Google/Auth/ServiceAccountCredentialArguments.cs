@@ -137,6 +137,18 @@ public class ServiceAccountCredentialArguments {
 
     public override string ToString()
     {
-        return JsonConvert.SerializeObject(this);
+        return JsonConvert.SerializeObject(new
+        {
+            ServiceAccountEmail,
+            Scopes,
+            UserId,
+            Notifier,
+            AuthenticationPlatformType,
+            MaasSettings,
+            GoogleTokenHelper,
+            AdminPermissionType,
+            IsExport,
+            Purpose
+        });
     }
 }
