@@ -13,7 +13,7 @@ namespace MelveVia.Migrate.Migration.Google.Auth;
 
 /// <summary>
 /// Gets ID tokens for a target URL from a JSON service-account key and caches them for each
-/// normalized URL.
+/// service-account key and normalized URL.
 /// </summary>
 public class ServiceAccountOAuth : IServiceAccountOAuth
 {
@@ -30,7 +30,7 @@ public class ServiceAccountOAuth : IServiceAccountOAuth
         ThrowIf.Argument.IsEmpty(apiUrl, "apiUrl");
 
         logger.Trace("Getting access token for {ApiUrl}. Checking cached token first", apiUrl);
-        string cacheKey = CreateCacheKey(apiUrl);
+        string cacheKey = CreateCacheKey(apiUrl) + "|" + StringUtil.SHA1(serviceAccountJSon);
 
         // Check cache first no MemoryStream needed if token is cached already
         if (tokenCache.TryGetValue(cacheKey, out var cacheEntry) && DateTime.UtcNow.AddSeconds(60) < cacheEntry.GetTimestamp())
