@@ -230,6 +230,10 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                     }
                     else
                     {
+                        if (compressedContent.ContentAsStream.CanSeek)
+                        {
+                            compressedContent.ContentAsStream.Seek(0, SeekOrigin.Begin);
+                        }
                         resumableUpload = _client.CreateObjectUploader(googleCloudStorageData, compressedContent.ContentAsStream, uploadObjectOptions);
                     }
                     // When a session URI exists the upload resumes that session instead of
@@ -380,7 +384,7 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
 
                                 if (tempStream.complete)
                                 {
-                                    ((Rfc822CryptoStream)tempStream.hashedStream).CompleteWrite();
+                                    ((Rfc822CryptoStream)tempStream.hashedStream.Stream).CompleteWrite();
                                 }
 
                                 tempStream.hashedStream.Stream.Seek(0, SeekOrigin.Begin);
@@ -449,8 +453,8 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                                      stream.hashedStream.Stream,
                                      downloadOptions,
                                      source.Token,
-                                     progress)
-                                .ContinueWith(
+                                     progress);
+            downloadTask.ContinueWith(
                                             _ =>
                                             {
 
@@ -506,6 +510,8 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                     logger.Error(ex, "Tracking download process error");
                 }
             } while (!downloadTask.IsCompleted);
+
+            downloadTask.GetAwaiter().GetResult();
 
         }
 
@@ -580,7 +586,6 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                             logger.Trace("List Objects for Prefix: {Prefix}, Page {Page}", prefix, page);
 
                             var result = _client.ListObjects(_bucketName, prefix, listObjectsOptions).ReadPage(PageSize);
-                            listObjectsOptions.PageToken = result.NextPageToken;
 
                             var cloudStorageObjects = new List<InternalCloudStorageObject>();
 
@@ -594,6 +599,7 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                                 action,
                                 cloudStorageObjects,
                                 itemsWithMetadataOnly);
+                            listObjectsOptions.PageToken = result.NextPageToken;
                             page++;
                         } while (!string.IsNullOrEmpty(listObjectsOptions.PageToken));
                     },
@@ -849,14 +855,14 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                 if (!string.IsNullOrEmpty(name))
                 {
                     var userName = name;
-                    // Only the local copy is changed by domain replacement, and both ExportName
-                    // and ImportName still use the original name.
+                    // Only the local copy is changed by domain replacement; ExportName keeps the
+                    // original name and ImportName uses the replaced one.
                     DomainReplacer.ReplaceDomainAddreses(ref userName, DomainReplacementType.Email, Configuration);
 
                     var userConfiguration = new UserConfiguration(Configuration)
                     {
                         ExportName = name,
-                        ImportName = name,
+                        ImportName = userName,
                         GivenName = nameParts?.Forename ?? name,
                         FamilyName = nameParts?.Surname ?? name,
                         ObjectType = UserType.User,
