@@ -32,8 +32,7 @@ public static class GoogleFormExporter
         var form = service.Forms.Get(formId).Execute();
 
         _logger.Trace("Getting responses for form '{FormId}'.", formId);
-        // A single List call is made, so only the responses that call returns end up in the sheet.
-        var responses = service.Forms.Responses.List(formId).Execute();
+        var responses = ListResponses(service, formId);
         _logger.Trace("{ResponseCount} responses returned for form '{FormId}'.", responses.Responses?.Count ?? 0, formId);
         var fileStream = ExportForm(configuration, form, responses);
         // The hash is taken over a copy of the archive, so this reads the returned stream to its
@@ -371,7 +370,7 @@ border-top: none;border: 1px solid #dadce0;border-bottom-left-radius: 8px;border
         var form = service.Forms.Get(formId).Execute();
 
         _logger.Trace("Getting responses for form '{FormId}'.", formId);
-        var responses = service.Forms.Responses.List(formId).Execute();
+        var responses = ListResponses(service, formId);
         _logger.Trace("{ResponseCount} responses returned for form '{FormId}'.", responses.Responses?.Count ?? 0, formId);
         var fileStream = CreateResponsesStream(configuration, form, responses);
         // Only the responses CSV is exported here. Its hash is read directly from the stream that
@@ -381,6 +380,26 @@ border-top: none;border: 1px solid #dadce0;border-bottom-left-radius: 8px;border
         // from the form itself.
         document.OriginalLocation = GoogleFormResponsesHelper.GetCompanionId(document.OriginalLocation);
         return fileStream;
+    }
+
+    /// <summary>
+    /// Every result page is fetched, so all responses end up in the sheet.
+    /// </summary>
+    private static ListFormResponsesResponse ListResponses(FormsService service, string formId)
+    {
+        var responsesRequest = service.Forms.Responses.List(formId);
+        var responses = responsesRequest.Execute();
+        while (!string.IsNullOrEmpty(responses.NextPageToken))
+        {
+            responsesRequest.PageToken = responses.NextPageToken;
+            var page = responsesRequest.Execute();
+            if (page.Responses != null)
+            {
+                responses.Responses = (responses.Responses ?? new List<FormResponse>()).Concat(page.Responses).ToList();
+            }
+            responses.NextPageToken = page.NextPageToken;
+        }
+        return responses;
     }
 
     private static ResettableCryptoStream CreateResponsesStream(Configuration configuration, Form form, ListFormResponsesResponse listFormResponsesResponse)
@@ -427,12 +446,12 @@ border-top: none;border: 1px solid #dadce0;border-bottom-left-radius: 8px;border
     /// </summary>
     private static void DumpCsv(ListFormResponsesResponse listFormResponsesResponse, StreamWriter writer, Dictionary<string, string> questionTitleByQuestionId)
     {
-        // Header titles are written unquoted, in the insertion order of the dictionary, which is
+        // Header titles are written quoted, in the insertion order of the dictionary, which is
         // also the order used for every row below.
         writer.Write("CreateTime,LastSubmittedTime,Email");
         foreach (var title in questionTitleByQuestionId.Values)
         {
-            writer.Write("," + title);
+            writer.Write(",\"" + (title ?? string.Empty).Replace("\"", "\"\"") + "\"");
         }
 
         writer.WriteLine("");
@@ -448,9 +467,9 @@ border-top: none;border: 1px solid #dadce0;border-bottom-left-radius: 8px;border
                     // at all rather than an empty one.
                     if (response.CreateTimeDateTimeOffset != null) writer.Write(response.CreateTimeDateTimeOffset.Value.UtcDateTime.ToString("u") + ",");
                     if (response.LastSubmittedTimeDateTimeOffset != null) writer.Write(response.LastSubmittedTimeDateTimeOffset.Value.UtcDateTime.ToString("u") + ",");
-                    // The email is written as it comes, without quoting, and ends the three fixed
+                    // The email is written quoted, like the header titles, and ends the three fixed
                     // columns of the header.
-                    writer.Write(response.RespondentEmail);
+                    writer.Write("\"" + (response.RespondentEmail ?? string.Empty).Replace("\"", "\"\"") + "\"");
                     // Answer columns follow the key order of the same dictionary that produced the
                     // header titles, so header and rows line up column for column. A question with
                     // no answer still gets its leading comma and an empty field.
