@@ -216,11 +216,10 @@ namespace MelveVia.Migrate.Migration.Google.Export
                         // it.
                         if (memberships.Any(member => userIdMap.ContainsValue(member.Member.Name)))
                         {
-                            _spaceMessages = _gchatService.GetSpaceMessages(space.Name);
-
-                            // spaceId is set after the messages are read, so if reading fails the
-                            // result below uses the previous space's id or an empty one.
+                            // spaceId is set before the messages are read, so if reading fails the
+                            // result below uses this space's id.
                             spaceId = GetFormattedSpaceId(space.Name);
+                            _spaceMessages = _gchatService.GetSpaceMessages(space.Name);
                             _space = _builder.BuildInternalSpace(space, spaceId);
                             // Only human members are kept; bots and other member types are
                             // dropped.
@@ -241,7 +240,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                     }
                     catch (Exception ex)
                     {
-                        ItemResult.SaveOtherExportResult(_configuration, _statistics, spaceId, _domain, "Exported direct message: " + spaceId, null, 500);
+                        ItemResult.SaveOtherExportResult(_configuration, _statistics, spaceId, _domain, "Exported direct message: " + spaceId, ex, 500);
                         logger.Error(ex, "failed when executing ProcessDirectMessageSpaces for space ${space} but will continue", space.Name);
                     }
                 }
@@ -317,7 +316,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                 if (isSpace)
                 {
                     // Messages with no thread-reply marker start a thread.
-                    topMessages = _spaceMessages.Where(wMsg => wMsg.ThreadReply == null).OrderByDescending(car => car.CreateTimeDateTimeOffset?.UtcDateTime).Take(10);
+                    topMessages = _spaceMessages.Where(wMsg => wMsg.ThreadReply == null).OrderByDescending(car => car.CreateTimeDateTimeOffset?.UtcDateTime);
                 }
                 else
                 {
@@ -330,7 +329,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                 {
                     // Replies are matched by thread name for spaces and by quoted message name for
                     // direct messages.
-                    IEnumerable<Message> replies = isSpace ? _spaceMessages.Where(msg => (msg.Thread.Name == parentMessage.Thread.Name && msg.ThreadReply != null)).OrderByDescending(car => car.CreateTimeDateTimeOffset?.UtcDateTime).Take(10)
+                    IEnumerable<Message> replies = isSpace ? _spaceMessages.Where(msg => (msg.Thread.Name == parentMessage.Thread.Name && msg.ThreadReply != null)).OrderByDescending(car => car.CreateTimeDateTimeOffset?.UtcDateTime)
                                                            : _spaceMessages.Where(quote => quote.QuotedMessageMetadata != null && quote.QuotedMessageMetadata.Name == parentMessage.Name).OrderByDescending(car => car.CreateTimeDateTimeOffset?.UtcDateTime);
 
                     // A message that fails to build is logged and skipped so the rest of the space
