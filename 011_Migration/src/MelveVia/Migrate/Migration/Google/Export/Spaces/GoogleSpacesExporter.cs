@@ -222,10 +222,10 @@ public partial class GoogleSpacesExporter : IGoogleSpacesExporter
             }
             else
             {
-                // Only the first non-bot member is used to read the space. Member names look like
+                // Only the first human member is used to read the space. Member names look like
                 // "users/123", so index 1 is the id. A name without a slash throws here, and the
                 // catch below turns that into a null result.
-                var adminId = members.FirstOrDefault()?.Member?.Name.Split("/", StringSplitOptions.None)[1];
+                var adminId = members.FirstOrDefault(m => string.Equals(m.Member?.Type, "HUMAN"))?.Member?.Name.Split("/", StringSplitOptions.None)[1];
                 if (string.IsNullOrEmpty(adminId))
                 {
                     Log.Error("Unable to resolve user Id for members in Space with Id {spaceName}. Cannot migrate space.", spaceName);
@@ -283,6 +283,7 @@ public partial class GoogleSpacesExporter : IGoogleSpacesExporter
         catch (Exception ex)
         {
             Log.Error(ex, "Unexpected error getting message for Space with Id {space.Name}", spaceName);
+            throw;
         }
     }
 
@@ -327,7 +328,7 @@ public partial class GoogleSpacesExporter : IGoogleSpacesExporter
             // Both lists are ordered newest first, matching the "createTime DESC" fetch order.
             var messages = _spacePage.Values.ToList();
             var firstLevelMessages = messages
-                .Where(message => !message.ThreadReply.HasValue)
+                .Where(message => message.ThreadReply != true)
                 .OrderByDescending(message => message.CreateTimeDateTimeOffset?.UtcDateTime)
                 .ToList();
             var repliesByThread = messages
