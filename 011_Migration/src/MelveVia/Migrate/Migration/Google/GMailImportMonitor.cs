@@ -35,6 +35,7 @@ namespace MelveVia.Migrate.Migration.Google
         private bool _isSystemGroupDrySsExported;
         private IOffice365GroupSync _googleGroupChatImporter;
         private readonly Dictionary<string, GoogleDriveFileImporter> _googleGroupConversationImporterCache = new Dictionary<string, GoogleDriveFileImporter>();
+        private readonly Dictionary<string, IMigrationSession> _spaceDriveDocumentImporterCache = new Dictionary<string, IMigrationSession>();
 
         public GMailImportMonitor(Configuration configuration)
         {
@@ -426,9 +427,11 @@ namespace MelveVia.Migrate.Migration.Google
             // processing. That importer also becomes _driveDocumentImporter.
             if (User.IsMicrosoftTeamToSpace())
             {
-                CreateDriveConversationImporter(statistics, keyValues);
-                _driveDocumentImporter.ProcessFiles(new List<string>(ids), SetThreadException, SourceStreamGetter,
+                if (CreateDriveConversationImporter(statistics, keyValues) != null)
+                {
+                    _driveDocumentImporter.ProcessFiles(new List<string>(ids), SetThreadException, SourceStreamGetter,
                         isFolder, GetRefreshedFileHash);
+                }
             }
             else
             {
@@ -471,6 +474,10 @@ namespace MelveVia.Migrate.Migration.Google
             // Cached by display name, so two channels with the same space name share one importer.
             if (_googleGroupConversationImporterCache.TryGetValue(microsoftChannelValues.SpaceDisplayName, out var cachedImporter))
             {
+                if (_spaceDriveDocumentImporterCache.TryGetValue(microsoftChannelValues.SpaceDisplayName, out var cachedDriveImporter))
+                {
+                    _driveDocumentImporter = cachedDriveImporter;
+                }
                 return cachedImporter;
             }
 
@@ -488,6 +495,7 @@ namespace MelveVia.Migrate.Migration.Google
             _driveDocumentImporter.ApplyStatistics(statistics, true, true);
 
             _googleGroupConversationImporterCache.Add(microsoftChannelValues.SpaceDisplayName, _driveDocumentImporter.GetImportLog());
+            _spaceDriveDocumentImporterCache.Add(microsoftChannelValues.SpaceDisplayName, _driveDocumentImporter);
             return _driveDocumentImporter.GetImportLog();
         }
 
