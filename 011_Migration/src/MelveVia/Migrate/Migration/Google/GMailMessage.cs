@@ -63,6 +63,7 @@ namespace MelveVia.Migrate.Migration.Google
 				MailItem = new MailItemEntry(),
 				Detail = $"Date: {message.EmailDate}, Subject: {message.InternalSubject}"
 			};
+			var needsFallbackLabel = false;
 
 			// The branches are exclusive: deprovisioning, archive structure and recoverable items
 			// take precedence, so such messages never get INBOX/SENT/DRAFT/TRASH properties here.
@@ -129,7 +130,7 @@ namespace MelveVia.Migrate.Migration.Google
 						if (!hasLabel)
 						{
 							if (!message.IsChat)
-								gmailMessage.MailItem.Labels.Add(new LabelElement("Migrated All Mail"));
+								needsFallbackLabel = true;
 						}
 					}
 				}
@@ -196,6 +197,11 @@ namespace MelveVia.Migrate.Migration.Google
 					{
 						gmailMessage.MailItem.Labels.Add(new LabelElement(label));
 					}
+				}
+
+				if (needsFallbackLabel && !gmailMessage.MailItem.Labels.Any())
+				{
+					gmailMessage.MailItem.Labels.Add(new LabelElement("Migrated All Mail"));
 				}
 
 				var replacedLabels = MessageLabelHelper.GetReplacedMessageLabels(configuration, user);
