@@ -332,11 +332,11 @@ namespace MelveVia.Migrate.Migration.Google
 
 			enabled = ooo.State == InternalOutOfOffice.OutOfOfficeState.Enabled || ooo.State == InternalOutOfOffice.OutOfOfficeState.Scheduled;
 
-			// Audience None sets both flags to false.
+			// Audience All sets both flags to false.
 			restrictToDomain = ooo.Audience == InternalOutOfOffice.ExternalAudience.KnownExternal ||
-								ooo.Audience == InternalOutOfOffice.ExternalAudience.All;
+								ooo.Audience == InternalOutOfOffice.ExternalAudience.None;
 
-			restrictToContacts = ooo.Audience == InternalOutOfOffice.ExternalAudience.All;
+			restrictToContacts = ooo.Audience == InternalOutOfOffice.ExternalAudience.KnownExternal;
 
 			_gMailSettingsApi.UpdateVacation(userName, enabled,
 				string.IsNullOrEmpty(ooo.Subject) ? "Automatic reply" : ooo.Subject,
