@@ -25,15 +25,15 @@ internal sealed class GmailLabelsManager : IGmailLabelsManager
     private readonly IRetryExecuter _retryExecuter;
     private static readonly Logger Logger = LogManager.GetLogger("GmailLabelsManager");
     /// <summary>
-    /// Static and process-wide. Each label name gets at most one dictionary refresh, however many
-    /// messages or instances ask for it.
+    /// Per instance, so per mailbox. Each label name gets at most one dictionary refresh, however many
+    /// messages ask for it.
     /// </summary>
-    private static readonly ConcurrentHashSet<string> LabelNotFoundRefreshedByLabelName = new();
+    private readonly ConcurrentHashSet<string> LabelNotFoundRefreshedByLabelName = new();
     /// <summary>
-    /// Static, so every instance in the process shares one name-to-id cache. Keys match ignoring
+    /// Per instance, so each mailbox has its own name-to-id cache. Keys match ignoring
     /// case, so "Work" and "WORK" map to one id.
     /// </summary>
-    private static readonly ConcurrentDictionary<string, string> Labels = new(StringComparer.OrdinalIgnoreCase);
+    private readonly ConcurrentDictionary<string, string> Labels = new(StringComparer.OrdinalIgnoreCase);
     private static readonly object LockObject = new();
 
     internal static readonly string[] ReservedLabelNames =
