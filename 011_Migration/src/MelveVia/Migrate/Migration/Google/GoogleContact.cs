@@ -420,9 +420,9 @@ namespace MelveVia.Migrate.Migration.Google
                         }
                         else if (googleContactIdentifier == null)
                         {
-                            // The first membership whose group was not exported ends the whole
-                            // loop, so memberships listed after it are not saved.
-                            return;
+                            // A membership whose group was not exported is skipped; later
+                            // memberships are still saved.
+                            continue;
                         }
 
                         InternalGroupMember internalGroupMember = new InternalGroupMember(this.configuration, userId)
