@@ -140,7 +140,11 @@ namespace MelveVia.Migrate.Migration.Google
               {
                 try
                 {
-                  result.Add(CreateUserConfiguration(user, parameters.Configuration));
+                  var userConfiguration = CreateUserConfiguration(user, parameters.Configuration);
+                  if (userConfiguration != null)
+                  {
+                    result.Add(userConfiguration);
+                  }
                 }
                 catch (Exception ex)
                 {
@@ -271,7 +275,7 @@ namespace MelveVia.Migrate.Migration.Google
       }
       catch (Exception ex)
       {
-        // On failure null is returned; GetUserListWithRequest then adds that null to its list.
+        // On failure null is returned; GetUserListWithRequest then skips that user.
         log.Warn(ex, "Invalid User or Email Address for: {UserPrimaryEmail}", user.PrimaryEmail);
       }
 
