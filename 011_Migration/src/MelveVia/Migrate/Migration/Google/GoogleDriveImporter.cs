@@ -228,8 +228,8 @@ namespace MelveVia.Migrate.Migration.Google
 
                 // Non-folder shared drive work is allowed one quota of threads per administrative
                 // account. With 4 threads and 3 accounts, up to 12 run at once. With an empty
-                // account queue this evaluates to 0.
-                return allowed * _administrativeUserEmails.Count;
+                // account queue a single quota is allowed.
+                return allowed * Math.Max(1, _administrativeUserEmails.Count);
             }
 
             if (crt > lrt)
@@ -746,13 +746,12 @@ namespace MelveVia.Migrate.Migration.Google
                     // Make sure if the email domain we want is not part of other string
                     int prevIndexOf = content.IndexOf(comEmail);
 
-                    // An address at index 0 is left unchanged. Only addresses found after some
-                    // preceding character are rewritten.
-                    if (prevIndexOf > 0)
+                    // Every address found in the content is rewritten, including one at index 0.
+                    if (prevIndexOf >= 0)
                     {
                         // The character before is '@', so the match sits inside a longer token. It
                         // is still rewritten, and a null replacement removes it.
-                        if (content[prevIndexOf - 1] == '@')
+                        if (prevIndexOf > 0 && content[prevIndexOf - 1] == '@')
                         {
                             string replEmail = comEmail;
                             DomainReplacer.ReplaceDomainAddreses(ref replEmail, DomainReplacementType.Comment, _configuration, null);
@@ -1272,15 +1271,15 @@ namespace MelveVia.Migrate.Migration.Google
                         deleteRequests.Add(deletePermission);
                         _logger.Debug("File: {NewFileId}, batched delete permission on file. Permission: {PermId}", newFile.Id, permission.Id);
                     }
-                }
 
-                // The 100-request flush sits outside the per-permission loop, so it runs at most
-                // once after every delete is queued; the final check below handles whatever
-                // remains, including a list with fewer than 100 deletes.
-                if (deleteRequests.Count >= 100)
-                {
-                    BatchDeletePermissions(deleteRequests, googleDriveServicePatch, newFile.Id, false);
-                    deleteRequests.Clear();
+                    // The 100-request flush sits inside the per-permission loop, so no batch
+                    // carries more than 100 deletes; the final check below handles whatever
+                    // remains, including a list with fewer than 100 deletes.
+                    if (deleteRequests.Count >= 100)
+                    {
+                        BatchDeletePermissions(deleteRequests, googleDriveServicePatch, newFile.Id, false);
+                        deleteRequests.Clear();
+                    }
                 }
             }
 
