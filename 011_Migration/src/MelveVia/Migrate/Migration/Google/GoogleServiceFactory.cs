@@ -300,12 +300,12 @@ public sealed class GoogleServiceFactory : IDisposable
     }
     
     /// <summary>
-    /// isBot, isImportMode and isAdmin change how the client is built but are not part of the key.
-    /// The first call for a given user and side decides which variant later callers receive.
+    /// isBot, isImportMode and isAdmin change how the client is built and are part of the key.
+    /// Each variant for a given user and side gets its own cache entry.
     /// </summary>
     public HangoutsChatService HangoutsService(string emailAddress, bool export, bool isBot, bool isImportMode, bool isAdmin)
     {
-        var key = $"HangoutsService-{emailAddress}-{(export ? "Export" : "Import")}".ToLowerInvariant();
+        var key = $"HangoutsService-{emailAddress}-{(export ? "Export" : "Import")}-{isBot}-{isImportMode}-{isAdmin}".ToLowerInvariant();
         lock (Lock)
         {
             if (!_serviceCache.ContainsKey(key))
