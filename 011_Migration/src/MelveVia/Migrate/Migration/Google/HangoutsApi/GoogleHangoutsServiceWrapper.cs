@@ -336,8 +336,17 @@ namespace MelveVia.Migrate.Migration.Google.HangoutsApi
             ThrowIf.Argument.IsNull(stream, nameof(stream));
 
             _logger.Debug("Uploading attachment with name {fileName} to space with id {spaceName}", fileName, spaceName);
-            // The same stream instance is handed to every attempt.
-            return await _retryExecuterBase.ExecuteAsync(() => UploadAttachmentInternal(fileName, spaceName, stream, contentType), nameof(UploadAttachmentInternal));
+            // The same stream instance is handed to every attempt, moved back to its starting
+            // position first when it can seek.
+            long startPosition = stream.CanSeek ? stream.Position : 0;
+            return await _retryExecuterBase.ExecuteAsync(() =>
+            {
+                if (stream.CanSeek)
+                {
+                    stream.Position = startPosition;
+                }
+                return UploadAttachmentInternal(fileName, spaceName, stream, contentType);
+            }, nameof(UploadAttachmentInternal));
         }
 
         public async Task<Stream> DownloadAttachment(string resourceName)
