@@ -100,7 +100,7 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
             string attachmentId, byte[] bytes, string folderName, string parentFolderId, string importName)
         {
             // get the extension from the mime type!
-            string extension = (string.IsNullOrEmpty(mimeType) ? StringUtil.GetExtensionFromMimeType(fileName) : mimeType);
+            string extension = (string.IsNullOrEmpty(mimeType) ? string.Empty : StringUtil.GetExtensionFromMimeType(mimeType));
 
             InternalDocument attachmentDocument = new InternalDocument(configuration, importName);
             attachmentDocument.Id = attachmentId;
