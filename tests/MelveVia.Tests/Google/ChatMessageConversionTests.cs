@@ -50,6 +50,16 @@ namespace MelveVia.Tests.Google
             Assert.Equal("Hi Zed Doe", Convert("<p>Hi <at id=\"0\">Zed Doe</at></p>", users, MentionOf(0, "zed@old.test")));
         }
 
+        [Fact]
+        public void A_one_row_table_and_a_second_mention_of_the_same_user_keep_their_text()
+        {
+            var users = new Dictionary<string, string> { ["ann@contoso.test"] = "111" };
+
+            Assert.Equal("*a • b • c • d • e*", Convert("<table><tr><td>a</td><td>b</td><td>c</td><td>d</td><td>e</td></tr></table>", users));
+            Assert.Equal("<users/111> and <users/111>", Convert("<p><at id=\"0\">Ann</at> and <at id=\"1\">Ann</at></p>", users,
+                MentionOf(0, "ann@contoso.test"), MentionOf(1, "ann@contoso.test")));
+        }
+
         [Theory]
         [InlineData("*bold* and _it_", true)]
         [InlineData("*bold and _it_", false)]

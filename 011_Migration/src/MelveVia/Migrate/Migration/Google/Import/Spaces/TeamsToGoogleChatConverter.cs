@@ -256,7 +256,7 @@ public static class TeamsToGoogleChatConverter
 
             var text = node.InnerText?.Trim() ?? "";
 
-            if (email == currentEmail && currentGroup.Any())
+            if (email == currentEmail && currentGroup.Any() && AreAdjacentMentionNodes(currentGroup.Last(), node))
             {
                 // Same email, add to current group
                 currentGroup.Add(node);
@@ -292,6 +292,20 @@ public static class TeamsToGoogleChatConverter
         }
 
         return mentionGroups;
+    }
+
+    /// <summary>
+    /// Checks whether two mention nodes are separated only by whitespace
+    /// </summary>
+    private static bool AreAdjacentMentionNodes(HtmlNode previous, HtmlNode next)
+    {
+        var sibling = previous.NextSibling;
+        while (sibling != null && sibling.NodeType == HtmlNodeType.Text &&
+               string.IsNullOrWhiteSpace(HtmlEntity.DeEntitize(sibling.InnerText)))
+        {
+            sibling = sibling.NextSibling;
+        }
+        return sibling == next;
     }
 
     /// <summary>
@@ -528,7 +542,7 @@ public static class TeamsToGoogleChatConverter
         var sectionIndex = 0;
 
         // Protect list-formatted tables
-        text = Regex.Replace(text, @"(\*Row \d+:\*(?:\n(?:\*•[^\n]*\*[^\n]*|[^\n]*)*)*(?:\n|$))",
+        text = Regex.Replace(text, @"(\*Row \d+:\*(?:\n(?:\*•[^\n]*|  [^\n]*))*(?:\n|$))",
             match =>
             {
                 var placeholder = $"{{PROTECTED_TABLE_SECTION_{sectionIndex}}}";
@@ -550,7 +564,7 @@ public static class TeamsToGoogleChatConverter
             RegexOptions.Singleline);
 
         // Protect bullet-separated text tables
-        text = Regex.Replace(text, @"((?:\*[^*\n]*\*\n)?(?:[^*\n]*•[^\n]*\n){2,})",
+        text = Regex.Replace(text, @"((?:\*[^*\n]*\*\n)?(?:(?![ \t]*• )[^*\n]*•[^\n]*\n){2,})",
             match =>
             {
                 var placeholder = $"{{PROTECTED_TEXT_TABLE_{sectionIndex}}}";
@@ -625,7 +639,7 @@ public static class TeamsToGoogleChatConverter
         string formattedTable;
 
         // Use list format for complex tables or long content
-        if (isComplexTable || hasLongContent)
+        if ((isComplexTable || hasLongContent) && tableData.Count > 1)
         {
             _logger.Info("Using FormatAsListTable");
             formattedTable = FormatAsListTable(tableData);
@@ -1307,7 +1321,7 @@ public static class TeamsToGoogleChatConverter
         html = Regex.Replace(html, @"<(?:b|strong)[^>]*>(.*?)</(?:b|strong)>",
             match => $"*{match.Groups[1].Value.Trim()}*", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
-        html = Regex.Replace(html, @"<(?:i|em)[^>]*>(.*?)</(?:i|em)>",
+        html = Regex.Replace(html, @"<(?:i|em)\b[^>]*>(.*?)</(?:i|em)>",
             match => $"_{match.Groups[1].Value.Trim()}_", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
         html = Regex.Replace(html, @"<(?:s|strike|del)[^>]*>(.*?)</(?:s|strike|del)>",
