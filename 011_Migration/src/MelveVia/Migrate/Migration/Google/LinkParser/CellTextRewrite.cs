@@ -53,7 +53,7 @@ public sealed class CellTextRewrite
             {
                 // Strict containment — clamp to end of new text so the caller lands
                 // just past the rewritten link rather than mid-span.
-                return Math.Min(oldIndex + delta, replacement.Start + delta + replacement.NewText.Length);
+                return replacement.Start + delta + replacement.NewText.Length;
             }
         }
         return oldIndex + delta;
