@@ -51,7 +51,7 @@ namespace MelveVia.Migrate.Migration.Google.LinkParser
 
         // Candidate URL match for scanning HTML/plain text. Stops at whitespace and common terminators.
         internal static readonly Regex UrlInTextPattern = new Regex(
-            @"https?://(?:docs|drive|script)\.google\.com/[^\s""'\)>\],;`|{}*。，「」]+",
+            @"https?://(?:docs|drive|script)\.google\.com/(?:&amp;|[^\s""'\)>\],;`|{}*。，「」])+",
             RegexOptions.Compiled);
 
         /// <summary>
