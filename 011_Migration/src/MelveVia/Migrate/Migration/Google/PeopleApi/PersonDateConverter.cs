@@ -21,9 +21,9 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
                     Year = result.Year
                 };
 
-                // A parsed string without a year yields year 1, which is stored as "no year"
-                // rather than as a real year.
-                if (value.Year == 1)
+                // A parsed string without a year yields year 1, or the current year when it gives
+                // only month and day; either is stored as "no year" rather than as a real year.
+                if (value.Year == 1 || (value.Year == DateTime.Now.Year && !date.Contains(value.Year.ToString())))
                 {
                     value.Year = null;
                 }
