@@ -83,7 +83,7 @@ public class GoogleTakeoutDocumentExporter : ItemExporterBase, IGoogleTakeoutDoc
 
             // The id is the path plus "_folder" plus the import name unless the path is already
             // mapped, for example "a/b" for user u becomes "a/b_folderu".
-            var thisHash = GetFolderId(folderPath);
+            var thisHash = GetFolderId(cleanedFolderPath.TrimEnd('/'));
             var shortId = StringUtil.SHA1(thisHash);
 
             // The check uses the raw path, while the split uses the path with its separator
