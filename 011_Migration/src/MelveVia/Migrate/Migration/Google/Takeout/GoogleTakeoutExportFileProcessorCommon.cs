@@ -50,6 +50,15 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
 
                 VerifyGoogleTakeoutExportFileIntegrityOrThrow(bucketItem, exportFile);
             }
+            catch
+            {
+                if (!disposeStreamOnDownloadCompletion)
+                {
+                    exportFile.Stream.Dispose();
+                }
+
+                throw;
+            }
             finally
             {
                 // Disposal happens in finally, so with the flag set the stream is closed and

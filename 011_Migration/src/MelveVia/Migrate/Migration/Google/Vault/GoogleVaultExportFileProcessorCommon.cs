@@ -72,7 +72,15 @@ namespace MelveVia.Migrate.Migration.Google.Vault
 
             var destFile = CreateVaultExportFileEntry(export, file);
 
-            storageService.DownloadFileAndLogProgress(file.BucketName, file.ObjectName, destFile.Stream);
+            try
+            {
+                storageService.DownloadFileAndLogProgress(file.BucketName, file.ObjectName, destFile.Stream);
+            }
+            catch
+            {
+                destFile.Stream.Dispose();
+                throw;
+            }
 
             LogFileDownload(export, file, destFile);
 
