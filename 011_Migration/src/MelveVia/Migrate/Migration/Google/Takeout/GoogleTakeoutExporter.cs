@@ -119,8 +119,8 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
     }
 
     /// <summary>
-    /// Used when collaborators are supplied from outside; this overload sets no temp path and no
-    /// document destination processor.
+    /// Used when collaborators are supplied from outside; this overload sets no document
+    /// destination processor.
     /// </summary>
     public GoogleTakeoutExporter(
       Configuration configuration,
@@ -150,6 +150,10 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
       var userName = this.userConfiguration.ExportName;
       this.exportAsUserEmail = EmailAddressUtil.GetEmail(userName, domain);
       this._mutexName = CreateExclusiveMutexName(this.configuration, userName);
+      this.localTempFilePath = this.ResolveTempFilePath(
+        string.IsNullOrEmpty(this.configuration.GoogleTakeoutTemporaryLocalStorageExport)
+          ? Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "t")
+          : this.configuration.GoogleTakeoutTemporaryLocalStorageExport);
     }
 
     public void Dispose()
