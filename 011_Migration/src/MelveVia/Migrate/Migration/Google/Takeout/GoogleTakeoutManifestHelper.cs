@@ -177,7 +177,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
 		{
 			return parent.ChildNodes.Where(
 				nd => nd.HasClass("extracted-folder") || 
-				(nd.HasClass("extracted-child") && nd.HasClass("extracted-file-name")));
+				nd.HasClass("extracted-child"));
 		}
 
 		private static string GetExtractedFileName(HtmlNode node)
