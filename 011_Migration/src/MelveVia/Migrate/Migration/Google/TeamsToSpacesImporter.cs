@@ -593,7 +593,7 @@ namespace MelveVia.Migrate.Migration.Google
         // mapping or with a failed finalize is reported and skipped.
         foreach (ChannelModel channel in MicrosoftTeamGoogleSpaceHelper.OrderChannels(group.Team.Channels))
         {
-          bool isSenderMemberPermissionsNeeded = string.Equals(channel.MembershipType, "Private", StringComparison.OrdinalIgnoreCase) || string.Equals(channel.MembershipType, "Private", StringComparison.OrdinalIgnoreCase);
+          bool isSenderMemberPermissionsNeeded = string.Equals(channel.MembershipType, "Private", StringComparison.OrdinalIgnoreCase) || string.Equals(channel.MembershipType, "Shared", StringComparison.OrdinalIgnoreCase);
           if (!_sourceChannelToSpaceMapping.TryGetValue(channel.Id, out string value))
           {
             string message = "Unable to resolve mapping between source channel with Id " + channel.Id + " and destination Space. Cannot finalize Space";
@@ -775,6 +775,12 @@ namespace MelveVia.Migrate.Migration.Google
             if (exception.Message.Contains("This Chat app is not a member of this space"))
             {
               space = _botServiceWrapper.GetSpace(value, false);
+            }
+            else if (exception.HttpStatusCode != System.Net.HttpStatusCode.NotFound)
+            {
+              // A space that is no longer found is created again below; any other error ends
+              // this channel, so no second space is made for it.
+              throw;
             }
           }
         }
