@@ -401,7 +401,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                                 mUserStatistics,
                                 mUserConfiguration,
                                 DocumentLocationType.Document);
-                            mMonitor.ProcessStoredIds(mUserStatistics, MessageType.ProvisionUserOneDriveFolders, null);
+                            mMonitor?.ProcessStoredIds(mUserStatistics, MessageType.ProvisionUserOneDriveFolders, null);
 
                             // Restricts the drive search to files the user owns. An empty
                             // configured term gives "owner:me" alone.
@@ -701,7 +701,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
                         mLog.Error(ex, message);
                         throw new IOException(message);
                     }
-                    catch (Exception ex)
+                    catch (Exception ex) when (!(ex is ThreadJoinTimeoutIsOverException) && !(ex.InnerException is FailMigrationException))
                     {
                         mLog.Error(ex);
                     }
