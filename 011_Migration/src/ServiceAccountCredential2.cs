@@ -127,9 +127,13 @@ internal sealed class ServiceAccountCredential2 : IGoogleHttpHandler, IHttpExecu
             if (GetToken() is not null)
             {
                 // Refresh only if the rejected request carried the current token; if another
-                // worker already replaced it, returning false skips a second fetch for the same
-                // 401.
+                // worker already replaced it, returning true retries with the current token and
+                // skips a second fetch for the same 401.
                 sameAccessToken = GetToken().AccessToken == AccessMethod.GetAccessToken(args.Request);
+                if (!sameAccessToken)
+                {
+                    return true;
+                }
             }
 
             if (sameAccessToken && await TryRefreshAccessTokenAsync(args.CancellationToken, false).ConfigureAwait(false))
