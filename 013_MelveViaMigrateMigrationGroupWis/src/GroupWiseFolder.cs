@@ -633,7 +633,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 
 					var itemResult =
 						ItemExporterBase.GetItemResultExport(_configuration, messageId, _userId, itemExporter.MessageType);
-					itemResult.Details = $"Date: {groupwiseMessage.CreationDate}, Subject: {groupwiseMessage.Subject.PlainText}";
+					itemResult.Details = $"Date: {groupwiseMessage.CreationDate}, Subject: {groupwiseMessage.Subject?.PlainText}";
 
 					try
 					{
