@@ -136,9 +136,9 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                 {
                                     if (!string.IsNullOrEmpty(po))
                                     {
-                                        // For a resource, the object reference is only the post
-                                        // office name, not the dotted triple used for users.
-                                        user.ObjectRef = po;
+                                        // For a resource, the object reference uses the same
+                                        // dotted triple as for users.
+                                        user.ObjectRef = userId + "." + po + "." + domain;
                                     }
                                     else { user.ObjectRef = string.Empty; }
                                     user.ObjectType = UserType.CalendarResource;
