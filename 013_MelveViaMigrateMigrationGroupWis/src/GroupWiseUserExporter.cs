@@ -894,7 +894,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                 {
                     try
                     {
-                        if ((sentItemsFolder.ObjType == FolderTypeConstants.olDefaultFolderTrash) && AllowFolderMigration(folderPath, bSentInsideMailbox,true))
+                        if ((sentItemsFolder.ObjType != FolderTypeConstants.olDefaultFolderTrash) && AllowFolderMigration(folderPath, bSentInsideMailbox,true))
                         {
                             _logger.Debug("Processing folder name: {FolderName}", folderPath);
                             statistics.UpdateStatus(string.Format("Processing mail ('{0}')", folderPath), MigrationState.Processing);
