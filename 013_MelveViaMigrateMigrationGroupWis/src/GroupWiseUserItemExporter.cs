@@ -123,7 +123,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                         else if( defaultSignature.Type == Interop.GroupwareTypeLibrary.SignatureTypeConstants.egwSignatureTypeASCII )
                         {
                             // An ASCII signature only fills textSig and leaves htmlSig empty. The
-                            // save check below therefore skips plain-text-only signatures.
+                            // save check below accepts either one.
                             textSig = Encoding.UTF8.GetString( defaultSignature.Body );
                         }
 
@@ -138,7 +138,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                             throw new GroupWiseExporterException($"Signatures longer than 2000 characters cannot be migrated");
                         }
 
-                        if (!string.IsNullOrEmpty(htmlSig))
+                        if (!string.IsNullOrEmpty(htmlSig) || !string.IsNullOrEmpty(textSig))
                         {
                             // AutoAddSignature is stored as the string "True" or "False". It is
                             // true only when the display flag is set to auto-display on all items.
@@ -210,7 +210,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                     _logger.Debug("Item with id '{ItemId}' has already been migrated, skipping", itemId);
                                     ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemId, _userId, MessageType.eSigned, true, true, "Already Migrated");
                                     // Only this delegate is skipped. The filter export below
-                                    // returns on a history hit instead.
+                                    // skips single actions the same way.
                                     continue;
                                 }
                             }
@@ -389,10 +389,9 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                     {
                                         _logger.Debug("Item with id '{ItemId}' has already been migrated, skipping", itemId);
                                         ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, itemId, _userId, MessageType.eSigned, true, true, "Already Migrated");
-                                        // A single history hit ends the whole filter export for
-                                        // this user. Every later rule and action is skipped, and
-                                        // only this item gets a result.
-                                        return;
+                                        // Only this action is skipped. Later rules and actions
+                                        // are still exported.
+                                        continue;
                                     }
                                 }
 
