@@ -118,7 +118,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
                     // Owners are dropped from the member list so each person appears once; owners
                     // are then appended after plain members, so an owner who is also a member is
                     // kept only with owner standing.
-                    members = members.Where(s => ownerMembers.All(item => item.MemberId != s.MemberId)).ToList();
+                    members = members.Where(s => ownerMembers == null || ownerMembers.All(item => item.MemberId != s.MemberId)).ToList();
                     groupMembers.AddRange(members);
                 }
                 else
@@ -508,7 +508,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
             teamModel.MessagingSettings = new MessagingSettingsModel()
             {
                 AllowChannelMentions = team.MessagingSettings.AllowChannelMentions,
-                AllowOwnerDeleteMessages = team.MessagingSettings.AllowUserDeleteMessages,
+                AllowOwnerDeleteMessages = team.MessagingSettings.AllowOwnerDeleteMessages,
                 AllowTeamMentions = team.MessagingSettings.AllowTeamMentions,
                 AllowUserDeleteMessages = team.MessagingSettings.AllowUserDeleteMessages,
                 AllowUserEditMessages = team.MessagingSettings.AllowUserEditMessages
