@@ -91,7 +91,12 @@ public class TeamChannelTabBuilder : ITeamChannelTabBuilder
         if (IsConvertableApp(sourceTab.TeamsAppId))
         {
             // need to decode the JSON Url 
-            dynamic jObject = JObject.Parse(HttpUtility.UrlDecode(sourceTab.TabConfiguration.ContentUrl).Split("&topic=", StringSplitOptions.RemoveEmptyEntries)[1]);
+            var topicParts = HttpUtility.UrlDecode(sourceTab.TabConfiguration.ContentUrl).Split("&topic=", StringSplitOptions.RemoveEmptyEntries);
+            if (topicParts.Length < 2)
+            {
+                return null;
+            }
+            dynamic jObject = JObject.Parse(topicParts[1]);
             string fileJson = jObject.FileId;
 
             fileJson = HttpUtility.UrlDecode(fileJson);
