@@ -189,15 +189,15 @@ public class TeamPlannerExporter : ITeamPlannerExporter
     }
 
     /// <summary>
-    /// A tab belongs to the plan when its EntityId contains the plan id framed by "?planId=" on
-    /// both sides. For example, plan "abc" matches an EntityId containing "?planId=abc?planId=". A
+    /// A tab belongs to the plan when its EntityId contains the plan id preceded by "?planId=".
+    /// For example, plan "abc" matches an EntityId containing "?planId=abc". A
     /// null configuration or empty EntityId never matches.
     /// </summary>
     private bool IsTabChannelPlanner(TeamsTab tab, string plannerId)
     {
         if (tab.Configuration != null &&
             !string.IsNullOrEmpty(tab.Configuration.EntityId) &&
-            tab.Configuration.EntityId.Contains($"?planId={plannerId}?planId="))
+            tab.Configuration.EntityId.Contains($"?planId={plannerId}"))
         {
             return true;
         }
