@@ -13,7 +13,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
 {
     /// <summary>
     /// Creates, reads and writes the metadata list on one site. Titles already resolved are cached
-    /// per instance, and the cache is never cleared, including after RemoveList.
+    /// per instance, and RemoveList drops the titles that map to the removed list.
     /// </summary>
     public class TeamMetadataManager : ITeamMetadataManager
     {
@@ -356,8 +356,14 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
         public void RemoveList(string listId)
         {
             _logger.Trace("Start call: {0}", listId);
-            // Deletes the list through Graph but leaves its title in the cache.
+            // Deletes the list through Graph and drops any cached title that maps to it.
             _graphservice.Sites.RemoveSiteSharePointList(_graphSiteId, listId);
+            foreach (string title in _fsListNameztoIds
+                .Where(kv => string.Equals(kv.Value, listId, StringComparison.OrdinalIgnoreCase))
+                .Select(kv => kv.Key).ToList())
+            {
+                _fsListNameztoIds.Remove(title);
+            }
         }
     }
 }
