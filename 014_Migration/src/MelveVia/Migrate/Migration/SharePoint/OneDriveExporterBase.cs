@@ -424,11 +424,12 @@ namespace MelveVia.Migrate.Migration.SharePoint
             {
                 // A library-root folder matches a destination either when that destination sits
                 // directly under the destination root, or when its parent is the cached
-                // destination of the synthetic library folder. Both lookups rely on the root id
-                // being seeded in PersistFailedItemParentsInOrder before this is called.
+                // destination of the synthetic library folder. The second lookup uses the root id
+                // seeded in PersistFailedItemParentsInOrder, when it was seeded.
                 if (isLibraryRoot &&
                     (destination.IsUnderDestinationRoot ||
-                     _destinationFolderIdsBySource[BuildDestinationFolderId()] == destination.DestinationParentId))
+                     (_destinationFolderIdsBySource.TryGetValue(BuildDestinationFolderId(), out var rootDestinationId) &&
+                      rootDestinationId == destination.DestinationParentId)))
                 {
                     _destinationFolderIdsBySource[parentItem.UniqueId] = destination.DestinationId;
                     return true;
@@ -1277,6 +1278,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                 SiteId = _sharePointSiteId,
                 Created = sourceList.Created,
             };
+            _listServerRelativeUrl = sourceList.ServerRelativeUrl;
 
             var getItemArgs = new GetItemArgs(_listDetail.Id, _oneDriveServiceReader.Config.AuthenticateUrl)
             {
