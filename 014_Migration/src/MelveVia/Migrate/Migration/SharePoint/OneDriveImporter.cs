@@ -63,6 +63,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
         /// </summary>
         public void ProcessDocuments(IUserStatistics statistics, List<string>? ids, Action<Exception> threadExceptionCallback, DisposableStreamGetter streamGetterGetter, bool foldersOnly, GetRefreshedSourceFileHash refreshFileHash, bool isManagedBatch = false)
         {
+            var startedThreadCount = 0;
             try
             {
                 logger.Debug("Loading {count} document records", ids?.Count ?? 0);
@@ -79,7 +80,6 @@ namespace MelveVia.Migrate.Migration.SharePoint
                 // Written by whichever worker fails; a later failure overwrites an earlier one, so
                 // only the last one seen is rethrown.
                 Exception? fileThreadException = null;
-                var startedThreadCount = 0;
                 if (foldersOnly)
                 {
                     try
@@ -186,6 +186,11 @@ namespace MelveVia.Migrate.Migration.SharePoint
             }
             catch (Exception ex)
             {
+                // Tasks already started still finish before the failure is reported.
+                while (startedThreadCount > 0)
+                {
+                    Thread.CurrentThread.Join(100);
+                }
                 logger.Error(ex, "ProcessDocuments Failed {message}", ex.Message);
                 // A FailMigrationException goes to the callback unwrapped so callers can tell it
                 // apart from ordinary failures.
