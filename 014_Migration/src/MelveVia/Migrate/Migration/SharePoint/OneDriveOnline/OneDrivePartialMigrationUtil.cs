@@ -150,11 +150,11 @@ namespace MelveVia.Migrate.Migration.SharePoint.OneDriveOnline
                 foreach (var doc in foldersToCreate)
                 {
                     // A parent is resolved through its full-path key, so "A\B" becomes the parent
-                    // of "A\B\C". The parent's OriginalLocation (the path), not its Id, is stored.
+                    // of "A\B\C". The parent's Id is stored.
                     if (doc.Value.FolderNames != null && doc.Value.FolderNames.Any() &&
                         foldersToCreate.TryGetValue(doc.Value.FolderNames.First(), out var parentFolder))
                     {
-                        doc.Value.ParentFolders = [parentFolder.OriginalLocation];
+                        doc.Value.ParentFolders = [parentFolder.Id];
                         logger.Trace("{docName}: updated with parent {parentFolder}", doc.Value.FileName, parentFolder.OriginalLocation);
                     }
                     // A root folder has FolderNames null and keeps its initial ParentFolders. This
