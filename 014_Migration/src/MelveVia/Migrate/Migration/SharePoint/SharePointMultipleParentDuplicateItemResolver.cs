@@ -77,8 +77,8 @@ namespace MelveVia.Migrate.Migration.SharePoint
                     duplicateOriginalLocationItem.Document.Title = fileName;
                     duplicateOriginalLocationItem.Document.FileName = fileName;
                     // For example, "/lib/a/file.txt" gives parts lib, a and file.txt. Skip(1)
-                    // drops "lib", and the result is "a/!/file.txt/!/file.txt".
-                    duplicateOriginalLocationItem.Path = string.Join("/!/", parts.Skip(1)) + "/!/" + fileName;
+                    // drops "lib", and the result is "a/!/file.txt".
+                    duplicateOriginalLocationItem.Path = string.Join("/!/", parts.Skip(1).Take(parts.Length - 2)) + "/!/" + fileName;
                     duplicateOriginalLocationItem.Path = duplicateOriginalLocationItem.Path.EnsureStartsWithSlash();
                     originalSource.Add(new PathInternalDocument(duplicateOriginalLocationItem.Path, duplicateOriginalLocationItem.Document));
                 }
