@@ -120,6 +120,10 @@ namespace MelveVia.Migrate.Migration.SharePoint
             // A null or empty siteUrl stops the call before anything is queued or fetched.
             ThrowIf.Argument.IsEmpty(siteUrl, nameof(siteUrl));
             var users = new List<UserConfiguration>();
+            teamSites.Clear();
+            sitePermissions.Clear();
+            sitePermissionsWithGroups.Clear();
+            teamSitesWhereUserHasPermissions.Clear();
 
             if (cancellationToken != null)
             {
@@ -251,11 +255,11 @@ namespace MelveVia.Migrate.Migration.SharePoint
             if (!string.IsNullOrEmpty(personProperties))
             {
                 _logger.Trace("****The info from the site: {0}", personProperties);
-                // The prefix check is case-insensitive, but Substring(18) cuts a fixed 18
-                // characters no matter where the prefix is found.
+                // The prefix check is case-insensitive, and the value is cut right after the
+                // prefix wherever it is found.
                 if (personProperties.IndexOf("i:0#.w|", StringComparison.OrdinalIgnoreCase) != -1)
                 {
-                    personProperties = personProperties.Substring(18);
+                    personProperties = personProperties.Substring(personProperties.IndexOf("i:0#.w|", StringComparison.OrdinalIgnoreCase) + 7);
                     // The config is replaced only when the trimmed value differs from the email;
                     // otherwise the original instance is returned.
                     if (!string.Equals(personProperties, oneDriveConfig.UserEmail,
@@ -408,8 +412,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                                                                  StringComparison.OrdinalIgnoreCase))
                             {
                                 _logger.Debug("Found admin Id {0} - {1}", id, email);
-                                // Dictionary.Add throws if an id appears twice, including on a
-                                // second run on the same instance.
+                                // Dictionary.Add throws if an id appears twice within one run.
                                 teamSites.Add(id, email);
                                 GetGroupsFromSite(id);
                             }
