@@ -36,7 +36,7 @@ internal sealed class SharePointOneDriveReader : OneDriveExporter3, ISharePointR
 		bool flag = false;
 		// Versions below 16 are refused for SharePointToIEW and SPAgenticAI. Major version 15 is
 		// also refused for every platform except SharePointToSeamless.
-		if ((result.Major < 16 && (_configuration.MigrationPlatform == MigrationPlatformExport.SharePointToIEW || _configuration.MigrationPlatform == MigrationPlatformExport.SPAgenticAI)) || (result.Major == 15 && _configuration.MigrationPlatform != MigrationPlatformExport.SharePointToSeamless))
+		if (result != null && ((result.Major < 16 && (_configuration.MigrationPlatform == MigrationPlatformExport.SharePointToIEW || _configuration.MigrationPlatform == MigrationPlatformExport.SPAgenticAI)) || (result.Major == 15 && _configuration.MigrationPlatform != MigrationPlatformExport.SharePointToSeamless)))
 		{
 			flag = true;
 		}
