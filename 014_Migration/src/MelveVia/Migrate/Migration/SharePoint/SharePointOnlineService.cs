@@ -194,7 +194,7 @@ public partial class SharePointOnlineService : SharePointOnlineServiceBase, ISha
                 // A ForceMigration result always creates the folder. Otherwise, a folder that
                 // already exists is reused, its permissions are resolved, it is patched if
                 // configured, and it is reported as imported.
-                if (!sharePointPathResult.ForceMigration && _sharePointPathManager.TryGetFolderFileByOriginalLocation(orderedFolderMap, out InternalSharePointItemImport internalSharePointItemImport))
+                if (!sharePointPathResult.ForceMigration && _sharePointPathManager.TryGetFolderFileByOriginalLocation(pathDocument.Value, out InternalSharePointItemImport internalSharePointItemImport))
                 {
                     ProcessedFoldersIds.Add(pathDocument.Value.OriginalLocation);
 
