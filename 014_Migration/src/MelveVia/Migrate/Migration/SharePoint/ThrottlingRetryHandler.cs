@@ -219,6 +219,7 @@ internal partial class ThrottlingRetryHandler
 				if (ex is WebException exception)
 				{
 					HandleWebException(url, retryCount, exception, null, null, null);
+					exception.Response?.Close();
 				}
 				return FetchHeaderValue(url, retryCount);
 			}
