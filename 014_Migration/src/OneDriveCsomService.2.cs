@@ -317,7 +317,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
             using var clientContext = GetSharePointContext(args.SiteUrl);
             if (!Guid.TryParse(args.ListUniqueId, out var listId)) throw new Exception("ListUniqueId is not a valid Guid");
             var list = clientContext.Web.Lists.GetById(listId);
-            var listItem = ConfigurationResolver.IsSharePointOnPremise ? list.GetItemById(args.ListItemId) : list.GetItemByUniqueId(args.UniqueId);
+            var listItem = ConfigurationResolver.IsSharePointOnPremise || args.UniqueId == Guid.Empty ? list.GetItemById(args.ListItemId) : list.GetItemByUniqueId(args.UniqueId);
             clientContext.Load(listItem, CsomExpressionHelper.CreateListItemLoadExpressions(ConfigurationResolver.Configuration, null, args.IncludeDescriptionColumn));
             clientContext.ExecuteQuery();
             UpdateThrottlingState(false);
@@ -336,7 +336,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 
             // This payload error is treated as a sign the description column cannot be loaded; the
             // call is repeated without it and without consuming a retry.
-            if (ex.Message.Contains("The expected property is missing from the payload"))
+            if (args.IncludeDescriptionColumn && ex.Message.Contains("The expected property is missing from the payload"))
             {
                 args.IncludeDescriptionColumn = false;
                 item = ProcessItemById(args);
