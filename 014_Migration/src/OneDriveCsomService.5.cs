@@ -191,8 +191,8 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 
     /// <summary>
     /// Queues every add or update on one context and sends them in a single ExecuteQuery, so a
-    /// failure there retries the whole batch. Items already written before the failure are written
-    /// again.
+    /// web failure there retries the whole batch. A server error is not retried, because items
+    /// before it may already have been written.
     /// </summary>
     public void BulkInsertListItems(string subSite, Guid libraryId, List<List<KeyValuePair<string, string>>> items, bool upsert = false, int retryCount = 0)
     {
@@ -276,11 +276,11 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         catch (Exception ex)
         {
             LogError(ex);
-            if (retryCount < ConfigurationResolver.RetryCount)
+            if (retryCount < ConfigurationResolver.RetryCount && !(ex is ServerException))
             {
                 retryCount++;
 
-                // Non-web failures retry immediately with no delay.
+                // Other non-web failures retry immediately with no delay.
                 BulkInsertListItems(subSite, libraryId, items, upsert, retryCount);
                 return;
             }

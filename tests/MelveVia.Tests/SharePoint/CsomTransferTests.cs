@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -53,7 +54,7 @@ namespace MelveVia.Tests.SharePoint
 
         // An on-premises export connection, so the context is opened with the resolver's
         // credentials and no token.
-        private static IOneDriveCsom CreateCsom()
+        private static IOneDriveCsom CreateCsom(int retries = 0)
         {
             var configuration = new Configuration
             {
@@ -61,6 +62,7 @@ namespace MelveVia.Tests.SharePoint
                 SharePointOnPremiseAdminNameExport = "admin",
                 SharePointOnPremiseAdminPasswordExport = "password",
                 SharePointOnPremiseDomainNameExport = "contoso",
+                SharePointOnPremiseRetryCountExport = retries,
             };
             var resolver = new ConfigurationResolver(configuration, Direction.Export);
             // The service is internal; the factory creates it the same way, from the resolver.
@@ -89,6 +91,21 @@ namespace MelveVia.Tests.SharePoint
             using var stream = csom.DownloadFileFromSharePoint(site, export, UserType.User, null);
             using var reader = new StreamReader(stream);
             Assert.Equal("quarterly figures", reader.ReadToEnd());
+        }
+
+        [Fact]
+        public void A_list_batch_that_fails_at_the_server_after_adding_an_item_is_not_sent_again()
+        {
+            var csom = CreateCsom(retries: 2);
+            var list = csom.CreateSharePointList(_siteUrl, "Mappings", false, 100, false, false);
+            var batch = new List<List<KeyValuePair<string, string>>>
+            {
+                new() { new("Title", "new") },
+                new() { new("ID", "999"), new("Title", "gone") },
+            };
+
+            Assert.ThrowsAny<Exception>(() => csom.BulkInsertListItems(_siteUrl, list.Id, batch, true));
+            Assert.Single(csom.ReadListItems(_siteUrl, list.Id, new List<string> { "Title" }));
         }
     }
 }
