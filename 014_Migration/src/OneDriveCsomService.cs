@@ -457,7 +457,8 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                             // Groups are cached for the lifetime of this service so that files
                             // sharing one link group cost a single round trip. The cache is never
                             // cleared, so membership changes after the first load are not seen.
-                            var spGroup = cachedGroups.FirstOrDefault(dcg => dcg != null && dcg.Id == sga.Member.Id);
+                            var spGroup = cachedGroups.FirstOrDefault(dcg => dcg != null && dcg.Id == sga.Member.Id
+                                && dcg.Context != null && string.Equals(dcg.Context.Url, ctx.Url, StringComparison.OrdinalIgnoreCase));
                             if (spGroup == null)
                             {
                                 spGroup = ctx.Web.SiteGroups.GetById(sga.Member.Id);
