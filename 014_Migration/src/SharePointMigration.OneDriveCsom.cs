@@ -93,22 +93,37 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
             using var clientContext = GetSharePointContext(adminSiteUrl);
             var tenant = new Tenant(clientContext);
 
-            var siteCollectionsToList = ConfigurationResolver.Configuration.MigrationPlatform == MigrationPlatformExport.SharePointFromXml
+            var fromXml = ConfigurationResolver.Configuration.MigrationPlatform == MigrationPlatformExport.SharePointFromXml;
+            var siteCollectionsToList = fromXml
                 ? tenant.GetSitePropertiesFromSharePoint("Type -ne 'RedirectSite#0'", true)
                 : tenant.GetSiteProperties(0, true);
 
-            clientContext.Load(siteCollectionsToList);
-            clientContext.ExecuteQuery();
-
-            if (siteCollectionsToList != null && siteCollectionsToList.Count > 0)
+            while (siteCollectionsToList != null)
             {
-                siteCollections.AddRange(siteCollectionsToList
-                    .Where(site => !IsSpecialSite(site))
-                    .Select(site => new SitePropertiesCsom
-                    {
-                        Title = site.Title,
-                        Url = site.Url
-                    }));
+                clientContext.Load(siteCollectionsToList);
+                clientContext.ExecuteQuery();
+
+                if (siteCollectionsToList.Count > 0)
+                {
+                    siteCollections.AddRange(siteCollectionsToList
+                        .Where(site => !IsSpecialSite(site))
+                        .Select(site => new SitePropertiesCsom
+                        {
+                            Title = site.Title,
+                            Url = site.Url
+                        }));
+                }
+
+                if (fromXml)
+                {
+                    var nextIndex = siteCollectionsToList.NextStartIndexFromSharePoint;
+                    siteCollectionsToList = string.IsNullOrEmpty(nextIndex) ? null : tenant.GetSitePropertiesFromSharePoint(nextIndex, true);
+                }
+                else
+                {
+                    var nextIndex = siteCollectionsToList.NextStartIndex;
+                    siteCollectionsToList = nextIndex > 0 ? tenant.GetSiteProperties(nextIndex, true) : null;
+                }
             }
         }
         catch (Exception exc)

@@ -48,6 +48,11 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
             .Skip(_startIndex)
             .Select(site => new SiteProperties(Context, site))
             .ToList();
+
+        // Every site from the start index is in this one page, so none follows.
+        public int NextStartIndex => -1;
+
+        public string NextStartIndexFromSharePoint => null;
     }
 
     public class SpoOperation : ClientObject
