@@ -584,6 +584,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
     /// <param name="args"></param>
     public void ProcessChatMessages(MicrosoftTeamChannelMessageArgs args, bool isTeamFinalized)
     {
+        string metadataListItemId = null;
         try
         {
             ThrowIf.Argument.IsNull(args);
@@ -624,7 +625,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
             Logger.Debug("Using {0} and {1} for file messages list", sourceName, metadataListName);
 
             _teamMetadataManager.SetUpMetadata(metadataListName);
-            var metadataListItemId = _teamMetadataManager.GetMetadataIdByListTitle(metadataListName);
+            metadataListItemId = _teamMetadataManager.GetMetadataIdByListTitle(metadataListName);
 
             SetupMessageHistoryMetadata(metadataListItemId);
 
@@ -732,6 +733,15 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
                             {
                                 mappedBuilder.ReplyToId = adjustedReplyTo;
                             }
+                            else
+                            {
+                                var existingParent = _existingMappings.FirstOrDefault(x => x.TeamMetadataItemType == TeamMetadataItemType.Message
+                                    && string.Equals(x.TeamMetadataSourceId, mappedBuilder.ReplyToId, StringComparison.InvariantCultureIgnoreCase));
+                                if (existingParent != null)
+                                {
+                                    mappedBuilder.ReplyToId = existingParent.TeamMetadataDestinationId;
+                                }
+                            }
 
                             var chatMessageResult = _graphHelper.Teams.CreateChannelMessageInMigrationMode(groupId, mappedChannelId, mappedBuilder, true);
 
@@ -752,13 +762,28 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
 
             // All message mappings collected across every chat id are written in one update at the
             // end. If an exception escapes before this line, the outer catch logs it and the
-            // queued mappings are not saved. The buffer is also not cleared in that case.
+            // finally block saves the queued mappings and clears the buffer.
             _teamMetadataManager.UpdateMetadata(metadataListItemId, _adjustedMappings, false);
             _adjustedMappings.Clear();
         }
         catch (Exception ex)
         {
             Logger.Error(ex, "Fatal error occurred uploading message. " + ex.Message);
+        }
+        finally
+        {
+            if (_adjustedMappings.Count > 0 && metadataListItemId != null)
+            {
+                try
+                {
+                    _teamMetadataManager.UpdateMetadata(metadataListItemId, _adjustedMappings, false);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex, "Failed to save message mappings. " + ex.Message);
+                }
+            }
+            _adjustedMappings.Clear();
         }
     }
 
