@@ -135,10 +135,7 @@ public partial class PrimaryMigrationServiceClient : BaseServiceClient, IPrimary
         EnsureArg.IsNotNullOrEmpty(migrationId, nameof(migrationId));
         // The migration id is validated here, so a null or empty id never reaches the primary
         // service.
-        await GrpcServiceExecuter.ExecuteAsync(ProcessMigrationRequest, new MigrationRequest
-        {
-            MigrationId = migrationId,
-        }, BuildActionInfo("StopAsync"));
+        await GrpcServiceExecuter.ExecuteAsync(StopMigrationCore, migrationId, BuildActionInfo("StopAsync"));
     }
 
     /// <summary>
