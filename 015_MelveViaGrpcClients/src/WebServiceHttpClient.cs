@@ -62,8 +62,8 @@ internal sealed class WebServiceHttpClient : IWebServiceWebClient
                 response = await MakePostRequestAsync(url, data, true);
             }
 
-            // A failed post only throws, and so triggers a retry, when a HEAD to the same url
-            // succeeds; otherwise the failure is logged and the call returns normally.
+            // A failed post throws, and so triggers a retry; when a HEAD to the same url also
+            // fails, that is logged before throwing.
             if (response?.IsSuccessStatusCode == false)
             {
                 if (await IsResponseSuccessStatusCodeAsync(url))
@@ -73,6 +73,9 @@ internal sealed class WebServiceHttpClient : IWebServiceWebClient
                 }
 
                 Logger.Warn("Successful attempt to query {url}", url);
+
+                throw new HttpRequestException(
+                    $"Failure during post request to {url} - Status code: {response.StatusCode.ToString()}");
             }
         });
     }
@@ -99,7 +102,7 @@ internal sealed class WebServiceHttpClient : IWebServiceWebClient
         }
         catch
         {
-            // Any exception from the HEAD probe counts as unreachable, so the post is not retried.
+            // Any exception from the HEAD probe counts as unreachable.
             return false;
         }
     }
