@@ -127,7 +127,7 @@ public class ExchangePowerShellExecuter : IPowerShellExecuter, IDisposable
         var executor = new PowerShellFunctionExecutor();
 
         // Prepared script parameters
-        var scriptParameters = GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificateFolder);
+        var scriptParameters = GenerateCreateAzureApplicationScriptParams(isExport, configuration, certificateFolder, appName);
 
         // Certificate folder, name and password come from the generated parameters. The same
         // object is used to build the result, so the returned password matches the one given to
