@@ -82,7 +82,7 @@ namespace MelveVia.Migrate.Migration.PowerShell
         }
 
         /// <summary>
-        /// Joins each output object with a newline. Because Out-String is the first pipeline
+        /// Joins each output object with a newline. Because Out-String is the last pipeline
         /// command, items are usually already formatted text.
         /// </summary>
         public string PipelineInvokeParameterized(string script, List<NameValueStringPair> replacementVariables, bool traceScript = false)
@@ -107,17 +107,14 @@ namespace MelveVia.Migrate.Migration.PowerShell
                                                     {
                                                         var paramName = this.NormalizeVariableName(nvp.Name);
                                                         if (string.IsNullOrEmpty(paramName)) continue;
-                                                        // Emits one separate param() line per variable, so a
-                                                        // script receiving several variables gets several
-                                                        // param blocks.
-                                                        paramLst.AppendFormat("param(${0})\r\n", paramName);
+                                                        // Appends each variable to the single param block.
+                                                        paramLst.AppendFormat(",${0}", paramName);
                                                         var commandParam = new CommandParameter(paramName, nvp.Value);
                                                         psParams.Add(commandParam);
                                                         if (!traceScript) continue;
-                                                        // Masks the value only when the normalized name is
-                                                        // Password or SecureString. Since "Password" maps to
-                                                        // "SecureString", both spellings end up masked.
-                                                        var scriptValue = paramName == "Password" || paramName == "SecureString"  ? string.Empty : nvp.Value;
+                                                        // Masks the value when the normalized name is Password,
+                                                        // SecureString, scriptsPassword or SecureStringPlain.
+                                                        var scriptValue = paramName == "Password" || paramName == "SecureString" || paramName == "scriptsPassword" || paramName == "SecureStringPlain" ? string.Empty : nvp.Value;
                                                         traceLst.AppendLine($"${paramName} = {scriptValue}");
                                                     }
                                                 }, traceScript);
@@ -127,7 +124,7 @@ namespace MelveVia.Migrate.Migration.PowerShell
         {
             return PipelineInvokeScript(script, (paramLst, traceLst, psParams) =>
                                                     {
-                                                        paramLst.AppendLine($"param(${parameterName})");
+                                                        paramLst.Append($",${parameterName}");
                                                         var param = new CommandParameter(parameterName, parameterValue);
                                                         psParams.Add(param);
                                                     }, traceScript);
@@ -135,19 +132,16 @@ namespace MelveVia.Migrate.Migration.PowerShell
 
         /// <summary>
         /// Builds "[CmdletBinding()]" plus param lines, prepends them to the script, and runs it as
-        /// a script command with named parameters. "rsid" is always added to the parameter list but
-        /// never declared by this method.
+        /// a script command with named parameters. "rsid" is always added to the parameter list and
+        /// declared first in the param block.
         /// </summary>
         ICollection<PSObject> PipelineInvokeScript(string script, Action<StringBuilder, StringBuilder, List<CommandParameter>> addParameters, bool traceScript)
         {
             ValidateRunspace();
             var ps = _rs.CreatePipeline();
 
-            // Added before the script command, so Out-String sits first in the pipeline and
-            // receives no input from the script.
-            ps!.Commands!.Add("Out-String");
             var parameterList = new List<CommandParameter>();
-            var paramScriptBlock = new StringBuilder("[CmdletBinding()]\r\n");
+            var paramScriptBlock = new StringBuilder("[CmdletBinding()]\r\nparam($rsid");
             parameterList.Add(new CommandParameter("rsid", _rsName));
             var traceScriptBlock = new StringBuilder();
 
@@ -162,9 +156,9 @@ namespace MelveVia.Migrate.Migration.PowerShell
                 Log.Trace("-------------------------------------------");
             }
 
-            // TrimEnd(',') only removes trailing commas. The generated block ends with a line
-            // break, so normally nothing is removed.
-            script = $"{paramScriptBlock.ToString().TrimEnd(',')}\r\n{script}";
+            // TrimEnd(',') only removes trailing commas. The generated block ends with a parameter
+            // name, so normally nothing is removed.
+            script = $"{paramScriptBlock.ToString().TrimEnd(',')})\r\n{script}";
 
             var cmd = new Command(script, true, false);
             // ReSharper disable once LoopCanBeConvertedToQuery - parameterList is a List<>
@@ -174,6 +168,8 @@ namespace MelveVia.Migrate.Migration.PowerShell
             }
 
             ps.Commands!.Add(cmd);
+            // Added after the script command, so Out-String formats the script's output.
+            ps!.Commands!.Add("Out-String");
 
             try
             {
@@ -220,9 +216,9 @@ namespace MelveVia.Migrate.Migration.PowerShell
 
                     if (!script.Contains(nvp.Name)) continue;
 
-                    // The trace log shows conflictInfo and tenantSettings as empty. Other values
-                    // are logged as they are, including secrets.
-                    var scriptValue = nvp!.Name == "conflictInfo" || nvp.Name == "tenantSettings" ? string.Empty : nvp.Value;
+                    // The trace log shows conflictInfo, tenantSettings and password values as empty.
+                    // Other values are logged as they are.
+                    var scriptValue = nvp!.Name == "conflictInfo" || nvp.Name == "tenantSettings" || nvp.Name == "Password" || nvp.Name == "SecureString" || nvp.Name == "scriptsPassword" || nvp.Name == "SecureStringPlain" ? string.Empty : nvp.Value;
                     sbVariables.AppendLine($"${nvp.Name} = {scriptValue}");
 
                     // Replacement runs in list order. A value inserted earlier can therefore be
