@@ -61,7 +61,7 @@ namespace MelveVia.Migrate.Migration.PowerShell
 
         public List<string> ResultsAsStrings()
         {
-            return this.Result.Select(p => p.ToString()).ToList();
+            return this.Result.Where(p => p != null).Select(p => p.ToString()).ToList();
         }
     }
 }
