@@ -30,7 +30,7 @@ public static class PowerShellFunctions
 			return new PowerShellFunctionContext()
 			{
 				LoadScripts = new[] {Scripts.Init},
-				Function = nameof(PowerShellFunctions.FunctionNames.InitConnection),
+				Function = PowerShellFunctions.FunctionNames.InitConnection,
 				Parameters = new Dictionary<string, object>
 				{
 					{PowerShellConstants.Uri, uri},
@@ -52,7 +52,7 @@ public static class PowerShellFunctions
 	        return new PowerShellFunctionContext()
 	        {
 	            LoadScripts = new[] {Scripts.InitOnPremise, Scripts.GetUserList},
-	            Function = nameof(PowerShellFunctions.FunctionNames.GetUserList),
+	            Function = PowerShellFunctions.FunctionNames.GetUserList,
 	            Parameters = new Dictionary<string, object>
 	            {
 	                { PowerShellConstants.Uri, O365Connector.DefaultOfficeUri},
@@ -67,7 +67,7 @@ public static class PowerShellFunctions
 
 		/// <summary>
 		/// The two modules are loaded before the script so that the script can use their commands.
-		/// Unlike the other factories, Function is the constant's value, so the script function
+		/// Function is the constant's value, so the script function
 		/// invoked is "CreateAppRegistrationInternal".
 		/// </summary>
 		public static PowerShellFunctionContext CreateAzureAdApplication(string step, string token, string certificateFolder, string certificateName, string certificatePassword, string appName, int azureEnvironment)
@@ -188,7 +188,7 @@ public static class PowerShellFunctions
 	        return new PowerShellFunctionContext
 	        {
 	            LoadScripts = [Scripts.Init, Scripts.CoExistenceGetRelationships],
-	            Function = nameof(FunctionNames.CoExistenceGetRelationships),
+	            Function = FunctionNames.CoExistenceGetRelationships,
 	            Parameters = new Dictionary<string, object>
 	            {
 	                [PowerShellConstants.CertificateBase64String] = certificateString,
@@ -214,7 +214,7 @@ public static class PowerShellFunctions
 	        return new PowerShellFunctionContext
 	        {
 	            LoadScripts = [Scripts.Init, Scripts.CoExistenceCreateRelationship],
-	            Function = nameof(FunctionNames.CoExistenceCreateRelationship),
+	            Function = FunctionNames.CoExistenceCreateRelationship,
 	            Parameters = new Dictionary<string, object>
 	            {
 	                [PowerShellConstants.CertificateBase64String] = certificateString,
@@ -240,7 +240,7 @@ public static class PowerShellFunctions
 	        return new PowerShellFunctionContext
 	        {
 	            LoadScripts = [Scripts.Init, Scripts.CoExistenceGetMailContacts],
-	            Function = nameof(FunctionNames.CoExistenceGetMailContacts),
+	            Function = FunctionNames.CoExistenceGetMailContacts,
 	            Parameters = new Dictionary<string, object>
 	            {
 	                [PowerShellConstants.CertificateBase64String] = certificateString,
