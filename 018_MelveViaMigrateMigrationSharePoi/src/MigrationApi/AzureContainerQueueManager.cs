@@ -279,14 +279,18 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                             {
                                 loop = 0;
                                 messages.Add(message.MessageText);
-                                // Each message is deleted before the batch is processed. If
-                                // processMessages fails, those messages are already gone and will
-                                // not be retried.
-                                queue.DeleteMessage(message);
                             }
 
                             //Process batch of messages...
                             processMessages(messages);
+
+                            // Each message is deleted only after the batch has been processed. If
+                            // processMessages fails, the messages reappear in the queue once the
+                            // visibility window ends.
+                            foreach (var message in queueMessages)
+                            {
+                                queue.DeleteMessage(message);
+                            }
                         }
                         else
                         {
