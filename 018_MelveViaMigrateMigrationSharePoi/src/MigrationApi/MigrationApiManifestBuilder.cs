@@ -991,7 +991,8 @@ public partial class MigrationApiManifestBuilder : IMigrationApiManifestBuilder
         if (GetItemStatus(pkg.ManifestArguments.OriginalLocation) != 200)
         {
             Log.Trace($"Manifest generator removed item which hasnt been migrated or found {pkg.ManifestArguments.OriginalLocation} from container {pkg.Container.ContainerId}");
-            pkg.Container.DocumentIdsResults.Remove(pkg.ManifestArguments.OriginalLocation);
+            lock (ContainerLock)
+                pkg.Container.DocumentIdsResults.Remove(pkg.ManifestArguments.OriginalLocation);
             return;
         }
 
