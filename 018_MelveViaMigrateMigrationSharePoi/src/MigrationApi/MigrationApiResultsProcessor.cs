@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveVia.Migrate.Common;
@@ -212,6 +213,8 @@ public partial class MigrationApiResultsProcessor : IMigrationApiResultsProcesso
             return;
         }
 
+        ExceptionDispatchInfo callerFailure = null;
+
         switch ( resultsJobsTask.Status )
         {
             case TaskStatus.Created:
@@ -231,7 +234,14 @@ public partial class MigrationApiResultsProcessor : IMigrationApiResultsProcesso
                 resultsJobs.CompleteAdding();
 
                 logger.Debug( "Results jobs task {Operation} {State}", nameof(MigrationApiResultsProcessor) );
-                WaitForResultsJobCompletion( checkExceptions );
+                try
+                {
+                    WaitForResultsJobCompletion( checkExceptions );
+                }
+                catch ( Exception e )
+                {
+                    callerFailure = ExceptionDispatchInfo.Capture( e );
+                }
 
                 break;
             }
@@ -272,6 +282,7 @@ public partial class MigrationApiResultsProcessor : IMigrationApiResultsProcesso
         initialised = false;
 
         logger.Debug( $"{nameof(MigrationApiResultsProcessor)} closed" );
+        callerFailure?.Throw();
     }
 
     public void Dispose()
@@ -287,10 +298,12 @@ public partial class MigrationApiResultsProcessor : IMigrationApiResultsProcesso
 
     /// <summary>
     /// This loops until the task completes with no overall timeout. Exceptions from the action are
-    /// logged and the loop keeps waiting instead of propagating them.
+    /// logged and the loop keeps waiting; the first one is rethrown once the task has completed.
     /// </summary>
     private void WaitForResultsJobCompletion( Action action )
     {
+        ExceptionDispatchInfo actionFailure = null;
+
         while ( !resultsJobsTask.IsCompleted )
         {
             logger.Trace( "TrackRecords waiting, {Count} in queue", resultsJobs.Count );
@@ -298,12 +311,14 @@ public partial class MigrationApiResultsProcessor : IMigrationApiResultsProcesso
             try
             {
                 action();
-                resultsJobsTask.Wait( THROTTLE_SLEEP_MILLISECONDS_INTERVAL );
             }
             catch ( Exception e )
             {
                 logger.Warn( e, "Exception thrown while waiting for results to finish" );
+                actionFailure ??= ExceptionDispatchInfo.Capture( e );
             }
+
+            ( (IAsyncResult)resultsJobsTask ).AsyncWaitHandle.WaitOne( THROTTLE_SLEEP_MILLISECONDS_INTERVAL );
         }
 
         if ( resultsJobsTask.IsFaulted )
@@ -314,6 +329,8 @@ public partial class MigrationApiResultsProcessor : IMigrationApiResultsProcesso
         {
             logger.Debug( "MigrationApiResultsProcessor closed" );
         }
+
+        actionFailure?.Throw();
     }
 
     /// <summary>
