@@ -101,10 +101,9 @@ public partial class MigrationJobProgressMonitor : IMigrationProgressMonitor, ID
 
             var token = cancellationTokenSource.Token;
             // LongRunning gives the loop its own thread. The lambda returns MonitoringLoopAsync's
-            // task, so monitoringTask represents the outer start rather than the loop's
-            // completion.
+            // task, which is unwrapped so monitoringTask represents the loop's completion.
             monitoringTask = Task.Factory.StartNew( () => MonitoringLoopAsync( token ),
-                                                    TaskCreationOptions.LongRunning );
+                                                    TaskCreationOptions.LongRunning ).Unwrap();
             isInitialised = true;
             logger.Debug( "{OperationName} for {Class} has started", nameof(Initialise),
                           nameof(MigrationJobProgressMonitor) );
