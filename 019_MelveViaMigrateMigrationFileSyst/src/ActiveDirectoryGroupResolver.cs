@@ -340,7 +340,7 @@ public partial class ActiveDirectoryGroupResolver
             // The domain lookup tries SAM account name, then Name, then distinguished name, then
             // SID, and the first match wins. If an identity matches different groups in different
             // forms, the earlier form takes precedence.
-            using (var context = new PrincipalContext(ContextType.Domain))
+            var context = new PrincipalContext(ContextType.Domain);
             {
                 var group = GroupPrincipal.FindByIdentity(context, IdentityType.SamAccountName, groupIdentity);
                 if (group != null)
@@ -355,6 +355,8 @@ public partial class ActiveDirectoryGroupResolver
                     return group;
 
                 group = GroupPrincipal.FindByIdentity(context, IdentityType.Sid, groupIdentity);
+                if (group == null)
+                    context.Dispose();
                 return group;
             }
         }
@@ -379,7 +381,7 @@ public partial class ActiveDirectoryGroupResolver
     {
         try
         {
-            using (var context = new PrincipalContext(ContextType.Domain))
+            var context = new PrincipalContext(ContextType.Domain);
             {
                 var principal = UserPrincipal.FindByIdentity(context, IdentityType.SamAccountName, userIdentity);
                 if (principal != null)
@@ -394,6 +396,8 @@ public partial class ActiveDirectoryGroupResolver
                     return principal;
 
                 principal = UserPrincipal.FindByIdentity(context, IdentityType.Sid, userIdentity);
+                if (principal == null)
+                    context.Dispose();
                 return principal;
             }
         }
