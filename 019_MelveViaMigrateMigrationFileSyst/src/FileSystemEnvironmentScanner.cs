@@ -159,11 +159,13 @@ public class FileSystemEnvironmentScanner(
     {
         try
         {
+            var permissionCountBefore = userContext.TotalPermissionCount;
+
             ScanFolder(path, 0, userContext, true);
 
-            // userContext.TotalPermissionCount adds up across roots, so with several roots the
-            // earlier counts are added to the total again.
-            _statistics.Entity.TotalPermissionCount += userContext.TotalPermissionCount;
+            // userContext.TotalPermissionCount adds up across roots, so only the part added by
+            // this root is added to the total.
+            _statistics.Entity.TotalPermissionCount += userContext.TotalPermissionCount - permissionCountBefore;
 
             CheckMigrationLimits(userContext);
         }
