@@ -33,9 +33,9 @@ public class InstalledAppsReader : IAppsReader, ISystemInfoReader<List<Installed
                     continue;
                 }
 
-                // Only entries that carry a SystemComponent value are kept; entries without it are
-                // skipped.
-                if (installedAppProductKey.GetValue("SystemComponent") == null)
+                // Entries that carry a SystemComponent value are skipped; entries without it are
+                // kept.
+                if (installedAppProductKey.GetValue("SystemComponent") != null)
                 {
                     continue;
                 }
@@ -60,7 +60,7 @@ public class InstalledAppsReader : IAppsReader, ISystemInfoReader<List<Installed
                 continue;
             }
 
-            // Reached only when the key opened, had SystemComponent and read without error.
+            // Reached only when the key opened, lacked SystemComponent and read without error.
             installedApps.Add(app);
         }
 
