@@ -108,7 +108,7 @@ namespace MelveVia.Migrate.Migration.Core.Windows.WorkstationHealth
                     {
                         targetProperty.SetValue(instance, result.Value.Trim());
                     }
-                    else
+                    else if (!string.IsNullOrEmpty(result.Value))
                     {
                         targetProperty.SetValue(instance, Convert.ChangeType(result.Value, targetProperty.PropertyType));
                     }
