@@ -46,6 +46,7 @@ public class ChannelFileSystemInfoHelper
             return _dbAccess.Save(existing);
         }
 
+        internalChannelFileSystemInfo.DestinationWebUrl = O365GroupHelper.GetSafePrivateSiteUrl(internalChannelFileSystemInfo.DestinationWebUrl);
         return _dbAccess.Save(internalChannelFileSystemInfo);
     }
 
