@@ -57,7 +57,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
 
                     // The raw value may come in upper case and wrapped in braces. It is normalized
                     // first so it can be compared with RootFolderUniqueId further down.
-                    returnItem.ParentId = GetUniqueId(item["UniqueId"]);
+                    returnItem.ParentId = GetUniqueId(item["ParentUniqueId"]);
                     // Folders and files expose their ids through different objects. Reading the
                     // wrong one for the item type would fail.
                     returnItem.UniqueId = item.FileSystemObjectType == FileSystemObjectType.Folder ? item.Folder.UniqueId.ToString() : item.File.UniqueId.ToString();

@@ -267,6 +267,7 @@ namespace Microsoft.SharePoint.Client
             {
                 ["ID"] = item.Id,
                 ["UniqueId"] = item.UniqueId,
+                ["ParentUniqueId"] = (item.Path.Contains('/') ? list.Items.FirstOrDefault(i => i.Path == item.Path.Substring(0, item.Path.LastIndexOf('/')))?.UniqueId : null) ?? list.RootFolderId,
                 ["FileRef"] = url,
                 ["FileDirRef"] = SpSites.ParentUrl(url),
                 ["FileLeafRef"] = SpSites.LeafName(url),
