@@ -233,11 +233,14 @@ public static partial class O365GroupHelper
 
         bool isExportLocal = isExport;
 
-        // The loop bound counts only entries whose IsExport matches the flag, but indexing runs
-        // over the whole shared list from position zero.
-        for (int i = 0; i < PermissionsToRemove.Count(a => a.IsExport == isExportLocal); i++)
+        // Walks the whole shared list and skips entries whose IsExport does not match the flag.
+        for (int i = 0; i < PermissionsToRemove.Count; i++)
         {
             var permissionToRemove = PermissionsToRemove[i];
+            if (permissionToRemove.IsExport != isExportLocal)
+            {
+                continue;
+            }
 
             // Walks the roles backwards so that removing one does not shift the entries still to
             // be visited.
