@@ -202,8 +202,8 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common;
         }
 
         /// <summary>
-        /// Only the first comma-separated entry is examined. It is trimmed, lowercased and mapped
-        /// with a permMask of 0.
+        /// Each comma-separated entry is trimmed, lowercased and mapped with a permMask of 0, and
+        /// the highest mapped role is returned.
         /// </summary>
         public static string GetHighestRoleSharePoint2007(string roles, bool isGoogle, bool isGoogleSharedDrive)
         {
@@ -212,14 +212,34 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common;
                 return string.Empty;
             }
 
+            string highest = string.Empty;
             string[] roleList = roles.Split(',');
             for (int index = 0; index < roleList.Length; index++)
             {
                 string role = roleList[index].Trim();
                 var roleText = role.ToLower();
 
-                return GetRoleSharePoint2007(roleText, 0, isGoogle, isGoogleSharedDrive);
+                var mapped = GetRoleSharePoint2007(roleText, 0, isGoogle, isGoogleSharedDrive);
+                if (GetRoleRank(mapped) > GetRoleRank(highest))
+                {
+                    highest = mapped;
+                }
             }
-            return string.Empty;
+            return highest;
+        }
+
+        private static int GetRoleRank(string role)
+        {
+            switch (role)
+            {
+                case "Owner":
+                    return 3;
+                case "Editor":
+                    return 2;
+                case "Reader":
+                    return 1;
+                default:
+                    return 0;
+            }
         }
     }

@@ -61,10 +61,10 @@ namespace MelveVia.Tests.SharePoint
             Assert.Equal(SPPrincipalType.DistributionList, OneDriveAclHelper.GetPrincipalType2007("distributionlist"));
             Assert.Throws<ArgumentOutOfRangeException>(() => OneDriveAclHelper.GetPrincipalType2007(null));
 
-            // The first listed role decides; known names win over the permission mask, and a mask
+            // The highest listed role decides; known names win over the permission mask, and a mask
             // that maps to none of the three roles gives nothing.
             Assert.Equal("Owner", OneDriveAclHelper.GetHighestRoleSharePoint2007(" Owner , Reader", false, false));
-            Assert.Equal("Reader", OneDriveAclHelper.GetHighestRoleSharePoint2007("disableinheritancepluswrite,owner", false, false));
+            Assert.Equal("Owner", OneDriveAclHelper.GetHighestRoleSharePoint2007("disableinheritancepluswrite,owner", false, false));
             Assert.Equal(string.Empty, OneDriveAclHelper.GetHighestRoleSharePoint2007("", false, false));
             Assert.Equal("Editor", OneDriveAclHelper.GetRoleSharePoint2007("unknown", (int)RoleDefId.Contributor, true, false));
             Assert.Equal(string.Empty, OneDriveAclHelper.GetRoleSharePoint2007("unknown", (int)RoleDefId.Design, true, false));
