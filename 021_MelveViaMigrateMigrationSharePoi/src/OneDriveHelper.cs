@@ -146,22 +146,22 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
 
                 // Names without a dot cannot be split into a tenant prefix and suffix and are
                 // skipped.
-                var idx = tenantName.LastIndexOf(".", StringComparison.OrdinalIgnoreCase);
+                var idx = tenantName.IndexOf(".", StringComparison.OrdinalIgnoreCase);
 
                 if (idx != -1)
                 {
                     var prefix = tenantName.Substring(0,idx);
-                    var post   = tenantName.Substring(idx+13);          //.com
+                    var post   = tenantName.Substring(idx).StartsWith(".onmicrosoft.", StringComparison.OrdinalIgnoreCase) ? tenantName.Substring(idx+13) : string.Empty;          //com
 
                     if (!string.IsNullOrEmpty(prefix))
                     {
                         // there could be no .onmicrosoft.[post] at the end
                         if (string.IsNullOrEmpty(post))
                         {
-                            post = ".com";
+                            post = "com";
                         }
 
-                        url = "https://" + prefix + "-admin." + post;
+                        url = "https://" + prefix + "-admin.sharepoint." + post;
 
                         if (IsValidUrl(url))
                         {
@@ -808,7 +808,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
                         invalidNtAccountMessage = "LoginName,";
                     }
 
-                    login = user.Title;
+                    login = StringUtil.IsValidNTAccount(login) ? login : user.Title;
                     if (!StringUtil.IsValidNTAccount(login))
                     {
                         invalidNtAccountMessage += "Title,";

@@ -8,7 +8,7 @@ namespace MelveVia.Tests.SharePoint
 {
     // SharePoint Online's name rules, which every destination path segment goes through before a
     // folder or file is created (SharePointOnlinePathValidator); and how the OneDrive export names an
-    // item's folder and picks the libraries it exports.
+    // item's folder and picks the libraries it exports, and the admin site it finds from the tenant's domain.
     public class NameRulesTests
     {
         [Theory]
@@ -91,6 +91,13 @@ namespace MelveVia.Tests.SharePoint
 
             Assert.Equal(3, OneDriveHelper.LibrariesToProcess(string.Empty, libraries, out notFound).Count);
             Assert.Equal(string.Empty, notFound);
+        }
+
+        [Fact]
+        public void The_admin_site_is_found_from_the_tenant_domain()
+        {
+            Assert.Equal("https://contoso-admin.sharepoint.com", OneDriveHelper.GetCheckSharePointAdminUrl("contoso.onmicrosoft.com", false));
+            Assert.Equal("https://contoso-admin.sharepoint.com", OneDriveHelper.GetCheckSharePointAdminUrl("contoso.com", false));
         }
     }
 }
