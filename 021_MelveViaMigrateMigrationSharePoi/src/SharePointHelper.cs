@@ -196,9 +196,9 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
                     {
                         continue;
                     }
-                    // A field shown on the new form is skipped, while an unparseable value keeps
+                    // A field hidden from the new form is skipped, while an unparseable value keeps
                     // it.
-                    if (!string.IsNullOrEmpty(showInNewForm) && bool.TryParse(showInNewForm, out bool result1) && result1)
+                    if (!string.IsNullOrEmpty(showInNewForm) && bool.TryParse(showInNewForm, out bool result1) && !result1)
                     {
                         continue;
                     }
