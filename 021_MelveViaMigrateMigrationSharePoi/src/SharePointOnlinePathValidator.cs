@@ -167,12 +167,16 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
                 {
                     // Underscores are appended until the name is free, e.g. a second "a.txt" in
                     // one folder becomes "a_.txt" and a third "a__.txt".
-                    while (this.fileNameLookup.ContainsKey(folderPath + "\\" + fileName + extension))
+                    while (this.fileNameLookup.ContainsKey(folderPath + "\\" + fileName + extension)
+                        && !value.Equals(this.fileNameLookup[folderPath + "\\" + fileName + extension]))
                     {
                         fileName = fileName + "_";
                     }
 
-                    this.fileNameLookup.Add(folderPath + "\\" + fileName + extension, value);
+                    if (!this.fileNameLookup.ContainsKey(folderPath + "\\" + fileName + extension))
+                    {
+                        this.fileNameLookup.Add(folderPath + "\\" + fileName + extension, value);
+                    }
                 }
             }
 
