@@ -323,7 +323,7 @@ public abstract class SharePointOnlineServiceBase
             {
                 //check if the user has a onedrive account already
                 var odUrl = SharePointAdminService.GetOneDriveSiteUrl(_oneDriveConfig);
-                if (!string.IsNullOrEmpty(odUrl))
+                if (!string.IsNullOrEmpty(odUrl) && !SharePointConstants.NoOneDrive.Equals(odUrl))
                 {
                     return;
                 }
