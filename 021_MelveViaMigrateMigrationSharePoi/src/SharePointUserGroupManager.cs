@@ -351,9 +351,9 @@ public abstract partial class SharePointUserGroupManager
                 // Exclude shared link only users as accessing them will cause consistently to fail
                 if (siteUser.FieldValues.TryGetValue(ApiConstant.IsShareByEmailGuestUser, out var isSharedLinkUser))
                 {
-                    // The user is skipped when the guest flag is present, non-null and not
-                    // parsable as true.
-                    if (isSharedLinkUser != null && !(bool.TryParse(isSharedLinkUser.ToString(), out var isSharedLinkUserBool) && isSharedLinkUserBool))
+                    // The user is skipped when the guest flag is present, non-null and parses
+                    // as true.
+                    if (isSharedLinkUser != null && bool.TryParse(isSharedLinkUser.ToString(), out var isSharedLinkUserBool) && isSharedLinkUserBool)
                     {
                         continue;
                     }
