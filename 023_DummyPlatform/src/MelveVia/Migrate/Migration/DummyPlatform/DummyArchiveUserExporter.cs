@@ -52,9 +52,9 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                     if (_user.ProcessTasks) { ProcessTasks(_user, statistics); if (_monitor != null) { _monitor.ProcessTasks(statistics); } }
                     if (_user.ProcessDocuments)
                     {
-                        // _monitor is used here without the null check the other branches have, so
-                        // ProcessDocuments needs a monitor whenever ProcessDocuments is enabled.
-                        _monitor.SourceStreamGetter = new DisposableStreamGetter(GetStreamNotSupported);
+                        // The stream getter is set only when a monitor is configured, as in the
+                        // other branches.
+                        if (_monitor != null) { _monitor.SourceStreamGetter = new DisposableStreamGetter(GetStreamNotSupported); }
                         ProcessDocuments(_user, statistics);
                     }
                 }
