@@ -736,7 +736,7 @@ internal sealed partial class ContactImportMessage : ImportMessageBase
         // Microsoft365Contact prefers "ex:" entries; every other type prefers "smtp:". The length
         // below must match the prefix length used for the sort key.
         var prefix = primaryContactType == PrimaryContactType.Microsoft365Contact ? "ex:" : "smtp:";
-        var prefixLength = primaryContactType == PrimaryContactType.Microsoft365Contact ? 5 : 4;
+        var prefixLength = primaryContactType == PrimaryContactType.Microsoft365Contact ? 3 : 5;
         // Entries are sorted on their leading characters with an ordinal comparer, so prefixed
         // entries group together before the first match is taken. A null entry, or one shorter
         // than the key length, is compared whole.
