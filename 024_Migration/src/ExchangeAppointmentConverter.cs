@@ -154,7 +154,7 @@ internal sealed partial class ExchangeAppointmentConverter : AttachmentCollector
                 }
 
                 localStart = DateTimeUtility.ConvertTime(internalAppointment.StartDate, appointment.StartTimeZone.Id);
-                localEnd = DateTimeUtility.ConvertTime(internalAppointment.EndDate, appointment.EndTimeZone.Id);
+                localEnd = DateTimeUtility.ConvertTime(internalAppointment.EndDate, string.IsNullOrEmpty(appointment.EndTimeZone?.Id) ? appointment.StartTimeZone.Id : appointment.EndTimeZone.Id);
                 if (appointment.IsAllDayEvent)
                 {
                     internalAppointment.AllDayStartDateString = localStart.ToString(StringResolver.GetString(1588461835));
