@@ -442,7 +442,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
             logger.Debug("Import contacts step 2");
 
             // Load all contacts
-            ProcessFolderItems(userStatistics, exchangeFolders, null, new IsEqualTo(MapiPropertyTag.PR_MESSAGE_CLASS, "IPF.Contact"), SaveContact);
+            ProcessFolderItems(userStatistics, exchangeFolders, null, new IsEqualTo(MapiPropertyTag.PR_MESSAGE_CLASS, "IPM.Contact"), SaveContact);
 
             if(!_configuration.IsDeprovisioningMode)
             {
