@@ -79,7 +79,7 @@ sealed class ExchangeItemMapper : AttachmentCollector
             foreach (var rec in message.BccRecipients)
                 msg.AddBcc(rec.Name, rec.EmailAddress);
         }
-        else if (!TryRehydrateA2AStub(config, userId, msg, message.ItemClass))
+        else if (skipStubRehydration || !TryRehydrateA2AStub(config, userId, msg, message.ItemClass))
         {
             // Signed S/MIME items keep their bytes unparsed when configured, because
             // re-serialising parsed MIME could break the signature.
