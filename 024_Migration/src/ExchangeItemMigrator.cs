@@ -408,7 +408,7 @@ internal sealed partial class ExchangeItemMigrator
 
     /// <summary>
     /// Returns members whose GroupId equals the group id. On Office365 it also adds members keyed
-    /// by the system group name, or by the default id mapped from the group name. A member matching
+    /// by the system group value, or by the default id mapped from the group name. A member matching
     /// both ways is added twice.
     /// </summary>
     private List<InternalGroupMember> FilterDistributionListMembership(List<InternalGroupMember> groupMembers, string groupId, string groupName)
@@ -429,7 +429,7 @@ internal sealed partial class ExchangeItemMigrator
                 var matchingSystemGroup = this._systemGroups.FirstOrDefault(x => x.Name == groupName && x.Id == groupId);
                 if (matchingSystemGroup != null)
                 {
-                    if (groupMember.GroupId.Equals(matchingSystemGroup.Name))
+                    if (groupMember.GroupId.Equals(matchingSystemGroup.SystemGroup))
                     {
                         Logger.Trace("CalendarFinalizer:FilterDistributionListMembership - Add group member [{0}] to SystemGroup", groupMember.MemberId, groupMember.GroupId);
                         result.Add(groupMember);
