@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Xml;
 using System.Xml.Linq;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Common.Exceptions;
@@ -89,7 +90,15 @@ internal sealed class ExchangeItemUploader
                     // failing or plain retry.
                     if (errorResponse.StatusCode == HttpStatusCode.InternalServerError)
                     {
-                        HandleServerError(attempt, webException, errorResponse);
+                        try
+                        {
+                            HandleServerError(attempt, webException, errorResponse);
+                        }
+                        catch (ExchangeWSImporterException importerException) when (!importerException.Message.Contains(StringResolver.GetString(1588525947)) && importerException.Message.Contains(StringResolver.GetString(1588525925)))
+                        {
+                            Logger.Error(importerException, StringResolver.GetString(1588525766), importerException.Message);
+                            throw new FailMigrationException(importerException);
+                        }
                     }
                 }
             }
@@ -170,7 +179,16 @@ internal sealed class ExchangeItemUploader
     /// </summary>
     private void HandleServerError(int attempt, WebException exception, HttpWebResponse response)
     {
-        XDocument document = XDocument.Parse(WebRequestHelper.GetResponseString(response));
+        XDocument document;
+        try
+        {
+            document = XDocument.Parse(WebRequestHelper.GetResponseString(response));
+        }
+        catch (XmlException)
+        {
+            // A reply body that is not XML leaves the caller to retry.
+            return;
+        }
         XElement responseCode = document.Descendants(XName.Get(StringResolver.GetString(1588526051), StringResolver.GetString(1588526032))).FirstOrDefault();
         XElement messageText = document.Descendants(XName.Get(StringResolver.GetString(1588525975), StringResolver.GetString(1588526032))).FirstOrDefault();
         // A reply with no response code leaves the caller to retry.
