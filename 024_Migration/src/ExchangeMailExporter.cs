@@ -182,10 +182,6 @@ internal sealed class ExchangeMailExporter : ExchangeItemExporter
             return;
         }
 
-        // This cast assumes that non-appointments are Message instances; any other item type
-        // throws here, before the try block, and is not recorded as a failure.
-        DateTime itemStartDate = isAppointment ? ((Appointment)item).StartTime : ((Message)item).SentTime;
-
         // The retry record is created before any export work, so every later failure can be
         // re-exported from the failed item list.
         result.FailedItem = this._failedItemManager.CreateFailedItemRetry(this._configuration, this._user.ImportName, itemId, MessageType.Email, O365FailedItemHelper.CreateFailedMailItemDictionary(itemId, itemFolder?.FolderId.Id), this._user.ExportName);
@@ -193,6 +189,10 @@ internal sealed class ExchangeMailExporter : ExchangeItemExporter
 		{
 
 			MemoryUtils.CheckMemoryAvailableToPerformOperation(this._configuration, log, itemId);
+
+            // This cast assumes that non-appointments are Message instances; any other item type
+            // throws here and is recorded as a failure.
+            DateTime itemStartDate = isAppointment ? ((Appointment)item).StartTime : ((Message)item).SentTime;
 
             // Cheap history check on the source id, done before the full item is downloaded.
             if (DI.DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(this._configuration, this._user.ImportName, itemId))
@@ -202,7 +202,7 @@ internal sealed class ExchangeMailExporter : ExchangeItemExporter
                 return;
             }
 
-            if (this._import!.HadDestinationItem(MessageType.Email, itemId, itemStartDate, null))
+            if (this._import != null && this._import.HadDestinationItem(MessageType.Email, itemId, itemStartDate, null))
             {
                 log.Debug("Already on destination. ItemId: '{0}'", itemId);
                 ItemResult.SaveAlreadyMigratedResult(this._configuration, stats, itemId, this._user.ImportName, MessageType.Email, true, true, DI.DIProvider.Resolve<ILocalizer>().Get(() => Strings.ItemAlreadyMigratedDestination));
