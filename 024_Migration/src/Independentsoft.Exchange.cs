@@ -222,7 +222,7 @@ internal sealed class PropertyDefinitions
 
 	public static readonly global::Independentsoft.Exchange.PropertyId ColorId = new global::Independentsoft.Exchange.PropertyId()
 	{
-		Set = global::Independentsoft.Exchange.StandardPropertySet.Appointment, Id = 10, Type = global::Independentsoft.Exchange.MapiPropertyType.Boolean
+		Set = global::Independentsoft.Exchange.StandardPropertySet.Meeting, Id = 10, Type = global::Independentsoft.Exchange.MapiPropertyType.Boolean
 	};
 
 	/// <summary>
