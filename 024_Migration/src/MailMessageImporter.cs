@@ -316,10 +316,10 @@ internal sealed class MailMessageImporter : ImportJobBase
                 message.IsTrash = false;
             }
 
-            // Branch order matters: users and bot users always go to the root folder, and groups
+            // Branch order matters: bot users always go to the root folder, and groups
             // or public folders go to a folder named after the mailbox. Only the remaining cases
             // use the recoverable-item or folder-name rules.
-            if (_user.ObjectType == UserType.User || _user.ObjectType == UserType.BotUser)
+            if (_user.ObjectType == UserType.BotUser)
             {
                 destFolderId = _folders.GetRootFolderId();
             }
