@@ -60,7 +60,8 @@ internal sealed class ItemPropertyPathCatalog
         AppointmentPropertyPath.EndTime,
         AppointmentPropertyPath.InstanceType,
         AppointmentPropertyPath.IsRecurring,
-        AppointmentPropertyPath.IsMeeting
+        AppointmentPropertyPath.IsMeeting,
+        ItemPropertyPath.Sensitivity
     };
     #endregion
 

@@ -280,6 +280,7 @@ namespace Independentsoft.Exchange
         public static readonly PropertyPath CreatedTime = new PropertyPath("CreatedTime");
         public static readonly PropertyPath HasAttachments = new PropertyPath("HasAttachments");
         public static readonly PropertyPath Size = new PropertyPath("Size");
+        public static readonly PropertyPath Sensitivity = new PropertyPath("Sensitivity");
     }
 
     public static class MessagePropertyPath

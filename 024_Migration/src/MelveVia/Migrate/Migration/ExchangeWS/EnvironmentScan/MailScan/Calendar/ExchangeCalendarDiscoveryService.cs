@@ -145,7 +145,7 @@ public class ExchangeCalendarDiscoveryService : IExchangeCalendarDiscoveryServic
             IsOccurrence = appItem.InstanceType == InstanceType.Occurrence,
             IsRecurring = appItem.IsRecurring,
             IsMeeting = appItem.IsMeeting,
-            IsPrivate = string.Equals(folder.Name, ExchangeScanFolder.DeletedItemsFolderName, StringComparison.InvariantCultureIgnoreCase)
+            IsPrivate = appItem.Sensitivity == Independentsoft.Exchange.Sensitivity.Private
         };
     }
 }
