@@ -30,6 +30,15 @@ namespace MelveVia.Tests.Microsoft
         }
 
         [Fact]
+        public void A_monthly_rule_on_the_last_day_keeps_that_day_and_its_end_date()
+        {
+            var recurrence = ExchangeICalHelper.BuildRecurranceFromICal(Start, "RRULE:FREQ=MONTHLY;BYMONTHDAY=-1;UNTIL=20250630T090000Z").Single();
+
+            Assert.Equal(31, Assert.IsType<AbsoluteMonthlyRecurrencePattern>(recurrence.Pattern).DayOfMonth);
+            Assert.Equal(new DateTime(2025, 6, 30, 9, 0, 0), Assert.IsType<EndDateRecurrenceRange>(recurrence.Range).EndDate);
+        }
+
+        [Fact]
         public void A_daily_rule_on_weekdays_becomes_a_weekly_pattern()
         {
             var recurrence = ExchangeICalHelper.BuildRecurranceFromICal(Start, "RRULE:FREQ=DAILY;BYDAY=MO,TU,WE,TH,FR").Single();

@@ -163,11 +163,12 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             if (pattern.Days.Count > 0)
             {
                 string seperator = "BYDAY=";
-                string weeks = "WE,TH,FR";
+                string weeks = "SU,MO,TU,WE,TH,FR,SA";
                 foreach (var dy in pattern.Days)
                 {
                     if (dy == Independentsoft.Exchange.DayOfWeek.Day)
                     {
+                        sb.Append(seperator);
                         sb.Append(weeks);
                         sb.Append(GetDayIndex(pattern.DayIndex));
                         break;
@@ -220,7 +221,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                 (Independentsoft.Exchange.RelativeMonthlyRecurrencePattern)v;
             sb.Append(string.Format("INTERVAL={0};", pattern.Interval));
             string seperator = "BYDAY=";
-            string weeks = "WE,TH,FR";
+            string weeks = "SU,MO,TU,WE,TH,FR,SA";
 
             if (pattern.Days.Count > 0)
             {
@@ -228,6 +229,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                 {
                     if (dy == Independentsoft.Exchange.DayOfWeek.Day)
                     {
+                        sb.Append(seperator);
                         sb.Append(weeks);
                         sb.Append(GetDayIndex(pattern.DayIndex));
                         break;
@@ -365,7 +367,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             string bydays = collection["BYDAY"];
             string bydate = collection["BYMONTHDAY"];
             string bymonth = collection["BYMONTH"];
-            string untill = collection["UNTILL"];
+            string untill = collection["UNTIL"];
             string count = collection["COUNT"];
             List<RecurrencePattern> patterns = new List<RecurrencePattern>();
             switch (value)
@@ -448,7 +450,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             }
             string value = collection["FREQ"];
             string interval = collection["INTERVAL"];
-            string untill = collection["UNTILL"];
+            string untill = collection["UNTIL"];
             string count = collection["COUNT"];
 
 
@@ -859,11 +861,11 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                 if (days.Length > 0)
                 {
                     int day = int.Parse(d);
-                    // A negative day counting from the month end is shifted by 31, so -1 becomes
-                    // 30 and -5 becomes 26.
+                    // A negative day counting from the month end is shifted by 32, so -1 becomes
+                    // 31 and -5 becomes 27.
                     if (day < 0)
                     { // -1 to -31 to match -1 to 31
-                        day = 31 + day;
+                        day = 32 + day;
                     }
                     pattern.DayOfMonth = day;
                 }
