@@ -181,7 +181,7 @@ public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDispo
             TotalImportSuccess = v1UserStatistics.TotalImportSuccess
         };
 
-        DbAccessFactory.Create(_configuration, typeof(UserStatistics), null, true, true, false).Save(v2UserStatistics);
+        DbAccessFactory.Create(_configuration, typeof(UserStatistics), null, true, false, false).Save(v2UserStatistics);
     }
 
     private static void UpgradeItemResult(Configuration configuration, string importName)
