@@ -91,14 +91,14 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
             {
                 Logger.Debug(LoggerMessages.ExchangeWSExporter_ProcessMailboxRules_AlreadyMigrated, mailRuleId);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, statistics, mailRuleId, _importUserEmail,
-                    MessageType.StorageProperty, true, true, $"Mail rule: {mailRuleName} exported successfully");
+                    MessageType.MailboxRule, true, true, $"Mail rule: {mailRuleName} exported successfully");
                 return;
             }
             
             var success = false;
 
             // Created before the try so the catch block can record code 500 on the same result.
-            itemResult = ItemExporterBase.GetItemResultExport(_configuration, mailRuleId, _importUserEmail, MessageType.StorageProperty);
+            itemResult = ItemExporterBase.GetItemResultExport(_configuration, mailRuleId, _importUserEmail, MessageType.MailboxRule);
             try
             {
                 // Check if mail rule exists
@@ -115,6 +115,10 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
                     
                     itemResult.Details = $"Mail rule: {mailRuleName} exported successfully";
                     success = internalMailboxRule.Save();
+                    if (!success)
+                    {
+                        throw new InvalidOperationException($"Mail rule: {mailRuleName} could not be saved");
+                    }
                 }
                 else
                 {
