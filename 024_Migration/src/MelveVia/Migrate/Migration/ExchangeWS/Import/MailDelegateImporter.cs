@@ -60,7 +60,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Import
                         DomainReplacer.ReplaceDomainAddreses(ref mailboxIdentity, DomainReplacementType.Email, configuration, null);
                         delegatesToFlow.MailboxIdentity = mailboxIdentity;
 
-                        return delegatesToFlow;
+                        continue;
                     }
                     catch (Exception ex)
                     {
@@ -72,7 +72,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Import
                         Logger.Warn(ex, StringResolver.GetString(1588508896), fullEx);
                         RecordMailDelegateImportItemFailedResults(source);
                     }
-                    return delegatesToFlow;
+                    continue;
                 }
             }
             catch (Exception ex)
