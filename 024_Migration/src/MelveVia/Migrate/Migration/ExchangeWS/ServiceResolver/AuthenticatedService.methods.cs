@@ -29,9 +29,11 @@ public partial class AuthenticatedService
         var isResourceMailbox = userType.HasValue && userType.Value is UserType.sharedmailbox or UserType.meetingroom;
 
         // Without modern authentication, resource mailboxes get no impersonation, and any
-        // impersonation already set stays in place.
+        // impersonation or anchor header already set is cleared.
         if (!useModernAuth && isResourceMailbox)
         {
+            ExchangeImpersonation = null;
+            Headers.Remove("X-AnchorMailbox");
             return;
         }
 
