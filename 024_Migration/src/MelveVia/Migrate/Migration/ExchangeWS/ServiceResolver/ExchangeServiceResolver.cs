@@ -142,7 +142,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			// 3. Try alternative well-known paths (covers on-prem & Online variants).
 			foreach (var alternativePath in _fallbackPaths)
 			{
-				var candidateUri = new System.Uri(originalUri, alternativePath.Substring(1)); // strip leading "/"
+				var candidateUri = new System.Uri(originalUri, alternativePath);
 				_logger.Debug("Trying fallback path for user: {0} URL: {1}", args.UserId, candidateUri.AbsoluteUri);
 
 				string discoveredUrl = _endpointResolver.ResolveEndpoint(candidateUri.AbsoluteUri, _mode, args);
@@ -165,7 +165,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 			}
 
 			// 5. Try the default EWS path on the configured host.
-			var authServiceUri = new System.Uri(originalUri, "/EWS/Exchange.asmx".Substring(1));
+			var authServiceUri = new System.Uri(originalUri, "/EWS/Exchange.asmx");
 			_logger.Debug("Resolving service for user: {0} URL: {1}", args.UserId, authServiceUri.AbsoluteUri);
 			if (IsAuthenticatedService(authServiceUri.AbsoluteUri, args, out var authSvc))
 			{
