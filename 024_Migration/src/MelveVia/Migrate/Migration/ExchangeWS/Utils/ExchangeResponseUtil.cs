@@ -30,7 +30,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Utils
 		private static readonly Logger _logger = LogManager.GetLogger("ExchangeResponseUtil");
 
 		/// <summary>
-		/// Only the first ResponseCode in the types namespace is checked, so a batch response with
+		/// Only the first ResponseCode in the messages, errors or types namespace is checked, so a batch response with
 		/// a later failing item passes. A document with no ResponseCode passes as well.
 		/// </summary>
 		public static XDocument ParseAndValidate(string responseString)
@@ -47,14 +47,19 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Utils
 			// ExchangeWSImporterException.
 			var documentReponse = XDocument.Parse(responseString);
 
-			var responseCode = documentReponse.Descendants(XName.Get(RESPONSE_CODE_ELEMENT_NAME, TYPES_NAMESPACE)).FirstOrDefault();
+			var responseCode = documentReponse.Descendants(XName.Get(RESPONSE_CODE_ELEMENT_NAME, MESSAGES_NAMESPACE))
+				.Concat(documentReponse.Descendants(XName.Get(RESPONSE_CODE_ELEMENT_NAME, ERRORS_NAMESPACE)))
+				.Concat(documentReponse.Descendants(XName.Get(RESPONSE_CODE_ELEMENT_NAME, TYPES_NAMESPACE))).FirstOrDefault();
 			if (responseCode != null && !NO_ERROR_RESPONSE_CODE.Equals(responseCode.Value))
 			{
-				var messageText = documentReponse.Descendants(XName.Get(MESSAGE_TEXT_ELEMENT_NAME, TYPES_NAMESPACE)).FirstOrDefault()
+				var messageText = documentReponse.Descendants(XName.Get(MESSAGE_TEXT_ELEMENT_NAME, MESSAGES_NAMESPACE))
+					.Concat(documentReponse.Descendants(XName.Get(MESSAGE_ELEMENT_NAME, ERRORS_NAMESPACE)))
+					.Concat(documentReponse.Descendants(XName.Get(MESSAGE_TEXT_ELEMENT_NAME, TYPES_NAMESPACE))).FirstOrDefault()
 					?.Value;
 				var errorMesssage = new StringBuilder($"Response Code was: {responseCode.Value} With Message: {messageText}.\r\n");
 
-				var messageXmlElement = documentReponse.Descendants(XName.Get(MESSAGE_XML_ELEMENT_NAME, TYPES_NAMESPACE)).FirstOrDefault();
+				var messageXmlElement = documentReponse.Descendants(XName.Get(MESSAGE_XML_ELEMENT_NAME, MESSAGES_NAMESPACE))
+					.Concat(documentReponse.Descendants(XName.Get(MESSAGE_XML_ELEMENT_NAME, TYPES_NAMESPACE))).FirstOrDefault();
 				if (messageXmlElement != null)
 				{
 					var xmlElemetns = messageXmlElement.Descendants(XName.Get(VALUE_ELEMENT_NAME, TYPES_NAMESPACE));
