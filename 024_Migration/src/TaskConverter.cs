@@ -73,9 +73,6 @@ internal sealed class TaskConverter : AttachmentCollector
         }
         internalTask.Priority = v.Priority.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Priority>();
         internalTask.Reminder = v.ReminderIsSet;
-        // Assigned unconditionally here and again below only when the time is not
-        // DateTime.MinValue; the later check decides nothing once this line has run.
-        internalTask.ReminderDate = v.ReminderTime;
         internalTask.Sensitivity = v.Sensitivity.ConvertEnum<global::MelveVia.Migrate.Migration.Core.Sensitivity>();
         internalTask.Status = v.Status.ConvertEnum<global::MelveVia.Migrate.Migration.Core.TaskStatus>();
         internalTask.TotalWork = v.TotalWork;
