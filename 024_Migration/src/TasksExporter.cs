@@ -25,7 +25,7 @@ internal sealed class TasksExporter : ExchangeItemExporter
     public TasksExporter(Configuration configuration, ExchangeService exchangeService, UserConfiguration user, ExchangeFolderMigrator folderMigrator, ExchangeCategoryManager categoryManager)
         : base(configuration, user.ImportName)
     {
-        exchangeService = exchangeService;
+        this.exchangeService = exchangeService;
         _user = user;
         _userId = user.ImportName;
         ItemFolder = folderMigrator;
