@@ -47,7 +47,8 @@ namespace MelveVia.Migrate.Common
                                 break;
 
                             default:
-                                keyValuePart.Append(currentCharacter);
+                                if (keyValuePart.Length > 0 || !char.IsWhiteSpace(currentCharacter))
+                                    keyValuePart.Append(currentCharacter);
                                 break;
                         }
 
@@ -61,7 +62,7 @@ namespace MelveVia.Migrate.Common
                                 valuePart.Append(currentCharacter);
                                 break;
 
-                            case '\'':
+                            case '\'' when valuePart.Length == 0:
                                 currentState = State.InSingleQuote;
                                 valuePart.Append(currentCharacter);
                                 break;

@@ -26,6 +26,17 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void Connection_string_with_spaces_and_an_apostrophe_in_a_value_keeps_every_key()
+        {
+            var helper = ConnectionStringHelper.Get("Host=db; Password=it's; Database=main");
+
+            Assert.True(helper.TryGetValue("password", out var password));
+            Assert.Equal("it's", password);
+            helper.AddOrUpdate("database", "other");
+            Assert.Equal("Host=db;Password=it's;Database=other", helper.GetConnectionString());
+        }
+
+        [Fact]
         public void Base64_decodes_padding_and_rejects_bad_length_or_characters()
         {
             Assert.Equal("Ma", Encoding.ASCII.GetString(Base64.Decode("TWE=")));
