@@ -121,10 +121,10 @@ public class DbAccessPostgre : DbBase, IDbAccess
         // the table.
         if (!string.IsNullOrEmpty(@field) && !string.IsNullOrEmpty(value))
         {
-            query.AppendLine($"WHERE \"{@field}\"=@{@field};");
-            // The filter value goes in as a parameter named after the field. If that field is also
-            // being set, this overwrites the new value with the filter value.
-            valuesToSetFinal[@field] = value;
+            query.AppendLine($"WHERE \"{@field}\"=@__filterValue;");
+            // The filter value goes in as its own parameter, so a new value for the same field is
+            // kept.
+            valuesToSetFinal["__filterValue"] = value;
         }
         else
         {
@@ -158,6 +158,8 @@ public class DbAccessPostgre : DbBase, IDbAccess
         foreach (var obj in objects)
         {
             var parameters = new Dictionary<string, object>(obj.Value);
+            if (!parameters.ContainsKey(field))
+                parameters[field] = obj.Key;
             if (string.IsNullOrEmpty(updateQuery))
             {
                 // The SET list is built from the columns found before the key field is added
