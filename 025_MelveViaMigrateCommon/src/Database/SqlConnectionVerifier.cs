@@ -62,7 +62,7 @@ namespace MelveVia.Migrate.Common.Database
         public static void CheckConnection(string connectionString, int timeout = 15)
         {
             if (false == Verify(connectionString, timeout))
-                throw new InvalidOperationException(string.Format("Unable to connect to database with current connection string '{0}'.", connectionString));
+                throw new InvalidOperationException("Unable to connect to database with current connection string.");
         }
     }
 }
