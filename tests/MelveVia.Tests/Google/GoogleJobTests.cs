@@ -113,6 +113,29 @@ namespace MelveVia.Tests.Google
             return configuration;
         }
 
+        // A Google-to-Google batch (source.example to dest.example) whose two domains' directories
+        // hold the named users.
+        private Configuration GoogleToGoogle(params string[] names)
+        {
+            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleApps);
+            configuration.GoogleExportDomain = "source.example";
+            configuration.GoogleExportAdminName = configuration.GoogleExportTestName = "admin@source.example";
+            configuration.GoogleExportAuthenticationMethod = configuration.GoogleCloudStorageAuthenticationMethodExport = GoogleAuthenticationMethod.JSON;
+            configuration.GMailDomain = "dest.example";
+            configuration.GMailAdminName = "admin@dest.example";
+            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
+            var directory = new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService(new global::Google.Apis.Services.BaseClientService.Initializer());
+            foreach (var email in names.SelectMany(n => new[] { n + "@source.example", n + "@dest.example" }))
+            {
+                directory.Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User
+                {
+                    PrimaryEmail = email, CustomerId = "C" + email.Split('@')[1].Length,
+                    Name = new global::Google.Apis.Admin.Directory.directory_v1.Data.UserName { GivenName = email.Split('@')[0], FamilyName = "Example" },
+                }).Execute();
+            }
+            return configuration;
+        }
+
         // The link updater's mapping of migrated files, as GoogleDriveLinksImporter takes one
         // handed in: one source file and its copy.
         private sealed class Mapping : ILinkMappingProvider
@@ -196,23 +219,7 @@ namespace MelveVia.Tests.Google
         [Fact]
         public void Two_Google_users_Drive_files_are_kept_apart_at_the_destination()
         {
-            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleApps);
-            configuration.GoogleExportDomain = "source.example";
-            configuration.GoogleExportAdminName = configuration.GoogleExportTestName = "admin@source.example";
-            configuration.GoogleExportAuthenticationMethod = configuration.GoogleCloudStorageAuthenticationMethodExport = GoogleAuthenticationMethod.JSON;
-            configuration.GMailDomain = "dest.example";
-            configuration.GMailAdminName = "admin@dest.example";
-            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
-            // The two domains' users in the directory.
-            var directory = new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService(new global::Google.Apis.Services.BaseClientService.Initializer());
-            foreach (var email in new[] { "admin", "ann", "bob" }.SelectMany(n => new[] { n + "@source.example", n + "@dest.example" }))
-            {
-                directory.Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User
-                {
-                    PrimaryEmail = email, CustomerId = "C" + email.Split('@')[1].Length,
-                    Name = new global::Google.Apis.Admin.Directory.directory_v1.Data.UserName { GivenName = email.Split('@')[0], FamilyName = "Example" },
-                }).Execute();
-            }
+            var configuration = GoogleToGoogle("admin", "ann", "bob");
             foreach (var name in new[] { "ann", "bob" })
             {
                 configuration.UserConfigurations.Add(new UserConfiguration(configuration)
@@ -250,25 +257,10 @@ namespace MelveVia.Tests.Google
         [Fact]
         public void Two_secondary_calendars_with_the_same_title_are_both_exported()
         {
-            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleApps);
-            configuration.GoogleExportDomain = "source.example";
-            configuration.GoogleExportAdminName = configuration.GoogleExportTestName = "admin@source.example";
-            configuration.GoogleExportAuthenticationMethod = configuration.GoogleCloudStorageAuthenticationMethodExport = GoogleAuthenticationMethod.JSON;
-            configuration.GMailDomain = "dest.example";
-            configuration.GMailAdminName = "admin@dest.example";
-            configuration.GoogleImportAuthenticationMethod = GoogleAuthenticationMethod.JSON;
+            var configuration = GoogleToGoogle("admin", "ann");
             configuration.MigrateAllCalendars = true;
             configuration.AppointmentsFromDate = new DateTime(2020, 1, 1);
             configuration.AppointmentsToDate = DateTime.Today.AddDays(1);
-            var directory = new global::Google.Apis.Admin.Directory.directory_v1.DirectoryService(new global::Google.Apis.Services.BaseClientService.Initializer());
-            foreach (var email in new[] { "admin@source.example", "ann@source.example", "admin@dest.example", "ann@dest.example" })
-            {
-                directory.Users.Insert(new global::Google.Apis.Admin.Directory.directory_v1.Data.User
-                {
-                    PrimaryEmail = email, CustomerId = "C" + email.Split('@')[1].Length,
-                    Name = new global::Google.Apis.Admin.Directory.directory_v1.Data.UserName { GivenName = email.Split('@')[0], FamilyName = "Example" },
-                }).Execute();
-            }
             configuration.UserConfigurations.Add(new UserConfiguration(configuration)
             {
                 ExportName = "ann", ImportName = "ann", ProcessCalendar = true,
