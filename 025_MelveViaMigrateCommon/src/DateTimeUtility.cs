@@ -89,9 +89,9 @@ namespace MelveVia.Migrate.Common
 
         public static string GetRFC3339StringForGoogleTasks(DateTime dateTime)
         {
-            // K already writes an offset for UTC or local times, so the appended "Z" is only alone
-            // for Unspecified times.
-            return dateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.fffK", DateTimeFormatInfo.InvariantInfo) + "Z";
+            // UTC or local times are converted to UTC; Unspecified times are taken as already UTC
+            // before the "Z" is appended.
+            return (dateTime.Kind == DateTimeKind.Unspecified ? dateTime : dateTime.ToUniversalTime()).ToString("yyyy-MM-dd'T'HH:mm:ss.fff", DateTimeFormatInfo.InvariantInfo) + "Z";
         }
 
         public static DateTime GetDateTimeFromRFC3339String(string rfc3339Date)
