@@ -1130,8 +1130,8 @@ namespace MelveVia.Migrate.Common
                     else
                     {
                         var type = value.GetType().Name;
-                        // Non-blank strings and lists are bound as parameters. Blank strings and
-                        // every other type are written into the statement as quoted text.
+                        // Blank strings are written into the statement as quoted text. Every
+                        // other value is bound as a parameter.
                         if (type == "String" || type == "List`1")
                         {
                             if (string.IsNullOrWhiteSpace(value.ToString()))
@@ -1147,7 +1147,9 @@ namespace MelveVia.Migrate.Common
                         }
                         else
                         {
-                            query.Append($"{attribute} = '{value}'");
+                            query.Append($"{attribute} = @p{paramCounter.ToString()}");
+                            parameters.Add(GetParameterWithValue(attribute, "p" + paramCounter.ToString(), value));
+                            paramCounter++;
                         }
                     }
                     endMark = ",";
@@ -1915,6 +1917,10 @@ namespace MelveVia.Migrate.Common
                     {
                         return ExecuteMultipleCustomQuery<string>(@"SELECT name FROM sqlite_master WHERE type='table'", null);
                     }, "Get Table Names");
+                    if (tableNames.Count == 0)
+                    {
+                        return false;
+                    }
                     var tablesWithDataQuery = new StringBuilder("SELECT SUM(RowCnt) AS TotalRows FROM ( ");
                     for(var i = 0; i < tableNames.Count; i++)
                     {
@@ -1951,8 +1957,8 @@ namespace MelveVia.Migrate.Common
                     return ExecuteCustomQuery(query, null);
                 }, "All Tables Row Count");
 
-            // The single TotalRows value is read by position and cast to long.
-            return (long)totalRows.ElementAt(0).Value > 0;
+            // The single TotalRows value is read by position. A NULL sum means no rows.
+            return totalRows.ElementAt(0).Value is long total && total > 0;
         }
 
         /// <summary>
