@@ -917,7 +917,7 @@ namespace MelveVia.Migrate.Common
             return RetryExecuter.Execute(() =>
             {
                 List<TableEntry> items = new List<TableEntry>();
-                string query = string.Format($"SELECT {_normalizedPrimaryKeyName} FROM {_tableName} WHERE {name}=@value1 and len(MessageText) > CAST(@messageSize AS INTEGER) ORDER BY {name}");
+                string query = string.Format($"SELECT {_normalizedPrimaryKeyName} FROM {_tableName} WHERE {name}=@value1 and length(MessageText) > CAST(@messageSize AS INTEGER) ORDER BY {name}");
                 List<IDbDataParameter> parameters = new List<IDbDataParameter>
                 {
                     _typeHelper.GetParameter("@value1", value),
@@ -1495,6 +1495,10 @@ namespace MelveVia.Migrate.Common
             // Table names are fetched under their own retry. The count query is then built once
             // and retried on its own.
             List<string> tableNames = RetryExecuter.Execute(() => GetTableNames(), "Get Table Names");
+            if (tableNames.Count == 0)
+            {
+                return false;
+            }
 
             StringBuilder command = new StringBuilder("SELECT SUM(RowCnt) AS TotalRows FROM ( ");
             for (int i = 0; i < tableNames.Count; i++)
