@@ -158,12 +158,12 @@ namespace MelveVia.Migrate.Common
                 _connectionStringHelper.AddOrUpdate("database", dbName.ToLower(System.Globalization.CultureInfo.InvariantCulture));
             }
 
-            // Any value that parses as a bool turns encryption on, including "false". The flag's
-            // value itself is never read.
+            // Any value that parses as a bool is taken here, and encryption is turned on only when
+            // the flag's value is true.
             if (_connectionStringHelper.TryGetValue("encrypt", out var encString) &&
                 bool.TryParse(encString, out var encryptFlag))
             {
-                this.shouldEncrypt = true;
+                this.shouldEncrypt = encryptFlag;
                 _connectionStringHelper.Remove("encrypt");
                 // The encrypt key is removed from the string and SetDefaults=false is added before
                 // the string is rebuilt.
