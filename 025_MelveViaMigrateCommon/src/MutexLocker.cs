@@ -66,7 +66,7 @@ namespace MelveVia.Migrate.Common
                             if (RetryWaiter.Sleep(waitTime, ref retryTime))
                             {
                                 // If the wait times out, the loop breaks with aquired false and
-                                // func still runs, only without the lock held.
+                                // func is not run.
                                 break;
                             }
                         }
@@ -77,6 +77,10 @@ namespace MelveVia.Migrate.Common
                         // still be released afterwards.
                         aquired = true;
                         logger.Trace("Mutex abandoned: {MutexName}", mutexName);
+                    }
+                    if (!aquired)
+                    {
+                        throw new TimeoutException("Mutex could not be obtained: " + mutexName);
                     }
                     response = func();
                 }
