@@ -15,7 +15,7 @@ namespace MelveVia.Migrate.Common
         private static string[] parsers = new[]
         {
             @"^(?<forename>^\w+)\s+(?<middlenames>(\w+\s+)*)(?<surname>\w+)$",
-            @"^(?<surname>\w+),\s*(?<forename>\w+)\s*(?<middlenames>.+)*$"
+            @"^(?<surname>\w+),\s*(?<forename>\w+)\s*(?<middlenames>.+)?$"
         };
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace MelveVia.Migrate.Common
         private static string[] dotparsers = new[]
         {
             @"^(?<forename>^\w+)\.+(?<middlenames>(\w+\.+)*)(?<surname>\w+)$",
-            @"^(?<surname>\w+),\.*(?<forename>\w+)\.*(?<middlenames>.+)*$"
+            @"^(?<surname>\w+),\.*(?<forename>\w+)\.*(?<middlenames>.+)?$"
         };
 
         public static NameParts GetNameParts(string name, bool dotseparator = false)
