@@ -137,9 +137,11 @@ namespace MelveVia.Migrate.Common
                     // Put in the encapsulated data for the value.
                     if (argumentList[key] != null)
                     {
-                        // Inner quotes are escaped as \". A value ending in a backslash would
-                        // escape the closing quote. A null value gives a bare /key flag.
-                        arguments.Append(string.Format(":\"{0}\"", argumentList[key].Replace("\"", "\\\"")));
+                        // Inner quotes are escaped as \". Trailing backslashes are doubled so they
+                        // do not escape the closing quote. A null value gives a bare /key flag.
+                        string value = argumentList[key].Replace("\"", "\\\"");
+                        int trailingBackslashes = value.Length - value.TrimEnd('\\').Length;
+                        arguments.Append(string.Format(":\"{0}{1}\"", value, new string('\\', trailingBackslashes)));
                     }
                 }
                 process.StartInfo.Arguments = arguments.ToString();
