@@ -41,9 +41,9 @@ namespace MelveVia.Migrate.Common
 			}
 
 			m_inner = inner;
-			// Hashing starts from the current position, so the digest covers only bytes from here
-			// on.
-			m_hashedPosition = inner.Position;
+			// Hashing starts from position 0, so reads that begin anywhere else invalidate the
+			// digest.
+			m_hashedPosition = 0;
 			m_md5 = MD5.Create();
 		}
 
