@@ -172,6 +172,7 @@ namespace MelveVia.Migrate.Common
 					m_sourceHashAlgorithm.Dispose();
 				}
 				m_sourceHashAlgorithm = FileHashTypeFactory.GetInitializedHashAlgorithm(m_sourceHashType);
+				m_sourceHash = null;
 			}
 			
 			lockObj = m_destinationLock;
@@ -183,6 +184,7 @@ namespace MelveVia.Migrate.Common
 				}
 
 				m_destinationHashAlgorithm = FileHashTypeFactory.GetInitializedHashAlgorithm(m_destinationHashType);
+				m_destinationHash = null;
 			}
 		}
 
