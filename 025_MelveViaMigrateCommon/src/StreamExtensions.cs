@@ -12,7 +12,7 @@ public static class StreamExtensions
         // A multiple of 3, so each full chunk encodes to exactly 4096 bytes with no padding in the
         // middle of the output.
         const int BufferSize = 1024 * 3;
-        long pos = 0;
+        long pos = fromStream.Position;
         int encodedBytes = 0;
         byte[] inArray = new byte[EncodeBase.CalculateEncodedLength(BufferSize)];
         byte[] inData = new byte[BufferSize];
