@@ -14,10 +14,11 @@ public static class ThreadExecuter
         object locker = new object();
         List<Exception> exs = new List<Exception>();
 
-        int pendingThreadCount = 0;
+        // Starts at 1 for the caller itself, which drops its count once it stops starting items.
+        int pendingThreadCount = 1;
         bool anotherAsyncProcessed = false;
-        // Capacity 1: only the last finishing worker releases it, and the caller waits on it
-        // exactly once.
+        // Capacity 1: only the last one to finish (a worker or the caller) releases it, and the
+        // caller waits on it exactly once.
         using (var waitForAllToFinish = new SemaphoreSlim(0, 1))
         using (var holdFromManyParallelThreads = new SemaphoreSlim(maxParallelCount))
         using (var etor = items.GetEnumerator())
@@ -42,17 +43,17 @@ public static class ThreadExecuter
                 }
                 finally
                 {
-                    Interlocked.Decrement(ref pendingThreadCount);
+                    holdFromManyParallelThreads.Release();
+                    int remaining = Interlocked.Decrement(ref pendingThreadCount);
 
                     // If the current thread that just finished is the last 
                     // or only thread then signal to the parent thread that 
                     // its time to move on and exit.
                     if (!anotherAsyncProcessed || HasFailure())
                     {
-                        if (pendingThreadCount == 0)
+                        if (remaining == 0)
                             waitForAllToFinish.Release();
                     }
-                    holdFromManyParallelThreads.Release();
                 }
             };
 
@@ -83,6 +84,8 @@ public static class ThreadExecuter
             }
 
             // wait for any pending threads that are in flight 
+            if (Interlocked.Decrement(ref pendingThreadCount) == 0)
+                waitForAllToFinish.Release();
             waitForAllToFinish.Wait();
 
             // rethrow the aggregated excpetions here in the parent
