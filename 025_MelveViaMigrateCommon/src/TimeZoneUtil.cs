@@ -294,9 +294,9 @@ public static class TimeZoneUtil
 				if (ireal.TimeZoneObservance != null)
 				{
 					var utcOffset = ireal.TimeZoneObservance.Value.TimeZoneInfo.OffsetTo;
-					// Only whole hours are kept, so a +5:30 offset looks up 5; a missing key
+					// Hours and minutes are kept, so a +5:30 offset looks up 5.5; a missing key
 					// throws and ends in the unconverted-time path.
-					var offset = utcOffset.Hours * (utcOffset.Positive ? 1 : -1);
+					var offset = (utcOffset.Hours + utcOffset.Minutes / 60.0) * (utcOffset.Positive ? 1 : -1);
 
 					detail = OlsonMap[OffsetMap[(double)offset]];
 				}
@@ -323,9 +323,8 @@ public static class TimeZoneUtil
 			var timeZone = TZConvert.GetTimeZoneInfo(windowsTzId);
 			var utcOffset = timeZone.GetUtcOffset(localTime);
 
-            // Adds only the whole-hour part of the offset; the minutes of zones such as +5:30 are
-            // dropped.
-            return localTime.AddHours(utcOffset.Hours);
+            // Adds the whole offset, including the minutes of zones such as +5:30.
+            return localTime.Add(utcOffset);
 		}
 		catch (TimeZoneNotFoundException)
 		{

@@ -118,4 +118,6 @@ public class UTCOffset
     public bool Positive => Offset >= TimeSpan.Zero;
 
     public int Hours => Math.Abs(Offset.Hours);
+
+    public int Minutes => Math.Abs(Offset.Minutes);
 }

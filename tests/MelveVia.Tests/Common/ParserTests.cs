@@ -90,5 +90,18 @@ namespace MelveVia.Tests.Common
             Assert.Equal("W. Europe Standard Time", TimeZoneUtil.ResolveSeriesTimeZoneId(null, "Europe/Berlin", null, "UTC"));
             Assert.Equal("Tokyo Standard Time", TimeZoneUtil.ResolveSeriesTimeZoneId(null, "Nowhere/Else", "Asia/Tokyo", "UTC"));
         }
+
+        [Fact]
+        public void A_calendar_zone_with_a_half_hour_offset_maps_to_that_zone()
+        {
+            string ics = "BEGIN:VCALENDAR\r\nVERSION:2.0\r\nPRODID:-//t//t//EN\r\nBEGIN:VTIMEZONE\r\nTZID:Office Time\r\n" +
+                         "BEGIN:STANDARD\r\nDTSTART:19700101T000000\r\nTZOFFSETFROM:+0530\r\nTZOFFSETTO:+0530\r\nEND:STANDARD\r\n" +
+                         "END:VTIMEZONE\r\nEND:VCALENDAR\r\n";
+            TimeZoneDetail detail = null;
+
+            TimeZoneUtil.GetDateFromTzid(ics, new System.DateTime(2024, 3, 4, 9, 0, 0), "Office Time", ref detail);
+
+            Assert.Equal("Asia/Calcutta", detail?.OlsonId);
+        }
     }
 }
