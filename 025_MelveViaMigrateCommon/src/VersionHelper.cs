@@ -8,7 +8,7 @@ namespace MelveVia.Migrate.Common
         //This URL is for release builds
         public const string RELEASE_MSI_DOWNLOAD_URL = "https://downloads.example/releases/MelveVia-Migrate-{0}{1}.exe";
         //Beta builds
-        public const string BETA_MSI_DOWNLOAD_URL = "http://downloads.example/beta/{0}.{1}/MelveVia-Migrate-{2}{3}{4}.exe";
+        public const string BETA_MSI_DOWNLOAD_URL = "https://downloads.example/beta/{0}.{1}/MelveVia-Migrate-{2}{3}{4}.exe";
         
         public const string SECONDARY_SERVICE_MIN_VERSION="3.12.1.0";
 
