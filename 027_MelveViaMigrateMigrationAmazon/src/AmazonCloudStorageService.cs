@@ -428,7 +428,7 @@ public sealed class AmazonCloudStorageService : CloudStorageService
         var result = new List<InternalCloudStorageObject>();
 
         // Invoke the above list objects call-back method
-        ListObjects(prefix, objects => result.AddRange(objects), itemsWithMetadataOnly);
+        ListObjects(prefix, objects => result.AddRange(objects), itemsWithMetadataOnly, cancellationToken);
 
         // Return our list
         return result;
