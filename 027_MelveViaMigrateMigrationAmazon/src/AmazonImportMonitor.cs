@@ -130,10 +130,10 @@ namespace MelveVia.Migrate.Migration.Amazon
 					_cloudStorageNotesImporter = new CloudStorageNotesImporter(_configuration, User, statistics, noteService);
 				}
 
-				// The space importer is given a service of type Note.
+				// The space importer is given a service of type DirectMessageSpace.
 				if (User.ProcessChannels)
 				{
-					var spaceService = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.Note);
+					var spaceService = new AmazonCloudStorageService(_configuration, false, User, StorageObjectType.DirectMessageSpace);
 					_cloudStorageSpaceImporter = new CloudStorageSpaceImporter(_configuration, User, statistics, spaceService);
 				}
 			}
