@@ -112,6 +112,10 @@ namespace MelveVia.Migrate.Migration.Backup.Services
                 // Paging stops when the response, its result or the next-page token is null or
                 // empty.
                 nextPageToken = response?.Result?.NextPageToken;
+                if (!string.IsNullOrEmpty(nextPageToken))
+                {
+                    request.NextPageToken = nextPageToken;
+                }
             }
             while (!string.IsNullOrEmpty(nextPageToken));
         }
