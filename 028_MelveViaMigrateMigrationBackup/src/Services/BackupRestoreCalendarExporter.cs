@@ -126,13 +126,13 @@ public class BackupRestoreCalendarExporter : CloudStorageExporter, IBackupRestor
                     }
                 }
 
-                // The token is only advanced inside this block, but the loop condition reads the
-                // same response, so a page with no items and a token would request the same page
-                // again.
-                if (!string.IsNullOrEmpty(backupResponse.Result?.NextPageToken))
-                {
-                    request.NextPageToken = backupResponse.Result.NextPageToken;
-                }
+            }
+
+            // The token is advanced for every page, including one with no items, so the next
+            // request moves on to the following page.
+            if (!string.IsNullOrEmpty(backupResponse?.Result?.NextPageToken))
+            {
+                request.NextPageToken = backupResponse.Result.NextPageToken;
             }
         } while (!string.IsNullOrEmpty(backupResponse?.Result?.NextPageToken));
 
