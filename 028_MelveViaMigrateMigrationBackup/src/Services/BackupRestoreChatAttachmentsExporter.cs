@@ -109,7 +109,8 @@ public class BackupRestoreChatAttachmentsExporter : CloudStorageExporter, IBacku
                 request,
                 _configuration.BackupRestoreSettings.ChatAttachmentsEndpoint));
 
-            // A null or empty page ends the loop because the loop condition then sees no token.
+            // A null page ends the loop because the loop condition then sees no token; an empty
+            // page that carries a token moves on to the next page.
             if (backupResponse?.Result?.Items?.Any() == true)
             {
                 IEnumerable<BackupChatAttachmentItem> backupChatAttachments = backupResponse.Result.Items;
@@ -130,14 +131,14 @@ public class BackupRestoreChatAttachmentsExporter : CloudStorageExporter, IBacku
                 // by Parallel.ForEach into an AggregateException and rethrown to Process.
                 Parallel.ForEach(backupChatAttachments, parallelOptions, ExportChatAttachment);
 
-                if (!string.IsNullOrEmpty(backupResponse.Result?.NextPageToken))
-                {
-                    request.NextPageToken = backupResponse.Result.NextPageToken;
-                }
-
                 // Stored ids are handed to the import monitor after every page, so import can
                 // start before all pages are read.
                 _importMonitor.ProcessStoredIds(_userStatistics, MessageType.DocumentPermission);
+            }
+
+            if (!string.IsNullOrEmpty(backupResponse?.Result?.NextPageToken))
+            {
+                request.NextPageToken = backupResponse.Result.NextPageToken;
             }
         } while (!string.IsNullOrEmpty(backupResponse?.Result?.NextPageToken));
     }
