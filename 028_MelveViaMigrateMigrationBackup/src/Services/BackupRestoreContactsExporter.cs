@@ -127,9 +127,8 @@ namespace MelveVia.Migrate.Migration.Backup.Services
             do
             {
                 response = TaskHelper.ExecuteSyncTask(async () => await _backupItemsProvider.GetAsync<BackupContactItem>(request, _configuration.BackupRestoreSettings.ContactsEndpoint));
-                // A page with no items also skips the token update, so the loop ends only if the
-                // response has no next page token; an empty page that still carries a token is
-                // fetched again with the same request.
+                // A page with no items exports nothing, but its next page token still advances the
+                // request; the loop ends only when the response has no next page token.
                 if (response?.Result?.Items?.Any() == true)
                 {
                     if (_isIncrementalMode)
@@ -150,12 +149,13 @@ namespace MelveVia.Migrate.Migration.Backup.Services
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(response.Result?.NextPageToken))
-                    {
-                        request.NextPageToken = response.Result.NextPageToken;
-                    }
                     // Progress is reported once per page that has items, not once per contact.
                     _importMonitor.ProcessContacts(_userStatistics, false);
+                }
+
+                if (!string.IsNullOrEmpty(response?.Result?.NextPageToken))
+                {
+                    request.NextPageToken = response.Result.NextPageToken;
                 }
             } while (!string.IsNullOrEmpty(response?.Result?.NextPageToken));
         }
