@@ -223,7 +223,8 @@ namespace MelveVia.Migrate.Migration.Backup.Services
 
                 // A null response or an empty token ends paging, so an empty first page restores
                 // nothing without error.
-                nextPageToken = response?.Result.NextPageToken;
+                nextPageToken = response?.Result?.NextPageToken;
+                request.NextPageToken = nextPageToken;
             }
             while (!string.IsNullOrEmpty(nextPageToken));
         }
@@ -318,12 +319,12 @@ namespace MelveVia.Migrate.Migration.Backup.Services
                     }
 
                     // A parent that was never mapped falls back to the current restore folder,
-                    // here by its title rather than its id.
+                    // here by its id.
                     if ((string.IsNullOrEmpty(document.ParentFolders?.FirstOrDefault()) ||
                         !this.itemMappingCache.ContainsKey(document.ParentFolders?.FirstOrDefault())) &&
                         this.currentDocument != null)
                     {
-                        document.ParentFolders = [this.currentDocument.Title];
+                        document.ParentFolders = [this.currentDocument.Id];
                     }
 
                     // Further processing runs only when the save reports success.
