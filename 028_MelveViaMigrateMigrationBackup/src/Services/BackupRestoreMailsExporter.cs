@@ -132,8 +132,8 @@ namespace MelveVia.Migrate.Migration.Backup.Services
             do
             {
                 BackupItemsResponse<BackupMailItem> response = ExecuteSyncTask(() => _backupItemsProvider.GetAsync<BackupMailItem>(request, _configuration.BackupRestoreSettings.MailsEndpoint));
-                // An empty page ends the loop even if it carries a next-page token, because the
-                // token check below uses the same response.
+                // An empty page that carries a next-page token still moves the request on to the
+                // next page, because the token below is taken from the same response.
                 if (response?.Result?.Items?.Any() == true)
                 {
                     IEnumerable<BackupMailItem> toProcess = response.Result.Items;
@@ -153,6 +153,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
                     _importMonitor.ProcessStoredIds(_userStatistics, MessageType.Mail);
                 }
                 nextPageToken = response?.Result?.NextPageToken;
+                request.NextPageToken = nextPageToken;
             }
             while (!string.IsNullOrEmpty(nextPageToken));
         }

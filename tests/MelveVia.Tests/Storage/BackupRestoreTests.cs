@@ -144,6 +144,39 @@ namespace MelveVia.Tests.Storage
             Assert.Equal(new[] { "meta/m3" }, read);
         }
 
+        [Fact]
+        public void A_mail_restore_goes_on_past_an_empty_page_that_carries_a_token()
+        {
+            var configuration = new Configuration(false) { MigrationPlatform = MigrationPlatformExport.BackupAmazonStorage, BackupExportThreadCount = 1 };
+            configuration.BackupRestoreSettings.MailsEndpoint = Endpoint;
+            var user = new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann" };
+            var pages = new Dictionary<string, BackupItemsResults<BackupMailItem>>
+            {
+                [""] = new() { NextPageToken = "p2", Items = new List<BackupMailItem>() },
+                ["p2"] = new() { Items = new List<BackupMailItem> { Mail("m1", "g1") } },
+            };
+            var asked = new List<string>();
+            var api = Proxy<IBackupItemsProvider>.Create((_, args) =>
+            {
+                asked.Add(((BackupItemsRequest)args[0]).NextPageToken ?? "");
+                // A request that does not move on asks for the empty first page again and again.
+                Assert.True(asked.Count <= 2, "pages asked: " + string.Join(",", asked));
+                return Task.FromResult(new BackupItemsResponse<BackupMailItem> { Result = pages[asked[^1]] });
+            });
+            var read = new List<string>();
+            var storage = Proxy<ICloudStorageService>.Create((method, args) =>
+            {
+                if (method.Name != nameof(ICloudStorageService.DownloadObject)) return null;
+                read.Add((string)args[0]);
+                return new HashedMemoryStreamWrapper(FileHashType.None, FileHashType.None);
+            });
+
+            new BackupRestoreMailsExporter(Proxy<ICloudStorageItemExporterFactory>.Create(), configuration, user, new UserStatistics(), storage, Proxy<IImportMonitor>.Create(), api, Proxy<IFailedItemManager>.Create()).Process();
+
+            Assert.Equal(new[] { "", "p2" }, asked);
+            Assert.Equal(new[] { "meta/m1" }, read);
+        }
+
         private static BackupMailItem Mail(string id, string mailItemId) => new() { Id = id, MailItemId = mailItemId, MetadataReference = "meta/" + id };
 
         [Fact]
