@@ -33,7 +33,7 @@ public class EmlBinaryParser : MboxBinaryParser
         // A file without the .eml extension copies nothing but still marks parsing complete.
         if (".eml".Equals(StringUtil.GetExtensionSafe(_fileName), StringComparison.OrdinalIgnoreCase))
         {
-            using (FileStream fileStream = File.Open(_fileName, FileMode.Open))
+            using (FileStream fileStream = File.Open(_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 fileStream.CopyTo(outStream);
             }
