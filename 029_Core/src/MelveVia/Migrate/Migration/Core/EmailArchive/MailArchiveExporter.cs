@@ -269,7 +269,7 @@ public partial class MailArchiveExporter : IMailArchiveExporter, IDisposable
             return false;
         }
 
-        bool existsInHistory = _monitor.HadDestinationItem(MessageType.Message, messageId, null, null);
+        bool existsInHistory = _monitor != null && _monitor.HadDestinationItem(MessageType.Message, messageId, null, null);
         if (existsInHistory)
         {
             logger.Debug("Skipping item: '{0}' because it was already imported to the destination user",
