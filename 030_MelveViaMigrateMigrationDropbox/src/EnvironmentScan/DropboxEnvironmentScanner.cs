@@ -389,6 +389,10 @@ namespace MelveVia.Migrate.Migration.Dropbox.EnvironmentScan
                             _logger.Debug(StringPool.Lookup(-991632046), folder.Entry.Id);
                         }
                     }
+                    catch (OperationCanceledException)
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         _logger.Error(ex, StringPool.Lookup(-991632098), folder.Entry.Id);
@@ -405,6 +409,10 @@ namespace MelveVia.Migrate.Migration.Dropbox.EnvironmentScan
                     context.SetCursor(result.Cursor);
                     EnvironmentScanUserFolderEntryRecursive(context, null);
                 }
+            }
+            catch (OperationCanceledException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
