@@ -68,7 +68,7 @@ internal static class DropboxExtensions
                 // Invitees keep their listed order, so a reorder alone changes the hash.
                 foreach (var invitee in entry.Invitees)
                 {
-                    builder.Append(string.IsNullOrEmpty(invitee.Invitee.Email) ? string.Empty : invitee.Invitee.Email);
+                    builder.Append(string.IsNullOrEmpty(invitee.Invitee?.Email) ? string.Empty : invitee.Invitee.Email);
                     if (invitee.AccessType != null)
                     {
                         builder.Append(string.IsNullOrEmpty(invitee.AccessType.Tag) ? string.Empty : invitee.AccessType.Tag);

@@ -280,7 +280,7 @@ public partial class DropboxItemExporter : ItemExporterBase, IDisposable
                 {
                     Role = GetDropboxAccessLoopupToGoogleRole(invitee.AccessType.Tag),
                     Scope = "user",
-                    User = invitee.Invitee.Email
+                    User = invitee.Invitee?.Email ?? string.Empty
                 });
                 if (!string.IsNullOrEmpty(invitee.Invitee?.Email))
                 {
@@ -346,14 +346,14 @@ public partial class DropboxItemExporter : ItemExporterBase, IDisposable
                 return "reader";
             case API.V2.DropboxConstants.AccessLoopup_Owner:
             {
-                // For a Google import into a team member folder the owner tag becomes "reader",
-                // whatever the trace line says; every other case keeps "owner".
+                // For a Google import into a team member folder the owner tag becomes "writer";
+                // every other case keeps "owner".
                 if (PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
                 {
                     if (_user.ObjectType == UserType.TeamMemberFolder)
                     {
                         Logger.Trace("Create a editor rule instead of owner role, for a person folder import");
-                        return "reader";
+                        return "writer";
                     }
                 }
                 return "owner";
