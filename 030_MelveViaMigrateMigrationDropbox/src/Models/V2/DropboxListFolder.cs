@@ -80,7 +80,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.Models.V2
             public string ParentFolderId { get; set; }
 
             /// <summary>
-            /// Returns the text from the last dot of the whole display path, dot included;
+            /// Returns the text from the last dot of the final name in the display path, dot included;
             /// "/a/report.pdf" gives ".pdf".
             /// </summary>
             public string Extension
@@ -92,9 +92,9 @@ namespace MelveVia.Migrate.Migration.Dropbox.Models.V2
                         return string.Empty;
                     }
 
-                    // The dot search covers the whole path, not just the name, so "/v1.2/readme"
-                    // gives ".2/readme".
-                    if (PathDisplay.LastIndexOf(".") == -1)
+                    // A dot only counts when it comes after the last slash, so "/v1.2/readme"
+                    // gives an empty string.
+                    if (PathDisplay.LastIndexOf(".") <= PathDisplay.LastIndexOf("/"))
                     {
                         return string.Empty;
                     }
