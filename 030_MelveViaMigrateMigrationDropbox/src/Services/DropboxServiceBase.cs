@@ -780,7 +780,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
                         item.User.MemberEmail = teamMemberInfo.Email;
                     }
 
-                    if (!_accountIdEmailMap.ContainsKey(item.User.TeamMemberId))
+                    if (!_accountIdEmailMap.ContainsKey(item.User.AccountId))
                     {
                         _accountIdEmailMap.Add(item.User.AccountId, teamMemberInfo?.Email);
                     }
