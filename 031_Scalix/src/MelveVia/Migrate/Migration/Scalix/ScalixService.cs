@@ -4,6 +4,7 @@ using MelveVia.Migrate.Migration.Core;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -90,8 +91,8 @@ namespace MelveVia.Migrate.Migration.Scalix
             string callMsgWrapper = string.Format(
                 callUserRequest, 
                 this.integritySession, 
-                _configuration.ScalixUsername, 
-                _configuration.ScalixPassword, 
+                SecurityElement.Escape(_configuration.ScalixUsername), 
+                SecurityElement.Escape(_configuration.ScalixPassword), 
                 serverBuilder.ToString(),
                 filterBuilder.ToString());
 
@@ -169,7 +170,7 @@ namespace MelveVia.Migrate.Migration.Scalix
                 serverBuilder.Append("\" />");
             }
 
-            string userDetailMsgWrapper = string.Format(getUserDetails, this.integritySession, _configuration.ScalixUsername, _configuration.ScalixPassword, serverBuilder.ToString(), responseId);
+            string userDetailMsgWrapper = string.Format(getUserDetails, this.integritySession, SecurityElement.Escape(_configuration.ScalixUsername), SecurityElement.Escape(_configuration.ScalixPassword), serverBuilder.ToString(), responseId);
             string statusXMLResponse = webRequest.MakePostRequestXml(this.BuildScalixApiUrl("/user-details"), userDetailMsgWrapper, true, 0);
 
             this.CheckStatus(statusXMLResponse);
