@@ -109,9 +109,9 @@ namespace MelveVia.Migrate.Migration.Core
                 Common.SafeFileUtils.RemoveFileSafe(cacheLoc);
                 // The shared-memory, write-ahead and journal side files are removed too, so a
                 // stale log is not applied to a later database of the same name.
-                Common.SafeFileUtils.RemoveFileSafe(cacheLoc + ".db-shm");
-                Common.SafeFileUtils.RemoveFileSafe(cacheLoc + ".db-wal");
-                Common.SafeFileUtils.RemoveFileSafe(cacheLoc + ".db-journal");
+                Common.SafeFileUtils.RemoveFileSafe(cacheLoc + "-shm");
+                Common.SafeFileUtils.RemoveFileSafe(cacheLoc + "-wal");
+                Common.SafeFileUtils.RemoveFileSafe(cacheLoc + "-journal");
             }
         }
     }
