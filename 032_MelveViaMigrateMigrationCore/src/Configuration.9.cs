@@ -563,6 +563,7 @@ namespace MelveVia.Migrate.Migration.Core
             // Partial-migration lists are cleared first because document, mail and chat entries
             // are only added while reading, so reloading must not keep earlier items.
             PartialMigration.Clear();
+            UserConfigurations.Clear();
             while (!r.EOF)
             {
                 // Each loop steps one node and acts only on element starts; sections are matched
@@ -665,8 +666,8 @@ namespace MelveVia.Migrate.Migration.Core
 
         private void ParseUserConfigurationSection(XmlReader r)
         {
-            // Each user element is parsed into a new entry and appended, so loading does not clear
-            // UserConfigurations and a reload adds to what is already there.
+            // Each user element is parsed into a new entry and appended; UserConfigurations is
+            // cleared before parsing starts, so a reload replaces what was there.
             UserConfiguration uc = new UserConfiguration(this);
             uc.ParseUser(r);
             UserConfigurations.Add(uc);
