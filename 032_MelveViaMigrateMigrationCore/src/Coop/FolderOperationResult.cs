@@ -124,7 +124,8 @@ public class FolderOperationResult
         return new FolderOperationResult
         {
             Success = success,
-            Created = success
+            Created = success,
+            DeletedChildLabelIds = success ? new List<string>() : null
         };
     }
 }
