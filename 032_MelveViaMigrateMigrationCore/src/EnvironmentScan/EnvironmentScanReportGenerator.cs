@@ -252,9 +252,8 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
             var repositoryManager = _dbAccessCreator.Create(configuration, typeof(SharePointUserLibraryReport), configuration.ApplicationName, true, false);
             var resultList = repositoryManager.GetObjects<SharePointUserLibraryReport>();
             _logger.Debug("Building SharePoint sites report");
-            // This path hard-codes a backslash separator, while the other reports use
-            // Path.DirectorySeparatorChar.
-            WriteToCsv(resultList, $"{options.OutputFolderPath}{@"\"}{SharePointLibraryReportFile}", new SharePointLibraryCsvMapping());
+            // This path uses Path.DirectorySeparatorChar, like the other reports.
+            WriteToCsv(resultList, $"{options.OutputFolderPath}{Path.DirectorySeparatorChar}{SharePointLibraryReportFile}", new SharePointLibraryCsvMapping());
             _logger.Debug("Success sharepoint sites report");
 
             return SharePointLibraryReportFile;
