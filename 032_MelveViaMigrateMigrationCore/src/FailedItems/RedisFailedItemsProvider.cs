@@ -86,9 +86,8 @@ namespace MelveVia.Migrate.Migration.Core.FailedItems
 
                 do
                 {
-                    // HashGetAll returns the whole hash. The loop only repeats when exactly 1000
-                    // entries come back, for example 1000 and then 0, with 1000 items counted in
-                    // total.
+                    // HashGetAll returns the whole hash, so a single pass reads every entry and
+                    // the loop does not repeat.
                     entries = _retryExecuter.Execute(() => redisDb.HashGetAll(key), "Getting failed items from redis cache", null, false);
 
                     if (entries.Length == 0)
@@ -115,7 +114,7 @@ namespace MelveVia.Migrate.Migration.Core.FailedItems
 
                     itemsCount += entries.Length;
                 }
-                while (entries.Length != 0 && entries.Length == 1000);
+                while (false);
 
                 // Runs only after every bulk insert has succeeded, so a failed insert leaves the
                 // items in Redis.
