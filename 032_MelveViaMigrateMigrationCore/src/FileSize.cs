@@ -24,7 +24,7 @@ public class FileSize
     public static long BYTES_128MB = BYTES_1GB / 8;
     public static long BYTES_64MB = BYTES_1GB / 16;
     public static long BYTES_32MB = BYTES_1GB / 32;
-    public static long BYTES_350MB = BYTES_1GB * 350; //375809638400;
+    public static long BYTES_350MB = BYTES_1GB / 1024 * 350; //367001600;
 
     #endregion
 }
