@@ -286,10 +286,18 @@ namespace MelveVia.Migrate.Migration.Core
                     throw new ArgumentException("Attempting to use a cache size on a cache that has been forced to not store data in RAM.");
                 }
 
-                this._cacheMaxSize = value;
-                // Zero or a negative size turns caching off; later writes then go straight to the
-                // store.
-                this._shouldCache = this._cacheMaxSize > 0;
+                lock (this.@lock)
+                {
+                    this._cacheMaxSize = value;
+                    // Zero or a negative size turns caching off; entries still in RAM are written
+                    // to the store and later writes then go straight to the store.
+                    if (this._cacheMaxSize <= 0 && this._cache.Count > 0)
+                    {
+                        this.CheckCacheSpillover();
+                    }
+
+                    this._shouldCache = this._cacheMaxSize > 0;
+                }
             }
         }
 
