@@ -112,7 +112,7 @@ public class TeamsToTeamsChatMessageBuilder
             sb.Append("<p/>");
 
             //For each image attachment, find the migrated document and link to its destination location
-            foreach (var att in m.Attachments.Where(c => "image/*".Equals(c.ContentType)))
+            foreach (var att in m.Attachments.Where(c => c.ContentType?.StartsWith("image/", StringComparison.OrdinalIgnoreCase) == true))
             {
                 try
                 {
