@@ -849,9 +849,9 @@ namespace MelveVia.Migrate.Migration.Core
                 return;
             }
 
-            // Skips the first 4 characters of the line; the remaining parts are joined one per
+            // Skips the 11 characters of "CATEGORIES:"; the remaining parts are joined one per
             // line and trimmed before the common id is derived.
-            string[] categoriesValueB = categoriesValue.Substring(4).Split(new[] { CalendarConstant.SPLITFORCATEGORIES }, StringSplitOptions.RemoveEmptyEntries);
+            string[] categoriesValueB = categoriesValue.Substring(11).Split(new[] { CalendarConstant.SPLITFORCATEGORIES }, StringSplitOptions.RemoveEmptyEntries);
             StringBuilder strb = new StringBuilder();
 
             // merge parts of categories values
