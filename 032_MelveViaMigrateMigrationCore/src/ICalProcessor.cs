@@ -213,7 +213,7 @@ namespace MelveVia.Migrate.Migration.Core
                 {
                     var alarm = new DDay.iCal.Alarm
                     {
-                        Duration = TimeSpan.FromMinutes((long)reminder.AlarmMinutes), Action = GetAlarmType(reminder.AlarmType)
+                        Trigger = new DDay.iCal.Trigger(TimeSpan.FromMinutes(-(long)reminder.AlarmMinutes)), Action = GetAlarmType(reminder.AlarmType)
                     };
                     appointmentICal.Alarms.Add(alarm);
                 }
@@ -341,7 +341,7 @@ namespace MelveVia.Migrate.Migration.Core
 
         private IOrganizer SetOrganizer(InternalAppointment appointment)
         {
-            var organizer = new Organizer(appointment.FromAddress)
+            var organizer = new Organizer(string.Format("mailto:{0}", appointment.FromAddress))
             {
                 CommonName = appointment.FromName ?? appointment.FromAddress
             };

@@ -174,10 +174,21 @@ public enum AlarmAction
 
 public class Alarm
 {
-    /// <summary>Written as the alarm's DURATION.</summary>
-    public TimeSpan Duration { get; set; }
+    /// <summary>Written as the alarm's TRIGGER.</summary>
+    public Trigger Trigger { get; set; }
 
     public AlarmAction Action { get; set; }
+}
+
+/// <summary>When an alarm goes off: an offset from the start (negative: before it).</summary>
+public class Trigger
+{
+    public Trigger(TimeSpan duration)
+    {
+        Duration = duration;
+    }
+
+    public TimeSpan Duration { get; }
 }
 
 public interface IAttachment

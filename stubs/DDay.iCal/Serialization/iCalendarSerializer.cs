@@ -56,7 +56,7 @@ namespace DDay.iCal.Serialization.iCalendar
 
                 foreach (var alarm in item.Alarms)
                 {
-                    e.Alarms.Add(new IcalAlarm { Duration = Duration.FromTimeSpanExact(alarm.Duration), Action = alarm.Action.ToString().ToUpperInvariant() });
+                    e.Alarms.Add(new IcalAlarm { Trigger = alarm.Trigger == null ? null : new Ical.Net.DataTypes.Trigger(Duration.FromTimeSpanExact(alarm.Trigger.Duration)), Action = alarm.Action.ToString().ToUpperInvariant() });
                 }
 
                 target.Events.Add(e);
