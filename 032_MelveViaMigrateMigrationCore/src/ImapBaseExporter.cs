@@ -707,8 +707,8 @@ namespace MelveVia.Migrate.Migration.Core
                 return null;
             }
 
-            // Uses _monitor without a null check, unlike ProcessFolders.
-            if (_monitor.HadDestinationItem(MessageType.Mail, mail.Id))
+            // The destination check is skipped when no monitor was supplied.
+            if (_monitor != null && _monitor.HadDestinationItem(MessageType.Mail, mail.Id))
             {
                 _logger.Debug("Skipping {0}, item already exists", mail.Id);
                 ItemResult.SaveAlreadyMigratedResult(_configuration, _statistics, mail.Id, _userConfiguration.ImportName, MessageType.Mail, true, true, "Destination Check");
@@ -747,14 +747,18 @@ namespace MelveVia.Migrate.Migration.Core
 
         /// <summary>
         /// Takes the text after the last double quote of a LIST line and decodes IMAP modified
-        /// UTF-7; a trailing "N" is trimmed and the offset of 1 or 2 skips the characters before
-        /// the name.
+        /// UTF-7; a trailing "N" or closing quote is trimmed and the offset of 1 or 2 skips the
+        /// characters before the name.
         /// </summary>
         protected string GetFolderNameFromListEntry(string xlistEntry)
         {
             string mailbox = null;
             var startSubstring = 1;
             if (xlistEntry.EndsWith("N"))
+            {
+                mailbox = xlistEntry.Substring(0, xlistEntry.Length - 1);
+            }
+            else if (xlistEntry.EndsWith("\""))
             {
                 mailbox = xlistEntry.Substring(0, xlistEntry.Length - 1);
             }

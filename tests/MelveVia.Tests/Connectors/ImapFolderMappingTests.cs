@@ -3,6 +3,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Migrate.Migration.Imap;
+using MelveVia.Tests.Shared;
 using Xunit;
 
 namespace MelveVia.Tests.Connectors
@@ -41,6 +42,21 @@ namespace MelveVia.Tests.Connectors
             Assert.Equal(FolderLocation.Other, Map(configuration, "Drafts").Item1);
             Assert.Equal(FolderLocation.Other, Map(configuration, "inbox/Work").Item1);
             Assert.Equal(FolderLocation.Inbox, Map(configuration, "INBOX/Work").Item1);
+        }
+
+        [Fact]
+        public void A_folder_name_the_server_lists_in_quotes_is_read_from_the_listing()
+        {
+            using var imap = new DovecotServer(("erin", "erin-pass"));
+            imap.Append("erin", "erin-pass", "My Projects");
+            var configuration = new Configuration(false)
+            {
+                ImapServerAddress = "127.0.0.1", ImapServerPort = imap.Port, ImapSSL = false, ImapAuthentication = ImapAuthentication.LoginUser,
+            };
+            var user = new UserConfiguration(configuration) { ExportName = "erin", Password = "erin-pass" };
+
+            using var exporter = new GenericImapExporter(configuration, user, null, null);
+            Assert.Contains("My Projects", exporter.TestConnection());
         }
     }
 }
