@@ -783,12 +783,12 @@ namespace MelveVia.Migrate.Migration.Core
             sb.Append( Department );
             sb.Append( DisplayName );
             sb.Append( EmailAddress );
-            sb.Append( EmailAddresses );
+            sb.Append( string.Join( "\n", EmailAddresses ?? new List<string>() ) );
             sb.Append( FaxNumber );
             sb.Append( HomeAddress );
             sb.Append( HomeFaxNumber );
             sb.Append( HomePhoneNumber );
-            sb.Append( ImAddresses );
+            sb.Append( string.Join( "\n", ImAddresses ?? new List<string>() ) );
             sb.Append( MobilePhoneNumber );
             sb.Append( OfficePhoneNumber );
             // Operation is part of the hash, so the same contact data with a different operation
