@@ -40,10 +40,9 @@ namespace MelveVia.Migrate.Migration.Core
         public DelegateFolderPermissionLevel CalendarFolderPermissionLevel { get; set; } = DelegateFolderPermissionLevel.NotDefined;
         public DelegateFolderPermissionLevel ContactsFolderPermissionLevel { get; set; } = DelegateFolderPermissionLevel.NotDefined;
         /// <summary>
-        /// Unlike the other folders this has no initializer, so it defaults to the first enum
-        /// member, Editor, not NotDefined.
+        /// Like the other folders this defaults to NotDefined, not the first enum member, Editor.
         /// </summary>
-        public DelegateFolderPermissionLevel InboxFolderPermissionLevel { get; set; }
+        public DelegateFolderPermissionLevel InboxFolderPermissionLevel { get; set; } = DelegateFolderPermissionLevel.NotDefined;
         public DelegateFolderPermissionLevel JournalFolderPermissionLevel { get; set; } = DelegateFolderPermissionLevel.NotDefined;
         public DelegateFolderPermissionLevel NotesFolderPermissionLevel { get; set; } = DelegateFolderPermissionLevel.NotDefined;
         public bool ReceiveCopiesOfMeetingMessages { get; set; }
