@@ -904,10 +904,11 @@ namespace MelveVia.Migrate.Migration.Core
                 string[] replaceableTopLevelFolders = new string[]
                 { 
                     Defaults.TOP_LEVEL_PARENT_FOLDER_ID_STRING,
+                    string.Empty,
                 };
 
-                // Only the top-level placeholder id is removed; an empty-string id stays in the
-                // list next to the new id.
+                // The top-level placeholder id and any empty-string id are removed before the new
+                // id is added.
                 parentIds.RemoveAll(c => replaceableTopLevelFolders.Contains(c));
 
                 string parentFolderId = FolderUtils.GenerateTopLevelFolderId(configuration, user);
