@@ -62,8 +62,8 @@ namespace MelveVia.Migrate.Migration.Core
                 CreateDbAccessors( UserId );
             }
 
-            // Loads by the empty Guid string, not by the Id set in the constructor.
-            return ( _dbAccess.Load( this, Guid.Empty.ToString() ) );
+            // Loads by the Id set in the constructor.
+            return ( _dbAccess.Load( this, this.Id ) );
         }
 
         public override bool Save()
