@@ -903,13 +903,12 @@ public class InternalMailMessage : IInternalMailMessage, IDisposable, IPersistab
             try
             {
                 MaasInternalMail mail = new MaasInternalMail(_configuration, this.UserId);
-                // This deletes this.Id rather than the id argument, so the two only match when
-                // this instance holds the record being deleted.
-                mail.Delete(this.Id);
+                // The same id argument is deleted from the MaaS store as from the regular store.
+                mail.Delete(id);
             }
             catch (Exception e)
             {
-                log.Error(e, "Failed to delete MaaS message '{Id}' from migration database.", this.Id);
+                log.Error(e, "Failed to delete MaaS message '{Id}' from migration database.", id);
             }
         }
     }
