@@ -130,7 +130,7 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects
         /// </summary>
         /// <remarks>If the collection already holds
         /// <c>PRIVATE_CHAT_REHYDRATION_MESSAGES_COUNT</c> entries, the oldest message is replaced only when the new
-        /// message is newer than the most recent one.</remarks>
+        /// message is newer than that oldest one.</remarks>
         /// <param name="internalMessage">The message entry to add.</param>
         public void AddMessageEntry(IInternalMailMessage internalMessage)
         {
@@ -155,9 +155,9 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects
                     .OrderByDescending(c => c.Value.EmailDate)
                     .ToList();
 
-                // At the limit a new message is taken only when it is newer than the newest kept
+                // At the limit a new message is taken only when it is newer than the oldest kept
                 // entry; then the oldest one is dropped so the count stays at the limit.
-                if (oldestInternalMessages.First().Value?.EmailDate < internalMessage.EmailDate)
+                if (oldestInternalMessages.Last().Value?.EmailDate < internalMessage.EmailDate)
                 {
                     this._messageEntries.Remove(oldestInternalMessages.Last().Key);
                     this._messageEntries.Add(messageId, internalMessage);

@@ -91,6 +91,23 @@ namespace MelveVia.Tests.SharePoint
         }
 
         [Fact]
+        public void A_full_rehydration_chat_takes_a_message_newer_than_its_oldest_entry_out_of_order_and_drops_that_oldest()
+        {
+            var chat = new InternalPrivateChatRehydrationMessage();
+            var start = new DateTime(2025, 3, 1, 9, 0, 0, DateTimeKind.Utc);
+            foreach (var day in new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 11 })
+            {
+                chat.AddMessageEntry(new InternalMailMessage { Id = "m" + day, EmailDate = start.AddDays(day) });
+            }
+
+            chat.AddMessageEntry(new InternalMailMessage { Id = "m10", EmailDate = start.AddDays(10) });
+
+            Assert.Equal(InternalPrivateChatRehydrationMessage.PRIVATE_CHAT_REHYDRATION_MESSAGES_COUNT, chat.GetMessageEntries().Count);
+            Assert.Contains("m10", chat.GetMessageEntries().Keys);
+            Assert.DoesNotContain("m0", chat.GetMessageEntries().Keys);
+        }
+
+        [Fact]
         public void A_missing_state_list_is_created_with_four_note_columns_and_its_rows_read_back_as_mappings()
         {
             var listId = Guid.NewGuid();
