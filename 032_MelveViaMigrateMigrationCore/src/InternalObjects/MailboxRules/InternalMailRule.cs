@@ -108,18 +108,22 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules
 
 
         /// <summary>
-        /// Feeds GenerateHash. Only the categories, Delete, MarkImportance, PermanentDelete,
-        /// ServerReplyWithMessage and StopProcessingRules affect it, so changing a folder or
-        /// recipient list alone leaves the hash unchanged.
+        /// Feeds GenerateHash. The categories, Delete, MarkImportance, PermanentDelete,
+        /// ServerReplyWithMessage, StopProcessingRules, the copy and move folders and the forward
+        /// and redirect recipient lists affect it.
         /// </summary>
         public override string ToString()
         {
             var source = new StringBuilder();
             // Categories are sorted case-insensitively so that their order does not change the
-            // hash. For example, ["b","A"] with the defaults gives "A;b;False;None;False;;False".
+            // hash. For example, ["b","A"] with the defaults gives "A;b;False;None;False;;False;;;;;".
             // AssignCategories must not be null, or this line throws.
             source.Append(string.Join(";", this.AssignCategories.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             source.Append($";{this.Delete};{this.MarkImportance};{this.PermanentDelete};{this.ServerReplyWithMessage};{this.StopProcessingRules}");
+            source.Append($";{this.CopyToFolder};{this.MoveToFolder}");
+            source.Append(";" + string.Join(",", this.ForwardToRecipients.OrderBy(r => r, StringComparer.OrdinalIgnoreCase)));
+            source.Append(";" + string.Join(",", this.ForwardAsAttachmentToRecipients.OrderBy(r => r, StringComparer.OrdinalIgnoreCase)));
+            source.Append(";" + string.Join(",", this.RedirectToRecipients.OrderBy(r => r, StringComparer.OrdinalIgnoreCase)));
             return source.ToString();
         }
     }
