@@ -112,8 +112,12 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules
             sb.Append(String.Join("|", ContainsBodyStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(String.Join("|", ContainsHeaderStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             // ContainsRecipientStrings, ContainsSenderStrings, FromAddresses,
-            // FromConnectedAccounts and SentToAddresses are not part of the key, so exceptions
-            // differing only in those produce equal text.
+            // FromConnectedAccounts and SentToAddresses are part of the key as well.
+            sb.Append(String.Join("|", ContainsRecipientStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
+            sb.Append(String.Join("|", ContainsSenderStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
+            sb.Append(String.Join("|", FromAddresses.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
+            sb.Append(String.Join("|", FromConnectedAccounts.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
+            sb.Append(String.Join("|", SentToAddresses.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(String.Join("|", ContainsSubjectOrBodyStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(String.Join("|", ContainsSubjectStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(String.Join("|", ItemClasses.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
