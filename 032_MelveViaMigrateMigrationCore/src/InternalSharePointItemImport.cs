@@ -219,9 +219,13 @@ public class InternalSharePointItemImport : InternalBase, IFailedItemRetry
             return Path == i.Path && DocumentOriginalLocation == i.DocumentOriginalLocation && Hash == i.Hash && ListItemId == i.ListItemId && Size == i.Size;
         }
 
-        // Equals is overridden without GetHashCode in the shown code. Hash-based collections may
-        // not group equal items together.
+        // GetHashCode uses the case-insensitive path, so hash-based collections group equal items.
         return Path.Equals(i.Path, StringComparison.OrdinalIgnoreCase);
+    }
+
+    public override int GetHashCode()
+    {
+        return Path == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Path);
     }
 
     private FailedItemRetry? _failedItemRetry;
