@@ -133,9 +133,8 @@ namespace MelveVia.Migrate.Migration.Core
 
 		public override int GetHashCode()
 		{
-			// Hash is by reference while equality is by Id, so equal groups can land in different
-			// hash buckets of a set or dictionary.
-			return base.GetHashCode();
+			// Hash is by Id, ignoring case, to match equality.
+			return Id == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(Id);
 		}
 		#endregion
 	}
