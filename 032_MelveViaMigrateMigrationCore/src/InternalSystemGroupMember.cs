@@ -65,12 +65,15 @@ namespace MelveVia.Migrate.Migration.Core
 		}
 
 		/// <summary>
-		/// Reference-based hash does not follow the MemberId equality, so hash lookups may miss
-		/// equal members.
+		/// Hash follows the MemberId equality; members without an ID fall back to a reference-based hash.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			if (MemberId == null)
+			{
+				return base.GetHashCode();
+			}
+			return StringComparer.InvariantCultureIgnoreCase.GetHashCode(MemberId);
 		}
 		#endregion
 
