@@ -854,11 +854,11 @@ namespace MelveVia.Migrate.Migration.Core
 
                         _log.Debug("Continuing with the appointment - checking domains");
                         // When no internal domains are configured, every non-owned appointment is
-                        // skipped in this mode.
+                        // treated as external and continues in this mode.
                         if (configuration.InternalAppointmentDomains.Count == 0)
                         {
                             _log.Debug("Continuing with the appointment, do not have any domains");
-                            return false;
+                            return true;
                         }
 
                         foreach (string domain in configuration.InternalAppointmentDomains)
