@@ -452,8 +452,8 @@ namespace MelveVia.Migrate.Migration.Core
             document.IsGoogleDocument = true;
             document.OriginalLocation = originalLocation;
             document.OriginalLocationHash = StringUtil.SHA1(originalLocation);
-            // With no owner given, ".com" is appended to the default administrator address.
-            document.DestinationOwner = destinationOwner ?? $"{configuration.DefaultAdministratorUserAddress}.com";
+            // With no owner given, the default administrator address is used.
+            document.DestinationOwner = destinationOwner ?? configuration.DefaultAdministratorUserAddress;
             document.MimeType = mimeType;
             document.DestinationId = destinationId;
             document.SourceId = sourceId;
