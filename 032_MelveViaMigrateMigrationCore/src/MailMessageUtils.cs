@@ -294,9 +294,9 @@ namespace MelveVia.Migrate.Migration.Core
 						// 5 characters of the value; a shorter line throws, and the catch below
 						// then reports read.
 						var source = line.Substring(position, 22);
-						// A value ending in "1" is read as unread; anything else, a missing
-						// header, or any error counts as read.
-						return !source.EndsWith("1");
+						// A value whose last hex digit has the read bit (1) set is read and anything
+						// else unread; a missing header, or any error counts as read.
+						return (Convert.ToInt32(source.Substring(source.Length - 1), 16) & 1) == 1;
 					}
 				}
 
