@@ -11,6 +11,9 @@ namespace MelveVia.Migrate.Migration.Core
         [DllImport("kernel32.dll")]
         public static extern bool SetProcessWorkingSetSize(IntPtr proc, int min, int max);
 
+        [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
+        private static extern bool SetProcessWorkingSetSizeNative(IntPtr proc, IntPtr min, IntPtr max);
+
         public static void FlushMemoryLow()
         {
             FlushMemoryLow(null);
@@ -51,7 +54,7 @@ namespace MelveVia.Migrate.Migration.Core
             // the working set.
             if (setWorkingSet && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
-                SetProcessWorkingSetSize(process.Handle, -1, -1);
+                SetProcessWorkingSetSizeNative(process.Handle, new IntPtr(-1), new IntPtr(-1));
             }
 
             if (logger != null)
