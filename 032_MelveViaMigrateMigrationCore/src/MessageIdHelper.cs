@@ -390,7 +390,7 @@ namespace MelveVia.Migrate.Migration.Core
             var sanitized = SanitizeForRfc5322(messageId, out wasSanitized);
 
             // Ensure angle brackets for Gmail
-            sanitized = WrapInAngleBrackets(sanitized);
+            sanitized = string.IsNullOrEmpty(sanitized) ? "<>" : WrapInAngleBrackets(sanitized);
 
             // If no domain part, add default domain
             if (!StripAngleBrackets(sanitized).Contains("@"))
