@@ -75,7 +75,8 @@ namespace MelveVia.Migrate.Migration.Core.Metrics
 					// Start chart drawing
 					int i = 0;
 					header.AppendLine();
-					header.Append("<script type=\"text/javascript\">");
+					header.AppendLine("function drawChart() {");
+					header.Append("var data = google.visualization.arrayToDataTable([['Time', 'Process CPU', 'Machine CPU'],");
 					file.Write(header.ToString());
 					header.Clear();
 
@@ -110,7 +111,7 @@ namespace MelveVia.Migrate.Migration.Core.Metrics
 					file.Write(header.ToString());
 					header.Clear();
 					header.AppendLine("var options = {");
-					header.AppendLine($"'title': '{identity}', {parallelMigrationType} - Usage %");
+					header.AppendLine($"'title': '{identity}, {parallelMigrationType} - Usage %',");
 					header.AppendLine("'backgroundColor': '#FFFFFF',");
 					header.AppendLine("'chartArea': { left: 150, width: 1440, height: '65%' },");
 					header.AppendLine("curveType: 'default',");
