@@ -181,11 +181,14 @@ public class MigrationHistoryWorkerManager : IMigrationHistoryWorkerManager
 
                                 if (redisValues != null)
                                 {
-                                    foreach (var r in redisValues)
+                                    lock (_redisHistoryLockObj)
                                     {
-                                        var memoryHr = MigrationHistoryHelper.ConvertToMigrationHistory(r, userId);
+                                        foreach (var r in redisValues)
+                                        {
+                                            var memoryHr = MigrationHistoryHelper.ConvertToMigrationHistory(r, userId);
 
-                                        _histories[memoryHr.Id] = memoryHr;
+                                            _histories[memoryHr.Id] = memoryHr;
+                                        }
                                     }
 
                                     offSet += redisValues.Length;
@@ -214,7 +217,12 @@ public class MigrationHistoryWorkerManager : IMigrationHistoryWorkerManager
                 }
             }
 
-            var found = _histories.TryGetValue(id, out var mh);
+            MigrationHistoryCache mh;
+            bool found;
+            lock (_redisHistoryLockObj)
+            {
+                found = _histories.TryGetValue(id, out mh);
+            }
             hash = found ? mh.Hash : string.Empty;
             result = found;
         }
