@@ -124,7 +124,7 @@ public class MonitorBase
                         // is still making progress keeps being waited on.
                         var totalProcessedCount = statistics.TotalImportFailure + statistics.TotalImportSuccess;
                         const int timeoutInSeconds = 120;
-                        isJoined = _importThread.Join(TimeSpan.FromHours(timeoutInSeconds));
+                        isJoined = _importThread.Join(TimeSpan.FromSeconds(timeoutInSeconds));
 
                         if (!isJoined &&
                             totalProcessedCount == statistics.TotalImportFailure + statistics.TotalImportSuccess)
