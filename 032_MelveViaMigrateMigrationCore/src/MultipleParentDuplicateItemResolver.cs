@@ -237,6 +237,8 @@ public abstract partial class MultipleParentDuplicateItemResolver
             targetPath = targetPath != null && !targetPath.StartsWith('/') ? "/" + targetPath : targetPath;
             targetOdPath = targetOdPath != null && !targetOdPath.StartsWith('/') ? "/" + targetOdPath : targetOdPath;
             var pathIndex = targetPath.IndexOf(targetOdPath);
+            while (pathIndex != -1 && !targetOdPath.EndsWith('/') && pathIndex + targetOdPath.Length < targetPath.Length && targetPath[pathIndex + targetOdPath.Length] != '/')
+                pathIndex = targetPath.IndexOf(targetOdPath, pathIndex + 1);
             if (pathIndex != -1)
             {
                 // Only the first match is replaced; for example "/a/b/c" with target "/a/b" and
