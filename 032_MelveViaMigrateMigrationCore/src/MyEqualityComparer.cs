@@ -4,8 +4,8 @@ namespace MelveVia.Migrate.Migration.Core
     using System.Collections.Generic;
 
     /// <summary>
-    /// GetHashCode ignores cmp. Hash-based collections then only call cmp for objects whose own
-    /// hash codes are equal.
+    /// GetHashCode returns a constant, so hash-based collections call cmp for every
+    /// candidate pair.
     /// </summary>
     public class MyEqualityComparer<T> : IEqualityComparer<T>
     {
@@ -21,7 +21,7 @@ namespace MelveVia.Migrate.Migration.Core
 
         public int GetHashCode(T obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
 
         public Func<T, T, bool> cmp { get; set; }
