@@ -277,7 +277,7 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.Microsoft
                 var result = new MicrosoftAccessTokenData();
                 // Several servers may share one token, so a Redis-wide lock is used here; the key
                 // carries the connection id so source and destination lock separately.
-                if (_configuration.MultiServerMigration)
+                if (_configuration.MultiServerMigration && _globalLockManager != null)
                 {
                     int migrationPlatformId = platformType ==
                         PlatformType.Source
