@@ -13,8 +13,8 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.Microsoft
         public string? Tenant { get; set; }
         public AzureEnvironment Environment { get; set; }
         /// <summary>
-        /// The JSON output includes every public property of the subclass, secrets too.
+        /// The JSON output includes only the common fields above.
         /// </summary>
-        public override string ToString() => JsonConvert.SerializeObject(this);
+        public override string ToString() => JsonConvert.SerializeObject(new { Scope, ClientId, Tenant, Environment });
     }
 }
