@@ -342,7 +342,7 @@ namespace MelveVia.Migrate.Migration.Core
                     {
                         if (node.Attributes.Contains("href"))
                         {
-                            temp = HtmlAgilityPack.HtmlNode.CreateNode("<a " + node.InnerHtml + "</a>");
+                            temp = HtmlAgilityPack.HtmlNode.CreateNode("<a href=\"" + WebUtility.HtmlEncode(HtmlEntity.DeEntitize(node.GetAttributeValue("href", string.Empty))) + "\">" + node.InnerHtml + "</a>");
                             node.ParentNode.ReplaceChild(temp, node);
                         }
                     }
