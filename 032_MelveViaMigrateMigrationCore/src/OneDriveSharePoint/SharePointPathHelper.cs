@@ -41,12 +41,12 @@ namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint
             var uri = new Uri(siteUrl);
             var port = string.Empty;
 
-            if (uri.Port != 0 & includePort)
+            if (!uri.IsDefaultPort & includePort)
             {
                 port = ":" + uri.Port;
             }
 
-            var method = uri.Scheme + @"://" + uri.Authority + port;
+            var method = uri.Scheme + @"://" + uri.Host + port;
             return method;
         }
 
