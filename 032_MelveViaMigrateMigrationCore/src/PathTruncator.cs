@@ -126,8 +126,8 @@ namespace MelveVia.Migrate.Migration.Core
 
                 logger.Debug("Path Truncator:  Orig destVariant path: {truncatedPath} destVariant: {destVariant}", truncatedPath, destVariant);
 
-                // see if this already exists
-                if (!destinationPathToSourcePath.TryGetValue(destVariant, out _))
+                // see if this already exists; a variant this source already owns is its own
+                if (!sourcePathToDestinationPath.TryGetValue(destVariant, out var owner) || _originalPath.Equals(owner?.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
                     logger.Debug("Path Truncator:  About to set _pathToSource[_Path]: qualifiedPath: {destVariant}", destVariant);
                     // does not exist, set 
@@ -157,8 +157,8 @@ namespace MelveVia.Migrate.Migration.Core
             string pathOut = isFolder ? path : path.GetFileNameWithoutExtensionSafe();
             string extension = isFolder ? string.Empty : path.GetExtensionSafe();
             // The extension budget counts one extra character for a slash. For "report.docx" with
-            // limit 11, the extension length is 5+1=6, so the name keeps 5 characters and "..." is
-            // added.
+            // limit 11, the name keeps 3 characters so that the name, "..." and the extension fit
+            // the limit.
             int extensionLength = extension.Length + FORWARD_SLASH_LENGTH;
             // Invalid characters were already stripped, so this length counts only characters that
             // are kept.
@@ -166,9 +166,8 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 if (extensionLength <= truncationLength)
                 {
-                    // The appended "..." is not counted against the limit, so the result can
-                    // exceed it by three characters.
-                    pathOut = pathOut.SafelyTruncateUtf16String(truncationLength - extensionLength) + "...";
+                    // The appended "..." is counted against the limit together with the extension.
+                    pathOut = pathOut.SafelyTruncateUtf16String(Math.Max(0, truncationLength - extension.Length - "...".Length)) + "...";
                 }
                 else
                 {

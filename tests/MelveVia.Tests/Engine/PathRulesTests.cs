@@ -1,3 +1,4 @@
+using System;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.EnvironmentScan;
@@ -28,6 +29,26 @@ namespace MelveVia.Tests.Engine
             Assert.Equal(2, PathHelper.GetFolderDepth("dir/sub/"));
             Assert.Equal(0, PathHelper.GetFolderDepth("/"));
             Assert.Equal(new[] { "a", "b" }, PathHelper.GetPathSegments("/a//b/"));
+        }
+
+        [Fact]
+        public void Long_file_names_that_truncate_alike_get_destinations_of_their_own_that_they_keep()
+        {
+            var configuration = new Configuration { ApplicationName = Guid.NewGuid().ToString() };
+            FolderStructure.CreateRequiredFolders(configuration, true);
+            var truncator = new PathTruncator(configuration, "ann") { MaxPathPart = 21 };
+            try
+            {
+                // The name keeps what fits the 20 characters together with "..." and the extension.
+                Assert.Equal("docs/quarterly-rep....txt", truncator.Truncate("docs/quarterly-report-for-a.txt", false));
+                Assert.Equal("docs/quarterly-rep.~1.txt", truncator.Truncate("docs/quarterly-report-for-b.txt", false));
+                Assert.Equal("docs/quarterly-rep.~2.txt", truncator.Truncate("docs/quarterly-report-for-c.txt", false));
+                Assert.Equal("docs/quarterly-rep.~1.txt", truncator.Truncate("docs/quarterly-report-for-b.txt", false));
+            }
+            finally
+            {
+                truncator.Dispose();
+            }
         }
 
         private static ReportItemBase Folder(EnvironmentScanReportType type, string root, string path, bool isFolder = true)
