@@ -40,8 +40,10 @@ namespace MelveVia.Migrate.Migration.Core
         {
             this._isFolder = isFolder;
             // Looks up a known mapping first, then validates only the last segment; parent
-            // segments are taken as they are.
+            // segments use their stored mapping when one exists, else are taken as they are.
             string pathOut = ValidateItemIfNeededAndReturnMapping(pathToValidate);
+            while (sourcePathToDestinationPath.ContainsKey(pathOut) && sourcePathToDestinationPath[pathOut]?.ToString() != pathToValidate)
+                pathOut = AppendSuffixToLastElement(pathOut, isFolder);
             SaveIfChanged(pathToValidate, pathOut);
             return pathOut;
         }
@@ -71,8 +73,10 @@ namespace MelveVia.Migrate.Migration.Core
         {
             //last element gets validated regardless
             string validatedLastElement = ValidateItem(lastElement);
-            // A path like "name/x" keeps its parent, while "/x" becomes "/" plus the validated
-            // name because the parent is empty.
+            // A path like "name/x" uses its parent's stored mapping when one exists, while "/x"
+            // becomes "/" plus the validated name because the parent is empty.
+            if (!string.IsNullOrEmpty(parentPath) && destinationPathToSourcePath.ContainsKey(parentPath))
+                parentPath = destinationPathToSourcePath[parentPath]?.ToString();
             path = $"{parentPath}/{validatedLastElement}";
             return path;
         }
@@ -89,8 +93,8 @@ namespace MelveVia.Migrate.Migration.Core
 
         private void SaveIfChanged(string path, string pathOut)
         {
-            // The first source mapped to a destination wins; every later source for that
-            // destination is left unrecorded.
+            // ValidatePath has already moved a later source off a destination that another
+            // source owns, so a destination found here is already this source's own.
             if (!sourcePathToDestinationPath.ContainsKey(pathOut))
             {
                 sourcePathToDestinationPath[pathOut] = path; // maps both ways
