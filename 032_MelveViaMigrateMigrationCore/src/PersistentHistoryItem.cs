@@ -92,9 +92,8 @@ namespace MelveVia.Migrate.Migration.Core
             this.ConfigurationId = new Guid(baGuid).ToString();
             
             this.Size = BitConverter.ToInt64(ba, 25); // next 8 bytes is Size
-            // Ticks are read back as an unspecified kind and then converted to UTC, so a value
-            // stored in UTC is shifted by the local offset on the way back.
-            this.Time = new DateTime(BitConverter.ToInt64(ba, 33)).ToUniversalTime(); // next 8 bytes is Time in binary, convert to DateTime
+            // Ticks are read back as UTC without any local offset conversion.
+            this.Time = new DateTime(BitConverter.ToInt64(ba, 33), DateTimeKind.Utc); // next 8 bytes is Time in binary, convert to DateTime
             
             // Input shorter than 41 bytes gives a negative array length and throws.
             baGuid = new Byte[ba.Length - 41];
