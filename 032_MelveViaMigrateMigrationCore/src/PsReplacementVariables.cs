@@ -218,11 +218,11 @@ namespace MelveVia.Migrate.Migration.Core
             if (user != null)
             {
                 // When a user is given, the admin email token is overwritten with the user's
-                // import name in both directions.
+                // import name on import and export name on export.
                 var adminEmail = values.FirstOrDefault(c => c.Name.Equals(AdminEmail));
                 if (adminEmail != null)
                 {
-                    adminEmail.Value = user.ImportName;
+                    adminEmail.Value = import ? user.ImportName : user.ExportName;
                 }
 
                 // User values are added unescaped, so callers must handle any quoting themselves.
