@@ -170,8 +170,8 @@ namespace MelveVia.Migrate.Migration.Core
             recurrencePattern.FirstDOW = binReader.ReadUInt32();
             recurrencePattern.DeletedInstanceCount = binReader.ReadUInt32();
 
-            // A count of 500 or more leaves DeletedInstanceDates null and skips its bytes, so
-            // every later field is misread.
+            // A count of 500 or more leaves DeletedInstanceDates null; its bytes are stepped
+            // over so the later fields are read from the right place.
             if (recurrencePattern.DeletedInstanceCount < _MaxEntriesSmall)
             {
                 recurrencePattern.DeletedInstanceDates = new uint[recurrencePattern.DeletedInstanceCount];
@@ -179,6 +179,10 @@ namespace MelveVia.Migrate.Migration.Core
                 {
                     recurrencePattern.DeletedInstanceDates[i] = binReader.ReadUInt32();
                 }
+            }
+            else
+            {
+                binReader.BaseStream.Seek((long)recurrencePattern.DeletedInstanceCount * 4, SeekOrigin.Current);
             }
 
             // at most, we expect ModifiedInstanceCount to equal DeletedInstanceCount.
@@ -192,6 +196,10 @@ namespace MelveVia.Migrate.Migration.Core
                 {
                     recurrencePattern.ModifiedInstanceDates[i] = binReader.ReadUInt32();
                 }
+            }
+            else if (recurrencePattern.ModifiedInstanceCount <= recurrencePattern.DeletedInstanceCount)
+            {
+                binReader.BaseStream.Seek((long)recurrencePattern.ModifiedInstanceCount * 4, SeekOrigin.Current);
             }
             recurrencePattern.StartDate = binReader.ReadUInt32();
             recurrencePattern.EndDate = binReader.ReadUInt32();
