@@ -123,6 +123,7 @@ namespace MelveVia.Migrate.Migration.Core {
       // The reset and the clear happen under one lock so concurrent readers see either the old
       // state or the reset state.
       lock (_populateOnceLock) {
+        EnsureMetadataTable();
         ExecuteMetadataCommand(
           "INSERT OR REPLACE INTO Metadata(Key, Value) VALUES ('IsPopulated', '0')"
         );
@@ -151,7 +152,10 @@ namespace MelveVia.Migrate.Migration.Core {
 
       using (IDbConnection conn = _dbAccess.GetConnection()) {
         using (IDbCommand cmd = conn.CreateCommand()) {
-          cmd.CommandText = "SELECT IsPopulated, RowCount, ExpectedCount FROM Metadata LIMIT 1";
+          cmd.CommandText =
+            "SELECT CAST(r.Value AS INTEGER), CAST(e.Value AS INTEGER) FROM Metadata p " +
+            "JOIN Metadata r ON r.Key = 'RowCount' JOIN Metadata e ON e.Key = 'ExpectedCount' " +
+            "WHERE p.Key = :Key AND p.Value = '1'";
           AddMetadataParameter(cmd, ":Key", "IsPopulated");
           using (IDataReader reader = cmd.ExecuteReader()) {
             if (!reader.Read()) {
@@ -172,8 +176,8 @@ namespace MelveVia.Migrate.Migration.Core {
           using (IDbCommand cmd = conn.CreateCommand()) {
             cmd.Transaction = txn;
             cmd.CommandText =
-              "INSERT OR REPLACE INTO Metadata (Key, RowCount, ExpectedCount, LastPopulated) " +
-              "VALUES (:Key, :Rows, :Expected, :LastPop)";
+              "INSERT OR REPLACE INTO Metadata (Key, Value) " +
+              "VALUES (:Key, '1'), ('RowCount', :Rows), ('ExpectedCount', :Expected), ('LastPopulated', :LastPop)";
             AddMetadataParameter(cmd, ":Key", "IsPopulated");
             AddMetadataParameter(cmd, ":Rows", rowCount);
             AddMetadataParameter(cmd, ":Expected", expectedCount);

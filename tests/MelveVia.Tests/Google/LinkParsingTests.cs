@@ -1,8 +1,11 @@
 using System.Collections.Generic;
+using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces;
 using MelveVia.Migrate.Migration.Google.LinkParser;
 using MelveVia.Migrate.Migration.Google.LinkParser.Ooxml;
 using Xunit;
+using static MelveVia.Tests.Storage.BackupRestoreTests;
 using Docs = Google.Apis.Docs.v1.Data;
 using Sheets = Google.Apis.Sheets.v4.Data;
 using Slides = Google.Apis.Slides.v1.Data;
@@ -265,6 +268,30 @@ namespace MelveVia.Tests.Google
             Assert.Equal(OoxmlDocumentType.PowerPoint, OoxmlBinaryMimeTypes.TypeOf(OoxmlBinaryMimeTypes.PowerPoint));
             Assert.Null(OoxmlBinaryMimeTypes.TypeOf("application/pdf"));
             Assert.False(OoxmlBinaryMimeTypes.IsSupported("application/vnd.google-apps.document"));
+        }
+
+        [Fact]
+        public void The_domains_mappings_fill_the_mapping_cache_once_and_the_next_worker_reuses_it()
+        {
+            var root = Directory.CreateTempSubdirectory("linkmap").FullName;
+            var configuration = new Configuration(false) { ApplicationName = Guid.NewGuid().ToString(), StorageLocation = StorageLocation.OtherFolder, StorageLocationFolder = root };
+            configuration.InitStorageContext();
+            Directory.CreateDirectory(configuration.StorageContext.GetApplicationFolder(configuration.ApplicationName) + FolderContext.DataFolderPart);
+            var reads = 0;
+            IInternalDocumentMappingRepository Repository() => Proxy<IInternalDocumentMappingRepository>.Create((_, _) =>
+            {
+                reads++;
+                return new[] { new DocumentMappingEntry { SourceId = SourceId, DestinationId = DestinationId } };
+            });
+
+            new SqliteBackedLinkMappingProvider(configuration, "contoso.test", Repository);
+            var provider = new SqliteBackedLinkMappingProvider(configuration, "contoso.test", Repository);
+
+            Assert.True(provider.TryGetMapping(SourceId, out var mapping));
+            Assert.Equal(DestinationId, mapping!.DestinationId);
+            Assert.True(provider.IsDestinationId(DestinationId));
+            Assert.Equal(1, reads);
+            Directory.Delete(root, true);
         }
     }
 }
