@@ -97,10 +97,10 @@ namespace MelveVia.Migrate.Migration.Core.Storage {
           ICalProcessor calProcessor = new ICalProcessor();
 
           byte[] buffer = calProcessor.CreateICalObject(appointment);
-          // When no iCal object is produced the item is skipped silently, and the caller still
-          // records it as OK.
+          // When no iCal object is produced the item fails, and the caller records it as a
+          // failure.
           if (buffer == null) {
-            return;
+            throw new InvalidOperationException(string.Format("Unable to create iCal object for appointment {0}", appointment.Id));
           }
 
           // The file is uploaded before its metadata, and its location is set only after both
