@@ -180,10 +180,11 @@ public class CloudStorageContactImporter : CloudStorageImporter
 				if (parts is [_, _] && !string.IsNullOrEmpty(parts[0]))
 				{
 					var type = parts[0].ToLowerInvariant();
-					// The lowercased text before the colon is what goes through domain
-					// replacement; the part after the colon is kept as it is.
-					DomainReplacer.ReplaceDomainAddreses(ref type, DomainReplacementType.Contact, _configuration);
-					result.Add(type + ":" + parts[1]);
+					var address = parts[1];
+					// The text before the colon is lowercased; the part after the colon is what
+					// goes through domain replacement.
+					DomainReplacer.ReplaceDomainAddreses(ref address, DomainReplacementType.Contact, _configuration);
+					result.Add(type + ":" + address);
 				}
 				else
 				{
