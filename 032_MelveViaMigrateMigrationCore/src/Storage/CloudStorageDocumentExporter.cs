@@ -235,8 +235,8 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 return;
             }
             // When history shows the document was already migrated, the item is recorded as
-            // already migrated and skipped even when forceRemigration was set, so that flag never
-            // reaches the saved document on this path.
+            // already migrated and skipped unless forceRemigration was set, in which case the
+            // flag reaches the saved document.
             bool forceRemigration = false;
             // Folders never consult migration history; they are always exported again.
             if (!isFolder && DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _importUserId, documentId, out string originalSourceContentHash))
@@ -246,12 +246,15 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                     Logger.Debug(el.azs(266210257), documentId, hash, originalSourceContentHash);
                     forceRemigration = true;
                 }
-                Logger.Debug(el.azs(266210202), documentId);
-                lock (_statisticsLock)
+                else
                 {
-                    ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, documentId, _importUserId, MessageType.Document, true, true, el.azs(266285359));
+                    Logger.Debug(el.azs(266210202), documentId);
+                    lock (_statisticsLock)
+                    {
+                        ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, documentId, _importUserId, MessageType.Document, true, true, el.azs(266285359));
+                    }
+                    return;
                 }
-                return;
             }
             InternalDocument internalDocument = null;
             try
@@ -296,6 +299,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 {
                     ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, documentId, _importUserId, el.azs(266210063), ex, 500, null, isFolder);
                 }
+                return;
             }
             // _permissionAnalyzer is created only when IsApplyPermissions is set, which this same
             // check guards.
