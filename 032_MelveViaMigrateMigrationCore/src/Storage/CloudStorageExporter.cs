@@ -125,7 +125,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             }
 
             // For folders and shortcuts handledStream is still null at this point.
-            return handledStream.Stream;
+            return handledStream?.Stream ?? new MemoryStream();
         }
 
         /// <summary>
