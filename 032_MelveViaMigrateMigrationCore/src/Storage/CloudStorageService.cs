@@ -236,8 +236,8 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             var list = new List<string>();
             if (fromDate.HasValue && toDate.HasValue)
             {
-                var from = fromDate.Value.Date;
-                var to = toDate.Value.Date;
+                var from = ToUtc(fromDate.Value.Date).Date;
+                var to = ToUtc(toDate.Value.Date.AddDays(1).AddTicks(-1)).Date;
 
                 // The dates were reduced to .Date above, so a zero day difference means the same
                 // calendar day.
