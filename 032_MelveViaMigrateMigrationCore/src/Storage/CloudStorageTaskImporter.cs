@@ -59,10 +59,15 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 }
 
                 Logger.Debug(StringCipher.Decipher("T4n7PKaAbWyY+seS6jsLu7+Oa9XLoYkIvfVZLgBpZCj2+RBkoQZtHc31IN0BtIZUzuG0T60FxQm8pAhY7KoL5vbjg/PI8/E1ROMpiBUPNQ+QiNBGamikEjMcbtaW8onYKTfW4Gm/e0ck/9kem+9nnDcYpvmhdelO"));
-                // The tree is rebuilt from an empty parent id, so only tasks whose ParentId is
-                // exactly empty become roots. A task whose parent is absent or failed to load, or
-                // whose ParentId is null, is never reached and never processed.
-                entries = GetHierarchyEntries(entries, string.Empty);
+                // The tree is rebuilt from its roots: tasks whose ParentId is empty or null, or
+                // whose parent is absent or failed to load, become roots.
+                var loadedIds = new HashSet<string>(entries.Select(f => f.Id));
+                List<InternalTask> roots = entries.Where(f => string.IsNullOrEmpty(f.ParentId) || !loadedIds.Contains(f.ParentId)).OrderByDescending(f => f.Position).ToList();
+                foreach (InternalTask root in roots)
+                {
+                    root.Children = GetHierarchyEntries(entries, root.Id);
+                }
+                entries = roots;
 
                 Logger.Debug( StringCipher.Decipher("V2B0NpjMz+w3it2xNC/gQE0nPefwzWPwscGKZyLb27vAmCpnnbRVesueyqHIFaZd"), itemEntries.Length);
                 // The stop flag is checked once, after loading and before any upload, so a stop
