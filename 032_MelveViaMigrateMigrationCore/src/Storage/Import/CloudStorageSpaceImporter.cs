@@ -297,7 +297,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
 
                 // The comparison is made on DateTimeOffset but UTC is stored, so two messages with
                 // the same instant in different offsets produce the same end date.
-                if (message.CreatedDateTime > conversationEndDate)
+                if (conversationEndDate == DateTime.MinValue || message.CreatedDateTime > conversationEndDate)
                 {
                     conversationEndDate = message.CreatedDateTime.Value.UtcDateTime;
                 }
