@@ -46,8 +46,8 @@ namespace MelveVia.Migrate.Migration.Core
         public static byte[] GetStubMimeBytes(string url, string apiKey, int timeout, int retry, string savesetId, string archiveId)
         {
             // Retries up to the given count, with wait settings of 250 and 10000 (assumed
-            // milliseconds). The null-response case below throws NonRetryableException to skip
-            // retrying, since repeating the same request is not expected to help.
+            // milliseconds). A response without deserialized data is reported with its real
+            // status and error, and is retried like other failures.
             return new RetryExecuterBase(new RetryExecuterManualConfiguration(retry, 250, 10000)).Execute(() =>
             {
                 // Building REST client
@@ -77,7 +77,9 @@ namespace MelveVia.Migrate.Migration.Core
                 // this check comes before any status handling.
                 if (reconResponse == null || reconResponse.Data == null)
                 {
-                    throw new NonRetryableException($"Rehydrator response is null or with null data, url: {url} {"/api/recon"}");
+                    throw reconResponse == null
+                        ? new StubRehydrationException($"Rehydrator response is null or with null data, url: {url} {"/api/recon"}")
+                        : MakeResponseException(reconResponse);
                 }
                 
                 Log.Debug("Response: url: {0} {1}, code: {2}", url, "/api/recon", reconResponse.StatusCode);
@@ -110,10 +112,9 @@ namespace MelveVia.Migrate.Migration.Core
                         {
                             using (ZipArchive tZipArchive = new ZipArchive(tMemoryStream))
                             {
-                                // Needs more than one entry, and the first must end in .eml. Only
-                                // that first entry is returned; any others are ignored. A ZIP with
-                                // just the .eml alone is rejected by this check.
-                                if (tZipArchive.Entries != null && tZipArchive.Entries.Count > 1 &&
+                                // Needs at least one entry, and the first must end in .eml. Only
+                                // that first entry is returned; any others are ignored.
+                                if (tZipArchive.Entries != null && tZipArchive.Entries.Count > 0 &&
                                     tZipArchive.Entries[0].Name.EndsWith(".eml", StringComparison.OrdinalIgnoreCase))
                                 {
                                     // return MIME
