@@ -48,7 +48,7 @@ namespace MelveVia.Migrate.Migration.Core
 
 		static void CreateCache()
 		{
-			_userCache = new Dictionary<string, UserConfiguration>();
+			var cache = new Dictionary<string, UserConfiguration>();
 			if (_allUsers != null)
 			{
 				foreach (UserConfiguration user in _allUsers)
@@ -61,12 +61,13 @@ namespace MelveVia.Migrate.Migration.Core
 						foreach (string item in splitted)
 						{
 							// On duplicate references the user listed first wins.
-							if (!_userCache.ContainsKey(item.ToLowerInvariant()))
-								_userCache.Add(item.ToLowerInvariant(), user);
+							if (!cache.ContainsKey(item.ToLowerInvariant()))
+								cache.Add(item.ToLowerInvariant(), user);
 						}
 					}
 				}
 			}
+			System.Threading.Volatile.Write(ref _userCache, cache);
 		}
 	}
 }
