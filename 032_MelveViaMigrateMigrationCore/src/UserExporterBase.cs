@@ -368,9 +368,12 @@ namespace MelveVia.Migrate.Migration.Core
                 }))
             {
                 skip.Load();
-                // SkipsIds is static and shared by all exporters, and Dictionary.Add throws if the
-                // id is already present.
-                SkipsIds.Add(skip.Id, skip.Value);
+                // SkipsIds is static and shared by all exporters, so writes are serialized and an
+                // id that is already present is overwritten.
+                lock (SkipsIds)
+                {
+                    SkipsIds[skip.Id] = skip.Value;
+                }
                 _logger.Info("SkipsIds from file: {id}", skip.Id);
             }
         }
