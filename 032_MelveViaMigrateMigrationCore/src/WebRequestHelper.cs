@@ -368,7 +368,7 @@ namespace MelveVia.Migrate.Migration.Core
                 var httpRequest = (HttpWebRequest) WebRequest.Create(url);
                 httpRequest.UserAgent = VersionHelper.GetUserAgent();
                 httpRequest.ContentType = contentType;
-                httpRequest.ContentLength = request.Length;
+                httpRequest.ContentLength = Encoding.UTF8.GetByteCount(request);
                 httpRequest.Method = "POST";
                 httpRequest.KeepAlive = keepAlive;
                 httpRequest.AllowAutoRedirect = autoRedirect;
@@ -416,6 +416,7 @@ namespace MelveVia.Migrate.Migration.Core
                             catch (Exception ex)
                             {
                                 Logger.Warn(ex, "The redirect url was null for:" + ex.Message);
+                                throw;
                             }
                         }
                         else
