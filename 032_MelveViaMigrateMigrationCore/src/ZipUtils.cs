@@ -85,7 +85,7 @@ namespace MelveVia.Migrate.Migration.Core
             ThrowIf.Argument.IsEmpty(filesToZipPaths, nameof(filesToZipPaths));
 
             // We need to use an auto-delete stream here as it is used in a "using" block
-            AutoDeleteFileStream zipFileStream = new AutoDeleteFileStream(new FileStream(zipFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite), zipFilePath);
+            AutoDeleteFileStream zipFileStream = new AutoDeleteFileStream(new FileStream(zipFilePath, FileMode.Create, FileAccess.ReadWrite), zipFilePath);
             ZipOutputStream zipStream = new ZipOutputStream(zipFileStream);
             try
             {
