@@ -255,6 +255,10 @@ public partial class BoxEnvironmentScanner : EnvironmentScanner<BoxEnvironmentSc
                 }
             }
         }
+        catch (OperationCanceledException)
+        {
+            throw;
+        }
         catch (Exception exception)
         {
             _logger.Error(exception, "Export failed | Details: {Details}", exception.GetFlattenedMessage());
