@@ -123,9 +123,22 @@ public partial class BoxItemExporter : ItemExporterBase, IDisposable
 				FolderNames = InternalDocument.SetFolderNames(_configuration, ParseFolderNames(item), _user),
 			};
 
+			var documentFilter = new DocumentFilterModel
+			{
+				MessageId = _messageId,
+				UserId = _userId,
+				Created = _document.Created,
+				Extension = _document.Extension,
+				IsFolder = _document.IsFolder,
+				LastModified = _document.LastModified,
+				MimeType = _document.MimeType,
+				Title = _document.Title,
+			};
+			var passesRules = DocumentFilter.CheckDocumentRules(_configuration, documentFilter);
+
 			// The permission analysis runs only for a Google destination and only when a cache was
 			// supplied; any other target keeps the original sharing unchanged.
-			if (_permissionCache is not null &&
+			if (passesRules && _permissionCache is not null &&
 			    PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
 			{
 				if (isFolder)
@@ -145,21 +158,9 @@ public partial class BoxItemExporter : ItemExporterBase, IDisposable
 			_destinationFolderProcessor?.ProcessFolderPath(_document.StreamType, !_document.IsFolder);
 			_destinationFolderProcessor?.SetParentFolder(_document);
 
-			var documentFilter = new DocumentFilterModel
-			{
-				MessageId = _messageId,
-				UserId = _userId,
-				Created = _document.Created,
-				Extension = _document.Extension,
-				IsFolder = _document.IsFolder,
-				LastModified = _document.LastModified,
-				MimeType = _document.MimeType,
-				Title = _document.Title,
-			};
-
-			// A document rejected by the rules returns false and is not saved; any synthetic
-			// folder made above has already been saved by then.
-			if (!DocumentFilter.CheckDocumentRules(_configuration, documentFilter))
+			// A document rejected by the rules returns false and is not saved; no synthetic
+			// folder is made for it.
+			if (!passesRules)
 			{
 				return false;
 			}
