@@ -232,7 +232,8 @@ namespace MelveVia.Migrate.Migration.Box
                     var paramList = new Dictionary<string, object>
                         {{"lockerReset", Guid.NewGuid().ToString()}, {"lockerNull", orig.Locker}};
                     //if nobody else has the locker refresh the token
-                    if (dba.ExecuteSingleCustomQuery<bool>(check, paramList))
+                    var lockers = dba.ExecuteCustomQuery(check, paramList);
+                    if (!Equals(lockers["checkLocker"], lockers["checkLockerNull"]))
                     {
                         RefreshOrGetToken();
                         // Only a completed scope commits. The other branch lets Dispose roll the
@@ -269,7 +270,7 @@ namespace MelveVia.Migrate.Migration.Box
                 var newToken = BoxTokenHelper.GetToken(_configuration, _adminEmail);
                 if (newToken != null)
                 {
-                    if (_boxCache == null || _boxCache.RefreshToken.Equals(newToken.RefreshToken))
+                    if (_boxCache == null || string.IsNullOrEmpty(_boxCache.RefreshToken) || _boxCache.RefreshToken.Equals(newToken.RefreshToken))
                     {
                         freshToken = RequestJwtToken();
                         BoxTokenHelper.OAuth2TokenSave(_configuration, _adminEmail, freshToken);
