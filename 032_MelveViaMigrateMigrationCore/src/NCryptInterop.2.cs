@@ -9,7 +9,7 @@ internal static class NCryptInterop
     public static extern uint NCryptOpenStorageProvider(out SafeNCryptProviderHandle hProvider, string? pszProviderName, uint dwFlags);
 
     [DllImport("ncrypt.dll", CharSet = CharSet.Unicode)]
-    public static extern uint NCryptImportKey(SafeNCryptProviderHandle hProvider, nint hImportKey, string? pszBlobType, nint pParameterList,  out SafeNCryptKeyHandle phKey, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] byte[] pbData, int cbData, uint dwFlags);
+    public static extern uint NCryptImportKey(SafeNCryptProviderHandle hProvider, nint hImportKey, string? pszBlobType, nint pParameterList,  out SafeNCryptKeyHandle phKey, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] byte[] pbData, int cbData, uint dwFlags);
 
     [DllImport("ncrypt.dll")]
     public static extern uint NCryptEncrypt(SafeNCryptKeyHandle hKey, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[]? pbInput, int cbInput, nint pPaddingInfo, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 5)] byte[]? pbOutput, int cbOutput, out int pcbResult, int dwFlags);

@@ -52,7 +52,7 @@ internal static class NCryptNative
                                               [Out]out SafeKeyHandle hKey,
                                               [MarshalAs(UnmanagedType.LPArray,
                                                ArraySubType = UnmanagedType.I1,
-                                               SizeParamIndex = 5)]Byte[] pbData,
+                                               SizeParamIndex = 6)]Byte[] pbData,
                                               int cbData,
                                               uint dwFlags);
     #endregion
