@@ -52,7 +52,7 @@ public class PstMailExporter
 
                 // Reopen the file to reset the PST file pointer.
                 // Otherwise, the file pointer advances continuously from previous messages.
-                using (var pstFile = new PstFile(filePath))
+                using (var pstFile = new PstFile(filePath, Encoding.GetEncoding(_configuration.PstEncoding)))
                 {
                     _statistics.UpdateStatus(string.Format(Status.ProcessingFolder, folder.Name), MigrationState.ExportInProgress);
 
@@ -264,7 +264,9 @@ public class PstMailExporter
             // Matching compares against every source-id value, not only the message-id key.
             var messageFailedItems = failedItems.Where(item => item.SourceIds.Values.Any(sourceId => sourceId.Equals(messageId)));
 
-            ProcessFailedMessagesInFolder(messageFailedItems, pstFile, filePath, messageId);
+            var parentFolderId = _folders.Keys.Select(id => id.ToString()).FirstOrDefault(id => messageFailedItems.Any(item => item.SourceIds.Values.Contains(id)));
+
+            ProcessFailedMessagesInFolder(messageFailedItems, pstFile, filePath, parentFolderId);
         }
     }
         
@@ -320,6 +322,7 @@ public class PstMailExporter
                     if (item != null && messageFailedItems.Any(item => item.SourceIds.Values.Any(sourceId => sourceId.Equals(items[j].InternetMessageId))))
                     {
                         ProcessItem(item, messageParentFolder, filePath);
+                        failedCountHit++;
                     }
                 }
             }
@@ -329,10 +332,9 @@ public class PstMailExporter
                 MemoryUtils.FlushMemory(true);
             }
 
-            // The counter goes up once per child index, not once per matched item, so the scan
-            // stops after as many indexes as there are failed items.
-            failedCountHit++;
-            if (failedCountHit == failedItemCount)
+            // The counter goes up once per matched item, not once per child index, so the scan
+            // stops after as many matches as there are failed items.
+            if (failedCountHit >= failedItemCount)
                 break;
         }
     }
