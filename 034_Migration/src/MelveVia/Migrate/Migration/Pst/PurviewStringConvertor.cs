@@ -29,7 +29,7 @@ namespace MelveVia.Migrate.Migration.Pst
                 {
                     continue;
                 }
-                if (propType == typeof(string))
+                if (propType == typeof(string) && prop.CanRead && prop.CanWrite && prop.GetIndexParameters().Length == 0)
                 {
                     prop.SetValue(obj, CleanOtherOemString((string)prop.GetValue(obj)));
                     continue;
