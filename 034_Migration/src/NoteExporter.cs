@@ -71,7 +71,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
 
         try
         {
-            if (NoteAlreadyExists(sourceIdentifier, _userId) == false)
+            if (NoteAlreadyExists(BuildEntryKey(note.Id.ToString(), _userId), _userId) == false)
             {
                 Logger.Debug(StringTable.GetString(2053066099), sourceIdentifier);
 
