@@ -148,9 +148,6 @@ internal sealed class ContactMapper
         ContactMapper.AddEmailFromAddressString(config, session, NotesItemReader.GetFirstItemText(doc, ContactConstants.ITEM_MAILADDRESS), c, ref fsmo, ref uniqueEmails);
         ContactMapper.AddEmailFromAddressString(config, session, NotesItemReader.GetFirstItemText(doc, ContactConstants.ITEM_EMAILADDRESS2), c, ref fsmo, ref uniqueEmails);
         ContactMapper.AddEmailFromAddressString(config, session, NotesItemReader.GetFirstItemText(doc, ContactConstants.ITEM_EMAILADDRESS3), c, ref fsmo, ref uniqueEmails);
-        ContactMapper.AddEmailFromAddressString(config, session, NotesItemReader.GetFirstItemText(doc, ContactConstants.ITEM_ASSISTANT), c, ref fsmo, ref uniqueEmails);
-        ContactMapper.AddEmailFromAddressString(config, session, NotesItemReader.GetFirstItemText(doc, ContactConstants.ITEM_ASSISTANTADDRESS), c, ref fsmo, ref uniqueEmails);
-        ContactMapper.AddEmailFromAddressString(config, session, NotesItemReader.GetFirstItemText(doc, ContactConstants.ITEM_MANAGER), c, ref fsmo, ref uniqueEmails);
 
         // The lookup name, in abbreviated form, overrides any display name. Otherwise one is built
         // from the name parts.
