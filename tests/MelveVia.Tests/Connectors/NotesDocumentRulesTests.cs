@@ -104,6 +104,7 @@ namespace MelveVia.Tests.Connectors
         public void A_time_zone_comes_from_the_zone_map_or_else_from_the_reversed_offset()
         {
             Assert.Equal("America/New_York", NotesTimeZoneUtils.GetTimeZone("TIME_ZONE_PLUS_FLAG=5").OlsonId);
+            Assert.Equal("America/New_York", NotesTimeZoneUtils.GetTimeZone("TIME_ZONE_MAP=US-Eastern").OlsonId);
             Assert.Equal("Europe/Berlin", NotesTimeZoneUtils.GetTimeZone("TIME_ZONE_MAP=Unknown$TIME_ZONE_PLUS_FLAG=-1").OlsonId);
             Assert.Null(NotesTimeZoneUtils.GetTimeZone("TIME_ZONE_PLUS_FLAG=7.25"));
             Assert.Null(NotesTimeZoneUtils.GetTimeZone(string.Empty));

@@ -15,7 +15,7 @@ namespace MelveVia.Migrate.Migration.Notes
         /// </summary>
         private static Dictionary<string, string> _notesOlsonMap = new Dictionary<string, string> 
         { 
-            { "America/New_York",  "US-Eastern" }
+            { "US-Eastern",  "America/New_York" }
         };
 
         /// <summary>
