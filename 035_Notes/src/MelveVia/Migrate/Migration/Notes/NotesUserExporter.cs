@@ -319,7 +319,7 @@ namespace MelveVia.Migrate.Migration.Notes
                             // Normalize mapping name and lookup name
                             // Could have forms like CN=server1/O=organisation
                             // Or just server1
-                            if (server.Name.Equals(serverName, StringComparison.InvariantCultureIgnoreCase))
+                            if (GetNormalizedServerName(server.Name).Equals(serverName, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 string newPath = server.Value + "!!" + parts[1];
                                 _logger.Debug("Replacing archive path {0} with {1}", archiveNames[index], newPath);
