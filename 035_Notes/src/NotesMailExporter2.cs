@@ -464,9 +464,9 @@ internal sealed partial class NotesMailExporter2 : ItemExporterBase, IDisposable
             return new NameValueStringPair { Name = string.Empty, Value = emailCleaned };
         }
 
-        // The longer suffix is replaced after the shorter one, so on an address ending in the
-        // longer form only the ".invalid" part is left.
-        emailCleaned = emailCleaned.Replace("@emailaddress", string.Empty).Replace("@emailaddress.invalid", string.Empty).Replace('<', '/');
+        // The longer suffix is replaced before the shorter one, so an address ending in the
+        // longer form has the whole suffix removed.
+        emailCleaned = emailCleaned.Replace("@emailaddress.invalid", string.Empty).Replace("@emailaddress", string.Empty).Replace('<', '/');
         _log.Debug("Using cleaned Email '{0}'", emailCleaned);
         
         UserConfiguration unmappedUser = configuration.LocateUserFromObjectRef(emailCleaned,true);
