@@ -74,7 +74,11 @@ internal sealed class NotesMigrationService
         {
             logger.Debug($"Getting Impersonator for {this.configuration.NotesWindowsUserName}");
 
-            Impersonator.RunAsUser(this.configuration.NotesWindowsUserName, this.configuration.NotesWindowsPassword, this.configuration.NotesLogonType, () => this.GetNotesSessionInner(count));
+            NotesSession impersonatedSession = null;
+
+            Impersonator.RunAsUser(this.configuration.NotesWindowsUserName, this.configuration.NotesWindowsPassword, this.configuration.NotesLogonType, () => impersonatedSession = this.GetNotesSessionInner(count));
+
+            return impersonatedSession;
         }
 
         return this.GetNotesSessionInner(count);
@@ -395,8 +399,8 @@ internal sealed class NotesMigrationService
         }
 
 
-        // Labels without "\\" get the availability check on their directory part.
-        if (!notesdb.GetLabel().Contains(@"\\"))
+        // Labels with "\\" get the availability check on their directory part.
+        if (notesdb.GetLabel().Contains(@"\\"))
         {
             WindowsFileUtils.EnsureUncAvailability(Path.GetDirectoryName(notesdb.GetLabel()));
         }
