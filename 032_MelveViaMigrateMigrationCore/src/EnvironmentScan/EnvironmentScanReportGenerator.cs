@@ -224,9 +224,7 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan
             try
             {
                 _logger.Debug("Writing {0}", filePath);
-                // OpenOrCreate does not truncate an existing file. If a shorter CSV is written
-                // over an older, longer one, the old trailing bytes stay in place.
-                using var fs = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                using var fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
                 using var writer = new CsvWriter((new StreamWriter(fs, Encoding.UTF8)), CultureInfo.InvariantCulture);
 
                 if (mapping != null)

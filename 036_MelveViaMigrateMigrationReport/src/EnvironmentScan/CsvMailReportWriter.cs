@@ -63,10 +63,9 @@ namespace MelveVia.Migrate.Migration.Report.EnvironmentScan
                 {
                     var reportPath = Path.Combine(outputFolder, FileNameTemplates.PostExecutionMailScanReport);
                     _logger.Debug($"Writing post-migration scan report '{reportPath}' with {reportRecords.Count} entries.");
-                    // OpenOrCreate does not truncate, so a shorter report over a longer file from
-                    // an earlier run leaves that file's trailing bytes in place. Disposing the
-                    // CsvWriter flushes and closes the stream chain.
-                    using (var writer = new CsvWriter(new StreamWriter(new FileStream(reportPath, FileMode.OpenOrCreate, FileAccess.ReadWrite), Encoding.UTF8), CultureInfo.InvariantCulture))
+                    // Create truncates any file from an earlier run, so none of its trailing bytes
+                    // remain. Disposing the CsvWriter flushes and closes the stream chain.
+                    using (var writer = new CsvWriter(new StreamWriter(new FileStream(reportPath, FileMode.Create, FileAccess.ReadWrite), Encoding.UTF8), CultureInfo.InvariantCulture))
                     {
                         // The map receives showAdditionalInformation, so which columns are written
                         // follows that flag.
@@ -91,7 +90,7 @@ namespace MelveVia.Migrate.Migration.Report.EnvironmentScan
                 {
                     var reportPath = Path.Combine(outputFolder, FileNameTemplates.PostExecutionMailScanReportError);
                     _logger.Debug($"Writing post-migration mail scan error report '{reportPath}' with {errors.Count} entries.");
-                    using (var writer = new CsvWriter(new StreamWriter(new FileStream(reportPath, FileMode.OpenOrCreate, FileAccess.ReadWrite), Encoding.UTF8), CultureInfo.InvariantCulture))
+                    using (var writer = new CsvWriter(new StreamWriter(new FileStream(reportPath, FileMode.Create, FileAccess.ReadWrite), Encoding.UTF8), CultureInfo.InvariantCulture))
                     {
                         writer.Context.RegisterClassMap(new ScanErrorCsvMapping());
                         writer.WriteRecords(errors);
