@@ -176,9 +176,9 @@ namespace MelveVia.Migrate.Migration.Report
             // This text must match the footer line written by WriteUserFooter, which builds the
             // same string from the same dateString.
             string footerText = $"End of report • Generated {dateString}";
-            // The footer entry passes its text first and the anchor second, the reverse of the
+            // The footer entry passes the anchor first and its text second, the same as the
             // other entries.
-            items.Add(new HtmlExtensions.TocItem(footerText, "migration-footer", expandable: true));
+            items.Add(new HtmlExtensions.TocItem("migration-footer", footerText, expandable: true));
             return items;
         }
 
