@@ -140,14 +140,15 @@ public static class LinkRemediationReportSection
     #region html helpers
 
     /// <summary>
-    /// OpenCard opens two divs and CloseCard closes one; the card-head div must be closed by the
-    /// helpers or the caller, or the nesting shifts.
+    /// OpenCard opens two divs and closes the card-head div itself; CloseCard closes the card div,
+    /// so the nesting stays balanced.
     /// </summary>
     private static void OpenCard(StreamWriter writer, string subtitle)
     {
         writer.WriteLine("<div class=\"card\">");
         writer.WriteLine("<div class=\"card-head\">");
         HtmlExtensions.AddCardHead(writer, Title, HtmlExtensions.CardHeadIcon.Layers, subtitle);
+        writer.WriteLine("</div>");
         // The text stresses that counts are per drive link, so one file with three links adds
         // three.
         HtmlExtensions.AddText(writer, "Per-user outcomes of the bonus Google Drive link-remediation pass — links the migration could not pre-translate that map to a recently migrated item, replaced in place in the destination tenant. Counts are per drive link walked, not per file.");
