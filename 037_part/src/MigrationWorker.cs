@@ -360,6 +360,7 @@ public sealed class MigrationWorker : BackgroundService
             WebRequestHelper.SetSSLValidation(((SecondaryServiceSettings)primaryServiceSettings).ValidateSslCerts);
             SetRedisSettings(primaryServiceSettings.RedisLocation);
             EnsureGlobalSettingsAreUpToDate();
+            grpcPrimaryMigrationService?.Stop().Wait();
             grpcPrimaryMigrationService = _grpcServicesFactory.BuildGrpcPrimaryMigrationService();
             grpcPrimaryMigrationService.Start();
             _primaryMigrationService.Initialize();
@@ -387,6 +388,7 @@ public sealed class MigrationWorker : BackgroundService
             var secondarySetting = !_serviceConfig.Value.RunPrimaryService ? _serviceSettingsResolver.GetSecondaryServiceSettings(Environment.MachineName) : primaryServiceSettings ?? _serviceSettingsResolver.GetPrimaryServiceSettings();
             WebRequestHelper.SetSSLValidation(secondarySetting.ValidateSslCerts);
             _logger.Info("Secondary migration service configuration loaded.");
+            grpcSecondaryMigrationService?.Stop().Wait();
             grpcSecondaryMigrationService = _grpcServicesFactory.BuildGrpcSecondaryMigrationService();
             grpcSecondaryMigrationService.Start();
             StartMigrationProcessPending(_serviceConfig.Value.RunPrimaryService, secondarySetting.MaxMigrationProcessesPerService);
@@ -513,6 +515,7 @@ public sealed class MigrationWorker : BackgroundService
 
     private void StartMigrationProcessPending(bool userPrimaryService, uint autostart)
     {
+        _pendingProcessorCancellationTokenSource?.Cancel();
         _pendingProcessorCancellationTokenSource = new CancellationTokenSource();
         // The task is discarded, so an exception thrown by ExecutePendingOperationsForMigrations
         // is not observed here. LongRunning gives the loop its own thread instead of a pool
