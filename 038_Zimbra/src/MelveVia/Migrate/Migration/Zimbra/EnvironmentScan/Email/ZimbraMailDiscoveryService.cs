@@ -96,6 +96,7 @@ namespace MelveVia.Migrate.Migration.Zimbra.EnvironmentScan.Email
                         var msg = "Couldn't get messages for folder " + folderName + ": " + exc.Message;
                         _logger.Error(msg);
                         _userErrorTracker.TrackError(_user, msg, true);
+                        moreMessages = false;
                     }
 
                     if (response != null)
