@@ -107,7 +107,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
             try
             {
                 string response = this._zimbraService.RequestAccountData(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress));
-                _logger.Info("GetServerRequest Successful. AuthToken : {0}", response);
+                _logger.Info("GetServerRequest Successful. Response length : {0}", response?.Length ?? 0);
             }
             catch (Exception e)
             {
