@@ -128,9 +128,10 @@ internal sealed class ZimbraFolderLoader
 				bool flag3 = !basicFolderType.Equals(BasicFolderType.Ignored);
 				if (flag3)
 				{
-					// Only the last segment is escaped here; the parent part is the unescaped path
-					// passed down by the recursion.
-					string text2 = (string.IsNullOrEmpty(parentPath) ? string.Empty : (parentPath + ResourceStrings.aqt(844188995))) + Uri.EscapeDataString(text);
+					// Each segment of the unescaped path passed down by the recursion is escaped here,
+					// as is the last segment.
+					string separator = ResourceStrings.aqt(844188995);
+					string text2 = (string.IsNullOrEmpty(parentPath) ? string.Empty : (string.Join(separator, parentPath.Split(new string[] { separator }, StringSplitOptions.None).Select((string s) => Uri.EscapeDataString(s))) + separator)) + Uri.EscapeDataString(text);
 					ZimbraFolder item = new ZimbraFolder(this._configuration)
 					{
 						BasePath = this._url,
@@ -160,7 +161,10 @@ internal sealed class ZimbraFolderLoader
 
 	private List<ZimbraAcl> GetAcls(XElement key)
 	{
+		// A grant belongs to the nearest folder or link above it, so the grants of nested
+		// subfolders are left to those subfolders.
 		return (from x in key.Descendants(ResourceStrings.aqt(844189024))
+		where x.Ancestors().First((XElement a) => a.Name.LocalName.Equals(ResourceStrings.aqt(844188966)) || a.Name.LocalName.Equals(ResourceStrings.aqt(844189013))) == key
 		select new ZimbraAcl
 		{
 			UserId = x.GetStringAttribute(ResourceStrings.aqt(844191769)),

@@ -97,6 +97,26 @@ namespace MelveVia.Tests.Connectors
         }
 
         [Fact]
+        public void A_subfolder_escapes_its_whole_path_and_only_a_folders_own_grants_are_its_rights()
+        {
+            string Grant(string user) => $@"<{S(844189024)} {S(844191769)}=""{user}"" {S(844189152)}=""r""/>";
+            string Folder(string name, string inner, string id) =>
+                $@"<{S(844188966)} {S(844187600)}=""{name}"" {S(844189022)}=""{S(844186345)}"" {S(844187463)}=""{id}"">{inner}</{S(844188966)}>";
+            string tree = $@"<GetFolderResponse xmlns=""{S(844185836)}""><{S(844188942)}>"
+                + Folder("Team calendar", Grant("bob@example.com") + Folder("Week plan", Grant("carl@example.com"), "302"), "301")
+                + $"</{S(844188942)}></GetFolderResponse>";
+            object loader = Activator.CreateInstance(Loader, new Configuration(false), "https://mail.example.com/home/ann/");
+
+            Loader.GetMethod("LoadFolders").Invoke(loader, new object[] { tree });
+            var folders = (List<ZimbraFolder>)Loader.GetMethod("GetFolders").Invoke(loader, null);
+
+            Assert.Equal("bob@example.com", Assert.Single(folders.Single(f => f.FolderId == "301").Acls).UserId);
+            var child = folders.Single(f => f.FolderId == "302");
+            Assert.Equal("carl@example.com", Assert.Single(child.Acls).UserId);
+            Assert.Equal("Team%20calendar" + S(844188995) + "Week%20plan", child.EncodedPath);
+        }
+
+        [Fact]
         public void Sharing_rights_letters_combine_into_calendar_rights_whatever_their_order()
         {
             Assert.Equal(0, ZimbraAcl.GetPermissions(string.Empty));
