@@ -68,6 +68,7 @@ internal sealed class ZimbraRestClient
                     // Only a response carrying a status is inspected; timeouts and connection
                     // failures have no Response and are retried at once without a wait.
                     HttpStatusCode status = ((HttpWebResponse)exc.Response).StatusCode;
+                    exc.Response.Close ();
                     if (status.Equals (HttpStatusCode.Unauthorized))
                     {
                         // A 401 is taken as an expired token, so the retry asks WebUrlWithParams
@@ -106,6 +107,7 @@ internal sealed class ZimbraRestClient
                 if (exc.Response != null)
                 {
                     HttpStatusCode status = ((HttpWebResponse)exc.Response).StatusCode;
+                    exc.Response.Close ();
                     if (status.Equals (HttpStatusCode.Unauthorized))
                     {
                         return MakeWebCall (url, true, tryNbr + 1);
