@@ -74,7 +74,7 @@ namespace MelveVia.Installer.Utils
                 var builder = Host.CreateApplicationBuilder();
 
                 // Load settings file
-                builder.Configuration.AddJsonFile(CONFIGURATION_SETTINGS_FILE);
+                builder.Configuration.AddJsonFile(appSettingsFile);
                 // Clears the default providers so log output goes only through NLog, configured
                 // from the "NLogInstallerUtils" section.
                 builder.Logging.ClearProviders();
