@@ -127,7 +127,7 @@ namespace MelveVia.Installer.Utils.Services
                 // Creates the service with automatic start; ExecuteAsync validates by default, so
                 // a nonzero exit code from sc throws.
                 await Cli.Wrap("sc")
-                    .WithArguments(["create", serviceName, $"binPath={path}", "start=auto"])
+                    .WithArguments(["create", serviceName, "binPath=", path, "start=", "auto"])
                     .ExecuteAsync();
                 _logger.Trace("Service installed");
             }

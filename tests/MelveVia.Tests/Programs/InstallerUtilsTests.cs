@@ -86,7 +86,7 @@ namespace MelveVia.Tests.Programs
             {
                 "query CloudMigrationService", "stop CloudMigrationService", "query CloudMigrationService",
                 "delete CloudMigrationService", "query CloudMigrationService",
-                $"create CloudMigrationService binPath={Path.Combine(_folder, "MelveVia.MigrationService.exe")} start=auto",
+                $"create CloudMigrationService binPath= {Path.Combine(_folder, "MelveVia.MigrationService.exe")} start= auto",
                 "start CloudMigrationService", "query CloudMigrationService",
             }, ScCalls());
             var settings = ReadSettings();
@@ -108,7 +108,7 @@ namespace MelveVia.Tests.Programs
             Assert.Equal(new[]
             {
                 "query ServiceController",
-                $"create ServiceController binPath={Path.Combine(_folder, "MelveVia.ServiceController.exe")} start=auto",
+                $"create ServiceController binPath= {Path.Combine(_folder, "MelveVia.ServiceController.exe")} start= auto",
                 "start ServiceController", "query ServiceController",
             }, ScCalls());
             var settings = ReadSettings();
