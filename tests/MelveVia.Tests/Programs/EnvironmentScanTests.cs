@@ -96,6 +96,25 @@ namespace MelveVia.Tests.Programs
         }
 
         [Fact]
+        public void An_imap_mail_scan_by_master_login_stops_when_the_server_refuses_to_impersonate_the_user()
+        {
+            // Dovecot knows no PROXYAUTH, so it refuses the impersonation after the admin's login.
+            using var imap = new DovecotServer(("admin", "admin-pass"), ("cid", "cid-pass"));
+            imap.Append("admin", "admin-pass", "INBOX", DovecotServer.Message("ann@example.com", "admin@example.com", "Admin only", "Not cid's."));
+            var settings = new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.Imap, ImapServerAddress = "127.0.0.1", ImapServerPort = imap.Port, ImapSSL = false,
+                ImapAuthentication = ImapAuthentication.LoginMaster, ImapAdminName = "admin", ImapAdminPassword = "admin-pass",
+                EmailFromDate = DateTime.Today.AddYears(-1), EmailToDate = DateTime.Today
+            };
+
+            var (exitCode, log, _) = Scan(new ItemToScan { ItemKey = Guid.NewGuid(), ExportUserName = "cid", ScanEmails = true }, EnvironmentScanReportType.Undefined, settings);
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Unable to connect to email account", log);
+        }
+
+        [Fact]
         public void A_file_scan_of_no_known_report_type_is_logged_and_ends()
         {
             var (exitCode, log, _) = Scan(new ItemToScan { ExportUserName = "bob", Folder = Path.Combine(_folder, "files"), ScanFiles = true }, EnvironmentScanReportType.Undefined);

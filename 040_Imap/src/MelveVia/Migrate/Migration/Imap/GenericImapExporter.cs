@@ -66,13 +66,20 @@ namespace MelveVia.Migrate.Migration.Imap
                 case ImapAuthentication.LoginMaster:
                     // Login using admin account, then PROXYAUTH to impersonate the user
                     success = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
-                    // The PROXYAUTH reply is only logged; success reflects only the admin login,
-                    // so a refused PROXYAUTH still returns true.
+                    // The PROXYAUTH reply is logged; success is true only if the server accepts
+                    // PROXYAUTH after the admin login.
                     if (success)
                     {
                         // PROXYAUTH <user>
-                        ((Chilkat.Imap)_imap).SendRawCommand("PROXYAUTH " + QuoteImapString(user));
+                        var proxyResponse = ((Chilkat.Imap)_imap).SendRawCommand("PROXYAUTH " + QuoteImapString(user));
                         _logger.Debug(@"PROXYAUTH response {result}", ((Chilkat.Imap)_imap).LastResponse);
+                        success = IsTaggedOk(proxyResponse);
+                        if (!success)
+                        {
+                            // Callers check the logged-in state, so a refused PROXYAUTH must not
+                            // leave the session signed in as the admin.
+                            _imap.Logout();
+                        }
                     }
                     break;
                 default:
@@ -81,6 +88,14 @@ namespace MelveVia.Migrate.Migration.Imap
 
             return success;
 
+        }
+
+        internal static bool IsTaggedOk(string response)
+        {
+            if (string.IsNullOrEmpty(response)) return false;
+            var lines = response.Trim().Split('\n');
+            var parts = lines[lines.Length - 1].Trim().Split(' ');
+            return parts.Length > 1 && string.Equals(parts[1], "OK", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

@@ -53,8 +53,9 @@ namespace MelveVia.Migrate.Migration.Imap
                     success = imap.Login(configuration.ImapAdminName, configuration.ImapAdminPassword);
                     if (success)
                     {
-                        imap.SendRawCommand("PROXYAUTH \"" + (userName ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+                        var proxyResponse = imap.SendRawCommand("PROXYAUTH \"" + (userName ?? string.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
                         _logger.Debug(@"PROXYAUTH response {result}", imap.LastResponse);
+                        success = GenericImapExporter.IsTaggedOk(proxyResponse);
                     }
                     break;
                 default:
