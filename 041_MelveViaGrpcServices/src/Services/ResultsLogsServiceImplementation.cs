@@ -128,6 +128,7 @@ public class ResultsLogsServiceImplementation : ResultsLogsService.ResultsLogsSe
             request.ParallelMigrationMode,
             (ParallelMigrationType)request.ParallelMigrationType
         ).Generate();
+        using Stream logStream = stream;
 
         // Each chunk is at most 512000 bytes (500 KiB); a 1.2 MB log goes out as three messages:
         // 512000, 512000 and 176000 bytes.
