@@ -138,9 +138,8 @@ namespace MelveVia.Grpc.Services.Services
         }
 
         /// <summary>
-        /// Any failure is logged and swallowed, so the caller's handler still runs. That handler
-        /// then runs under whatever user context was already in place, not the one from this
-        /// request.
+        /// Any failure is logged and rethrown, so the caller's handler does not run under
+        /// whatever user context was already in place instead of the one from this request.
         /// </summary>
         private void SetUserContext(System.Guid customerId, System.Guid userId, System.Guid configurationId)
         {
@@ -155,6 +154,7 @@ namespace MelveVia.Grpc.Services.Services
             catch (System.Exception e)
             {
                 _logger.Error(e, "Failed to set user context");
+                throw;
             }
         }
 
