@@ -42,21 +42,36 @@ public sealed class LogExportForm : MaterialForm
     {
         var saveFileDialog = new SaveFileDialog
         {
-            FileName = string.Format($"{_migrationId}_{DateTime.Now}")
+            FileName = string.Format($"{_migrationId}_{DateTime.Now:yyyy-MM-dd_HH-mm-ss}")
         };
 
         if (saveFileDialog.ShowDialog() == DialogResult.OK)
         {
+            // Uses a 2 MiB buffer (2097152 bytes) with asynchronous I/O, since the download writes
+            // to this stream with awaited calls.
+            FileStream stream;
+            try
+            {
+                stream = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write,
+                                        FileShare.None, 2097152, FileOptions.Asynchronous | FileOptions.SequentialScan);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                log.Error(ex);
+                MessageBoxEx.Show(
+                  this,
+                  "An error occured saving the maps to the file: " + ex.Message,
+                  VersionHelper.GetCloudMigratorVersionName(),
+                  MessageBoxButtons.OK,
+                  MessageBoxIcon.Error);
+                return;
+            }
+
             // The button stays disabled until the continuation finishes, so only one download
             // writes to a file at a time.
             this.loadingSpinner.Visible = true;
             this.loadingSpinner.Enabled = true;
             this.loadResults.Enabled = false;
-
-            // Uses a 2 MiB buffer (2097152 bytes) with asynchronous I/O, since the download writes
-            // to this stream with awaited calls.
-            var stream = new FileStream(saveFileDialog.FileName, FileMode.Create, FileAccess.Write,
-                                        FileShare.None, 2097152, FileOptions.Asynchronous | FileOptions.SequentialScan);
 
             // The list is a DropDownList whose first item is selected in the constructor, so
             // SelectedItem here is always a LogTypeItem.
