@@ -224,7 +224,7 @@ partial class MainForm
         // lbl_Username
         // 
         lbl_Username.AutoSize = true;
-        lbl_Username.Location = new System.Drawing.Point(336, 22);
+        lbl_Username.Location = new System.Drawing.Point(10, 22);
         lbl_Username.Name = "lbl_Username";
         lbl_Username.Size = new System.Drawing.Size(103, 13);
         lbl_Username.TabIndex = 1;
@@ -233,7 +233,7 @@ partial class MainForm
         // lbl_Password
         // 
         lbl_Password.AutoSize = true;
-        lbl_Password.Location = new System.Drawing.Point(10, 22);
+        lbl_Password.Location = new System.Drawing.Point(336, 22);
         lbl_Password.Name = "lbl_Password";
         lbl_Password.Size = new System.Drawing.Size(105, 13);
         lbl_Password.TabIndex = 0;
