@@ -276,9 +276,6 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules
             // the key can match for lists that differ.
             sb.Append(string.Join(string.Empty, this.Categories.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(string.Join(string.Empty, this.ContainsBodyStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
-            // ContainsRecipientStrings, ContainsSenderStrings, FromAddresses,
-            // FromConnectedAccounts, SentToAddresses, WithinDateRange and WithinSizeRange are
-            // appended last, the ranges by their bounds.
             sb.Append(string.Join(string.Empty, this.ContainsHeaderStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(string.Join(string.Empty, this.ContainsSubjectOrBodyStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(string.Join(string.Empty, this.ContainsSubjectStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
@@ -290,6 +287,9 @@ namespace MelveVia.Migrate.Migration.Core.InternalObjects.MailboxRules
             sb.Append($"{this.FlaggedForAction}{this.HasAttachments}{this.Importance}{this.IsApprovalRequest}{this.IsAutomaticForward}{this.IsAutomaticReply}{this.IsEncrypted}");
             sb.Append($"{this.IsMeetingRequest}{this.IsMeetingResponse}{this.IsNDR}{this.IsPermissionControlled}{this.IsReadReceipt}{this.IsSigned}{this.IsVoiceMail}");
             sb.Append($"{this.NotSentToMe}{this.SentCcMe}{this.SentOnlyToMe}{this.SentToMe}{this.SentToOrCcMe}{this.Sensitivity}");
+            // ContainsRecipientStrings, ContainsSenderStrings, FromAddresses,
+            // FromConnectedAccounts, SentToAddresses, WithinDateRange and WithinSizeRange are
+            // appended last, the ranges by their bounds.
             sb.Append(string.Join(string.Empty, this.ContainsRecipientStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(string.Join(string.Empty, this.ContainsSenderStrings.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
             sb.Append(string.Join(string.Empty, this.FromAddresses.OrderBy(c => c, StringComparer.OrdinalIgnoreCase)));
