@@ -45,13 +45,13 @@ public partial class StatisticsHelper(
     private static readonly ConcurrentDictionary<Guid, object> _throttleLocks = new();
 
     /// <summary>
-    /// The live statistics of this class stand in StatisticsHelper.2.cs, another version (they call
+    /// The live statistics of this class stand in StatisticsHelper.LiveStatistics.cs, another version (they call
     /// RPCs no service holds and read members the built types lack), left out of the build;
     /// nothing in the build asks for them.
     /// </summary>
     public Task<(TotalMigrationStatisticsDto, List<MigrationItemStatisticsDto>, VolumeCapInfoDto)> GetActualStatistics(Guid configurationId, MigrationItemsFilterDto filter)
     {
-        throw new NotSupportedException("The live statistics are not in this build (StatisticsHelper.2.cs is another version).");
+        throw new NotSupportedException("The live statistics are not in this build (StatisticsHelper.LiveStatistics.cs is another version).");
     }
 
     private ThrottlingData GetThrottlingData(Guid configurationId, List<string> uniqueUserIds)
