@@ -50,7 +50,7 @@ public class ConnectionsHelper : IConnectionsHelper
         {
             // Platform 999 is removed only when the feature flag is off; with the flag on,
             // test-platform connections are listed like any other.
-            connectionEntries = connectionEntries.Where(x => x.Platform != 999); // dummy platform
+            connectionEntries = connectionEntries.Where(x => x.Platform != (int)MigrationPlatformExport.DummyPlatform); // dummy platform
         }
 
 		// Applied after the test-platform filter and before projection, so hidden entries never
