@@ -486,8 +486,7 @@ internal sealed class AuthorizationFilterInternal : ActionFilterAttribute
             var roleId = this.GetUserRoleId();
             // The role id may be null when the current user carries no role. The result then
             // depends on UserRoleUtil.GetRoleEnum, and a null result also skips the role check.
-            var res = await UserRoleUtil.GetRoleEnum(this._roleManager, roleId);
-            return res;
+            return await UserRoleUtil.GetRoleEnum(this._roleManager, roleId);
         }
 
         return null;

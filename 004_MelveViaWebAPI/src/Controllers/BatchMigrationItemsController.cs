@@ -329,8 +329,7 @@ public class BatchMigrationItemsController : ControllerBase
         // The helper's result is returned as is, not wrapped in Ok, so the helper decides the
         // content type and file name. Wrapping it in Ok would serialize the result object as JSON
         // instead of sending the CSV.
-        var csvFile = _batchItemsHelper.Export(request);
-        return csvFile;
+        return _batchItemsHelper.Export(request);
     }
 
     /// <summary>

@@ -211,8 +211,7 @@ namespace MelveVia.Web.API.Controllers
             // The report path comes straight from the query string. Only the configuration is
             // checked by the ConfigurationDataAccess filter here; whatever ties the path to that
             // configuration has to be done inside the helper.
-            var result = await _envScanHelper.DownloadReport(request.ConfigurationId, request.ReportPath);
-            return result;
+            return await _envScanHelper.DownloadReport(request.ConfigurationId, request.ReportPath);
         }
 
         /// <summary>

@@ -66,9 +66,7 @@ namespace MelveVia.Web.API.Controllers
             {
                 // Projects, configurations and the earliest date are limited to the current user's
                 // customer by the helper.
-                var response = _notificationsHelper.BuildFilterDataResponse();
-
-                return response;
+                return _notificationsHelper.BuildFilterDataResponse();
             }
             catch (Exception ex)
             {

@@ -160,9 +160,7 @@ namespace MelveVia.Web.API.Controllers
         {
             // The helper builds the FileStreamResult itself, so file name and content type are set
             // there. The action returns it unchanged rather than wrapping it in Ok.
-            FileStreamResult response = remoteConnectionHelper.DownloadRdc(request.MachineName);
-
-            return response;
+            return remoteConnectionHelper.DownloadRdc(request.MachineName);
         }
 
         /// <summary>

@@ -126,9 +126,7 @@ namespace MelveVia.Web.API.Helpers
             string scheme = request.Scheme;
             // Built from the request's scheme and host, so the Type URL follows the host name the
             // client used.
-            string fullUrl = $"{scheme}://{host}/{relativePath}";
-
-            return fullUrl;
+            return $"{scheme}://{host}/{relativePath}";
         }
     }
 }

@@ -144,9 +144,7 @@ public abstract class Microsoft365ConnectionsControllerBase<
     [AuthorizationTypeFilter(AuthorizationCheckType.ConnectionDataAccess)]
     public ActionResult<string> GenerateGraphTokenFromDeviceFlowForConnections([FromQuery] bool isImport, [FromQuery] AzureEnvironment azureEnvironment, [FromQuery] string deviceCode, [AuthorizationMap(ParameterMap.ConnectionId)] int connectionId)
     {
-        var graphTokenString = _azureAdService.GenerateGraphTokenFromDeviceFlow(connectionId, azureEnvironment, deviceCode, isImport);
-
-        return graphTokenString;
+        return _azureAdService.GenerateGraphTokenFromDeviceFlow(connectionId, azureEnvironment, deviceCode, isImport);
     }
 
     /// <summary>

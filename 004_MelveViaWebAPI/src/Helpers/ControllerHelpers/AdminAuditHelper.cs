@@ -238,9 +238,7 @@ public class AdminAuditHelper : IAdminAuditHelper
         // afterwards in this class.
         List<AuditRecord> audits = _auditRepo.GetAuditData(parameters).ToList();
 
-        List<AuditDto> output = this.PrepareAuditForView(audits);
-
-        return output;
+        return this.PrepareAuditForView(audits);
     }
 
     private void LoadDropdowns(AdminAuditInitResponse response)

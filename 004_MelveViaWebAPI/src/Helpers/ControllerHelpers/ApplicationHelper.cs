@@ -61,8 +61,7 @@ public class ApplicationHelper : IApplicationHelper
             // to what the server returned.
             _logger.LogDebug("LatestReleasedVersionResponse: StatusCode [{responseStatusCode}], Content [{responseContent}]", response.StatusCode, response.Content);
 
-            var version = new Version(response.Content);
-            return version;
+            return new Version(response.Content);
         }
         catch (Exception ex)
         {

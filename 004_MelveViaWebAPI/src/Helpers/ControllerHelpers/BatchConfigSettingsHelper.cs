@@ -348,8 +348,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         {
             TDomain result = _configurationProvider.GetConfiguration<TDomain>(configuration);
 
-            TDto dtoResult = _mappingService.Map<TDomain, TDto>(result);
-            return dtoResult;
+            return _mappingService.Map<TDomain, TDto>(result);
         }
 
         /// <summary>

@@ -275,8 +275,7 @@ public class ConnectionBatchesHelper : IConnectionBatchesHelper
     private bool IsConfigurationRunning(Guid configurationId)
     {
         var migrations = _primaryMigrationServiceClient.GetRunningOverallMigrations().Result;
-        var runningMigrations = migrations.Any(k => k.Key.ToString() == configurationId.ToString());
-        return runningMigrations;
+        return migrations.Any(k => k.Key.ToString() == configurationId.ToString());
     }
 
     private bool IsBatchScanInProgress(Guid configurationId, EnvironmentMigrationScanStatusModel? environmentScanState)

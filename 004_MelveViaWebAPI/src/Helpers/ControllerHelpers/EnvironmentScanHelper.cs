@@ -150,9 +150,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             try
             {
                 Guid configId = CreateOrGetScanConfiguration(request);
-                EnvironmentScanResponse response = await GetScanData(configId);
-
-                return response;
+                return await GetScanData(configId);
             }
             catch (NotFoundException) { throw; }
             catch (Exception ex)
@@ -517,8 +515,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 return string.Empty;
             }
 
-            var fullPath = lastReport.FullName.Replace('\\', '/');
-            return fullPath;
+            return lastReport.FullName.Replace('\\', '/');
         }
 
         private void SetPlatformImportInformation(Configuration config, ref EnvironmentScanResponse response, out SourcePlatform sourcePlatform, out DestinationPlatform destinationPlatform)

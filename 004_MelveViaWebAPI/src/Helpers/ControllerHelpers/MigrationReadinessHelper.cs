@@ -386,8 +386,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 .GetField(Enum.GetName(typeof(ValidatorType), group))?
                 .GetCustomAttribute<LocalizationAttribute>();
 
-            var translation = _localizationProvider.Get("HR_" + description?.NameKey);
-            return translation;
+            return _localizationProvider.Get("HR_" + description?.NameKey);
         }
 
         private void StartReadinessScanRemote(Guid configId)

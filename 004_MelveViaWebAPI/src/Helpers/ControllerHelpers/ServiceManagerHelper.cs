@@ -127,8 +127,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             ThrowIf.Argument.IsEmpty(request.MachineName, nameof(request.MachineName));
 
             var client = _grpcClientsFactory.BuildServiceControllerClient(request.MachineName);
-            var page = await client.GetEventLogs(request.NextPageToken, request.MaxRecords, request.MinLevel);
-            return page;
+            return await client.GetEventLogs(request.NextPageToken, request.MaxRecords, request.MinLevel);
         }
 
         public async Task UpgradeMigrationService(string machineName)

@@ -27,9 +27,7 @@ namespace MelveVia.Web.API.Helpers.Services
         public IEnumerable<PlatformDto> GetConnectionPlatforms(PlatformConnectionType connectionType)
         {
             var platforms = GetPlatforms(connectionType);
-            var result = GetPlatformDtos(platforms);
-
-            return result;
+            return GetPlatformDtos(platforms);
         }
 
         /// <summary>
