@@ -118,7 +118,7 @@ public class AccountController : ControllerBase
             return Unauthorized(new ProblemDetails
             {
                 Title = "Refresh token not found.",
-                Status = 401
+                Status = StatusCodes.Status401Unauthorized
             });
         }
 
@@ -133,7 +133,7 @@ public class AccountController : ControllerBase
                 return Unauthorized(new ProblemDetails
                 {
                     Title = "Invalid or expired refresh token.",
-                    Status = 401
+                    Status = StatusCodes.Status401Unauthorized
                 });
             }
 
@@ -151,7 +151,7 @@ public class AccountController : ControllerBase
             return Unauthorized(new ProblemDetails
             {
                 Title = "Invalid or expired refresh token.",
-                Status = 401
+                Status = StatusCodes.Status401Unauthorized
             });
         }
     }
@@ -186,7 +186,7 @@ public class AccountController : ControllerBase
             return Unauthorized(new ProblemDetails
             {
                 Title = "Invalid access token.",
-                Status = 401
+                Status = StatusCodes.Status401Unauthorized
             });
         }
 
