@@ -23,10 +23,10 @@ namespace MelveVia.Web.API.Mappers
             // The explicit cast to int? is needed because the DTO type for RetryCount differs from
             // the model's. A null stays null. If the DTO holds a wider numeric type, a value
             // outside the int range is converted by the language's rules rather than rejected.
-            googleAppsImportAdvanced.RetryCount = (int?)source.RetryCount;
+            googleAppsImportAdvanced.RetryCount = source.RetryCount;
             // Same cast as RetryCount, so the same rules apply to null and to values outside the
             // int range.
-            googleAppsImportAdvanced.LockRetryCount = (int?)source.LockRetryCount;
+            googleAppsImportAdvanced.LockRetryCount = source.LockRetryCount;
             googleAppsImportAdvanced.ForceAppointmentAcceptance = source.ForceAppointmentAcceptance;
             googleAppsImportAdvanced.ForceBusyStatus = source.ForceBusyStatus;
             googleAppsImportAdvanced.AppointmentPrivacy = source.AppointmentPrivacy;

@@ -17,8 +17,8 @@ namespace MelveVia.Web.API.Mappers
             googleVaultImportAdvanced.MaximumBatchCount = source.MaximumBatchCount;
             // The casts to int? work as in the Google Apps import mapper. Null passes through
             // unchanged.
-            googleVaultImportAdvanced.RetryCount = (int?)source.RetryCount;
-            googleVaultImportAdvanced.LockRetryCount = (int?)source.LockRetryCount;
+            googleVaultImportAdvanced.RetryCount = source.RetryCount;
+            googleVaultImportAdvanced.LockRetryCount = source.LockRetryCount;
 
             return googleVaultImportAdvanced;
         }

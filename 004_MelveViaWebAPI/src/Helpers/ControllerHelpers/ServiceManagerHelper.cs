@@ -69,7 +69,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             // Unknown or missing sort columns fall back to ServiceId; lookup ignores case.
             var keySelector = _sortColumnMap.TryGetValue(sortColumn, out var selector)
                 ? selector
-                : s => (object?)s.ServiceId;
+                : s => s.ServiceId;
 
             // Any direction other than Ascending sorts descending.
             filtered = (request.SortDirection == SortDirection.Ascending
