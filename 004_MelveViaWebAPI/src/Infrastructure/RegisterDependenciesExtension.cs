@@ -485,8 +485,8 @@ namespace MelveVia.Web.API.Infrastructure
                 options.User.RequireUniqueEmail = true;
 
                 // Account lockout configuration
-                options.Lockout.DefaultLockoutTimeSpan = TimeSpan.FromMinutes(60);
-                options.Lockout.MaxFailedAccessAttempts = 5;
+                options.Lockout.DefaultLockoutTimeSpan = TimeSpan.FromMinutes(Common.WebConstants.DEFAULT_LOCKOUT_TIME_SPAN);
+                options.Lockout.MaxFailedAccessAttempts = Common.WebConstants.MAX_FAILED_ACCESS_ATTEMPTS;
                 options.Lockout.AllowedForNewUsers = true;
             });
 
