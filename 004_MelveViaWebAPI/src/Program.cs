@@ -126,8 +126,8 @@ public class Program
         });
         
         // Defaults are 10 attempts per 60-second window when configuration gives no values.
-        var login_limit = builder.Configuration.GetValue(e.sp(1650957726), 10);
-        var ip_window_sec = builder.Configuration.GetValue(e.sp(1650957771), 60);
+        var login_limit = builder.Configuration.GetValue(e.sp(1650957726), Common.WebConstants.DEFAULT_AUTH_RATE_LIMIT_PERMIT_LIMIT);
+        var ip_window_sec = builder.Configuration.GetValue(e.sp(1650957771), Common.WebConstants.DEFAULT_AUTH_RATE_LIMIT_WINDOW_SECONDS);
         
         builder.Services.AddRateLimiter(options =>
         {
