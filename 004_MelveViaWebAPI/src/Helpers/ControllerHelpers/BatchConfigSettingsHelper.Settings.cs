@@ -20,12 +20,12 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         /// platforms, with the settings hidden for them left out; a platform without advanced
         /// settings gives an empty section.
         /// </summary>
-        private BatchConfigSettingsDto GetSettingsAsync(Configuration configuration, MigrationPlatformExport source, MigrationPlatformImport destination)
+        private BatchConfigSettingsDto GetSettings(Configuration configuration, MigrationPlatformExport source, MigrationPlatformImport destination)
         {
             var settings = new BatchConfigSettingsDto
             {
-                General = GetSettingsAsync<BatchGeneralMigration, GeneralSettingsDto>(configuration),
-                GeneralAdvanced = GetSettingsAsync<GeneralMigrationAdvanced, GeneralAdvancedSettingsDto>(configuration),
+                General = GetSettings<BatchGeneralMigration, GeneralSettingsDto>(configuration),
+                GeneralAdvanced = GetSettings<GeneralMigrationAdvanced, GeneralAdvancedSettingsDto>(configuration),
                 SourceAdvanced = GetSourceSettings(configuration, source),
                 DestinationAdvanced = GetDestinationSettings(configuration, destination)
             };
@@ -43,7 +43,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         /// secrets) keep their stored values, reset secrets are cleared; the section is validated,
         /// its files are kept with the batch and its settings are written into the configuration.
         /// </summary>
-        private void ProcessGeneralSettingsAsync<TDto, TDomain>(TDto dto, Guid configurationId, SettingsType settingsType, IReadOnlyCollection<string>? resetSecretProperties)
+        private void ProcessGeneralSettings<TDto, TDomain>(TDto dto, Guid configurationId, SettingsType settingsType, IReadOnlyCollection<string>? resetSecretProperties)
             where TDto : class where TDomain : class
         {
             var configuration = GetConfigurationOrThrow(configurationId);
@@ -53,7 +53,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
 
             ValidateRequest(dto, source, destination);
 
-            var stored = GetSettingsAsync<TDomain, TDto>(configuration);
+            var stored = GetSettings<TDomain, TDto>(configuration);
             CleanupWriteOnlySecretProperties(dto, stored, resetSecretProperties);
 
             var domain = _mappingService.Map<TDto, TDomain>(dto);
@@ -79,33 +79,33 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         {
             switch (source)
             {
-                case MigrationPlatformExport.AmazonS3: return GetSettingsAsync<AmazonStorageExportAdvanced, AmazonStorageExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.AzureStorage: return GetSettingsAsync<AzureStorageExportAdvanced, AzureStorageExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.Box: return GetSettingsAsync<BoxExportAdvancedSettings, BoxExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.DropBox: return GetSettingsAsync<DropBoxExportAdvancedSettings, DropBoxExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.AmazonS3: return GetSettings<AmazonStorageExportAdvanced, AmazonStorageExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.AzureStorage: return GetSettings<AzureStorageExportAdvanced, AzureStorageExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.Box: return GetSettings<BoxExportAdvancedSettings, BoxExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.DropBox: return GetSettings<DropBoxExportAdvancedSettings, DropBoxExportAdvancedSettingsDto>(configuration);
                 case MigrationPlatformExport.Exchange2007:
                 case MigrationPlatformExport.Exchange2010:
                 case MigrationPlatformExport.Exchange2013:
                 case MigrationPlatformExport.Exchange2016:
                 case MigrationPlatformExport.ExchangeOnline:
                 case MigrationPlatformExport.LiveExchange:
-                    return GetSettingsAsync<ExchangeNewVersionExportAdvanced, ExchangeExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.FileSystem: return GetSettingsAsync<FileSystemExportAdvanced, FileSystemExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.GoogleApps: return GetSettingsAsync<GoogleAppsExportAdvanced, GoogleAppsExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.GoogleCloudStorage: return GetSettingsAsync<GoogleCloudStorageExportAdvanced, GoogleCloudStorageExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.GoogleTakeout: return GetSettingsAsync<GoogleTakeoutExportAdvancedSettings, GoogleTakeoutExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.GoogleVault: return GetSettingsAsync<GoogleVaultSettingsExportAdvanced, GoogleVaultExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.HostedExchange: return GetSettingsAsync<HostedExchangeExportAdvanced, HostedExchangeExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.Imap: return GetSettingsAsync<ImapExportAdvanced, ImapExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.MailArchive: return GetSettingsAsync<MailArchiveExportAdvancedSettings, MailArchiveExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.Office365: return GetSettingsAsync<OfficeExportAdvanced, OfficeExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.Pst: return GetSettingsAsync<PstExportAdvancedSettings, PstExportAdvancedSettingsDto>(configuration);
+                    return GetSettings<ExchangeNewVersionExportAdvanced, ExchangeExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.FileSystem: return GetSettings<FileSystemExportAdvanced, FileSystemExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.GoogleApps: return GetSettings<GoogleAppsExportAdvanced, GoogleAppsExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.GoogleCloudStorage: return GetSettings<GoogleCloudStorageExportAdvanced, GoogleCloudStorageExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.GoogleTakeout: return GetSettings<GoogleTakeoutExportAdvancedSettings, GoogleTakeoutExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.GoogleVault: return GetSettings<GoogleVaultSettingsExportAdvanced, GoogleVaultExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.HostedExchange: return GetSettings<HostedExchangeExportAdvanced, HostedExchangeExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.Imap: return GetSettings<ImapExportAdvanced, ImapExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.MailArchive: return GetSettings<MailArchiveExportAdvancedSettings, MailArchiveExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.Office365: return GetSettings<OfficeExportAdvanced, OfficeExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.Pst: return GetSettings<PstExportAdvancedSettings, PstExportAdvancedSettingsDto>(configuration);
                 case MigrationPlatformExport.PublicFolders365:
                 case MigrationPlatformExport.PublicFolders2013:
                 case MigrationPlatformExport.OneDriveAccounts:
-                    return GetSettingsAsync<SharePointExportAdvanced, SharePointExportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformExport.Zimbra: return GetSettingsAsync<ZimbraSettingsExportAdvanced, ZimbraSettingsExportAdvancedDto>(configuration);
-                case MigrationPlatformExport.DummyPlatform: return GetSettingsAsync<DummyPlatformAdvanced, DummyPlatformAdvancedSettingsDto>(configuration);
+                    return GetSettings<SharePointExportAdvanced, SharePointExportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformExport.Zimbra: return GetSettings<ZimbraSettingsExportAdvanced, ZimbraSettingsExportAdvancedDto>(configuration);
+                case MigrationPlatformExport.DummyPlatform: return GetSettings<DummyPlatformAdvanced, DummyPlatformAdvancedSettingsDto>(configuration);
                 default: return new object();
             }
         }
@@ -114,19 +114,19 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         {
             switch (destination)
             {
-                case MigrationPlatformImport.AmazonS3: return GetSettingsAsync<AmazonStorageImportAdvanced, AmazonStorageImportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformImport.AzureStorage: return GetSettingsAsync<AzureStorageImportAdvanced, AzureStorageImportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformImport.AmazonS3: return GetSettings<AmazonStorageImportAdvanced, AmazonStorageImportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformImport.AzureStorage: return GetSettings<AzureStorageImportAdvanced, AzureStorageImportAdvancedSettingsDto>(configuration);
                 case MigrationPlatformImport.Exchange2007:
                 case MigrationPlatformImport.Exchange2010:
                 case MigrationPlatformImport.Exchange2013:
                 case MigrationPlatformImport.Exchange2016:
                 case MigrationPlatformImport.ExchangeOnline:
                 case MigrationPlatformImport.LiveExchange:
-                    return GetSettingsAsync<ExchangeNewVersionImportAdvanced, ExchangeImportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformImport.GoogleApps: return GetSettingsAsync<GoogleAppsImportAdvanced, GoogleAppsImportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformImport.GoogleVault: return GetSettingsAsync<GoogleVaultImportAdvanced, GoogleVaultImportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformImport.GoogleCloudStorage: return GetSettingsAsync<GoogleCloudStorageImportAdvanced, GoogleCloudStorageImportAdvancedSettingsDto>(configuration);
-                case MigrationPlatformImport.Office365: return GetSettingsAsync<OfficeImportAdvanced, OfficeImportAdvancedSettingsDto>(configuration);
+                    return GetSettings<ExchangeNewVersionImportAdvanced, ExchangeImportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformImport.GoogleApps: return GetSettings<GoogleAppsImportAdvanced, GoogleAppsImportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformImport.GoogleVault: return GetSettings<GoogleVaultImportAdvanced, GoogleVaultImportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformImport.GoogleCloudStorage: return GetSettings<GoogleCloudStorageImportAdvanced, GoogleCloudStorageImportAdvancedSettingsDto>(configuration);
+                case MigrationPlatformImport.Office365: return GetSettings<OfficeImportAdvanced, OfficeImportAdvancedSettingsDto>(configuration);
                 default: return new object();
             }
         }

@@ -161,7 +161,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         /// Anything else is rejected as a bad request, as is JSON that deserializes to null, such
         /// as the literal null.
         /// </summary>
-        private void ProcessGeneralSettingsAsync<TDto, TDomain>(object dto, Guid configurationId, SettingsType settingsType, IReadOnlyCollection<string>? resetSecretProperties) where TDto : class where TDomain : class
+        private void ProcessGeneralSettings<TDto, TDomain>(object dto, Guid configurationId, SettingsType settingsType, IReadOnlyCollection<string>? resetSecretProperties) where TDto : class where TDomain : class
         {
             TDto typedDto;
 
@@ -180,7 +180,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 throw new BadRequestException(jsonExceptionMessage);
             }
             // Continues with the deserialized, strongly typed DTO.
-            ProcessGeneralSettingsAsync<TDto, TDomain>(typedDto, configurationId, settingsType, resetSecretProperties);
+            ProcessGeneralSettings<TDto, TDomain>(typedDto, configurationId, settingsType, resetSecretProperties);
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         /// Reads the TDomain section from the configuration and maps it to its DTO. The mapping
         /// service must have a TDomain-to-TDto mapping registered.
         /// </summary>
-        private TDto GetSettingsAsync<TDomain, TDto>(Configuration configuration) where TDomain : class where TDto : class
+        private TDto GetSettings<TDomain, TDto>(Configuration configuration) where TDomain : class where TDto : class
         {
             TDomain result = _configurationProvider.GetConfiguration<TDomain>(configuration);
 
@@ -433,10 +433,10 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             // as an undefined enum value.
             var source = (MigrationPlatformExport)wizardEntry.SourcePlatform;
             var destination = (MigrationPlatformImport)wizardEntry.DestinationPlatform;
-            var config = GetSettingsAsync(configuration, source, destination);
+            var config = GetSettings(configuration, source, destination);
             // A fresh Configuration supplies the defaults that current values are compared with in
             // the metadata.
-            var defaultConfigSettings = GetSettingsAsync(new Configuration(), source, destination);
+            var defaultConfigSettings = GetSettings(new Configuration(), source, destination);
             var result = MapWithMetadataBatchSettings(config, defaultConfigSettings, source, destination);
 
             return new GetBatchConfigSettingsResponse
@@ -449,7 +449,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         {
             ThrowIf.Argument.IsNull(request, nameof(request));
 
-            ProcessGeneralSettingsAsync
+            ProcessGeneralSettings
                 <GeneralSettingsDto,
                     ObbeNo.Domain.ConfigurationModels.Domain.BatchGeneralMigration>(request.GeneralSettings, request.ConfigurationId, SettingsType.General, null);
         }
@@ -460,7 +460,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
 
             // General advanced settings are the only general section that honours ResetSecrets.
             // Plain general settings pass null, so they never reset secrets.
-            ProcessGeneralSettingsAsync<
+            ProcessGeneralSettings<
                 GeneralAdvancedSettingsDto,
                 ObbeNo.Domain.ConfigurationModels.Domain.GeneralMigrationAdvanced>(request.GeneralAdvancedSettings, request.ConfigurationId, SettingsType.General, request.ResetSecrets);
         }
@@ -476,22 +476,22 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             switch (source)
             {
                 case MigrationPlatformExport.AmazonS3:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         AmazonStorageExportAdvancedSettingsDto,
                         AmazonStorageExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.AzureStorage:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         AzureStorageExportAdvancedSettingsDto,
                         AzureStorageExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.Box:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         BoxExportAdvancedSettingsDto,
                         BoxExportAdvancedSettings>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.DropBox:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         DropBoxExportAdvancedSettingsDto,
                         DropBoxExportAdvancedSettings>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
@@ -502,57 +502,57 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 case MigrationPlatformExport.Exchange2016:
                 case MigrationPlatformExport.ExchangeOnline:
                 case MigrationPlatformExport.LiveExchange:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         ExchangeExportAdvancedSettingsDto,
                         ExchangeNewVersionExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.FileSystem:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         FileSystemExportAdvancedSettingsDto,
                         FileSystemExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.GoogleApps:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleAppsExportAdvancedSettingsDto,
                         GoogleAppsExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.GoogleCloudStorage:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleCloudStorageExportAdvancedSettingsDto,
                         GoogleCloudStorageExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.GoogleTakeout:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleTakeoutExportAdvancedSettingsDto,
                         GoogleTakeoutExportAdvancedSettings>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.GoogleVault:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleVaultExportAdvancedSettingsDto,
                         GoogleVaultSettingsExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.HostedExchange:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         HostedExchangeExportAdvancedSettingsDto,
                         HostedExchangeExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.Imap:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         ImapExportAdvancedSettingsDto,
                         ImapExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.MailArchive:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         MailArchiveExportAdvancedSettingsDto,
                         MailArchiveExportAdvancedSettings>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.Office365:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         OfficeExportAdvancedSettingsDto,
                         OfficeExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.Pst:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         PstExportAdvancedSettingsDto,
                         PstExportAdvancedSettings>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
@@ -560,17 +560,17 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 case MigrationPlatformExport.PublicFolders365:
                 case MigrationPlatformExport.PublicFolders2013:
                 case MigrationPlatformExport.OneDriveAccounts:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         SharePointExportAdvancedSettingsDto,
                         SharePointExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.Zimbra:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         ZimbraSettingsExportAdvancedDto,
                         ZimbraSettingsExportAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
                 case MigrationPlatformExport.DummyPlatform:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         DummyPlatformAdvancedSettingsDto,
                         DummyPlatformAdvanced>(request.SourceAdvancedSettings, request.ConfigurationId, SettingsType.Source, request.ResetSecrets);
                     break;
@@ -591,12 +591,12 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             switch (destination)
             {
                 case MigrationPlatformImport.AmazonS3:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         AmazonStorageImportAdvancedSettingsDto,
                         AmazonStorageImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
                 case MigrationPlatformImport.AzureStorage:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         AzureStorageImportAdvancedSettingsDto,
                         AzureStorageImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
@@ -607,27 +607,27 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 case MigrationPlatformImport.Exchange2016:
                 case MigrationPlatformImport.ExchangeOnline:
                 case MigrationPlatformImport.LiveExchange:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         ExchangeImportAdvancedSettingsDto,
                         ExchangeNewVersionImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
                 case MigrationPlatformImport.GoogleApps:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleAppsImportAdvancedSettingsDto,
                         GoogleAppsImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
                 case MigrationPlatformImport.GoogleVault:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleVaultImportAdvancedSettingsDto,
                         GoogleVaultImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
                 case MigrationPlatformImport.GoogleCloudStorage:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         GoogleCloudStorageImportAdvancedSettingsDto,
                         GoogleCloudStorageImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
                 case MigrationPlatformImport.Office365:
-                    ProcessGeneralSettingsAsync<
+                    ProcessGeneralSettings<
                         OfficeImportAdvancedSettingsDto,
                         OfficeImportAdvanced>(request.DestinationAdvancedSettings, request.ConfigurationId, SettingsType.Destination, request.ResetSecrets);
                     break;
