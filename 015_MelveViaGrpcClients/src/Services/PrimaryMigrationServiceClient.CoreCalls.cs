@@ -113,8 +113,7 @@ namespace MelveVia.Grpc.Clients.Services
                     ActiveSecondaryServicesResponse activeServices = await migrationServiceClient.GetActiveSecondaryServicesAsync(emptyRequest, CallOptions);
                     // A missing Services collection yields an empty list, so callers never receive
                     // null and can enumerate the result directly.
-                    var models = activeServices.Services?.Select(s => s.ToModel()).ToList() ?? new List<ActiveSecondaryServiceData>();
-                    return models;
+                    return activeServices.Services?.Select(s => s.ToModel()).ToList() ?? new List<ActiveSecondaryServiceData>();
                 },
             request: new(),
             actionInfo: BuildActionInfo());

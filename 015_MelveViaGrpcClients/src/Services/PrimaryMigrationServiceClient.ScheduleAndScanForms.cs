@@ -42,8 +42,7 @@ public partial class PrimaryMigrationServiceClient : BaseServiceClient, IPrimary
     {
         var responseResult = await migrationServiceClient.GetEnvironmentScanStateAsync(new EmptyRequest(), CallOptions);
 
-        var response = GrpcModelsMapper.FromGrpcModel(responseResult);
-        return response;
+        return GrpcModelsMapper.FromGrpcModel(responseResult);
     }
 
     public async Task StopEnvironmentScanAsync(string migrationId)
@@ -107,8 +106,7 @@ public partial class PrimaryMigrationServiceClient : BaseServiceClient, IPrimary
         var request = new GetSecondaryServiceStateRequest { MigrationId = migrationId, ServiceUrl = serviceUrl };
         var responseResult = await migrationServiceClient.GetSecondaryServiceStateAsync(request, CallOptions);
 
-        var response = GrpcModelsMapper.FromGrpcModel(responseResult);
-        return response;
+        return GrpcModelsMapper.FromGrpcModel(responseResult);
     }
 
     public async Task<ExportMigrationHistoryFromRedisToSqliteState> CheckExportMigrationHistoryState()

@@ -115,8 +115,7 @@ namespace MelveVia.Grpc.Clients.Services
         {
             // Unlike the other calls, this goes through Execute with the method name instead of
             // ExecuteAsync with BuildActionInfo, and the underlying call passes no CallOptions.
-            var result = await GrpcServiceExecuter.Execute(InternalGetTotalActiveMigrationWorkers, new EmptyRequest(), nameof(InternalGetTotalActiveMigrationWorkers));
-            return result;
+            return await GrpcServiceExecuter.Execute(InternalGetTotalActiveMigrationWorkers, new EmptyRequest(), nameof(InternalGetTotalActiveMigrationWorkers));
         }
 
         private async Task<ResponseStatus> InternalStartItemMigration(ItemToMigrate request)

@@ -113,8 +113,7 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(async () =>
             {
                 var state = primaryMigrationService.GetMigrationProcessStateInfo(request.MigrationId);
-                var response = state.ToGrpcModel();
-                return response;
+                return state.ToGrpcModel();
             });
         }
 
@@ -123,8 +122,7 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(async () =>
             {
                 var state = primaryMigrationService.GetMigrationProcessStateInfoExtended(request.MigrationId);
-                var response = state.ToGrpcModel();
-                return response;
+                return state.ToGrpcModel();
             });
         }
 
@@ -135,8 +133,7 @@ namespace MelveVia.Grpc.Services.Services
                 var servers = primaryMigrationService.GetConnectedServers();
                 // Protobuf repeated fields reject null elements, so a null entry in the list
                 // aborts the whole response.
-                var response = servers.ToGrpcModel();
-                return response;
+                return servers.ToGrpcModel();
             });
         }
 
@@ -145,8 +142,7 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(async () =>
             {
                 var runningItems = primaryMigrationService.GetRunningOverallMigrations();
-                var response = runningItems.ToGrpcModel();
-                return response;
+                return runningItems.ToGrpcModel();
             });
         }
 
@@ -383,8 +379,7 @@ namespace MelveVia.Grpc.Services.Services
                 // The upload status carries its id, state, signed URL and file name back to the
                 // client.
                 var status = primaryMigrationService.UploadLargeFile(request.FromGrpcModel());
-                var response = status.ToGrpcModel();
-                return response;
+                return status.ToGrpcModel();
             });
         }
 
@@ -392,8 +387,7 @@ namespace MelveVia.Grpc.Services.Services
         {
             return await ExecuteAsync(request, async () =>
             {
-                var response = primaryMigrationService.GetSecondaryServiceState(request.ServiceId).ToGrpcModel();
-                return response;
+                return primaryMigrationService.GetSecondaryServiceState(request.ServiceId).ToGrpcModel();
             });
         }
 
@@ -402,8 +396,7 @@ namespace MelveVia.Grpc.Services.Services
             return await ExecuteAsync(request, async () =>
             {
                 // Defaults are produced synchronously and returned unchanged.
-                var response = new GetPrimaryServiceSettingsDefaultsResponse { Defaults = primaryMigrationService.GetPrimaryServiceSettingsDefaults().ToGrpcModel() };
-                return response;
+                return new GetPrimaryServiceSettingsDefaultsResponse { Defaults = primaryMigrationService.GetPrimaryServiceSettingsDefaults().ToGrpcModel() };
             });
         }
 
@@ -413,8 +406,7 @@ namespace MelveVia.Grpc.Services.Services
             {
                 // Defaults stays unset when none are stored for this secondary.
                 var defaults = primaryMigrationService.GetSecondaryServiceSettingsDefaults(request.SecondaryId);
-                var response = new GetSecondaryServiceSettingsDefaultsResponse { Found = defaults != null, Defaults = defaults.ToGrpcModel() };
-                return response;
+                return new GetSecondaryServiceSettingsDefaultsResponse { Found = defaults != null, Defaults = defaults.ToGrpcModel() };
             });
         }
 
