@@ -420,8 +420,7 @@ namespace MelveVia.Migrate.Migration.FileSystem
 
             if (from == 0 && to == 0)
             {
-                var tf = internalInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                return tf;
+                return internalInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             }
 
             byte[] def = new byte[to - from];

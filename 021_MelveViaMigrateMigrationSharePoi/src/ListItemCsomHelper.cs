@@ -392,8 +392,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.Common
                 paging.SortColumns.AddRange(sortColumns.Select(x => new SortColumn { ColumnName = x, SortDirection = Grpc.Common.Models.Enums.SortDirection.ASC }));
             }
 
-            var items = DbAccessFactory.Create(configuration, typeof(InternalSharePointItem), userId).GetObjectsDeferred<InternalSharePointItem>(dbConstraints, paging, false, -1);
-            return items;
+            return DbAccessFactory.Create(configuration, typeof(InternalSharePointItem), userId).GetObjectsDeferred<InternalSharePointItem>(dbConstraints, paging, false, -1);
         }
 
         /// <summary>

@@ -106,8 +106,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
             // client, so the host and any query string in queueUri are ignored.
             var accountName = new Uri(queueUri);
             var queueName = accountName.AbsolutePath.Trim('/');
-            var queue = _azureServiceWrapper.CloudQueueClientWrapper.GetQueueReference(queueName);
-            return queue;
+            return _azureServiceWrapper.CloudQueueClientWrapper.GetQueueReference(queueName);
         }
 
         /// <summary>

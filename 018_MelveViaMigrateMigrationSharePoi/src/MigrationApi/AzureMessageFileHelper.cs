@@ -37,14 +37,12 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                 var encryptionKey = jobIdEncryptionKey(encryptedMessage?.JobId);
                 if (!string.IsNullOrEmpty(encryptionKey))
                 {
-                    var msg = DecryptMessage(encryptionKey, encryptedMessage?.Iv, encryptedMessage?.Content);
-                    return msg;
+                    return DecryptMessage(encryptionKey, encryptedMessage?.Iv, encryptedMessage?.Content);
                 }
             }
             else
             {
-                var unEncryptedMessage = JsonConvert.DeserializeObject<MigrationApiMessage>(json);
-                return unEncryptedMessage;
+                return JsonConvert.DeserializeObject<MigrationApiMessage>(json);
             }
             return null;
         }
@@ -108,8 +106,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                     {
                         var bytes = Convert.FromBase64String(base64EncryptedMessage);
                         var jsonString = Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
-                        var message = JsonConvert.DeserializeObject<MigrationApiMessage>(jsonString);
-                        return message;
+                        return JsonConvert.DeserializeObject<MigrationApiMessage>(jsonString);
                     }
                 }
             }

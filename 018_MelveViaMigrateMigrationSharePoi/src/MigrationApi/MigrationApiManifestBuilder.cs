@@ -300,8 +300,7 @@ public partial class MigrationApiManifestBuilder : IMigrationApiManifestBuilder
             Indent   = true,
             Encoding = new System.Text.UTF8Encoding(encoderShouldEmitUTF8Identifier: false)
         };
-        var systemData = XmlStream(typeof(SPSystemData), spSystemData, "", xmlWriterSettings);
-        return systemData;
+        return XmlStream(typeof(SPSystemData), spSystemData, "", xmlWriterSettings);
     }
 
     public void ThrowIfError()
@@ -513,8 +512,7 @@ public partial class MigrationApiManifestBuilder : IMigrationApiManifestBuilder
             Indent   = true,
             Encoding = new System.Text.UTF8Encoding(encoderShouldEmitUTF8Identifier: false)
         };
-        var exportSettings = XmlStream(typeof(SPExportSettings), spExportSettings, "", xmlWriterSettings, overrides);
-        return exportSettings;
+        return XmlStream(typeof(SPExportSettings), spExportSettings, "", xmlWriterSettings, overrides);
     }
 
     private SPFieldCollection SPFieldCollection( IManifestArguments manifestArguments )

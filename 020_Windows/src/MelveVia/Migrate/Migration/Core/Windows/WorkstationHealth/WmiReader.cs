@@ -119,8 +119,7 @@ namespace MelveVia.Migrate.Migration.Core.Windows.WorkstationHealth
             catch (Exception ex)
             {
                 _logger.Error(ex, "Creating {0} failed!", typeof(T));
-                var fallback = default(T);
-                return fallback;
+                return default(T);
             }
         }
     }
