@@ -313,11 +313,11 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
     }
 
     /// <summary>
-    /// Despite the name, this does not block. It rethrows the first recorded error from each
+    /// This does not block. It rethrows the first recorded error from each
     /// worker, in the order job manager, manifest builder, results processor, then progress
     /// monitor.
     /// </summary>
-    private void WaitForBatchExecutionToComplete()
+    private void ThrowIfAnyError()
     {
         migrationApiJobManager.ThrowIfError();
         manifestBuilder.ThrowIfError();
@@ -328,8 +328,8 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
     private void DrainPendingJobsQueue()
     {
         // close queue
-        manifestBuilder.Close(WaitForBatchExecutionToComplete);
-        migrationApiJobManager.Close(WaitForBatchExecutionToComplete);
+        manifestBuilder.Close(ThrowIfAnyError);
+        migrationApiJobManager.Close(ThrowIfAnyError);
 
         // save current status
         var currentStatus = UserStatistics.Status;
@@ -345,7 +345,7 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
                 drainToEmpty: DrainJobQueue,
                 monitor: jobProgressMonitor,
                 resultsProcessor: resultsProcessor,
-                checkExceptions: WaitForBatchExecutionToComplete,
+                checkExceptions: ThrowIfAnyError,
                 trackedJobsTimeout: TimeSpan.FromSeconds(30));
         }
         finally
@@ -383,7 +383,7 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
 
             // Each pass rethrows any worker error, so a failed job ends the drain instead of
             // leaving it waiting forever.
-            WaitForBatchExecutionToComplete();
+            ThrowIfAnyError();
             // The current thread pauses for 10 seconds between polls of the pending container
             // count.
             Thread.CurrentThread.Join(10000);
@@ -1007,7 +1007,7 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
             UserConfiguration.ImportName);
         resultsProcessor.Initialise(_migrationApiConfiguration.ListUrl);
 
-        WaitForBatchExecutionToComplete();
+        ThrowIfAnyError();
         // Folders are imported in descending SourceStoreType order.
         var folders = _folderMap.Values.OrderByDescending(x => x.StreamType);
         Logger.Debug("List.ServerRelativePath:{0}", _migrationApiConfiguration.ListServerRelativePath);
