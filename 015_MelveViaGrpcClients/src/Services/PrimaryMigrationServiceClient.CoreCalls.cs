@@ -153,12 +153,10 @@ namespace MelveVia.Grpc.Clients.Services
                                     SentOnUtc = errorMessageEvent.SentOn.ToGrpcModel()
                                 };
 
-            // Despite its name, this call delivers the error event through
-            // ErrorMessageToBeSentAsync rather than checking availability.
-            await PingGrpcService(grpcErrorMessageEvent);
+            await SendErrorMessageEvent(grpcErrorMessageEvent);
         }
 
-        private async Task PingGrpcService(ErrorMessageEventRequest grpcErrorMessageEvent) 
+        private async Task SendErrorMessageEvent(ErrorMessageEventRequest grpcErrorMessageEvent) 
             => await migrationServiceClient.ErrorMessageToBeSentAsync(grpcErrorMessageEvent, CallOptions);
 
         /// <summary>
