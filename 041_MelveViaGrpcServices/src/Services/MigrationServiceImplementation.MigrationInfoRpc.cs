@@ -29,12 +29,11 @@ namespace MelveVia.Grpc.Services.Services
             // and never reaches the mapper or the migration service.
             EnsureArg.IsNotNull(request, nameof(request));
             EnsureArg.IsNotNull(context, nameof(context));
-            // The executer runs MigrateItemAsync, which stops the item rather than starting a
-            // migration, and uses the given message for any failure.
-            return await this.GetServiceExecuter().ExecuteAsync<ItemToMigrateRequest, ResponseStatus>(this.MigrateItemAsync, request, MigrationServiceImplementation.BuildErrorMessage(StringCache.gi(-1159026816)));
+            // The executer runs StopMigrateItemAsync and uses the given message for any failure.
+            return await this.GetServiceExecuter().ExecuteAsync<ItemToMigrateRequest, ResponseStatus>(this.StopMigrateItemAsync, request, MigrationServiceImplementation.BuildErrorMessage(StringCache.gi(-1159026816)));
         }
 
-        private async Task<ResponseStatus> MigrateItemAsync(ItemToMigrateRequest request)
+        private async Task<ResponseStatus> StopMigrateItemAsync(ItemToMigrateRequest request)
         {
             ItemToMigrate _Item = GrpcModelsMapper.FromGrpcModel(request);
             // Ok is returned once the stop call returns without an exception; any exception is
