@@ -113,8 +113,7 @@ namespace MelveVia.Grpc.Clients.Services
                     ActiveSecondaryServicesResponse activeServices = await migrationServiceClient.GetActiveSecondaryServicesAsync(emptyRequest, CallOptions);
                     // A missing Services collection yields an empty list, so callers never receive
                     // null and can enumerate the result directly.
-                    var models = activeServices.Services?.Select(s => s.ToModel()).ToList() ?? new List<ActiveSecondaryServiceData>();
-                    return models;
+                    return activeServices.Services?.Select(s => s.ToModel()).ToList() ?? new List<ActiveSecondaryServiceData>();
                 },
             request: new(),
             actionInfo: BuildActionInfo());
@@ -154,12 +153,10 @@ namespace MelveVia.Grpc.Clients.Services
                                     SentOnUtc = errorMessageEvent.SentOn.ToGrpcModel()
                                 };
 
-            // Despite its name, this call delivers the error event through
-            // ErrorMessageToBeSentAsync rather than checking availability.
-            await PingGrpcService(grpcErrorMessageEvent);
+            await SendErrorMessageEvent(grpcErrorMessageEvent);
         }
 
-        private async Task PingGrpcService(ErrorMessageEventRequest grpcErrorMessageEvent) 
+        private async Task SendErrorMessageEvent(ErrorMessageEventRequest grpcErrorMessageEvent) 
             => await migrationServiceClient.ErrorMessageToBeSentAsync(grpcErrorMessageEvent, CallOptions);
 
         /// <summary>
