@@ -12,8 +12,7 @@ internal static class DriveQuery
     {
         var tokens = Tokenize(query);
         var position = 0;
-        var result = Or(tokens, ref position, file);
-        return result;
+        return Or(tokens, ref position, file);
     }
 
     private static bool Or(List<string> t, ref int p, JObject f)
