@@ -33,7 +33,7 @@ internal partial class ThrottlingRetryHandler
 	/// they are, a 404 as an item not found, anything else as a SharePoint migration failure
 	/// keeping the original as inner exception.
 	/// </summary>
-	protected Exception att(Exception exception)
+	protected Exception ToFinalException(Exception exception)
 	{
 		if (exception is SharePointMigrationException or SharePointItemNotFoundException or FailMigrationException or OperationCanceledException)
 		{
@@ -48,13 +48,13 @@ internal partial class ThrottlingRetryHandler
 		return new SharePointMigrationException(exception.GetBaseException().Message, exception);
 	}
 
-	protected Exception WrapException(Exception exception) => att(exception);
+	protected Exception WrapException(Exception exception) => ToFinalException(exception);
 
-	protected Exception GetInnerException(Exception exception) => att(exception);
+	protected Exception GetInnerException(Exception exception) => ToFinalException(exception);
 
-	protected Exception HandleThrownException(Exception exception) => att(exception);
+	protected Exception HandleThrownException(Exception exception) => ToFinalException(exception);
 
-	protected Exception Throw(Exception exception) => att(exception);
+	protected Exception Throw(Exception exception) => ToFinalException(exception);
 
 	/// <summary>
 	/// A 403 for an item that SharePoint cannot find under its folder is reported as not found.
@@ -63,7 +63,7 @@ internal partial class ThrottlingRetryHandler
 	{
 		return (exception as WebException)?.Response is HttpWebResponse { StatusCode: HttpStatusCode.Forbidden }
 			? new SharePointItemNotFoundException(exception.Message, exception)
-			: att(exception);
+			: ToFinalException(exception);
 	}
 
 	protected void LogError(Exception exception) => Logger.Warn(exception, exception.Message);

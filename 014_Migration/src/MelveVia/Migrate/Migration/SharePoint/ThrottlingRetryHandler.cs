@@ -62,7 +62,7 @@ internal partial class ThrottlingRetryHandler
 		if (ignoreStatusCodes != null && ignoreStatusCodes.Any())
 		{
 			Logger.Debug("{0} Ignore retry for {1}", url, string.Join(",", ignoreStatusCodes.Select((HttpStatusCode HttpStatusCode) => HttpStatusCode)));
-			throw att(webException);
+			throw ToFinalException(webException);
 		}
 		if (webException.Status.Equals(WebExceptionStatus.NameResolutionFailure))
 		{
@@ -118,7 +118,7 @@ internal partial class ThrottlingRetryHandler
 					ExponentialDelayHelper.ExponentialDelay(retryCount, url, webException, 180000, 0);
 					break;
 				default:
-					throw att(webException);
+					throw ToFinalException(webException);
 				}
 			}
 		}
@@ -130,7 +130,7 @@ internal partial class ThrottlingRetryHandler
 		{
 			if (url.EndsWith(item, StringComparison.OrdinalIgnoreCase))
 			{
-				throw att(webException);
+				throw ToFinalException(webException);
 			}
 		}
 	}
@@ -223,8 +223,8 @@ internal partial class ThrottlingRetryHandler
 				}
 				return FetchHeaderValue(url, retryCount);
 			}
-			// Once the retries are used up, the last exception goes through att and is thrown.
-			throw att(ex);
+			// Once the retries are used up, the last exception goes through ToFinalException and is thrown.
+			throw ToFinalException(ex);
 		}
 		return text;
 	}
