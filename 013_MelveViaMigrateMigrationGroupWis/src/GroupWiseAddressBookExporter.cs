@@ -402,7 +402,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     }
                     else
                     {
-                        result.Code = 201;
+                        result.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                         result.Reason = "Contact already exists";
                     }
 
@@ -422,7 +422,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     }
                     else
                     {
-                        result.Code = 201;
+                        result.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                         result.Reason = "Group already exists";
                     }
 
@@ -448,7 +448,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     ++statistics.GroupExportFailure;
                 }
 
-                result.Code = 500;
+                result.Code = ItemResult.RESULT_FAILURE;
                 result.Reason = ex.Message;
                 // For a NullReferenceException the server's last error is not queried and the
                 // reason is the exception message alone.
@@ -518,7 +518,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     }
                     else
                     {
-                        result.Code = 201;
+                        result.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                         result.Reason = "Contact already exists";
                     }
 
@@ -536,7 +536,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     ++statistics.ContactExportFailure;
                 }
 
-                result.Code = 500;
+                result.Code = ItemResult.RESULT_FAILURE;
                 result.Reason = ex.Message;
                 if (!(ex is NullReferenceException))
                 {

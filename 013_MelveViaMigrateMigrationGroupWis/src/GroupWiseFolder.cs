@@ -662,7 +662,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 							}
 							else
 							{
-								itemResult.Code = 201;
+								itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 								itemResult.Reason = "Task already exists";
 							}
 
@@ -691,7 +691,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 							}
 							else
 							{
-								itemResult.Code = 201;
+								itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 								itemResult.Reason = "Email already exists";
 							}
 
@@ -722,7 +722,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 							}
 							else
 							{
-								itemResult.Code = 201;
+								itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 								itemResult.Reason = "Appointment already exists";
 							}
 

@@ -1574,7 +1574,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                         userStatistics.AppointmentExportFailure++;
                                     }
 
-                                    itemResult.Code = 500;
+                                    itemResult.Code = ItemResult.RESULT_FAILURE;
                                     itemResult.Reason = ex.Message;
                                     itemResult.Save(true);
                                     _logger.Warn(ex, "Message ID: {AttachmentMessageMessageID}. Exception processing attached message, message will be skipped", attachment.Message.MessageID);

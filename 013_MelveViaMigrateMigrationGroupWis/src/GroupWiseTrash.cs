@@ -288,7 +288,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                             {
                                 // An item the exporter reports as already processed still counts
                                 // as a success, with code 201 instead of a failure.
-                                itemResult.Code = 201;
+                                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                                 itemResult.Reason = "Email already exists";
                             }
 

@@ -366,7 +366,7 @@ internal sealed class CalendarExporter : ExchangeItemExporter
             else
             {
                 // Code 201 marks an item that already exists in the target store and was skipped.
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = Resources.MAPI_MESSAGE_SKIPPED;
             }
 
@@ -380,7 +380,7 @@ internal sealed class CalendarExporter : ExchangeItemExporter
         catch (Exception ex)
         {
             statistics.AppointmentExportFailure++;
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = ex.Message;
             itemResult.Save(true);
             logger.Warn("Import calendars step 9: item.Id = {ItemId} - {Message}", itemId, ex.Message);
@@ -559,7 +559,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
             }
             else
             {
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = Resources.MAPI_MESSAGE_SKIPPED;
             }
 
@@ -572,7 +572,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
         catch (Exception ex)
         {
             statistics.ContactExportFailure++;
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = ex.Message;
             itemResult.Save(true);
             logger.Warn(ex, "Import contacts step 10: item.Id = {ItemId}", id);
@@ -619,7 +619,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
             }
             else
             {
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = Resources.MAPI_MESSAGE_SKIPPED;
             }
 
@@ -632,7 +632,7 @@ internal sealed partial class AddressBookExporter : ExchangeItemExporter
         catch (Exception ex)
         {
             statistics.GroupExportFailure++;
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = ex.Message;
             itemResult.Save(true);
             logger.Warn(ex, "Import contacts step 18: item.Id = {Value}", groupId);

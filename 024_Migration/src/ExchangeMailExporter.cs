@@ -288,7 +288,7 @@ internal sealed class ExchangeMailExporter : ExchangeItemExporter
                 {
                     // An item already processed by this exporter is still counted as a success,
                     // with code 201.
-                    result.Code = 201; //Indicate it was already migrated
+                    result.Code = ItemResult.RESULT_SUCCESS_EXISTS; //Indicate it was already migrated
                     result.Reason = "Exchange Web Services: Duplicate item detected (currently ignored)";
                 }
 

@@ -176,7 +176,7 @@ internal sealed partial class MessageExporter : ItemExporterBase, IDisposable
 			{
 				// An existing task file is still counted as a success, with code 201 noting that
 				// it was already present.
-				itemResult.Code = 201;
+				itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 				itemResult.Reason = "Task Exists File";
 			}
 			// When Save returns false, neither the result nor the success count is recorded.
@@ -189,7 +189,7 @@ internal sealed partial class MessageExporter : ItemExporterBase, IDisposable
 		catch (Exception ex)
 		{
 			stats.TaskExportFailure++;
-			itemResult.Code = 500;
+			itemResult.Code = ItemResult.RESULT_FAILURE;
 			itemResult.Reason = ex.Message;
 			itemResult.Save(true);
 			logger.Warn(ex, "Export {0}", taskMessageId);

@@ -121,7 +121,7 @@ internal sealed class TasksExporter : ExchangeItemExporter
             }
             else
             {
-                taskItemResult.Code = 201;
+                taskItemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 taskItemResult.Reason = StringResolver.GetString(1588509620);
             }
             // When the converted task fails to save, no result is written and no counter changes.
@@ -136,7 +136,7 @@ internal sealed class TasksExporter : ExchangeItemExporter
             // Any exception during fetch, conversion or save is counted as a failure and stored
             // with code 500 and the exception message.
             userStatistics.TaskExportFailure++;
-            taskItemResult.Code = 500;
+            taskItemResult.Code = ItemResult.RESULT_FAILURE;
             taskItemResult.Reason = ex.Message;
             taskItemResult.Save(true);
             _logger.Warn(ex, StringResolver.GetString(1588509586), taskItemId);

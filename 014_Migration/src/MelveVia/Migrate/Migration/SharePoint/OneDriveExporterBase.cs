@@ -330,7 +330,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
         {
             Logger.Warn("Failed item {Id} could not be exported: {Reason}", failedItem.Id, reason);
             var itemResult = ItemExporterBase.GetItemResultExport(_configuration, failedItem.Id, _user.ImportName, MessageType.OneDrive);
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = reason;
             itemResult.Details = "Failed item Id " + failedItem.Id;
             itemResult.FailedItem = _failedItemManager.CreateFailedItemRetry(_configuration, _user.ImportName, failedItem.Id, MessageType.OneDrive, failedItem.SourceIds, _user.ExportName);

@@ -209,7 +209,7 @@ public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDispo
                 v1ExportDb.Load(exportItem, entry.Id);
                 v2ExportDb.Save(exportItem);
 
-                if (exportItem.Code != 500)
+                if (exportItem.Code != ItemResult.RESULT_FAILURE)
                 {
                     v1ExportDb.Delete(entry.Id);
                 }
@@ -223,7 +223,7 @@ public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDispo
                 v1ImportDb.Load(importItem, entry.Id);
                 v2ImportDb.Save(importItem);
 
-                if (importItem.Code != 500)
+                if (importItem.Code != ItemResult.RESULT_FAILURE)
                 {
                     v1ImportDb.Delete(entry.Id);
                 }

@@ -131,7 +131,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS {
                     BatchSize++;
 
                 } else {
-                    resultItem.Code = 201;
+                    resultItem.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                     resultItem.Reason = "Flat Note has already been migrated.";
                 }
 
@@ -145,7 +145,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS {
 
             } catch (Exception ex) {
                 stats.NoteExportFailure++;
-                resultItem.Code = 500;
+                resultItem.Code = ItemResult.RESULT_FAILURE;
                 resultItem.Reason = ex.Message;
                 resultItem.Save(true);
                 s_log.Warn(ex, "Problem while uploading the InternalNote: {0}", itemId);

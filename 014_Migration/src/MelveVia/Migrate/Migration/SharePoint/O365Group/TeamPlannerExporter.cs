@@ -128,7 +128,7 @@ public class TeamPlannerExporter : ITeamPlannerExporter
             catch (Exception ex)
             {
                 logger.Error(ex, "Error exporting team plan {0}", plan.Id);
-                itemResult.Code = 500;
+                itemResult.Code = ItemResult.RESULT_FAILURE;
                 itemResult.Details = ex.Message;
                 itemResult.Save(true);
                 userStatistics.OtherExportFailure++;

@@ -124,7 +124,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
                 {
                     // Rule already stored: marked 201, but success stays false so no result is
                     // saved and counters are unchanged.
-                    itemResult.Code = 201;
+                    itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                     itemResult.Reason = "Already exists";
                 }
 
@@ -141,7 +141,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
                 // persisted with the exception message.
                 statistics.OtherExportFailure++;
 
-                itemResult.Code = 500;
+                itemResult.Code = ItemResult.RESULT_FAILURE;
                 itemResult.Reason = ex.Message;
                 itemResult.Save(true);
 
