@@ -147,14 +147,14 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                                                                             AutoAddSignature = ( _account.SignatureDisplayFlag == Interop.GroupwareTypeLibrary.SignatureAutoDisplayConstants.egwSignAutoDisplayAll ).ToString() };
                             internalSignature.Save();
 
-                            ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, "Account Signature", null, 200);
+                            ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, "Account Signature", null, ItemResult.RESULT_SUCCESS);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
                     _logger.Warn(ex, "Error exporting signature: {ExMessage}", ex.Message);
-                    ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, "Account Signature", ex, 500);
+                    ItemResult.SaveOtherExportResult(_configuration, statistics, itemId, _userId, "Account Signature", ex, ItemResult.RESULT_FAILURE);
                 }
                 finally
                 {

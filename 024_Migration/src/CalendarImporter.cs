@@ -159,7 +159,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                 userId,
                 calendarFolder.DisplayName,
                 eSvc.ResponseCode);
-            ItemResult.SaveCalendarImportResult(this.Configuration, userStats, null, this.userImportName, message, eSvc, 500);
+            ItemResult.SaveCalendarImportResult(this.Configuration, userStats, null, this.userImportName, message, eSvc, ItemResult.RESULT_FAILURE);
         }
         catch (Exception e)
         {
@@ -293,7 +293,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                     }
 
                     Log.Warn("ImportCalendar - Unable to import appointment {0}: {1}", entry.Id, eLoopGlobal.Message);
-                    ItemResult.SaveCalendarImportResult(this.Configuration, userStats, entry.Id, this.userImportName, entry.Id, eLoopGlobal, 500);
+                    ItemResult.SaveCalendarImportResult(this.Configuration, userStats, entry.Id, this.userImportName, entry.Id, eLoopGlobal, ItemResult.RESULT_FAILURE);
                 }
             }
         }

@@ -36,12 +36,12 @@ internal sealed partial class UserConfigurationImporter
             else
                 _exchangeService.CreateUserConfiguration(configuration);
 
-            ItemResult.SaveOtherImportResult(Configuration, userStats, itemId, _userConfiguration.ImportName, "Automatic reply imported", null, 200);
+            ItemResult.SaveOtherImportResult(Configuration, userStats, itemId, _userConfiguration.ImportName, "Automatic reply imported", null, ItemResult.RESULT_SUCCESS);
         }
         catch (Exception ex)
         {
             Log.Warn(ex, "Automatic reply of {0} could not be imported", _userConfiguration.ImportName);
-            ItemResult.SaveOtherImportResult(Configuration, userStats, itemId, _userConfiguration.ImportName, "Automatic reply not imported", ex, 500);
+            ItemResult.SaveOtherImportResult(Configuration, userStats, itemId, _userConfiguration.ImportName, "Automatic reply not imported", ex, ItemResult.RESULT_FAILURE);
         }
     }
 }

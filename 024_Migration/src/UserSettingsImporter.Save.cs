@@ -27,12 +27,12 @@ internal sealed partial class UserSettingsImporter
             else
                 exchangeService.CreateUserConfiguration(configuration);
 
-            ItemResult.SaveOtherImportResult(_configuration, userStats, itemId, _userId, "User setting imported: " + key, null, 200);
+            ItemResult.SaveOtherImportResult(_configuration, userStats, itemId, _userId, "User setting imported: " + key, null, ItemResult.RESULT_SUCCESS);
         }
         catch (Exception ex)
         {
             Log.Warn(ex, "User setting {0} of {1} could not be imported", key, _userId);
-            ItemResult.SaveOtherImportResult(_configuration, userStats, itemId, _userId, "User setting not imported: " + key, ex, 500);
+            ItemResult.SaveOtherImportResult(_configuration, userStats, itemId, _userId, "User setting not imported: " + key, ex, ItemResult.RESULT_FAILURE);
         }
     }
 }

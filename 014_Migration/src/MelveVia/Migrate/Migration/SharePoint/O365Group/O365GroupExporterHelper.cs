@@ -362,7 +362,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
                 catch (Exception e)
                 {
                     _logger.Warn(e, "{0}", e.Message);
-                    ItemResultExport.SaveOtherExportResult(_configuration, _exportManager, channel.Id, _userConfiguration.ImportName, "Export FAIL " + e.Message, e, 500);
+                    ItemResultExport.SaveOtherExportResult(_configuration, _exportManager, channel.Id, _userConfiguration.ImportName, "Export FAIL " + e.Message, e, ItemResult.RESULT_FAILURE);
                 }
             }
 

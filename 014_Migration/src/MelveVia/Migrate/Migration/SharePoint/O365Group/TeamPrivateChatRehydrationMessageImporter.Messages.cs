@@ -33,7 +33,7 @@ public partial class TeamPrivateChatRehydrationMessageImporter
         logger.Trace("Rehydration message {0} done: {1}", internalRehydrationMessage.Id, details);
         if (saveHistory)
         {
-            ItemResult.SaveChatMessageImportResult(configurationResolver.Configuration, userStatistics, internalRehydrationMessage.Id, userId, details, null, 200);
+            ItemResult.SaveChatMessageImportResult(configurationResolver.Configuration, userStatistics, internalRehydrationMessage.Id, userId, details, null, ItemResult.RESULT_SUCCESS);
         }
     }
 }

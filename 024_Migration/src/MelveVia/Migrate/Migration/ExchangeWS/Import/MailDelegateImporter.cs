@@ -110,7 +110,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Import
             string email = TypeAndUserDictionary[delegateType + ":" + delegateUser];
             string id = MailDelegateHelper.BuildItemId(delegateType, email);
             ItemResult.SaveOtherImportResult(configuration, statistics, id, userId, StringResolver.GetString(1588518606) + delegateType, ex, itemResult);
-            if (itemResult != 200)
+            if (itemResult != ItemResult.RESULT_SUCCESS)
                 return;
             #region history record
             historyManager.SaveHistoryResult(configuration, userId, id, string.Empty, MessageType.Other, 0L, 200);
@@ -120,7 +120,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Import
         private void SaveFailedItemResult(string delegateType, string delegateUser)
         {
             string itemId = MailDelegateHelper.BuildItemId(delegateType, delegateUser);
-            ItemResult.SaveOtherImportResult(configuration, statistics, itemId, userId, StringResolver.GetString(1588518606) + delegateType, null, 500);
+            ItemResult.SaveOtherImportResult(configuration, statistics, itemId, userId, StringResolver.GetString(1588518606) + delegateType, null, ItemResult.RESULT_FAILURE);
         }
 
         private void AddDelegates(string delegateType, List<string> delegateUsers)
