@@ -128,7 +128,7 @@ public class GraphService : IGraphService
             case HttpStatusCode.HttpVersionNotSupported:
                 return true;
             // Too Many Requests
-            case (HttpStatusCode)429:
+            case HttpStatusCode.TooManyRequests:
                 // Only a 429 raises the throttling notice; other retryable codes leave the state
                 // as it is.
                 HandleThrottlingMessaging(true);
