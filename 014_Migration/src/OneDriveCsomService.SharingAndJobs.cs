@@ -556,8 +556,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
             
             // The Guid is returned in its default "D" format, for example
             // 00000000-0000-0000-0000-000000000000 in shape, with hyphens and no braces.
-            var siteId = context.Site.Id.ToString();
-            return siteId;
+            return context.Site.Id.ToString();
         }
         catch (Exception ex)
         {

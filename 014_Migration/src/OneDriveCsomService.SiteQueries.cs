@@ -328,8 +328,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 				// URL), not the display title, and is case-sensitive.
 				// Every list in the web is loaded and built before filtering, and null is returned
 				// when none match.
-				var list = SharePointHelper.BuildInternalSharePointLists(lists.ToList(), includeDataRowsCount, includeGuestUsers, site.Id, web.Id).FirstOrDefault(l => l.ServerRelativeUrl?.Split('/').Last() == listTitle);
-				return list;
+				return SharePointHelper.BuildInternalSharePointLists(lists.ToList(), includeDataRowsCount, includeGuestUsers, site.Id, web.Id).FirstOrDefault(l => l.ServerRelativeUrl?.Split('/').Last() == listTitle);
 			}
 		}
 		catch (Exception exception)

@@ -35,8 +35,7 @@ internal sealed class AutodiscoverClient
 				Independentsoft.Exchange.Autodiscover.ExchangeProtocol exchangeProtocol = outlook.Account.ExchangeProtocol;
 				if (exchangeProtocol != null)
 				{
-					string exchangeWebServicesUrl = exchangeProtocol.ExchangeWebServiceUrl;
-					return exchangeWebServicesUrl;
+					return exchangeProtocol.ExchangeWebServiceUrl;
 				}
 				else
 				{

@@ -838,8 +838,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
         ItemId insertedItemId = this.service.UpdateItem(new ItemChange(occurrenceAppointment.ItemId, updatedProperties), 0);
 
         // Re-read after update so callers see server values and the new change key.
-        Appointment insertedAppointment = this.service.GetAppointment(insertedItemId, 0);
-        return insertedAppointment;
+        return this.service.GetAppointment(insertedItemId, 0);
     }
 
     /// <summary>

@@ -956,8 +956,7 @@ internal sealed partial class ExchangeFolderMigrator
 	{
 		try
 		{
-			var createdFolder = FExchangeService.CreateFolder(folder, parentFolderId);
-			return createdFolder;
+			return FExchangeService.CreateFolder(folder, parentFolderId);
 		}
 		catch (Exception exc)
 		{

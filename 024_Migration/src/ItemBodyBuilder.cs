@@ -33,8 +33,7 @@ internal sealed partial class ItemBodyBuilder
     private static string GetDistributionKeyFromCachedDistribution(Item ewsCachedDistribution, int version)
     {
         _logger.Debug(string.Format(StringResolver.GetString(1588474043), ewsCachedDistribution.EntryId));
-        string result = Convert.ToBase64String(StringUtil.HexStringToByteArray(StringResolver.GetString(1588473998) + GetEntryIdPrefix(ewsCachedDistribution, version) + StringUtil.ToHexString(Convert.FromBase64String(ewsCachedDistribution.EntryId))));
-        return result;
+        return Convert.ToBase64String(StringUtil.HexStringToByteArray(StringResolver.GetString(1588473998) + GetEntryIdPrefix(ewsCachedDistribution, version) + StringUtil.ToHexString(Convert.FromBase64String(ewsCachedDistribution.EntryId))));
     }
 
     /// <summary>

@@ -16,8 +16,7 @@ namespace MelveVia.Migrate.Migration.GroupWise.EnvironmentScan
         /// </summary>
         public IEmailDiscoveryService GetEmailDiscoveryService(Configuration configuration, ItemToScan user, IUserErrorTracker userErrorTracker, CancellationToken cancellationToken)
         {
-            var emailDiscoveryService = new GroupwiseMailDiscoveryService(user, user.ArchivePath, configuration, userErrorTracker);
-            return emailDiscoveryService;
+            return new GroupwiseMailDiscoveryService(user, user.ArchivePath, configuration, userErrorTracker);
         }
     }
 }

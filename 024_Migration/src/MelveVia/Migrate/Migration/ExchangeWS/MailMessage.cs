@@ -145,8 +145,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
                 // not impersonating
                 return string.Empty;
             }
-            string mailboxHeader = string.Format(StringResolver.GetString(1588503440), SmtpAddress);
-            return mailboxHeader;
+            return string.Format(StringResolver.GetString(1588503440), SmtpAddress);
         }
 
         public string GetEndMessageFragment()

@@ -53,8 +53,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.EnvironmentScan
         public SharePointSiteDetail GetSiteDetails(string siteUrl)
         {
             // Passes 0 as the second argument of GetSiteAdminsSiteTitle.
-            var siteDetail = this.GetSiteAdminsSiteTitle(siteUrl, 0);
-            return siteDetail;
+            return this.GetSiteAdminsSiteTitle(siteUrl, 0);
         }
 
         public void ProcessFilesFoldersReport(InternalSharePointList library, ProcessReportItemDelegate processItem, SharePointScanProcessUserContext sharePointScanProcessUserContext)

@@ -474,8 +474,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
             // expected to be in the target domain already. Both lists are sorted and compared
             // ignoring case, so order does not matter, but a duplicate email makes a difference.
             var destUserMail = destAssignments.Select(s => s.AssignedToEmail).ToList().OrderBy(o => o, StringComparer.InvariantCultureIgnoreCase).ToList();
-            var result = srcUserMail.OrderBy(o => o, StringComparer.InvariantCultureIgnoreCase).ToList().SequenceEqual(destUserMail, StringComparer.InvariantCultureIgnoreCase);
-            return result;
+            return srcUserMail.OrderBy(o => o, StringComparer.InvariantCultureIgnoreCase).ToList().SequenceEqual(destUserMail, StringComparer.InvariantCultureIgnoreCase);
         }
 
         #region private        
