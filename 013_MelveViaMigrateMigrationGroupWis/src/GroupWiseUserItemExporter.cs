@@ -336,7 +336,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
         /// </summary>
         public void ExportAccountRules( IUserStatistics statistics )
         {
-            if( _configuration.GroupWiseFilters && (int)_configuration.MigrationPlatform >= 5 )
+            if( _configuration.GroupWiseFilters && _configuration.MigrationPlatform >= MigrationPlatformExport.GroupWise80 )
             {
                 _logger.Debug( "Exporting account rules/filters" );
 
