@@ -242,7 +242,7 @@ public partial class SharePointEnvironmentScanner : EnvironmentScanner<SharePoin
                     siteList.Title, _configuration, string.Empty) + "/" + sharePointItem.Name).Trim('/');
         }
 
-        var itemDepth = (long)sharePointItem.Folder.Trim('/').Split(['/'], StringSplitOptions.RemoveEmptyEntries).LongCount();
+        var itemDepth = sharePointItem.Folder.Trim('/').Split(['/'], StringSplitOptions.RemoveEmptyEntries).LongCount();
         if (itemDepth > 0 && !sharePointItem.IsFolder)
         {
             itemDepth--;
