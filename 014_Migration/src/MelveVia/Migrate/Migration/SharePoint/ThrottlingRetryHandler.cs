@@ -155,23 +155,23 @@ internal partial class ThrottlingRetryHandler
 		int backoffAsSeconds = 0;
 		if (webException.Response is HttpWebResponse httpWebResponse)
 		{
-			string responseHeader = httpWebResponse.GetResponseHeader("X-Ms-Ratelimit-Budget-Consumed");
-			string responseHeader2 = httpWebResponse.GetResponseHeader("x-ms-throttle-information");
-			string responseHeader3 = httpWebResponse.GetResponseHeader("x-ms-throttle-limit-exceeded");
-			if (!string.IsNullOrEmpty(responseHeader2))
+			string budgetConsumed = httpWebResponse.GetResponseHeader("X-Ms-Ratelimit-Budget-Consumed");
+			string throttleInformation = httpWebResponse.GetResponseHeader("x-ms-throttle-information");
+			string throttleLimitExceeded = httpWebResponse.GetResponseHeader("x-ms-throttle-limit-exceeded");
+			if (!string.IsNullOrEmpty(throttleInformation))
 			{
-				Logger.Trace("x-ms-throttle-information = {0}", responseHeader2);
+				Logger.Trace("x-ms-throttle-information = {0}", throttleInformation);
 			}
-			if (!string.IsNullOrEmpty(responseHeader))
+			if (!string.IsNullOrEmpty(budgetConsumed))
 			{
-				Logger.Trace("X-Ms-Ratelimit-Budget-Consumed = {0}, Retry Delay = {1} Seconds", responseHeader, retryCount);
-				if (!int.TryParse(responseHeader, out backoffAsSeconds))
+				Logger.Trace("X-Ms-Ratelimit-Budget-Consumed = {0}, Retry Delay = {1} Seconds", budgetConsumed, retryCount);
+				if (!int.TryParse(budgetConsumed, out backoffAsSeconds))
 				{
 					Logger.Warn("Changed BackOffAsSeconds to 0, since Parsing Error");
 					backoffAsSeconds = 0;
 				}
 			}
-			if (!string.IsNullOrEmpty(responseHeader3) && "true".Equals(responseHeader3, StringComparison.OrdinalIgnoreCase))
+			if (!string.IsNullOrEmpty(throttleLimitExceeded) && "true".Equals(throttleLimitExceeded, StringComparison.OrdinalIgnoreCase))
 			{
 				Logger.Warn("ThrottleLimitExceeded {0}", backoffAsSeconds);
 			}
