@@ -17,32 +17,32 @@ internal sealed class SharePointOneDriveReader : SharePointOnPremiseServiceReade
 	public override void SetUp(bool pageSiteCollections, IOneDriveConfig migrationConfigSettings, bool extendedSetup = false)
 	{
 		OneDriveRestClient restClient = new OneDriveRestClient(new MelveVia.Migrate.Migration.SharePoint.Common.ConfigurationResolver(_configuration, MelveVia.Migrate.Migration.Core.Enums.Direction.Export, false));
-		string text = restClient.FetchHeaderValue(_configuration.SharePointOnPremiseTeamSiteUrlExport, 0);
+		string versionHeader = restClient.FetchHeaderValue(_configuration.SharePointOnPremiseTeamSiteUrlExport, 0);
 		// A value with a suffix after ':' is cut at the first colon and parsed again, e.g.
-		// "16.0.0.1234:x" becomes 16.0.0.1234. An empty or null header passes through with result
+		// "16.0.0.1234:x" becomes 16.0.0.1234. An empty or null header passes through with version
 		// left null.
-		if (!Version.TryParse(text, out var result) && !string.IsNullOrEmpty(text))
+		if (!Version.TryParse(versionHeader, out var version) && !string.IsNullOrEmpty(versionHeader))
 		{
-			int num = text.IndexOf(':');
-			if (num != -1)
+			int colonIndex = versionHeader.IndexOf(':');
+			if (colonIndex != -1)
 			{
-				text = text.Substring(0, num);
+				versionHeader = versionHeader.Substring(0, colonIndex);
 			}
-			if (!Version.TryParse(text, out result))
+			if (!Version.TryParse(versionHeader, out version))
 			{
-				throw new SharePointExporterException("ERROR: Invalid version number : " + text + " found in the Base URL");
+				throw new SharePointExporterException("ERROR: Invalid version number : " + versionHeader + " found in the Base URL");
 			}
 		}
-		bool flag = false;
+		bool unsupported = false;
 		// Versions below 16 are refused for SharePointToIEW and SPAgenticAI. Major version 15 is
 		// also refused for every platform except SharePointToSeamless.
-		if (result != null && ((result.Major < 16 && (_configuration.MigrationPlatform == MigrationPlatformExport.SharePointToIEW || _configuration.MigrationPlatform == MigrationPlatformExport.SPAgenticAI)) || (result.Major == 15 && _configuration.MigrationPlatform != MigrationPlatformExport.SharePointToSeamless)))
+		if (version != null && ((version.Major < 16 && (_configuration.MigrationPlatform == MigrationPlatformExport.SharePointToIEW || _configuration.MigrationPlatform == MigrationPlatformExport.SPAgenticAI)) || (version.Major == 15 && _configuration.MigrationPlatform != MigrationPlatformExport.SharePointToSeamless)))
 		{
-			flag = true;
+			unsupported = true;
 		}
-		if (flag)
+		if (unsupported)
 		{
-			throw new SharePointExporterException($"SharePoint platform {result} is not supported Export to {_configuration.MigrationPlatform}");
+			throw new SharePointExporterException($"SharePoint platform {version} is not supported Export to {_configuration.MigrationPlatform}");
 		}
 		// The version check must come first so that an unsupported server fails before base setup
 		// starts.
