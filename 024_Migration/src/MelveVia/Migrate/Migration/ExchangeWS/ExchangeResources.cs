@@ -3,8 +3,8 @@ using MelveVia.Migrate.Migration.Pst;
 namespace MelveVia.Migrate.Migration.ExchangeWS
 {
     // Stand-ins for the resource classes of the Exchange connector, whose resources the repository
-    // does not hold. They decode nothing: each text is its member's name (shared PLAN, hidden
-    // strings), and Languages.Instance[id] gives the letter s followed by the id's digits. The
+    // does not hold. They decode nothing: each text is its member's name, and
+    // Languages.Instance[id] gives the letter s followed by the id's digits. The
     // folder and message classes and the folder path delimiter are no texts: they hold the values
     // the code beside them uses (RestConstants' classes, the crawl's IPF. classes, slash-separated
     // folder paths; "IPM.Note" is the class the importer gives mail).
