@@ -31,8 +31,8 @@ public static InternalSharePointItem BuildInternalItem(Configuration configurati
             UniqueId = listItem["UniqueId"].ToString()
         };
 
-        // Anything that is not a file gets the fixed value 2 instead of a file checkout type.
-        result.CheckOutType = listItem.FileSystemObjectType == FileSystemObjectType.File ? (int)listItem.File.CheckOutType : 2;
+        // Anything that is not a file gets CheckOutType.None instead of a file checkout type.
+        result.CheckOutType = listItem.FileSystemObjectType == FileSystemObjectType.File ? (int)listItem.File.CheckOutType : (int)CheckOutType.None;
         result.ObjectSharingSettings = new MelveVia.Migrate.Migration.Core.ObjectSharingSettings() { ObjectSharingInformation = OneDriveHelper.BuildObjectSharingInformation(objectSharingSettings) };
 
         // Name, path and size come from File for files and from Folder otherwise; folders always
