@@ -159,7 +159,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                 userId,
                 calendarFolder.DisplayName,
                 eSvc.ResponseCode);
-            ItemResult.SaveCalendarImportResult(this.Configuration, userStats, null, this.userImportName, message, eSvc, 500);
+            ItemResult.SaveCalendarImportResult(this.Configuration, userStats, null, this.userImportName, message, eSvc, ItemResult.RESULT_FAILURE);
         }
         catch (Exception e)
         {
@@ -293,7 +293,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                     }
 
                     Log.Warn("ImportCalendar - Unable to import appointment {0}: {1}", entry.Id, eLoopGlobal.Message);
-                    ItemResult.SaveCalendarImportResult(this.Configuration, userStats, entry.Id, this.userImportName, entry.Id, eLoopGlobal, 500);
+                    ItemResult.SaveCalendarImportResult(this.Configuration, userStats, entry.Id, this.userImportName, entry.Id, eLoopGlobal, ItemResult.RESULT_FAILURE);
                 }
             }
         }
@@ -838,8 +838,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
         ItemId insertedItemId = this.service.UpdateItem(new ItemChange(occurrenceAppointment.ItemId, updatedProperties), 0);
 
         // Re-read after update so callers see server values and the new change key.
-        Appointment insertedAppointment = this.service.GetAppointment(insertedItemId, 0);
-        return insertedAppointment;
+        return this.service.GetAppointment(insertedItemId, 0);
     }
 
     /// <summary>
