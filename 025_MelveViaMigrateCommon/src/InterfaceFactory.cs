@@ -46,14 +46,14 @@ namespace MelveVia.Migrate.Common
         private static T LoadFromAssembly(string path, object[] args, string className)
         {
             Assembly assembly = Assembly.LoadFile(path);
-            if (assembly == (Assembly)null)
+            if (assembly == null)
                 throw new Exception("Unable to load assembly: " + path);
             // Takes the first exported type assignable to T, matched by full name ignoring case
             // when className is given.
-            Type type = ((IEnumerable<Type>)assembly.GetExportedTypes()).FirstOrDefault<Type>((Func<Type, bool>)(x => typeof(T).IsAssignableFrom(x) && (string.IsNullOrEmpty(className) || x.FullName != null && x.FullName.Equals(className, StringComparison.OrdinalIgnoreCase))));
-            if (type == (Type)null)
+            Type type = assembly.GetExportedTypes().FirstOrDefault(x => typeof(T).IsAssignableFrom(x) && (string.IsNullOrEmpty(className) || x.FullName != null && x.FullName.Equals(className, StringComparison.OrdinalIgnoreCase)));
+            if (type == null)
                 throw new Exception("Unable to locate type in assembly: " + path);
-            T instance = args != null ? (T)assembly.CreateInstance(type.FullName, true, BindingFlags.CreateInstance, (Binder)null, args, CultureInfo.InvariantCulture, (object[])null) : (T)assembly.CreateInstance(type.FullName);
+            T instance = args != null ? (T)assembly.CreateInstance(type.FullName, true, BindingFlags.CreateInstance, null, args, CultureInfo.InvariantCulture, null) : (T)assembly.CreateInstance(type.FullName);
             // Called only under the lock in Get, which keeps the duplicate-key Add from throwing.
             MelveVia.Migrate.Common.InterfaceFactory<T>._interfaceMap.Add(string.IsNullOrEmpty(className) ? path : className, instance);
             return instance;

@@ -298,7 +298,7 @@ public static class TimeZoneUtil
 					// throws and ends in the unconverted-time path.
 					var offset = (utcOffset.Hours + utcOffset.Minutes / 60.0) * (utcOffset.Positive ? 1 : -1);
 
-					detail = OlsonMap[OffsetMap[(double)offset]];
+					detail = OlsonMap[OffsetMap[offset]];
 				}
 
 
