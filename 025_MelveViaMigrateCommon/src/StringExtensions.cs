@@ -31,8 +31,7 @@ public static class StringExtensions
         // RemoveEmptyEntries merges runs of the characters and drops them at both ends. For
         // "a,,b," with ',' and "-", the result is "a-b".
         var split = str.Split(toReplace, StringSplitOptions.RemoveEmptyEntries);
-        var str2 = string.Join(replacement, split);
-        return str2;
+        return string.Join(replacement, split);
     }
 
     [DebuggerStepThrough]

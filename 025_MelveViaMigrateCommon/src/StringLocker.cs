@@ -17,8 +17,7 @@ public class StringLocker
     /// </summary>
     public object GetLockObject(string s)
     {
-        var lockObject = dictionary.GetOrAdd( s, (item) => new object() );
-        return lockObject;
+        return dictionary.GetOrAdd( s, (item) => new object() );
     }
 
     /// <summary>

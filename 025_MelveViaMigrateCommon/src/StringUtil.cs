@@ -1455,8 +1455,7 @@ public static partial class StringUtil
             case 3: incoming += "="; break;
         }
 
-        var bytes = Convert.FromBase64String(incoming);
-        return bytes;
+        return Convert.FromBase64String(incoming);
     }
 
     public static string UrlSafeBase64Encode(byte[] ba)
@@ -1834,8 +1833,7 @@ public static partial class StringUtil
     /// <returns></returns>
     public static Dictionary<string, string> ReverseDictionaryItemsAndRemoveDuplicates(Dictionary<string, string> items)
     {
-        var cleanData = items.GroupBy(i => i.Value).Where(i => i.Count() == 1).Select(i => i.FirstOrDefault()).ToDictionary(i => i.Value, i => i.Key);
-        return cleanData;
+        return items.GroupBy(i => i.Value).Where(i => i.Count() == 1).Select(i => i.FirstOrDefault()).ToDictionary(i => i.Value, i => i.Key);
     }
 
     public static string TrimFromEnd(this string input, string value)

@@ -312,7 +312,7 @@ public class DbAccessPostgre : DbBase, IDbAccess
         var parameters = buildSelectClause.values.ToDictionary(i => i.ParameterName, i => i.Value);
 
         using IDbConnection connection = GetConnection();
-        return connection.ExecuteScalar<int>($"SELECT COUNT(*) FROM \"{_tableName}\" {query}", (object)parameters);
+        return connection.ExecuteScalar<int>($"SELECT COUNT(*) FROM \"{_tableName}\" {query}", parameters);
     }
 
     public bool Delete(string value)
@@ -1038,8 +1038,7 @@ public class DbAccessPostgre : DbBase, IDbAccess
     private V? QuerySingleValue<V>(string query)
     {
         using IDbConnection connection = GetConnection();
-        V? value = connection.Query<V>(query).SingleOrDefault();
-        return value;
+        return connection.Query<V>(query).SingleOrDefault();
     }
 
     private bool RowExists(object obj)
@@ -1051,8 +1050,7 @@ public class DbAccessPostgre : DbBase, IDbAccess
 
         using IDbConnection connection = GetConnection();
         // A missing row gives a NULL scalar, which reads as false.
-        var exists = connection.ExecuteScalar<bool>(query, values);
-        return exists;
+        return connection.ExecuteScalar<bool>(query, values);
     }
 
     private object? CreateObject(Dictionary<string, object?> values)

@@ -53,8 +53,7 @@ namespace MelveVia.Migrate.Migration.Microsoft.Service
             if (string.IsNullOrEmpty(library.SiteId)) throw new GraphItemStreamServiceException("SiteId is null");
             if (string.IsNullOrEmpty(library.DriveId)) throw new GraphItemStreamServiceException("DriveId is null");
 
-            var stream = await GetStreamFromGraphService(document, tempFile, library.DriveId);
-            return stream;
+            return await GetStreamFromGraphService(document, tempFile, library.DriveId);
         }
 
         private async Task<Stream> GetStreamFromGraphService(InternalDocument document, string tempFile,
