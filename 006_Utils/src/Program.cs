@@ -1,4 +1,5 @@
 using System.Text;
+using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.MigrationWorker.Core;
 using MelveVia.Migrate.Migration.MigrationWorker.Core.Utils;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,7 +27,7 @@ public static class Program
             _logger?.Error(e, "{Error}", e.Message);
             // Flush before Exit, or buffered log targets may lose this error.
             LogManager.Flush();
-            Environment.Exit(4);
+            Environment.Exit((int)ResultStatus.Failed);
         }
     }
 }
