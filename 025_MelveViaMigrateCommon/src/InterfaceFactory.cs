@@ -34,10 +34,10 @@ namespace MelveVia.Migrate.Common
 
             // The lookup and the load share one lock so two threads cannot both load and then
             // collide on Add.
-            lock (MelveVia.Migrate.Common.InterfaceFactory<T>._sync_root)
+            lock (_sync_root)
             {
-                if (MelveVia.Migrate.Common.InterfaceFactory<T>._interfaceMap.ContainsKey(string.IsNullOrEmpty(className) ? path : className))
-                    return MelveVia.Migrate.Common.InterfaceFactory<T>._interfaceMap[string.IsNullOrEmpty(className) ? path : className];
+                if (_interfaceMap.ContainsKey(string.IsNullOrEmpty(className) ? path : className))
+                    return _interfaceMap[string.IsNullOrEmpty(className) ? path : className];
                 else
                     return MelveVia.Migrate.Common.InterfaceFactory<T>.LoadFromAssembly(path, parameters, className);
             }
@@ -55,7 +55,7 @@ namespace MelveVia.Migrate.Common
                 throw new Exception("Unable to locate type in assembly: " + path);
             T instance = args != null ? (T)assembly.CreateInstance(type.FullName, true, BindingFlags.CreateInstance, null, args, CultureInfo.InvariantCulture, null) : (T)assembly.CreateInstance(type.FullName);
             // Called only under the lock in Get, which keeps the duplicate-key Add from throwing.
-            MelveVia.Migrate.Common.InterfaceFactory<T>._interfaceMap.Add(string.IsNullOrEmpty(className) ? path : className, instance);
+            _interfaceMap.Add(string.IsNullOrEmpty(className) ? path : className, instance);
             return instance;
         }
     }
