@@ -74,7 +74,7 @@ public partial class ThreadController : ThreadControllerBase, IThreadController
     private readonly MigrationPlatformExport _migrationPlatformExport = MigrationPlatformExport.ExchangeOnPremisePsh;
     protected DateTime _startTime = DateTime.Now;
 
-    private readonly HashSet<string> _userMigrationStopNotRequired = new();
+    private readonly HashSet<string> _userMigrationStopRequested = new();
 
     #endregion
 
@@ -197,7 +197,7 @@ public partial class ThreadController : ThreadControllerBase, IThreadController
         {
             // The mark is recorded even when no process is running, so an exit observed later is
             // still treated as a requested stop.
-            if (!_userMigrationStopNotRequired.Contains(userId)) _userMigrationStopNotRequired.Add(userId);
+            if (!_userMigrationStopRequested.Contains(userId)) _userMigrationStopRequested.Add(userId);
             if (_processList.ContainsKey(userId) && !_processList[userId].HasExited) _processList[userId].Kill();
         }
     }
@@ -783,7 +783,7 @@ public partial class ThreadController : ThreadControllerBase, IThreadController
                         // precedence over exit-code analysis. A worker killed by Stop or StopUser
                         // is therefore recorded as stopped, never as crashed, and is never
                         // auto-restarted.
-                        if (Core.Controller.Stop || _userMigrationStopNotRequired.Contains(proList[u]))
+                        if (Core.Controller.Stop || _userMigrationStopRequested.Contains(proList[u]))
                         {
                             if (StopReason == StopReason.Volume_Cap_Reached)
                             {
@@ -804,7 +804,7 @@ public partial class ThreadController : ThreadControllerBase, IThreadController
                             // This clears the per-user stop marker once it has been consumed. A
                             // later RestartUser for the same user is then not mistaken for another
                             // stop.
-                            _userMigrationStopNotRequired.Remove(proList[u]);
+                            _userMigrationStopRequested.Remove(proList[u]);
                             SetEndTimes(userStats);
                         }
                         else if (exitCode == 1 || exitCode < 0 || exitCode == 255)
