@@ -27,12 +27,12 @@ public class CoopMicrosoftUserExporter : UserExporterBase
     /// compared case-insensitively, reuses it instead of reloading.
     /// </summary>
     private MsGraphCategoryHelper _msGraphCategoryHelper;
-    private string _msGraphCategoryHelperInitialized;
+    private string _msGraphCategoryHelperUserName;
     /// <summary>
     /// Cached calendar helper, keyed by user name in the same way as the category helper.
     /// </summary>
     private MsGraphCalendarHelper _msGraphCalendarHelper;
-    private string _msGraphCalendarHelperInitialized;
+    private string _msGraphCalendarHelperUserName;
     /// <summary>
     /// Created lazily by GraphService and then kept for the lifetime of the exporter.
     /// </summary>
@@ -150,7 +150,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
     {
         // Returns early only when a helper exists and was built for this same user; a different
         // user rebuilds it.
-        if (_msGraphCategoryHelper != null && string.Equals(_msGraphCategoryHelperInitialized, username, StringComparison.OrdinalIgnoreCase))
+        if (_msGraphCategoryHelper != null && string.Equals(_msGraphCategoryHelperUserName, username, StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -160,7 +160,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         var categoryHelper = new MsGraphCategoryHelper(graphService: GraphService, _configuration);
         categoryHelper.Init(username);
         _msGraphCategoryHelper = categoryHelper;
-        _msGraphCategoryHelperInitialized = username;
+        _msGraphCategoryHelperUserName = username;
     }
 
     /// <summary>
@@ -171,7 +171,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
     /// <param name="username"></param>
     private void GetCalendarsForMailbox(string username)
     {
-        if (_msGraphCalendarHelper != null && string.Equals(_msGraphCalendarHelperInitialized, username, StringComparison.OrdinalIgnoreCase))
+        if (_msGraphCalendarHelper != null && string.Equals(_msGraphCalendarHelperUserName, username, StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -180,7 +180,7 @@ public class CoopMicrosoftUserExporter : UserExporterBase
         var calendarHelper = new MsGraphCalendarHelper(graphService: GraphService, _configuration);
         calendarHelper.Init(username);
         _msGraphCalendarHelper = calendarHelper;
-        _msGraphCalendarHelperInitialized = username;
+        _msGraphCalendarHelperUserName = username;
     }
 
     internal void ExportMail(UserConfiguration user, IUserStatistics statistics)
