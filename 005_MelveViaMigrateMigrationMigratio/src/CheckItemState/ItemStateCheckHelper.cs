@@ -95,24 +95,24 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 				}
 				try
 				{
-					bool flag1 = false;
-					bool flag2 = false;
+					bool userCreated = false;
+					bool userExists = false;
 					itemStatistics.UpdateStatus("ChkStatus1");
 					string email = GoogleAddressUtil.GetEmail(userConfiguration, this.m_configuration.Configuration, Direction.Import);
-					flag2 = CheckUserEmail(email, itemStatistics);
-					// Creation is tried only when the lookup did not report Exists; flag1 then
+					userExists = CheckUserEmail(email, itemStatistics);
+					// Creation is tried only when the lookup did not report Exists; userCreated then
 					// records that the account was created here, which drives the "Act" versus
 					// "Exs" status text.
-					if (!flag2)
-						flag2 = flag1 = TryCreateUser(email, itemStatistics, userConfiguration);
+					if (!userExists)
+						userExists = userCreated = TryCreateUser(email, itemStatistics, userConfiguration);
 
-					if (!flag2)
+					if (!userExists)
 					{
 						itemStatistics.UpdateStatus("NoUsr_NoCrt", MigrationState.Fail);
 						userConfiguration.PreMigrationStepFail = true;
 					}
 					else
-						FinalizeUserStateCheck(itemStatistics, userConfiguration, flag1);
+						FinalizeUserStateCheck(itemStatistics, userConfiguration, userCreated);
 				}
 				catch (Exception ex)
 				{
@@ -134,7 +134,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 		/// </summary>
 		private bool CheckUserEmail(string userEmail, Core.IItemStatistics itemStatistics)
 		{
-			bool flag = false;
+			bool userExists = false;
 			UserCheckState userState = UserCheckState.NotExists;
 			// All calls into the shared service go through one lock, so calls from this helper
 			// instance never overlap.
@@ -143,7 +143,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 			switch (userState)
 			{
 				case UserCheckState.Exists:
-					flag = true;
+					userExists = true;
 					break;
 				case UserCheckState.NotExists:
 				case UserCheckState.TaskAuthenticationError:
@@ -155,7 +155,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 					itemStatistics.UpdateStatus("BadCredentials", MigrationState.Fail);
 					throw new Exception("BadCredentials");
 			}
-			return flag;
+			return userExists;
 		}
 
 		/// <summary>
@@ -242,18 +242,18 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.CheckItemState
 				{
 					itemStatistics.UpdateStatus("ChkStatus1");
 					bool resourceExists = GetResourceExists(resourceConfiguration);
-					bool flag = false;
+					bool resourceCreated = false;
 					// Resources are also gated by CreateUsers, but unlike users the check sits
 					// here rather than inside the create method.
 					if (!resourceExists && m_configuration.CreateUsers)
-						resourceExists = flag = TryCreateResourceIfNeeded(resourceConfiguration, itemStatistics);
+						resourceExists = resourceCreated = TryCreateResourceIfNeeded(resourceConfiguration, itemStatistics);
 					if (!resourceExists)
 					{
 						itemStatistics.UpdateStatus("ResNotFnd", MigrationState.Fail);
 						resourceConfiguration.PreMigrationStepFail = true;
 					}
 					else if (m_configuration.CheckItemsOnly)
-						itemStatistics.UpdateStatus(String.Format("Usr{0}_SrvOK", flag ? "Act" : "Exs"), 
+						itemStatistics.UpdateStatus(String.Format("Usr{0}_SrvOK", resourceCreated ? "Act" : "Exs"), 
 							MigrationState.Success);
 					else
 						itemStatistics.UpdateStatus("ResFnd");
