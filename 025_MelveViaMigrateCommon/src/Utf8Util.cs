@@ -13,13 +13,13 @@ public class Utf8Util
         long i = 0;
         while (i < bytes.Length)
         {
-            var num = CheckUtf8(bytes, i);
-            if (num == -1)
+            var sequenceLength = CheckUtf8(bytes, i);
+            if (sequenceLength == -1)
             {
                 return false;
             }
 
-            i += num;
+            i += sequenceLength;
         }
 
         return true;
