@@ -48,8 +48,7 @@ public static class XmlReaderExtensions
 
             // The sequence is lazy; the reader must stay open until enumeration ends, and a cast
             // failure surfaces during enumeration.
-            var tmp = (T) ser.Deserialize(el.CreateReader())!;
-            yield return tmp;
+            yield return (T) ser.Deserialize(el.CreateReader())!;
         }
     }
 }
