@@ -6,7 +6,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Models;
 /// </summary>
 public static class Args
 {
-    public const string RetryFailedItemse = "RetryFailedItems";
+    public const string RetryFailedItems = "RetryFailedItems";
 
     public const string ParallelMigrationType = "ParallelMigrationType";
 }

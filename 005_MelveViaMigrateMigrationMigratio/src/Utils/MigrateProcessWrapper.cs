@@ -402,7 +402,7 @@ public class MigrateProcessWrapper
         {
             // Only the key matters, so the value is empty. The key stays in the dictionary and is
             // passed to every later worker started by this instance.
-            _processArguments[Args.RetryFailedItemse] = string.Empty;
+            _processArguments[Args.RetryFailedItems] = string.Empty;
         }
     }
 

@@ -48,7 +48,7 @@ namespace MelveVia.Tests.Worker
                 ["skipId"] = "item-7",
                 ["ProcessSystemAddressBook"] = string.Empty,
                 ["IsRestarted"] = string.Empty,
-                [Args.RetryFailedItemse] = string.Empty,
+                [Args.RetryFailedItems] = string.Empty,
                 ["LogLevel"] = DebugLevel.Trace.ToString(),
                 [Args.ParallelMigrationType] = ParallelMigrationType.RegularContent.ToString()
             });
