@@ -48,9 +48,9 @@ namespace MelveVia.Migrate.Migration.MigrationWorker.Core
                 WorkerOptions workerOptions = GetWorkerOptions(args);
                 MigrationRunner runner = new MigrationRunner(workerOptions);
                 Logger.Info("System.DateTime.Now : {0}", DateTime.Now);
-                foreach (string text in args)
+                foreach (string arg in args)
                 {
-                    Logger.Info("Command line : " + text);
+                    Logger.Info("Command line : " + arg);
                 }
                 ResultStatus result = runner.RunExport(workerOptions.ParallelMigrationType);
                 Logger.Info("System.DateTime.Now : {0}", DateTime.Now);

@@ -215,10 +215,10 @@ internal sealed partial class ItemExporter : ItemExporterBase, IDisposable
     /// </summary>
     private bool DoesTaskExist(string taskId, string userId)
     {
-        var tmp = new InternalTask(_configuration, userId)
+        var task = new InternalTask(_configuration, userId)
         {
             Id = taskId
         };
-        return tmp.Exists();
+        return task.Exists();
     }
 }

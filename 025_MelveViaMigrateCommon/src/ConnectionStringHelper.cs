@@ -143,15 +143,15 @@ namespace MelveVia.Migrate.Common
         public string GetConnectionString()
         {
             StringBuilder sb = new StringBuilder();
-            string str = "";
+            string separator = "";
             foreach (string[] pair in _connStrElements)
             {
-                sb.Append(str + pair[0]);
+                sb.Append(separator + pair[0]);
 
                 if (pair[1] != null)
                     sb.Append("=" + pair[1]);
 
-                str = ";";
+                separator = ";";
             }
 
             return sb.ToString();
