@@ -4,9 +4,8 @@ namespace MelveVia.Migrate.Common
 {
     /// <summary>
     /// Shared names and formats: storage metadata keys, date formats of the statistics texts, iCal
-    /// names, and the addresses of the management and portal services. Written from its callers
-    /// (the storage parts, 032, 034); the recovered source lacks it. Callers that imported it as a
-    /// namespace import it with "using static".
+    /// names, and the addresses of the management and portal services. Callers that imported it as
+    /// a namespace import it with "using static".
     /// </summary>
     public static partial class Constants
     {

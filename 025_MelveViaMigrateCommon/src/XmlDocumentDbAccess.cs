@@ -3,7 +3,7 @@ namespace MelveVia.Migrate.Common
     /// <summary>
     /// Names of the document store of the database access family. Only the name that
     /// ItemResultManager calls is here: the working document, the store the item results of all
-    /// users are gathered in. Written from that caller; the recovered source lacks the class.
+    /// users are gathered in.
     /// </summary>
     public static class XmlDocumentDbAccess
     {

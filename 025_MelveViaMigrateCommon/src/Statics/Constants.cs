@@ -1,8 +1,7 @@
 namespace MelveVia.Migrate.Common.Statics
 {
     /// <summary>
-    /// Names of stores kept beside the migration data. Written from its caller
-    /// (MicrosoftGraphDeviceFlowOAuthCache); the recovered source lacks it.
+    /// Names of stores kept beside the migration data.
     /// </summary>
     public static class Constants
     {
