@@ -336,7 +336,7 @@ namespace MelveVia.Migrate.Common
                         // that a missing table exists before the retry; only the "no such table:"
                         // case asks for an immediate retry, and every other code 1 error is
                         // rethrown unchanged.
-                        if (ex.ErrorCode == 1)
+                        if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                         {
                             EnsureTable();
                             if (ex.Message.Contains("no such table:"))
@@ -360,7 +360,7 @@ namespace MelveVia.Migrate.Common
                     }
                     catch (SQLiteException ex)
                     {
-                        if (ex.ErrorCode == 1)
+                        if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                         {
                             EnsureTable();
                             if (ex.Message.Contains("no such table:"))
@@ -495,7 +495,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ErrorCode == 1)
+                    if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         EnsureTable();
                         if (ex.Message.Contains("no such table:"))
@@ -558,7 +558,7 @@ namespace MelveVia.Migrate.Common
                     }
                     catch (SQLiteException ex)
                     {
-                        if (ex.ErrorCode == 1)
+                        if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                         {
                             EnsureTable();
                             if (ex.Message.Contains("no such table:"))
@@ -616,7 +616,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ErrorCode == 1)
+                    if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         EnsureTable();
                         if (ex.Message.Contains(NO_SUCH_TABLE_ERROR))
@@ -736,7 +736,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ErrorCode == 1)
+                    if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         EnsureTable();
                         if (ex.Message.Contains(NO_SUCH_TABLE_ERROR))
@@ -831,7 +831,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException ex)
                 {
-                    if (ex.ErrorCode == 1)
+                    if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         EnsureTable();
                         if (ex.Message.Contains(NO_SUCH_TABLE_ERROR))
@@ -1723,7 +1723,7 @@ namespace MelveVia.Migrate.Common
                     }
                     catch (SQLiteException ex)
                     {
-                        if (ex.ErrorCode == 1)
+                        if (ex.ErrorCode == (int)SQLiteErrorCode.Error)
                         {
                             EnsureTable();
                             if (ex.Message.Contains(NO_SUCH_TABLE_ERROR))

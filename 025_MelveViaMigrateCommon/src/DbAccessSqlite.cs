@@ -258,7 +258,7 @@ namespace MelveVia.Migrate.Common
                     // table. EnsureTable runs on every such error, but only a "no such table:"
                     // message is turned into an immediate retry. Any other SQL error is rethrown
                     // after the table check.
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
@@ -734,7 +734,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException sex)
                 {
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
@@ -765,7 +765,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException sex)
                 {
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
@@ -891,7 +891,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException sex)
                 {
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
@@ -956,7 +956,7 @@ namespace MelveVia.Migrate.Common
                         }
                         catch (SQLiteException sex)
                         {
-                            if (sex.ErrorCode == 1)
+                            if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                             {
                                 //SQL Error
                                 EnsureTable();
@@ -1020,7 +1020,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException sex)
                 {
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
@@ -1130,7 +1130,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException sex)
                 {
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
@@ -1218,7 +1218,7 @@ namespace MelveVia.Migrate.Common
                 }
                 catch (SQLiteException sex)
                 {
-                    if (sex.ErrorCode == 1)
+                    if (sex.ErrorCode == (int)SQLiteErrorCode.Error)
                     {
                         //SQL Error
                         EnsureTable();
