@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using Microsoft.Graph.Models;
 using MelveVia.Migrate.Common.DI;
 using MelveVia.Migrate.Migration.Core;
@@ -186,7 +187,7 @@ internal sealed partial class ItemExporter : ItemExporterBase, IDisposable
             {
                 // An existing task still counts as a success, with code 201 recorded instead of a
                 // new save.
-                res.Code = 201;
+                res.Code = (int)HttpStatusCode.Created;
                 res.Reason = "Already exist";
             }
 
@@ -202,7 +203,7 @@ internal sealed partial class ItemExporter : ItemExporterBase, IDisposable
             // Any failure in building, filtering or saving is recorded as code 500 with the
             // exception message, so one bad task does not stop the export.
             statistics.TaskExportFailure++;
-            res.Code = 500;
+            res.Code = (int)HttpStatusCode.InternalServerError;
             res.Reason = ex.Message;
             res.Save(true);
             logger.Warn(ex, "cannot export MS365 task={0}", taskId);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveVia.Migrate.Common;
@@ -474,7 +475,7 @@ internal sealed class MailMessageExporter : ItemExporterBase
                 }
                 else if (!_configuration.IsCoop)
                 {
-                    result.Code = 201;
+                    result.Code = (int)HttpStatusCode.Created;
                     result.Reason = "ALREADY MIGRATED ACCORDING TO IMPORTED MAS YML FILE";
                 }
 
