@@ -6,6 +6,9 @@ using MelveVia.Migrate.Common;
 
 namespace MelveVia.Migrate.Migration.Core
 {
+	/// <summary>
+	/// Defines the <see cref="Configuration" />
+	/// </summary>
 	public partial class Configuration
     {
         public string ImportBucket

@@ -1,9 +1,0 @@
-namespace MelveVia.Migrate.Migration.Core
-{
-    /// <summary>
-    /// Defines the <see cref="Configuration" />
-    /// </summary>
-    public partial class Configuration
-    {
-    }
-}
