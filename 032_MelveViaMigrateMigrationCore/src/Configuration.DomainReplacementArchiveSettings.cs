@@ -24,8 +24,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_DomainReplacementContact", "Settings_Prefix_Domain_Replacement")]
         public bool DomainReplacementContact
         {
-            get => cbh;
-            set => cbh = value;
+            get => _domainReplacementContact;
+            set => _domainReplacementContact = value;
         }
 
         [GlobalSetting]
@@ -33,16 +33,16 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_DomainReplacementUser", "Settings_Prefix_Domain_Replacement")]
         public bool DomainReplacementUser
         {
-            get => cbi;
-            set => cbi = value;
+            get => _domainReplacementUser;
+            set => _domainReplacementUser = value;
         }
 
         [GlobalSetting]
         [ReportingLayout("Domain Replacement Document", "Domain Replacement Types", 508)]
         public bool DomainReplacementDocument
         {
-            get => cbj;
-            set => cbj = value;
+            get => _domainReplacementDocument;
+            set => _domainReplacementDocument = value;
         }
 
         [GlobalSetting]
@@ -50,8 +50,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_DomainReplacementTask", "Settings_Prefix_Domain_Replacement")]
         public bool DomainReplacementTask
         {
-            get => cbk;
-            set => cbk = value;
+            get => _domainReplacementTask;
+            set => _domainReplacementTask = value;
         }
 
         /// <summary>
@@ -61,8 +61,8 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public bool DomainReplacementSite
         {
-            get => cbl;
-            set => cbl = value;
+            get => _domainReplacementSite;
+            set => _domainReplacementSite = value;
         }
 
         [GlobalSetting]
@@ -70,8 +70,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_CreateAddressBookGroups", "Settings_Prefix_Contact")]
         public bool CreateAddressBookGroups
         {
-            get => cbm;
-            set => cbm = value;
+            get => _createAddressBookGroups;
+            set => _createAddressBookGroups = value;
         }
 
         [GlobalSetting]
@@ -79,8 +79,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_AutoRestartCrashedUsers", "Settings_Prefix_System")]
         public bool AutoRestartCrashedUsers
         {
-            get => cbn;
-            set => cbn = value;
+            get => _autoRestartCrashedUsers;
+            set => _autoRestartCrashedUsers = value;
         }
 
         [GlobalSetting]
@@ -89,8 +89,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_AppointmentPrivacy", "Settings_Prefix_Calendar")]
         public AppointmentPrivacy AppointmentPrivacy
         {
-            get => cbo;
-            set => cbo = value;
+            get => _appointmentPrivacy;
+            set => _appointmentPrivacy = value;
         }
 
         [GlobalSetting]
@@ -99,8 +99,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ForceAppointmentAcceptance", "Settings_Prefix_Calendar")]
         public bool ForceAppointmentAcceptance
         {
-            get => cbp;
-            set => cbp = value;
+            get => _forceAppointmentAcceptance;
+            set => _forceAppointmentAcceptance = value;
         }
 
         [GlobalSetting]
@@ -108,8 +108,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Force Appointment Busy Status", "Destination Platform Migration Settings", 211)]
         public bool ForceBusyStatus
         {
-            get => cbq;
-            set => cbq = value;
+            get => _forceBusyStatus;
+            set => _forceBusyStatus = value;
         }
 
         [GlobalSetting]
@@ -120,8 +120,8 @@ namespace MelveVia.Migrate.Migration.Core
         {
             // Any int is stored unchanged, including zero and negative values. This property does
             // not define what a zero delay means.
-            get => cbr;
-            set => cbr = value;
+            get => _googleEmailMigrationDelay;
+            set => _googleEmailMigrationDelay = value;
         }
 
         [GlobalSetting]
@@ -132,8 +132,8 @@ namespace MelveVia.Migrate.Migration.Core
         {
             // The thread count is stored without a lower bound. A value of zero or below passes
             // through this setter as-is, so the code that uses it must decide how to handle it.
-            get => bnw;
-            set => bnw = value;
+            get => _googleEmailImportThreadCount;
+            set => _googleEmailImportThreadCount = value;
         }
 
         [GlobalSetting]
@@ -142,8 +142,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_GoogleExportMailLimitedScopes", "Settings_Prefix_Email")]
         public bool GoogleExportMailLimitedScopes
         {
-            get => cbs;
-            set => cbs = value;
+            get => _googleExportMailLimitedScopes;
+            set => _googleExportMailLimitedScopes = value;
         }
 
         [GlobalSetting]
@@ -152,8 +152,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_GoogleImportMailLimitedScopes", "Settings_Prefix_Email")]
         public bool GoogleImportMailLimitedScopes
         {
-            get => cbt;
-            set => cbt = value;
+            get => _googleImportMailLimitedScopes;
+            set => _googleImportMailLimitedScopes = value;
         }
 
         [GlobalSetting]
@@ -163,8 +163,8 @@ namespace MelveVia.Migrate.Migration.Core
         public int EmailMaxBatchCount
         {
             // The setter accepts any int. It does not check that the batch count is positive.
-            get => cbu;
-            set => cbu = value;
+            get => _emailMaxBatchCount;
+            set => _emailMaxBatchCount = value;
         }
 
         [GlobalSetting]
@@ -172,8 +172,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_RecordAllResults", "Settings_Prefix_Reporting")]
         public bool RecordAllResults
         {
-            get => cbv;
-            set => cbv = value;
+            get => _recordAllResults;
+            set => _recordAllResults = value;
         }
 
         [GlobalSetting]
@@ -182,8 +182,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_RecordDocumentIds", "Settings_Prefix_Reporting")]
         public bool RecordDocumentIds
         {
-            get => cbw;
-            set => cbw = value;
+            get => _recordDocumentIds;
+            set => _recordDocumentIds = value;
         }
 
         [GlobalSetting]
@@ -192,8 +192,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_IncludeDocumentMappingsInReport", "Settings_Prefix_Reporting")]
         public bool IncludeDocumentMappingsInReport
         {
-            get => bnj;
-            set => bnj = value;
+            get => _includeDocumentMappingsInReport;
+            set => _includeDocumentMappingsInReport = value;
         }
 
         [GlobalSetting]
@@ -203,8 +203,8 @@ namespace MelveVia.Migrate.Migration.Core
             // The setter stores the list reference it is given, and the getter returns that same
             // reference. Changes a caller makes to the returned list therefore change this
             // configuration directly. Null is also stored as given.
-            get => cbx;
-            set => cbx = value;
+            get => _resultReplacements;
+            set => _resultReplacements = value;
         }
 
         [GlobalSetting]
@@ -212,8 +212,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_DefaultProxy", "Settings_Prefix_Proxy")]
         public MelveVia.Migrate.Common.ProxyType DefaultProxy
         {
-            get => cby;
-            set => cby = value;
+            get => _defaultProxy;
+            set => _defaultProxy = value;
         }
 
         /// <summary>
@@ -225,8 +225,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ProxyAddress", "Settings_Prefix_Proxy")]
         public string ProxyAddress
         {
-            get => cbz;
-            set => cbz = value;
+            get => _proxyAddress;
+            set => _proxyAddress = value;
         }
 
         [GlobalSetting(Sanitize = true)]
@@ -234,8 +234,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ProxyUserName", "Settings_Prefix_Proxy")]
         public string ProxyUserName
         {
-            get => cca;
-            set => cca = value;
+            get => _proxyUserName;
+            set => _proxyUserName = value;
         }
 
         /// <summary>
@@ -249,16 +249,16 @@ namespace MelveVia.Migrate.Migration.Core
         {
             // Under nullable annotations this is a non-nullable string, yet the setter performs no
             // runtime null check. A null value from deserialization or reflection is kept as-is.
-            get => ccb;
-            set => ccb = value;
+            get => _proxyPassword;
+            set => _proxyPassword = value;
         }
 
         [GlobalSetting]
         [ReportingLayout("Centralised Logging", "General Settings", 5.3f)]
         public bool CentralisedLogging
         {
-            get => cjq;
-            set => cjq = value;
+            get => _centralisedLogging;
+            set => _centralisedLogging = value;
         }
 
         /// <summary>
@@ -272,22 +272,22 @@ namespace MelveVia.Migrate.Migration.Core
         [ExcludeFromChangeCapture]
         public MelveVia.Migrate.Common.DebugLevel TraceLevel
         {
-            get => ccc;
-            set => ccc = value;
+            get => _traceLevel;
+            set => _traceLevel = value;
         }
 
         [GlobalSetting]
         public bool ParallelTypesMigration
         {
-            get => ccd;
-            set => ccd = value;
+            get => _parallelTypesMigration;
+            set => _parallelTypesMigration = value;
         }
 
         [GlobalSetting]
         public bool EnableCpuUsageMetrics
         {
-            get => cce;
-            set => cce = value;
+            get => _enableCpuUsageMetrics;
+            set => _enableCpuUsageMetrics = value;
         }
 
         /// <summary>
@@ -297,8 +297,8 @@ namespace MelveVia.Migrate.Migration.Core
         [GlobalSetting]
         public int CollectCpuUsageInterval
         {
-            get => ccf;
-            set => ccf = value;
+            get => _collectCpuUsageInterval;
+            set => _collectCpuUsageInterval = value;
         }
 
         [GlobalSetting]
@@ -306,8 +306,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_TraceGoogleWebRequests", "Settings_Prefix_System")]
         public bool TraceGoogleWebRequests
         {
-            get => ccg;
-            set => ccg = value;
+            get => _traceGoogleWebRequests;
+            set => _traceGoogleWebRequests = value;
         }
 
         [GlobalSetting]
@@ -315,8 +315,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_TraceMicrosoftGraphWebRequests", "Settings_Prefix_System")]
         public bool TraceMicrosoftGraphWebRequests
         {
-            get => cch;
-            set => cch = value;
+            get => _traceMicrosoftGraphWebRequests;
+            set => _traceMicrosoftGraphWebRequests = value;
         }
 
         [GlobalSetting]
@@ -324,8 +324,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_StorageLocation")]
         public MelveVia.Migrate.Common.StorageLocation StorageLocation
         {
-            get => cci;
-            set => cci = value;
+            get => _storageLocation;
+            set => _storageLocation = value;
         }
 
         /// <summary>
@@ -336,8 +336,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ExcludeFromChangeCapture]
         public string StorageLocationFolder
         {
-            get => ccj;
-            set => ccj = value;
+            get => _storageLocationFolder;
+            set => _storageLocationFolder = value;
         }
 
         [GlobalSetting]
@@ -346,8 +346,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_CreateUsers", "Settings_Prefix_User")]
         public bool CreateUsers
         {
-            get => cck;
-            set => cck = value;
+            get => _createUsers;
+            set => _createUsers = value;
         }
 
         [GlobalSetting]
@@ -356,8 +356,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_CheckUsersExist", "Settings_Prefix_User")]
         public bool CheckUsersExist
         {
-            get => ccl;
-            set => ccl = value;
+            get => _checkUsersExist;
+            set => _checkUsersExist = value;
         }
 
         [GlobalSetting]
@@ -366,8 +366,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_CheckServicesEnabled", "Settings_Prefix_User")]
         public bool CheckServicesEnabled
         {
-            get => ccm;
-            set => ccm = value;
+            get => _checkServicesEnabled;
+            set => _checkServicesEnabled = value;
         }
 
         /// <summary>
@@ -376,8 +376,8 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public string HttpScheme
         {
-            get => ccn;
-            set => ccn = value;
+            get => _httpScheme;
+            set => _httpScheme = value;
         }
 
         [GlobalSetting]
@@ -386,8 +386,8 @@ namespace MelveVia.Migrate.Migration.Core
         {
             // The thread limit has no bound check. Values of zero or below are kept exactly as
             // set.
-            get => cco;
-            set => cco = value;
+            get => _maxUserThreads;
+            set => _maxUserThreads = value;
         }
 
         [GlobalSetting]
@@ -395,8 +395,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_MemoryUsageCheck", "Settings_Prefix_System")]
         public bool MemoryUsageCheck
         {
-            get => ccp;
-            set => ccp = value;
+            get => _memoryUsageCheck;
+            set => _memoryUsageCheck = value;
         }
 
         /// <summary>
@@ -408,8 +408,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_MemoryUsageMinimumAvailableMemoryInMBytes", "Settings_Prefix_System")]
         public int MemoryUsageMinimumAvailableMemoryInMBytes
         {
-            get => ccq;
-            set => ccq = value;
+            get => _memoryUsageMinimumAvailableMemoryInMBytes;
+            set => _memoryUsageMinimumAvailableMemoryInMBytes = value;
         }
 
         [GlobalSetting]
@@ -418,8 +418,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Setting_ArchiveInboxEmail", "Settings_Prefix_Email")]
         public bool ArchiveInboxEmail
         {
-            get => ccr;
-            set => ccr = value;
+            get => _archiveInboxEmail;
+            set => _archiveInboxEmail = value;
         }
 
         [GlobalSetting]
@@ -428,8 +428,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_InboxSubFolderLabels", "Settings_Prefix_Email")]
         public bool InboxSubFolderLabels
         {
-            get => ccs;
-            set => ccs = value;
+            get => _inboxSubFolderLabels;
+            set => _inboxSubFolderLabels = value;
         }
 
         [GlobalSetting]
@@ -440,8 +440,8 @@ namespace MelveVia.Migrate.Migration.Core
             // This shares the list reference, as described for ResultReplacements. Included and
             // excluded folder lists are kept independently, and nothing here resolves a folder
             // that appears in both.
-            get => cct;
-            set => cct = value;
+            get => _includedFolders;
+            set => _includedFolders = value;
         }
 
         [GlobalSetting]
@@ -449,8 +449,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExcludedFolders", "Settings_Prefix_Email")]
         public List<string> ExcludedFolders
         {
-            get => ccu;
-            set => ccu = value;
+            get => _excludedFolders;
+            set => _excludedFolders = value;
         }
 
         [GlobalSetting]
@@ -459,8 +459,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_SystemAddressBookSyncType", "Settings_Prefix_Contact")]
         public SystemAddressBookSyncType SystemAddressBookSyncType
         {
-            get => ccv;
-            set => ccv = value;
+            get => _systemAddressBookSyncType;
+            set => _systemAddressBookSyncType = value;
         }
 
         [GlobalSetting]
@@ -469,8 +469,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_UseMyContacts", "Settings_Prefix_Contact")]
         public bool UseMyContacts
         {
-            get => ccw;
-            set => ccw = value;
+            get => _useMyContacts;
+            set => _useMyContacts = value;
         }
 
         /// <summary>
@@ -481,8 +481,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive Label", "Source Platform Migration Settings", 160)]
         public string PstArchiveLabel
         {
-            get => ccx;
-            set => ccx = value;
+            get => _pstArchiveLabel;
+            set => _pstArchiveLabel = value;
         }
 
         /// <summary>
@@ -493,8 +493,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive Label", "Source Platform Migration Settings", 190)]
         public string FileSystemArchiveLabel
         {
-            get => ccy;
-            set => ccy = value;
+            get => _fileSystemArchiveLabel;
+            set => _fileSystemArchiveLabel = value;
         }
 
         [GlobalSetting]
@@ -502,8 +502,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive Labelling", "Source Platform Migration Settings", 188)]
         public FileSystemArchiveDestinationFolderType FileSystemArchiveDestinationFolderType
         {
-            get => ccz;
-            set => ccz = value;
+            get => _fileSystemArchiveDestinationFolderType;
+            set => _fileSystemArchiveDestinationFolderType = value;
         }
 
         [GlobalSetting]
@@ -511,8 +511,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Auto Generate Missing Message Ids", "Source Platform Migration Settings", 191)]
         public bool FileSystemArchiveAutoMessageIds
         {
-            get => cda;
-            set => cda = value;
+            get => _fileSystemArchiveAutoMessageIds;
+            set => _fileSystemArchiveAutoMessageIds = value;
         }
 
         /// <summary>
@@ -524,8 +524,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("FileSysArchive SpecialFolder Names", "Source Platform Migration Settings", 538)]
         public List<string> FileSystemArchiveSpecialFolderNames
         {
-            get => cdb;
-            set => cdb = value;
+            get => _fileSystemArchiveSpecialFolderNames;
+            set => _fileSystemArchiveSpecialFolderNames = value;
         }
 
         /// <summary>
@@ -536,8 +536,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive Label Method", "Source Platform Migration Settings", 160)]
         public PstArchiveNaming PstArchiveNaming
         {
-            get => cdc;
-            set => cdc = value;
+            get => _pstArchiveNaming;
+            set => _pstArchiveNaming = value;
         }
 
         [GlobalSetting]
@@ -545,8 +545,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Include Folders with missing Container Class", "Source Platform Migration Settings", 539)]
         public bool PstIncludeFolderWithMissingContainerClass
         {
-            get => cdd;
-            set => cdd = value;
+            get => _pstIncludeFolderWithMissingContainerClass;
+            set => _pstIncludeFolderWithMissingContainerClass = value;
         }
 
         [GlobalSetting]
@@ -554,8 +554,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Special Folder Names", "Source Platform Migration Settings", 540)]
         public List<string> PstSpecialFolderNames
         {
-            get => cde;
-            set => cde = value;
+            get => _pstSpecialFolderNames;
+            set => _pstSpecialFolderNames = value;
         }
 
         /// <summary>
@@ -565,8 +565,8 @@ namespace MelveVia.Migrate.Migration.Core
         [GlobalSetting(SerializeAsJson = true)]
         public List<MelveVia.Migrate.Common.ExtendedMapiPropertyName> PstExtendedMapiProperties
         {
-            get => cdf;
-            set => cdf = value;
+            get => _pstExtendedMapiProperties;
+            set => _pstExtendedMapiProperties = value;
         }
 
         /// <summary>
@@ -578,8 +578,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive2Anywhere Timeout", "Source Platform Migration Settings", 545.2f)]
         public int PstArchive2AnywhereTimeout
         {
-            get => cdg;
-            set => cdg = value;
+            get => _pstArchive2AnywhereTimeout;
+            set => _pstArchive2AnywhereTimeout = value;
         }
 
         [GlobalSetting]
@@ -587,8 +587,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive2Anywhere Retry", "Source Platform Migration Settings", 545.3f)]
         public int PstArchive2AnywhereRetry
         {
-            get => cdh;
-            set => cdh = value;
+            get => _pstArchive2AnywhereRetry;
+            set => _pstArchive2AnywhereRetry = value;
         }
 
         [GlobalSetting]
@@ -596,8 +596,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive2Anywhere URL", "Source Platform Migration Settings", 545.1f)]
         public string PstArchive2AnywhereUri
         {
-            get => cdi;
-            set => cdi = value;
+            get => _pstArchive2AnywhereUri;
+            set => _pstArchive2AnywhereUri = value;
         }
 
         /// <summary>
@@ -609,8 +609,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive2Anywhere API Key", "Source Platform Migration Settings", 545.1f)]
         public string PstArchive2AnywhereApiKey
         {
-            get => cdj;
-            set => cdj = value;
+            get => _pstArchive2AnywhereApiKey;
+            set => _pstArchive2AnywhereApiKey = value;
         }
 
         [GlobalSetting]
@@ -618,8 +618,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout("Archive2Anywhere Archive Type", "Source Platform Migration Settings", 545.1f)]
         public StubArchiveType PstArchive2AnywhereType
         {
-            get => cdk;
-            set => cdk = value;
+            get => _pstArchive2AnywhereType;
+            set => _pstArchive2AnywhereType = value;
         }
 
         /// <summary>
@@ -630,8 +630,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExtendedMapiProperties", "Settings_Prefix_Email")]
         public List<MelveVia.Migrate.Common.ExtendedMapiPropertyName> ExtendedMapiProperties
         {
-            get => cdl;
-            set => cdl = value;
+            get => _extendedMapiProperties;
+            set => _extendedMapiProperties = value;
         }
 
         /// <summary>
@@ -645,8 +645,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereTimeout", "Settings_Prefix_Archive2Anywhere")]
         public int ExchangeWsArchive2AnywhereTimeout
         {
-            get => cdm;
-            set => cdm = value;
+            get => _exchangeWsArchive2AnywhereTimeout;
+            set => _exchangeWsArchive2AnywhereTimeout = value;
         }
 
         [GlobalSetting]
@@ -655,8 +655,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereRetry", "Settings_Prefix_Archive2Anywhere")]
         public int ExchangeWsArchive2AnywhereRetry
         {
-            get => cdn;
-            set => cdn = value;
+            get => _exchangeWsArchive2AnywhereRetry;
+            set => _exchangeWsArchive2AnywhereRetry = value;
         }
 
         [GlobalSetting]
@@ -665,8 +665,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereUri", "Settings_Prefix_Archive2Anywhere")]
         public string ExchangeWsArchive2AnywhereUri
         {
-            get => cdo;
-            set => cdo = value;
+            get => _exchangeWsArchive2AnywhereUri;
+            set => _exchangeWsArchive2AnywhereUri = value;
         }
 
         [GlobalSetting(Encrypt = true, Sanitize = true)]
@@ -675,8 +675,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereApiKey", "Settings_Prefix_Archive2Anywhere")]
         public string ExchangeWsArchive2AnywhereApiKey
         {
-            get => cdp;
-            set => cdp = value;
+            get => _exchangeWsArchive2AnywhereApiKey;
+            set => _exchangeWsArchive2AnywhereApiKey = value;
         }
 
         [GlobalSetting]
@@ -685,8 +685,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsArchive2AnywhereType", "Settings_Prefix_Archive2Anywhere")]
         public StubArchiveType ExchangeWsArchive2AnywhereType
         {
-            get => cdq;
-            set => cdq = value;
+            get => _exchangeWsArchive2AnywhereType;
+            set => _exchangeWsArchive2AnywhereType = value;
         }
 
         /// <summary>
@@ -699,8 +699,8 @@ namespace MelveVia.Migrate.Migration.Core
         [MigrationReadiness("Settings_ExchangeWsPrimaryContactType", "Settings_Prefix_Email")]
         public PrimaryContactType ExchangeWsPrimaryContactType
         {
-            get => cdr;
-            set => cdr = value;
+            get => _exchangeWsPrimaryContactType;
+            set => _exchangeWsPrimaryContactType = value;
         }
 
         #endregion Public Properties

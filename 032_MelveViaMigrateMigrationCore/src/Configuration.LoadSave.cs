@@ -65,7 +65,7 @@ namespace MelveVia.Migrate.Migration.Core
             }
             catch (Exception e)
             {
-                bni.Error(e);
+                _logger.Error(e);
                 throw new ConfigurationException(string.Format(EXPORT_CONFIG_SAVE_FAILURE, e.Message));
             }
         }
@@ -178,8 +178,8 @@ namespace MelveVia.Migrate.Migration.Core
 
         public FolderContext StorageContext
         {
-            get { return cka; }
-            private set { cka = value; }
+            get { return _storageContext; }
+            private set { _storageContext = value; }
         }
 
         public void InitStorageContext()
@@ -207,7 +207,7 @@ namespace MelveVia.Migrate.Migration.Core
 
                 if (attrib == null)
                 {
-                    bni.Warn(CONFIGURATION_ATTRIBUTE_MISSING_ON_CLASS_PROPERTY, prop.Name);
+                    _logger.Warn(CONFIGURATION_ATTRIBUTE_MISSING_ON_CLASS_PROPERTY, prop.Name);
                     continue;
                 }
 
@@ -221,7 +221,7 @@ namespace MelveVia.Migrate.Migration.Core
                     }
                     else if (prop.GetValue(targetObject, null) != null)
                     {
-                        bni.Warn(LIST_SERIALIZING_ERROR, prop.Name);
+                        _logger.Warn(LIST_SERIALIZING_ERROR, prop.Name);
                     }
                 }
                 else if (prop.PropertyType == typeof(List<int>))
@@ -230,7 +230,7 @@ namespace MelveVia.Migrate.Migration.Core
                     if (list != null) rawVal = ConfigurationHelper.SerializeList(list);
                     else if (prop.GetValue(targetObject, null) != null)
                     {
-                        bni.Warn(LIST_SERIALIZING_ERROR, prop.Name);
+                        _logger.Warn(LIST_SERIALIZING_ERROR, prop.Name);
                     }
                 }
                 else if (prop.PropertyType == typeof(List<NameValueStringPair>))
@@ -242,7 +242,7 @@ namespace MelveVia.Migrate.Migration.Core
                     }
                     else if (prop.GetValue(targetObject, null) != null)
                     {
-                        bni.Warn(NAMEVALUEPAIRS_SERIALIZING_ERROR, prop.Name);
+                        _logger.Warn(NAMEVALUEPAIRS_SERIALIZING_ERROR, prop.Name);
                     }
                 }
                 else if (prop.PropertyType == typeof(DateTime))
@@ -258,7 +258,7 @@ namespace MelveVia.Migrate.Migration.Core
                     }
                     else
                     {
-                        bni.Warn(DATETIME_SERIALIZING_ERROR, prop.Name);
+                        _logger.Warn(DATETIME_SERIALIZING_ERROR, prop.Name);
                     }
                 }
                 else if (attrib.SerializeAsJson)
@@ -272,7 +272,7 @@ namespace MelveVia.Migrate.Migration.Core
                     }
                     else
                     {
-                        bni.Warn(SCHEMA_VALUE_NULL_ERROR, prop.Name);
+                        _logger.Warn(SCHEMA_VALUE_NULL_ERROR, prop.Name);
                     }
                 }
                 else
@@ -512,7 +512,7 @@ namespace MelveVia.Migrate.Migration.Core
                     switch (r.Name)
                     {
                         case ATTR_VERSION:
-                            bnk = new Version(r.Value);
+                            _version = new Version(r.Value);
                             break;
                         case ATTR_APPLICATIONNAME:
                             Id = r.Value;

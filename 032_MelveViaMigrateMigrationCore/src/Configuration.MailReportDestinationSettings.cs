@@ -207,17 +207,17 @@ namespace MelveVia.Migrate.Migration.Core
                     // user's address if it is already present. It uses the default case-sensitive
                     // comparer, so "A@x" and "a@x" both stay. The order of the result is not
                     // guaranteed to follow the stored list.
-                    var addressSet = new HashSet<string>(bnt ?? new List<string>()) { MigratingUserEmailAddresses };
+                    var addressSet = new HashSet<string>(_notificationEmailAddresses ?? new List<string>()) { MigratingUserEmailAddresses };
                     // A new list is built on every read. Adding to the returned list does not
                     // change the stored list, so callers must assign through the setter to keep
                     // changes.
                     return addressSet.ToList();
                 }
-                return bnt;
+                return _notificationEmailAddresses;
             }
             // The raw list is stored as given, including null. The migrating user's address is
             // never written into it, so it is re-added on each read and never saved twice.
-            set { bnt = value; }
+            set { _notificationEmailAddresses = value; }
         }
 
         /// <summary>

@@ -332,7 +332,7 @@ namespace MelveVia.Migrate.Migration.Core
 
         public void LogTrace(string message)
         {
-            bni.Trace(message);
+            _logger.Trace(message);
         }
 
         #endregion

@@ -35,11 +35,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cih;
+                return _googleImportIgnoreFailedFolderMoves;
             }
             set
             {
-                cih = value;
+                _googleImportIgnoreFailedFolderMoves = value;
             }
         }
 
@@ -54,11 +54,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cii;
+                return _googleApointmentAttachmentSharing;
             }
             set
             {
-                cii = value;
+                _googleApointmentAttachmentSharing = value;
             }
         }
 
@@ -72,11 +72,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cij;
+                return _documentsStripAllWhenOversized;
             }
             set
             {
-                cij = value;
+                _documentsStripAllWhenOversized = value;
             }
         }
 
@@ -91,11 +91,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cik;
+                return _documentsUserListLockUsers;
             }
             set
             {
-                cik = value;
+                _documentsUserListLockUsers = value;
             }
         }
 
@@ -107,8 +107,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout(displayName: "Finalize Spaces Import", category: ReportingCategory.DestinationPlatform, order: 604)]
         public bool GoogleSpacesFinalizeImportModeMigration
         {
-            get { return cil; }
-            set { cil = value; }
+            get { return _googleSpacesFinalizeImportModeMigration; }
+            set { _googleSpacesFinalizeImportModeMigration = value; }
         }
 
         [GlobalSetting]
@@ -116,8 +116,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout(displayName: "Preserve Source Attachment URLs", category: ReportingCategory.DestinationPlatform, order: 604)]
         public bool GoogleDomainWideTransferImport
         {
-            get { return cim; }
-            set { cim = value; }
+            get { return _googleDomainWideTransferImport; }
+            set { _googleDomainWideTransferImport = value; }
         }
 
         #endregion Google Settings
@@ -134,11 +134,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return bnv;
+                return _documentsThreadCount;
             }
             set
             {
-                bnv = value;
+                _documentsThreadCount = value;
             }
         }//End property
 
@@ -153,12 +153,12 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 // Clamped on read as well as write, so a field left at zero still yields at least
                 // one thread.
-                return Math.Max(1, bnx);
+                return Math.Max(1, _googleExportThreadCount);
             }
             set
             {
                 // Any value below 1, including zero and negatives, is stored as 1.
-                bnx = Math.Max(1, value);
+                _googleExportThreadCount = Math.Max(1, value);
             }
         }
 
@@ -168,13 +168,13 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return bny;
+                return _backupExportThreadCount;
             }
             set
             {
                 // Only the setter clamps; the getter returns the raw field, so it can read 0 until
                 // a value has been assigned.
-                bny = Math.Max(1, value);
+                _backupExportThreadCount = Math.Max(1, value);
             }
         }
         #endregion
@@ -189,11 +189,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cin;
+                return _teamDriveFilePermissions;
             }
             set
             {
-                cin = value;
+                _teamDriveFilePermissions = value;
             }
         }
 
@@ -207,11 +207,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cio;
+                return _teamDriveFolderPermissions;
             }
             set
             {
-                cio = value;
+                _teamDriveFolderPermissions = value;
             }
         }
 
@@ -225,11 +225,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cip;
+                return _teamDriveDefaultOrganizers;
             }
             set
             {
-                cip = value;
+                _teamDriveDefaultOrganizers = value;
             }
         }
 
@@ -243,11 +243,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return ciq;
+                return _teamDriveDomainMigrationOperation;
             }
             set
             {
-                ciq = value;
+                _teamDriveDomainMigrationOperation = value;
             }
         }
 
@@ -257,11 +257,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cir;
+                return _notifySharingLinkMembers;
             }
             set
             {
-                cir = value;
+                _notifySharingLinkMembers = value;
             }
         }
 
@@ -275,11 +275,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cis;
+                return _removeTeamDriveDefaultOrganizers;
             }
             set
             {
-                cis = value;
+                _removeTeamDriveDefaultOrganizers = value;
             }
         }
 
@@ -293,11 +293,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cit;
+                return _rePatchSharedDrivePermissions;
             }
             set
             {
-                cit = value;
+                _rePatchSharedDrivePermissions = value;
             }
         }
 
@@ -311,11 +311,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return ciu;
+                return _migrateLibraryPermissionsToSharedDriveRoot;
             }
             set
             {
-                ciu = value;
+                _migrateLibraryPermissionsToSharedDriveRoot = value;
             }
         }
 
@@ -329,11 +329,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return civ;
+                return _migrateTeamDriveMembers;
             }
             set
             {
-                civ = value;
+                _migrateTeamDriveMembers = value;
             }
         }
 
@@ -347,11 +347,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return ciw;
+                return _migrateExternalSharedDriveMembers;
             }
             set
             {
-                ciw = value;
+                _migrateExternalSharedDriveMembers = value;
             }
         }
 
@@ -368,19 +368,19 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cix;
+                return _itemExportDelay;
             }
             set
             {
-                cix = value;
+                _itemExportDelay = value;
             }
         }
 
         [GlobalSetting]
         public bool SendMigrationData
         {
-            get { return ciy; }
-            set { ciy = value; }
+            get { return _sendMigrationData; }
+            set { _sendMigrationData = value; }
         }
 
         [MigrationReadinessAttribute(ConfigResourceKey.Settings_ZimbraExportAllGroupMembers, ConfigResourceKey.Settings_Prefix_Contact)]
@@ -389,8 +389,8 @@ namespace MelveVia.Migrate.Migration.Core
         [ReportingLayout(displayName: "Migrate All Group Members", category: ReportingCategory.SourcePlatform, order: 172)]
         public bool ZimbraExportAllGroupMembers
         {
-            get { return ciz; }
-            set { ciz = value; }
+            get { return _zimbraExportAllGroupMembers; }
+            set { _zimbraExportAllGroupMembers = value; }
         }
 
         [MigrationReadinessAttribute(ConfigResourceKey.Settings_ZimbraIncomingMailFolders, ConfigResourceKey.Settings_Prefix_Email)]
@@ -401,11 +401,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cja;
+                return _zimbraIncomingMailFolders;
             }
             set
             {
-                cja = value;
+                _zimbraIncomingMailFolders = value;
             }
         }
 
@@ -417,11 +417,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjb;
+                return _zimbraIncomingContactFolders;
             }
             set
             {
-                cjb = value;
+                _zimbraIncomingContactFolders = value;
             }
         }
 
@@ -433,11 +433,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjc;
+                return _zimbraIncomingAppointmentFolders;
             }
             set
             {
-                cjc = value;
+                _zimbraIncomingAppointmentFolders = value;
             }
         }
 
@@ -449,11 +449,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjd;
+                return _zimbraIncomingTaskFolders;
             }
             set
             {
-                cjd = value;
+                _zimbraIncomingTaskFolders = value;
             }
         }
 
@@ -465,11 +465,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cje;
+                return _zimbraCategories;
             }
             set
             {
-                cje = value;
+                _zimbraCategories = value;
             }
         }
 
@@ -481,11 +481,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjf;
+                return _zimbraUnavailableWait;
             }
             set
             {
-                cjf = value;
+                _zimbraUnavailableWait = value;
             }
         }
 
@@ -497,11 +497,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjg;
+                return _zimbraDirectMailboxConnection;
             }
             set
             {
-                cjg = value;
+                _zimbraDirectMailboxConnection = value;
             }
         }
 
@@ -512,11 +512,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjh;
+                return _zimbraAllowDuplicateMessages;
             }
             set
             {
-                cjh = value;
+                _zimbraAllowDuplicateMessages = value;
             }
         }
 
@@ -544,11 +544,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cji;
+                return _zimbraUseSoapDate;
             }
             set
             {
-                cji = value;
+                _zimbraUseSoapDate = value;
             }
         }
 
@@ -558,11 +558,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjj;
+                return _migrationHistoryLocation;
             }
             set
             {
-                cjj = value;
+                _migrationHistoryLocation = value;
             }
         }
 
@@ -573,11 +573,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjk;
+                return _migrationHistoryInterval;
             }
             set
             {
-                cjk = value;
+                _migrationHistoryInterval = value;
             }
         }
 
@@ -588,11 +588,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjl;
+                return _migrationPerformanceStatsInterval;
             }
             set
             {
-                cjl = value;
+                _migrationPerformanceStatsInterval = value;
             }
         }
 
@@ -602,24 +602,24 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjm;
+                return _runHistoryRetentionCount;
             }
             set
             {
-                cjm = value;
+                _runHistoryRetentionCount = value;
             }
         }
 
         [GlobalSetting]
-        public ContentStreamType ContentStreamType { get => cjn; set => cjn = value; }
+        public ContentStreamType ContentStreamType { get => _contentStreamType; set => _contentStreamType = value; }
 
         [MigrationReadinessAttribute(ConfigResourceKey.Settings_ExcludeEmailHeaderRegex, ConfigResourceKey.Settings_Prefix_Email)]
         [GlobalSetting]
         [ReportingLayout(displayName: "Exclude Email Header Matches", category: ReportingCategory.EmailOptions, order: 598)]
-        public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => cjo; set => cjo = value; }
+        public List<NameValueStringPair> ExcludeEmailHeaderRegex { get => _excludeEmailHeaderRegex; set => _excludeEmailHeaderRegex = value; }
 
         [GlobalSetting]
-        public DistributedLockType DistributedLockType { get => cjp; set => cjp = value; }
+        public DistributedLockType DistributedLockType { get => _distributedLockType; set => _distributedLockType = value; }
 
         [MigrationReadinessAttribute(ConfigResourceKey.Settings_Cache_Users_Groups, ConfigResourceKey.Settings_Prefix_System)]
         [GlobalSetting]
@@ -628,11 +628,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return this.bzo;
+                return this._cacheUsersAndGroups;
             }
             set
             {
-                this.bzo = value;
+                this._cacheUsersAndGroups = value;
             }
         }
 
@@ -640,21 +640,21 @@ namespace MelveVia.Migrate.Migration.Core
         /// Kept out of JSON, so the value does not survive a save and reload.
         /// </summary>
         [JsonIgnore]
-        public bool Sanitize { get => cjr; set => cjr = value; }
+        public bool Sanitize { get => _sanitize; set => _sanitize = value; }
 
         /// <summary>
         /// Only this class can set it, so outside code can read whether settings were loaded but
         /// cannot mark them loaded.
         /// </summary>
-        public bool Loaded { get => cjs; private set => cjs = value; }
+        public bool Loaded { get => _loaded; private set => _loaded = value; }
 
         [GlobalSetting]
         [ReportingLayout(displayName: "Application Identifier", category: ReportingCategory.GeneralSettings, order: 3)]
         [ExcludeFromChangeCapture]
         public string ApplicationName
         {
-            get { return cjt; }
-            set { cjt = value; }
+            get { return _applicationName; }
+            set { _applicationName = value; }
         }
 
         [GlobalSetting]
@@ -675,11 +675,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjv;
+                return _googleExportHttpScheme;
             }
             set
             {
-                cjv = value;
+                _googleExportHttpScheme = value;
             }
         }
 
@@ -714,11 +714,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjw;
+                return _multiServerMigration;
             }
             set
             {
-                cjw = value;
+                _multiServerMigration = value;
             }
         }
 
@@ -729,11 +729,11 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return cjx;
+                return _migrationType;
             }
             set
             {
-                cjx = value;
+                _migrationType = value;
             }
         }
 
@@ -741,12 +741,12 @@ namespace MelveVia.Migrate.Migration.Core
         /// Not serialized; it describes the running process rather than a stored setting.
         /// </summary>
         [JsonIgnore]
-        public bool SlaveSide { get => cjy; set => cjy = value; }
+        public bool SlaveSide { get => _slaveSide; set => _slaveSide = value; }
 
         public string OriginalConfigLocation
         {
-            get { return cjz; }
-            set { cjz = value; }
+            get { return _originalConfigLocation; }
+            set { _originalConfigLocation = value; }
         }
 
         #region Methods
@@ -779,13 +779,13 @@ namespace MelveVia.Migrate.Migration.Core
             else if (IsExchangeWsImport())
             {
                 // For Exchange WS imports the limit comes from its own setting rather than from
-                // bnr.
+                // _maxMessageSize.
                 return ExchangeWsMaxMessageSize;
             }
 
             // Every other import platform uses the stored value as it stands, with no lower bound
             // applied here.
-            return bnr;
+            return _maxMessageSize;
         }
 
         /// <summary>
@@ -951,7 +951,7 @@ namespace MelveVia.Migrate.Migration.Core
 
             if (config == null)
             {
-                bni.Warn("Logging config is null");
+                _logger.Warn("Logging config is null");
                 return;
             }
 

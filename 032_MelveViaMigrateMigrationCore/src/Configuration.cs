@@ -172,11 +172,11 @@ namespace MelveVia.Migrate.Migration.Core
                 return null;
             }
 
-            // The index is built once, on the first call, and cached in boc. Users added to or
-            // removed from UserConfigurations after that are not seen until boc is reset to null.
-            if (this.boc == null)
+            // The index is built once, on the first call, and cached in _usersByImportName. Users added to or
+            // removed from UserConfigurations after that are not seen until _usersByImportName is reset to null.
+            if (this._usersByImportName == null)
             {
-                this.boc = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
+                this._usersByImportName = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
                 // Users are walked in ExportName order and only the first user for each lowercased
                 // ImportName is kept. On duplicate import names, the user with the smallest
                 // ExportName wins. With "b@x" and "a@x" both importing as "Sam", "a@x" is
@@ -190,18 +190,18 @@ namespace MelveVia.Migrate.Migration.Core
                         continue;
                     }
 
-                    if (!this.boc.ContainsKey(userConfiguration.ImportName.ToLowerInvariant()))
+                    if (!this._usersByImportName.ContainsKey(userConfiguration.ImportName.ToLowerInvariant()))
                     {
-                        this.boc[userConfiguration.ImportName.ToLowerInvariant()] = userConfiguration;
+                        this._usersByImportName[userConfiguration.ImportName.ToLowerInvariant()] = userConfiguration;
                     }
                 }
             }
 
             // Lookup ignores case because both the keys and the query are lowercased with the
             // invariant culture.
-            if (this.boc.ContainsKey(userId.ToLowerInvariant()))
+            if (this._usersByImportName.ContainsKey(userId.ToLowerInvariant()))
             {
-                return this.boc[userId.ToLowerInvariant()];
+                return this._usersByImportName[userId.ToLowerInvariant()];
             }
 
             return null;
@@ -218,11 +218,11 @@ namespace MelveVia.Migrate.Migration.Core
                 return null;
             }
 
-            // Built lazily and cached in bod, like boc. Later changes to UserConfigurations are
-            // not picked up while bod is non-null.
-            if (this.bod == null)
+            // Built lazily and cached in _usersByObjectRef, like _usersByImportName. Later changes to UserConfigurations are
+            // not picked up while _usersByObjectRef is non-null.
+            if (this._usersByObjectRef == null)
             {
-                this.bod = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
+                this._usersByObjectRef = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
                 foreach (UserConfiguration userConfiguration in UserConfigurations)
                 {
                     if (string.IsNullOrEmpty(userConfiguration.ObjectRef))
@@ -237,9 +237,9 @@ namespace MelveVia.Migrate.Migration.Core
                     {
                         // When two users share a reference, the first user in list order keeps it.
                         // Later duplicates are skipped without error.
-                        if (!this.bod.ContainsKey(ojectRef.ToLowerInvariant()))
+                        if (!this._usersByObjectRef.ContainsKey(ojectRef.ToLowerInvariant()))
                         {
-                            this.bod.Add(ojectRef.ToLowerInvariant(), userConfiguration);
+                            this._usersByObjectRef.Add(ojectRef.ToLowerInvariant(), userConfiguration);
                         }
                     }
                 }
@@ -247,9 +247,9 @@ namespace MelveVia.Migrate.Migration.Core
 
             // The lowercased form is also what StringUtil.GetEmailNamePart receives below.
             userObjectRef = userObjectRef.ToLowerInvariant();
-            if (this.bod.ContainsKey(userObjectRef))
+            if (this._usersByObjectRef.ContainsKey(userObjectRef))
             {
-                return this.bod[userObjectRef];
+                return this._usersByObjectRef[userObjectRef];
             }
 
             // Used only when the full reference has no match. It retries with just the email name
@@ -257,9 +257,9 @@ namespace MelveVia.Migrate.Migration.Core
             if (useEmailNamePart)
             {
                 string trimmedEmail = StringUtil.GetEmailNamePart(userObjectRef);
-                if (this.bod.ContainsKey(trimmedEmail))
+                if (this._usersByObjectRef.ContainsKey(trimmedEmail))
                 {
-                    return this.bod[trimmedEmail];
+                    return this._usersByObjectRef[trimmedEmail];
                 }
             }
 
@@ -306,12 +306,12 @@ namespace MelveVia.Migrate.Migration.Core
                 return null;
             }
 
-            // Built lazily and cached in boe. Entries with an empty ExportName are skipped, and on
+            // Built lazily and cached in _usersByExportName. Entries with an empty ExportName are skipped, and on
             // duplicate export names, differing only in case, the first user in list order is
             // kept.
-            if (this.boe == null)
+            if (this._usersByExportName == null)
             {
-                this.boe = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
+                this._usersByExportName = new Dictionary<string, UserConfiguration>(this.UserConfigurations.Count);
                 foreach (UserConfiguration userConfiguration in UserConfigurations)
                 {
                     if (string.IsNullOrEmpty(userConfiguration.ExportName))
@@ -319,16 +319,16 @@ namespace MelveVia.Migrate.Migration.Core
                         continue;
                     }
 
-                    if (!this.boe.ContainsKey(userConfiguration.ExportName.ToLowerInvariant()))
+                    if (!this._usersByExportName.ContainsKey(userConfiguration.ExportName.ToLowerInvariant()))
                     {
-                        this.boe.Add(userConfiguration.ExportName.ToLowerInvariant(), userConfiguration);
+                        this._usersByExportName.Add(userConfiguration.ExportName.ToLowerInvariant(), userConfiguration);
                     }
                 }
             }
 
-            if (this.boe.ContainsKey(userExportName.ToLowerInvariant()))
+            if (this._usersByExportName.ContainsKey(userExportName.ToLowerInvariant()))
             {
-                return this.boe[userExportName.ToLowerInvariant()];
+                return this._usersByExportName[userExportName.ToLowerInvariant()];
             }
 
             return null;
@@ -355,18 +355,18 @@ namespace MelveVia.Migrate.Migration.Core
 	public partial class Configuration
 	{
 		/// <summary>
-		/// Setting a new list does not clear boc, bod or boe. Indexes built from the old list keep
+		/// Setting a new list does not clear _usersByImportName, _usersByObjectRef or _usersByExportName. Indexes built from the old list keep
 		/// answering lookups.
 		/// </summary>
 		public List<UserConfiguration> UserConfigurations
 		{
 			get
 			{
-				return this.bof;
+				return this._userConfigurations;
 			}
 			set
 			{
-				this.bof = value;
+				this._userConfigurations = value;
 			}
 		}
 
@@ -374,12 +374,12 @@ namespace MelveVia.Migrate.Migration.Core
         {
             get
             {
-                return bog;
+                return _noneMigratingUserConfigurations;
             }
 
             set
             {
-                bog = value;
+                _noneMigratingUserConfigurations = value;
             }
         }
 
@@ -389,12 +389,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.boh;
+				return this._gmailBaseMailUrl;
 			}
 			
 			set
 			{
-				this.boh = value;
+				this._gmailBaseMailUrl = value;
 			}
 		}
 
@@ -404,12 +404,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.boi;
+				return this._gmailBaseMailUrl2;
 			}
 			
 			set
 			{
-				this.boi = value;
+				this._gmailBaseMailUrl2 = value;
 			}
 		}
 
@@ -420,13 +420,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.boj;
+				return this._gmailAdminName;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.boj = value;
+				this._gmailAdminName = value;
 			}
 		}
 
@@ -437,13 +437,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bok;
+				return this._gmailTestName;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bok = value;
+				this._gmailTestName = value;
 			}
 		}
 
@@ -454,13 +454,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bol;
+				return this._gmailDomain;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bol = value;
+				this._gmailDomain = value;
 			}
 		}
 
@@ -475,12 +475,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bom;
+				return this._importGoogleCertificatePath;
 			}
 			
 			set
 			{
-				this.bom = value;
+				this._importGoogleCertificatePath = value;
 			}
 		}
 
@@ -495,12 +495,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bon;
+				return this._importGoogleJsonPath;
 			}
 			
 			set
 			{
-				this.bon = value;
+				this._importGoogleJsonPath = value;
 			}
 		}
 
@@ -510,12 +510,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.boo;
+				return this._importGoogleServiceAccountEmail;
 			}
 			
 			set
 			{
-				this.boo = value;
+				this._importGoogleServiceAccountEmail = value;
 			}
 		}
 
@@ -531,12 +531,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bop;
+				return this._googleImportAuthenticationMethod;
 			}
 			
 			set
 			{
-				this.bop = value;
+				this._googleImportAuthenticationMethod = value;
 			}
 		}
 		#endregion
@@ -549,7 +549,7 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bns;
+				return this._gmailTimeout;
 			}
 
 			[DebuggerStepThrough]
@@ -557,7 +557,7 @@ namespace MelveVia.Migrate.Migration.Core
 			{
 				// Any value below -1 is stored as int.MaxValue. -1, zero and positive values are
 				// kept as given. For example, -5 becomes 2147483647 and -1 stays -1.
-				this.bns = value > int.MaxValue || value < -1 ? int.MaxValue : value;
+				this._gmailTimeout = value > int.MaxValue || value < -1 ? int.MaxValue : value;
 			}
 		}
 
@@ -569,13 +569,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.boq;
+				return this._gmailMaxBatchCount;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.boq = value;
+				this._gmailMaxBatchCount = value;
 			}
 		}
 
@@ -587,13 +587,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bor;
+				return this._gmailRetryCount;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bor = value;
+				this._gmailRetryCount = value;
 			}
 		}
 
@@ -604,13 +604,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bos;
+				return this._gmailLockRetryCount;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bos = value;
+				this._gmailLockRetryCount = value;
 			}
 		}
 
@@ -621,13 +621,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bot;
+				return this._gmailUseGzip;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bot = value;
+				this._gmailUseGzip = value;
 			}
 		}
 
@@ -639,12 +639,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bou;
+				return this._googleExportAuthenticationMethod;
 			}
 			
 			set
 			{
-				this.bou = value;
+				this._googleExportAuthenticationMethod = value;
 			}
 		}
 		#endregion
@@ -656,12 +656,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bov;
+				return this._exportGoogleCertificatePath;
 			}
 			
 			set
 			{
-				this.bov = value;
+				this._exportGoogleCertificatePath = value;
 			}
 		}
 
@@ -672,12 +672,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bow;
+				return this._exportGoogleJsonPath;
 			}
 			
 			set
 			{
-				this.bow = value;
+				this._exportGoogleJsonPath = value;
 			}
 		}
 
@@ -687,12 +687,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.box;
+				return this._exportGoogleServiceAccountEmail;
 			}
 			
 			set
 			{
-				this.box = value;
+				this._exportGoogleServiceAccountEmail = value;
 			}
 		}
 
@@ -701,12 +701,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.boy;
+				return this._googleMaxRetryAfterSleepTime;
 			}
 			
 			set
 			{
-				this.boy = value;
+				this._googleMaxRetryAfterSleepTime = value;
 			}
 		}
 
@@ -717,13 +717,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.boz;
+				return this._exchangeServerAddress;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.boz = value;
+				this._exchangeServerAddress = value;
 			}
 		}
 
@@ -734,13 +734,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bpa;
+				return this._exchangeUsername;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bpa = value;
+				this._exchangeUsername = value;
 			}
 		}
 
@@ -755,13 +755,13 @@ namespace MelveVia.Migrate.Migration.Core
 			[DebuggerStepThrough]
 			get
 			{
-				return this.bpb;
+				return this._exchangePassword;
 			}
 			
 			[DebuggerStepThrough]
 			set
 			{
-				this.bpb = value;
+				this._exchangePassword = value;
 			}
 		}
 
@@ -771,12 +771,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpc;
+				return this._connectionProtocol;
 			}
 			
 			set
 			{
-				this.bpc = value;
+				this._connectionProtocol = value;
 			}
 		}
 
@@ -786,12 +786,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpd;
+				return this._googleExportAdminName;
 			}
 			
 			set
 			{
-				this.bpd = value;
+				this._googleExportAdminName = value;
 			}
 		}
 
@@ -801,12 +801,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpe;
+				return this._googleExportTestName;
 			}
 			
 			set
 			{
-				this.bpe = value;
+				this._googleExportTestName = value;
 			}
 		}
 
@@ -816,12 +816,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpf;
+				return this._googleExportDomain;
 			}
 			
 			set
 			{
-				this.bpf = value;
+				this._googleExportDomain = value;
 			}
 		}
 
@@ -831,12 +831,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpg;
+				return this._gmailDiscoveryThrottleEnabled;
 			}
 			
 			set
 			{
-				this.bpg = value;
+				this._gmailDiscoveryThrottleEnabled = value;
 			}
 		}
 
@@ -846,12 +846,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bph;
+				return this._gmailDiscoveryRequestPerSecondLimit;
 			}
 			
 			set
 			{
-				this.bph = value;
+				this._gmailDiscoveryRequestPerSecondLimit = value;
 			}
 		}
 
@@ -861,12 +861,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpi;
+				return this._gmailDiscoveryRequestPerHundredSecondsLimit;
 			}
 			
 			set
 			{
-				this.bpi = value;
+				this._gmailDiscoveryRequestPerHundredSecondsLimit = value;
 			}
 		}
 
@@ -877,12 +877,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpj;
+				return this._office365PlanOption;
 			}
 			
 			set
 			{
-				this.bpj = value;
+				this._office365PlanOption = value;
 			}
 		}
 		#endregion
@@ -895,12 +895,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpk;
+				return this._exchangeWsRequestVersion;
 			}
 			
 			set
 			{
-				this.bpk = value;
+				this._exchangeWsRequestVersion = value;
 			}
 		}
 		#endregion
@@ -910,12 +910,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpl;
+				return this._exchangeWsAutoDiscoveryUrl;
 			}
 			
 			set
 			{
-				this.bpl = value;
+				this._exchangeWsAutoDiscoveryUrl = value;
 			}
 		}
 
@@ -925,12 +925,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpm;
+				return this._exchangeWsAdminName;
 			}
 			
 			set
 			{
-				this.bpm = value;
+				this._exchangeWsAdminName = value;
 			}
 		}
 
@@ -939,12 +939,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpn;
+				return this._exchangeWsAdminPassword;
 			}
 			
 			set
 			{
-				this.bpn = value;
+				this._exchangeWsAdminPassword = value;
 			}
 		}
 
@@ -954,12 +954,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpo;
+				return this._exchangeWsDomainName;
 			}
 			
 			set
 			{
-				this.bpo = value;
+				this._exchangeWsDomainName = value;
 			}
 		}
 
@@ -977,12 +977,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpp;
+				return this._microsoftGraphClientId;
 			}
 			
 			set
 			{
-				this.bpp = value;
+				this._microsoftGraphClientId = value;
 			}
 		}
 		#endregion
@@ -1001,12 +1001,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpq;
+				return this._microsoftGraphClientIdDelegated;
 			}
 			
 			set
 			{
-				this.bpq = value;
+				this._microsoftGraphClientIdDelegated = value;
 			}
 		}
 		#endregion
@@ -1019,12 +1019,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpr;
+				return this._microsoftGraphClientSecret;
 			}
 			
 			set
 			{
-				this.bpr = value;
+				this._microsoftGraphClientSecret = value;
 			}
 		}
 
@@ -1037,12 +1037,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bps;
+				return this._sharePointDefaultDocumentLibraryName;
 			}
 			
 			set
 			{
-				this.bps = value;
+				this._sharePointDefaultDocumentLibraryName = value;
 			}
 		}
 		#endregion
@@ -1056,12 +1056,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpt;
+				return this._office365GroupDocumentLibraryName;
 			}
 			
 			set
 			{
-				this.bpt = value;
+				this._office365GroupDocumentLibraryName = value;
 			}
 		}
 		#endregion
@@ -1073,12 +1073,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpu;
+				return this._microsoftGraphPfxCertificatePath;
 			}
 			
 			set
 			{
-				this.bpu = value;
+				this._microsoftGraphPfxCertificatePath = value;
 			}
 		}
 
@@ -1092,12 +1092,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpv;
+				return this._microsoftGraphPfxCertificatePassword;
 			}
 			
 			set
 			{
-				this.bpv = value;
+				this._microsoftGraphPfxCertificatePassword = value;
 			}
 		}
 
@@ -1108,12 +1108,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpw;
+				return this._office365GroupEmail;
 			}
 			
 			set
 			{
-				this.bpw = value;
+				this._office365GroupEmail = value;
 			}
 		}
 
@@ -1124,12 +1124,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpx;
+				return this._microsoftGraphPageSize;
 			}
 			
 			set
 			{
-				this.bpx = value;
+				this._microsoftGraphPageSize = value;
 			}
 		}
 
@@ -1140,12 +1140,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpy;
+				return this._microsoftGraphTimeout;
 			}
 			
 			set
 			{
-				this.bpy = value;
+				this._microsoftGraphTimeout = value;
 			}
 		}
 
@@ -1156,12 +1156,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bpz;
+				return this._microsoftGraphRetryCount;
 			}
 			
 			set
 			{
-				this.bpz = value;
+				this._microsoftGraphRetryCount = value;
 			}
 		}
 
@@ -1171,12 +1171,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bqa;
+				return this._exchangeWsTestUserName;
 			}
 			
 			set
 			{
-				this.bqa = value;
+				this._exchangeWsTestUserName = value;
 			}
 		}
 
@@ -1186,12 +1186,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bqb;
+				return this._exchangeWsRetryCount;
 			}
 			
 			set
 			{
-				this.bqb = value;
+				this._exchangeWsRetryCount = value;
 			}
 		}
 
@@ -1205,12 +1205,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bqc;
+				return this._exchangeWsMaxWaitTime;
 			}
 			
 			set
 			{
-				this.bqc = value;
+				this._exchangeWsMaxWaitTime = value;
 			}
 		}
 
@@ -1221,12 +1221,12 @@ namespace MelveVia.Migrate.Migration.Core
 		{
 			get
 			{
-				return this.bqd;
+				return this._exchangeWsTimeout;
 			}
 			
 			set
 			{
-				this.bqd = value;
+				this._exchangeWsTimeout = value;
 			}
 		}
 
@@ -1241,7 +1241,7 @@ namespace MelveVia.Migrate.Migration.Core
 			get
 			{
 				// Modern authentication with an Office365 or ExchangeOnlineArchive import always
-				// reports Impersonation, whatever was stored in bzk. A value set through the
+				// reports Impersonation, whatever was stored in _exchangeWsCredentialMethod. A value set through the
 				// setter is kept but is only seen for other platform and authentication
 				// combinations.
 				if (this.ExchangeWsAuthenticationMethod == ExchangeWSAuthenticationMethod.Modern &&
@@ -1251,12 +1251,12 @@ namespace MelveVia.Migrate.Migration.Core
 					return ExchangeCredentialMethod.Impersonation;
 				}
 
-				return this.bzk;
+				return this._exchangeWsCredentialMethod;
 			}
 			
 			set
 			{
-				this.bzk = value;
+				this._exchangeWsCredentialMethod = value;
 			}
 		}
 		#endregion
@@ -1272,7 +1272,7 @@ namespace MelveVia.Migrate.Migration.Core
 			get
 			{
 				// When PlatformHelper.IsOffice365ExchangeOnlineArchiveImport holds for the import
-				// platform, the getter returns Modern and ignores the stored bzm.
+				// platform, the getter returns Modern and ignores the stored _exchangeWsAuthenticationMethod.
 				// ExchangeWsCredentialMethod reads this getter, so the two overrides work
 				// together: for Office365 and ExchangeOnlineArchive imports both forced values
 				// apply.
@@ -1281,12 +1281,12 @@ namespace MelveVia.Migrate.Migration.Core
 					return ExchangeWSAuthenticationMethod.Modern;
 				}
 
-				return this.bzm;
+				return this._exchangeWsAuthenticationMethod;
 			}
 			
 			set
 			{
-				this.bzm = value;
+				this._exchangeWsAuthenticationMethod = value;
 			}
 		}
 		#endregion
