@@ -538,9 +538,9 @@ namespace MelveVia.Migrate.Migration.Core
 
                 if (_configuration.DomainReplacementEmail)
                 {
-                    ReplaceHeaderRecipients(_emailMessage.NumTo, p0 => _emailMessage.GetToName(p0), p0 => _emailMessage.GetToAddr(p0), () => _emailMessage.ClearTo(), (p0, p1) => _emailMessage.AddTo(p0, p1));
-                    ReplaceHeaderRecipients(_emailMessage.NumCC, p0 => _emailMessage.GetCcName(p0), p0 => _emailMessage.GetCcAddr(p0), () => _emailMessage.ClearCC(), (p0, p1) => _emailMessage.AddCC(p0, p1));
-                    ReplaceHeaderRecipients(_emailMessage.NumBcc, p0 => _emailMessage.GetBccName(p0), p0 => _emailMessage.GetBccAddr(p0), () => _emailMessage.ClearBcc(), (p0, p1) => _emailMessage.AddBcc(p0, p1));
+                    ReplaceHeaderRecipients(_emailMessage.NumTo, index => _emailMessage.GetToName(index), index => _emailMessage.GetToAddr(index), () => _emailMessage.ClearTo(), (name, address) => _emailMessage.AddTo(name, address));
+                    ReplaceHeaderRecipients(_emailMessage.NumCC, index => _emailMessage.GetCcName(index), index => _emailMessage.GetCcAddr(index), () => _emailMessage.ClearCC(), (name, address) => _emailMessage.AddCC(name, address));
+                    ReplaceHeaderRecipients(_emailMessage.NumBcc, index => _emailMessage.GetBccName(index), index => _emailMessage.GetBccAddr(index), () => _emailMessage.ClearBcc(), (name, address) => _emailMessage.AddBcc(name, address));
                     if (!removeFirstDomain)
                     {
                         string fromAddress = _emailMessage.FromAddress;
@@ -903,9 +903,9 @@ namespace MelveVia.Migrate.Migration.Core
 
             if (_configuration.DomainReplacementEmail)
             {
-                ReplaceHeaderRecipients(_emailMessage.NumTo, p0 => _emailMessage.GetToName(p0), p0 => _emailMessage.GetToAddr(p0), () => _emailMessage.ClearTo(), (p0, p1) => _emailMessage.AddTo(p0, p1));
-                ReplaceHeaderRecipients(_emailMessage.NumCC, p0 => _emailMessage.GetCcName(p0), p0 => _emailMessage.GetCcAddr(p0), () => _emailMessage.ClearCC(), (p0, p1) => _emailMessage.AddCC(p0, p1));
-                ReplaceHeaderRecipients(_emailMessage.NumBcc, p0 => _emailMessage.GetBccName(p0), p0 => _emailMessage.GetBccAddr(p0), () => _emailMessage.ClearBcc(), (p0, p1) => _emailMessage.AddBcc(p0, p1));
+                ReplaceHeaderRecipients(_emailMessage.NumTo, index => _emailMessage.GetToName(index), index => _emailMessage.GetToAddr(index), () => _emailMessage.ClearTo(), (name, address) => _emailMessage.AddTo(name, address));
+                ReplaceHeaderRecipients(_emailMessage.NumCC, index => _emailMessage.GetCcName(index), index => _emailMessage.GetCcAddr(index), () => _emailMessage.ClearCC(), (name, address) => _emailMessage.AddCC(name, address));
+                ReplaceHeaderRecipients(_emailMessage.NumBcc, index => _emailMessage.GetBccName(index), index => _emailMessage.GetBccAddr(index), () => _emailMessage.ClearBcc(), (name, address) => _emailMessage.AddBcc(name, address));
                 if (!removeFirstDomain)
                 {
                     string fromAddress = _emailMessage.FromAddress;
