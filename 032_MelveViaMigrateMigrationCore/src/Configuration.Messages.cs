@@ -4,8 +4,8 @@ namespace MelveVia.Migrate.Migration.Core
     {
         /// <summary>
         /// Stand-in for the Messages resource class that Configuration reads, whose resources the
-        /// repository does not hold. It decodes nothing: each text is its member's name (shared
-        /// PLAN, hidden strings). Nested here, so it hides no other part's Messages.
+        /// repository does not hold. It decodes nothing: each text is its member's name. Nested
+        /// here, so it hides no other part's Messages.
         /// </summary>
         private static class Messages
         {
