@@ -88,9 +88,9 @@ public static class AzureClientHelper
 
     private static BlobClientOptions GetDefaultClientOptions(int retryCount)
     {
-        // Pins the service version by enum value. Retries are exponential, built-in logging and
+        // Pins the service version. Retries are exponential, built-in logging and
         // telemetry are turned off, and the service user agent is added once per call.
-        var options = new BlobClientOptions((BlobClientOptions.ServiceVersion)31);
+        var options = new BlobClientOptions(BlobClientOptions.ServiceVersion.V2026_06_06);
         options.Retry.MaxRetries = retryCount;
         options.Retry.Mode = global::Azure.Core.RetryMode.Exponential;
         options.Diagnostics.IsDistributedTracingEnabled = false;
