@@ -23,7 +23,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         private void HydrateFromCentralInternal(Configuration configuration, string userId)
         {
-            IDbAccess central = DbAccessFactory.Create(configuration, typeof(UserStatistics), (string)null, true, forceNonLocal: true);
+            IDbAccess central = DbAccessFactory.Create(configuration, typeof(UserStatistics), null, true, forceNonLocal: true);
             var centralStatistics = new UserStatistics();
             if (!central.Load(centralStatistics, userId))
             {
@@ -40,7 +40,7 @@ namespace MelveVia.Migrate.Migration.Core
             var localStatistics = transfer.ToObject<UserStatistics>(TransferSerializer);
             localStatistics.UserId = userId;
 
-            IDbAccess local = DbAccessFactory.Create(configuration, typeof(UserStatistics), (string)null, true, forceNonLocal: false);
+            IDbAccess local = DbAccessFactory.Create(configuration, typeof(UserStatistics), null, true, forceNonLocal: false);
             local.Save(localStatistics, true);
             Logger.Debug("Hydrated the local statistics of {0} from central", userId);
         }

@@ -106,7 +106,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 }
                 // Errors here are logged and swallowed so one bad id does not end the rest of the
                 // partial run.
-                ItemExporterBase.SaveItemError(itemResult, (string)null, MessageType.Document, exception);
+                ItemExporterBase.SaveItemError(itemResult, null, MessageType.Document, exception);
             }
             catch (Exception ex)
             {

@@ -22,7 +22,7 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.SqlServer
             // An empty connection string is rejected here, unlike BaseRepository, which accepts
             // it.
             ThrowIf.Argument.IsEmpty(connectionString, nameof(connectionString));
-            ThrowIf.Argument.IsNull((object)retryExecuter, nameof(retryExecuter));
+            ThrowIf.Argument.IsNull(retryExecuter, nameof(retryExecuter));
 
             _connectionString = connectionString ?? throw new ArgumentNullException(nameof(connectionString));
             _retryExecuter = retryExecuter ?? throw new ArgumentNullException(nameof(retryExecuter));

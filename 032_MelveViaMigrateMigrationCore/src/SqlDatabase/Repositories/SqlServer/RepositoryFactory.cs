@@ -12,7 +12,7 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.SqlServer
 
         public IAuthDataRepository BuildAuthDataRepository(string sqlConnectionString, string key)
         {
-            ThrowIf.Argument.IsNull((object)sqlConnectionString, nameof(sqlConnectionString));
+            ThrowIf.Argument.IsNull(sqlConnectionString, nameof(sqlConnectionString));
             // An empty key is rejected here, while the repository constructor itself only rejects
             // null.
             ThrowIf.Argument.IsEmpty(key, nameof(key));
@@ -28,7 +28,7 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.SqlServer
 
         public ITotalStatisticsRepository BuildTotalStatisticsRepository(string sqlConnectionString)
         {
-            ThrowIf.Argument.IsNull((object)sqlConnectionString, nameof(sqlConnectionString));
+            ThrowIf.Argument.IsNull(sqlConnectionString, nameof(sqlConnectionString));
             return new TotalStatisticsRepository(sqlConnectionString, new RetryExecuterBase());
         }
 
