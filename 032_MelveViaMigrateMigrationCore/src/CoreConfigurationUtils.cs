@@ -19,8 +19,7 @@ namespace MelveVia.Migrate.Migration.Core
         {
             // The copy is a JSON round trip, so only members Newtonsoft.Json serialises carry
             // over; anything it skips comes back with its default value.
-            var confCopy = JsonConvert.DeserializeObject<Configuration>(JsonConvert.SerializeObject(configuration));
-            return confCopy;
+            return JsonConvert.DeserializeObject<Configuration>(JsonConvert.SerializeObject(configuration));
         }
 
         public static Configuration CopyConfigurationForCloudStorage(Configuration configuration)

@@ -147,8 +147,7 @@ public static class DropboxDatabaseHelper
             }
         };
 
-        var items = dbAccess.GetObjects<InternalDropboxItem>(constraints);
-        return items;
+        return dbAccess.GetObjects<InternalDropboxItem>(constraints);
     }
 
     /// <summary>

@@ -200,8 +200,7 @@ namespace MelveVia.Migrate.Migration.Core
             var iCalendarString = iCalendarSerializer.SerializeToString(iCalendar);
             // The text is encoded as UTF-8, matching the encoding SetAttachmentsFromStream uses
             // when reading.
-            var iCalendarAsByteArray = Encoding.UTF8.GetBytes(iCalendarString);
-            return iCalendarAsByteArray;
+            return Encoding.UTF8.GetBytes(iCalendarString);
         }
 
         private void SetAlarms(InternalAppointment appointment, Event appointmentICal)

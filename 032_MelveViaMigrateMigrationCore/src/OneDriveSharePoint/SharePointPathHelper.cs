@@ -46,8 +46,7 @@ namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint
                 port = ":" + uri.Port;
             }
 
-            var method = uri.Scheme + @"://" + uri.Host + port;
-            return method;
+            return uri.Scheme + @"://" + uri.Host + port;
         }
 
         /// <summary>
@@ -60,8 +59,7 @@ namespace MelveVia.Migrate.Migration.Core.OneDriveSharePoint
             // Joins base URL, configured server-relative URL, a slash and the path with its outer
             // slashes trimmed. With a null config and a non-null path, GetBaseUrl gets null and
             // throws.
-            var result = GetBaseUrl(oneDriveConfig?.AuthenticateUrl) + oneDriveConfig?.ServerRelativeUrl + @"/" + path?.Trim('/');
-            return result;
+            return GetBaseUrl(oneDriveConfig?.AuthenticateUrl) + oneDriveConfig?.ServerRelativeUrl + @"/" + path?.Trim('/');
         }
     }
 }

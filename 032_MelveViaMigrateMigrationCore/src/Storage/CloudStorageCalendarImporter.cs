@@ -35,8 +35,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage {
 
       _userStatistics.UpdateStatus(CalendarMigrationStatus, MigrationState.InProgress);
 
-      List<InternalCalendar> existingCalendars = GetCalendars();
-      return existingCalendars;
+      return GetCalendars();
     }
 
     /// <summary>

@@ -13,8 +13,7 @@ namespace MelveVia.Migrate.Migration.Core.OAuth.Microsoft
         {
             var tokenManagerFactory = DIProvider.Resolve<IMicrosoftTokenManagerFactory>();
             var microsoftGraphTokenProvider = DIProvider.Resolve<IMicrosoftGraphTokenProvider>();
-            var tokenManager = tokenManagerFactory.CreateTokenManager(configuration, microsoftGraphTokenProvider);
-            return tokenManager;
+            return tokenManagerFactory.CreateTokenManager(configuration, microsoftGraphTokenProvider);
         }
     }
 }
