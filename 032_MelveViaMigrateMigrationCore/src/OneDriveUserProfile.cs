@@ -102,11 +102,11 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public class DirectReports
         {
-            private Metadata2 _metadata;
+            private DirectReportsMetadata _metadata;
             private IList<object> _results;
 
             [JsonProperty("__metadata")]
-            public Metadata2 Metadata { get => _metadata; set => _metadata = value; }
+            public DirectReportsMetadata Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<object> Results { get => _results; set => _results = value; }
@@ -114,11 +114,11 @@ namespace MelveVia.Migrate.Migration.Core
 
         public class ExtendedManagers
         {
-            private Metadata3 _metadata;
+            private ExtendedManagersMetadata _metadata;
             private IList<object> _results;
 
             [JsonProperty("__metadata")]
-            public Metadata3 Metadata { get => _metadata; set => _metadata = value; }
+            public ExtendedManagersMetadata Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<object> Results { get => _results; set => _results = value; }
@@ -130,11 +130,11 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public class ExtendedReports
         {
-            private Metadata4 _metadata;
+            private ExtendedReportsMetadata _metadata;
             private IList<string> _results;
 
             [JsonProperty("__metadata")]
-            public Metadata4 Metadata { get => _metadata; set => _metadata = value; }
+            public ExtendedReportsMetadata Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<string> Results { get => _results; set => _results = value; }
@@ -160,9 +160,10 @@ namespace MelveVia.Migrate.Migration.Core
         }
 
         /// <summary>
-        /// Metadata2 to Metadata6 have the same shape; each is bound to exactly one parent type.
+        /// The metadata types of DirectReports, ExtendedManagers, ExtendedReports, Peers and Result
+        /// have the same shape; each is bound to exactly one parent type.
         /// </summary>
-        public class Metadata2
+        public class DirectReportsMetadata
         {
             private string _type;
 
@@ -170,7 +171,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class Metadata3
+        public class ExtendedManagersMetadata
         {
             private string _type;
 
@@ -178,7 +179,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class Metadata4
+        public class ExtendedReportsMetadata
         {
             private string _type;
 
@@ -186,7 +187,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class Metadata5
+        public class PeersMetadata
         {
             private string _type;
 
@@ -194,7 +195,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class Metadata6
+        public class ResultMetadata
         {
             private string _type;
 
@@ -204,11 +205,11 @@ namespace MelveVia.Migrate.Migration.Core
 
         public class Peers
         {
-            private Metadata5 _metadata;
+            private PeersMetadata _metadata;
             private IList<object> _results;
 
             [JsonProperty("__metadata")]
-            public Metadata5 Metadata { get => _metadata; set => _metadata = value; }
+            public PeersMetadata Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<object> Results { get => _results; set => _results = value; }
@@ -221,12 +222,12 @@ namespace MelveVia.Migrate.Migration.Core
         public class Result
         {
             private string _key;
-            private Metadata6 _metadata;
+            private ResultMetadata _metadata;
             private string _value;
             private string _valueType;
 
             [JsonProperty("__metadata")]
-            public Metadata6 Metadata { get => _metadata; set => _metadata = value; }
+            public ResultMetadata Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("Key")]
             public string Key { get => _key; set => _key = value; }
