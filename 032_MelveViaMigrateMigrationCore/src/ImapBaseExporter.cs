@@ -414,7 +414,7 @@ namespace MelveVia.Migrate.Migration.Core
                     {
                         // An item processed earlier is still counted as a success, with code 201
                         // in its result.
-                        itemResult.Code = 201;
+                        itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                         itemResult.Reason = "Item already processed";
                     }
 

@@ -1261,7 +1261,7 @@ namespace MelveVia.Migrate.Migration.Core
                     _log.Debug("Message attachment complete");
                     _userStatistics.IncrementSizeExported(pureBytes.Length);
 
-                    ItemResult.SaveDocumentExportResult(_configuration, statistics, id, _userId, "File Attachment Migration Success: " + attachmentFileName, null, 200);
+                    ItemResult.SaveDocumentExportResult(_configuration, statistics, id, _userId, "File Attachment Migration Success: " + attachmentFileName, null, ItemResult.RESULT_SUCCESS);
                 }
                 else
                 {

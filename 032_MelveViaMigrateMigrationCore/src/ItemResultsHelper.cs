@@ -76,7 +76,7 @@ namespace MelveVia.Migrate.Migration.Core
                 var deleteRecord = false;
                 bool? success = null;
 
-                if (result.Code == 201 || result.Code == 200)
+                if (result.Code == ItemResult.RESULT_SUCCESS_EXISTS || result.Code == ItemResult.RESULT_SUCCESS)
                 {
                     // Only successful items leave the pending store; failures and retries stay so
                     // they can be processed again.
@@ -337,7 +337,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public static bool ShouldCountMailImport(MigrationJobType? jobType, int resultCode)
         {
-            return jobType != MigrationJobType.CoopRestore || resultCode != 201;
+            return jobType != MigrationJobType.CoopRestore || resultCode != ItemResult.RESULT_SUCCESS_EXISTS;
         }
 
         /// <summary>
@@ -345,7 +345,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public static bool ShouldCountFolderImport(int resultCode)
         {
-            return resultCode == 200;
+            return resultCode == ItemResult.RESULT_SUCCESS;
         }
 
         /// <summary>
@@ -353,7 +353,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public static bool ShouldCountFolderImportFailure(int resultCode)
         {
-            return resultCode != 200 && resultCode != 201;
+            return resultCode != ItemResult.RESULT_SUCCESS && resultCode != ItemResult.RESULT_SUCCESS_EXISTS;
         }
 
         /// <summary>

@@ -140,7 +140,7 @@ namespace MelveVia.Migrate.Migration.Core
                                 {
                                     conversationStringBuilder.AppendWindowsEndOfLine(GetPost(chatMessage, attachmentsStringBuilder.ToString()));
                                 }
-                                ItemResult.SaveChatMessageImportResult(configuration, userStatistics, chatMessage.Id, importUserName, "Success", null, 200);
+                                ItemResult.SaveChatMessageImportResult(configuration, userStatistics, chatMessage.Id, importUserName, "Success", null, ItemResult.RESULT_SUCCESS);
                             }
                             else
                             {
@@ -150,7 +150,7 @@ namespace MelveVia.Migrate.Migration.Core
                         catch (Exception e)
                         {
                             logger.Error(e, "However we will continue with other conversations. Error : {0}", e.Message);
-                            ItemResult.SaveChatMessageImportResult(configuration, userStatistics, chatMessage.Id, importUserName, "Error", e, 500);
+                            ItemResult.SaveChatMessageImportResult(configuration, userStatistics, chatMessage.Id, importUserName, "Error", e, ItemResult.RESULT_FAILURE);
                         }
                         finally
                         {

@@ -39,14 +39,14 @@ namespace MelveVia.Migrate.Migration.Core.Groups
                 itemId = string.IsNullOrEmpty(group.Id) ? itemId : group.Id;
                 group.ImportId = user.ImportName;
                 monitor?.ProcessGroup(group, statistics);
-                ItemResult.SaveGroupExportResult(_configuration, statistics, itemId, user.ImportName, $"Group {group.Name}", null, 200);
+                ItemResult.SaveGroupExportResult(_configuration, statistics, itemId, user.ImportName, $"Group {group.Name}", null, ItemResult.RESULT_SUCCESS);
                 statistics.GroupExportSuccess++;
             }
             catch (Exception ex)
             {
                 Logger.Warn(ex, "Exporting group {0} failed: {1}", user.ExportName, ex.Message);
                 statistics.GroupExportFailure++;
-                ItemResult.SaveGroupExportResult(_configuration, statistics, itemId, user.ImportName, $"Group {user.ExportName}", ex, 500);
+                ItemResult.SaveGroupExportResult(_configuration, statistics, itemId, user.ImportName, $"Group {user.ExportName}", ex, ItemResult.RESULT_FAILURE);
             }
         }
     }

@@ -165,7 +165,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage {
         _log.Warn("Unable to complete export: {0}, {1}", entry.Id, ex.Message);
 
         lock (_saveResultsLock) {
-          ItemResult.SaveCalendarExportResult(_configuration, _userStatistics, entry.Id, _userId, entry.Id, ex, 500);
+          ItemResult.SaveCalendarExportResult(_configuration, _userStatistics, entry.Id, _userId, entry.Id, ex, ItemResult.RESULT_FAILURE);
         }
       }
     }

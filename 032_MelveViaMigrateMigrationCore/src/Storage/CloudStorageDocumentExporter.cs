@@ -297,7 +297,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             {
                 lock (_statisticsLock)
                 {
-                    ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, documentId, _importUserId, el.azs(266210063), ex, 500, null, isFolder);
+                    ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, documentId, _importUserId, el.azs(266210063), ex, ItemResult.RESULT_FAILURE, null, isFolder);
                 }
                 return;
             }
