@@ -33,16 +33,16 @@ namespace MelveVia.Migrate.Migration.Core
         {
             messageId = null;
             folderId = null;
-            bool flag;
+            bool hasEntries;
             if (keyValuePairs != null)
             {
-                flag = keyValuePairs.Any();
+                hasEntries = keyValuePairs.Any();
             }
             else
             {
-                flag = false;
+                hasEntries = false;
             }
-            if (!flag)
+            if (!hasEntries)
             {
                 return false;
             }
@@ -81,16 +81,16 @@ namespace MelveVia.Migrate.Migration.Core
             Dictionary<string, string> keyValuePairs
         )
         {
-            bool flag;
+            bool hasEntries;
             if (keyValuePairs != null)
             {
-                flag = keyValuePairs.Any();
+                hasEntries = keyValuePairs.Any();
             }
             else
             {
-                flag = false;
+                hasEntries = false;
             }
-            if (!flag)
+            if (!hasEntries)
             {
                 return null;
             }
@@ -108,18 +108,18 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 return null;
             }
-            Guid empty = Guid.Empty;
+            Guid uniqueId = Guid.Empty;
             if (!isSharePointOnPremise && !Guid.TryParse(
                 keyValuePairs[el.azs(266284215)],
-                out empty
+                out uniqueId
             ))
             {
                 return null;
             }
-            int num = 0;
+            int listItemId = 0;
             if (
                 isSharePointOnPremise
-                && !int.TryParse(keyValuePairs[el.azs(266284215)], out num)
+                && !int.TryParse(keyValuePairs[el.azs(266284215)], out listItemId)
             )
             {
                 return null;
@@ -127,11 +127,11 @@ namespace MelveVia.Migrate.Migration.Core
             O365FailedDocumentItem failedDocumentItem = new O365FailedDocumentItem();
             if (isSharePointOnPremise)
             {
-                failedDocumentItem.DocumentListItemId = num;
+                failedDocumentItem.DocumentListItemId = listItemId;
             }
             else
             {
-                failedDocumentItem.DocumentUniqueId = empty;
+                failedDocumentItem.DocumentUniqueId = uniqueId;
             }
             failedDocumentItem.LibraryId = keyValuePairs[el.azs(266325179)];
             if (!string.IsNullOrEmpty(keyValuePairs[el.azs(266325163)]))
