@@ -26,14 +26,13 @@ public static partial class AppointmentFilter
     public static bool CheckAttachmentExtensionFiltered(Configuration configuration, string id,
         string fileName)
     {
-        var name = fileName;
         // Both sides go through Path.GetExtension, so entries may be written as ".exe" or as full
         // file names.
-        var flag = configuration.ExcludeAppointmentAttachmentExtensions.Any(c =>
-            string.Equals(Path.GetExtension(c), Path.GetExtension(name), StringComparison.OrdinalIgnoreCase));
-        if (flag)
-            _logger.Debug("Item {0} attachment name {1} extension {2} has been filtered", id, name,
-                Path.GetExtension(name));
-        return flag;
+        var filtered = configuration.ExcludeAppointmentAttachmentExtensions.Any(c =>
+            string.Equals(Path.GetExtension(c), Path.GetExtension(fileName), StringComparison.OrdinalIgnoreCase));
+        if (filtered)
+            _logger.Debug("Item {0} attachment name {1} extension {2} has been filtered", id, fileName,
+                Path.GetExtension(fileName));
+        return filtered;
     }
 }
