@@ -106,7 +106,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 }
                 // Errors here are logged and swallowed so one bad id does not end the rest of the
                 // partial run.
-                ItemExporterBase.SaveItemError(itemResult, (string)null, MessageType.Document, exception);
+                ItemExporterBase.SaveItemError(itemResult, null, MessageType.Document, exception);
             }
             catch (Exception ex)
             {
@@ -297,7 +297,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             {
                 lock (_statisticsLock)
                 {
-                    ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, documentId, _importUserId, el.azs(266210063), ex, 500, null, isFolder);
+                    ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, documentId, _importUserId, el.azs(266210063), ex, ItemResult.RESULT_FAILURE, null, isFolder);
                 }
                 return;
             }
