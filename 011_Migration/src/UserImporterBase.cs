@@ -18,7 +18,7 @@ internal abstract class UserImporterBase : IDisposable
     private static readonly Logger Logger = LogManager.GetLogger(nameof(UserImporterBase));
 
     /// <summary>The format a Google editor file is exported to.</summary>
-    internal static readonly Dictionary<string, string> brp = new()
+    internal static readonly Dictionary<string, string> ExportMimeTypes = new()
     {
         { "application/vnd.google-apps.document", "application/vnd.openxmlformats-officedocument.wordprocessingml.document" },
         { "application/vnd.google-apps.spreadsheet", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" },
@@ -32,7 +32,7 @@ internal abstract class UserImporterBase : IDisposable
     protected string _userId;
 
     /// <summary>True when the Drive is read for export, false when written to.</summary>
-    protected readonly bool bro;
+    protected readonly bool _isExport;
 
     /// <summary>The address the Drive is accessed as.</summary>
     protected string _email;
@@ -46,7 +46,7 @@ internal abstract class UserImporterBase : IDisposable
         _configuration = configuration;
         _user = user;
         _userId = user?.ImportName;
-        bro = export;
+        _isExport = export;
     }
 
     /// <summary>
@@ -73,7 +73,7 @@ internal abstract class UserImporterBase : IDisposable
         }
 
         return new GoogleDriveLockManager(_configuration, _serviceFactory ?? new GoogleServiceFactory(_configuration), addresses,
-            _userId, _user?.ObjectType == UserType.SharedDrive, new GoogleUserDriveChecker(_configuration, bro));
+            _userId, _user?.ObjectType == UserType.SharedDrive, new GoogleUserDriveChecker(_configuration, _isExport));
     }
 
     /// <summary>

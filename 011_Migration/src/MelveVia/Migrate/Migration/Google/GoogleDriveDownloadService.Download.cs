@@ -10,9 +10,8 @@ using Google.GData.Client;
 
 namespace MelveVia.Migrate.Migration.Google;
 
-// The download half of the Drive download service (the obfuscated member byo of the recovered
-// file). It was not among the recovered files and is written here from GetDocumentStream, which
-// resolves the download location and the access token before calling it.
+// The download half of the Drive download service. GetDocumentStream calls it once it has
+// resolved the download location and the access token.
 internal sealed partial class GoogleDriveDownloadService
 {
 	/// <summary>
@@ -22,7 +21,7 @@ internal sealed partial class GoogleDriveDownloadService
 	/// file's, so a mismatch is then only logged. A failure is retried up to GMailRetryCount
 	/// times, renewing the token after a 401.
 	/// </summary>
-	private Stream byo(InternalDocument document, long byteRangeStart, long byteRangeEnd, int retryCount, string tempPath, DisposableStreamGetterOptions options)
+	private Stream DownloadDocumentStream(InternalDocument document, long byteRangeStart, long byteRangeEnd, int retryCount, string tempPath, DisposableStreamGetterOptions options)
 	{
 		var isRange = byteRangeEnd > 0 && byteRangeEnd >= byteRangeStart;
 		try
@@ -65,7 +64,7 @@ internal sealed partial class GoogleDriveDownloadService
 				OAuthUtil.GetServiceAccountAccessToken(oauthParameters, tokenHelper.OAuth2TokenIssued);
 			}
 
-			return byo(document, byteRangeStart, byteRangeEnd, retryCount + 1, tempPath, options);
+			return DownloadDocumentStream(document, byteRangeStart, byteRangeEnd, retryCount + 1, tempPath, options);
 		}
 	}
 }

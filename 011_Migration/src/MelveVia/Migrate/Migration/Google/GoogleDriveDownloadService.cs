@@ -86,9 +86,9 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	private static string GetRevisionExportLink(Revision revision)
 	{
 		string text = string.Empty;
-		// The export format is looked up in UserImporterBase.brp by MIME type; an unlisted native
+		// The export format is looked up in UserImporterBase.ExportMimeTypes by MIME type; an unlisted native
 		// type throws KeyNotFoundException here rather than returning empty.
-		if (revision.ExportLinks != null && revision.ExportLinks.TryGetValue(UserImporterBase.brp[revision.MimeType], out var value))
+		if (revision.ExportLinks != null && revision.ExportLinks.TryGetValue(UserImporterBase.ExportMimeTypes[revision.MimeType], out var value))
 		{
 			text = value;
 		}
@@ -132,7 +132,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	private static string GetFileExportLink(File file)
 	{
 		string result = string.Empty;
-		if (file.ExportLinks != null && file.ExportLinks.TryGetValue(UserImporterBase.brp[file.MimeType], out var value))
+		if (file.ExportLinks != null && file.ExportLinks.TryGetValue(UserImporterBase.ExportMimeTypes[file.MimeType], out var value))
 		{
 			result = value;
 		}
@@ -221,7 +221,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				GoogleTokenHelper googleTokenHelper = new GoogleTokenHelper(_configuration, isBackup ? Direction.Backup : Direction.Import);
 				OAuthUtil.GetServiceAccountAccessToken(oauthParameters, googleTokenHelper.OAuth2TokenIssued);
 			}
-			stream = byo(document, byteRangeStart, byteRangeEnd, retryCount, tempPath, options);
+			stream = DownloadDocumentStream(document, byteRangeStart, byteRangeEnd, retryCount, tempPath, options);
 		}
 		// Size stats are recorded under the placeholder id "temp" for every stream, forms
 		// included.

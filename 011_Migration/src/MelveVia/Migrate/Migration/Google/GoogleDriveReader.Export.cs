@@ -23,7 +23,7 @@ internal partial class GoogleDriveReader
     private const string FolderMimeType = "application/vnd.google-apps.folder";
 
     /// <summary>Suffix of a Google editor file's exported copy, for files without an original name.</summary>
-    private static readonly Dictionary<string, string> brq = new()
+    private static readonly Dictionary<string, string> ExportedFileSuffixes = new()
     {
         { "application/vnd.google-apps.document", ".docx" },
         { "application/vnd.google-apps.spreadsheet", ".xlsx" },
@@ -33,7 +33,7 @@ internal partial class GoogleDriveReader
     };
 
     /// <summary>Types that carry no comments of their own.</summary>
-    private static readonly HashSet<string> brr = new()
+    private static readonly HashSet<string> MimeTypesWithoutComments = new()
     {
         FolderMimeType,
         "application/vnd.google-apps.shortcut",
@@ -43,64 +43,64 @@ internal partial class GoogleDriveReader
         "application/vnd.google-apps.script",
     };
 
-    private IUserStatistics bqq;
-    private GoogleAdminService bqr;
-    private GoogleUserDriveChecker bqs;
-    private GoogleDriveAclReader bqt;
-    private DriveService bqu;
-    private GoogleServiceFactory bqv;
-    private IGoogleDriveServiceWrapper bqx;
+    private IUserStatistics _userStatistics;
+    private GoogleAdminService _adminService;
+    private GoogleUserDriveChecker _userDriveChecker;
+    private GoogleDriveAclReader _driveAclReader;
+    private DriveService _accountDriveService;
+    private GoogleServiceFactory _googleServiceFactory;
+    private IGoogleDriveServiceWrapper _driveServiceWrapper;
     private ISharedDriveResolver _sharedDriveResolver;
     private SqliteBackedDictionary<string> _sharedWithMeFolderIds;
 
     /// <summary>The source user ids by address and the addresses by id, as the admin service caches them.</summary>
-    private Dictionary<string, string> bqz = new(StringComparer.OrdinalIgnoreCase);
-    private Dictionary<string, string> brc = new(StringComparer.OrdinalIgnoreCase);
+    private Dictionary<string, string> _userIdsByEmail = new(StringComparer.OrdinalIgnoreCase);
+    private Dictionary<string, string> _emailsByUserId = new(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>The source's domains, and the addresses of its active and suspended users by display name.</summary>
-    private HashSet<string> bra = new(StringComparer.OrdinalIgnoreCase);
-    private Dictionary<string, string> brd;
-    private Dictionary<string, string> bre;
+    private HashSet<string> _sourceDomains = new(StringComparer.OrdinalIgnoreCase);
+    private Dictionary<string, string> _activeUserEmailsByDisplayName;
+    private Dictionary<string, string> _suspendedUserEmailsByDisplayName;
 
     /// <summary>The migrating account (user, or shared drive organizer) and whether a shared drive is exported.</summary>
-    private string brf;
-    private bool brg;
+    private string _accountEmail;
+    private bool _isSharedDrive;
 
     /// <summary>The folder the scan starts at: "root", a documents path or the shared drive.</summary>
-    private string brh;
+    private string _scanRootFolder;
 
     /// <summary>Child folders by parent id ("" for orphaned roots), folder paths by id, and the folders found.</summary>
-    private readonly Dictionary<string, List<File>> bqk = new();
-    private readonly Dictionary<string, string> bqo = new();
-    private readonly Dictionary<string, string> bql = new();
+    private readonly Dictionary<string, List<File>> _childFoldersByParentId = new();
+    private readonly Dictionary<string, string> _folderPathsById = new();
+    private readonly Dictionary<string, string> _knownFolders = new();
     private readonly object _folderTreeLock = new();
 
     /// <summary>Orphaned folders (their parent is out of reach) by id.</summary>
-    private readonly Dictionary<string, OrphanedFolderData> brm = new();
+    private readonly Dictionary<string, OrphanedFolderData> _orphanedFolders = new();
 
-    private ISharedDriveResolver bqy => _sharedDriveResolver ??= DIProvider.Resolve<ISharedDriveResolver>();
+    private ISharedDriveResolver SharedDriveLookup => _sharedDriveResolver ??= DIProvider.Resolve<ISharedDriveResolver>();
 
     /// <summary>Folders shared with the user by an owner this migration recognises.</summary>
-    private SqliteBackedDictionary<string> bqp => _sharedWithMeFolderIds ??= new SqliteBackedDictionary<string>(_configuration, true);
+    private SqliteBackedDictionary<string> SharedWithMeFolderIds => _sharedWithMeFolderIds ??= new SqliteBackedDictionary<string>(_configuration, true);
 
     /// <summary>Orphaned items are kept, under the orphaned documents root.</summary>
-    private bool brn => _configuration.GoogleMigrateOrphanedFolders;
+    private bool MigrateOrphanedFolders => _configuration.GoogleMigrateOrphanedFolders;
 
-    protected IUserStatistics _stats => bqq;
+    protected IUserStatistics _stats => _userStatistics;
 
-    protected DriveService _driveService => bqu;
+    protected DriveService _driveService => _accountDriveService;
 
-    protected bool _isGroupFolderUser => brg;
+    protected bool _isGroupFolderUser => _isSharedDrive;
 
     protected string _rootResourceFolder
     {
-        get => brh;
-        set => brh = value;
+        get => _scanRootFolder;
+        set => _scanRootFolder = value;
     }
 
     internal void ManageGoogleFiles()
     {
-        Log.Debug("Exporting Drive items of {UserExportName} as {UserEmail}", _user.ExportName, brf);
+        Log.Debug("Exporting Drive items of {UserExportName} as {UserEmail}", _user.ExportName, _accountEmail);
         ExportDocuments();
     }
 
@@ -108,19 +108,19 @@ internal partial class GoogleDriveReader
     /// Loads the source's domains and users: the domains make ACLs internal or external, the users
     /// resolve comment authors and shared drive organizers.
     /// </summary>
-    private void brw()
+    private void LoadSourceDomainsAndUsers()
     {
-        bqr ??= GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GoogleExportDomain, _configuration.GoogleExportAdminName, true);
-        bra = new HashSet<string>(bqr.GetCachedDomains(_userId) ?? new HashSet<string>(), StringComparer.OrdinalIgnoreCase);
-        bqr.LoadCachedUsers(_userId, out bqz, out brc, null, true);
+        _adminService ??= GoogleAdminServiceFactory.GetAdminService(_configuration, _configuration.GoogleExportDomain, _configuration.GoogleExportAdminName, true);
+        _sourceDomains = new HashSet<string>(_adminService.GetCachedDomains(_userId) ?? new HashSet<string>(), StringComparer.OrdinalIgnoreCase);
+        _adminService.LoadCachedUsers(_userId, out _userIdsByEmail, out _emailsByUserId, null, true);
 
         if (_configuration.GoogleExportDriveFileComments)
         {
-            brd = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            bre = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            foreach (var user in bqr.GetUserList())
+            _activeUserEmailsByDisplayName = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            _suspendedUserEmailsByDisplayName = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var user in _adminService.GetUserList())
             {
-                var names = user.IsSuspended ? bre : brd;
+                var names = user.IsSuspended ? _suspendedUserEmailsByDisplayName : _activeUserEmailsByDisplayName;
                 var displayName = $"{user.GivenName} {user.FamilyName}".Trim();
                 if (!string.IsNullOrEmpty(displayName) && !names.ContainsKey(displayName))
                 {
@@ -133,17 +133,17 @@ internal partial class GoogleDriveReader
     /// <summary>
     /// Records a folder under its parent: its path, and the parent's list of child folders.
     /// </summary>
-    private void bsj(string parentId, string parentPath, File folder)
+    private void RecordFolder(string parentId, string parentPath, File folder)
     {
         lock (_folderTreeLock)
         {
             var path = string.IsNullOrEmpty(parentPath) ? folder.Title : parentPath + "/" + folder.Title;
-            bqo[folder.Id] = path;
-            bql[folder.Id] = path;
-            if (!bqk.TryGetValue(parentId ?? string.Empty, out var children))
+            _folderPathsById[folder.Id] = path;
+            _knownFolders[folder.Id] = path;
+            if (!_childFoldersByParentId.TryGetValue(parentId ?? string.Empty, out var children))
             {
                 children = new List<File>();
-                bqk[parentId ?? string.Empty] = children;
+                _childFoldersByParentId[parentId ?? string.Empty] = children;
             }
 
             if (children.All(child => child.Id != folder.Id))
@@ -154,9 +154,9 @@ internal partial class GoogleDriveReader
     }
 
     /// <summary>
-    /// Walks the folders below a root, level by level, recording each one with bsj.
+    /// Walks the folders below a root, level by level, recording each one with RecordFolder.
     /// </summary>
-    private void bsi(string rootId, string rootPath, bool recursive, bool sharedDrive, string driveId)
+    private void ScanFolderTree(string rootId, string rootPath, bool recursive, bool sharedDrive, string driveId)
     {
         var pending = new Queue<(string Id, string Path)>();
         pending.Enqueue((rootId, rootPath));
@@ -170,10 +170,10 @@ internal partial class GoogleDriveReader
                     continue;
                 }
 
-                bsj(parentId, parentPath, folder);
+                RecordFolder(parentId, parentPath, folder);
                 if (recursive)
                 {
-                    pending.Enqueue((folder.Id, bqo[folder.Id]));
+                    pending.Enqueue((folder.Id, _folderPathsById[folder.Id]));
                 }
             }
         }
@@ -183,33 +183,33 @@ internal partial class GoogleDriveReader
     /// Finds the user's folders whose parent the user cannot reach: each becomes an orphaned root
     /// (under the "" parent) and its subtree is scanned like the main tree.
     /// </summary>
-    private void bsc(string ownerEmail, bool recursive)
+    private void ScanOrphanedFolders(string ownerEmail, bool recursive)
     {
         var query = $"'{ownerEmail}' in owners";
         foreach (var folder in ListFolders(query, false, null))
         {
-            if (bql.ContainsKey(folder.Id) || IsExcludedFolderForScan(folder))
+            if (_knownFolders.ContainsKey(folder.Id) || IsExcludedFolderForScan(folder))
             {
                 continue;
             }
 
-            var reachableParent = folder.Parents?.Any(parent => bsr(parent) || bql.ContainsKey(parent.Id)) == true;
+            var reachableParent = folder.Parents?.Any(parent => IsRootParent(parent) || _knownFolders.ContainsKey(parent.Id)) == true;
             if (reachableParent)
             {
                 continue;
             }
 
-            brm[folder.Id] = new OrphanedFolderData
+            _orphanedFolders[folder.Id] = new OrphanedFolderData
             {
                 IsAuthenticatedUser = DocumentOrphanedUtils.IsAuthenticatedUserAnOwner(folder.Owners),
                 FolderName = folder.Title,
                 ParentId = string.Empty
             };
-            bsj(string.Empty, string.Empty, folder);
-            bsi(folder.Id, folder.Title, recursive, false, null);
-            foreach (var child in bqk.TryGetValue(folder.Id, out var children) ? children : new List<File>())
+            RecordFolder(string.Empty, string.Empty, folder);
+            ScanFolderTree(folder.Id, folder.Title, recursive, false, null);
+            foreach (var child in _childFoldersByParentId.TryGetValue(folder.Id, out var children) ? children : new List<File>())
             {
-                brm[child.Id] = new OrphanedFolderData
+                _orphanedFolders[child.Id] = new OrphanedFolderData
                 {
                     IsAuthenticatedUser = DocumentOrphanedUtils.IsAuthenticatedUserAnOwner(child.Owners),
                     FolderName = child.Title,
@@ -222,7 +222,7 @@ internal partial class GoogleDriveReader
     private List<File> ListFolders(string condition, bool sharedDrive, string driveId)
     {
         var result = new List<File>();
-        var request = bqu.Files.List();
+        var request = _accountDriveService.Files.List();
         request.MaxResults = _configuration.ExportGoogleDriveMaxItems;
         request.Q = $"mimeType = '{FolderMimeType}' and trashed = false and {condition}";
         request.Fields = "items(id,title,mimeType,owners/isAuthenticatedUser,owners/emailAddress,parents(id,isRoot),labels,driveId,createdDate,modifiedDate,shortcutDetails,capabilities(canDownload)),nextPageToken";
@@ -265,33 +265,33 @@ internal partial class GoogleDriveReader
     }
 
     /// <summary>A parent that is the drive's root: never exported as a folder of its own.</summary>
-    private bool bsr(ParentReference parent)
+    private bool IsRootParent(ParentReference parent)
     {
         return parent == null
                || parent.IsRoot == true
                || string.Equals(parent.Id, "root", StringComparison.Ordinal)
-               || (brg && !string.IsNullOrEmpty(brh) && string.Equals(parent.Id, brh, StringComparison.Ordinal));
+               || (_isSharedDrive && !string.IsNullOrEmpty(_scanRootFolder) && string.Equals(parent.Id, _scanRootFolder, StringComparison.Ordinal));
     }
 
     /// <summary>A file whose parents are all in the scanned tree (or the root) needs no parent exported for it.</summary>
-    private bool bsb(File file)
+    private bool AreParentsKnown(File file)
     {
-        return file.Parents == null || file.Parents.Count == 0 || file.Parents.All(parent => bsr(parent) || bql.ContainsKey(parent.Id));
+        return file.Parents == null || file.Parents.Count == 0 || file.Parents.All(parent => IsRootParent(parent) || _knownFolders.ContainsKey(parent.Id));
     }
 
-    private static bool bsk(File file)
+    private static bool IsTrashed(File file)
     {
         return file.Labels?.Trashed == true || file.ExplicitlyTrashed == true;
     }
 
-    private static string bto(File file)
+    private static string GetFirstOwnerEmail(File file)
     {
         return file.Owners?.FirstOrDefault(owner => !string.IsNullOrEmpty(owner.EmailAddress))?.EmailAddress;
     }
 
-    private IList<Revision> bth(string fileId)
+    private IList<Revision> GetRevisions(string fileId)
     {
-        var request = bqu.Revisions.List(fileId);
+        var request = _accountDriveService.Revisions.List(fileId);
         var revisions = request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.NotFound }, ReturnBehaviour.Null);
         return revisions?.Items ?? new List<Revision>();
     }
@@ -300,7 +300,7 @@ internal partial class GoogleDriveReader
     /// Records the members of the shared drive being exported, so that the import gives the
     /// destination drive the same members.
     /// </summary>
-    private void dct(IList<Permission> levelPermissions)
+    private void SaveSharedDriveMembers(IList<Permission> levelPermissions)
     {
         var members = new InternalTeamDriveMembers(_configuration, _user.ImportName)
         {
@@ -317,7 +317,7 @@ internal partial class GoogleDriveReader
     /// <summary>
     /// Queues an older version of a file as a document of its own, under the version's id.
     /// </summary>
-    private void ddi(InternalDocument document, FileVersionExport version, string versionId, bool ignoreErrors)
+    private void QueueFileVersion(InternalDocument document, FileVersionExport version, string versionId, bool ignoreErrors)
     {
         try
         {
@@ -333,7 +333,7 @@ internal partial class GoogleDriveReader
             versionDocument.LastModified = version.Created;
             versionDocument.LastModifiedBy = version.CreatedBy;
             versionDocument.Save();
-            ImportMonitor?.CheckImport(versionId, version.Size, bqq, MessageType.InternalDocumentVersion);
+            ImportMonitor?.CheckImport(versionId, version.Size, _userStatistics, MessageType.InternalDocumentVersion);
         }
         catch (Exception ex) when (ignoreErrors)
         {
@@ -346,7 +346,7 @@ internal partial class GoogleDriveReader
     /// folder path, ACLs, comments, versions) is saved and handed to the import monitor. False when
     /// the item is skipped or fails; a failure is recorded as a failed item.
     /// </summary>
-    private bool ddg(File file, bool isFolder, string contentHash)
+    private bool ExportDriveItem(File file, bool isFolder, string contentHash)
     {
         if (file == null)
         {
@@ -373,7 +373,7 @@ internal partial class GoogleDriveReader
             }
 
             string aclOwner = null;
-            document.AclList = GetAclList(file, ref aclOwner, brg) ?? new List<AclItem>();
+            document.AclList = GetAclList(file, ref aclOwner, _isSharedDrive) ?? new List<AclItem>();
             if (_configuration.GoogleExcludeExternalPermissions)
             {
                 RemoveExternalAcls(document);
@@ -384,16 +384,16 @@ internal partial class GoogleDriveReader
                 RemoveExcludedDomainAcls(document);
             }
 
-            document.Comments = isFolder ? new List<DocumentComment>() : GetFileComments(document, bqu);
+            document.Comments = isFolder ? new List<DocumentComment>() : GetFileComments(document, _accountDriveService);
             if (!isFolder)
             {
                 GetFileVersions(file, false, document, true);
             }
 
-            if (brn && _orphanedDocumentProcessor != null)
+            if (MigrateOrphanedFolders && _orphanedDocumentProcessor != null)
             {
-                _orphanedDocumentProcessor.CheckAndProcessPossibleOrphanedDocument(document, brm,
-                    new ContainsKeyAdapter<string>(id => bql.ContainsKey(id) || bqp.ContainsKey(id)), _storedIdsProcessed);
+                _orphanedDocumentProcessor.CheckAndProcessPossibleOrphanedDocument(document, _orphanedFolders,
+                    new ContainsKeyAdapter<string>(id => _knownFolders.ContainsKey(id) || SharedWithMeFolderIds.ContainsKey(id)), _storedIdsProcessed);
             }
 
             InternalDocument.SetParentFolderIdsIfTopLevelFolder(_configuration, document.ParentFolders, _user);
@@ -411,7 +411,7 @@ internal partial class GoogleDriveReader
                 document.Save();
             }
 
-            ImportMonitor?.CheckImport(itemId, document.FileSize, bqq, messageType);
+            ImportMonitor?.CheckImport(itemId, document.FileSize, _userStatistics, messageType);
             return true;
         }
         catch (Exception ex)
@@ -427,11 +427,11 @@ internal partial class GoogleDriveReader
             {
                 if (IsLinkParserExport())
                 {
-                    bqq.LinkParserExportFailure++;
+                    _userStatistics.LinkParserExportFailure++;
                 }
                 else
                 {
-                    bqq.DocumentExportFailure++;
+                    _userStatistics.DocumentExportFailure++;
                 }
             }
 
@@ -442,11 +442,11 @@ internal partial class GoogleDriveReader
     private InternalDocument BuildDocument(File file, bool isFolder, string itemId, string contentHash)
     {
         var parents = (file.Parents ?? new List<ParentReference>())
-            .Select(parent => bsr(parent) ? InternalDocument.ROOT_FOLDER : parent.Id)
+            .Select(parent => IsRootParent(parent) ? InternalDocument.ROOT_FOLDER : parent.Id)
             .Distinct()
             .ToList();
         var folderNames = parents
-            .Select(parent => parent == InternalDocument.ROOT_FOLDER ? string.Empty : bqo.TryGetValue(parent, out var path) ? path : string.Empty)
+            .Select(parent => parent == InternalDocument.ROOT_FOLDER ? string.Empty : _folderPathsById.TryGetValue(parent, out var path) ? path : string.Empty)
             .ToList();
         if (folderNames.Count == 0)
         {
@@ -469,16 +469,16 @@ internal partial class GoogleDriveReader
             OriginalUriLocation = file.AlternateLink,
             ParentFolders = parents,
             FolderNames = InternalDocument.SetFolderNames(_configuration, folderNames, _user),
-            OwnerEmail = bto(file) ?? string.Empty,
+            OwnerEmail = GetFirstOwnerEmail(file) ?? string.Empty,
             IsOwnDocument = IsOwnedByAuthenticatedUser(file),
             IsStarred = file.Labels?.Starred == true,
             IsRestricted = file.Labels?.Restricted == true,
-            IsTeamDriveItem = brg,
+            IsTeamDriveItem = _isSharedDrive,
             WritersCanInvite = file.WritersCanShare.GetValueOrDefault(),
             Created = file.CreatedDateDateTimeOffset?.UtcDateTime ?? DateTimeUtility.EpochTime,
             LastModified = file.ModifiedDateDateTimeOffset?.UtcDateTime ?? DateTimeUtility.EpochTime,
             LastModifiedBy = file.LastModifyingUser?.EmailAddress,
-            CreatedBy = bto(file),
+            CreatedBy = GetFirstOwnerEmail(file),
             StreamType = DocumentLocationType.Remote,
             StreamLocation = isFolder ? string.Empty : GoogleDriveDownloadService.GetFileDownloadLocation(file),
             Hash = contentHash,
@@ -487,7 +487,7 @@ internal partial class GoogleDriveReader
             TargetFileMimeType = file.ShortcutDetails?.TargetMimeType,
             InheritedPermissionsDisabled = file.InheritedPermissionsDisabled,
             Version = new FileVersion { Version = file.Version?.ToString(), VersionLabel = file.Version?.ToString() },
-            IsTopLevelFolder = isFolder && bqp.ContainsKey(file.Id),
+            IsTopLevelFolder = isFolder && SharedWithMeFolderIds.ContainsKey(file.Id),
         };
         return document;
     }

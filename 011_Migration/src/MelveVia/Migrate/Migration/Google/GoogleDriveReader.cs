@@ -55,15 +55,15 @@ internal partial class GoogleDriveReader : UserImporterBase
     internal GoogleDriveReader(Configuration configuration, UserConfiguration user, GoogleAdminService adminService, GoogleDriveAclReader aclReader,
         string exportEmail, IUserStatistics statistics, IImportMonitor importMonitor, bool option, IFailedItemManager failedItemManager) : base(configuration, user, option)
     {
-        bqr = adminService;
-        bqs = new GoogleUserDriveChecker(configuration, bro);
-        bqq = statistics;
-        bqt = aclReader;
+        _adminService = adminService;
+        _userDriveChecker = new GoogleUserDriveChecker(configuration, _isExport);
+        _userStatistics = statistics;
+        _driveAclReader = aclReader;
         _userId = user.ImportName;
         _seenItems = new SqliteBackedDictionary<object>(configuration, true);
         ImportMonitor = importMonitor;
         _isGroupGoogleImport = _isGroupGoogleImport = user.ObjectType == UserType.Group && PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport);
-        brg = user.ExportObjectType == UserType.Group;
+        _isSharedDrive = user.ExportObjectType == UserType.Group;
         _failedItemManager = failedItemManager;
         _migrationHistoryManager = DIProvider.Resolve<IMigrationHistoryWorkerManager>();
         _sharedFolderOwnerRecognizer = DIProvider.Resolve<ISharedFolderOwnerRecognizerFactory>().Create(_configuration);
@@ -75,46 +75,46 @@ internal partial class GoogleDriveReader : UserImporterBase
         {
             HasDocumentsPath = true;
         }
-        if (brg)
+        if (_isSharedDrive)
         {
-            brf = _configuration.GoogleExportAdminName;
+            _accountEmail = _configuration.GoogleExportAdminName;
         }
         else if (exportEmail != null)
         {
-            brf = StringUtil.IsValidEmail(exportEmail) ? exportEmail : GoogleAddressUtil.GetEmail(exportEmail, _configuration, Direction.Export);
+            _accountEmail = StringUtil.IsValidEmail(exportEmail) ? exportEmail : GoogleAddressUtil.GetEmail(exportEmail, _configuration, Direction.Export);
         }
         else
         {
-            brf = GoogleAddressUtil.GetEmail(_user, _configuration, Direction.Export);
+            _accountEmail = GoogleAddressUtil.GetEmail(_user, _configuration, Direction.Export);
         }
-        Log.Debug("Resolved case-sensitive email for export user to: {UserEmail}", brf);
-        bqv = new GoogleServiceFactory(_configuration);
-        _isMaasSharedDrive = MigrationModeResolver.IsMaasMigrationMode && brg;
-        InitializeDriveService(bro);
+        Log.Debug("Resolved case-sensitive email for export user to: {UserEmail}", _accountEmail);
+        _googleServiceFactory = new GoogleServiceFactory(_configuration);
+        _isMaasSharedDrive = MigrationModeResolver.IsMaasMigrationMode && _isSharedDrive;
+        InitializeDriveService(_isExport);
     }
 
     private void InitializeDriveService(bool useAdmin)
     {
-        bqu = bqv.Drive(brf, useAdmin);
-        bqx = new GoogleDriveServiceWrapper(bqu, _configuration);
-        _downloadService = new GoogleDriveDownloadService(_configuration, bqu, _user, _userId, brf, useAdmin);
+        _accountDriveService = _googleServiceFactory.Drive(_accountEmail, useAdmin);
+        _driveServiceWrapper = new GoogleDriveServiceWrapper(_accountDriveService, _configuration);
+        _downloadService = new GoogleDriveDownloadService(_configuration, _accountDriveService, _user, _userId, _accountEmail, useAdmin);
         if (ImportMonitor != null)
         {
             ImportMonitor.SourceStreamGetter = _downloadService.CreateSourceStream;
             ImportMonitor.GetRefreshedFileHash = RefreshFileHash;
-            if (brn)
+            if (MigrateOrphanedFolders)
             {
                 var orphanedDocumentProcessorFactory = DIProvider.Resolve<IOrphanedDocumentProcessorFactory>();
                 var documentJsonAccess = DbAccessFactory.Create(_configuration, typeof(InternalDocument), _userId, true);
                 var itemResultAccess = DbAccessFactory.Create(_configuration, typeof(ItemResultExport), _userId, true);
 
-                _orphanedDocumentProcessor = orphanedDocumentProcessorFactory.GetProcessor(_configuration, _user, ImportMonitor, bqq, _userId, documentJsonAccess, itemResultAccess);
+                _orphanedDocumentProcessor = orphanedDocumentProcessorFactory.GetProcessor(_configuration, _user, ImportMonitor, _userStatistics, _userId, documentJsonAccess, itemResultAccess);
             }
 
             if (!string.IsNullOrEmpty(_user.DocumentsDestinationPath))
             {
                 var destinationFolderProcessorFactory = DIProvider.Resolve<IDestinationFolderProcessorFactory>();
-                _destinationFolderProcessor = destinationFolderProcessorFactory.GetProcessor(_configuration, _user, ImportMonitor, bqq);
+                _destinationFolderProcessor = destinationFolderProcessorFactory.GetProcessor(_configuration, _user, ImportMonitor, _userStatistics);
             }
         }
     }
@@ -134,7 +134,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     internal void VerifyConnection(bool checkSharingPolicy)
     {
-        var request = bqu.Files.List();
+        var request = _accountDriveService.Files.List();
         // This requests a single item, which is enough to prove that access works.
         request.MaxResults = 1;
         request.ExecuteWithRetry(_configuration);
@@ -155,8 +155,8 @@ internal partial class GoogleDriveReader : UserImporterBase
             _configuration.GoogleMigrateAllDriveItems = false;
         }
         CheckDriveSharingPolicy();
-        brw();
-        DomainReplacer.SourceDomains.UnionWith(bra);
+        LoadSourceDomainsAndUsers();
+        DomainReplacer.SourceDomains.UnionWith(_sourceDomains);
         Log.Debug("Getting appdata folder Id");
         if (_configuration.IsDeprovisioningArchiveBackup)
         {
@@ -166,16 +166,16 @@ internal partial class GoogleDriveReader : UserImporterBase
         }
         else
         {
-            _appDataFolderId = bqu.Files.Get("appdata").ExecuteWithRetry(_configuration).Id;
+            _appDataFolderId = _accountDriveService.Files.Get("appdata").ExecuteWithRetry(_configuration).Id;
         }
-        if (brg)
+        if (_isSharedDrive)
         {
-            bqq?.UpdateStatus("Locating Shared Drive");
+            _userStatistics?.UpdateStatus("Locating Shared Drive");
             driveId = LocateSharedDrive();
         }
         // The scan root is the documents path if one is set, otherwise the shared drive id for
         // shared drives, and otherwise "root".
-        brh = HasDocumentsPath ? _user.DocumentsPath : brg ? driveId : "root";
+        _scanRootFolder = HasDocumentsPath ? _user.DocumentsPath : _isSharedDrive ? driveId : "root";
         return driveId;
     }
 
@@ -196,15 +196,15 @@ internal partial class GoogleDriveReader : UserImporterBase
     internal virtual void ExportDocuments()
     {
         string driveId = PrepareExport();
-        bqq.UpdateStatus("Scanning Drive Folders");
+        _userStatistics.UpdateStatus("Scanning Drive Folders");
         Log.Debug("Getting Drive folder structure");
-        FolderUtils.ProcessTopLevelFolder(_configuration, ImportMonitor, bqq, _user, DocumentLocationType.Document);
+        FolderUtils.ProcessTopLevelFolder(_configuration, ImportMonitor, _userStatistics, _user, DocumentLocationType.Document);
         string str = string.Empty;
 
         if (HasDocumentsPath)
         {
-            var request = bqu.Files.Get(_user.DocumentsPath);
-            request.SupportsAllDrives = brg;
+            var request = _accountDriveService.Files.Get(_user.DocumentsPath);
+            request.SupportsAllDrives = _isSharedDrive;
             // A 404 becomes null, so a missing folder throws the more specific error below.
             var file = request.ExecuteWithRetry(_configuration, new List<HttpStatusCode> { HttpStatusCode.NotFound }, ReturnBehaviour.Null);
             if (file == null)
@@ -212,14 +212,14 @@ internal partial class GoogleDriveReader : UserImporterBase
                 throw new GoogleExporterException("Unable to locate folder with ID: " + _user.DocumentsPath);
             }
             // A documents path inside a shared drive must belong to the drive being migrated.
-            if (brg && driveId != file.DriveId)
+            if (_isSharedDrive && driveId != file.DriveId)
             {
                 throw new GoogleExporterException("The specified folder is not contained within this Shared Drive");
             }
 
-            if (_configuration.ExportDocumentsPathFolder && bro)
+            if (_configuration.ExportDocumentsPathFolder && _isExport)
             {
-                var driveName = bqy.Resolve(file.Id, bro);
+                var driveName = SharedDriveLookup.Resolve(file.Id, _isExport);
 
                 if (driveName != null)
                 {
@@ -231,39 +231,39 @@ internal partial class GoogleDriveReader : UserImporterBase
                     str = file.Title;
                 }
 
-                brh = file.Id;
-                bsj("root", string.Empty, file);
-                ddg(file, true, null);
+                _scanRootFolder = file.Id;
+                RecordFolder("root", string.Empty, file);
+                ExportDriveItem(file, true, null);
             }
         }
-        if (brg)
+        if (_isSharedDrive)
         {
             // From here on, a shared drive is scanned with the same scoping as a documents path.
             HasDocumentsPath = true;
         }
         var str3 = string.Empty;
-        if (_configuration.ExportDocumentsPathFolder && bro)
+        if (_configuration.ExportDocumentsPathFolder && _isExport)
         {
             str3 = str;
         }
 
-        bsi(brh, str3, true, brg, driveId);
-        if (brn && PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
+        ScanFolderTree(_scanRootFolder, str3, true, _isSharedDrive, driveId);
+        if (MigrateOrphanedFolders && PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
         {
-            PopulateSharedWithMeFolderIds(bqp);
+            PopulateSharedWithMeFolderIds(SharedWithMeFolderIds);
         }
         if (_configuration.GoogleMigrateOrphanedFolders && !HasDocumentsPath)
         {
             Log.Debug("Getting orphaned Drive folders");
-            bsc(brf, true);
+            ScanOrphanedFolders(_accountEmail, true);
         }
-        bqq?.UpdateStatus("Scanning Drive Folder ACLs");
-        Log.Debug("Located {FoldersCount} Drive tree folders for current user under: {RootFolderId}", bql.Count, brh);
+        _userStatistics?.UpdateStatus("Scanning Drive Folder ACLs");
+        Log.Debug("Located {FoldersCount} Drive tree folders for current user under: {RootFolderId}", _knownFolders.Count, _scanRootFolder);
         switch (_configuration.DocumentsCollectionType)
         {
             case DocumentCollectionType.All:
             case DocumentCollectionType.PersonalOnlyDrive:
-                ProcessChildFolders(brh);
+                ProcessChildFolders(_scanRootFolder);
 
                 if (_configuration.GoogleMigrateOrphanedFolders && !HasDocumentsPath)
                 {
@@ -272,38 +272,38 @@ internal partial class GoogleDriveReader : UserImporterBase
 
                 break;
         }
-        bqq?.UpdateStatus("Processing Folders");
+        _userStatistics?.UpdateStatus("Processing Folders");
         if (ImportMonitor != null)
         {
             // The orphaned root can be created before folder ids are processed, depending on how
             // many orphaned folders were found.
-            if (DocumentOrphanedUtils.ShouldEagerlyCreateOrphanedRoot(brm.Count))
+            if (DocumentOrphanedUtils.ShouldEagerlyCreateOrphanedRoot(_orphanedFolders.Count))
             {
-                Log.Debug("Eagerly creating orphaned root folder before orphaned-item processing ({OrphanedFolderCount} orphaned folders located)", brm.Count);
+                Log.Debug("Eagerly creating orphaned root folder before orphaned-item processing ({OrphanedFolderCount} orphaned folders located)", _orphanedFolders.Count);
                 _orphanedDocumentProcessor?.EnsureOrphanedRootFolderCreated(false);
             }
             // Folders are committed before any file scan, so files are imported into parents that
             // already exist.
-            ImportMonitor.ProcessStoredIds(bqq, MessageType.InternalFolder);
+            ImportMonitor.ProcessStoredIds(_userStatistics, MessageType.InternalFolder);
             _storedIdsProcessed = true;
         }
-        bqq?.UpdateStatus("Processing Drive Items");
+        _userStatistics?.UpdateStatus("Processing Drive Items");
         if (!HasDocumentsPath)
         {
             // Without a documents path, the first pass takes every file owned by the migrating
             // user, whatever its folder.
-            ProcessFolderFiles(null, "All Folders", brf, false, false, null);
+            ProcessFolderFiles(null, "All Folders", _accountEmail, false, false, null);
         }
         else
         {
-            ProcessFolderFiles(brh, brh, null, false, HasDocumentsPath, driveId);
+            ProcessFolderFiles(_scanRootFolder, _scanRootFolder, null, false, HasDocumentsPath, driveId);
         }
         if (!HasDocumentsPath && _configuration.GoogleMigrateAllDriveItems && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive)
         {
             ProcessFolderFiles(null, "All Folders", null, true, false, null);
-            ProcessFolderFiles(brh, brh, null, false, false, null);
+            ProcessFolderFiles(_scanRootFolder, _scanRootFolder, null, false, false, null);
         }
-        ProcessFolderTreeFiles(brh, "", HasDocumentsPath, driveId);
+        ProcessFolderTreeFiles(_scanRootFolder, "", HasDocumentsPath, driveId);
         if (ImportMonitor != null)
         {
             if (PlatformHelper.ShouldMigrateVersionsBatch(_configuration, false))
@@ -315,18 +315,18 @@ internal partial class GoogleDriveReader : UserImporterBase
                 {
                     foreach (var item in list)
                     {
-                        ImportMonitor.CheckImport(item, 0L, bqq, MessageType.InternalDocument);
+                        ImportMonitor.CheckImport(item, 0L, _userStatistics, MessageType.InternalDocument);
                     }
                 }
             }
-            ImportMonitor.ProcessStoredIds(bqq, MessageType.InternalDocument, new Dictionary<string, object> { { "RemoveTeamDriveDefaultOrganizers", _configuration.RemoveTeamDriveDefaultOrganizers } });
+            ImportMonitor.ProcessStoredIds(_userStatistics, MessageType.InternalDocument, new Dictionary<string, object> { { "RemoveTeamDriveDefaultOrganizers", _configuration.RemoveTeamDriveDefaultOrganizers } });
         }
     }
 
     private void PopulateSharedWithMeFolderIds(SqliteBackedDictionary<string> folderIds)
     {
         Log.Debug("Getting 'Shared With Me' folder ids.");
-        var request = bqu.Files.List();
+        var request = _accountDriveService.Files.List();
         request.MaxResults = _configuration.ExportGoogleDriveMaxItems;
         request.Fields = "items(id, title, owners),nextPageToken";
         request.SupportsAllDrives = false;
@@ -407,9 +407,9 @@ internal partial class GoogleDriveReader : UserImporterBase
     {
         if (_configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive && _configuration.GoogleCheckDomainSharing)
         {
-            var about = brg
-                    ? bqv.Drive(_configuration.GoogleExportAdminName, true).About.Get().ExecuteWithRetry(_configuration)
-                    : bqu.About.Get().ExecuteWithRetry(_configuration);
+            var about = _isSharedDrive
+                    ? _googleServiceFactory.Drive(_configuration.GoogleExportAdminName, true).About.Get().ExecuteWithRetry(_configuration)
+                    : _accountDriveService.About.Get().ExecuteWithRetry(_configuration);
             if (about.DomainSharingPolicy.Equals("incomingOnly") || about.DomainSharingPolicy.Equals("disallowed"))
             {
                 throw new DocumentExporterException("Domain Drive sharing policy must be set to allow sharing outside of the domain to migrate Google Drive items.");
@@ -424,16 +424,16 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private void ProcessChildFolders(string parentId)
     {
-        if (bqk.ContainsKey(parentId))
+        if (_childFoldersByParentId.ContainsKey(parentId))
         {
-            var folders = bqk[parentId];
+            var folders = _childFoldersByParentId[parentId];
             // Folders are processed in parallel, but children are only scanned after every folder
-            // at this level is done, and only for folders that ddg accepted.
+            // at this level is done, and only for folders that ExportDriveItem accepted.
             var processedIds = new ConcurrentHashSet<string>();
             Parallel.ForEach(folders, new ParallelOptions {MaxDegreeOfParallelism = _configuration.DocumentsThreadCount}, folder =>
             {
                 Log.Debug("Starting to process folder: {FolderTitle}, {FolderId}", folder.Title, folder.Id);
-                if (ddg(folder, true, null))
+                if (ExportDriveItem(folder, true, null))
                 {
                     processedIds.Add(folder.Id);
                 }
@@ -448,15 +448,15 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private void ProcessFolderTreeFiles(string parentId, string parentPath, bool variableScopeIncluded, string driveId)
     {
-        if (!bqk.ContainsKey(parentId))
+        if (!_childFoldersByParentId.ContainsKey(parentId))
         {
             return;
         }
-        foreach (var item in bqk[parentId])
+        foreach (var item in _childFoldersByParentId[parentId])
         {
             // Precedence is ((non-owned contents allowed or group import) and Google Drive import)
             // or shared drive or owned by the authenticated user.
-            if ((_configuration.GoogleMigrateNonOwnedFolderContents || _isGroupGoogleImport) && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive || brg || IsOwnedByAuthenticatedUser(item))
+            if ((_configuration.GoogleMigrateNonOwnedFolderContents || _isGroupGoogleImport) && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive || _isSharedDrive || IsOwnedByAuthenticatedUser(item))
             {
                 ProcessFolderFiles(item.Id, parentPath, null, false, variableScopeIncluded, driveId);
             }
@@ -497,14 +497,14 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     internal void ProcessFolderFiles(string parentId, string parentPath, string ownerEmail, bool includeSharedWithMe, bool variableScopeIncluded, string driveId)
     {
-        var request = bqu.Files.List();
+        var request = _accountDriveService.Files.List();
         request.MaxResults = _configuration.ExportGoogleDriveMaxItems;
         request.Fields = "items(shortcutDetails,md5Checksum,copyable,description,id,kind,labels,mimeType,createdDate,modifiedDate,fileSize,originalFilename,owners/isAuthenticatedUser,owners/emailAddress,parents(id,isRoot),title,writersCanShare,driveId,downloadUrl,exportLinks,version,capabilities(canDownload, canReadRevisions)),nextPageToken";
         request.Q = "mimeType != 'application/vnd.google-apps.folder'";
-        request.SupportsAllDrives = brg;
-        request.IncludeItemsFromAllDrives = brg;
-        request.Corpora = brg ? "drive" : null;
-        request.DriveId = brg ? driveId : null;
+        request.SupportsAllDrives = _isSharedDrive;
+        request.IncludeItemsFromAllDrives = _isSharedDrive;
+        request.Corpora = _isSharedDrive ? "drive" : null;
+        request.DriveId = _isSharedDrive ? driveId : null;
         if (parentId != null)
         {
             request.Q += string.Format(" and '{0}' in parents", parentId);
@@ -519,7 +519,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             }
             else
             {
-                request.Q += string.Format(" and not '{0}' in owners", HttpUtility.HtmlEncode(brf));
+                request.Q += string.Format(" and not '{0}' in owners", HttpUtility.HtmlEncode(_accountEmail));
             }
         }
         if (includeSharedWithMe)
@@ -574,7 +574,7 @@ internal partial class GoogleDriveReader : UserImporterBase
                 continue;
             }
 
-            if (bql.ContainsKey(parentRef.Id))
+            if (_knownFolders.ContainsKey(parentRef.Id))
             {
                 continue;
             }
@@ -593,7 +593,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
             if (!IsOwnedByAuthenticatedUser(parentFile))
             {
-                var fileOwner = bto(parentFile);
+                var fileOwner = GetFirstOwnerEmail(parentFile);
                 var userConfiguration = _configuration.LocateUserFromExportName(fileOwner);
                 // A parent with no resolvable owner, or whose owner is being migrated with
                 // documents in this run, is left for that owner's own export.
@@ -617,11 +617,11 @@ internal partial class GoogleDriveReader : UserImporterBase
                 }
             }
 
-            if (ddg(parentFile, true, null))
+            if (ExportDriveItem(parentFile, true, null))
             {
-                // The parent is added to bql before recursing, so a parent reached again through
+                // The parent is added to _knownFolders before recursing, so a parent reached again through
                 // another path or a cycle is skipped.
-                bql.Add(parentRef.Id, string.Empty);
+                _knownFolders.Add(parentRef.Id, string.Empty);
 
                 EnsureParentFolders(parentFile);
             }
@@ -634,7 +634,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private bool IsExcludedParent(ParentReference parent)
     {
-        return _appDataFolderId.Equals(parent.Id) || bsr(parent);
+        return _appDataFolderId.Equals(parent.Id) || IsRootParent(parent);
     }
 
     private List<DocumentComment> GetFileComments(InternalDocument document, DriveService service)
@@ -648,12 +648,12 @@ internal partial class GoogleDriveReader : UserImporterBase
             throw new ArgumentNullException("service");
         }
         // Comments are only exported for Google Drive imports with comment export on, and never
-        // for mime types in brr.
+        // for mime types in MimeTypesWithoutComments.
         if (!_configuration.GoogleExportDriveFileComments || _configuration.MigrationPlatformImport != MigrationPlatformImport.GoogleDrive)
         {
             return new List<DocumentComment>();
         }
-        if (brr.Contains(document.MimeType))
+        if (MimeTypesWithoutComments.Contains(document.MimeType))
         {
             return new List<DocumentComment>();
         }
@@ -771,15 +771,15 @@ internal partial class GoogleDriveReader : UserImporterBase
             }
         }
 
-        if (brd != null && !string.IsNullOrEmpty(user.DisplayName) && brd.ContainsKey(user.DisplayName))
+        if (_activeUserEmailsByDisplayName != null && !string.IsNullOrEmpty(user.DisplayName) && _activeUserEmailsByDisplayName.ContainsKey(user.DisplayName))
         {
-            var email = brd[user.DisplayName];
+            var email = _activeUserEmailsByDisplayName[user.DisplayName];
             Log.Debug("Found the following email : {Email} for {AuthorDisplayName} in reverse all users.", email, user.DisplayName);
             return email;
         }
-        if (bre != null && !string.IsNullOrEmpty(user.DisplayName) && bre.ContainsKey(user.DisplayName))
+        if (_suspendedUserEmailsByDisplayName != null && !string.IsNullOrEmpty(user.DisplayName) && _suspendedUserEmailsByDisplayName.ContainsKey(user.DisplayName))
         {
-            var email = bre[user.DisplayName];
+            var email = _suspendedUserEmailsByDisplayName[user.DisplayName];
             Log.Debug("Found the following email : {Email} for {AuthorDisplayName} in reverse suspended users.", email, user.DisplayName);
             return email;
         }
@@ -788,7 +788,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     internal bool ShouldExportFile(File file, bool isFolder, string contentHash)
     {
-        return ddg(file, isFolder, contentHash);
+        return ExportDriveItem(file, isFolder, contentHash);
     }
 
     private List<FileVersionExport> GetFileVersions(File file, bool isFolder, InternalDocument doc, bool ignoreErrors)
@@ -811,7 +811,7 @@ internal partial class GoogleDriveReader : UserImporterBase
                 {
                     var first = true;
                     // Only the first designated version updates doc itself. Each later one is
-                    // queued through ddi under "<version id>_<user id>".
+                    // queued through QueueFileVersion under "<version id>_<user id>".
                     foreach (var fileVersionExport in list)
                     {
                         if (first)
@@ -823,7 +823,7 @@ internal partial class GoogleDriveReader : UserImporterBase
                         }
                         
                         var newId = fileVersionExport.Id + "_" + _userId;
-                        ddi(clonedDoc, fileVersionExport, newId, ignoreErrors);
+                        QueueFileVersion(clonedDoc, fileVersionExport, newId, ignoreErrors);
                     }
                 }
             }
@@ -850,7 +850,7 @@ internal partial class GoogleDriveReader : UserImporterBase
     private List<FileVersionExport> GetRevisionVersions(File file)
     {
         var list = new List<FileVersionExport>();
-        var revisions = bth(file.Id);
+        var revisions = GetRevisions(file.Id);
         // Revisions are sorted by modified date, newest first, before ConvertGoogleVersions picks
         // versions. A revision with no date counts as the epoch, so it sorts last.
         var revisionIds = revisions.OrderByDescending(revision => revision.ModifiedDateDateTimeOffset ?? DateTimeUtility.EpochTime)
@@ -958,10 +958,10 @@ internal partial class GoogleDriveReader : UserImporterBase
             throw new GoogleExporterException(str4);
         }
         
-        var targetFileOwner = bto(targetFile);
-        // A target whose owner domain is not in bra is marked external instead of being exported.
+        var targetFileOwner = GetFirstOwnerEmail(targetFile);
+        // A target whose owner domain is not in _sourceDomains is marked external instead of being exported.
         // When isFDifSource is false, the shortcut is not re-exported at all.
-        if (!string.IsNullOrEmpty(targetFileOwner) && !bra.Contains(StringUtil.GetEmailDomainPart(targetFileOwner)))
+        if (!string.IsNullOrEmpty(targetFileOwner) && !_sourceDomains.Contains(StringUtil.GetEmailDomainPart(targetFileOwner)))
         {
             if (isFDifSource.HasValue && !isFDifSource.Value)
             {
@@ -974,7 +974,7 @@ internal partial class GoogleDriveReader : UserImporterBase
         // A target owned by someone other than the migrating user is only followed when cloud
         // storage import is off and GoogleMigrateAllDriveItems is on. If
         // GoogleMigrateItemsFromListedUsers is also on, the owner must be a listed user.
-        if (!StringUtil.EqualsWithNullHandling(targetFileOwner, brf))
+        if (!StringUtil.EqualsWithNullHandling(targetFileOwner, _accountEmail))
         {
             if (_configuration.IsCloudStorageImport())
             {
@@ -1014,7 +1014,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             targetFileInMemoryAlreadyMigrated = _seenItems.ContainsKey(targetFileMigrationKey);
         }
         // When the target is unchanged in history, the result depends only on isFDifSource: false
-        // means the shortcut is unchanged too. This return bypasses the seen-item and ddg steps
+        // means the shortcut is unchanged too. This return bypasses the seen-item and ExportDriveItem steps
         // below.
         if (_migrationHistoryManager.HadHistoryResult(_configuration, _userId, targetFileMigrationKey, out var destinationId))
         {
@@ -1038,12 +1038,12 @@ internal partial class GoogleDriveReader : UserImporterBase
         {
             doc.ForceRemigration = true;
         }
-        // A target already seen in this run is not passed to ddg again.
+        // A target already seen in this run is not passed to ExportDriveItem again.
         if (targetFileInMemoryAlreadyMigrated)
         {
             return true;
         }
-        if (!ddg(targetFile, targetFile.MimeType == "application/vnd.google-apps.folder", targetFileHash))
+        if (!ExportDriveItem(targetFile, targetFile.MimeType == "application/vnd.google-apps.folder", targetFileHash))
         {
             Log.Warn("Target file: {TargetFileId} for shortcut file {Id}:{Title} is not exported, skip export of the shortcut file.", doc.TargetFileId, doc.Id, doc.Title);
             return false;
@@ -1054,7 +1054,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private string GetFileHash(string emailAddress, string fileId, Configuration configuration)
     {
-        var request = bqv.Drive(emailAddress, true).Files.Get(fileId);
+        var request = _googleServiceFactory.Drive(emailAddress, true).Files.Get(fileId);
         request.Fields = "inheritedPermissionsDisabled,shortcutDetails, driveId, md5Checksum, copyable, description, downloadUrl, exportLinks, id, kind, labels, mimeType, createdDate, modifiedDate, fileSize, originalFilename, owners/isAuthenticatedUser,owners/emailAddress,parents(id, isRoot),title,writersCanShare,capabilities(canDownload)";
         return DriveFileHasher.ComputeContentHash(request.ExecuteWithRetry(_configuration), configuration);
     }
@@ -1070,9 +1070,9 @@ internal partial class GoogleDriveReader : UserImporterBase
             {
                 // The "root" parent is left out, so a file that sits only under root has no
                 // ancestor here.
-                if (bqo.ContainsKey(reference.Id) && reference.Id != "root")
+                if (_folderPathsById.ContainsKey(reference.Id) && reference.Id != "root")
                 {
-                    ancestorParentReferences[bqo[reference.Id]] = reference.Id;
+                    ancestorParentReferences[_folderPathsById[reference.Id]] = reference.Id;
                 }
             }
         }
@@ -1080,12 +1080,12 @@ internal partial class GoogleDriveReader : UserImporterBase
         {
             return;
         }
-        // Keys are values from bqo for each parent, split on '/'. The key with the fewest segments
+        // Keys are values from _folderPathsById for each parent, split on '/'. The key with the fewest segments
         // wins: "a/b" (2) beats "a/b/c" (3). On a tie, OrderBy keeps insertion order, and two
         // parents with the same key keep only the later one.
         var topAncestor = ancestorParentReferences
             .OrderBy(pair => pair.Key.Split('/').Length).ToList()[0];
-        // topAncestorFileId receives the bqo value, and parentFileDriveId receives the parent
+        // topAncestorFileId receives the _folderPathsById value, and parentFileDriveId receives the parent
         // reference id.
         topAncestorFileId = topAncestor.Key;
         parentFileDriveId = topAncestor.Value;
@@ -1094,9 +1094,9 @@ internal partial class GoogleDriveReader : UserImporterBase
     private List<AclItem> GetAclList(File file, ref string aclStatus, bool aclOption)
     {
         Log.Debug("Getting ACLs as migrating user '{UserEmail}' for: {DriveFileTitle} ({DriveFileId})", 
-            brf, file.Title, file.Id);
+            _accountEmail, file.Title, file.Id);
         
-        return bqt.GetAcls(bqv.Drive(brf, true), file.Id, ref aclStatus, "application/vnd.google-apps.folder".Equals(file.MimeType), aclOption);
+        return _driveAclReader.GetAcls(_googleServiceFactory.Drive(_accountEmail, true), file.Id, ref aclStatus, "application/vnd.google-apps.folder".Equals(file.MimeType), aclOption);
     }
 
     private string GetFileName(File file)
@@ -1131,9 +1131,9 @@ internal partial class GoogleDriveReader : UserImporterBase
 
         if (string.IsNullOrWhiteSpace(file.OriginalFilename))
         {
-            // With no original file name, the title gets a suffix from brq when its mime type is
+            // With no original file name, the title gets a suffix from ExportedFileSuffixes when its mime type is
             // listed there.
-            return !brq.TryGetValue(file.MimeType, out var name) ? file.Title : file.Title + name;
+            return !ExportedFileSuffixes.TryGetValue(file.MimeType, out var name) ? file.Title : file.Title + name;
         }
 
         return file.OriginalFilename ?? string.Empty;
@@ -1141,7 +1141,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private static string AppendExtensionFromMimeType(File file, string cleanFileName)
     {
-        string mimeType = brp.ContainsKey(file.MimeType) ? brp[file.MimeType] : file.MimeType;
+        string mimeType = ExportMimeTypes.ContainsKey(file.MimeType) ? ExportMimeTypes[file.MimeType] : file.MimeType;
         return cleanFileName + StringUtil.GetExtensionFromMimeType(mimeType);
     }
 
@@ -1197,10 +1197,10 @@ internal partial class GoogleDriveReader : UserImporterBase
             // parallel.
             lock (_statisticsLock)
             {
-                ItemResult.SaveAlreadyMigratedResult(_configuration, bqq, currentItemId, _userId, MessageType.InternalDocument, true, true, "Already Migrated");
+                ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, currentItemId, _userId, MessageType.InternalDocument, true, true, "Already Migrated");
                 if (hasCompanionInHistory)
                 {
-                    ItemResult.SaveAlreadyMigratedResult(_configuration, bqq, companionId, _userId, MessageType.InternalDocument, true, true, "Already Migrated");
+                    ItemResult.SaveAlreadyMigratedResult(_configuration, _userStatistics, companionId, _userId, MessageType.InternalDocument, true, true, "Already Migrated");
                 }
             }
             
@@ -1211,7 +1211,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     public FileHashRefresh RefreshFileHash(string fileId)
     {
-        var getFileRequest = bqu.Files.Get(fileId);
+        var getFileRequest = _accountDriveService.Files.Get(fileId);
         getFileRequest.Fields = "md5Checksum,fileSize";
         var file = getFileRequest.ExecuteWithRetry(_configuration);
 
@@ -1224,7 +1224,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private File GetFile(string currentFileId, bool supportsAllDrives)
     {
-        return bqx.GetFile(currentFileId, supportsAllDrives);
+        return _driveServiceWrapper.GetFile(currentFileId, supportsAllDrives);
     }
 
     internal void RetryFailedFiles()
@@ -1238,7 +1238,7 @@ internal partial class GoogleDriveReader : UserImporterBase
                 _destinationFolderProcessor.SetSkipDocumentsPathFolderExport(true);
             }
         }
-        var failedFilesSource = new GoogleDriveFailedFilesSource(_configuration, _failedItemManager, _user, bqx, bqq, brg, GetMessageType(false));
+        var failedFilesSource = new GoogleDriveFailedFilesSource(_configuration, _failedItemManager, _user, _driveServiceWrapper, _userStatistics, _isSharedDrive, GetMessageType(false));
 
         foreach (var currentFile in failedFilesSource.EnumerateFiles())
         {
@@ -1256,21 +1256,21 @@ internal partial class GoogleDriveReader : UserImporterBase
                 RebuildParentHierarchy(currentFile, pathFromRoot, driveId);
             }
 
-            ddg(currentFile, false, null);
+            ExportDriveItem(currentFile, false, null);
         }
 
         // Folder ids are processed before document ids so that retried files find their rebuilt
         // parents.
         if (!IsLinkParserExport())
         {
-            ImportMonitor?.ProcessStoredIds(bqq, MessageType.InternalFolder);
+            ImportMonitor?.ProcessStoredIds(_userStatistics, MessageType.InternalFolder);
         }
-        ImportMonitor?.ProcessStoredIds(bqq, MessageType.InternalDocument);
+        ImportMonitor?.ProcessStoredIds(_userStatistics, MessageType.InternalDocument);
     }
 
     private bool CanRetryFailedFile(File file, List<File> parentChain, out string failureReason)
     {
-        if (bsk(file))
+        if (IsTrashed(file))
         {
             failureReason = "Source document is in Google Drive Trash. Restore it at the source before retrying.";
             return false;
@@ -1292,7 +1292,7 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private void RebuildParentHierarchy(File file, List<File> parentChain, string driveId)
     {
-        var failedItemHierarchy = brg
+        var failedItemHierarchy = _isSharedDrive
             ? BuildSharedDriveChain(parentChain)
             : BuildParentChain(parentChain);
 
@@ -1331,15 +1331,15 @@ internal partial class GoogleDriveReader : UserImporterBase
         // The parent chain is ordered nearest parent first, so walking it backwards handles the
         // topmost ancestor first and each folder after its own parent. Once one folder has no
         // matching destination, the flag stays set, and every folder below it is exported through
-        // ddg instead of being matched to an older destination.
+        // ExportDriveItem instead of being matched to an older destination.
         for (var i = allItems.Count - 1; i >= 0; i--)
         {
             var item = allItems[i];
             var currentId = item.GetParentId();
-            var destinationParentId = bqo.TryGetValue(currentId, out var value) ? value : string.Empty;
-            // bsj is called for every entry, whether it is later matched or exported, so each
+            var destinationParentId = _folderPathsById.TryGetValue(currentId, out var value) ? value : string.Empty;
+            // RecordFolder is called for every entry, whether it is later matched or exported, so each
             // folder gets its parent mapping before the match check.
-            bsj(currentId, destinationParentId, item.GetFile());
+            RecordFolder(currentId, destinationParentId, item.GetFile());
             if (!flag && TryGetExistingDestination(item, out var result))
             {
                 if (PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
@@ -1350,7 +1350,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             else
             {
                 flag = true;
-                ddg(item.GetFile(), true, null);
+                ExportDriveItem(item.GetFile(), true, null);
             }
         }
     }
@@ -1375,11 +1375,11 @@ internal partial class GoogleDriveReader : UserImporterBase
             item.SetOrphanRoot(false);
             item.SetParentId(remainingChain.FirstOrDefault()?.Id ?? string.Empty);
 
-            // An orphan root ends the chain. It is recorded in brm with an empty parent so that it
+            // An orphan root ends the chain. It is recorded in _orphanedFolders with an empty parent so that it
             // is placed under the orphaned root.
             if (IsOrphanRoot(file, remainingChain))
             {
-                brm[file.Id] = new OrphanedFolderData
+                _orphanedFolders[file.Id] = new OrphanedFolderData
                 {
                     IsAuthenticatedUser = DocumentOrphanedUtils.IsAuthenticatedUserAnOwner(file.Owners), 
                     FolderName = file.Title, 
@@ -1423,7 +1423,7 @@ internal partial class GoogleDriveReader : UserImporterBase
         {
             // Outside shared drives, a folder with no owner stops the whole migration. Shared
             // drive items may have no owners, so they are accepted.
-            if (!brg)
+            if (!_isSharedDrive)
             {
                 throw new FailMigrationException($"Folder {file.Title} ({file.Id}) has no owner. This is an unexpected case.");
             }
@@ -1445,9 +1445,9 @@ internal partial class GoogleDriveReader : UserImporterBase
         while (true)
         {
             // Only the first parent is followed. The walk stops at an item with no parent, at a
-            // parent for which bsr is true, or at a parent that cannot be fetched.
+            // parent for which IsRootParent is true, or at a parent that cannot be fetched.
             var parentRef = current.Parents?.FirstOrDefault();
-            if (string.IsNullOrEmpty(parentRef?.Id) || bsr(parentRef))
+            if (string.IsNullOrEmpty(parentRef?.Id) || IsRootParent(parentRef))
             {
                 break;
             }
@@ -1478,9 +1478,9 @@ internal partial class GoogleDriveReader : UserImporterBase
                 return true;
             }
             var parents = entry.GetFile().Parents;
-            // A folder with no parents, or whose first parent is one for which bsr is true, only
+            // A folder with no parents, or whose first parent is one for which IsRootParent is true, only
             // matches a destination directly under the destination root.
-            var isRootParent = parents.Count == 0 || bsr(parents.First());
+            var isRootParent = parents.Count == 0 || IsRootParent(parents.First());
             if (isRootParent)
             {
                 if (destinationDocumentBySourceId.IsUnderDestinationRoot)
@@ -1540,25 +1540,25 @@ internal partial class GoogleDriveReader : UserImporterBase
         {
             if (IsLinkParserExport())
             {
-                bqq.LinkParserExportFailure++;
+                _userStatistics.LinkParserExportFailure++;
             }
             else
             {
-                bqq.DocumentExportFailure++;
+                _userStatistics.DocumentExportFailure++;
             }
         }
     }
     
     private string ResolveSharedDrive()
     {
-        var drive = bqy.Resolve(_user.ExportName, bro);
+        var drive = SharedDriveLookup.Resolve(_user.ExportName, _isExport);
         if (drive != null)
         {
             var driveId = drive.Id;
-            brf = UserImporterBase.GetSharedDriveAuthorizationInfoLocal(_configuration, this.bqu, drive, this.bqz, this.brc, bro, out var levelPermissions);
+            _accountEmail = UserImporterBase.GetSharedDriveAuthorizationInfoLocal(_configuration, this._accountDriveService, drive, this._userIdsByEmail, this._emailsByUserId, _isExport, out var levelPermissions);
             if (_configuration.MigrateTeamDriveMembers)
             {
-                this.dct(levelPermissions);
+                this.SaveSharedDriveMembers(levelPermissions);
             }
 
             this.InitializeDriveService(true);
@@ -1573,7 +1573,7 @@ internal partial class GoogleDriveReader : UserImporterBase
     
     private string ResolveMaasSharedDrive()
     {
-        brf = _configuration.MaasSettings.TeamDriveOrganizerEmail;
+        _accountEmail = _configuration.MaasSettings.TeamDriveOrganizerEmail;
         return _user.ExportName;
     }
     
@@ -1614,19 +1614,19 @@ internal partial class GoogleDriveReader : UserImporterBase
             }
         }
 
-        // Parent folders are only ensured for My Drive Google imports, and only when bsb is false
+        // Parent folders are only ensured for My Drive Google imports, and only when AreParentsKnown is false
         // for the file.
-        if (!brg && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive && !bsb(file))
+        if (!_isSharedDrive && _configuration.MigrationPlatformImport == MigrationPlatformImport.GoogleDrive && !AreParentsKnown(file))
         {
             // EnsureParentFolders runs under a single lock. Parallel files that share a missing
-            // parent then check and update bql one at a time, so the parent is exported only once.
+            // parent then check and update _knownFolders one at a time, so the parent is exported only once.
             lock (_parentFolderLock)
             {
                 EnsureParentFolders(file);
             }
         }
 
-        ddg(file, false, null);
+        ExportDriveItem(file, false, null);
     }
 
     private bool IsExcludedFolder(ParentReference parent)
@@ -1637,7 +1637,7 @@ internal partial class GoogleDriveReader : UserImporterBase
     private bool IsInternalAcl(AclItem acl)
     {
         // An ACL with no user counts as internal.
-        return acl.User == null || bra.Contains(StringUtil.GetEmailDomainPart(acl.User));
+        return acl.User == null || _sourceDomains.Contains(StringUtil.GetEmailDomainPart(acl.User));
     }
 
     private bool HasOrphanInChain(List<File> chain)
