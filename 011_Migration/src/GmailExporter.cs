@@ -340,7 +340,7 @@ internal sealed class GmailExporter : IDisposable
           }
           catch (Exception ex)
           {
-            GmailExporter.Logger.Error(ex, "Error process message {MessageId}", (object)depositID);
+            GmailExporter.Logger.Error(ex, "Error process message {MessageId}", depositID);
             MailMessageUtils.CleanupTempFile(_configuration, internalMailMessage);
             lock (GmailExporter.DiskAccessLock)
               ItemResult.RecordItemExportFailure(_configuration, productionDepositId, this._originalUserId, messageType, $"Unable to download message with Gmail Id {messageId}. {ex.Message}", this._userStatistics, internalMailMessage.FailedItemRetry);
@@ -613,7 +613,7 @@ internal sealed class GmailExporter : IDisposable
       {
         UsersResource.MessagesResource.GetRequest getRequest = this._gmailService.Users.Messages.Get(this._userId, messageId);
         getRequest.Format = new UsersResource.MessagesResource.GetRequest.FormatEnum?(UsersResource.MessagesResource.GetRequest.FormatEnum.Metadata);
-        getRequest.MetadataHeaders = new Google.Apis.Util.Repeatable<string>((IEnumerable<string>)headersToRetrieve);
+        getRequest.MetadataHeaders = new Google.Apis.Util.Repeatable<string>(headersToRetrieve);
         message = getRequest.ExecuteWithRetry<Message>(this._configuration, scope: ScopeMessageType.Mail, statusCodes: new List<HttpStatusCode>()
         {
           HttpStatusCode.BadRequest

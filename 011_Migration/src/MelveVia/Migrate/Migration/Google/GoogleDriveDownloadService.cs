@@ -59,7 +59,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	/// </summary>
 	public static string GetRevisionDownloadLocation(Revision revision)
 	{
-		ThrowIf.Argument.IsNull((object)revision, "revision");
+		ThrowIf.Argument.IsNull(revision, "revision");
 		string text;
 		switch (revision.MimeType)
 		{
@@ -162,7 +162,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 			if (string.IsNullOrEmpty(document.StreamLocation))
 			{
 				string originalLocation = InternalDocument.GetOriginalLocation(_configuration, document);
-				logger.Debug("Getting document stream location for: {DocumentId}", ((InternalBase)document).Id);
+				logger.Debug("Getting document stream location for: {DocumentId}", document.Id);
 				FilesResource.GetRequest obj = driveService.Files.Get(originalLocation);
 				obj.SupportsAllDrives = document.IsTeamDriveItem;
 				obj.Fields = "id,quotaBytesUsed,downloadUrl,mimeType,exportLinks,capabilities(canDownload),originalFilename";
@@ -174,7 +174,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				}, ReturnBehaviour.Null, originalLocation, -1, null, ScopeMessageType.Unknown, null, "GetGoogleDriveFileStream");
 				if (val == null)
 				{
-					throw new DocumentExporterException("File " + ((InternalBase)document).Id + " not found. This may indicate a permissions issue.");
+					throw new DocumentExporterException("File " + document.Id + " not found. This may indicate a permissions issue.");
 				}
 				// Files over zero and under 10485760 bytes (10 MiB) drop the temp path, e.g.
 				// 2,000,000 bytes is read without a temp file; zero, unknown and larger sizes keep
@@ -195,7 +195,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 					}
 				}
 				document.StreamLocation = GetFileDownloadLocation(val);
-				logger.Debug("Obtained document stream location for: {DocumentId}. {DocumentStreamLocation}", ((InternalBase)document).Id, document.StreamLocation);
+				logger.Debug("Obtained document stream location for: {DocumentId}. {DocumentStreamLocation}", document.Id, document.StreamLocation);
 				if (string.IsNullOrEmpty(document.StreamLocation))
 				{
 					throw new DocumentExporterException($"Unsupported MIME type for document: {document.Title}. {document.MimeType}");
@@ -249,7 +249,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 		catch (Exception ex)
 		{
 			stream?.Dispose();
-			logger.Debug("Unable to get document: {DocumentId}, Message: {ExMessage}", ((InternalBase)document).Id, ex.Message);
+			logger.Debug("Unable to get document: {DocumentId}, Message: {ExMessage}", document.Id, ex.Message);
 			// Retries recursively until retryCount exceeds GMailRetryCount, so up to
 			// GMailRetryCount + 2 attempts in all, then rethrows the last error.
 			if (retryCount > _configuration.GMailRetryCount)

@@ -49,18 +49,18 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		// Tasks without a list name go to the account's default list; a named list must already be
 		// in taskListsByTitle or this throws.
 		string value = ((!string.IsNullOrEmpty(task.CalendarName)) ? taskListsByTitle[task.CalendarName].Id : "@default");
-		string text = ((InternalRepeatingItem)task).TextContent;
-		if (string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(((InternalRepeatingItem)task).HtmlContent))
+		string text = task.TextContent;
+		if (string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(task.HtmlContent))
 		{
-			text = StringUtil.StripHtmlAgility(((InternalRepeatingItem)task).HtmlContent, false);
+			text = StringUtil.StripHtmlAgility(task.HtmlContent, false);
 		}
 		string due = null;
-		DateTime endDate = ((InternalRepeatingItem)task).EndDate;
+		DateTime endDate = task.EndDate;
 		// EpochTime is the marker for "no date", so such dates are left unset rather than sent as
 		// the epoch.
 		if (!endDate.Equals(DateTimeUtility.EpochTime))
 		{
-			due = DateTimeUtility.GetRFC3339StringForGoogleTasks(((InternalRepeatingItem)task).EndDate);
+			due = DateTimeUtility.GetRFC3339StringForGoogleTasks(task.EndDate);
 		}
 		string value2 = null;
 		DateTime completedDate = task.CompletedDate;
@@ -70,7 +70,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		}
 		Task val = new Task
 		{
-			Title = ((InternalRepeatingItem)task).Title,
+			Title = task.Title,
 			Notes = (string.IsNullOrEmpty(text) ? null : text),
 			Due = due,
 			Completed = value2
@@ -88,7 +88,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 	/// </summary>
 	private Task MoveTask(InternalTask task, string taskId, string parentId)
 	{
-		string taskListId = (string.IsNullOrEmpty(((InternalRepeatingItem)task).CalendarName) ? "@default" : taskListsByTitle[((InternalRepeatingItem)task).CalendarName].Id);
+		string taskListId = (string.IsNullOrEmpty(task.CalendarName) ? "@default" : taskListsByTitle[task.CalendarName].Id);
 		TasksResource.MoveRequest val = tasksService.Tasks.Move(taskListId, taskId);
 		val.Parent = parentId;
 		return GoogleExtensions.ExecuteWithRetry<Task>(val, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "MoveTask");
@@ -134,12 +134,12 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 			Task val = null;
 			try
 			{
-				logger.Debug("Processing Task: {TaskId}", ((InternalBase)item).Id);
-				text = $"Title: {((InternalRepeatingItem)item).Title}";
-				if (!string.IsNullOrEmpty(((InternalRepeatingItem)item).CalendarName) && !taskLists.ContainsKey(((InternalRepeatingItem)item).CalendarName))
+				logger.Debug("Processing Task: {TaskId}", item.Id);
+				text = $"Title: {item.Title}";
+				if (!string.IsNullOrEmpty(item.CalendarName) && !taskLists.ContainsKey(item.CalendarName))
 				{
-					logger.Debug("Creating new task list with name: {TaskCalendarName}", ((InternalRepeatingItem)item).CalendarName);
-					CreateTaskList(((InternalRepeatingItem)item).CalendarName);
+					logger.Debug("Creating new task list with name: {TaskCalendarName}", item.CalendarName);
+					CreateTaskList(item.CalendarName);
 				}
 				val = CreateTask(item);
 				logger.Debug("Created task: {Task}", JsonConvert.SerializeObject(val));
@@ -151,10 +151,10 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 				}
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
-					new BatchResult(((InternalBase)item).Id, 200, "Created", text, null, null)
+					new BatchResult(item.Id, 200, "Created", text, null, null)
 				}, MessageType.Tasks, new IImportMessage[1]
 				{
-					new ImportMessageBase(((InternalBase)item).Id, 0L)
+					new ImportMessageBase(item.Id, 0L)
 				}, _userId, false, false, true);
 			}
 			catch (Exception ex2)
@@ -162,7 +162,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 				logger.Warn(ex2, "Unable to migrate task. The message was: {ExMessage}", ex2.Message);
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
-					new BatchResult(((InternalBase)item).Id, 500, ex2.Message, text, null, null)
+					new BatchResult(item.Id, 500, ex2.Message, text, null, null)
 				}, MessageType.Tasks, _userId);
 			}
 			// Children are still processed after their parent fails, with val null, so they land
@@ -186,7 +186,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 			select item).ToList();
 		foreach (InternalTask item in list)
 		{
-			item.Children = BuildTaskTree(tasks, ((InternalBase)item).Id);
+			item.Children = BuildTaskTree(tasks, item.Id);
 		}
 		return list;
 	}

@@ -98,7 +98,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
 		/// <returns></returns>
 		public static string CleanTakeoutDriveFilename(string takeoutFilename)
 		{
-			ThrowIf.Argument.IsNull((object)takeoutFilename, nameof(takeoutFilename));
+			ThrowIf.Argument.IsNull(takeoutFilename, nameof(takeoutFilename));
 			// This prefix check is case-sensitive, unlike IsDriveEntry, so "takeout/drive/a.txt"
 			// is returned unchanged.
 			if (!takeoutFilename.StartsWith(GOOGLE_TAKEOUT_ZIP_ROOTFOLDER_DRIVE_REPLACE))
@@ -117,7 +117,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
 		/// <returns></returns>
 		public static string CleanTakeoutMailFilename(string takeoutFilename)
 		{
-			ThrowIf.Argument.IsNull((object)takeoutFilename, nameof(takeoutFilename));
+			ThrowIf.Argument.IsNull(takeoutFilename, nameof(takeoutFilename));
 			// Case-sensitive check; Replace also strips any later "Takeout/Mail/" inside the path.
 			if (!takeoutFilename.StartsWith(GOOGLE_TAKEOUT_ZIP_ROOTFOLDER_MAIL_REPLACE))
 				return takeoutFilename;
