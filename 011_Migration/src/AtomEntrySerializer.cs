@@ -10,7 +10,6 @@ internal sealed class AtomEntrySerializer {
         fEntry.SaveToXml(ms);
         ms.Seek(0, SeekOrigin.Begin);
         using var sr = new StreamReader(ms);
-        var entryString = sr.ReadToEnd();
-        return entryString;
+        return sr.ReadToEnd();
     }
 }

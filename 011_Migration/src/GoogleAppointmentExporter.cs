@@ -136,8 +136,7 @@ internal sealed partial class GoogleAppointmentExporter : ItemExporterBase, IDis
 			{
 				logger.Warn("Unexpected exception processing appointment with ID: {MessageId}. Message is: {ExMessage}. Export will be retried.", this._messageId, ex.Message);
 				// Retries reuse the same download service.
-				var retVal = this.ExportAppointment(e, exceptions, calName, sourceId, convertMessage, cmType, retries + 1, downloadService);
-				return retVal;
+				return this.ExportAppointment(e, exceptions, calName, sourceId, convertMessage, cmType, retries + 1, downloadService);
 			}
 		}
 	}

@@ -20,7 +20,6 @@ internal sealed class TakeoutDocumentExporterFactory : IGoogleTakeoutDocumentExp
 
     public IGoogleTakeoutDocumentExporter CreateExporter(string importName, MessageType type, IDestinationFolderProcessor destinationFolderProcessor)
     {
-        var exporter = new GoogleTakeoutDocumentExporter(this.configuration, this.userConfiguration, importName, type, destinationFolderProcessor);
-        return exporter;
+        return new GoogleTakeoutDocumentExporter(this.configuration, this.userConfiguration, importName, type, destinationFolderProcessor);
     }
 }

@@ -627,8 +627,7 @@ public class GoogleAdminService : ServiceBase
                 s.Save();
             }
 
-            var list = new HashSet<string>(s.Items.Keys, StringComparer.OrdinalIgnoreCase);
-            return list;
+            return new HashSet<string>(s.Items.Keys, StringComparer.OrdinalIgnoreCase);
         }, "Global\\CTS-DomainsCacheMutex-" + this.domain);
     }
 

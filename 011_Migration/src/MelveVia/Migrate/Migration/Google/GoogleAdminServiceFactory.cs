@@ -24,8 +24,7 @@ namespace MelveVia.Migrate.Migration.Google
             ThrowIf.Argument.IsNull(configuration, "configuration");
             ThrowIf.Argument.IsEmpty(domain, "domain");
             ThrowIf.Argument.IsEmpty(userEmail, "userEmail");
-            var adminService = new GoogleAdminService(configuration, domain, userEmail, export);
-            return adminService;
+            return new GoogleAdminService(configuration, domain, userEmail, export);
         }
     }
 }

@@ -101,8 +101,7 @@ namespace MelveVia.Migrate.Migration.Google
             string exceptionMessage = $"Unable to parse appointment {(isStartTime ? "Start" : "End")} date.";
             if (timeValue.HasValue)
             {
-                DateTime utcTime = timeValue.Value;
-                return utcTime;
+                return timeValue.Value;
             }
 
             // DateTime is null

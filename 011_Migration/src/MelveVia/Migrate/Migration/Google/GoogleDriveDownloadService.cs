@@ -74,13 +74,12 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				text = ((!string.IsNullOrEmpty(revision.DownloadUrl)) ? revision.DownloadUrl : string.Empty);
 				break;
 		}
-		string text2 = text;
-		if (string.IsNullOrEmpty(text2))
+		if (string.IsNullOrEmpty(text))
 		{
 			logger.Warn("Stream location is null/empty for revision with Id '{revisionId}' of file '{revision.OriginalFilename}'", revision.Id, revision.OriginalFilename);
 			throw new DownloadFileRestrictedException($"Current user cannot download the revision {revision.Id} of file '{revision.OriginalFilename}'");
 		}
-		return text2;
+		return text;
 	}
 
 	private static string GetRevisionExportLink(Revision revision)

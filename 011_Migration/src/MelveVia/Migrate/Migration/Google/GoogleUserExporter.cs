@@ -395,8 +395,7 @@ public class GoogleUserExporter : GMailMigratorBase
 
 	private bool ShouldProcessCalendar()
 	{
-		var processCalendar = _user.ProcessCalendar && _user.ExportObjectType != UserType.SharedDrive;
-		return processCalendar;
+		return _user.ProcessCalendar && _user.ExportObjectType != UserType.SharedDrive;
 	}
 
 	private bool ShouldProcessContacts()

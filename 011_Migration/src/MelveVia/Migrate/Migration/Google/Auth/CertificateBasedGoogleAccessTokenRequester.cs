@@ -69,8 +69,7 @@ public class CertificateBasedGoogleAccessTokenRequester : MelveVia.Migrate.Migra
             "RS256");
 
         var token = new System.IdentityModel.Tokens.Jwt.JwtSecurityToken(null, null, claims, null, null, securityToken);
-        var assertion = new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(token);
-        return assertion;
+        return new System.IdentityModel.Tokens.Jwt.JwtSecurityTokenHandler().WriteToken(token);
     }
 
     // Helper method to convert DateTime to Unix timestamp

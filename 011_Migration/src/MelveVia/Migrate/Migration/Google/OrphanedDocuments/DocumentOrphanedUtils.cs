@@ -57,8 +57,7 @@ public static class DocumentOrphanedUtils
     {
         // For example, userId "u1" gives "orphaned_folder_id_u1", so each user gets their own
         // orphaned folder id.
-        string orphanOwnerId = $"{ORPHANED_FOLDER_ID}_{userId}";
-        return orphanOwnerId;
+        return $"{ORPHANED_FOLDER_ID}_{userId}";
     }
 
     /// <summary>

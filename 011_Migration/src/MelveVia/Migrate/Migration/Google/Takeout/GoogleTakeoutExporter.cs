@@ -596,8 +596,7 @@ namespace MelveVia.Migrate.Migration.Google.Takeout
 
     private bool IsProcessableMailZipEntry(ZipEntry entry)
     {
-      var foundMbox = GoogleTakeoutHelper.IsWantedMboxFile(entry.Name, configuration.GoogleTakeoutIncludedMboxFiles);
-      return foundMbox;
+      return GoogleTakeoutHelper.IsWantedMboxFile(entry.Name, configuration.GoogleTakeoutIncludedMboxFiles);
     }
 
     private void ProcessMail()

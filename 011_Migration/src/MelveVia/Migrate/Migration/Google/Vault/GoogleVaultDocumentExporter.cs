@@ -204,8 +204,7 @@ public class GoogleVaultDocumentExporter : ItemExporterBase, IGoogleVaultDocumen
         var extension = Path.GetExtension(fileName);
         nameWithoutExt =
             nameWithoutExt.Substring(0, Math.Min(nameWithoutExt.Length, GetMaxDocCharsAllowed() - docId.Length - extension.Length));
-        var revisedTitle = $"{nameWithoutExt}_{docId}{extension}";
-        return revisedTitle;
+        return $"{nameWithoutExt}_{docId}{extension}";
     }
 
     private int GetMaxDocCharsAllowed()

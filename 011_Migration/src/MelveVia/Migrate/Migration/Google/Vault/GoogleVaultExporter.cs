@@ -827,8 +827,7 @@ namespace MelveVia.Migrate.Migration.Google.Vault
             // The "Global\" prefix makes the named mutex visible across all sessions on the
             // machine. Application "App" and mailbox "jo" give
             // "Global\CTS-GoogleVaultExportMutex-App-jo".
-            var mutexName = string.Format(@"Global\CTS-GoogleVaultExportMutex-{0}-{1}", config.ApplicationName, mailboxAddress);
-            return mutexName;
+            return string.Format(@"Global\CTS-GoogleVaultExportMutex-{0}-{1}", config.ApplicationName, mailboxAddress);
         }
         #endregion
 

@@ -140,8 +140,7 @@ public partial class GoogleVaultRequestManager:IGoogleVaultRequestManager
 
     private string CreateExport(VaultRequestData? exportData)
     {
-        var export = _vaultService.CreateExport(exportData?.MatterId, exportData?.ExportQuery);
-        return export;
+        return _vaultService.CreateExport(exportData?.MatterId, exportData?.ExportQuery);
     }
 
     private bool DeleteExport(VaultRequestData? exportData)

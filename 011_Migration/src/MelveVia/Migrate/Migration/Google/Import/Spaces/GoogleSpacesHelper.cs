@@ -139,8 +139,7 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
         public static string GetChatAttachmentFolderId(string userEmail)
         {
             ThrowIf.Argument.IsEmpty(userEmail, nameof(userEmail));
-            string id = "%_GCAF_%_" + userEmail;
-            return id;
+            return "%_GCAF_%_" + userEmail;
         }
 
 

@@ -366,8 +366,7 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
 
         public string BuildSpaceDisplayName(string userId, string channelName)
         {
-            var displayName = $"{userId}_{channelName}";
-            return displayName;
+            return $"{userId}_{channelName}";
         }
 
         /// <summary>
@@ -380,8 +379,7 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
             // imported.
             var hash = StringUtil.MD5(messageId, false);
             var cloudMigrateId = $"client-MelveVia-{hash}";
-            var finalCloudMigrateId = cloudMigrateId.ToLower();
-            return finalCloudMigrateId;
+            return cloudMigrateId.ToLower();
         }
 
         /// <summary>
@@ -522,8 +520,7 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
         private string decodeBackupMarkdownStyle(string text)
         {
             // Convert google chat formatting to standard markdown before storage
-            string uitext = System.Text.RegularExpressions.Regex.Replace(text, @"([~_])(\s*)(.*?)(\s*)\1", "$2$1$3$1$4");
-            return uitext;
+            return System.Text.RegularExpressions.Regex.Replace(text, @"([~_])(\s*)(.*?)(\s*)\1", "$2$1$3$1$4");
         }
 
         #endregion
