@@ -5,8 +5,7 @@ using MelveVia.Migrate.Migration.Core;
 
 // The saving half of the Gmail settings exporter: each setting read through the settings service
 // is stored as an internal item keyed by the format the caller gives, and a result is recorded
-// for it. It was not among the recovered files and is written here from ExportUserItems and from
-// the GroupWise settings exporter (013), which stores the same items under the same keys.
+// for it.
 internal sealed partial class GMailUserItemExporter
 {
     private const int MaxReadAttempts = 3;

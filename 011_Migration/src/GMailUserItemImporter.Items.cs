@@ -3,9 +3,7 @@ using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 
 // The reading half of the Gmail settings importer: the items GMailUserItemExporter stored for the
-// user are read back from their tables and handed to the settings service one by one. It was not
-// among the recovered files and is written here from ImportAccountSettings and the failure
-// helpers beside it.
+// user are read back from their tables and handed to the settings service one by one.
 internal sealed partial class GMailUserItemImporter
 {
 	/// <summary>

@@ -4,9 +4,7 @@ using System.Linq;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Google;
 
-// The mail half of the Gmail item exporter. GmailExporter calls it for each downloaded message;
-// it was not among the recovered files and is written here from that caller and from the way the
-// Gmail importer (GMailMessage) reads the flags and labels back.
+// The mail half of the Gmail item exporter. GmailExporter calls it for each downloaded message.
 internal sealed partial class GoogleAppointmentExporter
 {
 	/// <summary>

@@ -11,11 +11,8 @@ using MelveVia.Migrate.Migration.Google.Import.Spaces;
 using Google.Apis.HangoutsChat.v1.Data;
 using Message = Google.Apis.HangoutsChat.v1.Data.Message;
 
-// Members of the space importers' base that were not among the recovered files: space members,
-// the chat app's membership of a finalized space, posting a new message, recording a failed one
-// and preparing an attachment upload. They are written here from their callers (the space and
-// direct message importers, DownloadMessageAttachmentForUser) and from the helpers of the base
-// they use (ImportMessage, GetSenderService, GetMessageAttachmentStream, UploadAttachment).
+// Members of the space importers' base: space members, the chat app's membership of a finalized
+// space, posting a new message, recording a failed one and preparing an attachment upload.
 internal abstract partial class SpaceImporterBase
 {
     private const string AppMemberName = "users/app";

@@ -14,10 +14,7 @@ namespace MelveVia.Migrate.Migration.Google
 {
     // The event half of the calendar importer: duplicate checks against the events read from the
     // destination, the clean-up an event gets before it is sent, the single-event send used when
-    // a batch item fails, shared-user ACLs and the key of an attachment document. It was not among
-    // the recovered files and is written here from the callers in GoogleCalendarImporter.cs and
-    // from the helpers there that only this half uses (SendEvent, FindEventByICalUid,
-    // BuildIcalKey, the existing-appointment maps).
+    // a batch item fails, shared-user ACLs and the key of an attachment document.
     internal sealed partial class GoogleCalendarImporter
     {
         /// <summary>

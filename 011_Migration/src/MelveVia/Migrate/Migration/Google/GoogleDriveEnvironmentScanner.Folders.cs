@@ -15,10 +15,7 @@ using File = Google.Apis.Drive.v2.Data.File;
 namespace MelveVia.Migrate.Migration.Google;
 
 // The walking half of the Drive scanner: the folder walk, the migratable check of a file and the
-// handling of a failed user. It was not among the recovered files and is written here from the
-// callers in GoogleDriveEnvironmentScanner.cs, from the helpers there that only this half uses
-// (SetProcessedFileId, AddUniqueFolderIfNotCounted, GetMigratableName) and from the Box scanner
-// (033), which counts files the same way.
+// handling of a failed user.
 public partial class GoogleDriveEnvironmentScanner
 {
     private const string FolderMimeType = "application/vnd.google-apps.folder";

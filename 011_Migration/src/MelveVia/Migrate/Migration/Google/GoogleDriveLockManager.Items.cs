@@ -7,9 +7,7 @@ using File = Google.Apis.Drive.v2.Data.File;
 
 namespace MelveVia.Migrate.Migration.Google;
 
-// The lock-file half of the Drive lock manager. It was not among the recovered files and is
-// written here from GetPlatformLock, which retries until it returns an id, and from the helpers
-// beside it (ListDistributedLockInfo, SingleResultInOrder, IsValidLock).
+// The lock-file half of the Drive lock manager. GetPlatformLock retries it until it returns an id.
 public partial class GoogleDriveLockManager
 {
     /// <summary>

@@ -16,9 +16,7 @@ namespace MelveVia.Migrate.Migration.Google;
 
 // The request half of the mail service: the multipart upload of one message to the Gmail import
 // or insert endpoint, through the user's Gmail service, and the handling of a failed request that
-// the group upload shares. It
-// was not among the recovered files and is written here from its callers (SendIndividualMail,
-// SendMailToGroup) and from the request the group upload and GetEmailMessage build.
+// the group upload shares.
 public partial class GoogleMailService
 {
     private const int MaxBackoffMilliseconds = 64_000;

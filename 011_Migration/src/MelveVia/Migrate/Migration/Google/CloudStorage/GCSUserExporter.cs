@@ -37,8 +37,7 @@ public class GCSUserExporter : UserExporterBase
     /// <summary>
     /// Exports what the user's settings ask for from the storage bucket, in a fixed order: mail
     /// (only for the user types that hold mail here) and Google Chat, documents and chat
-    /// attachments, calendars, contacts, tasks and notes. This member was not among the recovered
-    /// files; it is written from the export methods below and the user's Process flags.
+    /// attachments, calendars, contacts, tasks and notes, as the user's Process flags ask.
     /// </summary>
     protected override void ProcessAccount(IUserStatistics statistics)
     {

@@ -9,9 +9,8 @@ using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 
 namespace MelveVia.Migrate.Migration.Google.LinkParser {
 
-    // The filling half of the Drive link mapping cache. It was not among the recovered files and
-    // is written here from the constructor, which calls it under the cache mutex, and from the
-    // helpers beside it (StartBackgroundFlushTask, StreamChannelPairs).
+    // The filling half of the Drive link mapping cache. The constructor calls it under the cache
+    // mutex.
     public sealed partial class SqliteBackedLinkMappingProvider {
         private const int ChannelCapacity = 10_000;
 

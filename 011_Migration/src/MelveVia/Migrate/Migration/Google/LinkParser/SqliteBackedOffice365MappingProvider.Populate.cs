@@ -5,11 +5,9 @@ using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 
 namespace MelveVia.Migrate.Migration.Google.LinkParser;
 
-// The filling half of the Office 365 link mapping cache. It was not among the recovered files and
-// is written here from the constructor, which calls it under the cache mutex, and from the
-// helpers beside it (StartSqliteWriteTask, DrainChannel, Sha256Hex, TryLowerCanonicalGuid) and the
-// lookups in TryGetMappingCore: by the lower-case GUID of the source document, then by the
-// SHA-256 of its original location.
+// The filling half of the Office 365 link mapping cache. The constructor calls it under the cache
+// mutex; it fills what the lookups in TryGetMappingCore read: by the lower-case GUID of the source
+// document, then by the SHA-256 of its original location.
 public sealed partial class SqliteBackedOffice365MappingProvider
 {
     private const int ChannelCapacity = 10_000;

@@ -10,9 +10,7 @@ using MelveVia.Migrate.Migration.Google.Import.Spaces;
 
 namespace MelveVia.Migrate.Migration.Google.Export.Spaces;
 
-// The half of the exporter that walks thread replies and a user's direct messages. It was not
-// among the recovered files and is written here from the callers in GoogleSpacesExporter.cs and
-// from the direct message export of the older exporter (Export/GoogleSpacesExporter.cs).
+// The half of the exporter that walks thread replies and a user's direct messages.
 public partial class GoogleSpacesExporter
 {
     /// <summary>

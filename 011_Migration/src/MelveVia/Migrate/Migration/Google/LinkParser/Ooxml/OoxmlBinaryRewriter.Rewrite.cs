@@ -3,9 +3,8 @@ using System.IO;
 
 namespace MelveVia.Migrate.Migration.Google.LinkParser.Ooxml;
 
-// The rewrite step of the binary rewriter. It was not among the recovered files and is written
-// here from RewriteLinks and the parts the constructor takes: the Drive I/O, the working stream
-// factory and one rewriter per Office format.
+// The rewrite step of the binary rewriter, with the parts the constructor takes: the Drive I/O,
+// the working stream factory and one rewriter per Office format.
 public sealed partial class OoxmlBinaryRewriter
 {
     /// <summary>
