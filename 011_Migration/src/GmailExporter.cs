@@ -148,7 +148,7 @@ internal sealed class GmailExporter : IDisposable
     // Yields one or more Gmail search strings. For exclusion or chat runs these are chunked
     // queries, and each message is then checked against the excluded labels.
     List<string> queries = GmailQueryHelper.GetQueries(_configuration, mode, out bool isExcludedRunOrChatsRun);
-    string str = (string)null;
+    string str = null;
     if (isExcludedRunOrChatsRun && _userStatistics != null)
     {
       // Keeps the current status so it can be restored once the chunked queries finish.
@@ -179,10 +179,10 @@ internal sealed class GmailExporter : IDisposable
             GmailExporter.Logger.Debug<int, int, long?>("Page count: {PageCount}, Processing {ProcesingCount} items. Estimates count: {ResultSizeEstimate}", num++, messagesResponse.Messages.Count, messagesResponse.ResultSizeEstimate);
             // Messages on one page run in parallel, up to GoogleExportThreadCount at a time. Pages
             // run one after another.
-            Parallel.ForEach<Message>((IEnumerable<Message>)messagesResponse.Messages, new ParallelOptions()
+            Parallel.ForEach<Message>(messagesResponse.Messages, new ParallelOptions()
             {
               MaxDegreeOfParallelism = _configuration.GoogleExportThreadCount
-            }, (Action<Message>)(message =>
+            }, message =>
             {
               if (!itemsBeingProcessed.TryAdd(message.Id, (byte)0))
               { 
@@ -193,7 +193,7 @@ internal sealed class GmailExporter : IDisposable
                 ProcessFullMessage(message.Id, DateTime.Now, mode, isExcludedRunOrChatsRun);
                 itemsBeingProcessed.Remove(message.Id, out _);
               }
-            }));
+            });
             // In a do-while, continue goes to the PageToken condition. It does not restart
             // unconditionally.
             continue;
@@ -354,11 +354,11 @@ internal sealed class GmailExporter : IDisposable
             {
               // Blank entries are dropped, entries are trimmed, and matching ignores case.
               if (this._excludedLabels == null)
-                this._excludedLabels = new HashSet<string>((IEnumerable<string>) this._configuration.ExcludedFolders.Where<string>((Func<string, bool>) (f => !string.IsNullOrWhiteSpace(f))).Select<string, string>((Func<string, string>) (f => f.Trim())), (IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
+                this._excludedLabels = new HashSet<string>(this._configuration.ExcludedFolders.Where<string>(f => !string.IsNullOrWhiteSpace(f)).Select<string, string>(f => f.Trim()), StringComparer.OrdinalIgnoreCase);
               // Labels are matched by display name, not by Gmail label id.
-              if (labels.Any<string>((Func<string, bool>)(template => this._excludedLabels.Contains(template))))
+              if (labels.Any<string>(template => this._excludedLabels.Contains(template)))
               {
-                GmailExporter.Logger.Trace<string, string>("Email excluded {EmailId} via label:{Labels}", internalMailMessage.Id, string.Join("|", (IEnumerable<string>)internalMailMessage.Labels));
+                GmailExporter.Logger.Trace<string, string>("Email excluded {EmailId} via label:{Labels}", internalMailMessage.Id, string.Join("|", internalMailMessage.Labels));
                 MailMessageUtils.CleanupTempFile(this._configuration, internalMailMessage);
                 internalMailMessage.Dispose();
                 return;
@@ -449,7 +449,7 @@ internal sealed class GmailExporter : IDisposable
     {
       bool hasAttachment;
       int num;
-      using (Rfc822CryptoStream destination = new Rfc822CryptoStream((Stream) File.OpenWrite(tempFile), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
+      using (Rfc822CryptoStream destination = new Rfc822CryptoStream(File.OpenWrite(tempFile), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
       {
         _googleMailService.GetEmailMessage(historyId, requestUri, destination, 0);
         destination.CompleteWrite();
@@ -515,7 +515,7 @@ internal sealed class GmailExporter : IDisposable
     Message? message,
     string requestUri)
   {
-    using (Rfc822CryptoStream rfc822CryptoStream = new Rfc822CryptoStream((Stream) new MemoryStream(message.SizeEstimate ?? 1024), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
+    using (Rfc822CryptoStream rfc822CryptoStream = new Rfc822CryptoStream(new MemoryStream(message.SizeEstimate ?? 1024), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
     {
       _googleMailService.GetEmailMessage(historyId, requestUri, rfc822CryptoStream, 0);
       rfc822CryptoStream.CompleteWrite();
@@ -598,8 +598,8 @@ internal sealed class GmailExporter : IDisposable
     out Message? message)
   {
     // Lookups ignore case, matching how header names are compared.
-    headers = new Dictionary<string, List<string>>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
-    message = (Message) null;
+    headers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+    message = null;
     if (mode == MailProcessingMode.Chat)
     {
       headers.Add("Message-ID", new List<string>()
@@ -641,7 +641,7 @@ internal sealed class GmailExporter : IDisposable
     Dictionary<string, List<string>> headers,
     string headerToFind)
   {
-    MessagePartHeader? header = message.Payload?.Headers?.FirstOrDefault((Func<MessagePartHeader, bool>)(h => headerToFind.Equals(h.Name, StringComparison.OrdinalIgnoreCase)));
+    MessagePartHeader? header = message.Payload?.Headers?.FirstOrDefault(h => headerToFind.Equals(h.Name, StringComparison.OrdinalIgnoreCase));
     if (header == null)
       return;
     // Adding the same header name twice would throw. The fixed list asks for each name once.
@@ -690,7 +690,7 @@ internal sealed class GmailExporter : IDisposable
       GmailExporter.Logger.Error("Unable to list users labels. The response for users.labels.list is null");
       throw new GoogleExporterException("Unable to list users labels. The response for users.labels.list is null");
     }
-    foreach (Label label in (IEnumerable<Label>) labelsResponse.Labels)
+    foreach (Label label in labelsResponse.Labels)
     {
       if (label == null)
       {

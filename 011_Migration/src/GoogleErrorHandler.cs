@@ -80,7 +80,7 @@ internal sealed class GoogleErrorHandler
             switch (returnBehaviour)
             {
                 case ReturnBehaviour.Throw:
-                    throw new NonRetryableException((Exception)exception);
+                    throw new NonRetryableException(exception);
                 case ReturnBehaviour.Null:
                     return false;
             }

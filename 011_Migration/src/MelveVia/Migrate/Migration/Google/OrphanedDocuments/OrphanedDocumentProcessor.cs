@@ -108,7 +108,7 @@ namespace MelveVia.Migrate.Migration.Google.OrphanedDocuments {
                 document.FolderNames = new List<string> { GetOrphanedFolderHierarchy(document.IsFolder,
                     document.OriginalLocation, orphanedFoldersStructure) };
 
-                document.ParentFolders = new List<string> { GetOrphanedParentFolder((string)parentFolderId, orphanedFoldersStructure) };
+                document.ParentFolders = new List<string> { GetOrphanedParentFolder(parentFolderId, orphanedFoldersStructure) };
                 return;
             }
 
@@ -126,7 +126,7 @@ namespace MelveVia.Migrate.Migration.Google.OrphanedDocuments {
                 GetOrphanedFolderHierarchy(document.IsFolder, parentFolderId, orphanedFoldersStructure)
             };
 
-            document.ParentFolders = new List<string> { GetOrphanedParentFolder((string)parentFolderId, orphanedFoldersStructure) };
+            document.ParentFolders = new List<string> { GetOrphanedParentFolder(parentFolderId, orphanedFoldersStructure) };
         }
 
         /// <summary>

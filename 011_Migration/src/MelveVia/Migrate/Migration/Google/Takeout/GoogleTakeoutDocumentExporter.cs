@@ -233,7 +233,7 @@ public class GoogleTakeoutDocumentExporter : ItemExporterBase, IGoogleTakeoutDoc
         // The zip entry index becomes the StreamLocation, which is how the content is located in
         // the archive later.
         BuildDocument(id, destination.Item1, false, hash, entry.DateTime, entry.DateTime, destination.Item2,
-            (long)entry.ZipFileIndex, topLevelFolder, entry.Size, forceRemigration);
+            entry.ZipFileIndex, topLevelFolder, entry.Size, forceRemigration);
 
         var isSaved = Save();
         if (isSaved)
