@@ -185,7 +185,7 @@ namespace MelveVia.Migrate.Migration.Google
                         // 200000 byte message gives 1100000, so the batch is sent and the new size
                         // starts at 200000. A single message over 1 MiB still ends up alone in the
                         // next batch.
-                        if (_mailBatchSize + messageSize > 1048576 || exportedIds.Count >= 100)
+                        if (_mailBatchSize + messageSize > MAXBATCHSIZE || exportedIds.Count >= MAXBATCHCOUNT)
                         {
                             Logger.Debug("Sending: {ExportedMailIdsCount} items of size: {MailBatchSize}",
                                 exportedIds.Count, _mailBatchSize);
@@ -318,7 +318,7 @@ namespace MelveVia.Migrate.Migration.Google
             {
                 // Mail runs inside a global named semaphore. The condition passed is true only
                 // when the stored batch size is over 10 MiB (10 * 1024 * 1024).
-                threadStart = () => SemaphoreLocker.LockAndExecute(@"Global\CTS-LargeMailSemaphore", -1, () => _mailImporter.ProcessMessages(statistics, exportedIds, SetThreadException), () => storedMailSize > 10 * 1024 * 1024, "", -1);
+                threadStart = () => SemaphoreLocker.LockAndExecute(MAILSEMAPHORENAME, MAXLARGEIMPORTTHREADCOUNT, () => _mailImporter.ProcessMessages(statistics, exportedIds, SetThreadException), () => storedMailSize > MAXSINGLEMAILSIZE, "", -1);
             }
             else
             {

@@ -176,7 +176,7 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                             // example, with 900000 bytes already held and a 200000 byte message,
                             // 1100000 is over the limit, so the batch goes out and the new message
                             // starts the next one.
-                            if (_mailBatchSize + messageSize > 1048576L || ids.Count >= 100 || (_configuration.EmailMaxBatchCount != 0 && ids.Count >= _configuration.EmailMaxBatchCount))
+                            if (_mailBatchSize + messageSize > MAXBATCHSIZE || ids.Count >= MAXBATCHCOUNT || (_configuration.EmailMaxBatchCount != 0 && ids.Count >= _configuration.EmailMaxBatchCount))
                             {
                                 Logger.Trace("Sending: {MailCount} items of size: {MailBatchSize}", ids.Count, _mailBatchSize);
                                 // A copy is passed because the thread started by ProcessIds reads
