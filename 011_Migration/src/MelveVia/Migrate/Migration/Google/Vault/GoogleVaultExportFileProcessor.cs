@@ -236,7 +236,7 @@ public partial class GoogleVaultExportFileProcessor : IGoogleVaultExportFileProc
                             $"{MessageIdHelper.WrapInAngleBrackets(metadata.Rfc822MessageId)}:Labels",
                             _exportFileProcessorCommon.CleanLabels(metadata.Labels)));
 
-                        if (defaultAttributes.Count != 10000)
+                        if (defaultAttributes.Count != MetadataBatchSize)
                         {
                             continue;
                         }
