@@ -24,8 +24,7 @@ namespace MelveVia.Migrate.Migration.MailArchive
 
 		public override ResultStatus Process(UserConfiguration user)
 		{
-			// The body was run by an obfuscator's virtual machine, which is not in the repository;
-			// like every other user exporter, it runs the base class's process.
+			// Like every other user exporter, it runs the base class's process.
 			return base.Process(user);
 		}
 
