@@ -199,7 +199,7 @@ internal partial class GoogleDriveReader : UserImporterBase
         _userStatistics.UpdateStatus("Scanning Drive Folders");
         Log.Debug("Getting Drive folder structure");
         FolderUtils.ProcessTopLevelFolder(_configuration, ImportMonitor, _userStatistics, _user, DocumentLocationType.Document);
-        string str = string.Empty;
+        string documentsFolderName = string.Empty;
 
         if (HasDocumentsPath)
         {
@@ -223,12 +223,12 @@ internal partial class GoogleDriveReader : UserImporterBase
 
                 if (driveName != null)
                 {
-                    str = driveName.Name;
+                    documentsFolderName = driveName.Name;
                     file.Title = driveName.Name;
                 }
                 else
                 {
-                    str = file.Title;
+                    documentsFolderName = file.Title;
                 }
 
                 _scanRootFolder = file.Id;
@@ -241,13 +241,13 @@ internal partial class GoogleDriveReader : UserImporterBase
             // From here on, a shared drive is scanned with the same scoping as a documents path.
             HasDocumentsPath = true;
         }
-        var str3 = string.Empty;
+        var rootPath = string.Empty;
         if (_configuration.ExportDocumentsPathFolder && _isExport)
         {
-            str3 = str;
+            rootPath = documentsFolderName;
         }
 
-        ScanFolderTree(_scanRootFolder, str3, true, _isSharedDrive, driveId);
+        ScanFolderTree(_scanRootFolder, rootPath, true, _isSharedDrive, driveId);
         if (MigrateOrphanedFolders && PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
         {
             PopulateSharedWithMeFolderIds(SharedWithMeFolderIds);
@@ -927,17 +927,17 @@ internal partial class GoogleDriveReader : UserImporterBase
         
         if (string.IsNullOrEmpty(doc.TargetFileId))
         {
-            var str = $"Unable to export shortcut file {doc.Id}:{doc.Title}: empty target file id.";
-            Log.Debug(str);
-            throw new GoogleExporterException(str);
+            var message = $"Unable to export shortcut file {doc.Id}:{doc.Title}: empty target file id.";
+            Log.Debug(message);
+            throw new GoogleExporterException(message);
         }
         
         var targetFile = GetFile(doc.TargetFileId, true);
         if (targetFile == null)
         {
-            var str3 = "Shortcut target file with id: " + doc.TargetFileId + " could not be found, skip export of the shortcut file. ";
-            Log.Debug(str3);
-            throw new GoogleExporterException(str3);
+            var message = "Shortcut target file with id: " + doc.TargetFileId + " could not be found, skip export of the shortcut file. ";
+            Log.Debug(message);
+            throw new GoogleExporterException(message);
         }
         
         Log.Debug("Exporting shortcut target file {TargetFileTitle}, {TargetFileId}.", targetFile.Title, targetFile.Id);
@@ -946,16 +946,16 @@ internal partial class GoogleDriveReader : UserImporterBase
         // therefore match, and any shared drive mismatch throws.
         if ((targetFileDriveId ?? string.Empty) != (targetFile.DriveId ?? string.Empty))
         {
-            var str = "Migration of shortcut files pointing to files in different drives is not supported.";
-            Log.Debug(str);
-            throw new GoogleExporterException(str);
+            var message = "Migration of shortcut files pointing to files in different drives is not supported.";
+            Log.Debug(message);
+            throw new GoogleExporterException(message);
         }
         
         if (targetFile.Labels is {Trashed: not null} && targetFile.Labels.Trashed.Value)
         {
-            var str4 = $"Shortcut target file {targetFile.Title}, {targetFile.Id} has been trashed, skip export of the shortcut file. ";
-            Log.Debug(str4);
-            throw new GoogleExporterException(str4);
+            var message = $"Shortcut target file {targetFile.Title}, {targetFile.Id} has been trashed, skip export of the shortcut file. ";
+            Log.Debug(message);
+            throw new GoogleExporterException(message);
         }
         
         var targetFileOwner = GetFirstOwnerEmail(targetFile);
