@@ -147,7 +147,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 
 	private Stream GetDocumentStream(InternalDocument document, long byteRangeStart, long byteRangeEnd, string tempPath, DisposableStreamGetterOptions options, int retryCount)
 	{
-		File val;
+		File driveFile;
 		Stream stream;
 		// Forms have no download or export link and are rendered by GoogleFormExporter instead.
 		if (document.MimeType == "application/vnd.google-apps.form")
@@ -162,30 +162,30 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 			{
 				string originalLocation = InternalDocument.GetOriginalLocation(_configuration, document);
 				logger.Debug("Getting document stream location for: {DocumentId}", document.Id);
-				FilesResource.GetRequest obj = driveService.Files.Get(originalLocation);
-				obj.SupportsAllDrives = document.IsTeamDriveItem;
-				obj.Fields = "id,quotaBytesUsed,downloadUrl,mimeType,exportLinks,capabilities(canDownload),originalFilename";
+				FilesResource.GetRequest request = driveService.Files.Get(originalLocation);
+				request.SupportsAllDrives = document.IsTeamDriveItem;
+				request.Fields = "id,quotaBytesUsed,downloadUrl,mimeType,exportLinks,capabilities(canDownload),originalFilename";
 				// A 404 yields null instead of throwing, so it can be reported as a possible
 				// permissions problem.
-				val = GoogleExtensions.ExecuteWithRetry<File>(obj, _configuration, new List<System.Net.HttpStatusCode>
+				driveFile = GoogleExtensions.ExecuteWithRetry<File>(request, _configuration, new List<System.Net.HttpStatusCode>
 				{
 					System.Net.HttpStatusCode.NotFound
 				}, ReturnBehaviour.Null, originalLocation, -1, null, ScopeMessageType.Unknown, null, "GetGoogleDriveFileStream");
-				if (val == null)
+				if (driveFile == null)
 				{
 					throw new DocumentExporterException("File " + document.Id + " not found. This may indicate a permissions issue.");
 				}
 				// Files over zero and under 10485760 bytes (10 MiB) drop the temp path, e.g.
 				// 2,000,000 bytes is read without a temp file; zero, unknown and larger sizes keep
 				// it.
-				long? num = val.QuotaBytesUsed;
+				long? num = driveFile.QuotaBytesUsed;
 				if (num.HasValue)
 				{
-					num = val.QuotaBytesUsed;
+					num = driveFile.QuotaBytesUsed;
 					long num2 = 0L;
 					if (num.GetValueOrDefault() > num2 && num.HasValue)
 					{
-						num = val.QuotaBytesUsed;
+						num = driveFile.QuotaBytesUsed;
 						num2 = 10485760L;
 						if (num.GetValueOrDefault() < num2 && num.HasValue)
 						{
@@ -193,7 +193,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 						}
 					}
 				}
-				document.StreamLocation = GetFileDownloadLocation(val);
+				document.StreamLocation = GetFileDownloadLocation(driveFile);
 				logger.Debug("Obtained document stream location for: {DocumentId}. {DocumentStreamLocation}", document.Id, document.StreamLocation);
 				if (string.IsNullOrEmpty(document.StreamLocation))
 				{
@@ -205,11 +205,11 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				{
 					if (string.IsNullOrEmpty(document.FileName))
 					{
-						document.FileName = val.OriginalFilename;
+						document.FileName = driveFile.OriginalFilename;
 					}
 					if (string.IsNullOrEmpty(document.MimeType))
 					{
-						document.MimeType = val.MimeType;
+						document.MimeType = driveFile.MimeType;
 					}
 				}
 			}

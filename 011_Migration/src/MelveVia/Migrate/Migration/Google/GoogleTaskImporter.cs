@@ -34,21 +34,21 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 
 	private void CreateTaskList(string title)
 	{
-		TasklistsResource.InsertRequest val = tasksService.Tasklists.Insert(new TaskList
+		TasklistsResource.InsertRequest request = tasksService.Tasklists.Insert(new TaskList
 		{
 			Title = title
 		});
-		TaskList value = GoogleExtensions.ExecuteWithRetry<TaskList>(val, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "CreateList");
+		TaskList taskList = GoogleExtensions.ExecuteWithRetry<TaskList>(request, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "CreateList");
 		// Add throws if the returned title is already a key, for example when the server alters
 		// the title.
-		taskListsByTitle.Add(value.Title, value);
+		taskListsByTitle.Add(taskList.Title, taskList);
 	}
 
 	private Task CreateTask(InternalTask task)
 	{
 		// Tasks without a list name go to the account's default list; a named list must already be
 		// in taskListsByTitle or this throws.
-		string value = ((!string.IsNullOrEmpty(task.CalendarName)) ? taskListsByTitle[task.CalendarName].Id : "@default");
+		string taskListId = ((!string.IsNullOrEmpty(task.CalendarName)) ? taskListsByTitle[task.CalendarName].Id : "@default");
 		string text = task.TextContent;
 		if (string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(task.HtmlContent))
 		{
@@ -62,24 +62,23 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		{
 			due = DateTimeUtility.GetRFC3339StringForGoogleTasks(task.EndDate);
 		}
-		string value2 = null;
+		string completed = null;
 		DateTime completedDate = task.CompletedDate;
 		if (!completedDate.Equals(DateTimeUtility.EpochTime))
 		{
-			value2 = DateTimeUtility.GetRFC3339StringForGoogleTasks(task.CompletedDate);
+			completed = DateTimeUtility.GetRFC3339StringForGoogleTasks(task.CompletedDate);
 		}
-		Task val = new Task
+		Task newTask = new Task
 		{
 			Title = task.Title,
 			Notes = (string.IsNullOrEmpty(text) ? null : text),
 			Due = due,
-			Completed = value2
+			Completed = completed
 		};
 		completedDate = task.CompletedDate;
 		// Marked completed if either a completion date exists or the flag is set.
-		val.Status = ((!completedDate.Equals(DateTimeUtility.EpochTime) || task.Completed) ? "completed" : "needsAction");
-		Task val2 = val;
-		return GoogleExtensions.ExecuteWithRetry<Task>(tasksService.Tasks.Insert(val2, value), _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "CreateTask");
+		newTask.Status = ((!completedDate.Equals(DateTimeUtility.EpochTime) || task.Completed) ? "completed" : "needsAction");
+		return GoogleExtensions.ExecuteWithRetry<Task>(tasksService.Tasks.Insert(newTask, taskListId), _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "CreateTask");
 	}
 
 	/// <summary>
@@ -89,9 +88,9 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 	private Task MoveTask(InternalTask task, string taskId, string parentId)
 	{
 		string taskListId = (string.IsNullOrEmpty(task.CalendarName) ? "@default" : taskListsByTitle[task.CalendarName].Id);
-		TasksResource.MoveRequest val = tasksService.Tasks.Move(taskListId, taskId);
-		val.Parent = parentId;
-		return GoogleExtensions.ExecuteWithRetry<Task>(val, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "MoveTask");
+		TasksResource.MoveRequest request = tasksService.Tasks.Move(taskListId, taskId);
+		request.Parent = parentId;
+		return GoogleExtensions.ExecuteWithRetry<Task>(request, _configuration, null, ReturnBehaviour.Default, null, -1, null, ScopeMessageType.Unknown, null, "MoveTask");
 	}
 
 	public void ImportTasks(IUserStatistics userStatistics)
@@ -131,7 +130,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		string text = string.Empty;
 		foreach (InternalTask item in tasks)
 		{
-			Task val = null;
+			Task createdTask = null;
 			try
 			{
 				logger.Debug("Processing Task: {TaskId}", item.Id);
@@ -141,13 +140,13 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 					logger.Debug("Creating new task list with name: {TaskCalendarName}", item.CalendarName);
 					CreateTaskList(item.CalendarName);
 				}
-				val = CreateTask(item);
-				logger.Debug("Created task: {Task}", JsonConvert.SerializeObject(val));
+				createdTask = CreateTask(item);
+				logger.Debug("Created task: {Task}", JsonConvert.SerializeObject(createdTask));
 				// When the parent failed to import, parentTask is null and the child stays at top
 				// level instead of failing.
 				if (!string.IsNullOrEmpty(item.ParentId) && parentTask != null)
 				{
-					val = MoveTask(item, val.Id, parentTask.Id);
+					createdTask = MoveTask(item, createdTask.Id, parentTask.Id);
 				}
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
@@ -165,11 +164,11 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 					new BatchResult(item.Id, 500, ex2.Message, text, null, null)
 				}, MessageType.Tasks, _userId);
 			}
-			// Children are still processed after their parent fails, with val null, so they land
+			// Children are still processed after their parent fails, with createdTask null, so they land
 			// at top level.
 			if (item.Children != null && item.Children.Count > 0)
 			{
-				ImportTaskLevel(dbAccess, userStatistics, taskLists, item.Children, val);
+				ImportTaskLevel(dbAccess, userStatistics, taskLists, item.Children, createdTask);
 			}
 		}
 	}
