@@ -148,19 +148,19 @@ internal sealed class GmailExporter : IDisposable
     // Yields one or more Gmail search strings. For exclusion or chat runs these are chunked
     // queries, and each message is then checked against the excluded labels.
     List<string> queries = GmailQueryHelper.GetQueries(_configuration, mode, out bool isExcludedRunOrChatsRun);
-    string str = null;
+    string previousStatus = null;
     if (isExcludedRunOrChatsRun && _userStatistics != null)
     {
       // Keeps the current status so it can be restored once the chunked queries finish.
-      str = _userStatistics.Status;
+      previousStatus = _userStatistics.Status;
       _userStatistics.UpdateStatus($"Processing excluded messages with chunked queries count: {queries.Count}, Excluded folders count:{_configuration.ExcludedFolders.Count}");
     }
-    foreach (string str1 in queries)
+    foreach (string query in queries)
     {
       UsersResource.MessagesResource.ListRequest listRequest = _gmailService.Users.Messages.List(_userId);
-      listRequest.Q = str1;
+      listRequest.Q = query;
       listRequest.IncludeSpamTrash = new bool?(GmailQueryHelper.GetIncludeSpamTrashParameter(_configuration.MigrationFolders));
-      int num = 0;
+      int pageCount = 0;
       do
       {
         // A BadRequest is passed to the retry helper as a handled code, so the response may come
@@ -176,7 +176,7 @@ internal sealed class GmailExporter : IDisposable
           listRequest.PageToken = messagesResponse.NextPageToken;
           if (messagesResponse.Messages?.Any<Message>() == true)
           {
-            GmailExporter.Logger.Debug<int, int, long?>("Page count: {PageCount}, Processing {ProcesingCount} items. Estimates count: {ResultSizeEstimate}", num++, messagesResponse.Messages.Count, messagesResponse.ResultSizeEstimate);
+            GmailExporter.Logger.Debug<int, int, long?>("Page count: {PageCount}, Processing {ProcesingCount} items. Estimates count: {ResultSizeEstimate}", pageCount++, messagesResponse.Messages.Count, messagesResponse.ResultSizeEstimate);
             // Messages on one page run in parallel, up to GoogleExportThreadCount at a time. Pages
             // run one after another.
             Parallel.ForEach<Message>(messagesResponse.Messages, new ParallelOptions()
@@ -198,7 +198,7 @@ internal sealed class GmailExporter : IDisposable
             // unconditionally.
             continue;
           }
-          GmailExporter.Logger.Debug<int>("Page count: {PageCount}, 0 items returned.", num++);
+          GmailExporter.Logger.Debug<int>("Page count: {PageCount}, 0 items returned.", pageCount++);
           continue;
         }
         break;
@@ -207,7 +207,7 @@ internal sealed class GmailExporter : IDisposable
     }
     if (!isExcludedRunOrChatsRun || _userStatistics == null)
       return;
-    _userStatistics.UpdateStatus(str);
+    _userStatistics.UpdateStatus(previousStatus);
   }
 
   private void ProcessFullMessage(string messageId, DateTime time, MailProcessingMode mode = MailProcessingMode.Email, bool runExclusion = false)
@@ -364,7 +364,7 @@ internal sealed class GmailExporter : IDisposable
                 return;
               }
             }
-            bool flag = true;
+            bool saved = true;
             // Its Dispose runs before the finally block disposes the message.
             using (GoogleAppointmentExporter databaseRecord = new GoogleAppointmentExporter(this._configuration, this._userConfiguration, productionDepositId, MessageType.Mail, time))
             {
@@ -372,7 +372,7 @@ internal sealed class GmailExporter : IDisposable
               {
                 // Save is skipped when SetDataFromMailMessage fails. Outside deprovisioning mode
                 // the flag passed to Save is true.
-                flag = databaseRecord.SetDataFromMailMessage(internalMailMessage, labels, this._userStatistics, mode) && databaseRecord.Save(!this._configuration.IsDeprovisioningMode);
+                saved = databaseRecord.SetDataFromMailMessage(internalMailMessage, labels, this._userStatistics, mode) && databaseRecord.Save(!this._configuration.IsDeprovisioningMode);
               }
               else
               {
@@ -381,7 +381,7 @@ internal sealed class GmailExporter : IDisposable
                 itemResultExport.Code = 201;
                 itemResultExport.Reason = "Item already exists";
               }
-              if (flag)
+              if (saved)
               {
                 itemResultExport.Save(true);
                 lock (GmailExporter.DiskAccessLock)
@@ -448,19 +448,19 @@ internal sealed class GmailExporter : IDisposable
     try
     {
       bool hasAttachment;
-      int num;
+      int length;
       using (Rfc822CryptoStream destination = new Rfc822CryptoStream(File.OpenWrite(tempFile), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
       {
         _googleMailService.GetEmailMessage(historyId, requestUri, destination, 0);
         destination.CompleteWrite();
         hasAttachment = destination.HasAttachments;
         // The length is cast to int, so a stream above 2 GiB would overflow.
-        num = (int) destination.Length;
+        length = (int) destination.Length;
         internalMessageReference.Md5Hash = _configuration.IsDeprovisioningMode ? destination.GetDestinationHash(resultType: HashConversion.HashHex) : string.Empty;
       }
       if (!_configuration.IsDeprovisioningMode)
         internalMessageReference.LoadEml(tempFile);
-      return (num, hasAttachment);
+      return (length, hasAttachment);
     }
     finally
     {
@@ -550,13 +550,13 @@ internal sealed class GmailExporter : IDisposable
       {
         foreach (string labelId in message.LabelIds)
         {
-          bool flag;
+          bool found;
           Label googleLabel;
           // The lock is held only for the lookup. Two threads missing the same id may both fetch
           // it, and the later write wins, which does no harm.
           lock (_mappingLock)
-            flag = _googleLabels.TryGetValue(labelId, out googleLabel);
-          if (flag)
+            found = _googleLabels.TryGetValue(labelId, out googleLabel);
+          if (found)
             messageLabelsFromRequest.Add(googleLabel.Name);
           else
           {
@@ -620,8 +620,8 @@ internal sealed class GmailExporter : IDisposable
         });
         // A header missing from the message is left out of the dictionary. A message with no
         // payload headers gives an empty dictionary.
-        foreach (string str in headersToRetrieve)
-          GmailExporter.ProcessMessageHeader(message, headers, str);
+        foreach (string headerName in headersToRetrieve)
+          GmailExporter.ProcessMessageHeader(message, headers, headerName);
       }
       catch (Exception ex)
       {
