@@ -148,19 +148,19 @@ internal sealed class GmailExporter : IDisposable
     // Yields one or more Gmail search strings. For exclusion or chat runs these are chunked
     // queries, and each message is then checked against the excluded labels.
     List<string> queries = GmailQueryHelper.GetQueries(_configuration, mode, out bool isExcludedRunOrChatsRun);
-    string str = (string)null;
+    string previousStatus = null;
     if (isExcludedRunOrChatsRun && _userStatistics != null)
     {
       // Keeps the current status so it can be restored once the chunked queries finish.
-      str = _userStatistics.Status;
+      previousStatus = _userStatistics.Status;
       _userStatistics.UpdateStatus($"Processing excluded messages with chunked queries count: {queries.Count}, Excluded folders count:{_configuration.ExcludedFolders.Count}");
     }
-    foreach (string str1 in queries)
+    foreach (string query in queries)
     {
       UsersResource.MessagesResource.ListRequest listRequest = _gmailService.Users.Messages.List(_userId);
-      listRequest.Q = str1;
+      listRequest.Q = query;
       listRequest.IncludeSpamTrash = new bool?(GmailQueryHelper.GetIncludeSpamTrashParameter(_configuration.MigrationFolders));
-      int num = 0;
+      int pageCount = 0;
       do
       {
         // A BadRequest is passed to the retry helper as a handled code, so the response may come
@@ -176,13 +176,13 @@ internal sealed class GmailExporter : IDisposable
           listRequest.PageToken = messagesResponse.NextPageToken;
           if (messagesResponse.Messages?.Any<Message>() == true)
           {
-            GmailExporter.Logger.Debug<int, int, long?>("Page count: {PageCount}, Processing {ProcesingCount} items. Estimates count: {ResultSizeEstimate}", num++, messagesResponse.Messages.Count, messagesResponse.ResultSizeEstimate);
+            GmailExporter.Logger.Debug<int, int, long?>("Page count: {PageCount}, Processing {ProcesingCount} items. Estimates count: {ResultSizeEstimate}", pageCount++, messagesResponse.Messages.Count, messagesResponse.ResultSizeEstimate);
             // Messages on one page run in parallel, up to GoogleExportThreadCount at a time. Pages
             // run one after another.
-            Parallel.ForEach<Message>((IEnumerable<Message>)messagesResponse.Messages, new ParallelOptions()
+            Parallel.ForEach<Message>(messagesResponse.Messages, new ParallelOptions()
             {
               MaxDegreeOfParallelism = _configuration.GoogleExportThreadCount
-            }, (Action<Message>)(message =>
+            }, message =>
             {
               if (!itemsBeingProcessed.TryAdd(message.Id, (byte)0))
               { 
@@ -193,12 +193,12 @@ internal sealed class GmailExporter : IDisposable
                 ProcessFullMessage(message.Id, DateTime.Now, mode, isExcludedRunOrChatsRun);
                 itemsBeingProcessed.Remove(message.Id, out _);
               }
-            }));
+            });
             // In a do-while, continue goes to the PageToken condition. It does not restart
             // unconditionally.
             continue;
           }
-          GmailExporter.Logger.Debug<int>("Page count: {PageCount}, 0 items returned.", num++);
+          GmailExporter.Logger.Debug<int>("Page count: {PageCount}, 0 items returned.", pageCount++);
           continue;
         }
         break;
@@ -207,7 +207,7 @@ internal sealed class GmailExporter : IDisposable
     }
     if (!isExcludedRunOrChatsRun || _userStatistics == null)
       return;
-    _userStatistics.UpdateStatus(str);
+    _userStatistics.UpdateStatus(previousStatus);
   }
 
   private void ProcessFullMessage(string messageId, DateTime time, MailProcessingMode mode = MailProcessingMode.Email, bool runExclusion = false)
@@ -340,7 +340,7 @@ internal sealed class GmailExporter : IDisposable
           }
           catch (Exception ex)
           {
-            GmailExporter.Logger.Error(ex, "Error process message {MessageId}", (object)depositID);
+            GmailExporter.Logger.Error(ex, "Error process message {MessageId}", depositID);
             MailMessageUtils.CleanupTempFile(_configuration, internalMailMessage);
             lock (GmailExporter.DiskAccessLock)
               ItemResult.RecordItemExportFailure(_configuration, productionDepositId, this._originalUserId, messageType, $"Unable to download message with Gmail Id {messageId}. {ex.Message}", this._userStatistics, internalMailMessage.FailedItemRetry);
@@ -354,17 +354,17 @@ internal sealed class GmailExporter : IDisposable
             {
               // Blank entries are dropped, entries are trimmed, and matching ignores case.
               if (this._excludedLabels == null)
-                this._excludedLabels = new HashSet<string>((IEnumerable<string>) this._configuration.ExcludedFolders.Where<string>((Func<string, bool>) (f => !string.IsNullOrWhiteSpace(f))).Select<string, string>((Func<string, string>) (f => f.Trim())), (IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
+                this._excludedLabels = new HashSet<string>(this._configuration.ExcludedFolders.Where<string>(f => !string.IsNullOrWhiteSpace(f)).Select<string, string>(f => f.Trim()), StringComparer.OrdinalIgnoreCase);
               // Labels are matched by display name, not by Gmail label id.
-              if (labels.Any<string>((Func<string, bool>)(template => this._excludedLabels.Contains(template))))
+              if (labels.Any<string>(template => this._excludedLabels.Contains(template)))
               {
-                GmailExporter.Logger.Trace<string, string>("Email excluded {EmailId} via label:{Labels}", internalMailMessage.Id, string.Join("|", (IEnumerable<string>)internalMailMessage.Labels));
+                GmailExporter.Logger.Trace<string, string>("Email excluded {EmailId} via label:{Labels}", internalMailMessage.Id, string.Join("|", internalMailMessage.Labels));
                 MailMessageUtils.CleanupTempFile(this._configuration, internalMailMessage);
                 internalMailMessage.Dispose();
                 return;
               }
             }
-            bool flag = true;
+            bool saved = true;
             // Its Dispose runs before the finally block disposes the message.
             using (GoogleAppointmentExporter databaseRecord = new GoogleAppointmentExporter(this._configuration, this._userConfiguration, productionDepositId, MessageType.Mail, time))
             {
@@ -372,7 +372,7 @@ internal sealed class GmailExporter : IDisposable
               {
                 // Save is skipped when SetDataFromMailMessage fails. Outside deprovisioning mode
                 // the flag passed to Save is true.
-                flag = databaseRecord.SetDataFromMailMessage(internalMailMessage, labels, this._userStatistics, mode) && databaseRecord.Save(!this._configuration.IsDeprovisioningMode);
+                saved = databaseRecord.SetDataFromMailMessage(internalMailMessage, labels, this._userStatistics, mode) && databaseRecord.Save(!this._configuration.IsDeprovisioningMode);
               }
               else
               {
@@ -381,7 +381,7 @@ internal sealed class GmailExporter : IDisposable
                 itemResultExport.Code = 201;
                 itemResultExport.Reason = "Item already exists";
               }
-              if (flag)
+              if (saved)
               {
                 itemResultExport.Save(true);
                 lock (GmailExporter.DiskAccessLock)
@@ -448,19 +448,19 @@ internal sealed class GmailExporter : IDisposable
     try
     {
       bool hasAttachment;
-      int num;
-      using (Rfc822CryptoStream destination = new Rfc822CryptoStream((Stream) File.OpenWrite(tempFile), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
+      int length;
+      using (Rfc822CryptoStream destination = new Rfc822CryptoStream(File.OpenWrite(tempFile), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
       {
         _googleMailService.GetEmailMessage(historyId, requestUri, destination, 0);
         destination.CompleteWrite();
         hasAttachment = destination.HasAttachments;
         // The length is cast to int, so a stream above 2 GiB would overflow.
-        num = (int) destination.Length;
+        length = (int) destination.Length;
         internalMessageReference.Md5Hash = _configuration.IsDeprovisioningMode ? destination.GetDestinationHash(resultType: HashConversion.HashHex) : string.Empty;
       }
       if (!_configuration.IsDeprovisioningMode)
         internalMessageReference.LoadEml(tempFile);
-      return (num, hasAttachment);
+      return (length, hasAttachment);
     }
     finally
     {
@@ -515,7 +515,7 @@ internal sealed class GmailExporter : IDisposable
     Message? message,
     string requestUri)
   {
-    using (Rfc822CryptoStream rfc822CryptoStream = new Rfc822CryptoStream((Stream) new MemoryStream(message.SizeEstimate ?? 1024), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
+    using (Rfc822CryptoStream rfc822CryptoStream = new Rfc822CryptoStream(new MemoryStream(message.SizeEstimate ?? 1024), FileHashType.Md5, FileHashUtils.GetImportType(_configuration)))
     {
       _googleMailService.GetEmailMessage(historyId, requestUri, rfc822CryptoStream, 0);
       rfc822CryptoStream.CompleteWrite();
@@ -550,13 +550,13 @@ internal sealed class GmailExporter : IDisposable
       {
         foreach (string labelId in message.LabelIds)
         {
-          bool flag;
+          bool found;
           Label googleLabel;
           // The lock is held only for the lookup. Two threads missing the same id may both fetch
           // it, and the later write wins, which does no harm.
           lock (_mappingLock)
-            flag = _googleLabels.TryGetValue(labelId, out googleLabel);
-          if (flag)
+            found = _googleLabels.TryGetValue(labelId, out googleLabel);
+          if (found)
             messageLabelsFromRequest.Add(googleLabel.Name);
           else
           {
@@ -598,8 +598,8 @@ internal sealed class GmailExporter : IDisposable
     out Message? message)
   {
     // Lookups ignore case, matching how header names are compared.
-    headers = new Dictionary<string, List<string>>((IEqualityComparer<string>) StringComparer.OrdinalIgnoreCase);
-    message = (Message) null;
+    headers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+    message = null;
     if (mode == MailProcessingMode.Chat)
     {
       headers.Add("Message-ID", new List<string>()
@@ -613,15 +613,15 @@ internal sealed class GmailExporter : IDisposable
       {
         UsersResource.MessagesResource.GetRequest getRequest = this._gmailService.Users.Messages.Get(this._userId, messageId);
         getRequest.Format = new UsersResource.MessagesResource.GetRequest.FormatEnum?(UsersResource.MessagesResource.GetRequest.FormatEnum.Metadata);
-        getRequest.MetadataHeaders = new Google.Apis.Util.Repeatable<string>((IEnumerable<string>)headersToRetrieve);
+        getRequest.MetadataHeaders = new Google.Apis.Util.Repeatable<string>(headersToRetrieve);
         message = getRequest.ExecuteWithRetry<Message>(this._configuration, scope: ScopeMessageType.Mail, statusCodes: new List<HttpStatusCode>()
         {
           HttpStatusCode.BadRequest
         });
         // A header missing from the message is left out of the dictionary. A message with no
         // payload headers gives an empty dictionary.
-        foreach (string str in headersToRetrieve)
-          GmailExporter.ProcessMessageHeader(message, headers, str);
+        foreach (string headerName in headersToRetrieve)
+          GmailExporter.ProcessMessageHeader(message, headers, headerName);
       }
       catch (Exception ex)
       {
@@ -641,7 +641,7 @@ internal sealed class GmailExporter : IDisposable
     Dictionary<string, List<string>> headers,
     string headerToFind)
   {
-    MessagePartHeader? header = message.Payload?.Headers?.FirstOrDefault((Func<MessagePartHeader, bool>)(h => headerToFind.Equals(h.Name, StringComparison.OrdinalIgnoreCase)));
+    MessagePartHeader? header = message.Payload?.Headers?.FirstOrDefault(h => headerToFind.Equals(h.Name, StringComparison.OrdinalIgnoreCase));
     if (header == null)
       return;
     // Adding the same header name twice would throw. The fixed list asks for each name once.
@@ -690,7 +690,7 @@ internal sealed class GmailExporter : IDisposable
       GmailExporter.Logger.Error("Unable to list users labels. The response for users.labels.list is null");
       throw new GoogleExporterException("Unable to list users labels. The response for users.labels.list is null");
     }
-    foreach (Label label in (IEnumerable<Label>) labelsResponse.Labels)
+    foreach (Label label in labelsResponse.Labels)
     {
       if (label == null)
       {

@@ -59,7 +59,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	/// </summary>
 	public static string GetRevisionDownloadLocation(Revision revision)
 	{
-		ThrowIf.Argument.IsNull((object)revision, "revision");
+		ThrowIf.Argument.IsNull(revision, "revision");
 		string text;
 		switch (revision.MimeType)
 		{
@@ -74,21 +74,20 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				text = ((!string.IsNullOrEmpty(revision.DownloadUrl)) ? revision.DownloadUrl : string.Empty);
 				break;
 		}
-		string text2 = text;
-		if (string.IsNullOrEmpty(text2))
+		if (string.IsNullOrEmpty(text))
 		{
 			logger.Warn("Stream location is null/empty for revision with Id '{revisionId}' of file '{revision.OriginalFilename}'", revision.Id, revision.OriginalFilename);
 			throw new DownloadFileRestrictedException($"Current user cannot download the revision {revision.Id} of file '{revision.OriginalFilename}'");
 		}
-		return text2;
+		return text;
 	}
 
 	private static string GetRevisionExportLink(Revision revision)
 	{
 		string text = string.Empty;
-		// The export format is looked up in UserImporterBase.brp by MIME type; an unlisted native
+		// The export format is looked up in UserImporterBase.ExportMimeTypes by MIME type; an unlisted native
 		// type throws KeyNotFoundException here rather than returning empty.
-		if (revision.ExportLinks != null && revision.ExportLinks.TryGetValue(UserImporterBase.brp[revision.MimeType], out var value))
+		if (revision.ExportLinks != null && revision.ExportLinks.TryGetValue(UserImporterBase.ExportMimeTypes[revision.MimeType], out var value))
 		{
 			text = value;
 		}
@@ -132,7 +131,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	private static string GetFileExportLink(File file)
 	{
 		string result = string.Empty;
-		if (file.ExportLinks != null && file.ExportLinks.TryGetValue(UserImporterBase.brp[file.MimeType], out var value))
+		if (file.ExportLinks != null && file.ExportLinks.TryGetValue(UserImporterBase.ExportMimeTypes[file.MimeType], out var value))
 		{
 			result = value;
 		}
@@ -148,7 +147,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 
 	private Stream GetDocumentStream(InternalDocument document, long byteRangeStart, long byteRangeEnd, string tempPath, DisposableStreamGetterOptions options, int retryCount)
 	{
-		File val;
+		File driveFile;
 		Stream stream;
 		// Forms have no download or export link and are rendered by GoogleFormExporter instead.
 		if (document.MimeType == "application/vnd.google-apps.form")
@@ -162,31 +161,31 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 			if (string.IsNullOrEmpty(document.StreamLocation))
 			{
 				string originalLocation = InternalDocument.GetOriginalLocation(_configuration, document);
-				logger.Debug("Getting document stream location for: {DocumentId}", ((InternalBase)document).Id);
-				FilesResource.GetRequest obj = driveService.Files.Get(originalLocation);
-				obj.SupportsAllDrives = document.IsTeamDriveItem;
-				obj.Fields = "id,quotaBytesUsed,downloadUrl,mimeType,exportLinks,capabilities(canDownload),originalFilename";
+				logger.Debug("Getting document stream location for: {DocumentId}", document.Id);
+				FilesResource.GetRequest request = driveService.Files.Get(originalLocation);
+				request.SupportsAllDrives = document.IsTeamDriveItem;
+				request.Fields = "id,quotaBytesUsed,downloadUrl,mimeType,exportLinks,capabilities(canDownload),originalFilename";
 				// A 404 yields null instead of throwing, so it can be reported as a possible
 				// permissions problem.
-				val = GoogleExtensions.ExecuteWithRetry<File>(obj, _configuration, new List<System.Net.HttpStatusCode>
+				driveFile = GoogleExtensions.ExecuteWithRetry<File>(request, _configuration, new List<System.Net.HttpStatusCode>
 				{
 					System.Net.HttpStatusCode.NotFound
 				}, ReturnBehaviour.Null, originalLocation, -1, null, ScopeMessageType.Unknown, null, "GetGoogleDriveFileStream");
-				if (val == null)
+				if (driveFile == null)
 				{
-					throw new DocumentExporterException("File " + ((InternalBase)document).Id + " not found. This may indicate a permissions issue.");
+					throw new DocumentExporterException("File " + document.Id + " not found. This may indicate a permissions issue.");
 				}
 				// Files over zero and under 10485760 bytes (10 MiB) drop the temp path, e.g.
 				// 2,000,000 bytes is read without a temp file; zero, unknown and larger sizes keep
 				// it.
-				long? num = val.QuotaBytesUsed;
+				long? num = driveFile.QuotaBytesUsed;
 				if (num.HasValue)
 				{
-					num = val.QuotaBytesUsed;
+					num = driveFile.QuotaBytesUsed;
 					long num2 = 0L;
 					if (num.GetValueOrDefault() > num2 && num.HasValue)
 					{
-						num = val.QuotaBytesUsed;
+						num = driveFile.QuotaBytesUsed;
 						num2 = 10485760L;
 						if (num.GetValueOrDefault() < num2 && num.HasValue)
 						{
@@ -194,8 +193,8 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 						}
 					}
 				}
-				document.StreamLocation = GetFileDownloadLocation(val);
-				logger.Debug("Obtained document stream location for: {DocumentId}. {DocumentStreamLocation}", ((InternalBase)document).Id, document.StreamLocation);
+				document.StreamLocation = GetFileDownloadLocation(driveFile);
+				logger.Debug("Obtained document stream location for: {DocumentId}. {DocumentStreamLocation}", document.Id, document.StreamLocation);
 				if (string.IsNullOrEmpty(document.StreamLocation))
 				{
 					throw new DocumentExporterException($"Unsupported MIME type for document: {document.Title}. {document.MimeType}");
@@ -206,11 +205,11 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				{
 					if (string.IsNullOrEmpty(document.FileName))
 					{
-						document.FileName = val.OriginalFilename;
+						document.FileName = driveFile.OriginalFilename;
 					}
 					if (string.IsNullOrEmpty(document.MimeType))
 					{
-						document.MimeType = val.MimeType;
+						document.MimeType = driveFile.MimeType;
 					}
 				}
 			}
@@ -221,7 +220,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				GoogleTokenHelper googleTokenHelper = new GoogleTokenHelper(_configuration, isBackup ? Direction.Backup : Direction.Import);
 				OAuthUtil.GetServiceAccountAccessToken(oauthParameters, googleTokenHelper.OAuth2TokenIssued);
 			}
-			stream = byo(document, byteRangeStart, byteRangeEnd, retryCount, tempPath, options);
+			stream = DownloadDocumentStream(document, byteRangeStart, byteRangeEnd, retryCount, tempPath, options);
 		}
 		// Size stats are recorded under the placeholder id "temp" for every stream, forms
 		// included.
@@ -249,7 +248,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 		catch (Exception ex)
 		{
 			stream?.Dispose();
-			logger.Debug("Unable to get document: {DocumentId}, Message: {ExMessage}", ((InternalBase)document).Id, ex.Message);
+			logger.Debug("Unable to get document: {DocumentId}, Message: {ExMessage}", document.Id, ex.Message);
 			// Retries recursively until retryCount exceeds GMailRetryCount, so up to
 			// GMailRetryCount + 2 attempts in all, then rethrows the last error.
 			if (retryCount > _configuration.GMailRetryCount)
