@@ -39,33 +39,33 @@ internal sealed class ScalixFolderLister
 		List<MailboxInfo> list = new List<MailboxInfo>();
 		// Folders are returned grouped by kind in this order, which sets the order in which mail
 		// folders are exported.
-		list.AddRange(GetFoldersOfType(CalendarKind.PersonalMail));
-		list.AddRange(GetFoldersOfType(CalendarKind.InboxMail));
-		list.AddRange(GetFoldersOfType(CalendarKind.SentItems));
-		list.AddRange(GetFoldersOfType(CalendarKind.DeletedItems));
+		list.AddRange(GetFoldersOfType(ScalixFolderType.PersonalMail));
+		list.AddRange(GetFoldersOfType(ScalixFolderType.InboxMail));
+		list.AddRange(GetFoldersOfType(ScalixFolderType.SentItems));
+		list.AddRange(GetFoldersOfType(ScalixFolderType.DeletedItems));
 		return list;
 	}
 
 	public List<MailboxInfo> GetCalendarFolders()
 	{
 		List<MailboxInfo> list = new List<MailboxInfo>();
-		list.AddRange(GetFoldersOfType(CalendarKind.CalendarMain));
+		list.AddRange(GetFoldersOfType(ScalixFolderType.CalendarMain));
 		// Only the main calendar is returned unless MigrateAllCalendars is set.
 		if (exportConfiguration.MigrateAllCalendars)
 		{
-			list.AddRange(GetFoldersOfType(CalendarKind.Calendar));
+			list.AddRange(GetFoldersOfType(ScalixFolderType.Calendar));
 		}
 		return list;
 	}
 
 	public List<MailboxInfo> GetContactFolders()
 	{
-		return GetFoldersOfType(CalendarKind.Contacts);
+		return GetFoldersOfType(ScalixFolderType.Contacts);
 	}
 
 	public List<MailboxInfo> GetTaskFolders()
 	{
-		return GetFoldersOfType(CalendarKind.Tasks);
+		return GetFoldersOfType(ScalixFolderType.Tasks);
 	}
 
 	public void RequestFolderList()
@@ -135,34 +135,34 @@ internal sealed class ScalixFolderLister
 			}
 			if (specialFolder.Equals(StringTable.GetString(1591310444)))
 			{
-				folder.SetFolderType(CalendarKind.Tasks);
+				folder.SetFolderType(ScalixFolderType.Tasks);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591310416)))
 			{
-				folder.SetFolderType(CalendarKind.DeletedItems);
+				folder.SetFolderType(ScalixFolderType.DeletedItems);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591310415)))
 			{
-				folder.SetFolderType(CalendarKind.SentItems);
+				folder.SetFolderType(ScalixFolderType.SentItems);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591297983)))
 			{
-				folder.SetFolderType(CalendarKind.CalendarMain);
+				folder.SetFolderType(ScalixFolderType.CalendarMain);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591297966)))
 			{
-				folder.SetFolderType(CalendarKind.Contacts);
+				folder.SetFolderType(ScalixFolderType.Contacts);
 			}
 		}
 		else if (!string.IsNullOrEmpty(containerClass))
 		{
 			if (containerClass.Equals(StringTable.GetString(1591297937)))
 			{
-				folder.SetFolderType(CalendarKind.Calendar);
+				folder.SetFolderType(ScalixFolderType.Calendar);
 			}
 			else if (containerClass.Equals(StringTable.GetString(1591297931)))
 			{
-				folder.SetFolderType(CalendarKind.Contacts);
+				folder.SetFolderType(ScalixFolderType.Contacts);
 			}
 			else if (containerClass.Equals(StringTable.GetString(1591298041)) || containerClass.Equals(StringTable.GetString(1591298007)) || containerClass.Equals(StringTable.GetString(1591297990)))
 			{
@@ -178,22 +178,22 @@ internal sealed class ScalixFolderLister
 			parentFolder = FindParentFolder(folder.GetMailboxPath());
 			if (parentFolder != null)
 			{
-				if (parentFolder.GetFolderType() == CalendarKind.DeletedItems)
+				if (parentFolder.GetFolderType() == ScalixFolderType.DeletedItems)
 				{
-					folder.SetFolderType(CalendarKind.DeletedItems);
+					folder.SetFolderType(ScalixFolderType.DeletedItems);
 				}
-				else if (parentFolder.GetFolderType() == CalendarKind.SentItems)
+				else if (parentFolder.GetFolderType() == ScalixFolderType.SentItems)
 				{
-					folder.SetFolderType(CalendarKind.SentItems);
+					folder.SetFolderType(ScalixFolderType.SentItems);
 				}
 				else
 				{
-					folder.SetFolderType(CalendarKind.PersonalMail);
+					folder.SetFolderType(ScalixFolderType.PersonalMail);
 				}
 			}
 			else
 			{
-				folder.SetFolderType(CalendarKind.PersonalMail);
+				folder.SetFolderType(ScalixFolderType.PersonalMail);
 			}
 		}
 		// The source ID can override the type set above and turn the folder into an inbox.
@@ -202,13 +202,13 @@ internal sealed class ScalixFolderLister
 			if (sourceId.Equals(StringTable.GetString(1591297795)))
 			{
 				folder.SetSourceId(sourceId);
-				folder.SetFolderType(CalendarKind.InboxMail);
+				folder.SetFolderType(ScalixFolderType.InboxMail);
 			}
 			else
 			{
 				if (sourceId.StartsWith(StringTable.GetString(1591297911)))
 				{
-					folder.SetFolderType(CalendarKind.InboxMail);
+					folder.SetFolderType(ScalixFolderType.InboxMail);
 					// Six characters of prefix are stripped before the ID is stored.
 					sourceId = sourceId.Substring(6);
 				}
@@ -216,7 +216,7 @@ internal sealed class ScalixFolderLister
 			}
 		}
 		logger.Debug<string>(StringTable.GetString(1591297912), folder.GetSourceId());
-		logger.Debug<CalendarKind>(StringTable.GetString(1591297857), folder.GetFolderType());
+		logger.Debug<ScalixFolderType>(StringTable.GetString(1591297857), folder.GetFolderType());
 		if (!string.IsNullOrEmpty(scope))
 		{
 			if (scope.Equals(StringTable.GetString(1591297671)))
@@ -245,7 +245,7 @@ internal sealed class ScalixFolderLister
 		}
 	}
 
-	private List<MailboxInfo> GetFoldersOfType(CalendarKind type)
+	private List<MailboxInfo> GetFoldersOfType(ScalixFolderType type)
 	{
 		List<MailboxInfo> list = new List<MailboxInfo>();
 		foreach (MailboxInfo folder in folders)
