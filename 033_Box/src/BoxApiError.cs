@@ -48,7 +48,7 @@ internal sealed class BoxApiError : BoxError
     /// </summary>
     public override string ToString()
     {
-        return JsonConvert.SerializeObject((object)this, new JsonSerializerSettings
+        return JsonConvert.SerializeObject(this, new JsonSerializerSettings
         {
             NullValueHandling = NullValueHandling.Ignore
         });

@@ -31,7 +31,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
 
     public string BuildItemKey(string itemId, string userId)
     {
-        return string.Format(StringTable.GetString(2053071815), (object) itemId, (object) userId);
+        return string.Format(StringTable.GetString(2053071815), itemId, userId);
     }
 
     public override void ExportFolder(Folder folder, string calendarName)
@@ -95,7 +95,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
                 }
 
                 _appointmentMessage.CalendarName = calendarName == string.Empty ? InternalCalendar.MAIN_CALENDAR : calendarName;
-                result.Details = string.Format(StringTable.GetString(2053071534), (object) _appointmentMessage.Title);
+                result.Details = string.Format(StringTable.GetString(2053071534), _appointmentMessage.Title);
                 // SavedCount grows even when Save returns false, and then no result is written.
                 saved = _appointmentMessage.Save();
                 SavedCount++;

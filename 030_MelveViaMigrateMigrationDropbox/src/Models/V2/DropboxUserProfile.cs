@@ -295,7 +295,7 @@ public class DropboxUserProfile
 		/// </summary>
 		public override string ToString()
 		{
-			return Newtonsoft.Json.JsonConvert.SerializeObject((object)this);
+			return Newtonsoft.Json.JsonConvert.SerializeObject(this);
 		}
 	}
 
