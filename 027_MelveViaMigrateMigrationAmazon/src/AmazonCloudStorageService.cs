@@ -141,8 +141,7 @@ public sealed class AmazonCloudStorageService : CloudStorageService
     {
         // Check we have the required information
         ThrowIf.Argument.IsEmpty(objectName, nameof(objectName));
-        var result = string.Format("https://{0}.s3-{1}.amazonaws.com/{2}", _bucketName, _amazonRegion.SystemName, objectName);
-        return result;
+        return string.Format("https://{0}.s3-{1}.amazonaws.com/{2}", _bucketName, _amazonRegion.SystemName, objectName);
     }
 
     // Upload object override with bytes
