@@ -54,7 +54,7 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                     {
                         // The stream getter is set only when a monitor is configured, as in the
                         // other branches.
-                        if (_monitor != null) { _monitor.SourceStreamGetter = new DisposableStreamGetter(GetStreamNotSupported); }
+                        if (_monitor != null) { _monitor.SourceStreamGetter = new DisposableStreamGetter(GetGeneratedStream); }
                         ProcessDocuments(_user, statistics);
                     }
                 }
@@ -261,10 +261,9 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
         }
 
         //*********************************************************************//
-        private IDisposableSourceStream GetStreamNotSupported(DisposableStreamGetterOptions options)
+        private IDisposableSourceStream GetGeneratedStream(DisposableStreamGetterOptions options)
         {
-            var sourceStream = new SourceStream(dummyDataGenerator.GetFileStream);
-            return sourceStream;
+            return new SourceStream(dummyDataGenerator.GetFileStream);
         }
     }
 }
