@@ -62,8 +62,7 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 		bool result;
 		try
 		{
-			bool flag = this._repeatingExceptionNumberExporting == 0;
-			if (flag)
+			if (this._repeatingExceptionNumberExporting == 0)
 			{
 				this._zimbraItems = this.FetchCalendarItems();
 				bool flag2 = true;
@@ -72,12 +71,10 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 					// Only the first event fills AppointmentMessage. Later events are parsed into
 					// throwaway appointments, and only their exception rules are kept.
 					ICalParser iCalParser = new ICalParser(this._configuration, this._user, flag2 ? base.AppointmentMessage : new InternalAppointment(this._configuration, this._userId), this._messageId);
-					bool flag3 = !flag2;
-					if (flag3)
+					if (!flag2)
 					{
 						string text = iCalParser.ParseRecurrenceExceptions(zimbraItem.Content);
-						bool flag4 = !string.IsNullOrEmpty(text);
-						if (flag4)
+						if (!string.IsNullOrEmpty(text))
 						{
 							InternalAppointment appointmentMessage = base.AppointmentMessage;
 							appointmentMessage.RecurranceRule = appointmentMessage.RecurranceRule + text;
@@ -85,15 +82,13 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 					}
 					else
 					{
-						bool flag5 = !this.SetOwner(iCalParser, zimbraItem.Content);
-						if (flag5)
+						if (!this.SetOwner(iCalParser, zimbraItem.Content))
 						{
 							return false;
 						}
 						// Several events without a recurrence rule on the first one cannot be
 						// merged, so the item is flagged as a conflict and rejected.
-						bool flag6 = this._zimbraItems.Count > 1 && string.IsNullOrEmpty(base.AppointmentMessage.RecurranceRule);
-						if (flag6)
+						if (this._zimbraItems.Count > 1 && string.IsNullOrEmpty(base.AppointmentMessage.RecurranceRule))
 						{
 							this._missesRepeatingRecurrenceFile = true;
 							return false;
@@ -131,15 +126,13 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 		}
 		else
 		{
-			bool flag2 = !AppointmentFilter.CheckAppointmentDateIsInRange(this._configuration, base.AppointmentMessage);
-			if (flag2)
+			if (!AppointmentFilter.CheckAppointmentDateIsInRange(this._configuration, base.AppointmentMessage))
 			{
 				result = false;
 			}
 			else
 			{
-				bool flag3 = this._itemAttachments != null;
-				if (flag3)
+				if (this._itemAttachments != null)
 				{
 					foreach (ItemAttachment itemAttachment in this._itemAttachments)
 					{
@@ -182,15 +175,13 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				ResourceStrings.aqt(844192087)
 			}));
 		}
-		bool flag2 = flag;
-		if (flag2)
+		if (flag)
 		{
 			try
 			{
 				Chilkat.Mime mimeObject = MimeUtils.GetMimeObject(this.DownloadMimePart(1));
 				text = MimeUtils.GetAppointmentContent(mimeObject);
-				bool flag3 = string.IsNullOrEmpty(text);
-				if (flag3)
+				if (string.IsNullOrEmpty(text))
 				{
 					throw new ZimbraExporterException(ResourceStrings.aqt(844192099));
 				}
@@ -204,8 +195,7 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192463), this._messageId, ex2.Message);
 			}
 		}
-		bool flag4 = string.IsNullOrEmpty(text);
-		if (flag4)
+		if (string.IsNullOrEmpty(text))
 		{
 			try
 			{
@@ -218,8 +208,7 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				throw;
 			}
 		}
-		bool flag5 = string.IsNullOrEmpty(text);
-		if (flag5)
+		if (string.IsNullOrEmpty(text))
 		{
 			throw new ZimbraExporterException(ResourceStrings.aqt(844192375));
 		}

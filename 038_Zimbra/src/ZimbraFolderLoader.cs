@@ -102,8 +102,7 @@ internal sealed class ZimbraFolderLoader
 	/// </summary>
 	private void LoadSubFolders(XElement key, string parentPath, BasicFolderType parentBasicFolderType)
 	{
-		bool flag = key.Name.LocalName.Equals(ResourceStrings.aqt(844188966)) || key.Name.LocalName.Equals(ResourceStrings.aqt(844189013));
-		if (flag)
+		if (key.Name.LocalName.Equals(ResourceStrings.aqt(844188966)) || key.Name.LocalName.Equals(ResourceStrings.aqt(844189013)))
 		{
 			string text = key.GetStringAttribute(ResourceStrings.aqt(844187600));
 			string stringAttribute = key.GetStringAttribute(ResourceStrings.aqt(844189022));
@@ -111,8 +110,7 @@ internal sealed class ZimbraFolderLoader
 			// used only for the URL.
 			string path = (string.IsNullOrEmpty(parentPath) ? string.Empty : (parentPath + ResourceStrings.aqt(844188995))) + text;
 			BasicFolderType basicFolderType = this.GetBasicFolderType(path, stringAttribute, parentBasicFolderType);
-			bool flag2 = basicFolderType.Equals(BasicFolderType.Unknown);
-			if (flag2)
+			if (basicFolderType.Equals(BasicFolderType.Unknown))
 			{
 				bool hasElements = key.HasElements;
 				if (hasElements)
@@ -125,8 +123,7 @@ internal sealed class ZimbraFolderLoader
 			}
 			else
 			{
-				bool flag3 = !basicFolderType.Equals(BasicFolderType.Ignored);
-				if (flag3)
+				if (!basicFolderType.Equals(BasicFolderType.Ignored))
 				{
 					// Each segment of the unescaped path passed down by the recursion is escaped here,
 					// as is the last segment.
@@ -186,29 +183,25 @@ internal sealed class ZimbraFolderLoader
 		}
 		else
 		{
-			bool flag2 = path.StartsWith(ResourceStrings.aqt(844189352));
-			if (flag2)
+			if (path.StartsWith(ResourceStrings.aqt(844189352)))
 			{
 				path = path.Substring(6);
 			}
 			else
 			{
-				bool flag3 = path.StartsWith(ResourceStrings.aqt(844189407));
-				if (flag3)
+				if (path.StartsWith(ResourceStrings.aqt(844189407)))
 				{
 					path = path.Substring(5);
 				}
 				else
 				{
-					bool flag4 = path.StartsWith(ResourceStrings.aqt(844189379));
-					if (flag4)
+					if (path.StartsWith(ResourceStrings.aqt(844189379)))
 					{
 						path = path.Substring(6);
 					}
 					else
 					{
-						bool flag5 = path.StartsWith(ResourceStrings.aqt(844189430));
-						if (flag5)
+						if (path.StartsWith(ResourceStrings.aqt(844189430)))
 						{
 							path = path.Substring(6);
 						}
@@ -236,127 +229,109 @@ internal sealed class ZimbraFolderLoader
 		}
 		else
 		{
-			bool flag2 = path.Equals(ResourceStrings.aqt(844189205));
-			if (flag2)
+			if (path.Equals(ResourceStrings.aqt(844189205)))
 			{
 				result = BasicFolderType.Ignored;
 			}
 			else
 			{
-				bool flag3 = path.Equals(ResourceStrings.aqt(844189332));
-				if (flag3)
+				if (path.Equals(ResourceStrings.aqt(844189332)))
 				{
 					result = BasicFolderType.Inbox;
 				}
 				else
 				{
-					bool flag4 = path.Equals(ResourceStrings.aqt(844189348));
-					if (flag4)
+					if (path.Equals(ResourceStrings.aqt(844189348)))
 					{
 						result = BasicFolderType.TaskContainer;
 					}
 					else
 					{
-						bool flag5 = dlBasicFolderType.Equals(BasicFolderType.Inbox);
-						if (flag5)
+						if (dlBasicFolderType.Equals(BasicFolderType.Inbox))
 						{
 							result = BasicFolderType.VirtualSpamItems;
 						}
 						else
 						{
-							bool flag6 = dlBasicFolderType.Equals(BasicFolderType.VirtualSpamItems);
-							if (flag6)
+							if (dlBasicFolderType.Equals(BasicFolderType.VirtualSpamItems))
 							{
 								result = BasicFolderType.VirtualSpamItems;
 							}
 							else
 							{
-								bool flag7 = path.Equals(ResourceStrings.aqt(844189214));
-								if (flag7)
+								if (path.Equals(ResourceStrings.aqt(844189214)))
 								{
 									result = BasicFolderType.ContactsAddress;
 								}
 								else
 								{
-									bool flag8 = view.Equals(ResourceStrings.aqt(844186139));
-									if (flag8)
+									if (view.Equals(ResourceStrings.aqt(844186139)))
 									{
 										result = BasicFolderType.VirtualSharedContactItems;
 									}
 									else
 									{
-										bool flag9 = view.Equals(ResourceStrings.aqt(844186340));
-										if (flag9)
+										if (view.Equals(ResourceStrings.aqt(844186340)))
 										{
 											result = BasicFolderType.VirtualSharedTaskItems;
 										}
 										else
 										{
-											bool flag10 = path.Equals(ResourceStrings.aqt(844189361));
-											if (flag10)
+											if (path.Equals(ResourceStrings.aqt(844189361)))
 											{
 												result = BasicFolderType.DraftItems;
 											}
 											else
 											{
-												bool flag11 = path.Equals(ResourceStrings.aqt(844189325));
-												if (flag11)
+												if (path.Equals(ResourceStrings.aqt(844189325)))
 												{
 													result = BasicFolderType.DeletedItems;
 												}
 												else
 												{
-													bool flag12 = dlBasicFolderType.Equals(BasicFolderType.DeletedItems);
-													if (flag12)
+													if (dlBasicFolderType.Equals(BasicFolderType.DeletedItems))
 													{
 														result = BasicFolderType.VirtualTrash;
 													}
 													else
 													{
-														bool flag13 = dlBasicFolderType.Equals(BasicFolderType.VirtualTrash);
-														if (flag13)
+														if (dlBasicFolderType.Equals(BasicFolderType.VirtualTrash))
 														{
 															result = BasicFolderType.VirtualTrash;
 														}
 														else
 														{
-															bool flag14 = path.Equals(ResourceStrings.aqt(844189336));
-															if (flag14)
+															if (path.Equals(ResourceStrings.aqt(844189336)))
 															{
 																result = BasicFolderType.SentItems;
 															}
 															else
 															{
-																bool flag15 = dlBasicFolderType.Equals(BasicFolderType.SentItems);
-																if (flag15)
+																if (dlBasicFolderType.Equals(BasicFolderType.SentItems))
 																{
 																	result = BasicFolderType.HiddenSentItems;
 																}
 																else
 																{
-																	bool flag16 = dlBasicFolderType.Equals(BasicFolderType.HiddenSentItems);
-																	if (flag16)
+																	if (dlBasicFolderType.Equals(BasicFolderType.HiddenSentItems))
 																	{
 																		result = BasicFolderType.HiddenSentItems;
 																	}
 																	else
 																	{
-																		bool flag17 = path.Equals(ResourceStrings.aqt(844189199));
-																		if (flag17)
+																		if (path.Equals(ResourceStrings.aqt(844189199)))
 																		{
 																			result = BasicFolderType.CalendarUserCalendar;
 																		}
 																		else
 																		{
-																			bool flag18 = view.Equals(ResourceStrings.aqt(844186345));
-																			if (flag18)
+																			if (view.Equals(ResourceStrings.aqt(844186345)))
 																			{
 																				result = BasicFolderType.VirtualSharedCalendarItems;
 																			}
 																			else
 																			{
-																				bool flag19 = view.Equals(ResourceStrings.aqt(844186121)) || view.Equals(ResourceStrings.aqt(844189244)) || string.IsNullOrEmpty(view);
-																				if (flag19)
+																				if (view.Equals(ResourceStrings.aqt(844186121)) || view.Equals(ResourceStrings.aqt(844189244)) || string.IsNullOrEmpty(view))
 																				{
 																					result = BasicFolderType.UserFolder;
 																				}

@@ -38,15 +38,13 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 		try
 		{
 			string text = this.Folder.BasePath + ResourceStrings.aqt(844185650) + this.Item.Id;
-			bool flag = !string.IsNullOrEmpty(portBeingExported);
-			if (flag)
+			if (!string.IsNullOrEmpty(portBeingExported))
 			{
 				text = text + ResourceStrings.aqt(844185639) + portBeingExported;
 			}
 			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185643), this._messageId, text);
 			array = this.Client.GetBytes(text);
-			bool flag2 = array == null;
-			if (flag2)
+			if (array == null)
 			{
 				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186011), text));
 			}
@@ -72,8 +70,7 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 		try
 		{
 			string text2 = this.Folder.BasePath + ResourceStrings.aqt(844185650) + this.Item.Id;
-			bool flag = !string.IsNullOrEmpty(portBeingExported);
-			if (flag)
+			if (!string.IsNullOrEmpty(portBeingExported))
 			{
 				text2 = text2 + ResourceStrings.aqt(844185639) + portBeingExported;
 			}
@@ -81,17 +78,14 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 			text = this.Client.GetText(text2);
 			// Invalid XML characters are stripped only for one specific part name, and only after
 			// download, so other parts come back unchanged.
-			bool flag2 = ResourceStrings.aqt(844192757).Equals(portBeingExported);
-			if (flag2)
+			if (ResourceStrings.aqt(844192757).Equals(portBeingExported))
 			{
-				bool flag3 = !string.IsNullOrEmpty(text);
-				if (flag3)
+				if (!string.IsNullOrEmpty(text))
 				{
 					text = StringUtil.RemoveInvalidXmlChars(text);
 				}
 			}
-			bool flag4 = string.IsNullOrEmpty(text);
-			if (flag4)
+			if (string.IsNullOrEmpty(text))
 			{
 				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186011), text2));
 			}
@@ -119,8 +113,7 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 			string path = string.Format(ResourceStrings.aqt(844185857), ZimbraRestClient.BuildServiceUrl(this._configuration, this._configuration.ZimbraServerAddress), this.Item.Id, portBeingExported);
 			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185936), this._messageId, path);
 			array = this.Client.GetBytes(path);
-			bool flag = array == null;
-			if (flag)
+			if (array == null)
 			{
 				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186240), path));
 			}

@@ -77,11 +77,9 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 			base.EmailMessage.SetFromMimeBytes(array);
 			// When attachments are not migrated they are dropped, and the label is added first so
 			// the change stays visible on the message.
-			bool flag = !this._configuration.MigrateAttachments;
-			if (flag)
+			if (!this._configuration.MigrateAttachments)
 			{
-				bool flag2 = this._configuration.LabelModifiedMessages && !string.IsNullOrEmpty(this._configuration.ModifiedMessagesLabel);
-				if (flag2)
+				if (this._configuration.LabelModifiedMessages && !string.IsNullOrEmpty(this._configuration.ModifiedMessagesLabel))
 				{
 					base.EmailMessage.AddLabel(this._configuration.ModifiedMessagesLabel);
 				}
@@ -97,8 +95,7 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 			}
 			// A message missing required fields returns false without post-processing, so it is
 			// skipped rather than failing the run.
-			bool flag3 = !base.CheckRequiredFields(base.EmailMessage, this._configuration.ImportDomain, false, false);
-			if (flag3)
+			if (!base.CheckRequiredFields(base.EmailMessage, this._configuration.ImportDomain, false, false))
 			{
 				result = false;
 			}
@@ -120,8 +117,7 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 	{
 		// Tags become labels only when categories are enabled; a null or empty tag list adds
 		// nothing.
-		bool flag = this._configuration.ZimbraCategories && this.Item.Tags != null && this.Item.Tags.Count > 0;
-		if (flag)
+		if (this._configuration.ZimbraCategories && this.Item.Tags != null && this.Item.Tags.Count > 0)
 		{
 			foreach (string item in this.Item.Tags)
 			{
