@@ -316,61 +316,61 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 		}
 		// This flag marks the first valid address as preferred. Only one address is ever
 		// preferred, and it follows the order recipient, Email1, Email2, Email3.
-		var flag = true;
+		var isPreferred = true;
 
-		string text;
+		string recipientAddress;
 		if (!string.IsNullOrEmpty(recipientId))
 		{
-			text = ExtractEmailAddress(recipientId);
-			if (StringUtil.IsValidEmail(text))
+			recipientAddress = ExtractEmailAddress(recipientId);
+			if (StringUtil.IsValidEmail(recipientAddress))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), text, flag), flag);
-				flag = false;
+				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), recipientAddress, isPreferred), isPreferred);
+				isPreferred = false;
 			}
 		}
 
-		string text2;
+		string email1Address;
 		if (!string.IsNullOrEmpty(contact.Email1Address))
 		{
-			text2 = ExtractEmailAddress(contact.Email1Address);
-			if (StringUtil.IsValidEmail(text2))
+			email1Address = ExtractEmailAddress(contact.Email1Address);
+			if (StringUtil.IsValidEmail(email1Address))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), text2, flag), flag);
-				flag = false;
+				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email1Address, isPreferred), isPreferred);
+				isPreferred = false;
 			}
-            else if (!TryAddEmailAddress(contact.Email1DisplayAs, inactiveContact, ref flag))
+            else if (!TryAddEmailAddress(contact.Email1DisplayAs, inactiveContact, ref isPreferred))
 			{
-				TryAddEmailAddress(contact.Email1DisplayName, inactiveContact, ref flag);
+				TryAddEmailAddress(contact.Email1DisplayName, inactiveContact, ref isPreferred);
 			}
 		}
 
-		string text3;
+		string email2Address;
 		if (!string.IsNullOrEmpty(contact.Email2Address))
 		{
-			text3 = ExtractEmailAddress(contact.Email2Address);
-			if (StringUtil.IsValidEmail(text3))
+			email2Address = ExtractEmailAddress(contact.Email2Address);
+			if (StringUtil.IsValidEmail(email2Address))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), text3, flag), flag);
-				flag = false;
+				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email2Address, isPreferred), isPreferred);
+				isPreferred = false;
 			}
-            else if (!TryAddEmailAddress(contact.Email2DisplayAs, inactiveContact, ref flag))
+            else if (!TryAddEmailAddress(contact.Email2DisplayAs, inactiveContact, ref isPreferred))
 			{
-                TryAddEmailAddress(contact.Email2DisplayName, inactiveContact, ref flag);
+                TryAddEmailAddress(contact.Email2DisplayName, inactiveContact, ref isPreferred);
 			}
 		}
 
-		string text4;
+		string email3Address;
 		if (!string.IsNullOrEmpty(contact.Email3Address))
 		{
-			text4 = ExtractEmailAddress(contact.Email3Address);
-			if (StringUtil.IsValidEmail(text4))
+			email3Address = ExtractEmailAddress(contact.Email3Address);
+			if (StringUtil.IsValidEmail(email3Address))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), text4, flag), flag);
-				flag = false;
+				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email3Address, isPreferred), isPreferred);
+				isPreferred = false;
 			}
-            else if (!TryAddEmailAddress(contact.Email3DisplayAs, inactiveContact, ref flag))
+            else if (!TryAddEmailAddress(contact.Email3DisplayAs, inactiveContact, ref isPreferred))
 			{
-                TryAddEmailAddress(contact.Email3DisplayName, inactiveContact, ref flag);
+                TryAddEmailAddress(contact.Email3DisplayName, inactiveContact, ref isPreferred);
 			}
 		}
 
@@ -412,11 +412,11 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 
 	public static string ExtractEmailAddress(string emailAddressStr)
 	{
-		var num = emailAddressStr.IndexOf(':');
-		if (num <= 0)
+		var colonIndex = emailAddressStr.IndexOf(':');
+		if (colonIndex <= 0)
 		{
 			return emailAddressStr;
 		}
-		return emailAddressStr.Substring(num + 1);
+		return emailAddressStr.Substring(colonIndex + 1);
 	}
 }
