@@ -111,15 +111,15 @@ internal sealed class ScalixFolderExporter
 		}
 		// Items are requested in pages of ten with 1-based inclusive bounds: for 25 items the
 		// ranges are 1-10, 11-20 and 21-30, the last page asking past the end.
-		for (int num = 1; num < currentFolder.GetItemCount() + 1; num += 10)
+		for (int pageStart = 1; pageStart < currentFolder.GetItemCount() + 1; pageStart += 10)
 		{
-			string text = currentFolder.GetUserName() + StringTable.GetString(1591311540) + num.ToString() + StringTable.GetString(1591311533) + (num + 9).ToString();
-			logger.Debug<string>(StringTable.GetString(1591311505), text);
+			string pageUrl = currentFolder.GetUserName() + StringTable.GetString(1591311540) + pageStart.ToString() + StringTable.GetString(1591311533) + (pageStart + 9).ToString();
+			logger.Debug<string>(StringTable.GetString(1591311505), pageUrl);
 			List<string> list = null;
 			string tempResult;
 			try
 			{
-				tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
+				tempResult = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
 				// The task items are parsed and logged but not converted or recorded.
 				list = GetItemElements(tempResult);
 				logger.Debug<List<string>>(list);
@@ -128,8 +128,8 @@ internal sealed class ScalixFolderExporter
 			{
 				// A page that fails to download is recorded as a folder-level failure and the loop
 				// moves on to the next page.
-				ItemResult.RecordItemExportFailure(configuration, text, userId, MessageType.Folder, ex.Message, userStats);
-				logger.Warn<string, string>(StringTable.GetString(1591311580), text, ex.Message);
+				ItemResult.RecordItemExportFailure(configuration, pageUrl, userId, MessageType.Folder, ex.Message, userStats);
+				logger.Warn<string, string>(StringTable.GetString(1591311580), pageUrl, ex.Message);
 			}
 		}
 	}
@@ -140,17 +140,17 @@ internal sealed class ScalixFolderExporter
 		List<string> list = default(List<string>);
 		for (int i = 1; i < currentFolder.GetItemCount() + 1; i += 10)
 		{
-			string text = currentFolder.GetUserName() + StringTable.GetString(1591311540) + i + StringTable.GetString(1591311533) + (i + 9);
-			logger.Debug<string>(StringTable.GetString(1591311505), text);
+			string pageUrl = currentFolder.GetUserName() + StringTable.GetString(1591311540) + i + StringTable.GetString(1591311533) + (i + 9);
+			logger.Debug<string>(StringTable.GetString(1591311505), pageUrl);
 			try
 			{
-				string tempResult = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
+				string tempResult = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
 				list = GetItemElements(tempResult);
 			}
 			catch (Exception ex)
 			{
-				ItemResult.RecordItemExportFailure(configuration, text, userId, MessageType.Folder, ex.Message, userStats);
-				logger.Warn<string, string>(StringTable.GetString(1591311580), text, ex.Message);
+				ItemResult.RecordItemExportFailure(configuration, pageUrl, userId, MessageType.Folder, ex.Message, userStats);
+				logger.Warn<string, string>(StringTable.GetString(1591311580), pageUrl, ex.Message);
 				continue;
 			}
 			foreach (string item in list)
@@ -295,27 +295,27 @@ internal sealed class ScalixFolderExporter
 	private void ExportItems(IUserStatistics userStats)
 	{
 		// Pages of ten, 1-based inclusive: item counts 1 to 10 need one request, 11 to 20 two.
-		for (int num = 1; num < currentFolder.GetItemCount() + 1; num += 10)
+		for (int pageStart = 1; pageStart < currentFolder.GetItemCount() + 1; pageStart += 10)
 		{
-			string text = currentFolder.GetUserName() + StringTable.GetString(1591311540) + num + StringTable.GetString(1591311533) + (num + 9);
+			string pageUrl = currentFolder.GetUserName() + StringTable.GetString(1591311540) + pageStart + StringTable.GetString(1591311533) + (pageStart + 9);
 			// Checked per page and again per item before any work is done.
-			MemoryUtils.CheckMemoryAvailableToPerformOperation(configuration, logger, text);
-			logger.Debug<string>(StringTable.GetString(1591311505), text);
-			string text2 = null;
+			MemoryUtils.CheckMemoryAvailableToPerformOperation(configuration, logger, pageUrl);
+			logger.Debug<string>(StringTable.GetString(1591311505), pageUrl);
+			string pageXml = null;
 			List<string> list;
 			try
 			{
-				text2 = webRequestHelper.MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
+				pageXml = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
 				if (configuration.TraceScalixFolderRequests)
 				{
-					logger.Debug<string>(StringTable.GetString(1591311077), text2);
+					logger.Debug<string>(StringTable.GetString(1591311077), pageXml);
 				}
-				list = GetItemElements(text2);
+				list = GetItemElements(pageXml);
 			}
 			catch (Exception ex)
 			{
-				ItemResult.RecordItemExportFailure(configuration, text, userId, MessageType.Folder, ex.Message, userStats);
-				logger.Warn<string, string>(StringTable.GetString(1591311053), text, ex.Message);
+				ItemResult.RecordItemExportFailure(configuration, pageUrl, userId, MessageType.Folder, ex.Message, userStats);
+				logger.Warn<string, string>(StringTable.GetString(1591311053), pageUrl, ex.Message);
 				continue;
 			}
 			foreach (string item in list)
@@ -340,8 +340,8 @@ internal sealed class ScalixFolderExporter
 					logger.Debug(StringTable.GetString(1591310968));
 					continue;
 				}
-				string text3 = messageExporter.MessageId;
-				MemoryUtils.CheckMemoryAvailableToPerformOperation(configuration, logger, text3);
+				string messageId = messageExporter.MessageId;
+				MemoryUtils.CheckMemoryAvailableToPerformOperation(configuration, logger, messageId);
 				ItemResultExport itemResultExport = new ItemResultExport(configuration, userId);
 				try
 				{
@@ -351,17 +351,17 @@ internal sealed class ScalixFolderExporter
 					}
 					// Add returns false for an ID already seen in this run, so the item is skipped
 					// without a result.
-					if (!itemsProcessed.Add(text3))
+					if (!itemsProcessed.Add(messageId))
 					{
 						continue;
 					}
-					if (historyManager.HadHistoryResult(configuration, userId, text3))
+					if (historyManager.HadHistoryResult(configuration, userId, messageId))
 					{
-						logger.Debug<string>(StringTable.GetString(1591311345), text3);
-						ItemResult.SaveAlreadyMigratedResult(configuration, userStats, text3, userId, messageExporter.MessageType, true, true, StringTable.GetString(1591311162));
+						logger.Debug<string>(StringTable.GetString(1591311345), messageId);
+						ItemResult.SaveAlreadyMigratedResult(configuration, userStats, messageId, userId, messageExporter.MessageType, true, true, StringTable.GetString(1591311162));
 						continue;
 					}
-					itemResultExport.Id = text3;
+					itemResultExport.Id = messageId;
 					itemResultExport.UserId = userId;
 					if (messageExporter.MessageType == MessageType.Email)
 					{
@@ -407,7 +407,7 @@ internal sealed class ScalixFolderExporter
 							// exports.
 							if (importMonitor != null)
 							{
-								importMonitor.CheckImport(text3, messageExporter.OriginalSize, userStats, MessageType.Email);
+								importMonitor.CheckImport(messageId, messageExporter.OriginalSize, userStats, MessageType.Email);
 							}
 						}
 						continue;
@@ -459,7 +459,7 @@ internal sealed class ScalixFolderExporter
 						userStats.AppointmentExportFailure++;
 					}
 					// Unknown types are never counted here because they continue before this try.
-					ItemExporterBase.SaveItemError(itemResultExport, text3, messageExporter.MessageType, ex3);
+					ItemExporterBase.SaveItemError(itemResultExport, messageId, messageExporter.MessageType, ex3);
 				}
 			}
 		}
