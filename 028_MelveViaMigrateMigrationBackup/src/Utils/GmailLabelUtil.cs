@@ -35,6 +35,6 @@ public static class GmailLabelUtil
       mail.IsSpam = labels.Contains("SPAM");
       // Only exact, case-sensitive matches with blackList are dropped; user labels keep their
       // order and any duplicates.
-      mail.Labels = labels.Where<string>((Func<string, bool>) (s => !((IEnumerable<string>) GmailLabelUtil.blackList).Contains<string>(s))).ToList<string>();
+      mail.Labels = labels.Where(s => !blackList.Contains(s)).ToList();
     }
   }
