@@ -716,9 +716,7 @@ namespace MelveVia.Migrate.Migration.Report
             // Compute the import counts once so the top-bar state badge and the
             // hero sections agree on what counts as a failure.
             long totalImport = totalStatistics.TotalImportSuccess;
-            // The failure count is cast to long so that the state check and the hero sections work
-            // with the same type as the success count.
-            long totalFailures = (long)totalStatistics.TotalImportFailure;
+            long totalFailures = totalStatistics.TotalImportFailure;
             var state = HtmlExtensions.ComputeReportState(totalImport, totalFailures);
 
             HtmlExtensions.AddHtmlHeader(htmlFile, state);
