@@ -11,31 +11,31 @@ using System.IO;
 using System;
 
 /// <summary>
-/// Holds a sync time and an integer revision for one item. The setters do no validation.
+/// Holds an attendee's latest reply: its time and its status code. The setters do no validation.
 /// </summary>
-internal sealed class SyncMarker
+internal sealed class AttendeeResponse
 {
-    private DateTime _dateTime;
-    private int _timeZone;
+    private DateTime _responseTime;
+    private int _responseStatus;
 
-    public DateTime GetSyncTime()
+    public DateTime GetResponseTime()
     {
-        return this._dateTime;
+        return this._responseTime;
     }
 
-    public void SetSyncTime(DateTime dt)
+    public void SetResponseTime(DateTime responseTime)
     {
-        this._dateTime = dt;
+        this._responseTime = responseTime;
     }
 
-    public int GetSyncRevision()
+    public int GetResponseStatus()
     {
-        return this._timeZone;
+        return this._responseStatus;
     }
 
-    public void SetSyncRevision(int tz)
+    public void SetResponseStatus(int responseStatus)
     {
-        this._timeZone = tz;
+        this._responseStatus = responseStatus;
     }
 }
 

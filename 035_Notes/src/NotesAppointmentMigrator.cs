@@ -143,10 +143,10 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
 
         // Built before the attendee lists so that each resolved address can carry its latest reply
         // status.
-        Dictionary<string, SyncMarker> responderMap = GetAcceptedResponsesMap(config, session, doc, userName);
+        Dictionary<string, AttendeeResponse> responderMap = GetAcceptedResponsesMap(config, session, doc, userName);
         foreach (string key in responderMap.Keys)
         {
-            logger.Debug("InfoContainer Map:{0} -> Status:{1} PollsUpdated:{2}", key, responderMap[key].GetSyncRevision(), responderMap[key].GetSyncTime());
+            logger.Debug("InfoContainer Map:{0} -> Status:{1} PollsUpdated:{2}", key, responderMap[key].GetResponseStatus(), responderMap[key].GetResponseTime());
         }
 
         logger.Debug("Transforming Required List");
@@ -420,10 +420,10 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
     /// whose time holds the reply time. Any failure is logged and yields only the entries collected
     /// so far, possibly none.
     /// </summary>
-    private static Dictionary<string, SyncMarker> GetAcceptedResponsesMap(Configuration config, NotesSession session, NotesDocument cal, string userName)
+    private static Dictionary<string, AttendeeResponse> GetAcceptedResponsesMap(Configuration config, NotesSession session, NotesDocument cal, string userName)
     {
         NotesDocument doc;
-        Dictionary<string, SyncMarker> results = new Dictionary<string, SyncMarker>();
+        Dictionary<string, AttendeeResponse> results = new Dictionary<string, AttendeeResponse>();
         try
         {
             NotesDocumentCollection col = cal.Responses;
@@ -467,19 +467,19 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
                                 // reply seen is kept.
                                 if (results.ContainsKey(pair.Value))
                                 {
-                                    if (responseDateTime > results[pair.Value].GetSyncTime())
+                                    if (responseDateTime > results[pair.Value].GetResponseTime())
                                     {
-                                        SyncMarker marker = new SyncMarker();
-                                        marker.SetSyncRevision(status);
-                                        marker.SetSyncTime(responseDateTime);
+                                        AttendeeResponse marker = new AttendeeResponse();
+                                        marker.SetResponseStatus(status);
+                                        marker.SetResponseTime(responseDateTime);
                                         results[pair.Value] = marker;
                                     }
                                 }
                                 else
                                 {
-                                    SyncMarker marker = new SyncMarker();
-                                    marker.SetSyncRevision(status);
-                                    marker.SetSyncTime(responseDateTime);
+                                    AttendeeResponse marker = new AttendeeResponse();
+                                    marker.SetResponseStatus(status);
+                                    marker.SetResponseTime(responseDateTime);
                                     results[pair.Value] = marker;
                                 }
                             }
@@ -527,7 +527,7 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
     /// Each resolved address is passed to the consumer. If the address has a reply, its status code
     /// is appended after a space, for example "a@b 1".
     /// </summary>
-    private static void TransformUserNameList(Configuration config, NotesSession session, InternalAppointment appointment, string names, Dictionary<string, SyncMarker> acceptedMap, Action<string> consumer)
+    private static void TransformUserNameList(Configuration config, NotesSession session, InternalAppointment appointment, string names, Dictionary<string, AttendeeResponse> acceptedMap, Action<string> consumer)
     {
         if (!string.IsNullOrEmpty(names))
         {
@@ -537,7 +537,7 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
             {
                 if (acceptedMap.ContainsKey(pair.Value))
                 {
-                    consumer(pair.Value + " " + acceptedMap[pair.Value].GetSyncRevision().ToString());
+                    consumer(pair.Value + " " + acceptedMap[pair.Value].GetResponseStatus().ToString());
                 }
                 else
                 {
