@@ -112,8 +112,7 @@ internal sealed class ZimbraFolderLoader
 			BasicFolderType basicFolderType = this.GetBasicFolderType(path, stringAttribute, parentBasicFolderType);
 			if (basicFolderType.Equals(BasicFolderType.Unknown))
 			{
-				bool hasElements = key.HasElements;
-				if (hasElements)
+				if (key.HasElements)
 				{
 					foreach (XElement key2 in key.Elements())
 					{
@@ -143,8 +142,7 @@ internal sealed class ZimbraFolderLoader
 						Acls = this.GetAcls(key.RemoveNs())
 					};
 					this._zimbraFolders.Add(item);
-					bool hasElements2 = key.HasElements;
-					if (hasElements2)
+					if (key.HasElements)
 					{
 						foreach (XElement key3 in key.Elements())
 						{
@@ -175,9 +173,8 @@ internal sealed class ZimbraFolderLoader
 	/// </summary>
 	private string BuildFolderName(string path)
 	{
-		bool flag = path.Equals(ResourceStrings.aqt(844189332)) || path.Equals(ResourceStrings.aqt(844189336)) || path.Equals(ResourceStrings.aqt(844189325)) || path.Equals(ResourceStrings.aqt(844189361)) || path.Equals(ResourceStrings.aqt(844189348));
 		string result;
-		if (flag)
+		if (path.Equals(ResourceStrings.aqt(844189332)) || path.Equals(ResourceStrings.aqt(844189336)) || path.Equals(ResourceStrings.aqt(844189325)) || path.Equals(ResourceStrings.aqt(844189361)) || path.Equals(ResourceStrings.aqt(844189348)))
 		{
 			result = string.Empty;
 		}
@@ -221,9 +218,8 @@ internal sealed class ZimbraFolderLoader
 	/// </summary>
 	private BasicFolderType GetBasicFolderType(string path, string view, BasicFolderType dlBasicFolderType)
 	{
-		bool flag = path.Equals(ResourceStrings.aqt(844189413));
 		BasicFolderType result;
-		if (flag)
+		if (path.Equals(ResourceStrings.aqt(844189413)))
 		{
 			result = BasicFolderType.Unknown;
 		}

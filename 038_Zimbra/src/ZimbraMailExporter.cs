@@ -30,8 +30,7 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 		this._messageId = ((this.Item.Uid == null) ? messageId : (this.Item.Uid + ResourceStrings.aqt(844192671) + this._user.ImportName));
 		// This reads _messageType before MessageType is assigned below, so it sees whatever value
 		// the field held before this call.
-		bool flag = this._messageType == MessageType.Email && this._configuration.ZimbraAllowDuplicateMessages && this._configuration.MigrationPlatformImport == MigrationPlatformImport.MigrateZimbra;
-		if (flag)
+		if (this._messageType == MessageType.Email && this._configuration.ZimbraAllowDuplicateMessages && this._configuration.MigrationPlatformImport == MigrationPlatformImport.MigrateZimbra)
 		{
 			// Appending the folder id keeps copies of one message in several folders as distinct
 			// ids when duplicates are allowed.
@@ -52,14 +51,12 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 		base.EmailMessage.FolderName = this.Folder.Name.Replace(ResourceStrings.aqt(844189248), string.Empty);
 		// A flagged item becomes a task with a marked flag status, while high priority sets
 		// IsFlagged; the two source states are kept apart.
-		bool isFlagged = this.Item.IsFlagged;
-		if (isFlagged)
+		if (this.Item.IsFlagged)
 		{
 			base.EmailMessage.IsTask = this.Item.IsFlagged;
 			base.EmailMessage.MailFlagStatus = MailFlagStatus.Marked;
 		}
-		bool isHighPriority = this.Item.IsHighPriority;
-		if (isHighPriority)
+		if (this.Item.IsHighPriority)
 		{
 			base.EmailMessage.IsFlagged = true;
 		}
@@ -88,8 +85,7 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 			this.SaveTags();
 			// Replaces the date parsed from MIME with the server's item date, so it must run after
 			// SetFromMimeBytes.
-			bool useSoapDate = this._configuration.ZimbraUseSoapDate;
-			if (useSoapDate)
+			if (this._configuration.ZimbraUseSoapDate)
 			{
 				base.EmailMessage.EmailDate = this.Item.Date;
 			}
