@@ -118,9 +118,8 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 
 	private bool SetOwner(ICalParser parser, string calendarContent)
 	{
-		bool flag = !parser.ParseICalEvent(calendarContent);
 		bool result;
-		if (flag)
+		if (!parser.ParseICalEvent(calendarContent))
 		{
 			result = false;
 		}
