@@ -65,13 +65,13 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 			if (this._repeatingExceptionNumberExporting == 0)
 			{
 				this._zimbraItems = this.FetchCalendarItems();
-				bool flag2 = true;
+				bool isFirstEvent = true;
 				foreach (ZimbraItem zimbraItem in this._zimbraItems)
 				{
 					// Only the first event fills AppointmentMessage. Later events are parsed into
 					// throwaway appointments, and only their exception rules are kept.
-					ICalParser iCalParser = new ICalParser(this._configuration, this._user, flag2 ? base.AppointmentMessage : new InternalAppointment(this._configuration, this._userId), this._messageId);
-					if (!flag2)
+					ICalParser iCalParser = new ICalParser(this._configuration, this._user, isFirstEvent ? base.AppointmentMessage : new InternalAppointment(this._configuration, this._userId), this._messageId);
+					if (!isFirstEvent)
 					{
 						string text = iCalParser.ParseRecurrenceExceptions(zimbraItem.Content);
 						if (!string.IsNullOrEmpty(text))
@@ -94,18 +94,18 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 							return false;
 						}
 					}
-					flag2 = false;
+					isFirstEvent = false;
 				}
 				result = true;
 			}
 			else
 			{
-				bool flag7 = this.SetOwner(new ICalParser(this._configuration, this._user, base.AppointmentMessage, this._messageId), this.Item.Content);
+				bool ownerSet = this.SetOwner(new ICalParser(this._configuration, this._user, base.AppointmentMessage, this._messageId), this.Item.Content);
 				InternalAppointment appointmentMessage2 = base.AppointmentMessage;
 				// The exception number suffix keeps each exported exception's common id separate
 				// from the series and from the other exceptions.
 				appointmentMessage2.CommonId = appointmentMessage2.CommonId + ResourceStrings.aqt(844191850) + this._repeatingExceptionNumberExporting.ToString();
-				result = flag7;
+				result = ownerSet;
 			}
 		}
 		catch (Exception ex)
@@ -154,12 +154,12 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 	public List<ZimbraItem> FetchCalendarItems()
 	{
 		string text = null;
-		bool flag = false;
+		bool hasMimePart = false;
 		try
 		{
 			foreach (XElement xelement in XDocument.Parse(this._zimbraService.RequestSoapWithId(ZimbraSoap.GetSoapUrl(this._configuration, this._configuration.ZimbraServerAddress), this.Item.Id)).Descendants(ZimbraFolder.ZimbraXmlNamespace + ResourceStrings.aqt(844192245)))
 			{
-				flag = true;
+				hasMimePart = true;
 				break;
 			}
 		}
@@ -174,7 +174,7 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				ResourceStrings.aqt(844192087)
 			}));
 		}
-		if (flag)
+		if (hasMimePart)
 		{
 			try
 			{
