@@ -115,15 +115,15 @@ internal class ScalixMessageExporter : ItemExporterBase
         if (string.IsNullOrEmpty(itemUri))
             throw new ScalixExporterException(StringTable.GetString(1591312051));
 
-        string text = null;
+        string itemContent = null;
         Logger logger = log;
         if (logger.IsDebugEnabled)
             logger.Debug(StringTable.GetString(1591312013), _messageId, itemUri);
 
-        text = requestHelper.MakeGetRequest(itemUri, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration), _configuration.ScalixPassword, true, 0, null);
-        if (string.IsNullOrEmpty(text))
+        itemContent = requestHelper.MakeGetRequest(itemUri, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration), _configuration.ScalixPassword, true, 0, null);
+        if (string.IsNullOrEmpty(itemContent))
             throw new ScalixExporterException(StringTable.GetString(1591311935));
 
-        return text;
+        return itemContent;
     }
 }

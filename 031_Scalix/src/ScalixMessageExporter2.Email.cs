@@ -17,10 +17,10 @@ internal sealed partial class ScalixMessageExporter2
 	/// </summary>
 	private bool ValidateEmail(IUserStatistics currentUserStats, int retryCount)
 	{
-		string text;
+		string mimeContent;
 		try
 		{
-			text = DownloadItem(MimeEntry);
+			mimeContent = DownloadItem(MimeEntry);
 		}
 		catch (Exception ex)
 		{
@@ -33,7 +33,7 @@ internal sealed partial class ScalixMessageExporter2
 			return ValidateEmail(currentUserStats, retryCount + 1);
 		}
 
-		if (!base.EmailMessage.SetFromMimeBytes(Encoding.UTF8.GetBytes(text)))
+		if (!base.EmailMessage.SetFromMimeBytes(Encoding.UTF8.GetBytes(mimeContent)))
 		{
 			return false;
 		}

@@ -87,11 +87,11 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 	private bool ValidateAppointment(int retryCount)
 	{
 		logger.Debug<string>(StringTable.GetString(1591296581), _messageId);
-		string text = null;
+		string iCalContent = null;
 		try
 		{
-			text = DownloadItem(StringTable.GetString(1591296403));
-			logger.Debug(StringTable.GetString(1591296399) + text + StringTable.GetString(1591296399));
+			iCalContent = DownloadItem(StringTable.GetString(1591296403));
+			logger.Debug(StringTable.GetString(1591296399) + iCalContent + StringTable.GetString(1591296399));
 		}
 		catch (Exception ex)
 		{
@@ -106,7 +106,7 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 		try
 		{
 			base.AppointmentMessage.CalendarName = (folderType.Equals(ScalixFolderType.CalendarMain) ? InternalCalendar.MAIN_CALENDAR : _folderName);
-			if (!new ICalParser(_configuration, _user, (IRepeatingItem)base.AppointmentMessage, _messageId).ParseICalEvent(text))
+			if (!new ICalParser(_configuration, _user, (IRepeatingItem)base.AppointmentMessage, _messageId).ParseICalEvent(iCalContent))
 			{
 				return false;
 			}
