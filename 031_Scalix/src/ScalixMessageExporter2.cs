@@ -106,7 +106,7 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 		try
 		{
 			base.AppointmentMessage.CalendarName = (folderType.Equals(ScalixFolderType.CalendarMain) ? InternalCalendar.MAIN_CALENDAR : _folderName);
-			if (!new ICalParser(_configuration, _user, (IRepeatingItem)base.AppointmentMessage, _messageId).ParseICalEvent(iCalContent))
+			if (!new ICalParser(_configuration, _user, base.AppointmentMessage, _messageId).ParseICalEvent(iCalContent))
 			{
 				return false;
 			}
