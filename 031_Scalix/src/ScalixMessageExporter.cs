@@ -71,9 +71,8 @@ internal class ScalixMessageExporter : ItemExporterBase
             message = _messageId;
 
         message += StringTable.GetString(1591312370);
-        global::NLog.Logger logger = log;
-        if (logger.IsDebugEnabled)
-            logger.Debug(StringTable.GetString(1591312352), new object[]
+        if (log.IsDebugEnabled)
+            log.Debug(StringTable.GetString(1591312352), new object[]
             {
                 _messageId,
                 message
@@ -116,9 +115,8 @@ internal class ScalixMessageExporter : ItemExporterBase
             throw new ScalixExporterException(StringTable.GetString(1591312051));
 
         string itemContent = null;
-        Logger logger = log;
-        if (logger.IsDebugEnabled)
-            logger.Debug(StringTable.GetString(1591312013), _messageId, itemUri);
+        if (log.IsDebugEnabled)
+            log.Debug(StringTable.GetString(1591312013), _messageId, itemUri);
 
         itemContent = requestHelper.MakeGetRequest(itemUri, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration), _configuration.ScalixPassword, true, 0, null);
         if (string.IsNullOrEmpty(itemContent))
