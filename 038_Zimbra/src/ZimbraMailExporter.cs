@@ -30,8 +30,7 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 		this._messageId = ((this.Item.Uid == null) ? messageId : (this.Item.Uid + ResourceStrings.aqt(844192671) + this._user.ImportName));
 		// This reads _messageType before MessageType is assigned below, so it sees whatever value
 		// the field held before this call.
-		bool flag = this._messageType == MessageType.Email && this._configuration.ZimbraAllowDuplicateMessages && this._configuration.MigrationPlatformImport == MigrationPlatformImport.MigrateZimbra;
-		if (flag)
+		if (this._messageType == MessageType.Email && this._configuration.ZimbraAllowDuplicateMessages && this._configuration.MigrationPlatformImport == MigrationPlatformImport.MigrateZimbra)
 		{
 			// Appending the folder id keeps copies of one message in several folders as distinct
 			// ids when duplicates are allowed.
@@ -52,14 +51,12 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 		base.EmailMessage.FolderName = this.Folder.Name.Replace(ResourceStrings.aqt(844189248), string.Empty);
 		// A flagged item becomes a task with a marked flag status, while high priority sets
 		// IsFlagged; the two source states are kept apart.
-		bool isFlagged = this.Item.IsFlagged;
-		if (isFlagged)
+		if (this.Item.IsFlagged)
 		{
 			base.EmailMessage.IsTask = this.Item.IsFlagged;
 			base.EmailMessage.MailFlagStatus = MailFlagStatus.Marked;
 		}
-		bool isHighPriority = this.Item.IsHighPriority;
-		if (isHighPriority)
+		if (this.Item.IsHighPriority)
 		{
 			base.EmailMessage.IsFlagged = true;
 		}
@@ -77,11 +74,9 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 			base.EmailMessage.SetFromMimeBytes(array);
 			// When attachments are not migrated they are dropped, and the label is added first so
 			// the change stays visible on the message.
-			bool flag = !this._configuration.MigrateAttachments;
-			if (flag)
+			if (!this._configuration.MigrateAttachments)
 			{
-				bool flag2 = this._configuration.LabelModifiedMessages && !string.IsNullOrEmpty(this._configuration.ModifiedMessagesLabel);
-				if (flag2)
+				if (this._configuration.LabelModifiedMessages && !string.IsNullOrEmpty(this._configuration.ModifiedMessagesLabel))
 				{
 					base.EmailMessage.AddLabel(this._configuration.ModifiedMessagesLabel);
 				}
@@ -90,15 +85,13 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 			this.SaveTags();
 			// Replaces the date parsed from MIME with the server's item date, so it must run after
 			// SetFromMimeBytes.
-			bool useSoapDate = this._configuration.ZimbraUseSoapDate;
-			if (useSoapDate)
+			if (this._configuration.ZimbraUseSoapDate)
 			{
 				base.EmailMessage.EmailDate = this.Item.Date;
 			}
 			// A message missing required fields returns false without post-processing, so it is
 			// skipped rather than failing the run.
-			bool flag3 = !base.CheckRequiredFields(base.EmailMessage, this._configuration.ImportDomain, false, false);
-			if (flag3)
+			if (!base.CheckRequiredFields(base.EmailMessage, this._configuration.ImportDomain, false, false))
 			{
 				result = false;
 			}
@@ -120,8 +113,7 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 	{
 		// Tags become labels only when categories are enabled; a null or empty tag list adds
 		// nothing.
-		bool flag = this._configuration.ZimbraCategories && this.Item.Tags != null && this.Item.Tags.Count > 0;
-		if (flag)
+		if (this._configuration.ZimbraCategories && this.Item.Tags != null && this.Item.Tags.Count > 0)
 		{
 			foreach (string item in this.Item.Tags)
 			{
