@@ -29,7 +29,7 @@ internal sealed class CalendarImporter
         }
         MelveVia.Migrate.Migration.Core.InternalCalendar calendar = new MelveVia.Migrate.Migration.Core.InternalCalendar(this.configuration, this.userId);
         calendar.UserId = this.userId;
-        if (this.mailbox.GetFolderType() == ScalixFolderType.CalendarMain)
+        if (this.mailbox.GetFolderType() == CalendarKind.CalendarMain)
         {
             // The main calendar's id joins the user id and the import domain, so each user gets
             // one main-calendar id per import domain.

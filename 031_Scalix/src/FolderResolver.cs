@@ -7,17 +7,17 @@ internal sealed class FolderResolver
     /// <summary>
     /// Every kind, known or not, returns folder unchanged.
     /// </summary>
-    public static string ResolveFolder(ScalixFolderType kind, string folder)
+    public static string ResolveFolder(CalendarKind kind, string folder)
     {
         switch (kind)
         {
-            case ScalixFolderType.PersonalMail:
-            case ScalixFolderType.InboxMail:
-            case ScalixFolderType.CalendarMain:
-            case ScalixFolderType.Calendar:
-            case ScalixFolderType.Contacts:
-            case ScalixFolderType.SentItems:
-            case ScalixFolderType.DeletedItems:
+            case CalendarKind.PersonalMail:
+            case CalendarKind.InboxMail:
+            case CalendarKind.CalendarMain:
+            case CalendarKind.Calendar:
+            case CalendarKind.Contacts:
+            case CalendarKind.SentItems:
+            case CalendarKind.DeletedItems:
             default:
                 return folder;
         }

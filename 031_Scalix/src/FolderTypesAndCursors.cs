@@ -5,7 +5,7 @@ internal interface bz { int GetBlockSize(); int GetOutputSize(); int EncryptBloc
 /// </summary>
 internal struct ci { public int Start; public int End; }
 internal interface ISequenceSource { IPlainCursor CreateCursor(); }
-internal enum ScalixFolderType { PersonalMail = 0, InboxMail = 1, CalendarMain = 2, Calendar = 3, Contacts = 4, SentItems = 5, DeletedItems = 6, Root = 7, Unknown = 8, Tasks = 9 }
+internal enum CalendarKind { PersonalMail = 0, InboxMail = 1, CalendarMain = 2, Calendar = 3, Contacts = 4, SentItems = 5, DeletedItems = 6, Root = 7, Unknown = 8, Tasks = 9 }
 /// <summary>
 /// The generic ReadCurrent hides the object-returning one from IPlainCursor, so a cursor serves
 /// both typed and untyped callers.

@@ -58,7 +58,7 @@ internal sealed class ScalixFolderExporter
 	{
 		// Only inbox, personal mail and sent folders are exported here; deleted-items and other
 		// kinds are logged and skipped.
-		if (currentFolder.GetFolderType() != ScalixFolderType.InboxMail && currentFolder.GetFolderType() != ScalixFolderType.PersonalMail && currentFolder.GetFolderType() != ScalixFolderType.SentItems)
+		if (currentFolder.GetFolderType() != CalendarKind.InboxMail && currentFolder.GetFolderType() != CalendarKind.PersonalMail && currentFolder.GetFolderType() != CalendarKind.SentItems)
 		{
 			logger.Debug(StringTable.GetString(1591311863));
 		}
@@ -70,7 +70,7 @@ internal sealed class ScalixFolderExporter
 
 	public void ExportCalendarFolder(IUserStatistics userStats)
 	{
-		if (currentFolder.GetFolderType() != ScalixFolderType.Calendar && currentFolder.GetFolderType() != ScalixFolderType.CalendarMain)
+		if (currentFolder.GetFolderType() != CalendarKind.Calendar && currentFolder.GetFolderType() != CalendarKind.CalendarMain)
 		{
 			logger.Debug(StringTable.GetString(1591311670));
 			return;
@@ -104,7 +104,7 @@ internal sealed class ScalixFolderExporter
 
 	public void ExportTasks(IUserStatistics userStats)
 	{
-		if (currentFolder.GetFolderType() != ScalixFolderType.Tasks)
+		if (currentFolder.GetFolderType() != CalendarKind.Tasks)
 		{
 			logger.Debug(StringTable.GetString(1591311730));
 			return;

@@ -39,33 +39,33 @@ internal sealed class ScalixFolderLister
 		List<MailboxInfo> list = new List<MailboxInfo>();
 		// Folders are returned grouped by kind in this order, which sets the order in which mail
 		// folders are exported.
-		list.AddRange(GetFoldersOfType(ScalixFolderType.PersonalMail));
-		list.AddRange(GetFoldersOfType(ScalixFolderType.InboxMail));
-		list.AddRange(GetFoldersOfType(ScalixFolderType.SentItems));
-		list.AddRange(GetFoldersOfType(ScalixFolderType.DeletedItems));
+		list.AddRange(GetFoldersOfType(CalendarKind.PersonalMail));
+		list.AddRange(GetFoldersOfType(CalendarKind.InboxMail));
+		list.AddRange(GetFoldersOfType(CalendarKind.SentItems));
+		list.AddRange(GetFoldersOfType(CalendarKind.DeletedItems));
 		return list;
 	}
 
 	public List<MailboxInfo> GetCalendarFolders()
 	{
 		List<MailboxInfo> list = new List<MailboxInfo>();
-		list.AddRange(GetFoldersOfType(ScalixFolderType.CalendarMain));
+		list.AddRange(GetFoldersOfType(CalendarKind.CalendarMain));
 		// Only the main calendar is returned unless MigrateAllCalendars is set.
 		if (exportConfiguration.MigrateAllCalendars)
 		{
-			list.AddRange(GetFoldersOfType(ScalixFolderType.Calendar));
+			list.AddRange(GetFoldersOfType(CalendarKind.Calendar));
 		}
 		return list;
 	}
 
 	public List<MailboxInfo> GetContactFolders()
 	{
-		return GetFoldersOfType(ScalixFolderType.Contacts);
+		return GetFoldersOfType(CalendarKind.Contacts);
 	}
 
 	public List<MailboxInfo> GetTaskFolders()
 	{
-		return GetFoldersOfType(ScalixFolderType.Tasks);
+		return GetFoldersOfType(CalendarKind.Tasks);
 	}
 
 	public void RequestFolderList()
@@ -135,34 +135,34 @@ internal sealed class ScalixFolderLister
 			}
 			if (specialFolder.Equals(StringTable.GetString(1591310444)))
 			{
-				folder.SetFolderType(ScalixFolderType.Tasks);
+				folder.SetFolderType(CalendarKind.Tasks);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591310416)))
 			{
-				folder.SetFolderType(ScalixFolderType.DeletedItems);
+				folder.SetFolderType(CalendarKind.DeletedItems);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591310415)))
 			{
-				folder.SetFolderType(ScalixFolderType.SentItems);
+				folder.SetFolderType(CalendarKind.SentItems);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591297983)))
 			{
-				folder.SetFolderType(ScalixFolderType.CalendarMain);
+				folder.SetFolderType(CalendarKind.CalendarMain);
 			}
 			else if (specialFolder.Equals(StringTable.GetString(1591297966)))
 			{
-				folder.SetFolderType(ScalixFolderType.Contacts);
+				folder.SetFolderType(CalendarKind.Contacts);
 			}
 		}
 		else if (!string.IsNullOrEmpty(containerClass))
 		{
 			if (containerClass.Equals(StringTable.GetString(1591297937)))
 			{
-				folder.SetFolderType(ScalixFolderType.Calendar);
+				folder.SetFolderType(CalendarKind.Calendar);
 			}
 			else if (containerClass.Equals(StringTable.GetString(1591297931)))
 			{
-				folder.SetFolderType(ScalixFolderType.Contacts);
+				folder.SetFolderType(CalendarKind.Contacts);
 			}
 			else if (containerClass.Equals(StringTable.GetString(1591298041)) || containerClass.Equals(StringTable.GetString(1591298007)) || containerClass.Equals(StringTable.GetString(1591297990)))
 			{
@@ -178,22 +178,22 @@ internal sealed class ScalixFolderLister
 			parentFolder = FindParentFolder(folder.GetMailboxPath());
 			if (parentFolder != null)
 			{
-				if (parentFolder.GetFolderType() == ScalixFolderType.DeletedItems)
+				if (parentFolder.GetFolderType() == CalendarKind.DeletedItems)
 				{
-					folder.SetFolderType(ScalixFolderType.DeletedItems);
+					folder.SetFolderType(CalendarKind.DeletedItems);
 				}
-				else if (parentFolder.GetFolderType() == ScalixFolderType.SentItems)
+				else if (parentFolder.GetFolderType() == CalendarKind.SentItems)
 				{
-					folder.SetFolderType(ScalixFolderType.SentItems);
+					folder.SetFolderType(CalendarKind.SentItems);
 				}
 				else
 				{
-					folder.SetFolderType(ScalixFolderType.PersonalMail);
+					folder.SetFolderType(CalendarKind.PersonalMail);
 				}
 			}
 			else
 			{
-				folder.SetFolderType(ScalixFolderType.PersonalMail);
+				folder.SetFolderType(CalendarKind.PersonalMail);
 			}
 		}
 		// The source ID can override the type set above and turn the folder into an inbox.
@@ -202,13 +202,13 @@ internal sealed class ScalixFolderLister
 			if (sourceId.Equals(StringTable.GetString(1591297795)))
 			{
 				folder.SetSourceId(sourceId);
-				folder.SetFolderType(ScalixFolderType.InboxMail);
+				folder.SetFolderType(CalendarKind.InboxMail);
 			}
 			else
 			{
 				if (sourceId.StartsWith(StringTable.GetString(1591297911)))
 				{
-					folder.SetFolderType(ScalixFolderType.InboxMail);
+					folder.SetFolderType(CalendarKind.InboxMail);
 					// Six characters of prefix are stripped before the ID is stored.
 					sourceId = sourceId.Substring(6);
 				}
@@ -216,7 +216,7 @@ internal sealed class ScalixFolderLister
 			}
 		}
 		logger.Debug<string>(StringTable.GetString(1591297912), folder.GetSourceId());
-		logger.Debug<ScalixFolderType>(StringTable.GetString(1591297857), folder.GetFolderType());
+		logger.Debug<CalendarKind>(StringTable.GetString(1591297857), folder.GetFolderType());
 		if (!string.IsNullOrEmpty(scope))
 		{
 			if (scope.Equals(StringTable.GetString(1591297671)))
@@ -245,7 +245,7 @@ internal sealed class ScalixFolderLister
 		}
 	}
 
-	private List<MailboxInfo> GetFoldersOfType(ScalixFolderType type)
+	private List<MailboxInfo> GetFoldersOfType(CalendarKind type)
 	{
 		List<MailboxInfo> list = new List<MailboxInfo>();
 		foreach (MailboxInfo folder in folders)

@@ -5,7 +5,7 @@ using NLog;
 
 internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 {
-	private ScalixFolderType folderType;
+	private CalendarKind folderType;
 
 	private DateTime itemDate;
 
@@ -16,7 +16,7 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 		logger = LogManager.GetLogger(StringTable.GetString(1591297624));
 	}
 
-	public ScalixMessageExporter2(Configuration configuration, string xml, UserConfiguration user, string folder, ScalixFolderType folderType, WebRequestHelper webRequestHelper)
+	public ScalixMessageExporter2(Configuration configuration, string xml, UserConfiguration user, string folder, CalendarKind folderType, WebRequestHelper webRequestHelper)
 		: base(configuration, webRequestHelper, user.ImportName)
 	{
 		responseXml = xml;
@@ -50,8 +50,8 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 			base.EmailMessage = MailMessageFactory.Create(_configuration, _userId);
 			// IsRead holds only when the owner address matches one fixed value, ignoring case.
 			base.EmailMessage.IsRead = ownerAddress.Equals(StringTable.GetString(1591297280), StringComparison.InvariantCultureIgnoreCase);
-			base.EmailMessage.IsSent = folderType == ScalixFolderType.SentItems;
-			base.EmailMessage.IsInbox = folderType == ScalixFolderType.InboxMail;
+			base.EmailMessage.IsSent = folderType == CalendarKind.SentItems;
+			base.EmailMessage.IsInbox = folderType == CalendarKind.InboxMail;
 			base.EmailMessage.UserId = _userId;
 			((IPersistable)base.EmailMessage).Id = itemIdentifier;
 			base.EmailMessage.MessageId = itemIdentifier;
@@ -105,7 +105,7 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 		}
 		try
 		{
-			base.AppointmentMessage.CalendarName = (folderType.Equals(ScalixFolderType.CalendarMain) ? InternalCalendar.MAIN_CALENDAR : _folderName);
+			base.AppointmentMessage.CalendarName = (folderType.Equals(CalendarKind.CalendarMain) ? InternalCalendar.MAIN_CALENDAR : _folderName);
 			if (!new ICalParser(_configuration, _user, base.AppointmentMessage, _messageId).ParseICalEvent(iCalContent))
 			{
 				return false;

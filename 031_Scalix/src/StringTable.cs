@@ -496,7 +496,7 @@ internal sealed class MailboxInfo
     private int itemCount;
     private string sourceId;
     private FolderScope itemKind = FolderScope.Unknown;
-    private ScalixFolderType folderType = ScalixFolderType.Unknown;
+    private CalendarKind folderType = CalendarKind.Unknown;
 
     public MailboxInfo()
     {
@@ -522,9 +522,9 @@ internal sealed class MailboxInfo
 
     public void SetItemKind(FolderScope value) => itemKind = value;
 
-    public ScalixFolderType GetFolderType() => folderType;
+    public CalendarKind GetFolderType() => folderType;
 
-    public void SetFolderType(ScalixFolderType value) => folderType = value;
+    public void SetFolderType(CalendarKind value) => folderType = value;
 
     public string GetSourceId() => sourceId;
 

@@ -226,7 +226,7 @@ namespace MelveVia.Migrate.Migration.Scalix
                         throw new System.Exception(Localization.Exceptions.ExportProcessStoped);
 
                     // Only the first main calendar folder is exported; the loop stops at it.
-                    if (f.GetFolderType() == ScalixFolderType.CalendarMain)
+                    if (f.GetFolderType() == CalendarKind.CalendarMain)
                     {
                         _logger.Info(Localization.Exceptions.ExportUserFolders, string.IsNullOrEmpty(f.GetSourceId()) ? Localization.Resources.FolderWithoutName : f.GetSourceId());
                         var handler = new ScalixFolderExporter(_configuration, f, _user, ref fi, null);
@@ -244,7 +244,7 @@ namespace MelveVia.Migrate.Migration.Scalix
                         if (Controller.Stop)
                             throw new System.Exception(Localization.Exceptions.ExportProcessStoped);
 
-                        if (f.GetFolderType() == ScalixFolderType.Calendar)
+                        if (f.GetFolderType() == CalendarKind.Calendar)
                         {
                             _logger.Info(Localization.Exceptions.ExportUserCalendars, f.GetSourceId());
                             var handler = new ScalixFolderExporter(_configuration, f, _user, ref fi, null);
@@ -288,38 +288,38 @@ namespace MelveVia.Migrate.Migration.Scalix
                 // These modes pass folders whose type is not the one in the name; the checks use
                 // != as written.
                 case MigrationFolders.OnlyInboxFolders:
-                    if (folder.GetFolderType() != ScalixFolderType.InboxMail)
+                    if (folder.GetFolderType() != CalendarKind.InboxMail)
                         return true;
                     break;
 
                 case MigrationFolders.OnlySentitemFolders:
-                    if (folder.GetFolderType() != ScalixFolderType.SentItems)
+                    if (folder.GetFolderType() != CalendarKind.SentItems)
                         return true;
                     break;
 
                 case MigrationFolders.OnlyInboxandSentFolders:
-                    if (folder.GetFolderType() != ScalixFolderType.SentItems && folder.GetFolderType() != ScalixFolderType.InboxMail)
+                    if (folder.GetFolderType() != CalendarKind.SentItems && folder.GetFolderType() != CalendarKind.InboxMail)
                         return true;
                     break;
 
                 // Only inbox and sent-items folders pass here.
                 case MigrationFolders.TopLevelInboxandSentFolders:
-                    if (folder.GetFolderType() == ScalixFolderType.InboxMail || folder.GetFolderType() == ScalixFolderType.SentItems)
+                    if (folder.GetFolderType() == CalendarKind.InboxMail || folder.GetFolderType() == CalendarKind.SentItems)
                         return true;
                     break;
 
                 case MigrationFolders.AllInboxFolders:
-                    if (folder.GetFolderType() == ScalixFolderType.InboxMail)
+                    if (folder.GetFolderType() == CalendarKind.InboxMail)
                         return true;
                     break;
 
                 case MigrationFolders.AllSentitemFolders:
-                    if (folder.GetFolderType() == ScalixFolderType.SentItems)
+                    if (folder.GetFolderType() == CalendarKind.SentItems)
                         return true;
                     break;
 
                 case MigrationFolders.ExceptDeleteditemsFolders:
-                    if (folder.GetFolderType() != ScalixFolderType.DeletedItems)
+                    if (folder.GetFolderType() != CalendarKind.DeletedItems)
                         return true;
                     break;
             }
