@@ -262,7 +262,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                 // authentication method.
                 IGraphService graphService = this.CreateGraphService();
 
-                return new MigrationApiOneDriveExporter(oneDriveServiceReader, oneDriveCsom, exportService, importMonitor, userStatistics, this.configurationResolver.Configuration, userConfiguration, exportBatchManager, failedItemManager, graphService, destinationUrl);
+                return new OneDriveExporter4(oneDriveServiceReader, oneDriveCsom, exportService, importMonitor, userStatistics, this.configurationResolver.Configuration, userConfiguration, exportBatchManager, failedItemManager, graphService, destinationUrl);
             }
 
             return new OneDriveExporter(this.configurationResolver.Configuration, oneDriveServiceReader, userConfiguration, importMonitor, userStatistics, exportBatchManager, failedItemManager, destinationUrl, this.CreateGraphService());

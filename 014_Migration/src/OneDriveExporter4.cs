@@ -10,7 +10,7 @@ using NLog;
 using System.Linq;
 using IOneDriveServiceReader = global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveServiceReader;
 
-internal sealed class MigrationApiOneDriveExporter : OneDriveExporterBase, IOneDriveExporter
+internal sealed class OneDriveExporter4 : OneDriveExporterBase, IOneDriveExporter
 {
 	private static readonly Logger Logger = LogManager.GetLogger("MelveVia.Migrate");
 
@@ -18,7 +18,7 @@ internal sealed class MigrationApiOneDriveExporter : OneDriveExporterBase, IOneD
 	private readonly IMigrationApiExportService _migrationApiExportService;
 	private MigrationApiExportDocumentLibrary _documentLibrary;
 
-	public MigrationApiOneDriveExporter(IOneDriveServiceReader oneDriveServiceReader, IOneDriveCsom oneDriveCsom, IMigrationApiExportService migrationApiExportService, IImportMonitor importMonitor, IUserStatistics userStatistics, Configuration configuration, UserConfiguration userConfiguration, IExportBatchManager exportBatchManager, IFailedItemManager failedItemManager, IGraphService graphService, string identifier = null) : base(oneDriveServiceReader, userStatistics, importMonitor, configuration, userConfiguration, exportBatchManager, failedItemManager, graphService, identifier)
+	public OneDriveExporter4(IOneDriveServiceReader oneDriveServiceReader, IOneDriveCsom oneDriveCsom, IMigrationApiExportService migrationApiExportService, IImportMonitor importMonitor, IUserStatistics userStatistics, Configuration configuration, UserConfiguration userConfiguration, IExportBatchManager exportBatchManager, IFailedItemManager failedItemManager, IGraphService graphService, string identifier = null) : base(oneDriveServiceReader, userStatistics, importMonitor, configuration, userConfiguration, exportBatchManager, failedItemManager, graphService, identifier)
 	{
 		ThrowIf.Argument.IsNull(oneDriveCsom, nameof(oneDriveCsom));
 		ThrowIf.Argument.IsNull(migrationApiExportService, nameof(migrationApiExportService));
