@@ -15,7 +15,7 @@ namespace MelveVia.Migrate.Migration.SharePoint;
 
 /// <summary>
 /// Exports one SharePoint on-premises site or library per user configuration; document work is
-/// delegated to the SharePointOnPremiseServiceReader built in InitDocumentExporter.
+/// delegated to the OneDriveExporter3 built in InitDocumentExporter.
 /// </summary>
 public class SharePointOnPremiseUserExporter : UserExporterBase
 {
@@ -23,7 +23,7 @@ public class SharePointOnPremiseUserExporter : UserExporterBase
     /// Null until InitDocumentExporter succeeds; TestUsers, TestReadContent and ExportDocuments all
     /// check for null and then do nothing.
     /// </summary>
-    private SharePointOnPremiseServiceReader _sharePoint;
+    private OneDriveExporter3 _sharePoint;
 
     /// <summary>
     /// Gives the inherited static _logger the name of this class.
@@ -246,7 +246,7 @@ public class SharePointOnPremiseUserExporter : UserExporterBase
     public void InitDocumentExporter(string userId, string userIdExport, bool processSites)
     {
         DateHelper.TryParse(_configuration.CutoverExportDate, out var cutoverDate);
-        SharePointOnPremiseServiceReader sharePoint = new SharePointOnPremiseServiceReader(_configuration, _monitor, cutoverDate);
+        OneDriveExporter3 sharePoint = new OneDriveExporter3(_configuration, _monitor, cutoverDate);
 
         // The Exchange, Local and cloud storage targets all initialise the exporter in the same
         // way. Any other target throws, and _sharePoint is left unchanged.

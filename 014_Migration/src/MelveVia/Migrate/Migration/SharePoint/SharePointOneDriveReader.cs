@@ -7,7 +7,7 @@ using MelveVia.Migrate.Migration.SharePoint.EnvironmentScan;
 
 namespace MelveVia.Migrate.Migration.SharePoint;
 
-internal sealed class SharePointOneDriveReader : SharePointOnPremiseServiceReader, ISharePointReportServiceReader, Microsoft.Interfaces.IOneDriveServiceReader
+internal sealed class SharePointOneDriveReader : OneDriveExporter3, ISharePointReportServiceReader, Microsoft.Interfaces.IOneDriveServiceReader
 {
 	public SharePointOneDriveReader(Configuration configuration, string serviceURI, string version, ISharePointAdminService svc)
 		: base(configuration, svc, configuration.SharePointOnPremiseAdminNameExport, configuration.SharePointOnPremiseAdminPasswordExport, configuration.SharePointOnPremiseDomainNameExport, serviceURI, version)

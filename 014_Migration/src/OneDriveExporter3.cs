@@ -11,10 +11,10 @@ using System.Linq;
 /// <summary>
 /// SharePoint OneDrive Exchange reader
 /// </summary>
-internal partial class SharePointOnPremiseServiceReader : OneDriveServiceReader
+internal partial class OneDriveExporter3 : OneDriveServiceReader
 {
     /// <inheritdoc/>
-    public SharePointOnPremiseServiceReader(Configuration configuration, ISharePointAdminService sharePointAdminService, string adminName, string excWsDomainName, string domainName, string libStoragePath, string metadataPath)
+    public OneDriveExporter3(Configuration configuration, ISharePointAdminService sharePointAdminService, string adminName, string excWsDomainName, string domainName, string libStoragePath, string metadataPath)
         : base(configuration, sharePointAdminService, adminName, domainName, null, true, libStoragePath, metadataPath)
     { }
 

@@ -9,13 +9,13 @@ using System;
 /// The SharePoint on-premises user export's reader: built from the export settings alone, then
 /// pointed at one user's site or personal drive.
 /// </summary>
-internal partial class SharePointOnPremiseServiceReader
+internal partial class OneDriveExporter3
 {
     /// <summary>
     /// The monitor and the cutover date come as the user export hands them; no reader member reads
     /// either.
     /// </summary>
-    public SharePointOnPremiseServiceReader(Configuration configuration, IImportMonitor monitor, DateTime cutoverDate)
+    public OneDriveExporter3(Configuration configuration, IImportMonitor monitor, DateTime cutoverDate)
         : base(configuration,
             new SharePointOnPremiseAdminService(configuration, new OneDriveCsomService(new ConfigurationResolver(configuration, Direction.Export))),
             configuration.SharePointOnPremiseAdminNameExport, configuration.SharePointOnPremiseDomainNameExport, null, true, null, null)
