@@ -55,7 +55,7 @@ public class SharePointOnPremiseUserExporter : UserExporterBase
 
         statistics.UpdateStatus("Processing Documents...", MigrationState.Processing);
         var exportBatchManager = new ExportBatchManager(_configuration, _user.ImportName, 262144000L, 250);
-        new SharePointOnPremiseLibraryExporter(_configuration, _sharePoint, _user, _monitor, exportBatchManager, statistics, GetFailedItemManager()).Process(null, false);
+        new OneDriveExporter2(_configuration, _sharePoint, _user, _monitor, exportBatchManager, statistics, GetFailedItemManager()).Process(null, false);
     }
 
     /// <summary>
@@ -319,7 +319,7 @@ public class SharePointOnPremiseUserExporter : UserExporterBase
                 new ExportBatchManager(_configuration, team.ImportName, 262144000L, 250);
 
             var sharePointImporter =
-                new SharePointOnPremiseLibraryExporter(_configuration, _sharePoint, team, _monitor, exportBatchManager, statistics, GetFailedItemManager());
+                new OneDriveExporter2(_configuration, _sharePoint, team, _monitor, exportBatchManager, statistics, GetFailedItemManager());
 
             ProcessRetryFailedItems(failedItems, sharePointImporter);
 

@@ -11,9 +11,9 @@ using IOneDriveServiceReader = global::MelveVia.Migrate.Migration.Microsoft.Inte
 /// <summary>
 /// Exports a personal library by handing per-item and folder callbacks to the service reader.
 /// </summary>
-internal sealed class SharePointOnPremiseLibraryExporter : OneDriveExporterBase, IOneDriveExporter
+internal sealed class OneDriveExporter2 : OneDriveExporterBase, IOneDriveExporter
 {
-    public SharePointOnPremiseLibraryExporter(Configuration configuration, IOneDriveServiceReader oneDriveServiceReader, UserConfiguration userConfiguration, IImportMonitor monitor, IExportBatchManager exportBatchManager, IUserStatistics statistics, IFailedItemManager failedItemManager)
+    public OneDriveExporter2(Configuration configuration, IOneDriveServiceReader oneDriveServiceReader, UserConfiguration userConfiguration, IImportMonitor monitor, IExportBatchManager exportBatchManager, IUserStatistics statistics, IFailedItemManager failedItemManager)
         : base(oneDriveServiceReader, statistics, monitor, configuration, userConfiguration, exportBatchManager, failedItemManager, null, null)
     {
     }
