@@ -102,11 +102,11 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public class DirectReports
         {
-            private DirectReportsMetadata _metadata;
+            private Metadata2 _metadata;
             private IList<object> _results;
 
             [JsonProperty("__metadata")]
-            public DirectReportsMetadata Metadata { get => _metadata; set => _metadata = value; }
+            public Metadata2 Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<object> Results { get => _results; set => _results = value; }
@@ -114,11 +114,11 @@ namespace MelveVia.Migrate.Migration.Core
 
         public class ExtendedManagers
         {
-            private ExtendedManagersMetadata _metadata;
+            private Metadata3 _metadata;
             private IList<object> _results;
 
             [JsonProperty("__metadata")]
-            public ExtendedManagersMetadata Metadata { get => _metadata; set => _metadata = value; }
+            public Metadata3 Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<object> Results { get => _results; set => _results = value; }
@@ -130,11 +130,11 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public class ExtendedReports
         {
-            private ExtendedReportsMetadata _metadata;
+            private Metadata4 _metadata;
             private IList<string> _results;
 
             [JsonProperty("__metadata")]
-            public ExtendedReportsMetadata Metadata { get => _metadata; set => _metadata = value; }
+            public Metadata4 Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<string> Results { get => _results; set => _results = value; }
@@ -160,10 +160,9 @@ namespace MelveVia.Migrate.Migration.Core
         }
 
         /// <summary>
-        /// The metadata types of DirectReports, ExtendedManagers, ExtendedReports, Peers and Result
-        /// have the same shape; each is bound to exactly one parent type.
+        /// Metadata2 to Metadata6 have the same shape; each is bound to exactly one parent type.
         /// </summary>
-        public class DirectReportsMetadata
+        public class Metadata2
         {
             private string _type;
 
@@ -171,7 +170,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class ExtendedManagersMetadata
+        public class Metadata3
         {
             private string _type;
 
@@ -179,7 +178,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class ExtendedReportsMetadata
+        public class Metadata4
         {
             private string _type;
 
@@ -187,7 +186,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class PeersMetadata
+        public class Metadata5
         {
             private string _type;
 
@@ -195,7 +194,7 @@ namespace MelveVia.Migrate.Migration.Core
             public string Type { get => _type; set => _type = value; }
         }
 
-        public class ResultMetadata
+        public class Metadata6
         {
             private string _type;
 
@@ -205,11 +204,11 @@ namespace MelveVia.Migrate.Migration.Core
 
         public class Peers
         {
-            private PeersMetadata _metadata;
+            private Metadata5 _metadata;
             private IList<object> _results;
 
             [JsonProperty("__metadata")]
-            public PeersMetadata Metadata { get => _metadata; set => _metadata = value; }
+            public Metadata5 Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("results")]
             public IList<object> Results { get => _results; set => _results = value; }
@@ -222,12 +221,12 @@ namespace MelveVia.Migrate.Migration.Core
         public class Result
         {
             private string _key;
-            private ResultMetadata _metadata;
+            private Metadata6 _metadata;
             private string _value;
             private string _valueType;
 
             [JsonProperty("__metadata")]
-            public ResultMetadata Metadata { get => _metadata; set => _metadata = value; }
+            public Metadata6 Metadata { get => _metadata; set => _metadata = value; }
 
             [JsonProperty("Key")]
             public string Key { get => _key; set => _key = value; }
