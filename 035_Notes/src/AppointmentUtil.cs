@@ -13,7 +13,7 @@ using System;
 /// <summary>
 /// Holds an attendee's latest reply: its time and its status code. The setters do no validation.
 /// </summary>
-internal sealed class AttendeeResponse
+internal sealed class SyncMarker
 {
     private DateTime _responseTime;
     private int _responseStatus;

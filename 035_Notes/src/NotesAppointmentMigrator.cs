@@ -143,7 +143,7 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
 
         // Built before the attendee lists so that each resolved address can carry its latest reply
         // status.
-        Dictionary<string, AttendeeResponse> responderMap = GetAcceptedResponsesMap(config, session, doc, userName);
+        Dictionary<string, SyncMarker> responderMap = GetAcceptedResponsesMap(config, session, doc, userName);
         foreach (string key in responderMap.Keys)
         {
             logger.Debug("InfoContainer Map:{0} -> Status:{1} PollsUpdated:{2}", key, responderMap[key].GetResponseStatus(), responderMap[key].GetResponseTime());
@@ -420,10 +420,10 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
     /// whose time holds the reply time. Any failure is logged and yields only the entries collected
     /// so far, possibly none.
     /// </summary>
-    private static Dictionary<string, AttendeeResponse> GetAcceptedResponsesMap(Configuration config, NotesSession session, NotesDocument cal, string userName)
+    private static Dictionary<string, SyncMarker> GetAcceptedResponsesMap(Configuration config, NotesSession session, NotesDocument cal, string userName)
     {
         NotesDocument doc;
-        Dictionary<string, AttendeeResponse> results = new Dictionary<string, AttendeeResponse>();
+        Dictionary<string, SyncMarker> results = new Dictionary<string, SyncMarker>();
         try
         {
             NotesDocumentCollection col = cal.Responses;
@@ -469,7 +469,7 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
                                 {
                                     if (responseDateTime > results[pair.Value].GetResponseTime())
                                     {
-                                        AttendeeResponse marker = new AttendeeResponse();
+                                        SyncMarker marker = new SyncMarker();
                                         marker.SetResponseStatus(status);
                                         marker.SetResponseTime(responseDateTime);
                                         results[pair.Value] = marker;
@@ -477,7 +477,7 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
                                 }
                                 else
                                 {
-                                    AttendeeResponse marker = new AttendeeResponse();
+                                    SyncMarker marker = new SyncMarker();
                                     marker.SetResponseStatus(status);
                                     marker.SetResponseTime(responseDateTime);
                                     results[pair.Value] = marker;
@@ -527,7 +527,7 @@ internal sealed class NotesAppointmentMigrator : AppointmentRecurrenceMapper
     /// Each resolved address is passed to the consumer. If the address has a reply, its status code
     /// is appended after a space, for example "a@b 1".
     /// </summary>
-    private static void TransformUserNameList(Configuration config, NotesSession session, InternalAppointment appointment, string names, Dictionary<string, AttendeeResponse> acceptedMap, Action<string> consumer)
+    private static void TransformUserNameList(Configuration config, NotesSession session, InternalAppointment appointment, string names, Dictionary<string, SyncMarker> acceptedMap, Action<string> consumer)
     {
         if (!string.IsNullOrEmpty(names))
         {
