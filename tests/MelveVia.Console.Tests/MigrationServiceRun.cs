@@ -51,7 +51,7 @@ namespace MelveVia.Console.Tests
             var encrypted = new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(connectionString);
             int primary = FreePort(), secondary = FreePort(), resultsLogs = FreePort();
             var testProject = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", ".."));
-            var folder = Path.GetFullPath(Path.Combine(testProject, "..", "..", "037_part", "bin",
+            var folder = Path.GetFullPath(Path.Combine(testProject, "..", "..", "MelveVia.MigrationService", "bin",
                 new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net10.0"));
             var info = new ProcessStartInfo("dotnet",
                 $"MelveVia.MigrationService.dll \"--ConnectionStrings:SqlConnection={encrypted}\" --GrpcServicePortsConfig:PrimaryServicePort={primary} " +

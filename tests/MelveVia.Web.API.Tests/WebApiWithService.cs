@@ -26,10 +26,10 @@ namespace MelveVia.Web.API.Tests
             }
 
             var testProject = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", ".."));
-            var folder = Path.GetFullPath(Path.Combine(testProject, "..", "..", "037_part", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
+            var folder = Path.GetFullPath(Path.Combine(testProject, "..", "..", "MelveVia.MigrationService", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
             var info = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
             // The secondary starts each item's worker (006) from its own output folder.
-            info.Environment["MELVEVIA_MIGRATION_WORKER_PATH"] = Path.GetFullPath(Path.Combine(testProject, "..", "..", "006_Utils", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
+            info.Environment["MELVEVIA_MIGRATION_WORKER_PATH"] = Path.GetFullPath(Path.Combine(testProject, "..", "..", "MelveVia.MigrationWorker", Path.GetRelativePath(testProject, AppContext.BaseDirectory)));
             info.ArgumentList.Add(Path.Combine(folder, "MelveVia.MigrationService.dll"));
             foreach (var argument in Ports().Select(p => $"--GrpcServicePortsConfig:{p.Key}={p.Value}")
                 .Append("--ConnectionStrings:SqlConnection=" + new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(ConnectionString))

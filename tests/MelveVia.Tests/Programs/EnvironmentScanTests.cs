@@ -20,7 +20,7 @@ namespace MelveVia.Tests.Programs
     public sealed class EnvironmentScanTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "scan_" + Guid.NewGuid().ToString("N"));
-        private readonly string _program = ProgramRun.OutputFolder("003_part");
+        private readonly string _program = ProgramRun.OutputFolder("EnvironmentScan");
 
         private string NLogFile => Path.Combine(_program, "NLog.config");
 

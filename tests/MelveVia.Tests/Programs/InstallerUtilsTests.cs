@@ -32,7 +32,7 @@ namespace MelveVia.Tests.Programs
 
         public InstallerUtilsTests()
         {
-            var output = ProgramRun.OutputFolder("039_MelveViaInstallerUtils");
+            var output = ProgramRun.OutputFolder("MelveVia.Installer.Utils");
             Directory.CreateDirectory(_folder);
             // The program writes beside its own assembly: that and its settings are copies, the
             // libraries links.

@@ -34,7 +34,7 @@ namespace MelveVia.Tests.Programs
             var port = FreePort();
             Directory.CreateDirectory(TempFolder);
             var encrypted = new ConnectionStringProvider(new ConfigurationBuilder().Build()).Encrypt(Database.ConnectionString);
-            var folder = ProgramRun.OutputFolder("017_part");
+            var folder = ProgramRun.OutputFolder("MelveVia.ServiceController");
             _process = ProgramRun.Start(Path.Combine(folder, "MelveVia.ServiceController.dll"), folder,
                 ["--ConnectionStrings:SqlConnection=" + encrypted, "--GrpcServicePortsConfig:ServiceControllerPort=" + port],
                 new Dictionary<string, string> { ["TMPDIR"] = TempFolder });

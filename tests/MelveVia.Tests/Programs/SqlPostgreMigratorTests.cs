@@ -50,7 +50,7 @@ namespace MelveVia.Tests.Programs
 
         private static (int ExitCode, string Output) Migrate(params string[] arguments)
         {
-            var folder = ProgramRun.OutputFolder("012_part");
+            var folder = ProgramRun.OutputFolder("SqlPostgreMigrator");
             return ProgramRun.Run(Path.Combine(folder, "SqlPostgreMigrator.dll"), folder, arguments);
         }
 

@@ -60,7 +60,7 @@ namespace MelveVia.Tests.Service
                 "--GrpcServicePortsConfig:ResultsLogsServicePort=" + Ports.ResultsLogsServicePort,
                 "--ServiceConfig:MaxUsersPerNode=0",
                 ..settings
-            ], new Dictionary<string, string>(environment) { ["MELVEVIA_MIGRATION_WORKER_PATH"] = ProgramRun.OutputFolder("006_Utils") });
+            ], new Dictionary<string, string>(environment) { ["MELVEVIA_MIGRATION_WORKER_PATH"] = ProgramRun.OutputFolder("MelveVia.MigrationWorker") });
             _process.OutputDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.ErrorDataReceived += (_, e) => { lock (_output) { _output.AppendLine(e.Data); } };
             _process.BeginOutputReadLine();
@@ -71,7 +71,7 @@ namespace MelveVia.Tests.Service
             Clients = new GrpcClientsFactory(guard, Options.Create(Ports), Options.Create(new GrpcServiceRetryConfig { MaxAttempts = 2 }));
         }
 
-        public static string OutputFolder => ProgramRun.OutputFolder("037_part");
+        public static string OutputFolder => ProgramRun.OutputFolder("MelveVia.MigrationService");
 
         public PostgresDatabase Database { get; }
 

@@ -16,7 +16,7 @@ namespace MelveVia.Tests.Worker
     [Collection("MigrationServiceProcess")]
     public class WorkerJobTests
     {
-        private static readonly string Folder = ProgramRun.OutputFolder("006_Utils");
+        private static readonly string Folder = ProgramRun.OutputFolder("MelveVia.MigrationWorker");
 
         private static (string Path, Configuration Configuration) SaveConfiguration(MigrationPlatformExport source, MigrationPlatformImport destination, string item, Action<Configuration, UserConfiguration>? setUp = null)
         {
