@@ -180,8 +180,8 @@ namespace MelveVia.Migrate.Migration.Amazon
 							// (1048576 bytes), at 100 ids, or at the configured maximum count when
 							// that is not zero. Example: 900000 bytes stored plus a 200000-byte
 							// message flushes first.
-							if ((_mailBatchSize + messageSize > 1048576L)
-								|| (storedIds.Count >= 100)
+							if ((_mailBatchSize + messageSize > MAXBATCHSIZE)
+								|| (storedIds.Count >= MAXBATCHCOUNT)
 								|| ((_configuration.EmailMaxBatchCount != 0) && storedIds.Count >= _configuration.EmailMaxBatchCount))
 							{
 								_logger.Trace("Maximum batch count reached. Processing {0} emails of {1} bytes batch size.", storedIds.Count, _mailBatchSize);

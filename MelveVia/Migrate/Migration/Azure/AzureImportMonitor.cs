@@ -186,7 +186,7 @@ namespace MelveVia.Migrate.Migration.Azure
                         // 100 ids are already held, or when a nonzero configured maximum count is
                         // reached. Example: 900,000 bytes held plus a 200,000-byte message
                         // triggers a flush.
-                        if(_mailBatchSize + messageSize > 1048576 || ids.Count >= 100 || (_configuration.EmailMaxBatchCount != 0 && ids.Count >= _configuration.EmailMaxBatchCount))
+                        if(_mailBatchSize + messageSize > MAXBATCHSIZE || ids.Count >= MAXBATCHCOUNT || (_configuration.EmailMaxBatchCount != 0 && ids.Count >= _configuration.EmailMaxBatchCount))
                         {
                             Log.Trace($"Importing a batch of {ids.Count} messages, total size {_mailBatchSize} bytes");
                             ProcessDocuments(statistics, new(ids), messageType);

@@ -336,7 +336,7 @@ public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDispo
                 // pass 1 MiB (1048576 bytes) or 100 ids are already waiting, so each batch stays
                 // under both limits; e.g. 900 KiB pending plus a 200 KiB message flushes the 900
                 // KiB first.
-                if (_mailBatchSize + messageSize > 1048576L || exportedIds.Count >= 100)
+                if (_mailBatchSize + messageSize > MAXBATCHSIZE || exportedIds.Count >= MAXBATCHCOUNT)
                 {
                     Log.Debug("Initiate batch with {0} items", exportedIds.Count);
 
@@ -715,9 +715,9 @@ public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDispo
                 Log.Debug(StringResolver.GetString(1588466219), ids.Count);
                 // The mail import runs under a shared named lock; the extra condition applies only
                 // to batches over 10 MiB (10485760 bytes).
-                importAction = () => SemaphoreLocker.LockAndExecute(StringResolver.GetString(1588472388), -1,
+                importAction = () => SemaphoreLocker.LockAndExecute(StringResolver.GetString(1588472388), MAXLARGEIMPORTTHREADCOUNT,
                     () => _mailMessageImporter.ImportMessageIds(statistics, ids, SetThreadException),
-                    () => batchSize > 10485760L, string.Empty, -1);
+                    () => batchSize > MAXSINGLEMAILSIZE, string.Empty, -1);
             }
             else
             {
