@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The upload that CentralisedObjectSynchroniser calls; absent from the recovered class.
+    // The upload that CentralisedObjectSynchroniser calls.
     public partial class CentralisedObjectManager<T>
     {
         /// <summary>

@@ -6,8 +6,7 @@ using MelveVia.Migrate.Migration.Core.ConfigSection;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The document rules that the exporters ask through CheckDocumentRules; absent from the
-    // recovered DocumentFilter, written from its callers and the document settings.
+    // The document rules that the exporters ask through CheckDocumentRules.
     public partial class DocumentFilter
     {
         /// <summary>

@@ -1,7 +1,6 @@
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The save form with the synchronous flag that token caches call; absent from the recovered
-    // InternalBase.
+    // The save form with the synchronous flag that token caches call.
     public partial class InternalBase
     {
         /// <summary>

@@ -3,7 +3,7 @@ using MelveVia.Migrate.Migration.Core.Enums;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The half of ItemExporterBase that the recovered source lacks: the item error writer that the
+    // The half of ItemExporterBase that holds the item error writer that the
     // shorter SaveItemError overload forwards to, and the header filter that SaveEmailMessage asks.
     public abstract partial class ItemExporterBase
     {

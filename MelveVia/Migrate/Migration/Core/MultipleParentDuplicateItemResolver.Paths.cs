@@ -1,6 +1,6 @@
 namespace MelveVia.Migrate.Migration.Core;
 
-// The half of MultipleParentDuplicateItemResolver that the recovered source lacks: the path a
+// The half of MultipleParentDuplicateItemResolver that holds the path a
 // document is grouped under and the write-back of a group's resolved targets.
 public abstract partial class MultipleParentDuplicateItemResolver
 {

@@ -5,8 +5,8 @@ using System.Text.RegularExpressions;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The half of PathTruncator that the recovered source lacks: the segment walk behind Truncate
-    // and the variant maker behind ValidatePath. Written from what Truncate and ValidatePath expect.
+    // The half of PathTruncator that holds the segment walk behind Truncate and the variant maker
+    // behind ValidatePath.
     public partial class PathTruncator
     {
         private static readonly Regex VariantCounter = new Regex(@"^(.*)~(\d+)$", RegexOptions.Compiled);

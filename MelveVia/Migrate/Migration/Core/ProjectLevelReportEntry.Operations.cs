@@ -4,7 +4,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The half of ProjectLevelReportEntry that the recovered source lacks: the IUserStatistics
+    // The half of ProjectLevelReportEntry that holds the IUserStatistics
     // operations. An entry is one row of a project report, held in memory and filled by the report
     // writer, so it has no stored row of its own: Load only takes the user id and Delete keeps nothing.
     public partial class ProjectLevelReportEntry

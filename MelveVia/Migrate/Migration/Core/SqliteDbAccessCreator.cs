@@ -7,8 +7,7 @@ namespace MelveVia.Migrate.Migration.Core
     /// <summary>
     /// Makes SQLite access objects in one database file of its own, whose connection string the
     /// given function builds from the configuration (SqliteBulkBackedDictionary passes its link
-    /// mapping cache). Every store it makes is local, whatever forceNonLocal asks. Written from its
-    /// caller; the recovered source lacks it.
+    /// mapping cache). Every store it makes is local, whatever forceNonLocal asks.
     /// </summary>
     public class SqliteDbAccessCreator : IDbAccessCreator
     {

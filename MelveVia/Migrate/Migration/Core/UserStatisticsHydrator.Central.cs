@@ -5,7 +5,7 @@ using MelveVia.Migrate.Common;
 
 namespace MelveVia.Migrate.Migration.Core
 {
-    // The half of UserStatisticsHydrator that the recovered source lacks: the load that
+    // The half of UserStatisticsHydrator that holds the load that
     // HydrateFromCentral retries.
     public partial class UserStatisticsHydrator
     {

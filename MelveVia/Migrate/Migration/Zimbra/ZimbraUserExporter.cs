@@ -65,8 +65,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
         /// </summary>
         protected override void ProcessAccount(IUserStatistics statistics)
         {
-            // The body was run by an obfuscator's virtual machine, which is not in the repository;
-            // it runs the passes of this class over the loaded folders.
+            // Runs the passes of this class over the loaded folders.
             ZimbraFolderLoader loader = this.GetMigrator(statistics);
             if (this._user.ProcessMail && (this._user.ObjectType == UserType.Account || this._user.ObjectType == UserType.Archive))
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MelveVia.Migrate.Migration.Core.Storage
 {
-    // The clean-up that the failed upload of a message calls; absent from the recovered class.
+    // The clean-up that the failed upload of a message calls.
     public partial class CloudStorageMailImporter
     {
         /// <summary>

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace MelveVia.Migrate.Migration.Core.Storage
 {
-    // The user metadata read that GetAllUsers calls; absent from the recovered CloudStorageService.
+    // The user metadata read that GetAllUsers calls.
     public abstract partial class CloudStorageService
     {
         /// <summary>

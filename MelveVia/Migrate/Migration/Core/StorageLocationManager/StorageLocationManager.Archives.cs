@@ -4,7 +4,7 @@ using System.IO;
 
 namespace MelveVia.Migrate.Migration.Core.StorageLocationManager
 {
-    // The archive folder that IStorageLocationManager promises; absent from the recovered class.
+    // The archive folder that IStorageLocationManager promises.
     public partial class StorageLocationManager
     {
         public const string ARCHIVES_FOLDER_NAME = "Archives";

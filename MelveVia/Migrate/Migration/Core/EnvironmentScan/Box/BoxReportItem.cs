@@ -4,8 +4,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Box;
 
 /// <summary>
-/// A scanned Box file or folder. The constructor fixes the report type to Box. Written from its
-/// callers (the Box scanner and BoxItemValidator); the recovered source lacks it.
+/// A scanned Box file or folder. The constructor fixes the report type to Box.
 /// </summary>
 public class BoxReportItem : ReportItemBase
 {

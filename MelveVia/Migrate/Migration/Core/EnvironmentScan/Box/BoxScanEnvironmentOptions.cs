@@ -4,8 +4,7 @@ using MelveVia.Grpc.Common.Models.Enums;
 namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Box;
 
 /// <summary>
-/// Per-platform options differ only in the report type they state. Written after the other
-/// platforms' options; the recovered source lacks the Box one.
+/// Per-platform options differ only in the report type they state.
 /// </summary>
 public class BoxScanEnvironmentOptions : BaseScanEnvironmentOptions
 {

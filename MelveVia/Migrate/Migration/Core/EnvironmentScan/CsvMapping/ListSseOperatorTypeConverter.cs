@@ -12,8 +12,7 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.CsvMapping;
 /// <summary>
 /// Writes a list into one CSV cell, its items joined by ";" (Separator), and reads such a cell
 /// back into a list, each part converted to T. An empty or missing list gives an empty cell, and an
-/// empty cell an empty list. Written from its caller, the scan mappings; the recovered source lacks
-/// it.
+/// empty cell an empty list.
 /// </summary>
 public class ListSseOperatorTypeConverter<T> : DefaultTypeConverter
 {

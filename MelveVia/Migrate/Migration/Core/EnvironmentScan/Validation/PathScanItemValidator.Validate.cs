@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Validation
 {
-    // The entry point of PathScanItemValidator, absent from the recovered class.
+    // The entry point of PathScanItemValidator.
     public partial class PathScanItemValidator
     {
         /// <summary>

@@ -5,8 +5,7 @@ using MelveVia.Migrate.Migration.Core.Models;
 
 namespace MelveVia.Migrate.Migration.Core.Storage.Export
 {
-    // The analysis the document exporters ask for; absent from the recovered PermissionAnalyzer,
-    // written from its callers and the cache this class keeps.
+    // The analysis the document exporters ask for.
     public partial class PermissionAnalyzer
     {
         /// <summary>

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace MelveVia.Migrate.Migration.Core.Storage.Import
 {
-    // The half of CloudStorageSpaceImporter that the recovered source lacks: the upload of a
+    // The half of CloudStorageSpaceImporter that holds the upload of a
     // message's uploaded files and of the custom emojis of its reactions, which
     // LoadSpaceInternalMessage runs before the message joins its conversation.
     public partial class CloudStorageSpaceImporter

@@ -90,8 +90,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
             // the models changes the query that is sent.
             var filter = new Dictionary<string, object>
             {
-                // The messages are stored per user under InternalBase.UserId (the recovered key
-                // named a UserConfiguration.Email that neither the settings nor the rows have).
+                // The messages are stored per user under InternalBase.UserId.
                 { nameof(InternalSpaceMessage.UserId), userId },
                 { nameof(InternalSpaceMessage.IsThreadReply), isThreadReply },
                 { nameof(InternalSpaceMessage.SourceId), sourceId }
