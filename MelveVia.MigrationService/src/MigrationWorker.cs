@@ -357,7 +357,7 @@ public sealed class MigrationWorker : BackgroundService
             _serviceSettingsResolver.CheckServiceSettings();
             _logger.Info("Loading settings for this service...");
             primaryServiceSettings = _serviceSettingsResolver.GetPrimaryServiceSettings();
-            WebRequestHelper.SetSSLValidation(((SecondaryServiceSettings)primaryServiceSettings).ValidateSslCerts);
+            WebRequestHelper.SetSSLValidation(primaryServiceSettings.ValidateSslCerts);
             SetRedisSettings(primaryServiceSettings.RedisLocation);
             EnsureGlobalSettingsAreUpToDate();
             grpcPrimaryMigrationService?.Stop().Wait();

@@ -72,12 +72,12 @@ public class GrpcPrimaryMigrationService : GrpcBaseService, IGrpcPrimaryMigratio
             // Services must be registered before Build, because the container is fixed once Build
             // returns. Endpoints can only be mapped after Build, on the built application.
             _server = builder.Build();
-            GrpcEndpointRouteBuilderExtensions.MapGrpcService<MigrationServiceImplementation>((Microsoft.AspNetCore.Routing.IEndpointRouteBuilder)_server);
-            GrpcEndpointRouteBuilderExtensions.MapGrpcService<ToolsServiceImplementation>((Microsoft.AspNetCore.Routing.IEndpointRouteBuilder)_server);
-            GrpcEndpointRouteBuilderExtensions.MapGrpcService<TestConnectionServiceImplementation>((Microsoft.AspNetCore.Routing.IEndpointRouteBuilder)_server);
+            GrpcEndpointRouteBuilderExtensions.MapGrpcService<MigrationServiceImplementation>(_server);
+            GrpcEndpointRouteBuilderExtensions.MapGrpcService<ToolsServiceImplementation>(_server);
+            GrpcEndpointRouteBuilderExtensions.MapGrpcService<TestConnectionServiceImplementation>(_server);
             // The email service implementation is hosted here and resolves the
             // IEmailNotificationsService registered above.
-            GrpcEndpointRouteBuilderExtensions.MapGrpcService<EmailNotificationServiceImplementation>((Microsoft.AspNetCore.Routing.IEndpointRouteBuilder)_server);
+            GrpcEndpointRouteBuilderExtensions.MapGrpcService<EmailNotificationServiceImplementation>(_server);
             // The returned task is not awaited, so Start returns while the server keeps running.
             // The "Started" message below can therefore be logged before the port is actually
             // bound, and startup failures are not seen here.

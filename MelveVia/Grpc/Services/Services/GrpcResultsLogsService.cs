@@ -62,7 +62,7 @@ public class GrpcResultsLogsService : GrpcBaseService, IGrpcResultsLogsService
             _server = builder.Build();
             // Only the results and logs service is mapped, so this server answers none of the
             // migration RPCs.
-            GrpcEndpointRouteBuilderExtensions.MapGrpcService<ResultsLogsServiceImplementation>((IEndpointRouteBuilder)_server);
+            GrpcEndpointRouteBuilderExtensions.MapGrpcService<ResultsLogsServiceImplementation>(_server);
             // The task is not awaited, so the server keeps running after Start returns and must be
             // stopped with Stop.
             _server.RunAsync();

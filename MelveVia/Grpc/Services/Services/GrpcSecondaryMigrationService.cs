@@ -51,7 +51,7 @@ public class GrpcSecondaryMigrationService : GrpcBaseService, IGrpcSecondaryMigr
             // mapped implementation can resolve from this server.
             ServiceCollectionServiceExtensions.AddSingleton(builder.Services, _secondaryMigrationService);
             _server = builder.Build();
-            GrpcEndpointRouteBuilderExtensions.MapGrpcService<SecondaryMigrationServiceImplementation>((IEndpointRouteBuilder)_server);
+            GrpcEndpointRouteBuilderExtensions.MapGrpcService<SecondaryMigrationServiceImplementation>(_server);
             // The task is not awaited, so this runs in the background until Stop is called, and
             // the next log line does not prove the port is bound.
             _server.RunAsync();
