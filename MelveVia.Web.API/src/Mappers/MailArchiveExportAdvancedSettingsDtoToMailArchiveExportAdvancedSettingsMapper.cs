@@ -12,8 +12,6 @@ public class MailArchiveExportAdvancedSettingsDtoToMailArchiveExportAdvancedSett
     /// </summary>
     public MailArchiveExportAdvancedSettings Map(MailArchiveExportAdvancedSettingsDto source)
     {
-        var target = new MailArchiveExportAdvancedSettings();
-
-        return target;
+        return new MailArchiveExportAdvancedSettings();
     }
 }

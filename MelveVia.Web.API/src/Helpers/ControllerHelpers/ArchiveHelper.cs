@@ -193,8 +193,7 @@ public class ArchiveHelper : IArchiveHelper
 
                 // The stream from the migration result is handed to FileStreamResult, which
                 // disposes it after writing the response.
-                FileStreamResult? result = new(migrationResult.Results, "application/octet-stream") {FileDownloadName = localAbsolutePath + ".zip"};
-                return result;
+                return new FileStreamResult(migrationResult.Results, "application/octet-stream") {FileDownloadName = localAbsolutePath + ".zip"};
             }
 
             _logger.LogError("Migration Result with specified Archive Id {ArchiveId} was not found", request.ArchiveId);

@@ -414,11 +414,10 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         private List<UserDomainStatsItemTypeEntriesDto> GetDetailedUserDomainStats(Guid projectId, string userId)
         {
             List<UserDomainStatsItemTypeEntriesDto> details;
-            var userIdWithoutPlugin = userId;
             var project = GetProject(projectId);
             var domain = GetDomain(project);
             
-            var userDomainStatistics = _domainStatisticsRepository.GetDetails(domain, userIdWithoutPlugin);
+            var userDomainStatistics = _domainStatisticsRepository.GetDetails(domain, userId);
             // As in the project summary, every MessageType appears once per user. Types the user
             // lacks are filled in with zeros under the requested user id.
             var allItemTypes = Enum.GetValues(typeof(MessageType)).Cast<MessageType>().ToList();
@@ -438,7 +437,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
             details = details.Concat(missingItemTypes.Select(missingType =>
                 new UserDomainStatsItemTypeEntriesDto
                 {
-                    UserId = userIdWithoutPlugin,
+                    UserId = userId,
                     ItemType = missingType,
                     SizeByte = 0,
                     Count = 0

@@ -106,12 +106,10 @@ public class RemoteConnectionHelper(ILogger<RemoteConnectionHelper> logger, IGrp
 
         try
         {
-            var configBatches = configRepo.GetConfigurationsByProjectId(projectId)
+            return configRepo.GetConfigurationsByProjectId(projectId)
                 .OrderBy(x => x.Name)
                 .Select(config => new DropdownItemDto { Text = config.Name, Value = config.Id.ToString() })
                 .ToList();
-
-            return configBatches;
         }
         catch (Exception ex)
         {

@@ -90,10 +90,8 @@ public partial class PrimaryMigrationServiceClient : BaseServiceClient, IPrimary
         EnsureArg.IsNotNullOrEmpty(migrationId);
 
         var request = new MigrationRequest { MigrationId = migrationId };
-        var response = await GrpcServiceExecuter.ExecuteAsync<MigrationRequest, MigrationStateInfoExtended>(GetMigrationStateExtended,
+        return await GrpcServiceExecuter.ExecuteAsync<MigrationRequest, MigrationStateInfoExtended>(GetMigrationStateExtended,
             request, BuildActionInfo(nameof(GetMigrationStateAsync)));
-
-        return response;
     }
 
     /// <summary>

@@ -65,10 +65,9 @@ public abstract class GrpcBaseService
         if (_server != null)
         {
             _logger.Info("Stopping '{service}' service ...", ServiceName);
-            var server1 = _server;
             // Stopping leaves the server field set, so a later Start on the same instance finds it
             // non-null and does not start again.
-            await server1.StopAsync();
+            await _server.StopAsync();
             _logger.Info("Stopped '{service}' service.", ServiceName);
         }
     }

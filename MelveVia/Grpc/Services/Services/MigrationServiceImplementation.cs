@@ -245,9 +245,7 @@ namespace MelveVia.Grpc.Services.Services
                 // GetEnvironmentScanStatus is called synchronously. The async lambda only serves
                 // ExecuteAsync's signature.
                 var state = primaryMigrationService.GetEnvironmentScanStatus();
-                var response = state.ToGrpcModel();
-
-                return response;
+                return state.ToGrpcModel();
             });
         }
 
