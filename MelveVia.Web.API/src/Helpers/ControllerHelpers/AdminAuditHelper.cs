@@ -33,7 +33,7 @@ public class AdminAuditHelper : IAdminAuditHelper
     /// This one shared instance is placed first in both the audit type and user dropdowns, and its
     /// value -1 is the one GetAuditData treats as "all types".
     /// </summary>
-    private readonly DropdownItemDto dd0 = new DropdownItemDto { Text = $@"--ALL--", Value = "-1" };
+    private readonly DropdownItemDto _allItem = new DropdownItemDto { Text = $@"--ALL--", Value = "-1" };
 
     public AdminAuditHelper(ILogger<AdminAuditHelper> logger, IAuditRepository auditRepo, IUserRepository userRepo, ICustomerRepository customerRepo, ILocalizationProvider localizationProvider, IUserInfoProvider userInfoProvider, RoleManager<IdentityRole<Guid>> roleManager)
     {
@@ -270,7 +270,7 @@ public class AdminAuditHelper : IAdminAuditHelper
             .ToList();
 
         // The "--ALL--" item is inserted after building the list so it always comes first.
-        response.AuditTypes.Insert(0, dd0);
+        response.AuditTypes.Insert(0, _allItem);
 
     }
     private void LoadUsersDropdown(AdminAuditInitResponse response)
@@ -283,7 +283,7 @@ public class AdminAuditHelper : IAdminAuditHelper
             Value = u.Id.ToString()
         }).ToList();
 
-        response.Users.Insert(0, dd0);
+        response.Users.Insert(0, _allItem);
     }
 
     private List<AuditDto> PrepareAuditForView(List<AuditRecord> audits)
