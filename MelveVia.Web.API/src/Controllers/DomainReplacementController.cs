@@ -42,9 +42,9 @@ public class DomainReplacementController : ControllerBase
     {
         // The helper receives both the configuration id and the relative path, so it decides where
         // the file is read from; this action only passes its result through.
-        var list = _domainReplacementHelper.ParseCsvFile(request.ConfigurationId, request.RelativePath);
+        var rows = _domainReplacementHelper.ParseCsvFile(request.ConfigurationId, request.RelativePath);
 
-        return Ok(list);
+        return Ok(rows);
     }
 
     [HttpPost("upload")]

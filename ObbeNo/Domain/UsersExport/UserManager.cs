@@ -102,12 +102,12 @@ public class UserManager : IUserManager
     /// </summary>
     public void MigrateItemPropertyChange(Guid configurationId, List<int> ids, bool selected, string property)
     {
-        var flag = typeof(MigrationItem).GetProperties()
+        var flagProperty = typeof(MigrationItem).GetProperties()
             .FirstOrDefault(p => p.PropertyType == typeof(bool) && string.Equals(p.Name, property, StringComparison.OrdinalIgnoreCase))
             ?? throw new ConfigurationException($"A migration item has no flag {property}.");
         foreach (var item in _migrationItemRepository.GetByIds(configurationId, ids))
         {
-            flag.SetValue(item, selected);
+            flagProperty.SetValue(item, selected);
             _migrationItemRepository.Update(item);
         }
     }

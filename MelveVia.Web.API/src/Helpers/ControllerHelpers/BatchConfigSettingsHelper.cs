@@ -260,13 +260,13 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                     propertyInfo.SetValue(request, string.Empty);
                     continue;
                 }
-                var val = propertyInfo.GetValue(request);
+                var sentValue = propertyInfo.GetValue(request);
                 // A write-only secret sent as null, empty or whitespace counts as "not sent". The
                 // client never receives stored secrets, so an untouched secret field comes back
                 // empty and must not wipe the stored one.
-                var isEmptySecretValue = isSecretProp && string.IsNullOrWhiteSpace(val as string);
+                var isEmptySecretValue = isSecretProp && string.IsNullOrWhiteSpace(sentValue as string);
                 // Fill only null properties
-                if (val == null || isEmptySecretValue)
+                if (sentValue == null || isEmptySecretValue)
                 {
                     // Logic that will keep values that we dont have in frontend, and frontend will just remove
                     var existingValue = propertyInfo.GetValue(existingFields);

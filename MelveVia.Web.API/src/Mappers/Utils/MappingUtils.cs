@@ -39,7 +39,7 @@ public static class MappingUtils
 
         for (int i = 0; i < specialFolders.Count; i++)
         {
-            var text = specialFolders[i];
+            var folderName = specialFolders[i];
             var id = specialFolders[i];
 
             if (values != null && values.Count > i)
@@ -47,7 +47,7 @@ public static class MappingUtils
                 id = values[i];
             }
 
-            nameValueStringPairs.Add(new NameValueStringPair { Name = text, Value = id });
+            nameValueStringPairs.Add(new NameValueStringPair { Name = folderName, Value = id });
         }
 
         return nameValueStringPairs;

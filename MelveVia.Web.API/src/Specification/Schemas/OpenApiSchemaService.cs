@@ -42,24 +42,24 @@ internal sealed class OpenApiSchemaService : IOpenApiSchemaTransformer
 
         if (context.JsonPropertyInfo is not null
             && context.JsonPropertyInfo.AttributeProvider is PropertyInfo propertyInfo
-            && SchemaMetadataLookup.GetMetadata().TryGetValue(propertyInfo.LookupKey(), out var propertyInfo1))
+            && SchemaMetadataLookup.GetMetadata().TryGetValue(propertyInfo.LookupKey(), out var propertyMetadata))
         {
             // For all schemas, enrich with descriptions sourced from the documentation comments
-            var propertyDescription = propertyInfo1.GetSummary();
-            if (!string.IsNullOrEmpty(propertyDescription) && !string.IsNullOrEmpty(propertyInfo1.GetRemarks()))
+            var propertyDescription = propertyMetadata.GetSummary();
+            if (!string.IsNullOrEmpty(propertyDescription) && !string.IsNullOrEmpty(propertyMetadata.GetRemarks()))
             {
-                propertyDescription = $"{propertyDescription} {propertyInfo1.GetRemarks()}";
+                propertyDescription = $"{propertyDescription} {propertyMetadata.GetRemarks()}";
             }
             else if (string.IsNullOrEmpty(propertyDescription))
             {
-                propertyDescription = propertyInfo1.GetRemarks();
+                propertyDescription = propertyMetadata.GetRemarks();
             }
             
             if (schema.Metadata is null || !schema.Metadata.TryGetValue(Constants.ExtensionsPatterns.XmlCommentsErrorDescription, out var descriptionObject) || string.IsNullOrEmpty(descriptionObject as string))
             {
                 schema.Description = propertyDescription;
 
-                var example = propertyInfo1?.Examples?.FirstOrDefault();
+                var example = propertyMetadata?.Examples?.FirstOrDefault();
                 if (example is not null)
                 {
                     // Set schema example from documentation
@@ -75,7 +75,7 @@ internal sealed class OpenApiSchemaService : IOpenApiSchemaTransformer
                 }
 
                 // [1] Add property example to exception message
-                var example = propertyInfo1?.Examples?.FirstOrDefault();
+                var example = propertyMetadata?.Examples?.FirstOrDefault();
                 if (example is not null)
                 {
                     // Set schema example from documentation
