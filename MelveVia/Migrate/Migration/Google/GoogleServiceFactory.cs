@@ -384,7 +384,7 @@ public sealed class GoogleServiceFactory : IDisposable
                 export);
 
             _serviceCache.TryAdd(key, service);
-            return (CloudIdentityService)service;
+            return service;
         }
     }
     #endregion

@@ -47,7 +47,7 @@ public class ServiceAccountOAuth : IServiceAccountOAuth
         {
             var assertion = CreateAssertion(credential, apiUrl);
             // The cancellation token is always None, so this request cannot be cancelled.
-            var result = await new GoogleAssertionTokenRequest {Assertion = assertion}.ExecuteAsync(credential.HttpClient, credential.TokenServerUrl, CancellationToken.None, credential.Clock) as TokenResponse;
+            var result = await new GoogleAssertionTokenRequest {Assertion = assertion}.ExecuteAsync(credential.HttpClient, credential.TokenServerUrl, CancellationToken.None, credential.Clock);
 
             if (result != null)
             {

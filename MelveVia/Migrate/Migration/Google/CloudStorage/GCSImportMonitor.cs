@@ -65,7 +65,7 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                 // say. The importers below are created only for the content types enabled for this
                 // user, and every later method skips the ones left null.
                 var userService = new GoogleCloudStorageService(_configuration, false);
-                _userImporter = new CloudStorageUserImporter(_configuration, User, (CloudStorageService)userService);
+                _userImporter = new CloudStorageUserImporter(_configuration, User, userService);
                 _userImporter.Init();
                 _userImporter.ProcessUser();
 
@@ -74,55 +74,55 @@ namespace MelveVia.Migrate.Migration.Google.CloudStorage
                 if (User.ProcessDocuments || User.ProcessMail && _configuration.DocumentsMigrationType == DocumentMigrationType.Supplemental)
                 {
                     var googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Document);
-                    _documentImporter = new CloudStorageDocumentImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _documentImporter = new CloudStorageDocumentImporter(_configuration, User, userStatistics, googleService);
                 }
                 if (User.ProcessMail || User.ProcessGoogleChat)
                 {
                     // One storage service covers both the Mail and GoogleChat object types, so the
                     // mail importer handles both.
                     var googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Mail, StorageObjectType.GoogleChat);
-                    _mailImporter = new CloudStorageMailImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _mailImporter = new CloudStorageMailImporter(_configuration, User, userStatistics, googleService);
                     _mailImporter.Init();
                 }
                 if (User.ProcessCalendar)
                 {
                     var googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Calendar);
-                    _calendarImporter = new CloudStorageCalendarImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _calendarImporter = new CloudStorageCalendarImporter(_configuration, User, userStatistics, googleService);
 
                     googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Appointment);
-                    _appointmentImporter = new CloudStorageAppointmentImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _appointmentImporter = new CloudStorageAppointmentImporter(_configuration, User, userStatistics, googleService);
                 }
                 if (User.ProcessContacts)
                 {
                     var googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.AddressBook);
-                    _addressBookImporter = new CloudStorageAddressBookImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _addressBookImporter = new CloudStorageAddressBookImporter(_configuration, User, userStatistics, googleService);
 
                     googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Group);
-                    _groupImporter = new CloudStorageGroupImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _groupImporter = new CloudStorageGroupImporter(_configuration, User, userStatistics, googleService);
 
                     googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.GroupMember);
-                    _groupMemberImporter = new CloudStorageGroupMemberImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _groupMemberImporter = new CloudStorageGroupMemberImporter(_configuration, User, userStatistics, googleService);
 
                     googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Contact);
-                    _contactsImporter = new CloudStorageContactImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _contactsImporter = new CloudStorageContactImporter(_configuration, User, userStatistics, googleService);
                 }
 
                 if (User.ProcessTasks)
                 {
                     var googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Task);
-                    _taskImporter = new CloudStorageTaskImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _taskImporter = new CloudStorageTaskImporter(_configuration, User, userStatistics, googleService);
                 }
 
                 if (User.ProcessNotes)
                 {
                     var googleService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Note);
-                    _notesImporter = new CloudStorageNotesImporter(_configuration, User, userStatistics, (CloudStorageService)googleService);
+                    _notesImporter = new CloudStorageNotesImporter(_configuration, User, userStatistics, googleService);
                 }
 
                 if (User.ProcessChannels)
                 {
                     var cloudService = new GoogleCloudStorageService(_configuration, false, User, StorageObjectType.Space);
-                    _googleSpaceImporter = new CloudStorageSpaceImporter(_configuration, User, userStatistics, (CloudStorageService)cloudService);
+                    _googleSpaceImporter = new CloudStorageSpaceImporter(_configuration, User, userStatistics, cloudService);
                 }
             }
         }

@@ -56,6 +56,6 @@ public static class LinkParserPlatformResolver
         // it, so null is fine there.
         return IsOffice365Source(configuration)
             ? new Office365LinkUrlScanner(provider, sharingLinkResolverAccessor)
-            : (ILinkUrlScanner)new GoogleLinkUrlScanner(provider);
+            : new GoogleLinkUrlScanner(provider);
     }
 }

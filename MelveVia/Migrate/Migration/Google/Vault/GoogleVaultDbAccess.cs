@@ -81,7 +81,7 @@ public class GoogleVaultDbAccess : IGoogleVaultDbAccess
         var objectsAsDictionaryList = new List<Dictionary<string, object>>();
         foreach (var cachedObject in objectsToCache)
         {
-            objectsAsDictionaryList.Add((Dictionary<string, object>)cachedObject.AsDictionary());
+            objectsAsDictionaryList.Add(cachedObject.AsDictionary());
         }
         // A new database handle is opened for the type T on every call, apart from the cached
         // matter handle.

@@ -372,7 +372,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
             {
                 // The cloud hash is formatted as hyphen-free lowercase hex so it can be compared
                 // with the local hash string.
-                cloudContentHash = BitConverter.ToString((byte[])cloudBlockBlob.BlobProperties.ContentHash).Replace(@"-", string.Empty).ToLowerInvariant();
+                cloudContentHash = BitConverter.ToString(cloudBlockBlob.BlobProperties.ContentHash).Replace(@"-", string.Empty).ToLowerInvariant();
             }
 
             //Integrity check - not supplying encryption key...

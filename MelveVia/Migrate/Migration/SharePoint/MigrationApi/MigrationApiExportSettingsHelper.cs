@@ -134,7 +134,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                 case MigrationPlatformExport.MicrosoftTeams:
                     // The cache is keyed by configuration and user, so the address can differ for
                     // each user; the value returned is whatever Load placed in it.
-                    var cache = new InternalObjectCache(configuration, (string)null) { UserId = userId };
+                    var cache = new InternalObjectCache(configuration, null) { UserId = userId };
                     cache.Load("BoxCachedConfiguration");
                     return cache.Value;
                 case MigrationPlatformExport.DropboxStorage:

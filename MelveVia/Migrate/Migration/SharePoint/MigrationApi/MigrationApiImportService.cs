@@ -731,7 +731,7 @@ public partial class MigrationApiImportService : SharePointOnlineServiceBase, IS
     {
         var metadata = new Dictionary<string, object>();
 
-        foreach (var item in ((Dictionary<string, object>)document.Metadata))
+        foreach (var item in document.Metadata)
         {
             // Metadata keys with no matching field on the library are dropped.
             if (!_sharePointLibraryManager.FieldNameType.ContainsKey(item.Key))

@@ -726,7 +726,7 @@ public class TeamMessageExporter : ITeamMessageExporter
         {
             hostedContents.Add(new Core.InternalObjects.HostedContent
             {
-                AdditionalData = (Dictionary<string, object>)content.AdditionalData,
+                AdditionalData = content.AdditionalData,
                 ContentBytes = content.ContentBytes,
                 ContentType = content.ContentType
             });
