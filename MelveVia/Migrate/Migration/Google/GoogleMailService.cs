@@ -231,7 +231,7 @@ public partial class GoogleMailService : ServiceBase, IGMailService
             if (GmailMessageAlreadyExists(message, gmailService))
             {
                 _logger.Debug("Message with ID: {MessageGuid} and Message-ID: {MessageRfc822MessageId} already exists in Gmail, marking as succeeded", message.Guid, message.Rfc822MessageId);
-                return new BatchResult(message.Guid, 201, "Already Exists");
+                return new BatchResult(message.Guid, ItemResult.RESULT_SUCCESS_EXISTS, "Already Exists");
             }
 
             _logger.Debug("Message with ID: {MessageGuid} and Message-ID: {MessageRfc822MessageId} does not already exist in Gmail, retrying with Insert method", message.Guid, message.Rfc822MessageId);

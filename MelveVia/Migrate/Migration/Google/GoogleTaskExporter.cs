@@ -219,7 +219,7 @@ internal sealed class GoogleTaskExporter : GoogleTaskListExporter
             }
             else
             {
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = "Task already exists";
             }
 

@@ -150,7 +150,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 				}
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
-					new BatchResult(item.Id, 200, "Created", text, null, null)
+					new BatchResult(item.Id, ItemResult.RESULT_SUCCESS, "Created", text, null, null)
 				}, MessageType.Tasks, new IImportMessage[1]
 				{
 					new ImportMessageBase(item.Id, 0L)
@@ -161,7 +161,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 				logger.Warn(ex2, "Unable to migrate task. The message was: {ExMessage}", ex2.Message);
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
-					new BatchResult(item.Id, 500, ex2.Message, text, null, null)
+					new BatchResult(item.Id, ItemResult.RESULT_FAILURE, ex2.Message, text, null, null)
 				}, MessageType.Tasks, _userId);
 			}
 			// Children are still processed after their parent fails, with createdTask null, so they land

@@ -136,7 +136,7 @@ namespace MelveVia.Migrate.Migration.Google
           }
           catch (Exception ex)
           {
-            ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, channel.DisplayName, ex, 500);
+            ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, channel.DisplayName, ex, ItemResult.RESULT_FAILURE);
           }
         }
       }
@@ -391,7 +391,7 @@ namespace MelveVia.Migrate.Migration.Google
                   string content2 = $"&lt;{documentUri2}|🖼️ {text}&gt;";
                   HtmlTextNode newChild2 = image.OwnerDocument.CreateTextNode(content2);
                   image.ParentNode.ReplaceChild(newChild2, image);
-                  ItemResultsHelper.ProcessResults(_configuration, DbAccessFactory.Create(_configuration, typeof(InternalDocument), importUserId, true, false, false), _userStatistics, [new BatchResult(list2[0].Id, 201, "Item already exists")], MessageType.Document, [new ImportMessageBase(list2[0].Id, 0L)], importUserId, false, false, true);
+                  ItemResultsHelper.ProcessResults(_configuration, DbAccessFactory.Create(_configuration, typeof(InternalDocument), importUserId, true, false, false), _userStatistics, [new BatchResult(list2[0].Id, ItemResult.RESULT_SUCCESS_EXISTS, "Item already exists")], MessageType.Document, [new ImportMessageBase(list2[0].Id, 0L)], importUserId, false, false, true);
                 }
                 else
                 {
@@ -598,7 +598,7 @@ namespace MelveVia.Migrate.Migration.Google
           {
             string message = "Unable to resolve mapping between source channel with Id " + channel.Id + " and destination Space. Cannot finalize Space";
             _logger.Trace(message);
-            ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, message, null, 500);
+            ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, message, null, ItemResult.RESULT_FAILURE);
             continue;
           }
 
@@ -610,7 +610,7 @@ namespace MelveVia.Migrate.Migration.Google
           if (!GoogleSpacesHelper.FinalizeSpace(_botServiceWrapper, channel.Id, value))
           {
             _logger.Trace("Unable to finalize space in import mode with name {space.DisplayName}", value);
-            ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, value, null, 500);
+            ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, value, null, ItemResult.RESULT_FAILURE);
             continue;
           }
 
@@ -790,7 +790,7 @@ namespace MelveVia.Migrate.Migration.Google
         if (space != null)
         {
           _logger.Trace("Space with id {spaceName} already exists. Skipping creation.", spaceDisplayName);
-          ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, null, 201);
+          ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, null, ItemResult.RESULT_SUCCESS_EXISTS);
           return space;
         }
 
@@ -798,11 +798,11 @@ namespace MelveVia.Migrate.Migration.Google
         Space space3 = _botServiceWrapper.CreateSpace(space2);
         // Stays 500 unless creation returns a space; a null result is reported and returned as
         // null, which the caller turns into an error.
-        int num = 500;
+        int num = ItemResult.RESULT_FAILURE;
         if (space3 != null)
         {
           _sourceChannelToSpaceMapping.Add(channel.Id, space3.Name);
-          num = 200;
+          num = ItemResult.RESULT_SUCCESS;
         }
 
         ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, null, num);
@@ -811,7 +811,7 @@ namespace MelveVia.Migrate.Migration.Google
       catch (Exception ex2)
       {
         _logger.Error(ex2, "Error Getting or Creating space from channel with Id '{channel.Id}'", channel.Id);
-        ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, ex2, 500);
+        ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, ex2, ItemResult.RESULT_FAILURE);
         return null;
       }
     }

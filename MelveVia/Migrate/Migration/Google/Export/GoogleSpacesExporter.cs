@@ -240,7 +240,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                     }
                     catch (Exception ex)
                     {
-                        ItemResult.SaveOtherExportResult(_configuration, _statistics, spaceId, _domain, "Exported direct message: " + spaceId, ex, 500);
+                        ItemResult.SaveOtherExportResult(_configuration, _statistics, spaceId, _domain, "Exported direct message: " + spaceId, ex, ItemResult.RESULT_FAILURE);
                         logger.Error(ex, "failed when executing ProcessDirectMessageSpaces for space ${space} but will continue", space.Name);
                     }
                 }

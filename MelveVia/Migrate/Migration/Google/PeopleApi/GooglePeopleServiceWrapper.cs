@@ -630,7 +630,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
             // has a code is copied through as the result code and message.
             if (status == null || !status.Code.HasValue)
             {
-                result.Code = 200;
+                result.Code = ItemResult.RESULT_SUCCESS;
                 result.Reason = defaultReason;
             }
             else if (status != null)
@@ -645,7 +645,7 @@ namespace MelveVia.Migrate.Migration.Google.PeopleApi
                 }
                 else
                 {
-                    result.Code = 500;
+                    result.Code = ItemResult.RESULT_FAILURE;
                     result.Reason = "Unknown error while inserting contacts in a batch. Status was null.";
                 }
             }

@@ -742,7 +742,7 @@ public abstract class SharePointOnlineServiceBase
 
             ItemResultsHelper.ProcessResults(ConfigurationResolver.Configuration, DocumentLoader, UserStatistics,
                 [
-                    new BatchResult(document.Id, 500, ex.Message, null, null, document.FailedItemRetry)
+                    new BatchResult(document.Id, ItemResult.RESULT_FAILURE, ex.Message, null, null, document.FailedItemRetry)
                 ],
                 MessageType.Updated,
                 UserConfiguration.ImportName);
@@ -808,7 +808,7 @@ public abstract class SharePointOnlineServiceBase
 
         ItemResultsHelper.ProcessResults(ConfigurationResolver.Configuration, DocumentLoader, UserStatistics,
             [
-                new BatchResult(document.Id, 200, SharePointConstants.UploadFileChunk, null, null, null)
+                new BatchResult(document.Id, ItemResult.RESULT_SUCCESS, SharePointConstants.UploadFileChunk, null, null, null)
                 {
                     Hash = document.Hash
                 }

@@ -75,7 +75,7 @@ namespace MelveVia.Migrate.Migration.Google.Export.ExportItemSource
             // "abc_user1".
             string failedItemId = fileId + "_" + _user.ImportName;
             ItemResultExport itemResult = ItemExporterBase.GetItemResultExport(_configuration, failedItemId, _user.ImportName, _failedItemMessageType);
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = fileTitle;
             itemResult.Details = "Document " + fileId;
             itemResult.FailedItem = _failedItemManager.CreateFailedItemRetry(_configuration, _user.ImportName, failedItemId, _failedItemMessageType, GoogleFailedItemHelper.CreateDocumentDictionary(fileId), _user.ExportName);
