@@ -173,7 +173,7 @@ namespace MelveVia.Migrate.Migration.Google
         if (_spaceMessageCache.TryGetValue(migratedInternalMessageId, out Message value))
         {
           _logger.Trace("Message with internal Id {internalMessageId} has already been migrated. Skipping", migratedInternalMessageId);
-          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Already Exists", null, 201);
+          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
           // A message skipped as already imported must still record its thread, otherwise replies
           // to it on a rerun would lose their parent.
           _parentMessageIdLookup.Add(chatMessage.Id, value.Thread.Name);
@@ -185,7 +185,7 @@ namespace MelveVia.Migrate.Migration.Google
         if (GoogleSpacesHelper.ShouldExcludeMessage(chatMessage.CreatedDateTime, chatMessagesFromDate) && !finalizeDate.HasValue)
         {
           string message = $"The message, dated {chatMessage.CreatedDateTime:dd/MM/yyyy} at {chatMessage.CreatedDateTime:HH:mm:ss}, cannot be imported as it is dated before the filter configured 'Migrate chat messages from' {chatMessagesFromDate:dd/MM/yyyy} at {chatMessagesFromDate:HH:mm:ss}.";
-          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, GoogleSpacesHelper.BuildRecordId(chatMessage.Id, _userId), _userId, message, null, 500);
+          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, GoogleSpacesHelper.BuildRecordId(chatMessage.Id, _userId), _userId, message, null, ItemResult.RESULT_FAILURE);
           return;
         }
 
@@ -194,7 +194,7 @@ namespace MelveVia.Migrate.Migration.Google
         if (GoogleSpacesHelper.ShouldExcludeMessage(chatMessage.CreatedDateTime, finalizeDate) && finalizeDate.HasValue)
         {
           string message2 = $"The space was finalised on {finalizeDate:dd/MM/yyyy} at {finalizeDate:HH:mm:ss}. The message, dated {chatMessage.CreatedDateTime:dd/MM/yyyy} at {chatMessage.CreatedDateTime:HH:mm:ss}, cannot be imported as it is dated before the finalisation date.";
-          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, GoogleSpacesHelper.BuildRecordId(chatMessage.Id, _userId), _userId, message2, null, 500);
+          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, GoogleSpacesHelper.BuildRecordId(chatMessage.Id, _userId), _userId, message2, null, ItemResult.RESULT_FAILURE);
           return;
         }
 
@@ -237,12 +237,12 @@ namespace MelveVia.Migrate.Migration.Google
         Message message4 = psBotService.CreateSpaceMessageWithMetadata(message3, spaceDisplayName, migratedInternalMessageId, isSharedDriveUpload, ChatNotificationType.Silent);
         if (message4 != null)
         {
-          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Created", null, 200);
+          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Created", null, ItemResult.RESULT_SUCCESS);
         }
         else
         {
           _logger.Trace("Unable to create message with internal id {internalMessageId} in space with Id {spaceName}", migratedInternalMessageId, spaceDisplayName);
-          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Failed", null, 500);
+          ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Failed", null, ItemResult.RESULT_FAILURE);
           return;
         }
 
@@ -257,7 +257,7 @@ namespace MelveVia.Migrate.Migration.Google
       catch (Exception ex)
       {
         _logger.Error(ex, "Error importing message to space with Id {spaceName}", spaceDisplayName);
-        ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Failed", ex, 500);
+        ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Failed", ex, ItemResult.RESULT_FAILURE);
       }
     }
 

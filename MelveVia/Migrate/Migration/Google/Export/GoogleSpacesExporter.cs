@@ -149,7 +149,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                     }
                     catch (Exception ex)
                     {
-                        ItemResult.SaveChatMessageExportResult(_configuration, _statistics, spaceId, _domain, string.Empty, ex, 500);
+                        ItemResult.SaveChatMessageExportResult(_configuration, _statistics, spaceId, _domain, string.Empty, ex, ItemResult.RESULT_FAILURE);
                     }
                 }
                 // Check for any remaining ids since last time we were called
@@ -350,7 +350,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                         logger.Debug(ex, "failed to build internal object for parent message having name {0} with error {1}", parentMessage.Name, ex.Message);
                         if (!isSpace)
                         {
-                            ItemResult.SaveChatMessageExportResult(_configuration, _statistics, GetFormattedSpaceId(parentMessage.Name), _domain, "Exported direct message: " + parentMessage.Name, ex, 500);
+                            ItemResult.SaveChatMessageExportResult(_configuration, _statistics, GetFormattedSpaceId(parentMessage.Name), _domain, "Exported direct message: " + parentMessage.Name, ex, ItemResult.RESULT_FAILURE);
                         }
                     }
                     // Replies are processed even when their parent failed to build.
@@ -370,7 +370,7 @@ namespace MelveVia.Migrate.Migration.Google.Export
                             logger.Debug(ex, "failed to build internal object for parent message having name {0} with error {1}", parentMessage.Name, ex.Message);
                             if (!isSpace)
                             {
-                                ItemResult.SaveChatMessageExportResult(_configuration, _statistics, GetFormattedSpaceId(parentMessage.Name), _domain, "Exported direct message: " + parentMessage.Name, ex, 500);
+                                ItemResult.SaveChatMessageExportResult(_configuration, _statistics, GetFormattedSpaceId(parentMessage.Name), _domain, "Exported direct message: " + parentMessage.Name, ex, ItemResult.RESULT_FAILURE);
                             }
                         }
                     }

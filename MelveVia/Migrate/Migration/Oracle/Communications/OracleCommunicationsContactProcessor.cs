@@ -40,7 +40,7 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
         {
             // Warnings are recorded with code 501 and no exception, apart from successes and
             // failures.
-            ItemResult.SaveContactExportResult(_configuration, _userStatistics, contact?.Id, _userConfiguration.ImportName, message, null, 501);
+            ItemResult.SaveContactExportResult(_configuration, _userStatistics, contact?.Id, _userConfiguration.ImportName, message, null, ItemResult.RESULT_WARNING);
         }
 
         public void SaveGroup(InternalGroup group)

@@ -216,7 +216,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
                     if (export)
                     {
                         ItemResultExport.SaveGroupMemberExportResult(_configuration, _exportManager, itemId, _userConfiguration.ImportName,
-                            "Migration OK", ex, 500);
+                            "Migration OK", ex, ItemResult.RESULT_FAILURE);
                     }
                 }
             }
@@ -443,7 +443,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
             {
                 _logger.Error(ex, "GetItemItemResult Failed");
                 ItemResultExport.SaveGroupMemberExportResult(_configuration, _exportManager, itemId, _userConfiguration.ImportName,
-                    "Migration OK", ex, 500);
+                    "Migration OK", ex, ItemResult.RESULT_FAILURE);
             }
 
             // The id is only remembered after a new or failed result; items already migrated
@@ -587,7 +587,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group
                                 .HadHistoryResult(_configuration, importId, itemId))
                         {
                             ItemResultExport.SaveGenericResult(_exportManager, new ItemResultExport(_configuration, importId), itemId, importId, MessageType.Group,
-                                "OriginalMigrationSuccess", null, 201);
+                                "OriginalMigrationSuccess", null, ItemResult.RESULT_SUCCESS_EXISTS);
                             _exportManager.GroupExportSuccess++;
                             _logger.Trace("Group {0} already existed in external domain", @group.Email);
                         }
