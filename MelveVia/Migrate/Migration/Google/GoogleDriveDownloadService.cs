@@ -60,7 +60,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	public static string GetRevisionDownloadLocation(Revision revision)
 	{
 		ThrowIf.Argument.IsNull(revision, "revision");
-		string text;
+		string streamLocation;
 		switch (revision.MimeType)
 		{
 			case "application/vnd.google-apps.spreadsheet":
@@ -68,34 +68,34 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 			case "application/vnd.google-apps.drawing":
 			case "application/vnd.google-apps.presentation":
 			case "application/vnd.google-apps.script":
-				text = GetRevisionExportLink(revision);
+				streamLocation = GetRevisionExportLink(revision);
 				break;
 			default:
-				text = ((!string.IsNullOrEmpty(revision.DownloadUrl)) ? revision.DownloadUrl : string.Empty);
+				streamLocation = ((!string.IsNullOrEmpty(revision.DownloadUrl)) ? revision.DownloadUrl : string.Empty);
 				break;
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(streamLocation))
 		{
 			logger.Warn("Stream location is null/empty for revision with Id '{revisionId}' of file '{revision.OriginalFilename}'", revision.Id, revision.OriginalFilename);
 			throw new DownloadFileRestrictedException($"Current user cannot download the revision {revision.Id} of file '{revision.OriginalFilename}'");
 		}
-		return text;
+		return streamLocation;
 	}
 
 	private static string GetRevisionExportLink(Revision revision)
 	{
-		string text = string.Empty;
+		string exportLink = string.Empty;
 		// The export format is looked up in UserImporterBase.ExportMimeTypes by MIME type; an unlisted native
 		// type throws KeyNotFoundException here rather than returning empty.
 		if (revision.ExportLinks != null && revision.ExportLinks.TryGetValue(UserImporterBase.ExportMimeTypes[revision.MimeType], out var value))
 		{
-			text = value;
+			exportLink = value;
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(exportLink))
 		{
 			return string.Empty;
 		}
-		return text;
+		return exportLink;
 	}
 
 	/// <summary>
@@ -104,7 +104,7 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 	/// </summary>
 	public static string GetFileDownloadLocation(File file)
 	{
-		string text;
+		string streamLocation;
 		switch (file.MimeType)
 		{
 			case "application/vnd.google-apps.spreadsheet":
@@ -112,20 +112,20 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 			case "application/vnd.google-apps.drawing":
 			case "application/vnd.google-apps.presentation":
 			case "application/vnd.google-apps.script":
-				text = GetFileExportLink(file);
+				streamLocation = GetFileExportLink(file);
 				break;
 			default:
-				text = ((!string.IsNullOrEmpty(file.DownloadUrl)) ? file.DownloadUrl : string.Empty);
+				streamLocation = ((!string.IsNullOrEmpty(file.DownloadUrl)) ? file.DownloadUrl : string.Empty);
 				break;
 		}
 		// Capabilities is dereferenced without a null check, so the Get request must ask for
 		// capabilities(canDownload).
-		if (string.IsNullOrEmpty(text) && file.Capabilities.CanDownload.HasValue && !file.Capabilities.CanDownload.Value)
+		if (string.IsNullOrEmpty(streamLocation) && file.Capabilities.CanDownload.HasValue && !file.Capabilities.CanDownload.Value)
 		{
 			logger.Warn("Stream location is null/empty and capability.CanDownload is false for the file {FileId}", file.Id);
 			throw new DownloadFileRestrictedException("Current user can not download the file " + file.Id);
 		}
-		return text;
+		return streamLocation;
 	}
 
 	private static string GetFileExportLink(File file)
@@ -178,16 +178,16 @@ internal sealed partial class GoogleDriveDownloadService : ServiceBase
 				// Files over zero and under 10485760 bytes (10 MiB) drop the temp path, e.g.
 				// 2,000,000 bytes is read without a temp file; zero, unknown and larger sizes keep
 				// it.
-				long? num = driveFile.QuotaBytesUsed;
-				if (num.HasValue)
+				long? quotaBytesUsed = driveFile.QuotaBytesUsed;
+				if (quotaBytesUsed.HasValue)
 				{
-					num = driveFile.QuotaBytesUsed;
-					long num2 = 0L;
-					if (num.GetValueOrDefault() > num2 && num.HasValue)
+					quotaBytesUsed = driveFile.QuotaBytesUsed;
+					long bound = 0L;
+					if (quotaBytesUsed.GetValueOrDefault() > bound && quotaBytesUsed.HasValue)
 					{
-						num = driveFile.QuotaBytesUsed;
-						num2 = 10485760L;
-						if (num.GetValueOrDefault() < num2 && num.HasValue)
+						quotaBytesUsed = driveFile.QuotaBytesUsed;
+						bound = 10485760L;
+						if (quotaBytesUsed.GetValueOrDefault() < bound && quotaBytesUsed.HasValue)
 						{
 							tempPath = null;
 						}

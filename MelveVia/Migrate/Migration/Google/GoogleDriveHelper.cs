@@ -75,31 +75,31 @@ namespace MelveVia.Migrate.Migration.Google
                 return false;
             }
             ext = ext.ToLowerInvariant();
-            bool flag = false;
+            bool convert = false;
             DocumentType meta = GetMeta(ext);
             switch (meta)
             {
                 case DocumentType.Drawing:
                     {
                         googleMimeType = "application/vnd.google-apps.drawing";
-                        flag = configuration.DocumentsConvertDrawing;
+                        convert = configuration.DocumentsConvertDrawing;
                         break;
                     }
                 case DocumentType.Ocr:
                     {
                         googleMimeType = "application/vnd.google-apps.document";
-                        flag = configuration.DocumentsConvertOcr;
+                        convert = configuration.DocumentsConvertOcr;
                         break;
                     }
                 case DocumentType.Presentation:
                     {
                         // An oversized presentation is not converted; the mime type still falls
-                        // back to document but flag stays false. For example a 150 MiB .pptx
+                        // back to document but convert stays false. For example a 150 MiB .pptx
                         // exceeds 104857600 and yields false.
                         if (IsFileSizeAllowedForMimeType("application/vnd.google-apps.presentation", byteSize))
                         {
                             googleMimeType = "application/vnd.google-apps.presentation";
-                            flag = configuration.DocumentsConvertPresentation;
+                            convert = configuration.DocumentsConvertPresentation;
                         }
                         else
                         {
@@ -112,7 +112,7 @@ namespace MelveVia.Migrate.Migration.Google
                         if (IsFileSizeAllowedForMimeType("application/vnd.google-apps.spreadsheet", byteSize))
                         {
                             googleMimeType = "application/vnd.google-apps.spreadsheet";
-                            flag = configuration.DocumentsConvertSpreadsheet;
+                            convert = configuration.DocumentsConvertSpreadsheet;
                         }
                         else
                         {
@@ -122,12 +122,12 @@ namespace MelveVia.Migrate.Migration.Google
                     }
                 case DocumentType.Text:
                     {
-                        // Text keeps the document mime type either way; only the flag depends on
+                        // Text keeps the document mime type either way; only convert depends on
                         // the 50 MiB cap.
                         if (IsFileSizeAllowedForMimeType("application/vnd.google-apps.document", byteSize))
                         {
                             googleMimeType = "application/vnd.google-apps.document";
-                            flag = configuration.DocumentsConvertText;
+                            convert = configuration.DocumentsConvertText;
                         }
                         else
                         {
@@ -142,7 +142,7 @@ namespace MelveVia.Migrate.Migration.Google
                         break;
                     }
             }
-            return flag;
+            return convert;
         }
 
         /// <summary>

@@ -49,10 +49,10 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		// Tasks without a list name go to the account's default list; a named list must already be
 		// in taskListsByTitle or this throws.
 		string taskListId = ((!string.IsNullOrEmpty(task.CalendarName)) ? taskListsByTitle[task.CalendarName].Id : "@default");
-		string text = task.TextContent;
-		if (string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(task.HtmlContent))
+		string notes = task.TextContent;
+		if (string.IsNullOrEmpty(notes) && !string.IsNullOrEmpty(task.HtmlContent))
 		{
-			text = StringUtil.StripHtmlAgility(task.HtmlContent, false);
+			notes = StringUtil.StripHtmlAgility(task.HtmlContent, false);
 		}
 		string due = null;
 		DateTime endDate = task.EndDate;
@@ -71,7 +71,7 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		Task newTask = new Task
 		{
 			Title = task.Title,
-			Notes = (string.IsNullOrEmpty(text) ? null : text),
+			Notes = (string.IsNullOrEmpty(notes) ? null : notes),
 			Due = due,
 			Completed = completed
 		};
@@ -127,14 +127,14 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 
 	private void ImportTaskLevel(IDbAccess dbAccess, IUserStatistics userStatistics, Dictionary<string, TaskList> taskLists, List<InternalTask> tasks, Task parentTask)
 	{
-		string text = string.Empty;
+		string extraDetail = string.Empty;
 		foreach (InternalTask item in tasks)
 		{
 			Task createdTask = null;
 			try
 			{
 				logger.Debug("Processing Task: {TaskId}", item.Id);
-				text = $"Title: {item.Title}";
+				extraDetail = $"Title: {item.Title}";
 				if (!string.IsNullOrEmpty(item.CalendarName) && !taskLists.ContainsKey(item.CalendarName))
 				{
 					logger.Debug("Creating new task list with name: {TaskCalendarName}", item.CalendarName);
@@ -150,18 +150,18 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 				}
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
-					new BatchResult(item.Id, ItemResult.RESULT_SUCCESS, "Created", text, null, null)
+					new BatchResult(item.Id, ItemResult.RESULT_SUCCESS, "Created", extraDetail, null, null)
 				}, MessageType.Tasks, new IImportMessage[1]
 				{
 					new ImportMessageBase(item.Id, 0L)
 				}, _userId, false, false, true);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				logger.Warn(ex2, "Unable to migrate task. The message was: {ExMessage}", ex2.Message);
+				logger.Warn(ex, "Unable to migrate task. The message was: {ExMessage}", ex.Message);
 				ItemResultsHelper.ProcessResults(_configuration, dbAccess, userStatistics, new BatchResult[1]
 				{
-					new BatchResult(item.Id, ItemResult.RESULT_FAILURE, ex2.Message, text, null, null)
+					new BatchResult(item.Id, ItemResult.RESULT_FAILURE, ex.Message, extraDetail, null, null)
 				}, MessageType.Tasks, _userId);
 			}
 			// Children are still processed after their parent fails, with createdTask null, so they land

@@ -170,13 +170,13 @@ namespace MelveVia.Migrate.Migration.Google
           throw new GoogleImporterException(string.Format("Space has been finalized and BOT can not be added by : {0}", _botServiceWrapper.UserEmail));
         }
 
-        if (_spaceMessageCache.TryGetValue(migratedInternalMessageId, out Message value))
+        if (_spaceMessageCache.TryGetValue(migratedInternalMessageId, out Message existingMessage))
         {
           _logger.Trace("Message with internal Id {internalMessageId} has already been migrated. Skipping", migratedInternalMessageId);
           ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
           // A message skipped as already imported must still record its thread, otherwise replies
           // to it on a rerun would lose their parent.
-          _parentMessageIdLookup.Add(chatMessage.Id, value.Thread.Name);
+          _parentMessageIdLookup.Add(chatMessage.Id, existingMessage.Thread.Name);
           return;
         }
 
@@ -208,10 +208,10 @@ namespace MelveVia.Migrate.Migration.Google
         // spaceId; hosted images are only replaced when that channel is known.
         if (_channelDisplayNameCache.TryGetValue(spaceId, out _))
         {
-          string text = TryReplaceReferencesToHostedContentWithDocumentUri(chatMessage, "Migrated Hosted Attachments", migratedInternalMessageId, importUserId, driveFileImporter);
-          if (text != null)
+          string bodyWithDocumentLinks = TryReplaceReferencesToHostedContentWithDocumentUri(chatMessage, "Migrated Hosted Attachments", migratedInternalMessageId, importUserId, driveFileImporter);
+          if (bodyWithDocumentLinks != null)
           {
-            chatMessage.Body = text;
+            chatMessage.Body = bodyWithDocumentLinks;
           }
         }
         else
@@ -222,10 +222,10 @@ namespace MelveVia.Migrate.Migration.Google
         // The builder may report that the content belongs in a Drive text document, for example
         // when the body is too long to post. In that case the card text is first rewritten to link
         // to that document.
-        var (message3, isHtmlContentForDrive, htmlContentForDrive) = _spaceMessageBuilder.BuildSpaceMessageFromTeamsMessage(chatMessage, attachments, _usersWithWorkspace, psBotService.IsBot, driveFileImporter != null, parentMessageId);
+        var (spaceMessage, isHtmlContentForDrive, htmlContentForDrive) = _spaceMessageBuilder.BuildSpaceMessageFromTeamsMessage(chatMessage, attachments, _usersWithWorkspace, psBotService.IsBot, driveFileImporter != null, parentMessageId);
         if (isHtmlContentForDrive)
         {
-          AppendMessageToTextBasedDocument(chatMessage, migratedInternalMessageId, htmlContentForDrive, message3, psBotService, teamsImpersonatedAddress, driveFileImporter);
+          AppendMessageToTextBasedDocument(chatMessage, migratedInternalMessageId, htmlContentForDrive, spaceMessage, psBotService, teamsImpersonatedAddress, driveFileImporter);
         }
 
         // A non-null parent thread id marks the message as a reply; only root messages are added
@@ -233,9 +233,9 @@ namespace MelveVia.Migrate.Migration.Google
         bool isSharedDriveUpload = parentMessageId != null;
         // This check runs after any Drive rewrite, so a card that now only holds a link still
         // counts as non-empty.
-        GoogleSpacesHelper.EmptyMessageCheck(message3);
-        Message message4 = psBotService.CreateSpaceMessageWithMetadata(message3, spaceDisplayName, migratedInternalMessageId, isSharedDriveUpload, ChatNotificationType.Silent);
-        if (message4 != null)
+        GoogleSpacesHelper.EmptyMessageCheck(spaceMessage);
+        Message createdMessage = psBotService.CreateSpaceMessageWithMetadata(spaceMessage, spaceDisplayName, migratedInternalMessageId, isSharedDriveUpload, ChatNotificationType.Silent);
+        if (createdMessage != null)
         {
           ItemResult.SaveChatMessageImportResult(_configuration, _userStatistics, migratedInternalMessageId, _userId, "Created", null, ItemResult.RESULT_SUCCESS);
         }
@@ -249,10 +249,10 @@ namespace MelveVia.Migrate.Migration.Google
         // Only root messages become reply parents, so replies are not recorded in the lookup.
         if (!isSharedDriveUpload)
         {
-          _parentMessageIdLookup.Add(chatMessage.Id, message4.Thread.Name);
+          _parentMessageIdLookup.Add(chatMessage.Id, createdMessage.Thread.Name);
         }
 
-        HandleMessageReactions(chatMessage, message4.Name);
+        HandleMessageReactions(chatMessage, createdMessage.Name);
       }
       catch (Exception ex)
       {
@@ -265,14 +265,14 @@ namespace MelveVia.Migrate.Migration.Google
     {
       // The Drive document is named after the subject, or after the message id when there is none,
       // and always ends in ".txt".
-      string text = chatMessage.Subject;
-      if (string.IsNullOrEmpty(text))
+      string documentTitle = chatMessage.Subject;
+      if (string.IsNullOrEmpty(documentTitle))
       {
-        text = migratedInternalMessageId + ".txt";
+        documentTitle = migratedInternalMessageId + ".txt";
       }
-      else if (!text.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
+      else if (!documentTitle.EndsWith(".txt", StringComparison.OrdinalIgnoreCase))
       {
-        text += ".txt";
+        documentTitle += ".txt";
       }
 
       if (driveFileImporter == null)
@@ -293,17 +293,17 @@ namespace MelveVia.Migrate.Migration.Google
         throw new GoogleImporterException("Chat attachments folder could not be created for user " + driveFileImporter.GetResolvedUserEmail() + ". Please check the configuration and permissions.");
       }
 
-      GoogleSpacesHelper.CreateInternalDocument(_configuration, text, "text/plain", chatMessage.ConversationId, Encoding.UTF8.GetBytes(htmlContentForDrive), "Migrated Hosted Attachments", _chatAttachmentsFolderDocumentId, driveFileImporter.GetUserId());
+      GoogleSpacesHelper.CreateInternalDocument(_configuration, documentTitle, "text/plain", chatMessage.ConversationId, Encoding.UTF8.GetBytes(htmlContentForDrive), "Migrated Hosted Attachments", _chatAttachmentsFolderDocumentId, driveFileImporter.GetUserId());
       // Upload is by location, keyed on the conversation id under which the document record was
       // just created.
-      List<UploadedDocument> list = driveFileImporter.ImportDocumentsByLocation(_userStatistics, chatMessage.ConversationId, new List<AclItem>(), true, true);
-      if (list != null && list.Any())
+      List<UploadedDocument> uploadedDocuments = driveFileImporter.ImportDocumentsByLocation(_userStatistics, chatMessage.ConversationId, new List<AclItem>(), true, true);
+      if (uploadedDocuments != null && uploadedDocuments.Any())
       {
-        cardMessage.Text = _spaceMessageBuilder.IncludeOriginalSenderInText(false, false, cardMessage.Text, senderServiceWrapper.IsBot ? teamsImpersonatedAddress : null, true, false, true, list[0].DocumentUri);
+        cardMessage.Text = _spaceMessageBuilder.IncludeOriginalSenderInText(false, false, cardMessage.Text, senderServiceWrapper.IsBot ? teamsImpersonatedAddress : null, true, false, true, uploadedDocuments[0].DocumentUri);
         StringBuilder stringBuilder = new(cardMessage.Text);
         stringBuilder.AppendLine();
         stringBuilder.AppendLine("📎 *Attachments:*");
-        stringBuilder.Append(list[0].DocumentUri);
+        stringBuilder.Append(uploadedDocuments[0].DocumentUri);
       }
       else
       {
@@ -316,14 +316,14 @@ namespace MelveVia.Migrate.Migration.Google
       _logger.Trace("Processing hosted content");
       HtmlDocument htmlDocument = new();
       htmlDocument.LoadHtml(chatMessage.Body);
-      List<HtmlNode> list = htmlDocument.DocumentNode.Descendants("img").ToList();
-      if (list.Count == 0)
+      List<HtmlNode> imageNodes = htmlDocument.DocumentNode.Descendants("img").ToList();
+      if (imageNodes.Count == 0)
       {
         _logger.Trace("No hosted content found for message with internal Id {internalMessageId}", internalMessageId);
         return chatMessage.Body;
       }
 
-      foreach (HtmlNode image in list)
+      foreach (HtmlNode image in imageNodes)
       {
         string source = null;
         string contentType = null;
@@ -370,33 +370,33 @@ namespace MelveVia.Migrate.Migration.Google
               // For linked images the hash covers only the source, and the user id is appended
               // outside it. This id format differs from the one used for data URIs.
               documentId = StringUtil.SHA1(source.ToLower()) + "_" + importUserId;
-              byte[] array = TaskHelper.ExecuteSyncTask(() => HttpClientProvider.Client.GetByteArrayAsync(source));
+              byte[] imageBytes = TaskHelper.ExecuteSyncTask(() => HttpClientProvider.Client.GetByteArrayAsync(source));
               // Linked images are always recorded as "image/gif", whatever the downloaded bytes
               // actually are.
-              CreateDocumentRecord(documentId, chatAttachmentFolderName, chatMessage.Id, array, "image/gif", importUserId, alternateText);
-              List<UploadedDocument> list2 = driveFileImporter.ImportDocumentsByLocation(_userStatistics, documentId, new List<AclItem>(), true, false);
-              if (list2 != null && list2.Any())
+              CreateDocumentRecord(documentId, chatAttachmentFolderName, chatMessage.Id, imageBytes, "image/gif", importUserId, alternateText);
+              List<UploadedDocument> uploadedDocuments = driveFileImporter.ImportDocumentsByLocation(_userStatistics, documentId, new List<AclItem>(), true, false);
+              if (uploadedDocuments != null && uploadedDocuments.Any())
               {
                 // When the file already exists on Drive, its existing file id is used to build the
                 // link, and the item is reported as "already exists" (201) in the document
                 // results.
-                if (list2[0].IsExist)
+                if (uploadedDocuments[0].IsExist)
                 {
                   // An alt text of "undefined" is treated as missing, so the link itself is shown
                   // as the label.
-                  string text = (string.IsNullOrEmpty(alternateText) || "undefined".Equals(alternateText) ? $"https://drive.google.com/file/d/{list2[0].ExistingFileId}/edit" : alternateText);
-                  string documentUri2 = $"https://drive.google.com/file/d/{list2[0].ExistingFileId}/edit";
+                  string linkLabel = (string.IsNullOrEmpty(alternateText) || "undefined".Equals(alternateText) ? $"https://drive.google.com/file/d/{uploadedDocuments[0].ExistingFileId}/edit" : alternateText);
+                  string documentUri2 = $"https://drive.google.com/file/d/{uploadedDocuments[0].ExistingFileId}/edit";
                   // The replacement is chat link markup, "<uri|label>", written escaped so that it
                   // stays literal text inside the HTML.
-                  string content2 = $"&lt;{documentUri2}|🖼️ {text}&gt;";
+                  string content2 = $"&lt;{documentUri2}|🖼️ {linkLabel}&gt;";
                   HtmlTextNode newChild2 = image.OwnerDocument.CreateTextNode(content2);
                   image.ParentNode.ReplaceChild(newChild2, image);
-                  ItemResultsHelper.ProcessResults(_configuration, DbAccessFactory.Create(_configuration, typeof(InternalDocument), importUserId, true, false, false), _userStatistics, [new BatchResult(list2[0].Id, ItemResult.RESULT_SUCCESS_EXISTS, "Item already exists")], MessageType.Document, [new ImportMessageBase(list2[0].Id, 0L)], importUserId, false, false, true);
+                  ItemResultsHelper.ProcessResults(_configuration, DbAccessFactory.Create(_configuration, typeof(InternalDocument), importUserId, true, false, false), _userStatistics, [new BatchResult(uploadedDocuments[0].Id, ItemResult.RESULT_SUCCESS_EXISTS, "Item already exists")], MessageType.Document, [new ImportMessageBase(uploadedDocuments[0].Id, 0L)], importUserId, false, false, true);
                 }
                 else
                 {
-                  string arg = (string.IsNullOrEmpty(alternateText) || "undefined".Equals(alternateText) ? list2[0].DocumentUri : alternateText);
-                  string documentUri = list2[0].DocumentUri;
+                  string arg = (string.IsNullOrEmpty(alternateText) || "undefined".Equals(alternateText) ? uploadedDocuments[0].DocumentUri : alternateText);
+                  string documentUri = uploadedDocuments[0].DocumentUri;
                   string content = $"&lt;{documentUri}|🖼️ {arg}&gt;";
                   HtmlTextNode newChild = image.OwnerDocument.CreateTextNode(content);
                   image.ParentNode.ReplaceChild(newChild, image);
@@ -407,9 +407,9 @@ namespace MelveVia.Migrate.Migration.Google
                 _logger.Error("Unable to upload file with id {internalDocument.Id} to Shared Drive", documentId);
               }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-              _logger.Error(ex2, "Unable to upload file content to Shared Drive. Giffy Hosted content will not be included for message with internal message Id {internalMessageId}", internalMessageId);
+              _logger.Error(ex, "Unable to upload file content to Shared Drive. Giffy Hosted content will not be included for message with internal message Id {internalMessageId}", internalMessageId);
             }
           }
 
@@ -418,16 +418,16 @@ namespace MelveVia.Migrate.Migration.Google
 
         // Hosted content arrives as a data URI. For example "data:image/png;base64,AAAA" splits on
         // ';' into "data:image/png" and "base64,AAAA".
-        string[] array2 = source.Split(';');
-        if (array2[0].Length < 6)
+        string[] dataUriParts = source.Split(';');
+        if (dataUriParts[0].Length < 6)
         {
           _logger.Trace("Unable to determine mimetype for hosted content with Id {documentId} in message with internal Id {internalMessageId}. Skipping", documentId, internalMessageId);
           continue;
         }
 
         // Skipping the 5 characters of "data:" leaves the content type, for example "image/png".
-        contentType = array2[0].Substring(5);
-        if (array2[1].Length < 8)
+        contentType = dataUriParts[0].Substring(5);
+        if (dataUriParts[1].Length < 8)
         {
           _logger.Trace("Unable to obtain file for hosted content with Id {documentId} in message with internal Id {internalMessageId}", documentId, internalMessageId);
           continue;
@@ -435,7 +435,7 @@ namespace MelveVia.Migrate.Migration.Google
 
         // Skipping the 7 characters of "base64," leaves the payload. Invalid base64 throws
         // FormatException here, outside the try below, and the whole method then fails.
-        byte[] buffer = Convert.FromBase64String(array2[1].Substring(7));
+        byte[] buffer = Convert.FromBase64String(dataUriParts[1].Substring(7));
         try
         {
           if (driveFileImporter == null)
@@ -458,11 +458,11 @@ namespace MelveVia.Migrate.Migration.Google
           // the same user maps to the same document record on every run.
           documentId = StringUtil.SHA1(source.ToLower() + "_" + importUserId) ?? "";
           CreateDocumentRecord(documentId, chatAttachmentFolderName, chatMessage.Id, buffer, contentType, importUserId, alternateText);
-          List<UploadedDocument> list3 = driveFileImporter.ImportDocumentsByLocation(_userStatistics, documentId, new List<AclItem>(), true, false);
-          if (list3 != null && list3.Any())
+          List<UploadedDocument> uploadedDocuments = driveFileImporter.ImportDocumentsByLocation(_userStatistics, documentId, new List<AclItem>(), true, false);
+          if (uploadedDocuments != null && uploadedDocuments.Any())
           {
-            string arg2 = (string.IsNullOrEmpty(alternateText) || "undefined".Equals(alternateText) ? list3[0].DocumentUri : alternateText);
-            string documentUri3 = list3[0].DocumentUri;
+            string arg2 = (string.IsNullOrEmpty(alternateText) || "undefined".Equals(alternateText) ? uploadedDocuments[0].DocumentUri : alternateText);
+            string documentUri3 = uploadedDocuments[0].DocumentUri;
             string content3 = $"&lt;{documentUri3}|🖼️ {arg2}&gt;";
             HtmlTextNode newChild3 = image.OwnerDocument.CreateTextNode(content3);
             image.ParentNode.ReplaceChild(newChild3, image);
@@ -675,7 +675,7 @@ namespace MelveVia.Migrate.Migration.Google
       }
 
       _userStatistics.UpdateStatus("Importing Space Messages...");
-      if (!_sourceChannelToSpaceMapping.TryGetValue(channelId, out string value))
+      if (!_sourceChannelToSpaceMapping.TryGetValue(channelId, out string spaceName))
       {
         _logger.Warn("Unable to resolve mapping between source channel with Id {channel.Id} and destination Space. Cannot migrate Space messages", channelId);
         return;
@@ -687,7 +687,7 @@ namespace MelveVia.Migrate.Migration.Google
         DateTime? finalizeDate;
         DateTime? chatMessagesFromDate;
         bool? isFinalized;
-        if (_dbAccess.Load(internalTeamChannelToSpaceMapping, channelId + "_" + value))
+        if (_dbAccess.Load(internalTeamChannelToSpaceMapping, channelId + "_" + spaceName))
         {
           finalizeDate = internalTeamChannelToSpaceMapping.FinalizedDate;
           chatMessagesFromDate = internalTeamChannelToSpaceMapping.ChatMessagesFromDate;
@@ -696,52 +696,52 @@ namespace MelveVia.Migrate.Migration.Google
         }
         else
         {
-          throw new GoogleImporterException(channelId + "_" + value + " could not be loaded");
+          throw new GoogleImporterException(channelId + "_" + spaceName + " could not be loaded");
         }
 
-        List<InternalChatMessage> list = [];
-        List<InternalChatMessage> list2 = [];
+        List<InternalChatMessage> rootMessages = [];
+        List<InternalChatMessage> replies = [];
         // The space's existing messages are read into the message cache first, so the duplicate
         // check in ImportMessageToSpace can skip anything already imported on an earlier run.
-        _botServiceWrapper.GetSpaceMessages(value, _spaceMessageCache, null, 1000, "createTime DESC");
+        _botServiceWrapper.GetSpaceMessages(spaceName, _spaceMessageCache, null, 1000, "createTime DESC");
         foreach (InternalChatMessage item in from GetExportedChatMessageFromDb in exportedChatMessageIds.Select(LoadInternalChatMessage)
                                              where GetExportedChatMessageFromDb != null
                                              select GetExportedChatMessageFromDb)
         {
           if (string.Equals(item.ReplyToId, "root", StringComparison.OrdinalIgnoreCase))
           {
-            list.Add(item);
+            rootMessages.Add(item);
           }
           else
           {
-            list2.Add(item);
+            replies.Add(item);
           }
         }
 
         // Root messages are imported before replies because each import records its thread name in
         // the parent lookup, and replies find their thread there by ReplyToId.
-        foreach (InternalChatMessage item2 in list)
+        foreach (InternalChatMessage rootMessage in rootMessages)
         {
-          string text = _spaceMessageBuilder.BuildSpaceMessageIdentifier(item2.Id);
-          ImportMessageToSpace(item2, value, text, channelId, importUserId, finalizeDate, chatMessagesFromDate, isFinalized, null, driveFileImporter);
+          string messageIdentifier = _spaceMessageBuilder.BuildSpaceMessageIdentifier(rootMessage.Id);
+          ImportMessageToSpace(rootMessage, spaceName, messageIdentifier, channelId, importUserId, finalizeDate, chatMessagesFromDate, isFinalized, null, driveFileImporter);
         }
 
-        foreach (InternalChatMessage item3 in list2)
+        foreach (InternalChatMessage reply in replies)
         {
-          string text2 = _spaceMessageBuilder.BuildSpaceMessageIdentifier(item3.Id);
-          // If the parent's thread is not found, value2 stays null and the reply is still
+          string replyIdentifier = _spaceMessageBuilder.BuildSpaceMessageIdentifier(reply.Id);
+          // If the parent's thread is not found, threadName stays null and the reply is still
           // imported, but not as part of that thread.
-          if (!_parentMessageIdLookup.TryGetValue(item3.ReplyToId, out var value2))
+          if (!_parentMessageIdLookup.TryGetValue(reply.ReplyToId, out var threadName))
           {
-            _logger.Trace("Unable to resolve thread Id for message with internal Id {internalMessageId}", text2);
+            _logger.Trace("Unable to resolve thread Id for message with internal Id {internalMessageId}", replyIdentifier);
           }
 
-          ImportMessageToSpace(item3, value, text2, channelId, importUserId, finalizeDate, chatMessagesFromDate, isFinalized, value2, driveFileImporter);
+          ImportMessageToSpace(reply, spaceName, replyIdentifier, channelId, importUserId, finalizeDate, chatMessagesFromDate, isFinalized, threadName, driveFileImporter);
         }
       }
       catch (Exception ex)
       {
-        _logger.Error(ex, "Error importing messages into space with Id {spaceName}", value);
+        _logger.Error(ex, "Error importing messages into space with Id {spaceName}", spaceName);
       }
     }
 
@@ -750,7 +750,7 @@ namespace MelveVia.Migrate.Migration.Google
       string spaceDisplayName = _spaceMessageBuilder.BuildSpaceDisplayName(_userId, channel.DisplayName);
       try
       {
-        if (!_sourceChannelToSpaceMapping.TryGetValue(channel.Id, out string value))
+        if (!_sourceChannelToSpaceMapping.TryGetValue(channel.Id, out string spaceName))
         {
           _logger.Trace("Unable to resolve mapping between source channel with Id {channel.Id} and destination Space. Cannot create Space in import mode", channel.Id);
         }
@@ -758,7 +758,7 @@ namespace MelveVia.Migrate.Migration.Google
         Space space = null;
         // The stored space is read through the import service account first. If the app is not a
         // member, it is read again through the space manager's service.
-        if (!string.IsNullOrEmpty(value))
+        if (!string.IsNullOrEmpty(spaceName))
         {
           if (!_cachedHangoutWrappers.TryGetValue(_configuration.ImportGoogleServiceAccountEmail, out var service))
           {
@@ -768,13 +768,13 @@ namespace MelveVia.Migrate.Migration.Google
 
           try
           {
-            space = service.GetSpace(value, false);
+            space = service.GetSpace(spaceName, false);
           }
           catch (GoogleApiException exception)
           {
             if (exception.Message.Contains("This Chat app is not a member of this space"))
             {
-              space = _botServiceWrapper.GetSpace(value, false);
+              space = _botServiceWrapper.GetSpace(spaceName, false);
             }
             else if (exception.HttpStatusCode != System.Net.HttpStatusCode.NotFound)
             {
@@ -794,24 +794,24 @@ namespace MelveVia.Migrate.Migration.Google
           return space;
         }
 
-        Space space2 = _spaceMessageBuilder.BuildSpaceFromTeamChannel(_userId, channel, true);
-        Space space3 = _botServiceWrapper.CreateSpace(space2);
+        Space newSpace = _spaceMessageBuilder.BuildSpaceFromTeamChannel(_userId, channel, true);
+        Space createdSpace = _botServiceWrapper.CreateSpace(newSpace);
         // Stays 500 unless creation returns a space; a null result is reported and returned as
         // null, which the caller turns into an error.
-        int num = ItemResult.RESULT_FAILURE;
-        if (space3 != null)
+        int resultCode = ItemResult.RESULT_FAILURE;
+        if (createdSpace != null)
         {
-          _sourceChannelToSpaceMapping.Add(channel.Id, space3.Name);
-          num = ItemResult.RESULT_SUCCESS;
+          _sourceChannelToSpaceMapping.Add(channel.Id, createdSpace.Name);
+          resultCode = ItemResult.RESULT_SUCCESS;
         }
 
-        ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, null, num);
-        return space3;
+        ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, null, resultCode);
+        return createdSpace;
       }
-      catch (Exception ex2)
+      catch (Exception ex)
       {
-        _logger.Error(ex2, "Error Getting or Creating space from channel with Id '{channel.Id}'", channel.Id);
-        ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, ex2, ItemResult.RESULT_FAILURE);
+        _logger.Error(ex, "Error Getting or Creating space from channel with Id '{channel.Id}'", channel.Id);
+        ItemResult.SaveOtherImportResult(_configuration, _userStatistics, channel.Id, _userId, spaceDisplayName, ex, ItemResult.RESULT_FAILURE);
         return null;
       }
     }
