@@ -478,8 +478,6 @@ public class GoogleAdminService : ServiceBase
         UsersObtainedHandler usersObtainedHandler = null,
         bool allDomains = false)
     {
-        var allDomains1 = allDomains;
-        var usersObtainedHandler1 = usersObtainedHandler;
         if (Logger.IsDebugEnabled) Logger.Debug("Obtaining active user list for domain: {Domain}", domain);
 
         var allUsers = new Dictionary<string, UserProfile>(StringComparer.OrdinalIgnoreCase);
@@ -492,7 +490,7 @@ public class GoogleAdminService : ServiceBase
                         // The all-domains cache file is kept separate from the single-domain one,
                         // e.g. "example.comActiveUsers_AllDomains" versus "example.com".
                         var cachefileName = domain;
-                        if (allDomains1)
+                        if (allDomains)
                                 {
                             cachefileName += "ActiveUsers_AllDomains";
                                 }
@@ -512,7 +510,7 @@ public class GoogleAdminService : ServiceBase
                             if (Logger.IsDebugEnabled) Logger.Debug("Reading active user list for domain: {domain}", domain);
 
                             // Exclude suspended users
-                            var allUsers1 = GetUserList(CancellationToken.None, usersObtainedHandler1, null, null, allDomains1);
+                            var allUsers1 = GetUserList(CancellationToken.None, usersObtainedHandler, null, null, allDomains);
 
                             // ToDictionary throws on a duplicate OriginalEmail; keys here are
                             // compared by the default comparer, while the returned copy is

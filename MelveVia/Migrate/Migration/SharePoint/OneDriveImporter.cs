@@ -97,12 +97,11 @@ namespace MelveVia.Migrate.Migration.SharePoint
                     // Ensure that sub folders are loaded before their child
                     foreach (var key in _docs.Keys.OrderBy(x => x, StringComparer.Ordinal))
                     {
-                        var key1 = key;
                         if (Controller.Stop) throw new SharePointMigrationException("Stop signal received");
                         // Once a worker has failed no new tasks start, but tasks already running
                         // still finish before the rethrow.
                         if (fileThreadException != null) break;
-                        MemoryUtils.CheckMemoryAvailableToPerformOperation(_configuration, logger, key1);
+                        MemoryUtils.CheckMemoryAvailableToPerformOperation(_configuration, logger, key);
 
                         logger.Trace("StartThread: startedThreadCount: {count} Configuration.DocumentsThreadCount {DocumentsThreadCount}", startedThreadCount, _configuration.DocumentsThreadCount);
                         // Throttle: wait in 100 ms steps until fewer than DocumentsThreadCount
@@ -119,9 +118,9 @@ namespace MelveVia.Migrate.Migration.SharePoint
 
                         Task.Factory.StartNew(() =>
                         {
-                            // key1 is a per-iteration copy so each task reads its own entry from
+                            // The foreach variable is per iteration, so each task reads its own entry from
                             // _docs.
-                            var document = _docs[key1];
+                            var document = _docs[key];
                             using (ScopeContext.PushProperty("DocumentLocation", document.OriginalLocation))
                             {
                                 try
@@ -157,7 +156,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                                 {
                                     // Removing the record and dropping the reference lets its
                                     // memory be reclaimed before the forced flush.
-                                    _docs.TryRemove(key1, out InternalDocument _);
+                                    _docs.TryRemove(key, out InternalDocument _);
                                     document = null;
                                     // This will immediately do cleanups
                                     MemoryUtils.FlushMemory(true, logger);

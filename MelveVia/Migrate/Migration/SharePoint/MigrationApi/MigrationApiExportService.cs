@@ -437,8 +437,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                         // returns true only once every tracked job, including ones added by the
                         // folder split, is marked complete.
                         JobIdIsCompleteStatus[message.JobId] = true;
-                        var result1 = JobIdIsCompleteStatus.All(on => on.Value);
-                        if (!result1)
+                        if (!JobIdIsCompleteStatus.All(on => on.Value))
                         {
                             continue;
                         }

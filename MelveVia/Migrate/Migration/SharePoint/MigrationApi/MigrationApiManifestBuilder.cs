@@ -185,8 +185,6 @@ public partial class MigrationApiManifestBuilder : IMigrationApiManifestBuilder
 
     public void Initialise(IMigrationApiJobManager migrationApiJobManager)
     {
-        // The argument is copied to a local that the task's lambda captures.
-        var migrationApiJobManager1 = migrationApiJobManager;
         // This unlocked check avoids taking the lock on the common path. It is repeated inside the
         // lock so two callers cannot both start a creator task.
         if (_isInitialised && !Containers.IsCompleted)
@@ -205,7 +203,7 @@ public partial class MigrationApiManifestBuilder : IMigrationApiManifestBuilder
             _containersDoneEvent = CreateContainersAutoResetEvent();
             _packageCreatorTask = Task.Run(() =>
             {
-                CreateManifestPackages(migrationApiJobManager1);
+                CreateManifestPackages(migrationApiJobManager);
             });
             _isInitialised = true;
 
