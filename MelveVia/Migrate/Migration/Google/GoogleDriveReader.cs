@@ -352,8 +352,8 @@ internal partial class GoogleDriveReader : UserImporterBase
                         // Only the first owner is checked against the recognizer.
                         if (item.Owners.Any())
                         {
-                            var text = item.Owners.First().EmailAddress;
-                            if (_sharedFolderOwnerRecognizer.IsOwnerRecognized(text))
+                            var ownerEmail = item.Owners.First().EmailAddress;
+                            if (_sharedFolderOwnerRecognizer.IsOwnerRecognized(ownerEmail))
                             {
                                 folderIds.Add(item.Id);
                             }
@@ -1327,10 +1327,10 @@ internal partial class GoogleDriveReader : UserImporterBase
         {
             _orphanedDocumentProcessor.SetIsOrphanedRootFolderCreated(true);
         }
-        var flag = false;
+        var ancestorUnmatched = false;
         // The parent chain is ordered nearest parent first, so walking it backwards handles the
         // topmost ancestor first and each folder after its own parent. Once one folder has no
-        // matching destination, the flag stays set, and every folder below it is exported through
+        // matching destination, ancestorUnmatched stays set, and every folder below it is exported through
         // ExportDriveItem instead of being matched to an older destination.
         for (var i = allItems.Count - 1; i >= 0; i--)
         {
@@ -1340,7 +1340,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             // RecordFolder is called for every entry, whether it is later matched or exported, so each
             // folder gets its parent mapping before the match check.
             RecordFolder(currentId, destinationParentId, item.GetFile());
-            if (!flag && TryGetExistingDestination(item, out var result))
+            if (!ancestorUnmatched && TryGetExistingDestination(item, out var result))
             {
                 if (PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport))
                 {
@@ -1349,7 +1349,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             }
             else
             {
-                flag = true;
+                ancestorUnmatched = true;
                 ExportDriveItem(item.GetFile(), true, null);
             }
         }
@@ -1418,8 +1418,8 @@ internal partial class GoogleDriveReader : UserImporterBase
 
     private bool IsOwnedInChain(File file, IReadOnlyList<File> parents)
     {
-        string text = file.Owners?.FirstOrDefault()?.EmailAddress;
-        if (text == null)
+        string ownerEmail = file.Owners?.FirstOrDefault()?.EmailAddress;
+        if (ownerEmail == null)
         {
             // Outside shared drives, a folder with no owner stops the whole migration. Shared
             // drive items may have no owners, so they are accepted.
@@ -1429,7 +1429,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             }
             return true;
         }
-        if (_sharedFolderOwnerRecognizer.IsOwnerRecognized(text))
+        if (_sharedFolderOwnerRecognizer.IsOwnerRecognized(ownerEmail))
         {
             return true;
         }
@@ -1493,7 +1493,7 @@ internal partial class GoogleDriveReader : UserImporterBase
             // A match here depends on _destinationIdsBySourceId already holding the parent's
             // destination, which an earlier, higher step of ProcessParentChain stored. A parent
             // with no entry compares as an empty string.
-            if ((!_destinationIdsBySourceId.TryGetValue(entry.GetParentId(), out var text) ? string.Empty : text) ==
+            if ((!_destinationIdsBySourceId.TryGetValue(entry.GetParentId(), out var parentDestinationId) ? string.Empty : parentDestinationId) ==
                 destinationDocumentBySourceId.DestinationParentId)
             {
                 _destinationIdsBySourceId[entry.GetFile().Id] = destinationDocumentBySourceId.DestinationId;

@@ -187,7 +187,7 @@ internal partial class ThrottlingRetryHandler
 	/// </summary>
 	public string FetchHeaderValue(string url, int retryCount)
 	{
-		string text = string.Empty;
+		string headerValue = string.Empty;
 		// Guarded by the trace level even though it logs at debug, so debug logging alone does not
 		// show this line.
 		if (Logger.IsTraceEnabled)
@@ -205,7 +205,7 @@ internal partial class ThrottlingRetryHandler
 			using WebResponse webResponse = httpWebRequest.GetResponse();
 			if (webResponse.Headers != null && webResponse.Headers.Count > 0)
 			{
-				text = webResponse.Headers["MigApiVersion"];
+				headerValue = webResponse.Headers["MigApiVersion"];
 			}
 		}
 		catch (Exception ex)
@@ -226,7 +226,7 @@ internal partial class ThrottlingRetryHandler
 			// Once the retries are used up, the last exception goes through ToFinalException and is thrown.
 			throw ToFinalException(ex);
 		}
-		return text;
+		return headerValue;
 	}
 
 	public void UpdateThrottlingState(bool active)

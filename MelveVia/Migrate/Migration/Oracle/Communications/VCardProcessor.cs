@@ -295,8 +295,8 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
 
         private string _AddressFormat(string input)
         {
-            var array = input?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            return array == null || array.Count() == 0 ? null : string.Join(Environment.NewLine, array);
+            var addressLines = input?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            return addressLines == null || addressLines.Count() == 0 ? null : string.Join(Environment.NewLine, addressLines);
         }
 
         private string _ConvertImType(string input)

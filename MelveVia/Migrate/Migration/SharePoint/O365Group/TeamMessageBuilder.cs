@@ -638,19 +638,19 @@ public partial class TeamMessageBuilder : ITeamMessageBuilder
     /// </summary>
     private string ParseReplyPropertyFromHtmlBody(string htmlBody, Regex regex, string definitionName)
     {
-        string val = "";
+        string propertyValue = "";
         try
         {
             Match matches = regex.Match(htmlBody);
             if (matches.Success && matches.Groups != null && matches.Groups[definitionName] != null)
             {
-                val = matches.Groups[definitionName].Value;
+                propertyValue = matches.Groups[definitionName].Value;
             }
         }
         catch (Exception e)
         {
             _log.Warn(e, "Error parsing teams context header");
         }
-        return val;
+        return propertyValue;
     }
 }

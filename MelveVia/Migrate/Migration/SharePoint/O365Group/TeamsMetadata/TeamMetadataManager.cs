@@ -169,8 +169,8 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
             {
                 // The cache is tried before Graph, so a list deleted after caching still resolves
                 // to its old id here.
-                string listId = (_fsListNameztoIds.TryGetValue(metadataListTitle, out string val))
-                    ? val
+                string listId = (_fsListNameztoIds.TryGetValue(metadataListTitle, out string cachedListId))
+                    ? cachedListId
                     : GetMetadataItemIdByNameFromGraph(metadataListTitle);
 
                 // Returns false only when no list exists. Items is then left as an empty list, not
@@ -318,7 +318,7 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
                 return retVal;
             } // End of if
 
-            string val;
+            string itemTypeName;
             foreach (CustomListItem item in listItems)
             {
                 entry = new TeamMetadataEntry
@@ -326,22 +326,22 @@ namespace MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata
                     ListItemId = item.Id
                 };
 
-                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_SourceItemId, out object val1))
-                    entry.TeamMetadataSourceId = (string)val1;
+                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_SourceItemId, out object sourceId))
+                    entry.TeamMetadataSourceId = (string)sourceId;
 
-                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_DestinationItemId, out object val2))
-                    entry.TeamMetadataDestinationId = (string)val2;
+                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_DestinationItemId, out object destinationId))
+                    entry.TeamMetadataDestinationId = (string)destinationId;
 
-                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_ItemType, out object val3))
+                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_ItemType, out object itemTypeValue))
                 {
-                    val = (string)val3;
+                    itemTypeName = (string)itemTypeValue;
                     // Enum.Parse throws on an unknown or empty type string, and one bad row fails
                     // the whole read.
-                    entry.TeamMetadataItemType = (TeamMetadataItemType)Enum.Parse(typeof(TeamMetadataItemType), val);
+                    entry.TeamMetadataItemType = (TeamMetadataItemType)Enum.Parse(typeof(TeamMetadataItemType), itemTypeName);
                 }
 
-                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_AdditionalData, out object val4))
-                    entry.TeamMetadataAdditionalData = (string)val4;
+                if (item.Fields.TryGetValue(SharePointHelper.TeamsCustomList_UniqueCol_AdditionalData, out object additionalData))
+                    entry.TeamMetadataAdditionalData = (string)additionalData;
 
                 retVal.Add(entry);
             } // End of foreach
