@@ -116,7 +116,7 @@ public partial class GoogleMailService
             return null;
         }
 
-        var isRateLimit = code == 429 ||
+        var isRateLimit = code == (int)HttpStatusCode.TooManyRequests ||
                           (code == (int)HttpStatusCode.Forbidden &&
                            (body.Contains("rateLimitExceeded", StringComparison.OrdinalIgnoreCase) ||
                             body.Contains("quotaExceeded", StringComparison.OrdinalIgnoreCase)));
