@@ -289,9 +289,9 @@ public class GoogleAdminService : ServiceBase
                 callerMemberName: nameof(GroupExists));
             return group != null;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Warn("[{GroupId}] Exception checking for group. Message is {ExMessage}", groupId, ex1.Message);
+            Logger.Warn("[{GroupId}] Exception checking for group. Message is {ExMessage}", groupId, ex.Message);
             return false;
         }
     }
@@ -337,9 +337,9 @@ public class GoogleAdminService : ServiceBase
             item1.Members = GetGroupMembers(groupId);
             return item1;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Error(ex1, "Get group '{GroupId}' error", groupId);
+            Logger.Error(ex, "Get group '{GroupId}' error", groupId);
             return null;
         }
     }
@@ -884,9 +884,9 @@ public class GoogleAdminService : ServiceBase
 
             return UserCheckState.DoesNotExist;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Warn("Exception checking for user. Message is {ExMessage}", ex1.Message);
+            Logger.Warn("Exception checking for user. Message is {ExMessage}", ex.Message);
             return UserCheckState.Error;
         }
     }
@@ -924,9 +924,9 @@ public class GoogleAdminService : ServiceBase
             var user = GetUser(userName);
             return user?.PrimaryEmail;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Warn("Exception getting user email. Message is {ExMessage}", ex1.Message);
+            Logger.Warn("Exception getting user email. Message is {ExMessage}", ex.Message);
             return null;
         }
     }

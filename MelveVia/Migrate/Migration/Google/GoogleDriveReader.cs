@@ -365,15 +365,15 @@ internal partial class GoogleDriveReader : UserImporterBase
                     request.PageToken = null;
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                if (ex2 is GoogleApiException {HttpStatusCode: HttpStatusCode.InternalServerError})
+                if (ex is GoogleApiException {HttpStatusCode: HttpStatusCode.InternalServerError})
                 {
-                    Log.Error(ex2, "Google API returned status 500 InternalServerError when trying to fetch 'Shared With Me' folders.'");
+                    Log.Error(ex, "Google API returned status 500 InternalServerError when trying to fetch 'Shared With Me' folders.'");
                 }
                 else
                 {
-                    Log.Error(ex2, "Error while getting 'Shared With Me' folders.");
+                    Log.Error(ex, "Error while getting 'Shared With Me' folders.");
                 }
                 break;
             }
@@ -736,9 +736,9 @@ internal partial class GoogleDriveReader : UserImporterBase
             }
             while (!string.IsNullOrEmpty(fileComments.PageToken));
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            Log.Warn(ex2, "Unable to retrieve file comments. The message is : {ExMessage}", ex2.Message);
+            Log.Warn(ex, "Unable to retrieve file comments. The message is : {ExMessage}", ex.Message);
         }
         return list;
     }

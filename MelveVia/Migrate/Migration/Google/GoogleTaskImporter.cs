@@ -99,24 +99,24 @@ internal sealed class GoogleTaskImporter : GoogleTaskListExporter
 		{
 			taskListsByTitle = GetTaskListsByTitle();
 			IDbAccess dbAccess = DbAccessFactory.Create(_configuration, typeof(InternalTask), _userId, true, false, false);
-			List<string> list = new List<string>(from entry in dbAccess.GetEntries("UserId", _userId)
+			List<string> taskIds = new List<string>(from entry in dbAccess.GetEntries("UserId", _userId)
 				select entry.Id);
-			List<InternalTask> list2 = new List<InternalTask>();
-			foreach (string item in list)
+			List<InternalTask> tasks = new List<InternalTask>();
+			foreach (string taskId in taskIds)
 			{
 				InternalTask internalTask = new InternalTask(_configuration, _userId);
-				internalTask.Load(item);
-				list2.Add(internalTask);
+				internalTask.Load(taskId);
+				tasks.Add(internalTask);
 			}
 			logger.Debug("Building task tree");
-			list2 = BuildTaskTree(list2, string.Empty);
-			logger.Debug("Processing {IdsCount} items by ID", list.Count);
+			tasks = BuildTaskTree(tasks, string.Empty);
+			logger.Debug("Processing {IdsCount} items by ID", taskIds.Count);
 			// The stop flag is checked only once, before any task is sent.
 			if (Controller.Stop)
 			{
 				throw new GoogleImporterException("Import stopped");
 			}
-			ImportTaskLevel(dbAccess, userStatistics, taskListsByTitle, list2, null);
+			ImportTaskLevel(dbAccess, userStatistics, taskListsByTitle, tasks, null);
 		}
 		catch (Exception ex)
 		{

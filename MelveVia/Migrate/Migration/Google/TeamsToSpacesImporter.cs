@@ -140,9 +140,9 @@ namespace MelveVia.Migrate.Migration.Google
           }
         }
       }
-      catch (Exception ex2)
+      catch (Exception ex)
       {
-        _logger.Error(ex2, "Error initializing spaces import for Team {group.Team.DisplayName}", group.Team.DisplayName);
+        _logger.Error(ex, "Error initializing spaces import for Team {group.Team.DisplayName}", group.Team.DisplayName);
         throw;
       }
     }
