@@ -289,9 +289,9 @@ public class GoogleAdminService : ServiceBase
                 callerMemberName: nameof(GroupExists));
             return group != null;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Warn("[{GroupId}] Exception checking for group. Message is {ExMessage}", groupId, ex1.Message);
+            Logger.Warn("[{GroupId}] Exception checking for group. Message is {ExMessage}", groupId, ex.Message);
             return false;
         }
     }
@@ -337,9 +337,9 @@ public class GoogleAdminService : ServiceBase
             item1.Members = GetGroupMembers(groupId);
             return item1;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Error(ex1, "Get group '{GroupId}' error", groupId);
+            Logger.Error(ex, "Get group '{GroupId}' error", groupId);
             return null;
         }
     }
@@ -478,8 +478,6 @@ public class GoogleAdminService : ServiceBase
         UsersObtainedHandler usersObtainedHandler = null,
         bool allDomains = false)
     {
-        var allDomains1 = allDomains;
-        var usersObtainedHandler1 = usersObtainedHandler;
         if (Logger.IsDebugEnabled) Logger.Debug("Obtaining active user list for domain: {Domain}", domain);
 
         var allUsers = new Dictionary<string, UserProfile>(StringComparer.OrdinalIgnoreCase);
@@ -492,7 +490,7 @@ public class GoogleAdminService : ServiceBase
                         // The all-domains cache file is kept separate from the single-domain one,
                         // e.g. "example.comActiveUsers_AllDomains" versus "example.com".
                         var cachefileName = domain;
-                        if (allDomains1)
+                        if (allDomains)
                                 {
                             cachefileName += "ActiveUsers_AllDomains";
                                 }
@@ -512,7 +510,7 @@ public class GoogleAdminService : ServiceBase
                             if (Logger.IsDebugEnabled) Logger.Debug("Reading active user list for domain: {domain}", domain);
 
                             // Exclude suspended users
-                            var allUsers1 = GetUserList(CancellationToken.None, usersObtainedHandler1, null, null, allDomains1);
+                            var allUsers1 = GetUserList(CancellationToken.None, usersObtainedHandler, null, null, allDomains);
 
                             // ToDictionary throws on a duplicate OriginalEmail; keys here are
                             // compared by the default comparer, while the returned copy is
@@ -886,9 +884,9 @@ public class GoogleAdminService : ServiceBase
 
             return UserCheckState.DoesNotExist;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Warn("Exception checking for user. Message is {ExMessage}", ex1.Message);
+            Logger.Warn("Exception checking for user. Message is {ExMessage}", ex.Message);
             return UserCheckState.Error;
         }
     }
@@ -926,9 +924,9 @@ public class GoogleAdminService : ServiceBase
             var user = GetUser(userName);
             return user?.PrimaryEmail;
         }
-        catch (Exception ex1)
+        catch (Exception ex)
         {
-            Logger.Warn("Exception getting user email. Message is {ExMessage}", ex1.Message);
+            Logger.Warn("Exception getting user email. Message is {ExMessage}", ex.Message);
             return null;
         }
     }
