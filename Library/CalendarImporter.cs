@@ -442,7 +442,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                 switch (itemAttachment.MessageType)
                 {
                     case MessageType.Email:
-                        IInternalMailMessage email = MailMessageFactory.Create(this.Configuration, this.userImportName) as IInternalMailMessage;
+                        IInternalMailMessage email = MailMessageFactory.Create(this.Configuration, this.userImportName);
                         email.Id = itemAttachment.Id;
                         newDependencies.Add(email);
                         break;
@@ -494,7 +494,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
             switch (itemAttachment.MessageType)
             {
                 case MessageType.Email:
-                    var mailMessage = MailMessageFactory.Create(this.Configuration, this.userImportName) as IInternalMailMessage;
+                    var mailMessage = MailMessageFactory.Create(this.Configuration, this.userImportName);
                     mailMessage.Id = itemAttachment.Id;
                     mailMessage.Load(itemAttachment.Id);
                     MailMessageUtils.EnsureRfc822Bytes(this.Configuration, mailMessage, BackingFileOperation.Read);

@@ -277,7 +277,7 @@ internal sealed partial class ExchangeAppointmentConverter : AttachmentCollector
             // category lookup runs again for every name.
             internalAppointment.Categories = appointment.Categories
                 .Select(name => categoryManager.GetCategories().ContainsKey(name)
-                    ? new ColoredCategory { Name = name, ColorIndex = (int)categoryManager.GetCategories()[name].Color }
+                    ? new ColoredCategory { Name = name, ColorIndex = categoryManager.GetCategories()[name].Color }
                     : new ColoredCategory { Name = name })
                 .ToList();
         }

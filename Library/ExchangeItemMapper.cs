@@ -141,7 +141,7 @@ sealed class ExchangeItemMapper : AttachmentCollector
                 // also carry a colour.
                 if (categoryManager != null && categoryManager.GetCategories() != null && categoryManager.GetCategories().ContainsKey(label))
                 {
-                    msg.Categories.Add(new ColoredCategory { Name = label, ColorIndex = (int)categoryManager.GetCategories()[label].Color });
+                    msg.Categories.Add(new ColoredCategory { Name = label, ColorIndex = categoryManager.GetCategories()[label].Color });
                 }
             }
 

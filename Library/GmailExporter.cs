@@ -184,7 +184,7 @@ internal sealed class GmailExporter : IDisposable
               MaxDegreeOfParallelism = _configuration.GoogleExportThreadCount
             }, message =>
             {
-              if (!itemsBeingProcessed.TryAdd(message.Id, (byte)0))
+              if (!itemsBeingProcessed.TryAdd(message.Id, 0))
               { 
                 GmailExporter.Logger.Debug<string>("Item with Id '{Id}' has already been processed, skipping", message.Id);
               }
@@ -423,7 +423,7 @@ internal sealed class GmailExporter : IDisposable
             }
             // Null statistics are passed here because the failure was already counted above under
             // the lock.
-            ItemExporterBase.SaveItemError(itemResultExport, productionDepositId, messageType, ex, (IUserStatistics) null);
+            ItemExporterBase.SaveItemError(itemResultExport, productionDepositId, messageType, ex, null);
           }
           finally
           {

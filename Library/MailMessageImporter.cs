@@ -122,7 +122,7 @@ internal sealed class MailMessageImporter : ImportJobBase
                         // Each message is disposed even if processing throws.
                         if (internalMailMessage != null)
                 {
-                    ((IDisposable)internalMailMessage).Dispose();
+                    internalMailMessage.Dispose();
                 }
             }
         }
@@ -193,7 +193,7 @@ internal sealed class MailMessageImporter : ImportJobBase
                 {
                     if (internalMailMessage != null)
                     {
-                        ((IDisposable)internalMailMessage).Dispose();
+                        internalMailMessage.Dispose();
                     }
             }
         }
@@ -438,7 +438,7 @@ internal sealed class MailMessageImporter : ImportJobBase
                         new BatchResult(
                         messageName,
                         500,
-                        ex.Message, description, null ,((IFailedItemRetry)message).FailedItemRetry)
+                        ex.Message, description, null ,message.FailedItemRetry)
             }, messageType, _importName);
         }
         finally

@@ -73,7 +73,7 @@ internal sealed class NoteConverter : AttachmentCollector
                             : new ColoredCategory
                             {
                                 Name = x,
-                                ColorIndex = (int) migUsers.GetCategories()[x].Color
+                                ColorIndex = migUsers.GetCategories()[x].Color
                             }).ToList();
         }
         return c;
@@ -119,7 +119,7 @@ internal sealed class NoteConverter : AttachmentCollector
                             : new ColoredCategory
                             {
                                 Name = x,
-                                ColorIndex = (int) migUsers.GetCategories()[x].Color
+                                ColorIndex = migUsers.GetCategories()[x].Color
                             }).ToList();
         }
         return c;

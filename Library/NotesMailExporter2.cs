@@ -53,7 +53,7 @@ internal sealed partial class NotesMailExporter2 : ItemExporterBase, IDisposable
         {
             _log.Debug("{0}: Extracting message content", _messageId);
             _emailMessage = MailMessageFactory.Create(_configuration, _userId);
-            ((IPersistable)_emailMessage).Id = _messageId;
+            _emailMessage.Id = _messageId;
             _emailMessage.MessageId = _messageId;
             _emailMessage.UserId = _userId;
             //inbox

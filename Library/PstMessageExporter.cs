@@ -84,7 +84,7 @@ internal sealed class PstMessageExporter : ItemExporterBase, IDisposable
         //set message properties
         SetMessageProperties(folder, isDraft);
         EmailMessage.UserId = _userId;
-        ((IPersistable)EmailMessage).Id = messageId;
+        EmailMessage.Id = messageId;
         // Category labels are added only when enabled and at least one category exists; a null or
         // empty list adds nothing.
         if (_configuration.CategoryLabels && categories != null && categories.Count > 0)

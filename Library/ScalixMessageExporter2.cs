@@ -53,7 +53,7 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 			base.EmailMessage.IsSent = folderType == CalendarKind.SentItems;
 			base.EmailMessage.IsInbox = folderType == CalendarKind.InboxMail;
 			base.EmailMessage.UserId = _userId;
-			((IPersistable)base.EmailMessage).Id = itemIdentifier;
+			base.EmailMessage.Id = itemIdentifier;
 			base.EmailMessage.MessageId = itemIdentifier;
 			_messageId = itemIdentifier;
 			// Sent mail and the folder matching the inbox ID get no folder name; others have a

@@ -87,7 +87,7 @@ internal sealed class TaskConverter : AttachmentCollector
                             : new ColoredCategory
                             {
                                 Name = x,
-                                ColorIndex = (int) migUsers.GetCategories()[x].Color
+                                ColorIndex = migUsers.GetCategories()[x].Color
                             }).ToList();
         }
         internalTask.Completed = v.IsComplete;

@@ -657,7 +657,7 @@ namespace MelveVia.Migrate.Common
             }
 
             using IDbConnection conn = GetConnection();
-            using IDbCommand cmd = _typeHelper.GetCommand() as IDbCommand;
+            using IDbCommand cmd = _typeHelper.GetCommand();
             cmd.Connection = conn;
             cmd.CommandText = query.ToString();
 
@@ -673,7 +673,7 @@ namespace MelveVia.Migrate.Common
 
                 // Each row is mapped into a fresh TO by SetRowValues before it is yielded. The
                 // caller can keep each object after the reader moves on.
-                using var reader = cmd.ExecuteReader() as IDataReader;
+                using var reader = cmd.ExecuteReader();
 
                 while (reader.Read())
                 {
@@ -941,7 +941,7 @@ namespace MelveVia.Migrate.Common
                         {
                             using (var r = cmd.ExecuteReader())
                             {
-                                reader = r as IDataReader;
+                                reader = r;
                                 while (reader.Read())
                                 {
                                     TableEntry item = new TableEntry
@@ -997,7 +997,7 @@ namespace MelveVia.Migrate.Common
                     {
                         // A NULL subject or date in the row makes GetString or GetDateTime throw
                         // rather than return a default.
-                        using (IDataReader reader = cmd.ExecuteReader() as IDataReader)
+                        using (IDataReader reader = cmd.ExecuteReader())
                         {
                             PartialMailEntry ret = null;
                             if (reader.Read())
@@ -1086,7 +1086,7 @@ namespace MelveVia.Migrate.Common
 
 
             using IDbConnection conn = GetConnection();
-            using IDbCommand cmd = _typeHelper.GetCommand() as IDbCommand;
+            using IDbCommand cmd = _typeHelper.GetCommand();
             cmd.Connection = conn;
             cmd.CommandText = query.ToString();
             foreach (IDbDataParameter param in parameters)
@@ -1096,7 +1096,7 @@ namespace MelveVia.Migrate.Common
 
             try
             {
-                using IDataReader reader = cmd.ExecuteReader() as IDataReader;
+                using IDataReader reader = cmd.ExecuteReader();
                 int i = 0;
                 if (reader.Read())
                 {
@@ -1165,7 +1165,7 @@ namespace MelveVia.Migrate.Common
                     cmd.CommandText = query;
                     cmd.Parameters.Add(_typeHelper.GetParameter("@value", v));
 
-                    using (IDataReader reader = cmd.ExecuteReader() as IDataReader)
+                    using (IDataReader reader = cmd.ExecuteReader())
                     {
                         if (reader.Read())
                         {
@@ -1195,14 +1195,14 @@ namespace MelveVia.Migrate.Common
                 try
                 {
                     using IDbConnection conn = GetConnectionInternal();
-                    using IDbCommand cmd = _typeHelper.GetCommand() as IDbCommand;
+                    using IDbCommand cmd = _typeHelper.GetCommand();
                     string query = string.Format("SELECT {0} FROM {1} WHERE {2}=@constraint", name, _tableName, _normalizedPrimaryKeyName);
                     try
                     {
                         cmd.Connection = conn;
                         cmd.CommandText = query;
                         cmd.Parameters.Add(GetParameter(_normalizedPrimaryKeyName, "constraint", obj));
-                        using IDataReader reader = cmd.ExecuteReader() as IDataReader;
+                        using IDataReader reader = cmd.ExecuteReader();
                         object ret = null;
                         if (reader.Read())
                         {
@@ -1339,7 +1339,7 @@ namespace MelveVia.Migrate.Common
                 cmd.Connection = conn;
                 cmd.CommandText = query;
 
-                using (IDataReader reader = cmd.ExecuteReader() as IDataReader)
+                using (IDataReader reader = cmd.ExecuteReader())
                 {
                     while (reader.Read())
                     {

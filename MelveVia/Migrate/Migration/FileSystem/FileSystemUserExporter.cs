@@ -516,7 +516,7 @@ namespace MelveVia.Migrate.Migration.FileSystem
 
                 // The error is recorded before any rethrow, so fatal failures still leave an item
                 // result.
-                ItemExporterBase.SaveItemError((ItemResultExport)result, targetImportName,  messageType, e);
+                ItemExporterBase.SaveItemError(result, targetImportName,  messageType, e);
 
                 // Only a join timeout, or a FailMigrationException wrapped as the inner exception,
                 // ends the user's export; every other failure is logged per item and the export

@@ -296,7 +296,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
             RestRequest request = new RestRequest("list/DOMAIN", Method.Get);
             request.AddHeader("Accept", "application/json");
             RestResponse response = client.Execute(request);
-            if ((int)response.StatusCode == 0) // No connectivity
+            if (response.StatusCode == 0) // No connectivity
             {
                 throw new Exception(response.ErrorMessage);
             }
@@ -358,7 +358,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     RestResponse<ApiListResponse<ApiUser>> response = client.Execute<ApiListResponse<ApiUser>>(request);
                     // Resource paging does its own status check and accepts only 200, unlike the
                     // 2xx range in ProcessRestException.
-                    if ((int)response.StatusCode == 0) // No connectivity
+                    if (response.StatusCode == 0) // No connectivity
                     {
                         throw new Exception(response.ErrorMessage);
                     }
@@ -401,7 +401,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
         /// </summary>
         private static void ProcessRestException(RestResponse response)
         {
-            if ((int)response.StatusCode == 0) // No connectivity
+            if (response.StatusCode == 0) // No connectivity
             {
                 throw new Exception(response.ErrorMessage);
             }

@@ -55,8 +55,8 @@ namespace MelveVia.Migrate.Migration.Imap
                 // the server to act as the given user.
                 case ImapAuthentication.LoginImpersonate:
                     // Login using admin account
-                    ((Chilkat.Imap)_imap).AuthMethod = "PLAIN";
-                    ((Chilkat.Imap)_imap).AuthzId = user;
+                    _imap.AuthMethod = "PLAIN";
+                    _imap.AuthzId = user;
                     success = _imap.Login(_configuration.ImapAdminName, _configuration.ImapAdminPassword);
                     break;
                 case ImapAuthentication.LoginUser:
@@ -71,8 +71,8 @@ namespace MelveVia.Migrate.Migration.Imap
                     if (success)
                     {
                         // PROXYAUTH <user>
-                        var proxyResponse = ((Chilkat.Imap)_imap).SendRawCommand("PROXYAUTH " + QuoteImapString(user));
-                        _logger.Debug(@"PROXYAUTH response {result}", ((Chilkat.Imap)_imap).LastResponse);
+                        var proxyResponse = _imap.SendRawCommand("PROXYAUTH " + QuoteImapString(user));
+                        _logger.Debug(@"PROXYAUTH response {result}", _imap.LastResponse);
                         success = IsTaggedOk(proxyResponse);
                         if (!success)
                         {

@@ -17,12 +17,12 @@ namespace MelveVia.Migrate.Migration.Notes
     {
         private static readonly NLog.Logger _logger = NLog.LogManager.GetLogger("MelveVia.Migrate.Migration.Lotus.Notes.NotesNativeHelper");
 
-        private static ushort TRUE = (ushort)1; // 1 (true)
-        private static ushort FALSE = (ushort)0; // 0 (false)
+        private static ushort TRUE = 1; // 1 (true)
+        private static ushort FALSE = 0; // 0 (false)
 
-        private static ushort DECRYPT_MODIFIED_DATE = (ushort)1;
+        private static ushort DECRYPT_MODIFIED_DATE = 1;
 
-        private static ushort NSFNoteIsSignedOrSealed_SEALED = (ushort)1;
+        private static ushort NSFNoteIsSignedOrSealed_SEALED = 1;
 
         /// <summary>
         /// Passed by reference to NSFNoteDecrypt, so the field order and types must keep matching
@@ -47,15 +47,15 @@ namespace MelveVia.Migrate.Migration.Notes
             }
         }
 
-        private static uint NOTE_OPEN_RAW_MIME = (uint)0x01000000;
-        private static uint NOTE_OPEN_NOTUPDATED = (uint)0x02000000;
+        private static uint NOTE_OPEN_RAW_MIME = 0x01000000;
+        private static uint NOTE_OPEN_NOTUPDATED = 0x02000000;
         /// <summary>
         /// The note is opened with both raw MIME and "not updated" flags.
         /// </summary>
         private static uint NOTE_OPEN_FLAGS = NOTE_OPEN_RAW_MIME | NOTE_OPEN_NOTUPDATED;
 
-        private static ushort NULLHANDLE = (ushort)0;
-        private static ushort MESSAGE_CONTENT_ENCODING = (ushort)2;
+        private static ushort NULLHANDLE = 0;
+        private static ushort MESSAGE_CONTENT_ENCODING = 2;
 
         /// <summary>
         /// Reads the Notes program path from the registry and prepends it to the process path
@@ -190,7 +190,7 @@ namespace MelveVia.Migrate.Migration.Notes
             }
 
 
-            rc = SECKFMSwitchToIDFile(configuration.NotesIdPath, password, adminName, 255, 0, (IntPtr)0);
+            rc = SECKFMSwitchToIDFile(configuration.NotesIdPath, password, adminName, 255, 0, IntPtr.Zero);
             if (rc != FALSE)
             {
                 _logger.Warn("Cannot initialise Notes id {ConvertStatus}", rc);
@@ -265,7 +265,7 @@ namespace MelveVia.Migrate.Migration.Notes
 
                 // The return code is overwritten without being checked, so a missing item does not
                 // stop conversion.
-                rc = NSFItemDelete(hNote, "$IsCCMail", (ushort)12);
+                rc = NSFItemDelete(hNote, "$IsCCMail", 12);
 
          
                 // NoteHasMIME is true when either MIME check returns 0. Returning true here means

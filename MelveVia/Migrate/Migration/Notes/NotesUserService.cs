@@ -88,7 +88,7 @@ namespace MelveVia.Migrate.Migration.Notes
                 // until the cache is cleared.
                 var users = GetAllUsers(false);
                 json = users.Select(ConvertUserToCache).ToList();
-                var users2 = json.Select((x) => { return (Dictionary<string, object>)x.AsDictionary(); }).ToList();
+                var users2 = json.Select((x) => { return x.AsDictionary(); }).ToList();
                 _cache.BulkInsert(users2);
                 Logger.Debug("Loaded and stored {Count} users in the object cache.", json.Count);
 

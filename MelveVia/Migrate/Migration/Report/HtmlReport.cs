@@ -198,7 +198,7 @@ namespace MelveVia.Migrate.Migration.Report
             long totalItems = successfulImports + failedImports;
             // The rate is null when nothing was imported or failed, so that a user with no items
             // is not shown as 0 % by accident. For example, 90 of 100 gives 90.0.
-            double? successRate = totalItems > 0 ? (successfulImports * 100.0 / totalItems) : (double?)null;
+            double? successRate = totalItems > 0 ? (successfulImports * 100.0 / totalItems) : null;
             string avatarInitials = GetUserInitials(userStatistics.UserId);
             // Blank times come back as null and are shown as "-" in the detail list.
             string startTime = FormatReportEpochUtcToLocalDisplay(userStatistics.ExportStartTime);

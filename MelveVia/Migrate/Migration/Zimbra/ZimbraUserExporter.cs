@@ -460,7 +460,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
                     {
                         // Errors are saved for the item without statistics, and the loop goes on
                         // with the next retry.
-                        ItemExporterBase.SaveItemError(itemResultExport, imapId, failedItemRetry.MigrationItemType, ex, (IUserStatistics)null);
+                        ItemExporterBase.SaveItemError(itemResultExport, imapId, failedItemRetry.MigrationItemType, ex, null);
                     }
                 }
             }

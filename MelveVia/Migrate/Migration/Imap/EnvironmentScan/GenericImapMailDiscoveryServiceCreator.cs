@@ -15,7 +15,7 @@ namespace MelveVia.Migrate.Migration.Imap.EnvironmentScan
             var hostname = configuration.ImapServerAddress;
             // The mappings are read once here and passed to the service, so every folder check in
             // one scan uses the same mappings.
-            var specialFolderMappings = ((IImapSpecialFolderService)new ImapSpecialFolderService(configuration)).GetMappings();
+            var specialFolderMappings = new ImapSpecialFolderService(configuration).GetMappings();
             return new GenericImapMailDiscoveryService(hostname, user, configuration, specialFolderMappings, userErrorTracker);
         }
     }
