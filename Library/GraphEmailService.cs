@@ -270,14 +270,12 @@ internal sealed class GraphEmailService(IGraphConfigurationResolver configuratio
         }
 
         // create message and attach MIME content
-        var message = new MsGraphMessage(graphMsg.Message)
+        return new MsGraphMessage(graphMsg.Message)
         {
             MimeContentBytes = mimeBytes,
             MimeStream = mimeStreamCopy,
             MimeTempFilePath = tempFilePath
         };
-
-        return message;
     }
 
     #endregion

@@ -46,13 +46,12 @@ internal sealed class GroupMessage : ImportMessageBase
     {
         // The group name passed in is used for the Id, but Name comes from the item's display
         // name, so the two can differ.
-        var group = new InternalGroup(configuration, name)
+        return new InternalGroup(configuration, name)
         {
             Id = BuildGroupId(groupFolder.ItemId, name),
             Name = groupFolder.DisplayName,
             AddressBook = addressBook
         };
-        return group;
     }
 
     /// <summary>

@@ -839,7 +839,7 @@ internal sealed class GroupService : GraphBaseService, IGroupsService
         // including null, gives Write.
         var emailPermission = group.Visibility == "Private" ? GroupPermissionLevel.None : GroupPermissionLevel.Write;
 
-        InternalO365Group internalGroup = new()
+        return new()
         {
             Name = group.DisplayName,
             Description = group.Description,
@@ -853,8 +853,6 @@ internal sealed class GroupService : GraphBaseService, IGroupsService
             Visibility = group.Visibility,
             CreatedDateTime = group.CreatedDateTime
         };
-
-        return internalGroup;
     }
 
     private static List<InternalSystemGroupMember> ConvertGroupMembers(List<DirectoryObject> members,

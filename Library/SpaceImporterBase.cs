@@ -539,9 +539,7 @@ internal abstract partial class SpaceImporterBase
 
             Logger.Debug("Google Chat Attachments Folder being processed :{chatOwner}, FolderId :{folderId}", chatOwner, folder.Id);
 
-            var newFolder = googleServices?.ImportDocument(folder, null, migrationUserStatistics, null, null, chatOwner, false, true, true, isTeamDrive, false, true);
-
-            return newFolder;
+            return googleServices?.ImportDocument(folder, null, migrationUserStatistics, null, null, chatOwner, false, true, true, isTeamDrive, false, true);
         }
     }
 

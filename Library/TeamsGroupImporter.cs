@@ -1337,8 +1337,7 @@ internal sealed partial class TeamsGroupImporter : IO365GroupImporter
     private bool IsAlreadyExportedImport(string exportId)
     {
         // This is a linear scan per message, and source ids are compared ignoring case.
-        bool hasAlreadyMigrated = _existingMappings.Any(x => x.TeamMetadataItemType == TeamMetadataItemType.Message
-                                                            && string.Equals(x.TeamMetadataSourceId, exportId, StringComparison.InvariantCultureIgnoreCase));
-        return hasAlreadyMigrated;
+        return _existingMappings.Any(x => x.TeamMetadataItemType == TeamMetadataItemType.Message
+                                               && string.Equals(x.TeamMetadataSourceId, exportId, StringComparison.InvariantCultureIgnoreCase));
     }
 }

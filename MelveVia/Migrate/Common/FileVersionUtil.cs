@@ -53,10 +53,8 @@ public class FileVersionUtil
 
         // Take comes after ordering, so ascending keeps the lowest versions and descending keeps
         // the highest.
-        var results = descending ? filteredVersions.OrderByDescending(i => i).Take(versioLimit).ToList() :
+        return descending ? filteredVersions.OrderByDescending(i => i).Take(versioLimit).ToList() :
             filteredVersions.OrderBy(i => i).Take(versioLimit).ToList();
-
-        return results;
     }
 
     public static List<string> FilterVersionsAsStrings(List<string>? fileVersions, DocumentVersions takeTop,

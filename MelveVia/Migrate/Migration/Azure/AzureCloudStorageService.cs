@@ -307,7 +307,7 @@ namespace MelveVia.Migrate.Migration.Azure
                 {
                     var blobInfo = GetBlobProperties(context);
 
-                    var obj = new InternalCloudStorageObject(Configuration, UserConfiguration?.ImportName)
+                    return new InternalCloudStorageObject(Configuration, UserConfiguration?.ImportName)
                     {
                         Id = context.Name,
                         Url = context.Uri.ToString(),
@@ -315,8 +315,6 @@ namespace MelveVia.Migrate.Migration.Azure
                         Length = blobInfo.ContentLength,
                         Metadata = DecodeMetadata(blobInfo.Metadata)
                     };
-
-                    return obj;
                 }
             }
             catch (Exception ex) { logger.Error(ex, "Error during getCloudStorageObject method. Object name:{0}", objectName); }

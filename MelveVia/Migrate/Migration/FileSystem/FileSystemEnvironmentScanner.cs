@@ -394,9 +394,7 @@ public class FileSystemEnvironmentScanner(
     {
         try
         {
-            FileSecurity? fileSecurity = FileSystemFileUtils.GetAccessControl(fullName);
-
-            return fileSecurity;
+            return FileSystemFileUtils.GetAccessControl(fullName);
         }
         catch (Exception)
         {

@@ -12,14 +12,12 @@ public class FileSystemFileUtils
     /// </summary>
     public static FileSecurity GetAccessControl(string fileName)
     {
-        FileSecurity fs = new(
+        return new(
             fileName,
             AccessControlSections.Access
             |
             AccessControlSections.Owner
             |
             AccessControlSections.Group);
-
-        return fs;
     }
 }

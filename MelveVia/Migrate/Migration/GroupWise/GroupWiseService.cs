@@ -263,12 +263,11 @@ namespace MelveVia.Migrate.Migration.GroupWise
             // The REST client uses the admin port, while the trusted login in other methods uses
             // GroupWiseServerPort.
             string url = string.Format(GROUP_WISE_ADMIN_URL, configuration.GroupWiseServerAddress, configuration.GroupWiseAdminPort);
-            var client = RestClientFactory.CreateRestClient(new RestClientOptions(url)
+            return RestClientFactory.CreateRestClient(new RestClientOptions(url)
             {
                 Authenticator = new HttpBasicAuthenticator(configuration.GroupwiseUserName!, configuration.GroupwisePassword!),
                 UserAgent = VersionHelper.GetUserAgent()
             });
-            return client;
         }
 
         /// <summary>

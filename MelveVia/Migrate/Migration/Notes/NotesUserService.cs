@@ -506,11 +506,10 @@ namespace MelveVia.Migrate.Migration.Notes
             var json = JsonConvert.SerializeObject(user);
             // Each user is stored as its own row under the users key, with the whole configuration
             // as JSON, including the generated password.
-            var cache = new InternalObjectCache(_configuration, ConfigKeys.UsersCacheKey)
+            return new InternalObjectCache(_configuration, ConfigKeys.UsersCacheKey)
             {
                 Value = json
             };
-            return cache;
         }
     }
 }

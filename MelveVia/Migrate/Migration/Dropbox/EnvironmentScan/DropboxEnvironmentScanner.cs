@@ -696,7 +696,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.EnvironmentScan
 
         private DocumentFilterModel CreateDocumentFilterModel(ListFolderEntry entry, string userId, string mimeType )
         {
-            var documentFilter = new DocumentFilterModel
+            return new DocumentFilterModel
             {
                 Extension = entry.Extension,
                 IsFolder = false,
@@ -707,7 +707,6 @@ namespace MelveVia.Migrate.Migration.Dropbox.EnvironmentScan
                 Title = entry.Name,
                 UserId = userId
             };
-            return documentFilter;
         }
         void IEnvironmentScanner.CleanUp()
         {

@@ -38,14 +38,12 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Credentials
                 throw new ObtainTokenAccessException("Token is empty");
             }
 
-            var tokenData = new MicrosoftAccessTokenData()
+            return new MicrosoftAccessTokenData()
             {
                 AccessToken = result.AccessToken,
                 ExpiredAtUtc = result.ExpiresOn.UtcDateTime,
                 Key = tokenKey
             };
-
-            return tokenData;
         }
 
         public string TokenKey(AuthenticatedServiceConfiguration configuration, string resource = null)

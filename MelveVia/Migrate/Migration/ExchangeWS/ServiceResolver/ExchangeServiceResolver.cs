@@ -278,24 +278,20 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 
 		private ICredentials GetUserCredentialForUri(System.Uri uri, string userName, string password)
 		{
-			var cred = new CredentialCache
+			return new CredentialCache
 			{
 				{ uri, _configuration.ExchangeWsAuthenticationMethodExport.ToString(), AutodiscoverClient.BuildCredential(userName, password) }
 			};
-
-			return cred;
 		}
 
 		private ICredentials GetAdminCredentialForUri(System.Uri uri, string userName, string password)
 		{
 			// With logged-in credentials on, the admin name and password are ignored and the
 			// process identity is used.
-			var cred = new CredentialCache
+			return new CredentialCache
 			{
 				{ uri, _configuration.ExchangeWsAuthenticationMethodExport.ToString(), _configuration.ExchangeWsUseLoggedInCredentialsExport ? CredentialCache.DefaultNetworkCredentials : AutodiscoverClient.BuildCredential(userName, password) }
 			};
-
-			return cred;
 		}
 	}
 }

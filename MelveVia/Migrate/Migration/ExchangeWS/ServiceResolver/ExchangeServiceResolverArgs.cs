@@ -26,7 +26,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 		/// </summary>
 		public static ExchangeServiceResolverArgs FromConfigurationForPublicFolderExport(Configuration configuration)
 		{
-			var args = new ExchangeServiceResolverArgs
+			return new ExchangeServiceResolverArgs
 			{
 				UserId = "PublicFolders",
 				AdminEmail = configuration.ExchangeWsAdminNameExport,
@@ -36,7 +36,6 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver
 				UseDelegation = true,
 				AuthenticationConfiguration = new AuthenticatedServiceConfiguration(configuration, true)
 			};
-			return args;
 		}
 
 		public static ExchangeServiceResolverArgs FromConfigurationForUserExport(Configuration configuration, UserConfiguration user)

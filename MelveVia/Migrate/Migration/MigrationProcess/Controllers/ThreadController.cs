@@ -533,10 +533,8 @@ public partial class ThreadController : ThreadControllerBase, IThreadController
     /// </summary>
     private static bool HasToBeIncluded(UserConfiguration user)
     {
-        var value = user.ObjectType == UserType.SharedDrive || user.ObjectType == UserType.Spo ||
-                    user.ObjectType == UserType.TeamsChannel;
-
-        return value;
+        return user.ObjectType == UserType.SharedDrive || user.ObjectType == UserType.Spo ||
+               user.ObjectType == UserType.TeamsChannel;
     }
 
     private void UpdateStatus(List<string> users, bool remove)

@@ -394,7 +394,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell
             // the script fails.
             string script = PowerShellScriptHelper.GetScript(PowershellUtilConstants.GetDelegatesScript, null);
 
-            var methodResult = ExecutePowerShellPipeline(statisticsManager,
+            return ExecutePowerShellPipeline(statisticsManager,
                 new ExecutePowershellParameters
                 {
                     Configuration = configuration,
@@ -405,8 +405,6 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell
                     Step = "GetDelegatesScript",
                     UseLegacyExecution = true
                 }, false, false, false);
-
-            return methodResult;
         }
         /// <summary>
         /// Adds the delegate and its type as placeholders, then runs on the import side; a failure
@@ -420,7 +418,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell
 
             string script = PowerShellScriptHelper.GetScript(PowershellUtilConstants.SetDelegatesScript, null);
 
-            var methodResult = ExecutePowerShellPipeline(statisticsManager,
+            return ExecutePowerShellPipeline(statisticsManager,
                 new ExecutePowershellParameters
                 {
                     Configuration = configuration,
@@ -431,8 +429,6 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.Powershell
                     Step = "SetDelegatesScript",
                     UseLegacyExecution = true
                 }, true, false, false);
-
-            return methodResult;
         }
         #endregion
     }

@@ -430,7 +430,7 @@ public class ExchangePowerShellExecuter : IPowerShellExecuter, IDisposable
             var givenName = (string?)psObject.Members["givenName"]?.Value;
 
             // Create user configuration
-            var userConfig = new UserConfiguration(configuration)
+            return new UserConfiguration(configuration)
             {
                 ExportName = printName,
                 ImportName = smtpAlias,
@@ -446,8 +446,6 @@ public class ExchangePowerShellExecuter : IPowerShellExecuter, IDisposable
                 Password = PasswordGenerator.Generate(10),
                 ObjectRef = printName
             };
-
-            return userConfig;
         }
         catch (Exception ex)
         {

@@ -259,7 +259,7 @@ namespace MelveVia.Migrate.Migration.Pst.EnvironmentScan.Email
                 IsReserved = false
             };
 
-            var result = new EmailScanItem()
+            return new EmailScanItem()
             {
                 Date = item.ClientSubmitTime,
                 HasAttachments = item.HasAttachment,
@@ -268,8 +268,6 @@ namespace MelveVia.Migrate.Migration.Pst.EnvironmentScan.Email
                 Size = item.Size,
                 FoldersOrLabels = new HashSet<EmailScanFolder>(new[] { folder }),
             };
-
-            return result;
         }
 
         /// <summary>
