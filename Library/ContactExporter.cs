@@ -155,164 +155,163 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 	protected InternalContact BuildInternalContact(Contact contact, string fileName, string recipientId, string sourceIdentifier, string folderName)
 	{
         var internalContact = new InternalContact(_configuration, _userId) {Id = sourceIdentifier};
-        var inactiveContact = internalContact;
         if (!string.IsNullOrEmpty(contact.GivenName)) {
-			inactiveContact.ForeName = contact.GivenName;
+			internalContact.ForeName = contact.GivenName;
         }
         if (!string.IsNullOrEmpty(contact.Surname)) {
-			inactiveContact.SurName = contact.Surname;
+			internalContact.SurName = contact.Surname;
 		}
 		if (!string.IsNullOrEmpty(contact.MiddleName)) {
-			inactiveContact.MiddleName = contact.MiddleName;
+			internalContact.MiddleName = contact.MiddleName;
 		}
 		if (!string.IsNullOrEmpty(contact.Generation)) {
-			inactiveContact.Postfix = contact.Generation;
+			internalContact.Postfix = contact.Generation;
 		}
 		if (!string.IsNullOrEmpty(contact.Nickname)) {
-			inactiveContact.Nickname = contact.Nickname;
+			internalContact.Nickname = contact.Nickname;
 		}
         if (!string.IsNullOrEmpty(contact.GivenName)) {
-			inactiveContact.ForeName = contact.GivenName;
+			internalContact.ForeName = contact.GivenName;
 		}
 		if (!string.IsNullOrEmpty(contact.Surname)) {
-			inactiveContact.SurName = contact.Surname;
+			internalContact.SurName = contact.Surname;
 		}
 		if (!string.IsNullOrEmpty(contact.MiddleName)) {
-			inactiveContact.MiddleName = contact.MiddleName;
+			internalContact.MiddleName = contact.MiddleName;
 		}
         if (!string.IsNullOrEmpty(contact.Title)) {
-			inactiveContact.Prefix = contact.Title;
+			internalContact.Prefix = contact.Title;
 		}
         if (!string.IsNullOrEmpty(contact.Nickname)) {
-			inactiveContact.Nickname = contact.Nickname;
+			internalContact.Nickname = contact.Nickname;
 		}
         if (!string.IsNullOrEmpty(contact.Body)) {
-			inactiveContact.Comments = contact.Body;
+			internalContact.Comments = contact.Body;
 		}
 		if (!string.IsNullOrEmpty(contact.Profession)) {
-			inactiveContact.Profession = contact.Profession;
+			internalContact.Profession = contact.Profession;
 		}
         // DateTime.MinValue marks a missing date in the source, so no birthday is written for it.
         if (contact.Birthday != DateTime.MinValue) {
-            inactiveContact.RawBirthday = contact.Birthday;
-            inactiveContact.TextBirthDay = contact.Birthday.ToString(StringTable.GetString(2053078785), new CultureInfo(StringTable.GetString(2053078832)));
+            internalContact.RawBirthday = contact.Birthday;
+            internalContact.TextBirthDay = contact.Birthday.ToString(StringTable.GetString(2053078785), new CultureInfo(StringTable.GetString(2053078832)));
 		}
 		if (!string.IsNullOrEmpty(contact.BusinessAddress)) {
-			inactiveContact.WorkAddress = contact.BusinessAddress;
+			internalContact.WorkAddress = contact.BusinessAddress;
 		}
 		if (!string.IsNullOrEmpty(contact.BusinessAddressStreet)) {
-			inactiveContact.WorkAddressStreet = contact.BusinessAddressStreet;
+			internalContact.WorkAddressStreet = contact.BusinessAddressStreet;
 		}
         if (!string.IsNullOrEmpty(contact.BusinessAddressCity)) {
-			inactiveContact.WorkAddressCity = contact.BusinessAddressCity;
+			internalContact.WorkAddressCity = contact.BusinessAddressCity;
 		}
 		if (!string.IsNullOrEmpty(contact.BusinessAddressState)) {
-			inactiveContact.WorkAddressState = contact.BusinessAddressState;
+			internalContact.WorkAddressState = contact.BusinessAddressState;
 		}
         if (!string.IsNullOrEmpty(contact.BusinessAddressCountry)) {
-			inactiveContact.WorkAddressCountry = contact.BusinessAddressCountry;
+			internalContact.WorkAddressCountry = contact.BusinessAddressCountry;
 		}
         if (!string.IsNullOrEmpty(contact.BusinessAddressPostalCode)) {
-			inactiveContact.WorkAddressPostCode = contact.BusinessAddressPostalCode;
+			internalContact.WorkAddressPostCode = contact.BusinessAddressPostalCode;
 		}
 		if (!string.IsNullOrEmpty(contact.OtherAddress)) {
-			inactiveContact.OtherAddress = contact.OtherAddress;
+			internalContact.OtherAddress = contact.OtherAddress;
 		}
 		if (!string.IsNullOrEmpty(contact.OtherAddressStreet)) {
-			inactiveContact.OtherAddressStreet = contact.OtherAddressStreet;
+			internalContact.OtherAddressStreet = contact.OtherAddressStreet;
 		}
         if (!string.IsNullOrEmpty(contact.OtherAddressCity)) {
-			inactiveContact.OtherAddressCity = contact.OtherAddressCity;
+			internalContact.OtherAddressCity = contact.OtherAddressCity;
 		}
 		if (!string.IsNullOrEmpty(contact.OtherAddressState)) {
-			inactiveContact.OtherAddressState = contact.OtherAddressState;
+			internalContact.OtherAddressState = contact.OtherAddressState;
 		}
         if (!string.IsNullOrEmpty(contact.OtherAddressCountry)) {
-			inactiveContact.OtherAddressCountry = contact.OtherAddressCountry;
+			internalContact.OtherAddressCountry = contact.OtherAddressCountry;
 		}
         if (!string.IsNullOrEmpty(contact.OtherAddressPostalCode)) {
-			inactiveContact.OtherAddressPostCode = contact.OtherAddressPostalCode;
+			internalContact.OtherAddressPostCode = contact.OtherAddressPostalCode;
 		}
 		if (!string.IsNullOrEmpty(contact.HomeAddress)) {
-			inactiveContact.HomeAddress = contact.HomeAddress;
+			internalContact.HomeAddress = contact.HomeAddress;
 		}
 		if (!string.IsNullOrEmpty(contact.HomeAddressStreet)) {
-			inactiveContact.HomeAddressStreet = contact.HomeAddressStreet;
+			internalContact.HomeAddressStreet = contact.HomeAddressStreet;
 		}
         if (!string.IsNullOrEmpty(contact.HomeAddressCity)) {
-			inactiveContact.HomeAddressCity = contact.HomeAddressCity;
+			internalContact.HomeAddressCity = contact.HomeAddressCity;
 		}
 		if (!string.IsNullOrEmpty(contact.HomeAddressState)) {
-			inactiveContact.HomeAddressState = contact.HomeAddressState;
+			internalContact.HomeAddressState = contact.HomeAddressState;
 		}
         if (!string.IsNullOrEmpty(contact.HomeAddressCountry)) {
-			inactiveContact.HomeAddressCountry = contact.HomeAddressCountry;
+			internalContact.HomeAddressCountry = contact.HomeAddressCountry;
 		}
         if (!string.IsNullOrEmpty(contact.HomeAddressPostalCode)) {
-			inactiveContact.HomeAddressPostCode = contact.HomeAddressPostalCode;
+			internalContact.HomeAddressPostCode = contact.HomeAddressPostalCode;
 		}
         if (contact.WeddingAnniversary != DateTime.MinValue) {
-			inactiveContact.Anniversary = contact.WeddingAnniversary;
+			internalContact.Anniversary = contact.WeddingAnniversary;
 		}
         if (!string.IsNullOrEmpty(contact.SpouseName)) {
-			inactiveContact.Spouse = contact.SpouseName;
+			internalContact.Spouse = contact.SpouseName;
 		}
 		if (!string.IsNullOrEmpty(contact.AssistentName)) {
-			inactiveContact.Assistant = contact.AssistentName;
+			internalContact.Assistant = contact.AssistentName;
 		}
         if (!string.IsNullOrEmpty(contact.Title)) {
-			inactiveContact.Title = contact.Title;
+			internalContact.Title = contact.Title;
 		}
         if (!string.IsNullOrEmpty(contact.DepartmentName)) {
-			inactiveContact.Department = contact.DepartmentName;
+			internalContact.Department = contact.DepartmentName;
 		}
         if (!string.IsNullOrEmpty(contact.ManagerName)) {
-			inactiveContact.Manager = contact.ManagerName;
+			internalContact.Manager = contact.ManagerName;
 		}
         if (!string.IsNullOrEmpty(contact.OfficeLocation)) {
-			inactiveContact.Location = contact.OfficeLocation;
+			internalContact.Location = contact.OfficeLocation;
 		}
         if (!string.IsNullOrEmpty(contact.CompanyName)) {
-			inactiveContact.Organisation = contact.CompanyName;
+			internalContact.Organisation = contact.CompanyName;
 		}
 		if (!string.IsNullOrEmpty(contact.BusinessPhone)) {
-			inactiveContact.OfficePhoneNumber = contact.BusinessPhone;
+			internalContact.OfficePhoneNumber = contact.BusinessPhone;
 		}
         if (!string.IsNullOrEmpty(contact.BusinessPhone2)) {
-			inactiveContact.OfficePhoneNumber2 = contact.BusinessPhone2;
+			internalContact.OfficePhoneNumber2 = contact.BusinessPhone2;
 		}
         if (!string.IsNullOrEmpty(contact.BusinessFax)) {
-			inactiveContact.FaxNumber = contact.BusinessFax;
+			internalContact.FaxNumber = contact.BusinessFax;
 		}
 		if (!string.IsNullOrEmpty(contact.HomePhone)) {
-			inactiveContact.HomePhoneNumber = contact.HomePhone;
+			internalContact.HomePhoneNumber = contact.HomePhone;
 		}
 		if (!string.IsNullOrEmpty(contact.HomeFax)) {
-			inactiveContact.HomeFaxNumber = contact.HomeFax;
+			internalContact.HomeFaxNumber = contact.HomeFax;
 		}
 		if (!string.IsNullOrEmpty(contact.CellularPhone)) {
-			inactiveContact.MobilePhoneNumber = StringUtil.ReplaceNonASCIICharacters(contact.CellularPhone, StringTable.GetString(2053078828));
+			internalContact.MobilePhoneNumber = StringUtil.ReplaceNonASCIICharacters(contact.CellularPhone, StringTable.GetString(2053078828));
 		}
 		if (!string.IsNullOrEmpty(contact.Pager)) {
-			inactiveContact.PagerNumber = contact.Pager;
+			internalContact.PagerNumber = contact.Pager;
 		}
 		if (!string.IsNullOrEmpty(contact.OtherPhone)) {
-			inactiveContact.OtherPhoneNumber = contact.OtherPhone;
+			internalContact.OtherPhoneNumber = contact.OtherPhone;
 		}
         if (!string.IsNullOrEmpty(contact.CallbackPhone)) {
-			inactiveContact.CallbackPhoneNumber = contact.CallbackPhone;
+			internalContact.CallbackPhoneNumber = contact.CallbackPhone;
 		}
         if (!string.IsNullOrEmpty(contact.AssistentPhone)) {
-			inactiveContact.AssistantPhoneNumber = contact.AssistentPhone;
+			internalContact.AssistantPhoneNumber = contact.AssistentPhone;
 		}
         if (!string.IsNullOrEmpty(contact.CarPhone)) {
-			inactiveContact.CarPhoneNumber = contact.CarPhone;
+			internalContact.CarPhoneNumber = contact.CarPhone;
 		}
         if (!string.IsNullOrEmpty(contact.CompanyMainPhone)) {
-			inactiveContact.CompanyPhoneNumber = contact.CompanyMainPhone;
+			internalContact.CompanyPhoneNumber = contact.CompanyMainPhone;
 		}
         if (!string.IsNullOrEmpty(contact.BusinessHomePage)) {
-			inactiveContact.WorkWebSite = contact.BusinessHomePage;
+			internalContact.WorkWebSite = contact.BusinessHomePage;
 		}
 		// This flag marks the first valid address as preferred. Only one address is ever
 		// preferred, and it follows the order recipient, Email1, Email2, Email3.
@@ -324,7 +323,7 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 			recipientAddress = ExtractEmailAddress(recipientId);
 			if (StringUtil.IsValidEmail(recipientAddress))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), recipientAddress, isPreferred), isPreferred);
+				internalContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), recipientAddress, isPreferred), isPreferred);
 				isPreferred = false;
 			}
 		}
@@ -335,12 +334,12 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 			email1Address = ExtractEmailAddress(contact.Email1Address);
 			if (StringUtil.IsValidEmail(email1Address))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email1Address, isPreferred), isPreferred);
+				internalContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email1Address, isPreferred), isPreferred);
 				isPreferred = false;
 			}
-            else if (!TryAddEmailAddress(contact.Email1DisplayAs, inactiveContact, ref isPreferred))
+            else if (!TryAddEmailAddress(contact.Email1DisplayAs, internalContact, ref isPreferred))
 			{
-				TryAddEmailAddress(contact.Email1DisplayName, inactiveContact, ref isPreferred);
+				TryAddEmailAddress(contact.Email1DisplayName, internalContact, ref isPreferred);
 			}
 		}
 
@@ -350,12 +349,12 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 			email2Address = ExtractEmailAddress(contact.Email2Address);
 			if (StringUtil.IsValidEmail(email2Address))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email2Address, isPreferred), isPreferred);
+				internalContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email2Address, isPreferred), isPreferred);
 				isPreferred = false;
 			}
-            else if (!TryAddEmailAddress(contact.Email2DisplayAs, inactiveContact, ref isPreferred))
+            else if (!TryAddEmailAddress(contact.Email2DisplayAs, internalContact, ref isPreferred))
 			{
-                TryAddEmailAddress(contact.Email2DisplayName, inactiveContact, ref isPreferred);
+                TryAddEmailAddress(contact.Email2DisplayName, internalContact, ref isPreferred);
 			}
 		}
 
@@ -365,34 +364,34 @@ internal sealed class ContactExporter : ItemExporter<Contact>
 			email3Address = ExtractEmailAddress(contact.Email3Address);
 			if (StringUtil.IsValidEmail(email3Address))
 			{
-				inactiveContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email3Address, isPreferred), isPreferred);
+				internalContact.AddEmailAddress(string.Format(StringTable.GetString(2053078820), email3Address, isPreferred), isPreferred);
 				isPreferred = false;
 			}
-            else if (!TryAddEmailAddress(contact.Email3DisplayAs, inactiveContact, ref isPreferred))
+            else if (!TryAddEmailAddress(contact.Email3DisplayAs, internalContact, ref isPreferred))
 			{
-                TryAddEmailAddress(contact.Email3DisplayName, inactiveContact, ref isPreferred);
+                TryAddEmailAddress(contact.Email3DisplayName, internalContact, ref isPreferred);
 			}
 		}
 
 		if (!string.IsNullOrEmpty(contact.InstantMessengerAddress))
 		{
-			inactiveContact.ImAddresses.Add(string.Format(StringTable.GetString(2053078820), contact.InstantMessengerAddress, StringTable.GetString(2053078866)));
+			internalContact.ImAddresses.Add(string.Format(StringTable.GetString(2053078820), contact.InstantMessengerAddress, StringTable.GetString(2053078866)));
 		}
 		// The display name falls back in this order: the source display name, then the first email
 		// address, then the file name, then a fixed default.
 		if (!string.IsNullOrEmpty(contact.DisplayName))
 		{
-			inactiveContact.DisplayName = contact.DisplayName;
+			internalContact.DisplayName = contact.DisplayName;
 		}
-		else if (!string.IsNullOrEmpty(inactiveContact.EmailAddress))
+		else if (!string.IsNullOrEmpty(internalContact.EmailAddress))
 		{
-			inactiveContact.DisplayName = inactiveContact.EmailAddress;
+			internalContact.DisplayName = internalContact.EmailAddress;
 		}
 		else
 		{
-			inactiveContact.DisplayName = (!string.IsNullOrEmpty(fileName) ? fileName : StringTable.GetString(2053078849));
+			internalContact.DisplayName = (!string.IsNullOrEmpty(fileName) ? fileName : StringTable.GetString(2053078849));
 		}
-		return inactiveContact;
+		return internalContact;
 	}
 
 	/// <summary>

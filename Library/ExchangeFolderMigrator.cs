@@ -1486,18 +1486,15 @@ internal sealed partial class ExchangeFolderMigrator
 	/// </summary>
 	private void RegisterFolder(FolderId fID, BasicFolderType folderType, string fName)
 	{
-		var fid = fID;
-		var ft = folderType;
-		var fn = fName;
 		if (!FExchangeFolders.Exists(filterFolder =>
-			    filterFolder.FolderId == fid && filterFolder.FolderId.Id == fid.Id &&
-			    filterFolder.FolderType == ft && filterFolder.Name == fn))
+			    filterFolder.FolderId == fID && filterFolder.FolderId.Id == fID.Id &&
+			    filterFolder.FolderType == folderType && filterFolder.Name == fName))
 		{
 			FExchangeFolders.Add(new ExchangeFolder
 			{
-				FolderId = fid,
-				FolderType = ft,
-				Name = fn
+				FolderId = fID,
+				FolderType = folderType,
+				Name = fName
 			});
 		}
 	}

@@ -167,7 +167,6 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
             Title = !string.IsNullOrEmpty(appointment.Subject) ? appointment.Subject : appointment.ToString()
         };
 
-        var item = appointmentItem;
 
         // A 16-byte Guid becomes a standard Guid string; any other length is Base64-encoded, so
         // differing lengths never clash.
@@ -175,75 +174,75 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
         {
             if (appointment.Guid.Length == 16)
             {
-                item.CommonId = InternalAppointment.GetCommonId(_configuration, new Guid(appointment.Guid).ToString());
+                appointmentItem.CommonId = InternalAppointment.GetCommonId(_configuration, new Guid(appointment.Guid).ToString());
             }
             else
             {
-                item.CommonId = InternalAppointment.GetCommonId(_configuration, Convert.ToBase64String(appointment.Guid));
+                appointmentItem.CommonId = InternalAppointment.GetCommonId(_configuration, Convert.ToBase64String(appointment.Guid));
             }
         }
 
         if (!string.IsNullOrEmpty(appointment.SenderEmailAddress))
         {
-            item.FromAddress = appointment.SenderEmailAddress;
-            item.FromName = string.IsNullOrEmpty(appointment.SenderName) ? item.FromAddress : appointment.SenderName;
+            appointmentItem.FromAddress = appointment.SenderEmailAddress;
+            appointmentItem.FromName = string.IsNullOrEmpty(appointment.SenderName) ? appointmentItem.FromAddress : appointment.SenderName;
         }
         else
         {
-            item.FromName = string.Empty;
-            item.FromAddress = string.Empty;
+            appointmentItem.FromName = string.Empty;
+            appointmentItem.FromAddress = string.Empty;
         }
 
         if (!string.IsNullOrEmpty(appointment.Location))
         {
-            item.Location = appointment.Location;
+            appointmentItem.Location = appointment.Location;
         }
 
         // When a body exists, both forms are taken together; the branches below only fill
         // whichever one is still empty.
         if (appointment.Body != null)
         {
-            item.HtmlContent = appointment.BodyHtmlText;
-            item.TextContent = appointment.Body;
+            appointmentItem.HtmlContent = appointment.BodyHtmlText;
+            appointmentItem.TextContent = appointment.Body;
         }
 
-        if (string.IsNullOrEmpty(item.TextContent) && !string.IsNullOrEmpty(appointment.Body))
+        if (string.IsNullOrEmpty(appointmentItem.TextContent) && !string.IsNullOrEmpty(appointment.Body))
         {
-            item.TextContent = appointment.Body;
+            appointmentItem.TextContent = appointment.Body;
         }
 
-        if (string.IsNullOrEmpty(item.HtmlContent))
+        if (string.IsNullOrEmpty(appointmentItem.HtmlContent))
         {
-            item.HtmlContent = !string.IsNullOrEmpty(appointment.BodyHtmlText) ? appointment.BodyHtmlText : string.Empty;
+            appointmentItem.HtmlContent = !string.IsNullOrEmpty(appointment.BodyHtmlText) ? appointment.BodyHtmlText : string.Empty;
         }
 
-        item.AllDay = appointment.IsAllDayEvent;
-        item.StartDate = appointment.StartTime;
-        item.EndDate = appointment.EndTime;
-        item.Private = appointment.Sensitivity == Independentsoft.Pst.Sensitivity.Personal;
+        appointmentItem.AllDay = appointment.IsAllDayEvent;
+        appointmentItem.StartDate = appointment.StartTime;
+        appointmentItem.EndDate = appointment.EndTime;
+        appointmentItem.Private = appointment.Sensitivity == Independentsoft.Pst.Sensitivity.Personal;
 
         // None, Accepted, Organized and Tentative count as accepted; every other status, such as
         // declined, does not.
         if (appointment.ResponseStatus == ResponseStatus.None || appointment.ResponseStatus == ResponseStatus.Accepted || appointment.ResponseStatus == ResponseStatus.Organized || appointment.ResponseStatus == ResponseStatus.Tentative)
         {
-            item.Accepted = true;
+            appointmentItem.Accepted = true;
         }
         else
         {
-            item.Accepted = false;
+            appointmentItem.Accepted = false;
         }
 
         if (appointment.Categories != null)
         {
-            item.Categories = appointment.Categories.Select(category => new ColoredCategory { Name = category }).ToList();
+            appointmentItem.Categories = appointment.Categories.Select(category => new ColoredCategory { Name = category }).ToList();
         }
 
         // The reminder is only set when the item overrides the default; otherwise the store's
         // default is kept.
         if (appointment.ReminderOverrideDefault)
         {
-            item.Reminder = true;
-            item.ReminderTime = (int)appointment.ReminderMinutesBeforeStart;
+            appointmentItem.Reminder = true;
+            appointmentItem.ReminderTime = (int)appointment.ReminderMinutesBeforeStart;
         }
 
         foreach (var recipient in appointment.Recipients)
@@ -252,17 +251,17 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
             // Recipients of other types are dropped.
             if (recipient.RecipientType == Independentsoft.Pst.RecipientType.Cc || recipient.RecipientType == Independentsoft.Pst.RecipientType.Bcc)
             {
-                item.AddCc(GetRecipientAddress(recipient));
+                appointmentItem.AddCc(GetRecipientAddress(recipient));
             }
 
             if (recipient.RecipientType == Independentsoft.Pst.RecipientType.To)
             {
-                item.AddTo(GetRecipientAddress(recipient));
+                appointmentItem.AddTo(GetRecipientAddress(recipient));
             }
 
             if (recipient.RecipientType == Independentsoft.Pst.RecipientType.Resource)
             {
-                item.AddResource(GetRecipientAddress(recipient));
+                appointmentItem.AddResource(GetRecipientAddress(recipient));
             }
         }
 
@@ -272,36 +271,36 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
         {
             case BusyStatus.Busy:
             {
-                item.FreeBusyType = FreeBusyType.Busy;
-                item.ShowBusy = true;
+                appointmentItem.FreeBusyType = FreeBusyType.Busy;
+                appointmentItem.ShowBusy = true;
 
                 break;
             }
             case BusyStatus.Free:
             {
-                item.FreeBusyType = FreeBusyType.Free;
-                item.ShowBusy = false;
+                appointmentItem.FreeBusyType = FreeBusyType.Free;
+                appointmentItem.ShowBusy = false;
 
                 break;
             }
             case BusyStatus.Working:
             {
-                item.FreeBusyType = FreeBusyType.WorkingElsewhere;
-                item.ShowBusy = true;
+                appointmentItem.FreeBusyType = FreeBusyType.WorkingElsewhere;
+                appointmentItem.ShowBusy = true;
 
                 break;
             }
             case BusyStatus.OutOfOffice:
             {
-                item.FreeBusyType = FreeBusyType.OutOfOffice;
-                item.ShowBusy = true;
+                appointmentItem.FreeBusyType = FreeBusyType.OutOfOffice;
+                appointmentItem.ShowBusy = true;
 
                 break;
             }
             case BusyStatus.Tentative:
             {
-                item.FreeBusyType = FreeBusyType.Tentative;
-                item.ShowBusy = false;
+                appointmentItem.FreeBusyType = FreeBusyType.Tentative;
+                appointmentItem.ShowBusy = false;
 
                 break;
             }
@@ -330,12 +329,12 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
                 }
             }
 
-            item.WindowsTzId = windowsTzId;
+            appointmentItem.WindowsTzId = windowsTzId;
 
             // TzId is set only for ids that are known; otherwise only WindowsTzId is kept.
-            if (TimeZoneUtil.WindowsMap.ContainsKey(item.WindowsTzId))
+            if (TimeZoneUtil.WindowsMap.ContainsKey(appointmentItem.WindowsTzId))
             {
-                item.TzId = TimeZoneUtil.WindowsMap[item.WindowsTzId];
+                appointmentItem.TzId = TimeZoneUtil.WindowsMap[appointmentItem.WindowsTzId];
             }
         }
 
@@ -348,7 +347,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
             {
                 var icalHelper = new ExchangeWebDavICalHelper();
                 var pattern = new RecurrenceParser().ParseRecurrence(recurrenceBlob);
-                var rule = icalHelper.BuildICalRecurrence(item, pattern, false, false);
+                var rule = icalHelper.BuildICalRecurrence(appointmentItem, pattern, false, false);
 
                 if (rule != null)
                 {
@@ -382,9 +381,9 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
                         }
                     }
 
-                    item.RecurranceRule = builder.ToString();
+                    appointmentItem.RecurranceRule = builder.ToString();
 
-                    Log.Debug<string>(StringTable.GetString(2053078343), item.RecurranceRule);
+                    Log.Debug<string>(StringTable.GetString(2053078343), appointmentItem.RecurranceRule);
                 }
             }
         }
@@ -398,7 +397,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
                 try
                 {
                     Log.Debug<string>(StringTable.GetString(2053078400), attachment.FileName);
-                    item.Attachments.Add(new ItemAttachment { Content = attachment.Data, FileName = attachment.LongFileName, IsInline = false });
+                    appointmentItem.Attachments.Add(new ItemAttachment { Content = attachment.Data, FileName = attachment.LongFileName, IsInline = false });
                 }
                 catch (Exception ex)
                 {
@@ -407,7 +406,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
             }
         }
 
-        return item;
+        return appointmentItem;
     }
 
     private static string GetRecipientAddress(Recipient recipient)

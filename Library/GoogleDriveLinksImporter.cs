@@ -226,11 +226,9 @@ internal sealed partial class GoogleDriveLinksImporter : UserImporterBase, IMigr
                         gmail = _sharedDrivesListIndex.Dequeue();
                         _sharedDrivesListIndex.Enqueue(gmail);
                     }
-                    // The loop variable is copied into a local before being captured by the task.
-                    var doc1 = doc;
                     Task.Factory.StartNew(() =>
                     {
-                        ImportDoc(getStream, doc1, errorCallback, foldersOnly, getSrcHash, gmail, ref threadException, threadCounter, currentThreadCount);
+                        ImportDoc(getStream, doc, errorCallback, foldersOnly, getSrcHash, gmail, ref threadException, threadCounter, currentThreadCount);
                     });
                 }
             }

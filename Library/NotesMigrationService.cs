@@ -376,9 +376,7 @@ internal sealed class NotesMigrationService
     /// <returns></returns>
     internal NotesDatabase OpenDatabase(NotesSession notesSession, ExportSettings notesDB, ExportMode status, string ownerEmailAddress)
     {
-        var notesdb = notesDB;
-
-        logger.Debug("NotesHelper.GetNotesDatabase - Start {0}", notesdb.GetLabel());
+        logger.Debug("NotesHelper.GetNotesDatabase - Start {0}", notesDB.GetLabel());
 
         // The unread table is set up only for the default export mode, under the Windows account
         // when multi-server migration is on.
@@ -388,11 +386,11 @@ internal sealed class NotesMigrationService
 
             if (this.configuration.MultiServerMigration)
             {
-                Impersonator.RunAsUser(this.configuration.NotesWindowsUserName, this.configuration.NotesWindowsPassword, this.configuration.NotesLogonType, () => NotesNativeHelper.InitUnreadTable(this.configuration, this.configuration.NotesAdminUsername, this.configuration.NotesAdminPassword, notesdb.GetLabel(), ownerEmailAddress));
+                Impersonator.RunAsUser(this.configuration.NotesWindowsUserName, this.configuration.NotesWindowsPassword, this.configuration.NotesLogonType, () => NotesNativeHelper.InitUnreadTable(this.configuration, this.configuration.NotesAdminUsername, this.configuration.NotesAdminPassword, notesDB.GetLabel(), ownerEmailAddress));
             }
             else
             {
-                NotesNativeHelper.InitUnreadTable(this.configuration, this.configuration.NotesAdminUsername, this.configuration.NotesAdminPassword, notesdb.GetLabel(), ownerEmailAddress);
+                NotesNativeHelper.InitUnreadTable(this.configuration, this.configuration.NotesAdminUsername, this.configuration.NotesAdminPassword, notesDB.GetLabel(), ownerEmailAddress);
             }
 
             logger.Debug("NotesHelper.GetNotesDatabase - Initializing UNREAD_TABLE OK");
@@ -400,9 +398,9 @@ internal sealed class NotesMigrationService
 
 
         // Labels with "\\" get the availability check on their directory part.
-        if (notesdb.GetLabel().Contains(@"\\"))
+        if (notesDB.GetLabel().Contains(@"\\"))
         {
-            WindowsFileUtils.EnsureUncAvailability(Path.GetDirectoryName(notesdb.GetLabel()));
+            WindowsFileUtils.EnsureUncAvailability(Path.GetDirectoryName(notesDB.GetLabel()));
         }
 
 
@@ -410,15 +408,15 @@ internal sealed class NotesMigrationService
 
         // Rooted or existing paths are opened locally with an empty server name; anything else
         // must be "server!!path".
-        if (Path.IsPathRooted(notesdb.GetLabel()) || File.Exists(notesdb.GetLabel()))
+        if (Path.IsPathRooted(notesDB.GetLabel()) || File.Exists(notesDB.GetLabel()))
         {
-            logger.Debug("Opening path {0}", notesdb.GetLabel());
+            logger.Debug("Opening path {0}", notesDB.GetLabel());
 
-            database = notesSession.GetDatabase(string.Empty, notesdb.GetLabel(), false);
+            database = notesSession.GetDatabase(string.Empty, notesDB.GetLabel(), false);
         }
         else
         {
-            String[] fragments = notesdb.GetLabel().Split(new[] { '!' }, StringSplitOptions.RemoveEmptyEntries);
+            String[] fragments = notesDB.GetLabel().Split(new[] { '!' }, StringSplitOptions.RemoveEmptyEntries);
 
             //connected in notes server
             if (fragments.Length != 2)

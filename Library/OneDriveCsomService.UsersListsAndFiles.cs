@@ -506,8 +506,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
     public void GetAllFilesFolders(GetAllLibraryItemsArgs getAllLibraryItemsArgs)
     {
         ThrowIf.Argument.IsNull(getAllLibraryItemsArgs, nameof(getAllLibraryItemsArgs));
-        var args = getAllLibraryItemsArgs;
-        if (!Guid.TryParse(args.ListUniqueId, out var listId))
+        if (!Guid.TryParse(getAllLibraryItemsArgs.ListUniqueId, out var listId))
         {
             throw new SharePointExporterException("ListUniqueId is not a valid Guid");
         }
@@ -515,12 +514,12 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
         var exported = new List<InternalSharePointItem>();
         try
         {
-            using var clientContext = GetSharePointContext(args.SiteUrl);
+            using var clientContext = GetSharePointContext(getAllLibraryItemsArgs.SiteUrl);
             var list = clientContext.Web.Lists.GetById(listId);
-            var loadExpressions = args.IsEnvironmentScan
+            var loadExpressions = getAllLibraryItemsArgs.IsEnvironmentScan
                 ? CsomExpressionHelper.CreateListItemLoadExpressionsReport(ConfigurationResolver.Configuration)
-                : CsomExpressionHelper.CreateListItemLoadExpressions(ConfigurationResolver.Configuration, args.CustomFields, args.IncludeDescriptionColumn);
-            var rowLimit = args.BatchSizeExport > 0 ? args.BatchSizeExport : 500;
+                : CsomExpressionHelper.CreateListItemLoadExpressions(ConfigurationResolver.Configuration, getAllLibraryItemsArgs.CustomFields, getAllLibraryItemsArgs.IncludeDescriptionColumn);
+            var rowLimit = getAllLibraryItemsArgs.BatchSizeExport > 0 ? getAllLibraryItemsArgs.BatchSizeExport : 500;
             attemptCount = 0;
 
             ListItemCollectionPosition position = null;
@@ -541,19 +540,19 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                 clientContext.ExecuteQuery();
                 UpdateThrottlingState(false);
 
-                if (args.IsEnvironmentScan)
+                if (getAllLibraryItemsArgs.IsEnvironmentScan)
                 {
-                    ScanListItems(args.UserId, args.Library, args.ProcessReportItem, args.UserContext, clientContext, list, items);
+                    ScanListItems(getAllLibraryItemsArgs.UserId, getAllLibraryItemsArgs.Library, getAllLibraryItemsArgs.ProcessReportItem, getAllLibraryItemsArgs.UserContext, clientContext, list, items);
                 }
                 else
                 {
-                    ProcessItemBatch(listId, args.Statistics, clientContext, list, items, args.UserId, args.SharePointDocumentLibrary,
-                        args.ListServerRelativeUrl, args.GoogleFolder, args.CustomFields, exported);
+                    ProcessItemBatch(listId, getAllLibraryItemsArgs.Statistics, clientContext, list, items, getAllLibraryItemsArgs.UserId, getAllLibraryItemsArgs.SharePointDocumentLibrary,
+                        getAllLibraryItemsArgs.ListServerRelativeUrl, getAllLibraryItemsArgs.GoogleFolder, getAllLibraryItemsArgs.CustomFields, exported);
                 }
 
                 position = items.ListItemCollectionPosition;
             }
-            while (position != null && !args.TestRead);
+            while (position != null && !getAllLibraryItemsArgs.TestRead);
         }
         catch (Exception exception)
         {
@@ -561,37 +560,37 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
 
             // The description column is missing from some libraries; the walk is repeated without
             // it, without using up an attempt.
-            if (args.IncludeDescriptionColumn && exception.Message.Contains("The expected property is missing from the payload"))
+            if (getAllLibraryItemsArgs.IncludeDescriptionColumn && exception.Message.Contains("The expected property is missing from the payload"))
             {
-                args.IncludeDescriptionColumn = false;
-                GetAllFilesFolders(args);
+                getAllLibraryItemsArgs.IncludeDescriptionColumn = false;
+                GetAllFilesFolders(getAllLibraryItemsArgs);
                 return;
             }
 
-            if (args.RetryCount < ConfigurationResolver.RetryCount)
+            if (getAllLibraryItemsArgs.RetryCount < ConfigurationResolver.RetryCount)
             {
-                args.RetryCount++;
+                getAllLibraryItemsArgs.RetryCount++;
                 if (exception is WebException webException)
                 {
-                    HandleWebException(args.SiteUrl, args.RetryCount, webException, new() { HttpStatusCode.InternalServerError }, null, args.Statistics);
+                    HandleWebException(getAllLibraryItemsArgs.SiteUrl, getAllLibraryItemsArgs.RetryCount, webException, new() { HttpStatusCode.InternalServerError }, null, getAllLibraryItemsArgs.Statistics);
                 }
 
-                GetAllFilesFolders(args);
+                GetAllFilesFolders(getAllLibraryItemsArgs);
                 return;
             }
 
             throw CreateExporterException(exception);
         }
 
-        if (args.IsEnvironmentScan)
+        if (getAllLibraryItemsArgs.IsEnvironmentScan)
         {
             return;
         }
 
-        args.PreProcess?.Invoke(exported.Where(i => i.IsFolder).ToList());
+        getAllLibraryItemsArgs.PreProcess?.Invoke(exported.Where(i => i.IsFolder).ToList());
         foreach (var item in exported)
         {
-            args.ProcessItem?.Invoke(item);
+            getAllLibraryItemsArgs.ProcessItem?.Invoke(item);
         }
     }
 

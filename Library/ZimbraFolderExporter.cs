@@ -173,7 +173,6 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
     {
         // exportGalShared decides which items are kept. When true, only contacts are exported, and
         // when false, only groups.
-        var isGalShared = exportGalShared;
         if (!_configuration.ZimbraIncomingContactFolders)
         {
             if (!_folder.IsOwnedBy(_userConfiguration.ExportName))
@@ -190,7 +189,7 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
         InternalGroup addressBookGroup = null;
         // The group is created only for non-GAL folders. For GAL folders addressBookGroup stays
         // null, and the member step below uses the same folder test so it never receives null.
-        if (_configuration.CreateAddressBookGroups && isGalShared)
+        if (_configuration.CreateAddressBookGroups && exportGalShared)
         {
             //create the address book group
             if (!_folder.FolderType.Equals(BasicFolderType.GalContact))
@@ -208,7 +207,7 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
             foreach (var item in _folder.FetchItems(_zimbraService, offset, 0, 0, 
                 $"inid:\"{_folder.FolderId}\"", ref more).Where( i => 
                 {
-                    if (!isGalShared)
+                    if (!exportGalShared)
                     {
                         return i.MessageType.Equals(MelveVia.Migrate.Migration.Core.MessageType.Group);
                     }
@@ -219,7 +218,7 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
                 var contactUid = SaveItem(statistics, exporter, item);
                 // Only contacts that saved successfully, meaning a non-null uid came back, are
                 // added to the address book group.
-                if(contactUid != null && _configuration.CreateAddressBookGroups && isGalShared)
+                if(contactUid != null && _configuration.CreateAddressBookGroups && exportGalShared)
                 {
                     //create the address book group
                     if (!_folder.FolderType.Equals(BasicFolderType.GalContact))

@@ -289,11 +289,10 @@ public static class TimeZoneUtil
 				var calendar = (iCalendar)iCalendar.LoadFromStream(stream)[0];
 				var iCalDateTime = new iCalDateTime(localTime, tzid);
 				iCalDateTime.AssociatedObject = calendar;
-				var ireal = iCalDateTime;
 
-				if (ireal.TimeZoneObservance != null)
+				if (iCalDateTime.TimeZoneObservance != null)
 				{
-					var utcOffset = ireal.TimeZoneObservance.Value.TimeZoneInfo.OffsetTo;
+					var utcOffset = iCalDateTime.TimeZoneObservance.Value.TimeZoneInfo.OffsetTo;
 					// Hours and minutes are kept, so a +5:30 offset looks up 5.5; a missing key
 					// throws and ends in the unconverted-time path.
 					var offset = (utcOffset.Hours + utcOffset.Minutes / 60.0) * (utcOffset.Positive ? 1 : -1);
@@ -302,7 +301,7 @@ public static class TimeZoneUtil
 				}
 
 
-	            return DateTimeUtility.ConvertTime(ireal.UTC, TimeZoneInfo.Utc.Id, TimeZoneInfo.Local.Id);
+	            return DateTimeUtility.ConvertTime(iCalDateTime.UTC, TimeZoneInfo.Utc.Id, TimeZoneInfo.Local.Id);
 			}
 			catch (Exception ex)
 			{

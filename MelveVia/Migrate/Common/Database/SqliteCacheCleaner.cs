@@ -58,20 +58,17 @@ namespace MelveVia.Migrate.Common.Database
                 // lock that makes the delete fail.
                 SQLiteConnection.ClearAllPools();
 
-                // Capture the file variable for use in lambda
-                var capturedFile = file;
-
                 try
                 {
-                    if (File.Exists(capturedFile))
+                    if (File.Exists(file))
                     {
-                        Logger.Debug("Removing cache file from {FolderType}: {CapturedFile}", folderType, capturedFile);
-                        retryExecuter.Execute(() => File.Delete(capturedFile), "Removing cache file: " + capturedFile);
+                        Logger.Debug("Removing cache file from {FolderType}: {CapturedFile}", folderType, file);
+                        retryExecuter.Execute(() => File.Delete(file), "Removing cache file: " + file);
                     }
                 }
                 catch (Exception e)
                 {
-                    Logger.Warn("Unable to delete cache file from {FolderType}: {CapturedFile}. {ExMessage}", folderType, capturedFile, e.Message);
+                    Logger.Warn("Unable to delete cache file from {FolderType}: {CapturedFile}. {ExMessage}", folderType, file, e.Message);
                 }
             }
 

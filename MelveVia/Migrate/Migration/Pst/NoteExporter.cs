@@ -131,19 +131,17 @@ internal sealed class NoteExporter : ItemExporter<Note>
             BodyHtmlText = note.BodyHtmlText ?? string.Empty,
             BodyPlainText = note.Body ?? string.Empty,
         };
-        var inactiveNote = internalNote;
         if (note.Categories != null)
         {
             // Each category name becomes a ColoredCategory with no colour set.
-            inactiveNote.Categories = note.Categories.Select(delegate(string cat)
+            internalNote.Categories = note.Categories.Select(delegate(string cat)
             {
-                var cat2 = cat;
                 return new ColoredCategory {
-                    Name = cat2
+                    Name = cat
                 };
             }).ToList();
         }
         
-        return inactiveNote;
+        return internalNote;
     }
 }

@@ -872,23 +872,21 @@ public partial class ThreadController : ThreadControllerBase, IThreadController
 
     public override void RestartUser(string userId, string skipId = null, bool enableTrace = false)
     {
-        var user = userId;
-
         // A user whose worker is still tracked is not restarted, which prevents two workers for
         // one user.
-        if (_processList.Keys.Contains(user))
+        if (_processList.Keys.Contains(userId))
         {
-            _logger.Warn("User {User} is in progress. Restart ignored.", user);
+            _logger.Warn("User {User} is in progress. Restart ignored.", userId);
             return;
         }
 
-        var configuration = _configuration.UserConfigurations.FirstOrDefault(x => user.Equals(x.ImportName));
+        var configuration = _configuration.UserConfigurations.FirstOrDefault(x => userId.Equals(x.ImportName));
         if (configuration != null)
         {
             // Previous statistics are dropped before relaunching, so the restart begins with fresh
             // per-user stats.
-            _statisticsManager.Remove(_configuration, user);
-            _logger.Info("User {User} is being restarted.", user);
+            _statisticsManager.Remove(_configuration, userId);
+            _logger.Info("User {User} is being restarted.", userId);
             StartMigration(_gAdmin, _gExportAdmin, _gCalendarResource, configuration, true, skipId, enableTrace);
         }
     }

@@ -67,8 +67,6 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
 
     public void WriteSingleUserFileReportRow(ScanProcessUserContextBase userContext)
     {
-        var localScanProcessUserContext = userContext;
-
         try
         {
             // Rows are appended to one shared temporary file. The lock named after the application
@@ -82,16 +80,16 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
                 // A Failed status is always kept. Any other status is replaced here: rows with
                 // zero items become Warning and the rest become Success, so the badge and row
                 // class match the counts.
-                if (localScanProcessUserContext.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.Failed)
+                if (userContext.ScanStatus != ScanProcessUserContextBase.ScanProcessStatus.Failed)
                 {
-                    localScanProcessUserContext.ScanStatus = localScanProcessUserContext.IsZeroItems ?
+                    userContext.ScanStatus = userContext.IsZeroItems ?
                         ScanProcessUserContextBase.ScanProcessStatus.Warning :
                         ScanProcessUserContextBase.ScanProcessStatus.Success;
                 }
 
                 // The async row writer is waited on synchronously so the whole row is written
                 // before the lock is released and the StreamWriter is disposed.
-                WriteSingleUserFileReportRow(localScanProcessUserContext, sw).Wait();
+                WriteSingleUserFileReportRow(userContext, sw).Wait();
 
                 _logger.Debug("Writing new report entry completed.");
             }, "HtmlReportWriter: " + _configuration.ApplicationName, -1);
@@ -601,16 +599,15 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
 
     private async Task WriteSingleUserFileReportRow(ScanProcessUserContextBase userContext, StreamWriter sw)
     {
-        var reportRowContext = userContext;
-        var valueForMetadata = reportRowContext.ExportName ?? string.Empty;
+        var valueForMetadata = userContext.ExportName ?? string.Empty;
 
-        var isOverLimit = OverLimitChecker.CheckLimits(_scanTargetService, reportRowContext);
+        var isOverLimit = OverLimitChecker.CheckLimits(_scanTargetService, userContext);
 
-        var statusClass = GetStatusClass(reportRowContext.ScanStatus);
-        var statusClassDescription = GetStatusBadge(reportRowContext.ScanStatus, reportRowContext.ScanStatusDescription);
+        var statusClass = GetStatusClass(userContext.ScanStatus);
+        var statusClassDescription = GetStatusBadge(userContext.ScanStatus, userContext.ScanStatusDescription);
 
-        var rootFolder = System.Net.WebUtility.HtmlEncode(reportRowContext.RootFolder ?? String.Empty);
-        var totalFileSize = StringUtil.StrFormatByteSizeCustom(reportRowContext.TotalFileSize, 2);
+        var rootFolder = System.Net.WebUtility.HtmlEncode(userContext.RootFolder ?? String.Empty);
+        var totalFileSize = StringUtil.StrFormatByteSizeCustom(userContext.TotalFileSize, 2);
 
         var reportBuilder = new StringBuilder("<tr");
 
@@ -631,11 +628,11 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
                 WriteReportScanCell(reportBuilder, valueForMetadata, isOverLimit);
 
                 reportBuilder.Append($"<td>{rootFolder}</td>");
-                AppendCount(reportBuilder, reportRowContext.UserFilesCount);
-                AppendCount(reportBuilder, reportRowContext.UserFoldersCount);
+                AppendCount(reportBuilder, userContext.UserFilesCount);
+                AppendCount(reportBuilder, userContext.UserFoldersCount);
                 reportBuilder.Append($"<td class='num'>{System.Net.WebUtility.HtmlEncode(totalFileSize)}</td>");
-                AppendCount(reportBuilder, reportRowContext.TotalSkippedFilesCount);
-                AppendCount(reportBuilder, reportRowContext.TotalPermissionCount);
+                AppendCount(reportBuilder, userContext.TotalSkippedFilesCount);
+                AppendCount(reportBuilder, userContext.TotalPermissionCount);
                 reportBuilder.Append($"<td>{statusClassDescription}</td>");
                 break;
             case MigrationPlatformExport.SharepointOnline:
@@ -643,35 +640,35 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
             case MigrationPlatformExport.SharepointOnlineRoleAssignments:
                 // When the context is not a SharePoint context, the cast yields null and the
                 // SharePoint-only columns fall back to 0, which keeps the column count intact.
-                var siteDocumentsContext = reportRowContext as SharePointScanProcessUserContext;
+                var siteDocumentsContext = userContext as SharePointScanProcessUserContext;
                 // Team sites show the site title; otherwise the export name is shown.
                 var displayNameDocuments = siteDocumentsContext?.IsTeamSite == true ? siteDocumentsContext.SiteTitle : valueForMetadata;
 
                 WriteReportScanCell(reportBuilder, displayNameDocuments, isOverLimit);
 
                 reportBuilder.Append($"<td>{rootFolder}</td>");
-                AppendCount(reportBuilder, reportRowContext.UserFilesCount);
-                AppendCount(reportBuilder, reportRowContext.UserFoldersCount);
+                AppendCount(reportBuilder, userContext.UserFilesCount);
+                AppendCount(reportBuilder, userContext.UserFoldersCount);
                 reportBuilder.Append($"<td class='num'>{System.Net.WebUtility.HtmlEncode(totalFileSize)}</td>");
-                AppendCount(reportBuilder, reportRowContext.TotalSkippedFilesCount);
-                AppendCount(reportBuilder, reportRowContext.TotalPermissionCount);
+                AppendCount(reportBuilder, userContext.TotalSkippedFilesCount);
+                AppendCount(reportBuilder, userContext.TotalPermissionCount);
                 AppendCount(reportBuilder, siteDocumentsContext?.TotalUserLibraries ?? 0);
                 AppendCount(reportBuilder, siteDocumentsContext?.TotalUserCheckedOutFiles ?? 0);
                 AppendCount(reportBuilder, siteDocumentsContext?.TotalSiteCollectionAdministrators ?? 0);
                 reportBuilder.Append($"<td>{statusClassDescription}</td>");
                 break;
             case MigrationPlatformExport.SharepointMetadata:
-                var metadataContext = reportRowContext as SharePointScanProcessUserContext;
+                var metadataContext = userContext as SharePointScanProcessUserContext;
                 var displayName = metadataContext?.IsTeamSite == true ? metadataContext.SiteTitle : valueForMetadata;
 
                 WriteReportScanCell(reportBuilder, displayName, isOverLimit);
 
                 reportBuilder.Append($"<td>{rootFolder}</td>");
-                AppendCount(reportBuilder, reportRowContext.UserFilesCount);
-                AppendCount(reportBuilder, reportRowContext.UserFoldersCount);
+                AppendCount(reportBuilder, userContext.UserFilesCount);
+                AppendCount(reportBuilder, userContext.UserFoldersCount);
                 reportBuilder.Append($"<td class='num'>{System.Net.WebUtility.HtmlEncode(totalFileSize)}</td>");
-                AppendCount(reportBuilder, reportRowContext.TotalSkippedFilesCount);
-                AppendCount(reportBuilder, reportRowContext.TotalPermissionCount);
+                AppendCount(reportBuilder, userContext.TotalSkippedFilesCount);
+                AppendCount(reportBuilder, userContext.TotalPermissionCount);
                 AppendCount(reportBuilder, metadataContext?.TotalUserLibraries ?? 0);
                 AppendCount(reportBuilder, metadataContext?.TotalUserCheckedOutFiles ?? 0);
                 AppendCount(reportBuilder, metadataContext?.TotalUserExternalPermissionCount ?? 0);
@@ -679,16 +676,16 @@ public partial class HtmlFileReportWriter : IHtmlFileReportWriter
                 reportBuilder.Append($"<td>{statusClassDescription}</td>");
                 break;
             case MigrationPlatformExport.GoogleTeamDrives:
-                var activityContext = reportRowContext as GoogleDriveScanProcessUserContext;
+                var activityContext = userContext as GoogleDriveScanProcessUserContext;
 
                 WriteReportScanCell(reportBuilder, valueForMetadata, isOverLimit);
 
                 reportBuilder.Append($"<td>{rootFolder}</td>");
-                AppendCount(reportBuilder, reportRowContext.UserFilesCount);
-                AppendCount(reportBuilder, reportRowContext.UserFoldersCount);
+                AppendCount(reportBuilder, userContext.UserFilesCount);
+                AppendCount(reportBuilder, userContext.UserFoldersCount);
                 reportBuilder.Append($"<td class='num'>{System.Net.WebUtility.HtmlEncode(totalFileSize)}</td>");
-                AppendCount(reportBuilder, reportRowContext.TotalSkippedFilesCount);
-                AppendCount(reportBuilder, reportRowContext.TotalPermissionCount);
+                AppendCount(reportBuilder, userContext.TotalSkippedFilesCount);
+                AppendCount(reportBuilder, userContext.TotalPermissionCount);
                 AppendCount(reportBuilder, activityContext?.SharedExternally ?? 0);
                 AppendCount(reportBuilder, activityContext?.OwnedExternally ?? 0);
                 reportBuilder.Append($"<td>{statusClassDescription}</td>");

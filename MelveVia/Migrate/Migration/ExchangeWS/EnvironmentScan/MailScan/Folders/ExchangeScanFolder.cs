@@ -152,12 +152,10 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.EnvironmentScan.MailScan.Folders
         /// <summary>
         /// Returns a <see cref="ExchangeFolderClass"/> which represents the supplied value.
         /// </summary>
-        /// <param name="v">The value.</param>
+        /// <param name="folderClass">The value.</param>
         /// <returns></returns>
-        private static ExchangeFolderClass ExtractClass(string v)
+        private static ExchangeFolderClass ExtractClass(string folderClass)
         {
-            var folderClass = v;
-
             // All comparisons ignore case, so a value such as "ipf.note" also counts as Email.
             if (Equals(folderClass, "IPF.Note"))
             {
