@@ -110,7 +110,7 @@ internal sealed class ContactExporter : ItemExporter<Contact>
             }
             else
             {
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = StringTable.GetString(2053071569);
             }
 
@@ -121,7 +121,7 @@ internal sealed class ContactExporter : ItemExporter<Contact>
             }
         } catch (Exception ex) {
             userStatistics.ContactExportFailure++;
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = ex.Message;
             itemResult.Save(true);
             Logger.Warn(ex, StringTable.GetString(2053078230) + sourceIdentifier + StringTable.GetString(2053078267));

@@ -126,7 +126,7 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
                 Id = annotatedId,
                 DetailedType = MessageType.Group.ToString(),
                 UserId = statusText,
-                Code = 201,
+                Code = ItemResult.RESULT_SUCCESS_EXISTS,
                 Details = $"Title: {annotatedGroupName}",
                 Reason = "Group already exists"
             };

@@ -205,7 +205,7 @@ internal sealed class ContactsExporter
             }
             else
             {
-                result.Code = 201;
+                result.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 result.Reason = "Contact already exists";
             }
 
@@ -224,7 +224,7 @@ internal sealed class ContactsExporter
                     userResult.ContactExportFailure++;
                 }
 
-                result.Code = 500;
+                result.Code = ItemResult.RESULT_FAILURE;
                 result.Reason = "Unable to save contact";
                 result.Save(true);
                 logger.Warn("Message ID: {id}. Unable to save contact, will be skipped", entryId);
@@ -237,7 +237,7 @@ internal sealed class ContactsExporter
                 userResult.ContactExportFailure++;
             }
 
-            result.Code = 500;
+            result.Code = ItemResult.RESULT_FAILURE;
             result.Reason = ex.Message;
             result.Save(true);
             logger.Warn(ex, "Message ID: {id}. Exception processing contact, will be skipped", entryId);
@@ -294,7 +294,7 @@ internal sealed class ContactsExporter
             }
             else
             {
-                result.Code = 201;
+                result.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 result.Reason = "Group already exists";
             }
 
@@ -306,7 +306,7 @@ internal sealed class ContactsExporter
             else
             {
                 userResult.GroupExportFailure++;
-                result.Code = 500;
+                result.Code = ItemResult.RESULT_FAILURE;
                 result.Reason = "Unable to save group";
                 result.Save(true);
                 logger.Warn("Message ID: {Id}. Unable to save group, will be skipped", groupId);
@@ -315,7 +315,7 @@ internal sealed class ContactsExporter
         catch (Exception ex)
         {
             userResult.GroupExportFailure++;
-            result.Code = 500;
+            result.Code = ItemResult.RESULT_FAILURE;
             result.Reason = ex.Message;
             result.Save(true);
             logger.Warn(ex, "Message ID: {Id}. Exception processing group, will be skipped", groupId);

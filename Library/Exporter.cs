@@ -102,7 +102,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
             }
             else
             {
-                result.Code = 201;
+                result.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 result.Reason = StringTable.GetString(2053071569);
             }
 
@@ -118,7 +118,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
             // Any failure in conversion or saving is recorded as code 500 with the exception
             // message, and the item is counted as a failure.
             userStatistics.AppointmentExportFailure++;
-            result.Code = 500;
+            result.Code = ItemResult.RESULT_FAILURE;
             result.Reason = ex.Message;
             result.Save(true);
 

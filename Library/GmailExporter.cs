@@ -378,7 +378,7 @@ internal sealed class GmailExporter : IDisposable
               {
                 // An already-processed record still counts as success, with code 201. Whether it
                 // adds to EmailExportSuccess depends on ShouldCountMailImport.
-                itemResultExport.Code = 201;
+                itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResultExport.Reason = "Item already exists";
               }
               if (saved)

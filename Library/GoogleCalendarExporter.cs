@@ -233,7 +233,7 @@ internal sealed class GoogleCalendarExporter : IGoogleCalendarExporter
 				else
 				{
 					//appointment skipped as it already exists in the ItemResult file
-					appointmentResult.Code = 201;
+					appointmentResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 					appointmentResult.Reason = "Appointment already exists";
 				}
 				appointmentResult.Save();

@@ -380,7 +380,7 @@ internal sealed class NotesDirectoryExporter : NotesItemExporter
             else
             {
                 // The 201 code and reason only go into ire. ire is saved only when result is true.
-                ire.Code = 201;
+                ire.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 ire.Reason = "Group already exported.";
             }
 
@@ -454,7 +454,7 @@ internal sealed class NotesDirectoryExporter : NotesItemExporter
             }
             else
             {
-                ire.Code = 201;
+                ire.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 ire.Reason = "Contact already exported.";
             }
 
@@ -508,7 +508,7 @@ internal sealed class NotesDirectoryExporter : NotesItemExporter
             }
             else
             {
-                ire.Code = 201;
+                ire.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 ire.Reason = "Contact already exported.";
             }
 

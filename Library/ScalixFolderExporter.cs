@@ -232,7 +232,7 @@ internal sealed class ScalixFolderExporter
 								{
 									// Code 201 marks an item the exporter reports as already
 									// processed; it still counts as a success.
-									itemResult.Code = 201;
+									itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 									itemResult.Reason = StringTable.GetString(1591311106);
 								}
 								if (flag)
@@ -257,7 +257,7 @@ internal sealed class ScalixFolderExporter
 								}
 								else
 								{
-									itemResult.Code = 201;
+									itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 									itemResult.Reason = StringTable.GetString(1591311207);
 								}
 								if (flag)
@@ -282,7 +282,7 @@ internal sealed class ScalixFolderExporter
 						{
 							userStats.GroupExportFailure++;
 						}
-						itemResult.Code = 500;
+						itemResult.Code = ItemResult.RESULT_FAILURE;
 						itemResult.Reason = ex3.Message;
 						itemResult.Save(true);
 						logger.Warn(ex3, StringTable.GetString(1591311194), contactExporter.MessageId);
@@ -396,7 +396,7 @@ internal sealed class ScalixFolderExporter
 						}
 						else
 						{
-							itemResultExport.Code = 201;
+							itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 							itemResultExport.Reason = StringTable.GetString(1591310753);
 						}
 						if (flag)
@@ -433,7 +433,7 @@ internal sealed class ScalixFolderExporter
 						}
 						else
 						{
-							itemResultExport.Code = 201;
+							itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 							itemResultExport.Reason = StringTable.GetString(1591310724);
 						}
 						if (flag)

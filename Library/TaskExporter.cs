@@ -85,7 +85,7 @@ internal sealed partial class TaskExporter : ItemExporter<Task>
             }
             else
             {
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = StringTable.GetString(2053065886);
             }
 
@@ -96,7 +96,7 @@ internal sealed partial class TaskExporter : ItemExporter<Task>
             }
         } catch (Exception message) {
             userStatistics.TaskExportFailure++;
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = message.Message;
             itemResult.Save(true);
             Logger.Warn(message, StringTable.GetString(2053065912), sourceIdentifier);

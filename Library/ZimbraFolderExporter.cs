@@ -296,7 +296,7 @@ internal sealed class ZimbraFolderExporter : ItemExporterBase
             else
             {
                 // already exists
-                output.Code = 201;
+                output.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 output.Reason = "Item already exists for user.";
             }
 

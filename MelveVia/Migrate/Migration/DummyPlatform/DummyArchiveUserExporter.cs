@@ -217,7 +217,7 @@ namespace MelveVia.Migrate.Migration.DummyPlatform
                         }
                         else
                         {
-                            importResult.Code = 201;
+                            importResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                             importResult.Reason = "[DUMMY] Email already has been imported, skipping";
                         }
 

@@ -58,7 +58,7 @@ namespace MelveVia.Migrate.Migration.Notes
             {
                 if (new InternalAppointment(_configuration, _userId) { Id = identifier }.Exists())
                 {
-                    ire.Code = 201;
+                    ire.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                     ire.Reason = "Appointment already exported.";
                     ire.Save(true);
                     return false;

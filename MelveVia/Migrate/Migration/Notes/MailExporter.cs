@@ -62,7 +62,7 @@ namespace MelveVia.Migrate.Migration.Notes
                 {
                     if (exporter.ItemHasBeenProcessed(_userId))
                     {
-                        ire.Code = 201;
+                        ire.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                         ire.Reason = "Email already exported.";
                         ire.Save(true);
                         return false;

@@ -38,7 +38,7 @@ namespace MelveVia.Migrate.Migration.Notes
             {
                 if (new InternalTask(_configuration, _userId) { Id = identifier }.Exists())
                 {
-                    ire.Code = 201;
+                    ire.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                     ire.Reason = "Task already exported.";
                     ire.Save(true);
                     return false;

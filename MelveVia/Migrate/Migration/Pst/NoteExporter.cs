@@ -88,7 +88,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
             }
             else
             {
-                itemResult.Code = 201;
+                itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResult.Reason = StringTable.GetString(2053066152);
             }
 
@@ -99,7 +99,7 @@ internal sealed class NoteExporter : ItemExporter<Note>
             }
         } catch (Exception message) {
             userStatistics.NoteExportFailure++;
-            itemResult.Code = 500;
+            itemResult.Code = ItemResult.RESULT_FAILURE;
             itemResult.Reason = message.Message;
             itemResult.Save(true);
             Logger.Warn(message, StringTable.GetString(2053066194), sourceIdentifier);

@@ -28,7 +28,7 @@ internal sealed class UserResultGrouper
             foreach (var item in items)
             {
                 // Codes 200 and 201 count as success and are skipped; any other code is a failure.
-                if (item.Code != 200 && item.Code != 201)
+                if (item.Code != ItemResult.RESULT_SUCCESS && item.Code != ItemResult.RESULT_SUCCESS_EXISTS)
                 {
                     // Items whose user is not in the dictionary are dropped silently.
                     if (booksResults.ContainsKey(item.UserId))
@@ -39,7 +39,7 @@ internal sealed class UserResultGrouper
             }
             foreach (var item in docsendOrder)
             {
-                if (item.Code != 200 && item.Code != 201)
+                if (item.Code != ItemResult.RESULT_SUCCESS && item.Code != ItemResult.RESULT_SUCCESS_EXISTS)
                 {
                     if (bookResultsImport.ContainsKey(item.UserId))
                     {
