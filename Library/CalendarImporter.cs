@@ -170,7 +170,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                 this.userImportName,
                 string.Format(Resources.MessageTeamSiteCalendarSharingPermissionFailure, userId, calendarFolder.DisplayName),
                 e,
-                500);
+                ItemResult.RESULT_FAILURE);
         }
     }
 
@@ -335,7 +335,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                     this.Configuration,
                     dbAccess,
                     userStats,
-                    new[] { new BatchResult(appointment.Id, 201, "Appointment already imported (multiple recurrence rules)") },
+                    new[] { new BatchResult(appointment.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Appointment already imported (multiple recurrence rules)") },
                     MessageType.Appointment,
                     new IImportMessage[] { new ImportMessageBase(appointment.Id, 0) },
                     this.userImportName,
@@ -390,7 +390,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                 this.Configuration,
                 dbAccess,
                 userStats,
-                new[] { new BatchResult(appointment.Id, 200, "Appointment Imported") },
+                new[] { new BatchResult(appointment.Id, ItemResult.RESULT_SUCCESS, "Appointment Imported") },
                 MessageType.Appointment,
                 new IImportMessage[] { batch[0] },
                 this.userImportName,
@@ -406,7 +406,7 @@ internal sealed partial class CalendarImporter : ImportJobBase
                 dbAccess,
                 userStats,
                 new BatchResult[]
-                    { new BatchResult(appointment.Id, 500, ex.Message) },
+                    { new BatchResult(appointment.Id, ItemResult.RESULT_FAILURE, ex.Message) },
                 MessageType.Appointment,
                 this.userImportName);
         }

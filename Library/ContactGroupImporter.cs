@@ -310,14 +310,14 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
                         continue;
                 }
 
-                br.Code = 200;
+                br.Code = ItemResult.RESULT_SUCCESS;
                 br.Reason = suffix;
             }
             catch (Exception ex)
             {
                 // Any exception, not only API errors, becomes a code 500 with the exception
                 // message as the reason. ProcessResults then decides whether that item is resent.
-                br.Code = 500;
+                br.Code = ItemResult.RESULT_FAILURE;
                 br.Reason = ex.Message;
             }
 

@@ -173,7 +173,7 @@ internal sealed partial class ExchangeItemMigrator
                     {
                         new BatchResult(
                             contact.Id,
-                            201,
+                            ItemResult.RESULT_SUCCESS_EXISTS,
                             StatusMessages.ItemCompletePost)
                     },
                     MessageType.Address,
@@ -199,7 +199,7 @@ internal sealed partial class ExchangeItemMigrator
                     {
                         new BatchResult(
                             contact.Id,
-                            200,
+                            ItemResult.RESULT_SUCCESS,
                             StatusMessages.ItemCompletePost)
                     },
                     MessageType.Address,
@@ -220,7 +220,7 @@ internal sealed partial class ExchangeItemMigrator
                 {
                     new BatchResult(
                         contact.Id,
-                        500,
+                        ItemResult.RESULT_FAILURE,
                         ex.Message)
                 },
                 MessageType.Address,
@@ -295,7 +295,7 @@ internal sealed partial class ExchangeItemMigrator
                     {
                         new BatchResult(
                             group.Id,
-                            201,
+                            ItemResult.RESULT_SUCCESS_EXISTS,
                             StatusMessages.ItemCompletePost)
                     },
                     MessageType.Group,
@@ -327,7 +327,7 @@ internal sealed partial class ExchangeItemMigrator
                     {
                         new BatchResult(
                             group.Id,
-                            200,
+                            ItemResult.RESULT_SUCCESS,
                             StatusMessages.ItemCompletePost)
                     },
                     MessageType.Group,
@@ -348,7 +348,7 @@ internal sealed partial class ExchangeItemMigrator
                 {
                     new BatchResult(
                         group.Id,
-                        500,
+                        ItemResult.RESULT_FAILURE,
                         ex.Message)
                 },
                 MessageType.Group,

@@ -38,7 +38,7 @@ internal sealed partial class GMailUserItemExporter
         catch (Exception ex)
         {
             s_logger.Error(ex, "Failed to export {Description} for {User}", description, _fullEmailAddress);
-            ItemResult.SaveOtherExportResult(configuration, statistics, itemId, userId, description, ex, 500);
+            ItemResult.SaveOtherExportResult(configuration, statistics, itemId, userId, description, ex, ItemResult.RESULT_FAILURE);
         }
     }
 
@@ -59,7 +59,7 @@ internal sealed partial class GMailUserItemExporter
         catch (Exception ex)
         {
             s_logger.Error(ex, "Failed to read {Description} for {User}", description, _fullEmailAddress);
-            ItemResult.SaveOtherExportResult(configuration, statistics, string.Format(idFormat, 0, userId), userId, description, ex, 500);
+            ItemResult.SaveOtherExportResult(configuration, statistics, string.Format(idFormat, 0, userId), userId, description, ex, ItemResult.RESULT_FAILURE);
             return;
         }
 
@@ -78,7 +78,7 @@ internal sealed partial class GMailUserItemExporter
             catch (Exception ex)
             {
                 s_logger.Error(ex, "Failed to export {Description} {Value} for {User}", description, value, _fullEmailAddress);
-                ItemResult.SaveOtherExportResult(configuration, statistics, itemId, userId, $"{description}: {value}", ex, 500);
+                ItemResult.SaveOtherExportResult(configuration, statistics, itemId, userId, $"{description}: {value}", ex, ItemResult.RESULT_FAILURE);
             }
         }
     }
@@ -113,7 +113,7 @@ internal sealed partial class GMailUserItemExporter
         catch (Exception ex)
         {
             s_logger.Error(ex, "Failed to export {Description} for {User}", description, _fullEmailAddress);
-            ItemResult.SaveOtherExportResult(configuration, statistics, itemId, userId, description, ex, 500);
+            ItemResult.SaveOtherExportResult(configuration, statistics, itemId, userId, description, ex, ItemResult.RESULT_FAILURE);
         }
     }
 

@@ -41,16 +41,16 @@ internal sealed partial class GMailUserItemImporter
 
 				value = item.Value;
 				callback(userEmailAddress, item.ExtraInfo, value);
-				ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName + ": " + value, null, 200);
+				ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName + ": " + value, null, ItemResult.RESULT_SUCCESS);
 			}
 			catch (Exception ex) when (AlreadyExists(ex) || NicknameAlreadyExists(ex))
 			{
-				ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName + ": " + value, null, 201);
+				ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName + ": " + value, null, ItemResult.RESULT_SUCCESS_EXISTS);
 			}
 			catch (Exception ex)
 			{
 				oldLogger.Error(ex, "Unable to import {TableName} {Value} for {User}", tableName, value, userEmailAddress);
-				ProcessSingleImportFailure(userStatistics, entry, tableName, value ?? entry.Id, ex.Message, 500);
+				ProcessSingleImportFailure(userStatistics, entry, tableName, value ?? entry.Id, ex.Message, ItemResult.RESULT_FAILURE);
 			}
 		}
 	}
@@ -83,12 +83,12 @@ internal sealed partial class GMailUserItemImporter
 				}
 
 				_gMailSettingsService.UpdateOutOfOffice(userEmailAddress, outOfOffice);
-				ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName, null, 200);
+				ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName, null, ItemResult.RESULT_SUCCESS);
 			}
 			catch (Exception ex)
 			{
 				oldLogger.Error(ex, "Unable to import {TableName} for {User}", tableName, userEmailAddress);
-				ProcessSingleImportFailure(userStatistics, entry, tableName, entry.Id, ex.Message, 500);
+				ProcessSingleImportFailure(userStatistics, entry, tableName, entry.Id, ex.Message, ItemResult.RESULT_FAILURE);
 			}
 		}
 	}

@@ -360,11 +360,11 @@ internal sealed class GmailMailImporter : BackoffRetryBase, IDisposable
 							Logger.Debug("Unable to create group GMail message for ID = '{Id}'. Skipping...", id);
 							if (isChat)
 							{
-								chatResults.Add(new BatchResult(id, 500, "Unable to create group GMail message", null, null));
+								chatResults.Add(new BatchResult(id, ItemResult.RESULT_FAILURE, "Unable to create group GMail message", null, null));
 							}
 							else
 							{
-								mailResults.Add(new BatchResult(id, 500, "Unable to create group GMail message", null, null));
+								mailResults.Add(new BatchResult(id, ItemResult.RESULT_FAILURE, "Unable to create group GMail message", null, null));
 							}
 
 							continue;
@@ -415,7 +415,7 @@ internal sealed class GmailMailImporter : BackoffRetryBase, IDisposable
 				catch (Exception ex)
 				{
 					Logger.Error(ex, "Error while trying to send group GMail message ID = '{Id}'", id);
-					mailResults.Add(new BatchResult(id, 500, "Unable to create group GMail message", string.Empty, null));
+					mailResults.Add(new BatchResult(id, ItemResult.RESULT_FAILURE, "Unable to create group GMail message", string.Empty, null));
 				}
 			}
 
@@ -447,7 +447,7 @@ internal sealed class GmailMailImporter : BackoffRetryBase, IDisposable
 					Logger.Debug("Unable to create GMail message for ID = '{Id}'. Skipping...", id);
 					lock (_lockObjectResults)
 					{
-						mailResultsTmp.Add(new BatchResult(id, 500, "Unable to create GMail message", string.Empty, null));
+						mailResultsTmp.Add(new BatchResult(id, ItemResult.RESULT_FAILURE, "Unable to create GMail message", string.Empty, null));
 					}
 
 					PublishFailedMessageState(null, id, "Unable to create GMail message");

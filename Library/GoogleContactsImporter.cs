@@ -541,7 +541,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
             results = new BatchResult
             {
                 Id = gContact.Guid,
-                Code = 200
+                Code = ItemResult.RESULT_SUCCESS
             };
 
             try
@@ -568,7 +568,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
                 else if (gContact.Operation == 3)
                 {
                     results.Reason = "Identical";
-                    results.Code = 201;
+                    results.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 }
             }
             catch (GDataRequestException gDataException)
@@ -585,7 +585,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
                     {
                         results = new BatchResult
                         {
-                            Code = 500,
+                            Code = ItemResult.RESULT_FAILURE,
                             Reason = gDataException.Message
                         };
                     }
@@ -594,7 +594,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
                 }
                 else
                 {
-                    results.Code = 500;
+                    results.Code = ItemResult.RESULT_FAILURE;
                     results.Reason = gDataException.Message;
                 }
             }
@@ -650,7 +650,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
                     batchResults.Add(new BatchResult
                     {
                         Id = deletedId,
-                        Code = 200,
+                        Code = ItemResult.RESULT_SUCCESS,
                         Reason = "Deleted"
                     });
                 }
@@ -661,7 +661,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
                 batchResults.Add(new BatchResult
                 {
                     Id = identicalId,
-                    Code = 201,
+                    Code = ItemResult.RESULT_SUCCESS_EXISTS,
                     Reason = "Identical"
                 });
             }
@@ -679,9 +679,9 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
             switch (batchResult.Code)
             {
                 // OK
-                case 200:
+                case ItemResult.RESULT_SUCCESS:
                 // Identical
-                case 201:
+                case ItemResult.RESULT_SUCCESS_EXISTS:
                     continue;
                 default:
                     success = false;

@@ -111,7 +111,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
                 {
                     logger.Error(ex,
                         "Unexpected error while trying to import Google Space: {spaceId}", id);
-                    ItemResult.SaveOtherImportResult(Configuration, UserStatistics, id, ImportName, "Failed", ex, 500);
+                    ItemResult.SaveOtherImportResult(Configuration, UserStatistics, id, ImportName, "Failed", ex, ItemResult.RESULT_FAILURE);
                 }
             }
         }
@@ -166,7 +166,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
                 {
                     // A cache miss is recorded against the built record id, so the report still
                     // lists the message as failed.
-                    ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics, GoogleSpacesHelper.BuildRecordId(messageId, ImportName), ImportName, "Failed to load message from cache", null, 500);
+                    ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics, GoogleSpacesHelper.BuildRecordId(messageId, ImportName), ImportName, "Failed to load message from cache", null, ItemResult.RESULT_FAILURE);
                     continue;
                 }
 
@@ -248,7 +248,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
             );
         }
 
-        ItemResult.SaveOtherImportResult(Configuration, UserStatistics, GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName, "Message Attachment Created", null, 200);
+        ItemResult.SaveOtherImportResult(Configuration, UserStatistics, GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName, "Message Attachment Created", null, ItemResult.RESULT_SUCCESS);
         result.SetAttachmentDataRef(attachmentDataRef);
         return result;
     }
@@ -324,7 +324,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
                         "Unable to create space for members {internalSpace.Members}",
                         internalSpace.Members);
 
-                    ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Failed", null, 500);
+                    ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Failed", null, ItemResult.RESULT_FAILURE);
                     return;
                 }
 
@@ -342,12 +342,12 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
 
                 this.SaveSpaceMapping();
 
-                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Created", null, 200);
+                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Created", null, ItemResult.RESULT_SUCCESS);
             }
             else
             {
                 logger.Trace("Direct Message Space with user already exists");
-                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Already Exists", null, 201);
+                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
             }
 
             // This runs for new and existing spaces alike, so an interrupted import resumes here
@@ -526,7 +526,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
                         "Unable to create space for members {internalSpace.Members}",
                         internalSpace.Members);
 
-                    ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Failed", null, 500);
+                    ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Failed", null, ItemResult.RESULT_FAILURE);
                     return;
                 }
 
@@ -542,13 +542,13 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
 
                 this.SaveSpaceMapping();
 
-                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Created", null, 200);
+                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Created", null, ItemResult.RESULT_SUCCESS);
 
             }
             else
             {
                 logger.Trace("Direct Message Space with user {memberEmail} already exists", memberEmail);
-                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Already Exists", null, 201);
+                ItemResult.SaveOtherImportResult(Configuration, UserStatistics, exportedId, ImportName, "Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
             }
 
             this.ProcessPair(SpaceMapping.DestinationId, internalSpace.SourceId);
@@ -622,7 +622,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
     private void finaliseSpaceError(InternalSpace internalSpace, bool alreadyExisted, Exception exception = null)
     {
         var status = alreadyExisted ? "Already Exists" : "Failed";
-        var error = alreadyExisted ? 201 : 500;
+        var error = alreadyExisted ? ItemResult.RESULT_SUCCESS_EXISTS : ItemResult.RESULT_FAILURE;
 
         ItemResult.SaveOtherImportResult(Configuration, UserStatistics, internalSpace.Id, ImportName, status, exception, error);
 

@@ -56,7 +56,7 @@ internal sealed class GroupImporter
                 MessageType.Group, 
                 "Already Migrated",
                 null,
-                201);
+                ItemResult.RESULT_SUCCESS_EXISTS);
             _statistics.GroupImportSuccess++;
             return hadResult;
         }
@@ -81,7 +81,7 @@ internal sealed class GroupImporter
                     [
                         new BatchResult(
                             groupItemId, 
-                            201,
+                            ItemResult.RESULT_SUCCESS_EXISTS,
                             "Already Exists")
                     ],
                     MessageType.Group,
@@ -105,7 +105,7 @@ internal sealed class GroupImporter
                     [
                         new BatchResult(
                             groupItemId, 
-                            200,
+                            ItemResult.RESULT_SUCCESS,
                             "Created")
                     ],
                     MessageType.Group,
@@ -208,20 +208,20 @@ internal sealed class GroupImporter
                         if (existsGroup?.Aliases != null && existsGroup.Aliases.Any(_ => string.Compare(_, alias, StringComparison.CurrentCultureIgnoreCase) == 0))
                         {
                             Logger.Debug("Skipping group alias '{Alias}': already exists", alias);
-                            results.Add(new BatchResult(id, 201, "Already Exists"));
+                            results.Add(new BatchResult(id, ItemResult.RESULT_SUCCESS_EXISTS, "Already Exists"));
                             continue;
                         }
 
                         Logger.Debug("Adding group alias '{Alias}'", alias);
                         _adminService.AddGroupAlias(groupId, alias);
                         Logger.Debug("Alias '{Alias}' successfully has been added", alias);
-                        results.Add(new BatchResult(id, 200, "Created"));
+                        results.Add(new BatchResult(id, ItemResult.RESULT_SUCCESS, "Created"));
                     }
                     catch (Google.GoogleApiException ex)
                     {
                         var e = $"Unable to add alias '{alias}' ({ex.HttpStatusCode}) {ex.Error?.Message}";
                         Logger.Warn(ex, e);
-                        results.Add(new BatchResult(id, 500, "Failed", e));
+                        results.Add(new BatchResult(id, ItemResult.RESULT_FAILURE, "Failed", e));
                     }
                 }
                 if (results.Count > 0)
@@ -281,19 +281,19 @@ internal sealed class GroupImporter
                             member?.MemberType);
                         _adminService.AddGroupMember(group, member);
                         Logger.Debug("Group member '{MemberId}' successfully has been added", memberId);
-                        memberResults.Add(new BatchResult(memberItemId, 200, "Created"));
+                        memberResults.Add(new BatchResult(memberItemId, ItemResult.RESULT_SUCCESS, "Created"));
                     }
                     catch (Google.GoogleApiException e)
                     {
                         var memberState = $"Unable to add group member '{memberId}' ({e.HttpStatusCode})";
                         Logger.Warn(memberState);
-                        memberResults.Add(new BatchResult(memberItemId, 500, "Failed",  memberState));
+                        memberResults.Add(new BatchResult(memberItemId, ItemResult.RESULT_FAILURE, "Failed",  memberState));
                     }
                 }
                 else
                 {
                     Logger.Debug("Skipping group member '{MemberId}' with role '{MemberMemberType}': already exists", memberId, member?.MemberType);
-                    memberResults.Add(new BatchResult(memberItemId, 201, "Already Exists"));
+                    memberResults.Add(new BatchResult(memberItemId, ItemResult.RESULT_SUCCESS_EXISTS, "Already Exists"));
                 }
             }
             

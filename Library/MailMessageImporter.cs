@@ -102,7 +102,7 @@ internal sealed class MailMessageImporter : ImportJobBase
                     ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStats, new BatchResult[] {
                                 new BatchResult(
                                 messages[i]
-                                .Id, 500, description)
+                                .Id, ItemResult.RESULT_FAILURE, description)
                                 }, MessageType.Undefined, new IImportMessage[] {
                                 new ImportMessageBase(messages[i]
                                 .Id, 0) }, _importName, false, false, true);
@@ -294,7 +294,7 @@ internal sealed class MailMessageImporter : ImportJobBase
             {
                 MailMessageUtils.CleanupTempFile(Configuration, message);
                 ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStats, new BatchResult[] {
-                                new BatchResult(messageName, 201,
+                                new BatchResult(messageName, ItemResult.RESULT_SUCCESS_EXISTS,
                                 Error.ErrorMessageMigratedForMessage, description, null, null)
                             }, messageType,
                             new IImportMessage[] {
@@ -400,7 +400,7 @@ internal sealed class MailMessageImporter : ImportJobBase
                 // Success is recorded with status 200 only after any task update has also
                 // succeeded.
                 ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStats, new BatchResult[] {
-                                new BatchResult(message.Id, 200,
+                                new BatchResult(message.Id, ItemResult.RESULT_SUCCESS,
                                 Error.ErrorCreatedMessage, description, null, null)
                             }, messageType,
                             new IImportMessage[] {
@@ -421,7 +421,7 @@ internal sealed class MailMessageImporter : ImportJobBase
             ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStats, new BatchResult[] {
                                         new BatchResult(
                                         messageName,
-                                        500,
+                                        ItemResult.RESULT_FAILURE,
                                         ex.Message)
             }, messageType, _importName);
 
@@ -437,7 +437,7 @@ internal sealed class MailMessageImporter : ImportJobBase
             ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStats, new BatchResult[] {
                         new BatchResult(
                         messageName,
-                        500,
+                        ItemResult.RESULT_FAILURE,
                         ex.Message, description, null ,message.FailedItemRetry)
             }, messageType, _importName);
         }

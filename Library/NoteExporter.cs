@@ -72,7 +72,7 @@ internal sealed class NoteExporter : ImportJobBase
             if (Folders.ContainsNoteItem(note.Id) || Folders.ContainsNoteItem(note.GetMetadataId()))
             {
                 ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStatistics,
-                    new BatchResult[] { new BatchResult(note.Id, 201, StringResolver.GetString(1588483657), string.Format(StringResolver.GetString(1588501567), note.Subject), null, null) },
+                    new BatchResult[] { new BatchResult(note.Id, ItemResult.RESULT_SUCCESS_EXISTS, StringResolver.GetString(1588483657), string.Format(StringResolver.GetString(1588501567), note.Subject), null, null) },
                     MessageType.Note,
                     new IImportMessage[] { new ImportMessageBase(note.Id, 0L) },
                     _userId, false, false, true);
@@ -91,7 +91,7 @@ internal sealed class NoteExporter : ImportJobBase
                 // note is caught by the presence check above.
                 Folders.GetNoteItems()[note.Id] = itemId;
                 ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStatistics,
-                    new BatchResult[] { new BatchResult(note.Id, 200, StringResolver.GetString(1588483593), string.Format(StringResolver.GetString(1588489281), note.Subject), null, null) },
+                    new BatchResult[] { new BatchResult(note.Id, ItemResult.RESULT_SUCCESS, StringResolver.GetString(1588483593), string.Format(StringResolver.GetString(1588489281), note.Subject), null, null) },
                     MessageType.Note,
                     new IImportMessage[] { converter },
                     _userId, false, false, true);
@@ -101,7 +101,7 @@ internal sealed class NoteExporter : ImportJobBase
         {
             // Failures are reported as 500 with the exception message.
             ItemResultsHelper.ProcessResults(Configuration, dbAccess, userStatistics,
-                new BatchResult[] { new BatchResult(note.Id, 500, ex.Message, string.Format(StringResolver.GetString(1588489281), note.Subject), null, null) },
+                new BatchResult[] { new BatchResult(note.Id, ItemResult.RESULT_FAILURE, ex.Message, string.Format(StringResolver.GetString(1588489281), note.Subject), null, null) },
                 MessageType.Note,
                 _userId);
         }

@@ -65,7 +65,7 @@ internal sealed class RepeatingItemImporter : ImportJobBase
             if (Registry.ContainsTaskItem( itask.Id ) || Registry.ContainsTaskItem( itask.GetMetadataId() ))
             {
                 ItemResultsHelper.ProcessResults(Configuration, importDb, userStats,
-                    new[] { new BatchResult(itask.Id, 201, "Task was already migrated.", string.Format(ImportResources.Resources.FrmImportTask, itask.Title), null, null) },
+                    new[] { new BatchResult(itask.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Task was already migrated.", string.Format(ImportResources.Resources.FrmImportTask, itask.Title), null, null) },
                     MessageType.Task,
                     new IImportMessage[] { new ImportMessageBase(itask.Id, 0L) },
                     _primarySmtpAddress, false, false, true);
@@ -103,7 +103,7 @@ internal sealed class RepeatingItemImporter : ImportJobBase
                 // attachments are created, so a later run skips this task.
                 Registry.GetTaskItems()[itask.Id] = itemId;
                 ItemResultsHelper.ProcessResults(Configuration, importDb, userStats,
-                    new[] { new BatchResult(itask.Id, 200, "Task was imported", string.Format(ImportResources.Resources.FrmImportTask, itask.Title), null, null) },
+                    new[] { new BatchResult(itask.Id, ItemResult.RESULT_SUCCESS, "Task was imported", string.Format(ImportResources.Resources.FrmImportTask, itask.Title), null, null) },
                     MessageType.Task,
                     new IImportMessage[] { converter },
                     _primarySmtpAddress, true, false, true);
@@ -114,7 +114,7 @@ internal sealed class RepeatingItemImporter : ImportJobBase
             // Any failure, including one after the item was created, is recorded as result 500
             // with the exception message.
             ItemResultsHelper.ProcessResults(Configuration, importDb, userStats,
-                new[] { new BatchResult(itask.Id, 500, ex.Message, string.Format(ImportResources.Resources.FrmImportTask, itask.Title), null, null) },
+                new[] { new BatchResult(itask.Id, ItemResult.RESULT_FAILURE, ex.Message, string.Format(ImportResources.Resources.FrmImportTask, itask.Title), null, null) },
                 MessageType.Task, _primarySmtpAddress);
         }
     }

@@ -154,7 +154,7 @@ internal abstract partial class SpaceImporterBase
             }
 
             ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics,
-                GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName), ImportName, "Created", null, 200);
+                GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName), ImportName, "Created", null, ItemResult.RESULT_SUCCESS);
             RecordQuotedMessage(internalSpaceMessage, created);
             AddReactions(internalSpaceMessage, messageIdentifier, created);
         }
@@ -173,13 +173,13 @@ internal abstract partial class SpaceImporterBase
         Logger.Warn("Message {MessageIdentifier} was not imported to space {SpaceName}", messageIdentifier, spaceName);
         ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics,
             GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName), ImportName,
-            $"Message was not imported to space {spaceName}", null, 500);
+            $"Message was not imported to space {spaceName}", null, ItemResult.RESULT_FAILURE);
 
         foreach (var attachment in internalSpaceMessage.Attachments ?? Enumerable.Empty<InternalSpaceMessageAttachment>())
         {
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                 GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName,
-                "Message Attachment not imported with its message", null, 500);
+                "Message Attachment not imported with its message", null, ItemResult.RESULT_FAILURE);
         }
     }
 

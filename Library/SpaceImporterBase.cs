@@ -377,7 +377,7 @@ internal abstract partial class SpaceImporterBase
             messageIdentifier, spaceName);
         ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics,
             GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName),
-            ImportName, "Already Exists", null, 201);
+            ImportName, "Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
 
         if (internalSpaceMessage.Attachments == null || !internalSpaceMessage.Attachments.Any())
         {
@@ -510,19 +510,19 @@ internal abstract partial class SpaceImporterBase
             if (existingMessage is { Attachment.Count: 0 })
             {
                 ItemResult.SaveOtherImportResult(Configuration, UserStatistics, GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName),
-                    ImportName, "Message Attachment Failed", null, 500);
+                    ImportName, "Message Attachment Failed", null, ItemResult.RESULT_FAILURE);
                 return;
             }
 
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                 GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName,
-                "Message Attachment Already Exists", null, 201);
+                "Message Attachment Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
             return;
         }
 
         ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
             GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName,
-            "Message Attachment Already Exists", null, 201);
+            "Message Attachment Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
     }
 
     /// <summary>
@@ -564,7 +564,7 @@ internal abstract partial class SpaceImporterBase
                 {
                     ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                             GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                            ImportName, "Message Attachment Created, found in drive mappings", null, 200);
+                            ImportName, "Message Attachment Created, found in drive mappings", null, ItemResult.RESULT_SUCCESS);
 
                     var itemToReturn = new ItemExportState();
                     itemToReturn.SetDocumentRecord(existingDocument);
@@ -577,7 +577,7 @@ internal abstract partial class SpaceImporterBase
             {
                 ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                     GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                    ImportName, "Message Attachment Created, domain wide transfer enabled. Using source id as destination id", null, 200);
+                    ImportName, "Message Attachment Created, domain wide transfer enabled. Using source id as destination id", null, ItemResult.RESULT_SUCCESS);
                 var itemToReturn = new ItemExportState();
                 itemToReturn.SetDocumentRecord(new InternalDocumentRecord() { DestinationId = internalSpaceMessageAttachment.ResourceName });
                 itemToReturn.SetIsComplete(true);
@@ -593,7 +593,7 @@ internal abstract partial class SpaceImporterBase
                 {
                     ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                             GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                            ImportName, Configuration.GMailAdminName + " can not create Shared Drives, attachment will not be migrated", null, 500);
+                            ImportName, Configuration.GMailAdminName + " can not create Shared Drives, attachment will not be migrated", null, ItemResult.RESULT_FAILURE);
                     var document = new ItemExportState();
                     document.SetIsComplete(true);
                     document.SetLastMessage("Missing attachment");
@@ -604,7 +604,7 @@ internal abstract partial class SpaceImporterBase
             {
                 ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                         GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                        ImportName, "Document could not be found via document mappings", null, 500);
+                        ImportName, "Document could not be found via document mappings", null, ItemResult.RESULT_FAILURE);
                 var document = new ItemExportState();
                 document.SetIsComplete(true);
                 document.SetLastMessage("Missing attachment");
@@ -648,7 +648,7 @@ internal abstract partial class SpaceImporterBase
 
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                     GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                    ImportName, failureMessage, null, 500);
+                    ImportName, failureMessage, null, ItemResult.RESULT_FAILURE);
 
             var itemToReturn = new ItemExportState();
             // This branch, unlike the others, marks items as pending.
@@ -692,7 +692,7 @@ internal abstract partial class SpaceImporterBase
 
         ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics,
         GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName),
-        ImportName, "User '" + email + "' could not be found after address replacements.", null, 500);
+        ImportName, "User '" + email + "' could not be found after address replacements.", null, ItemResult.RESULT_FAILURE);
 
         if (internalSpaceMessage.Attachments == null || !internalSpaceMessage.Attachments.Any())
         {
@@ -703,7 +703,7 @@ internal abstract partial class SpaceImporterBase
         {
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName),
-               ImportName, "Message Attachment Failed", null, 500);
+               ImportName, "Message Attachment Failed", null, ItemResult.RESULT_FAILURE);
         }
 
         return null;

@@ -292,7 +292,7 @@ public partial class BoxItemExporter : ItemExporterBase, IDisposable
 			_user.ImportName,
 			$"Item {folderDoc.Title}",
 			ex: null,
-			code: 200);
+			code: ItemResult.RESULT_SUCCESS);
 
 		Logger.Debug("Created synthetic folder {FolderId}", folderId);
 	}

@@ -691,7 +691,7 @@ public partial class ExchangeImportMonitor : MonitorBase, IImportMonitor, IDispo
             };
             // The group export is recorded as a success (200) before the group is created so that
             // the result exists for later lookups.
-            ItemResult.SaveGroupExportResult(_configuration, statistics, groupId, User.ImportName, StringResolver.GetString(1588466239), null, 200, null);
+            ItemResult.SaveGroupExportResult(_configuration, statistics, groupId, User.ImportName, StringResolver.GetString(1588466239), null, ItemResult.RESULT_SUCCESS, null);
             ProcessGroup(group, statistics);
         }
     }

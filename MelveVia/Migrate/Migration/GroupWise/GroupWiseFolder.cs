@@ -452,7 +452,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
 					itemResult,
 					messageId,
 					itemExporter.MessageType,
-					500,
+					ItemResult.RESULT_FAILURE,
 					message,
 					ex);
 				// Pauses one second after every failed item before the next item is processed.

@@ -182,7 +182,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     }
                 }
                 
-                ItemExporterBase.SaveItemError(itemResult, messageId, itemExporter.MessageType, 500, failureReason, ex);
+                ItemExporterBase.SaveItemError(itemResult, messageId, itemExporter.MessageType, ItemResult.RESULT_FAILURE, failureReason, ex);
                 // Pauses one second after every failure, so a run of failures slows the whole
                 // trash pass.
                 System.Threading.Thread.Sleep(1000);

@@ -268,7 +268,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                                            internalAccountDelegate.InboxFolderPermissionLevel );
 
                                             // Only if we have a resolved user do we report success
-                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Delegate: {resolvedAssistant}", null, 200 );
+                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Delegate: {resolvedAssistant}", null, ItemResult.RESULT_SUCCESS );
                                         }
                                     }
                                 }
@@ -282,7 +282,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                 _logger.Warn( ex, "Error exporting individual account delegate: {ExMessage}", ex.Message );
                                 // A failure in one delegate is recorded against that delegate's
                                 // id, and the loop goes on to the next one.
-                                ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, email == null ? "Account Delegate: Unknown address" : $"Account Delegate: {email}", ex, 500 );
+                                ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, email == null ? "Account Delegate: Unknown address" : $"Account Delegate: {email}", ex, ItemResult.RESULT_FAILURE );
                             }
                         }
                     }
@@ -291,7 +291,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                         _logger.Warn( ex, $"Error exporting account delegates: {ex.Message}" );
                         // This is reached only when reading the collection itself fails. It uses a
                         // collection-level id, not a per-delegate id.
-                        ItemResult.SaveOtherExportResult( _configuration, statistics, $"AccountDelegates_{_userId}", _userId, "Account Delegates", ex, 500 );
+                        ItemResult.SaveOtherExportResult( _configuration, statistics, $"AccountDelegates_{_userId}", _userId, "Account Delegates", ex, ItemResult.RESULT_FAILURE );
                     }
                     finally
                     {
@@ -500,14 +500,14 @@ namespace MelveVia.Migrate.Migration.GroupWise
 
                                             // The result text is cut to 64 characters, plus "...",
                                             // to keep the log entry short.
-                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Filter: {( rule1.Length > 64 ? rule1.Substring( 0, 64 ) + "..." : rule1 )}", null, 200 );
+                                            ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, $"Account Filter: {( rule1.Length > 64 ? rule1.Substring( 0, 64 ) + "..." : rule1 )}", null, ItemResult.RESULT_SUCCESS );
                                         }
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     _logger.Warn( ex, "Error exporting account filter: " + ex.Message );
-                                    ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, "Account Filter", ex, 500 );
+                                    ItemResult.SaveOtherExportResult( _configuration, statistics, itemId, _userId, "Account Filter", ex, ItemResult.RESULT_FAILURE );
                                 }
                                 finally
                                 {
@@ -526,7 +526,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                 catch (Exception ex)
                 {
                     _logger.Warn( ex, "Error exporting account filters: {ExMessage}", ex.Message );
-                    ItemResult.SaveOtherExportResult( _configuration, statistics, $"AccountFilters_{_userId}", _userId, "Account Filter", ex, 500 );
+                    ItemResult.SaveOtherExportResult( _configuration, statistics, $"AccountFilters_{_userId}", _userId, "Account Filter", ex, ItemResult.RESULT_FAILURE );
                 }
                 finally
                 {

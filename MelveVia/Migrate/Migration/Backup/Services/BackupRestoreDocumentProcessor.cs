@@ -222,7 +222,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
         {
             lock (_statisticsLock)
             {
-                ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, id, _userId, details, ex, 500, failedItemRetry);
+                ItemResult.SaveDocumentExportResult(_configuration, _userStatistics, id, _userId, details, ex, ItemResult.RESULT_FAILURE, failedItemRetry);
             }
         }
 
@@ -230,7 +230,7 @@ namespace MelveVia.Migrate.Migration.Backup.Services
         {
             lock (_statisticsLock)
             {
-                ItemResult.SaveChatAttachmentExportResult(_configuration, _userStatistics, id, _userId, details, ex, 500, failedItemRetry);
+                ItemResult.SaveChatAttachmentExportResult(_configuration, _userStatistics, id, _userId, details, ex, ItemResult.RESULT_FAILURE, failedItemRetry);
             }
         }
 

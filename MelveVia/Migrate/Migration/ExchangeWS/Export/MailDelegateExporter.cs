@@ -55,12 +55,12 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
                 _ = _internalDelegate.Save();
                 // Results are recorded from the saved settings, so only delegates added in this
                 // run are reported.
-                RecordMailDelegateItemResult(200);
+                RecordMailDelegateItemResult(ItemResult.RESULT_SUCCESS);
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "Failed to save migrated delelegate from: {0}", email);
-                RecordMailDelegateItemResult(500);
+                RecordMailDelegateItemResult(ItemResult.RESULT_FAILURE);
             }
 
         }
@@ -82,7 +82,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Export
                 var recordString = MailDelegateHelper.BuildItemId(delegateType, @delegate);
 
                 // On failure every delegate is recorded with code 500 regardless of history.
-                if (itemResult == 500)
+                if (itemResult == ItemResult.RESULT_FAILURE)
                 {
                     ItemResult.SaveOtherExportResult(_configuration, _statistics, recordString, _userEmail, $"Mail delegate record exported successfully: {delegateType}", null, itemResult, null);
                 }

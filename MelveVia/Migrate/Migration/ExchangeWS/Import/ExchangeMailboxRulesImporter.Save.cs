@@ -20,27 +20,27 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Import
                 var hash = mailRule.GenerateHash();
                 if (this.existedMailRuleHashKeys.Contains(hash))
                 {
-                    result = new BatchResult(mailRule.Id, 201, "Mail rule already exists");
+                    result = new BatchResult(mailRule.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Mail rule already exists");
                 }
                 else
                 {
                     var rule = this.mailRulesBuilder.CreateMailRule(mailRule);
                     if (rule == null)
                     {
-                        result = new BatchResult(mailRule.Id, 500, "Mail rule could not be converted");
+                        result = new BatchResult(mailRule.Id, ItemResult.RESULT_FAILURE, "Mail rule could not be converted");
                     }
                     else
                     {
                         this.service.CreateRule(rule);
                         this.existedMailRuleHashKeys.Add(hash);
-                        result = new BatchResult(mailRule.Id, 200, "Mail rule imported");
+                        result = new BatchResult(mailRule.Id, ItemResult.RESULT_SUCCESS, "Mail rule imported");
                     }
                 }
             }
             catch (Exception ex)
             {
                 Logger.Warn(ex, "Mail rule {0} not imported", mailRule.Id);
-                result = new BatchResult(mailRule.Id, 500, ex.Message);
+                result = new BatchResult(mailRule.Id, ItemResult.RESULT_FAILURE, ex.Message);
             }
 
             ItemResultsHelper.ProcessResults(this.configuration, db, statistics, new[] { result }, MessageType.MailRule, this.userId);

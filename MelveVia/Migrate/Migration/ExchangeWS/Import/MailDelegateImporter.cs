@@ -113,7 +113,7 @@ namespace MelveVia.Migrate.Migration.ExchangeWS.Import
             if (itemResult != ItemResult.RESULT_SUCCESS)
                 return;
             #region history record
-            historyManager.SaveHistoryResult(configuration, userId, id, string.Empty, MessageType.Other, 0L, 200);
+            historyManager.SaveHistoryResult(configuration, userId, id, string.Empty, MessageType.Other, 0L, ItemResult.RESULT_SUCCESS);
             #endregion history record
         }
 

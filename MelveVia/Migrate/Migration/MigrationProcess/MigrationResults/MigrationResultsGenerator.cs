@@ -548,7 +548,7 @@ namespace MelveVia.Migrate.Migration.MigrationProcess.MigrationResults
             {
                 // Without RecordAllResults, rows whose Code is 200, 201 or 501 are left out, and
                 // only the other codes are written.
-                itemResults = dbAccess.GetObjectsDeferred<T>(new List<DbConstraint> { new DbConstraint { Name = "UserId", Value = userId }, new DbConstraint { Name = "Code", Value = 200, Operator = "<>" }, new DbConstraint { Name = "Code", Value = 201, Operator = "<>" }, new DbConstraint { Name = "Code", Value = 501, Operator = "<>" } });
+                itemResults = dbAccess.GetObjectsDeferred<T>(new List<DbConstraint> { new DbConstraint { Name = "UserId", Value = userId }, new DbConstraint { Name = "Code", Value = ItemResult.RESULT_SUCCESS, Operator = "<>" }, new DbConstraint { Name = "Code", Value = ItemResult.RESULT_SUCCESS_EXISTS, Operator = "<>" }, new DbConstraint { Name = "Code", Value = ItemResult.RESULT_WARNING, Operator = "<>" } });
             }
 
             WriteDataSetToFile(itemResults, directoryName, userId);
