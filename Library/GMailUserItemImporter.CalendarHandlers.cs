@@ -38,12 +38,12 @@ internal sealed partial class GMailUserItemImporter : BackoffRetryBase
 	}
 
 	/// <summary>
-	/// The failure is recorded under "tableName: item", and an exception is attached only when a
-	/// destination item id is present.
+	/// The failure is recorded under "tableName: item", and an exception is attached only when an
+	/// error message is present.
 	/// </summary>
-	private void ProcessSingleImportFailure(IUserStatistics userStatistics, TableEntry entry, string tableName, string item, string destinationItemId, int count)
+	private void ProcessSingleImportFailure(IUserStatistics userStatistics, TableEntry entry, string tableName, string item, string errorMessage, int code)
 	{
-		ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName + ": " + item, (destinationItemId != null) ? new GoogleImporterException(destinationItemId) : null, count);
+		ItemResult.SaveOtherImportResult(base.configuration, userStatistics, entry.Id, base.statusText, tableName + ": " + item, (errorMessage != null) ? new GoogleImporterException(errorMessage) : null, code);
 	}
 
 	/// <summary>
