@@ -211,7 +211,7 @@ internal sealed class ScalixFolderExporter
 							{
 								itemResult.DetailedType = MessageType.Group.ToString();
 							}
-							bool flag = true;
+							bool saveResult = true;
 							if (contactExporter.MessageType == MessageType.Contact && user.ProcessContacts && isContact)
 							{
 								if (!contactExporter.ItemHasBeenProcessed(userId))
@@ -225,7 +225,7 @@ internal sealed class ScalixFolderExporter
 									{
 										// A failed conversion saves no result and adds no success
 										// count.
-										flag = false;
+										saveResult = false;
 									}
 								}
 								else
@@ -235,7 +235,7 @@ internal sealed class ScalixFolderExporter
 									itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 									itemResult.Reason = StringTable.GetString(1591311106);
 								}
-								if (flag)
+								if (saveResult)
 								{
 									itemResult.Save(true);
 									userStats.ContactExportSuccess++;
@@ -252,7 +252,7 @@ internal sealed class ScalixFolderExporter
 									}
 									else
 									{
-										flag = false;
+										saveResult = false;
 									}
 								}
 								else
@@ -260,7 +260,7 @@ internal sealed class ScalixFolderExporter
 									itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 									itemResult.Reason = StringTable.GetString(1591311207);
 								}
-								if (flag)
+								if (saveResult)
 								{
 									itemResult.Save(true);
 									userStats.GroupExportSuccess++;
@@ -371,7 +371,7 @@ internal sealed class ScalixFolderExporter
 					{
 						itemResultExport.DetailedType = MessageType.Appointment.ToString();
 					}
-					bool flag = true;
+					bool saveResult = true;
 					if (messageExporter.MessageType == MessageType.Email && user.ProcessMail)
 					{
 						if (!messageExporter.ItemHasBeenProcessed(userId))
@@ -386,12 +386,12 @@ internal sealed class ScalixFolderExporter
 								// result and no success count.
 								if (!messageExporter.Save(true))
 								{
-									flag = false;
+									saveResult = false;
 								}
 							}
 							else
 							{
-								flag = false;
+								saveResult = false;
 							}
 						}
 						else
@@ -399,7 +399,7 @@ internal sealed class ScalixFolderExporter
 							itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 							itemResultExport.Reason = StringTable.GetString(1591310753);
 						}
-						if (flag)
+						if (saveResult)
 						{
 							itemResultExport.Save(true);
 							userStats.EmailExportSuccess++;
@@ -428,7 +428,7 @@ internal sealed class ScalixFolderExporter
 							}
 							else
 							{
-								flag = false;
+								saveResult = false;
 							}
 						}
 						else
@@ -436,7 +436,7 @@ internal sealed class ScalixFolderExporter
 							itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 							itemResultExport.Reason = StringTable.GetString(1591310724);
 						}
-						if (flag)
+						if (saveResult)
 						{
 							itemResultExport.Save(true);
 							userStats.AppointmentExportSuccess++;

@@ -71,10 +71,10 @@ internal sealed class ScalixFolderLister
 	public void RequestFolderList()
 	{
 		// A fresh GUID is appended to each request URL, so every request URL is unique.
-		string text = folderListUrl + StringTable.GetString(1591310808) + Guid.NewGuid();
-		logger.Debug<string, string>(StringTable.GetString(1591310645), text, ScalixUserExporter.BuildApiUsername(exportConfiguration));
+		string requestUrl = folderListUrl + StringTable.GetString(1591310808) + Guid.NewGuid();
+		logger.Debug<string, string>(StringTable.GetString(1591310645), requestUrl, ScalixUserExporter.BuildApiUsername(exportConfiguration));
 		string tempResult = null;
-		tempResult = new WebRequestHelper(exportConfiguration).MakeGetRequest(text, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(exportConfiguration), exportConfiguration.ScalixPassword, true, 0);
+		tempResult = new WebRequestHelper(exportConfiguration).MakeGetRequest(requestUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(exportConfiguration), exportConfiguration.ScalixPassword, true, 0);
 		ParseFolderList(tempResult);
 	}
 
@@ -107,7 +107,7 @@ internal sealed class ScalixFolderLister
 		string mailboxPath = reader.GetAttribute(StringTable.GetString(1591310580));
 		// int.Parse throws on a missing or non-numeric item-count attribute, which fails the whole
 		// folder list parse.
-		int num = int.Parse(itemCount);
+		int parsedItemCount = int.Parse(itemCount);
 		logger.Debug<string>(StringTable.GetString(1591310585), folderUrl);
 		if (!string.IsNullOrEmpty(folderUrl))
 		{
@@ -121,8 +121,8 @@ internal sealed class ScalixFolderLister
 		{
 			folder.SetMailboxPath(mailboxPath);
 		}
-		folder.SetItemCount(num);
-		logger.Debug<int>(StringTable.GetString(1591310531), num);
+		folder.SetItemCount(parsedItemCount);
+		logger.Debug<int>(StringTable.GetString(1591310531), parsedItemCount);
 		if (!string.IsNullOrEmpty(specialFolder))
 		{
 			// A special-folder attribute takes precedence over the container class; unlisted

@@ -99,8 +99,8 @@ internal class ScalixMessageExporter : ItemExporterBase
         {
             if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name.Equals(StringTable.GetString(1591312199)))
             {
-                string text = xmlReader.GetAttribute(StringTable.GetString(1591312202));
-                if (!string.IsNullOrEmpty(text) && text.Equals(id))
+                string itemId = xmlReader.GetAttribute(StringTable.GetString(1591312202));
+                if (!string.IsNullOrEmpty(itemId) && itemId.Equals(id))
                     return xmlReader.GetAttribute(StringTable.GetString(1591308472));
             }
         }

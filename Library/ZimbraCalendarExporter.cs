@@ -73,11 +73,11 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 					ICalParser iCalParser = new ICalParser(this._configuration, this._user, isFirstEvent ? base.AppointmentMessage : new InternalAppointment(this._configuration, this._userId), this._messageId);
 					if (!isFirstEvent)
 					{
-						string text = iCalParser.ParseRecurrenceExceptions(zimbraItem.Content);
-						if (!string.IsNullOrEmpty(text))
+						string exceptionRules = iCalParser.ParseRecurrenceExceptions(zimbraItem.Content);
+						if (!string.IsNullOrEmpty(exceptionRules))
 						{
 							InternalAppointment appointmentMessage = base.AppointmentMessage;
-							appointmentMessage.RecurranceRule = appointmentMessage.RecurranceRule + text;
+							appointmentMessage.RecurranceRule = appointmentMessage.RecurranceRule + exceptionRules;
 						}
 					}
 					else
@@ -153,7 +153,7 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 	/// </summary>
 	public List<ZimbraItem> FetchCalendarItems()
 	{
-		string text = null;
+		string calendarContent = null;
 		bool hasMimePart = false;
 		try
 		{
@@ -179,12 +179,12 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 			try
 			{
 				Chilkat.Mime mimeObject = MimeUtils.GetMimeObject(this.DownloadMimePart(1));
-				text = MimeUtils.GetAppointmentContent(mimeObject);
-				if (string.IsNullOrEmpty(text))
+				calendarContent = MimeUtils.GetAppointmentContent(mimeObject);
+				if (string.IsNullOrEmpty(calendarContent))
 				{
 					throw new ZimbraExporterException(ResourceStrings.aqt(844192099));
 				}
-				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, text);
+				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, calendarContent);
 				// Attachments come only from the MIME path, so the text fallback leaves
 				// _itemAttachments unset and SetOwner adds none.
 				this._itemAttachments = MimeUtils.GetAttachments(mimeObject);
@@ -194,12 +194,12 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192463), this._messageId, ex2.Message);
 			}
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(calendarContent))
 		{
 			try
 			{
-				text = this.DownloadText(null);
-				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, text);
+				calendarContent = this.DownloadText(null);
+				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, calendarContent);
 			}
 			catch (Exception ex3)
 			{
@@ -207,11 +207,11 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				throw;
 			}
 		}
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(calendarContent))
 		{
 			throw new ZimbraExporterException(ResourceStrings.aqt(844192375));
 		}
-		return this.ParseZimbraRepeatingAppointments(text);
+		return this.ParseZimbraRepeatingAppointments(calendarContent);
 	}
 
 	/// <summary>
@@ -222,18 +222,18 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 	{
 		ICalParser iCalParser = new ICalParser();
 		List<ZimbraItem> zimbraItems = new List<ZimbraItem>();
-		List<ICalEvent> list = iCalParser.ParseICalEvents(content);
-		string text = string.Empty;
-		int num = 1;
-		foreach (ICalEvent icalEvent in list)
+		List<ICalEvent> icalEvents = iCalParser.ParseICalEvents(content);
+		string idSuffix = string.Empty;
+		int nextEventNumber = 1;
+		foreach (ICalEvent icalEvent in icalEvents)
 		{
-			string text2 = ResourceStrings.aqt(844192671);
-			int num2 = num++;
-			text = text2 + num2.ToString();
+			string suffixPrefix = ResourceStrings.aqt(844192671);
+			int eventNumber = nextEventNumber++;
+			idSuffix = suffixPrefix + eventNumber.ToString();
 			zimbraItems.Add(new ZimbraItem
 			{
 				Date = this.Item.Date,
-				Id = this.Item.Id + text,
+				Id = this.Item.Id + idSuffix,
 				IsRead = this.Item.IsRead,
 				MessageType = this.Item.MessageType,
 				Subject = this.Item.Subject,

@@ -104,19 +104,19 @@ internal sealed class ZimbraFolderLoader
 	{
 		if (key.Name.LocalName.Equals(ResourceStrings.aqt(844188966)) || key.Name.LocalName.Equals(ResourceStrings.aqt(844189013)))
 		{
-			string text = key.GetStringAttribute(ResourceStrings.aqt(844187600));
-			string stringAttribute = key.GetStringAttribute(ResourceStrings.aqt(844189022));
+			string folderName = key.GetStringAttribute(ResourceStrings.aqt(844187600));
+			string view = key.GetStringAttribute(ResourceStrings.aqt(844189022));
 			// The plain path is used for classifying and naming, while the escaped form below is
 			// used only for the URL.
-			string path = (string.IsNullOrEmpty(parentPath) ? string.Empty : (parentPath + ResourceStrings.aqt(844188995))) + text;
-			BasicFolderType basicFolderType = this.GetBasicFolderType(path, stringAttribute, parentBasicFolderType);
+			string path = (string.IsNullOrEmpty(parentPath) ? string.Empty : (parentPath + ResourceStrings.aqt(844188995))) + folderName;
+			BasicFolderType basicFolderType = this.GetBasicFolderType(path, view, parentBasicFolderType);
 			if (basicFolderType.Equals(BasicFolderType.Unknown))
 			{
 				if (key.HasElements)
 				{
-					foreach (XElement key2 in key.Elements())
+					foreach (XElement subFolderKey in key.Elements())
 					{
-						this.LoadSubFolders(key2, string.Empty, parentBasicFolderType);
+						this.LoadSubFolders(subFolderKey, string.Empty, parentBasicFolderType);
 					}
 				}
 			}
@@ -127,15 +127,15 @@ internal sealed class ZimbraFolderLoader
 					// Each segment of the unescaped path passed down by the recursion is escaped here,
 					// as is the last segment.
 					string separator = ResourceStrings.aqt(844188995);
-					string text2 = (string.IsNullOrEmpty(parentPath) ? string.Empty : (string.Join(separator, parentPath.Split(new string[] { separator }, StringSplitOptions.None).Select((string s) => Uri.EscapeDataString(s))) + separator)) + Uri.EscapeDataString(text);
+					string encodedPath = (string.IsNullOrEmpty(parentPath) ? string.Empty : (string.Join(separator, parentPath.Split(new string[] { separator }, StringSplitOptions.None).Select((string s) => Uri.EscapeDataString(s))) + separator)) + Uri.EscapeDataString(folderName);
 					ZimbraFolder item = new ZimbraFolder(this._configuration)
 					{
 						BasePath = this._url,
 						Path = path,
-						EncodedPath = text2,
+						EncodedPath = encodedPath,
 						Name = this.BuildFolderName(path),
 						FolderType = basicFolderType,
-						Url = this._url + text2,
+						Url = this._url + encodedPath,
 						FolderId = key.GetStringAttribute(ResourceStrings.aqt(844187463)),
 						Owner = key.GetStringAttribute(ResourceStrings.aqt(844189003)),
 						UuId = key.GetStringAttribute(ResourceStrings.aqt(844189055)),

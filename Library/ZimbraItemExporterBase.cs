@@ -33,22 +33,22 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 	/// </summary>
 	protected byte[] DownloadBytes(string portBeingExported)
 	{
-		byte[] array = null;
+		byte[] bytes = null;
 		byte[] result;
 		try
 		{
-			string text = this.Folder.BasePath + ResourceStrings.aqt(844185650) + this.Item.Id;
+			string itemUrl = this.Folder.BasePath + ResourceStrings.aqt(844185650) + this.Item.Id;
 			if (!string.IsNullOrEmpty(portBeingExported))
 			{
-				text = text + ResourceStrings.aqt(844185639) + portBeingExported;
+				itemUrl = itemUrl + ResourceStrings.aqt(844185639) + portBeingExported;
 			}
-			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185643), this._messageId, text);
-			array = this.Client.GetBytes(text);
-			if (array == null)
+			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185643), this._messageId, itemUrl);
+			bytes = this.Client.GetBytes(itemUrl);
+			if (bytes == null)
 			{
-				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186011), text));
+				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186011), itemUrl));
 			}
-			result = array;
+			result = bytes;
 		}
 		catch (Exception ex)
 		{
@@ -65,31 +65,31 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 	/// </summary>
 	protected string DownloadText(string portBeingExported)
 	{
-		string text = null;
+		string content = null;
 		string result;
 		try
 		{
-			string text2 = this.Folder.BasePath + ResourceStrings.aqt(844185650) + this.Item.Id;
+			string itemUrl = this.Folder.BasePath + ResourceStrings.aqt(844185650) + this.Item.Id;
 			if (!string.IsNullOrEmpty(portBeingExported))
 			{
-				text2 = text2 + ResourceStrings.aqt(844185639) + portBeingExported;
+				itemUrl = itemUrl + ResourceStrings.aqt(844185639) + portBeingExported;
 			}
-			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185643), this._messageId, text2);
-			text = this.Client.GetText(text2);
+			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185643), this._messageId, itemUrl);
+			content = this.Client.GetText(itemUrl);
 			// Invalid XML characters are stripped only for one specific part name, and only after
 			// download, so other parts come back unchanged.
 			if (ResourceStrings.aqt(844192757).Equals(portBeingExported))
 			{
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(content))
 				{
-					text = StringUtil.RemoveInvalidXmlChars(text);
+					content = StringUtil.RemoveInvalidXmlChars(content);
 				}
 			}
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(content))
 			{
-				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186011), text2));
+				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186011), itemUrl));
 			}
-			result = text;
+			result = content;
 		}
 		catch (Exception ex)
 		{
@@ -106,18 +106,18 @@ internal class ZimbraItemExporterBase : ItemExporterBase
 	/// </summary>
 	protected byte[] DownloadMimePart(int portBeingExported)
 	{
-		byte[] array = null;
+		byte[] bytes = null;
 		byte[] result;
 		try
 		{
 			string path = string.Format(ResourceStrings.aqt(844185857), ZimbraRestClient.BuildServiceUrl(this._configuration, this._configuration.ZimbraServerAddress), this.Item.Id, portBeingExported);
 			ZimbraItemExporterBase.Logger.Debug(ResourceStrings.aqt(844185936), this._messageId, path);
-			array = this.Client.GetBytes(path);
-			if (array == null)
+			bytes = this.Client.GetBytes(path);
+			if (bytes == null)
 			{
 				throw new ZimbraExporterException(string.Format(ResourceStrings.aqt(844186240), path));
 			}
-			result = array;
+			result = bytes;
 		}
 		catch (Exception ex)
 		{

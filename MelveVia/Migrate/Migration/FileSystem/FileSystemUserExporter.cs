@@ -423,22 +423,22 @@ namespace MelveVia.Migrate.Migration.FileSystem
                 return internalInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             }
 
-            byte[] def = new byte[to - from];
+            byte[] buffer = new byte[to - from];
 
             using (var ff = internalInfo.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 ff.Seek(from, SeekOrigin.Begin);
-                int b = ff.Read(def, 0, def.Length);
+                int bytesRead = ff.Read(buffer, 0, buffer.Length);
 
                 // At end of file a short read is trimmed; for example with FileSize 15, from=10
                 // and to=20 returns 5 bytes, not 10 with zero padding.
-                if (from+b == document.FileSize)
+                if (from+bytesRead == document.FileSize)
                 {
-                    var ab = new byte[b];
-                    Array.Copy(def, 0, ab, 0, b);
-                    return new MemoryStream(ab);
+                    var readBytes = new byte[bytesRead];
+                    Array.Copy(buffer, 0, readBytes, 0, bytesRead);
+                    return new MemoryStream(readBytes);
                 }
-                return new MemoryStream(def);
+                return new MemoryStream(buffer);
             }
         }
 

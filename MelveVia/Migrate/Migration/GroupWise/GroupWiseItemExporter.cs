@@ -1896,36 +1896,36 @@ namespace MelveVia.Migrate.Migration.GroupWise
 
         public static void PrintFields(Fields fields)
         {
-            bool b1 = true;
+            bool allFieldsTraced = true;
             try
             {
                 IEnumerator enumerator = fields.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    Field2 fd = null;
+                    Field2 field = null;
                     try
                     {
-                        fd = (Field2)(enumerator.Current);
+                        field = (Field2)(enumerator.Current);
 
                         // Use the Field name if available
-                        if (!string.IsNullOrEmpty(fd.Name))
+                        if (!string.IsNullOrEmpty(field.Name))
                         {
-                            _logger.Trace("Field name: {FieldName}, Field value: {FieldValue}", fd.Name, fd.Value);
+                            _logger.Trace("Field name: {FieldName}, Field value: {FieldValue}", field.Name, field.Value);
                         }
                         else
                         {
                             bool hasValue = false;
-                            FieldDefinition2 d1 = null;
+                            FieldDefinition2 fieldDefinition = null;
                             try
                             {
-                                if (fd.FieldDefinition != null)
+                                if (field.FieldDefinition != null)
                                 {
-                                    d1 = (FieldDefinition2)(fd.FieldDefinition);
+                                    fieldDefinition = (FieldDefinition2)(field.FieldDefinition);
 
-                                    if (d1 != null)
+                                    if (fieldDefinition != null)
                                     {
                                         hasValue = true;
-                                        _logger.Trace("Field Definition - Field name: {FieldDefName}, Field value: {FieldValue}", d1.Name, fd.Value);
+                                        _logger.Trace("Field Definition - Field name: {FieldDefName}, Field value: {FieldValue}", fieldDefinition.Name, field.Value);
                                     }
                                 }
                             }
@@ -1934,22 +1934,22 @@ namespace MelveVia.Migrate.Migration.GroupWise
                             }
                             finally
                             {
-                                ComObjectReleaseUtil.Release(ref d1);
+                                ComObjectReleaseUtil.Release(ref fieldDefinition);
                             }
 
                             if (!hasValue)
                             {
-                                _logger.Trace("Missing Name - Field name: {FieldName}, Field value: {FieldValue}", fd.Name, fd.Value);
+                                _logger.Trace("Missing Name - Field name: {FieldName}, Field value: {FieldValue}", field.Name, field.Value);
                             }
                         }
                     }
                     catch (Exception)
                     {
-                        b1 = false;
+                        allFieldsTraced = false;
                     }
                     finally
                     {
-                        ComObjectReleaseUtil.Release(ref fd);
+                        ComObjectReleaseUtil.Release(ref field);
                     }
                 }
             }
@@ -1958,7 +1958,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                 _logger.Warn(ex, "Unable to trace all Fields");
             }
 
-            if (!b1)
+            if (!allFieldsTraced)
             {
                 _logger.Warn("Unable to trace all Fields");
             }
