@@ -30,7 +30,6 @@ namespace MelveVia.Migrate.Common
         EncryptedFile = 1,
         SystemFile = 2,
 
-        // Values that callers name and that had no member of their own.
         Memory = 3,
 
         // Other spellings that callers use for the values above. The default, Auto_Detect, is the
