@@ -208,7 +208,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
         // with the destination address.
         var convertedMember = AsGoogleId(attachmentDestinationEmail, this._destinationHangoutUserEmail);
         
-        if (convertedMember.GetFlag())
+        if (convertedMember.GetMatchesAuthEmail())
         {
             // Inline content attachments can't be re-uploaded, so they throw and the caller
             // handles the failure.
@@ -224,7 +224,7 @@ internal sealed partial class GoogleDirectMessagesChatImporter : SpaceImporterBa
         }
         else
         {
-            if (!this.ServicesByEmail.TryGetValue(convertedMember.GetSecondValue(), out var fileImporterService))
+            if (!this.ServicesByEmail.TryGetValue(convertedMember.GetOriginalMember(), out var fileImporterService))
             {
                 // These Drive fallbacks return before the "Message Attachment Created" record is
                 // saved, so they are never counted as chat attachments.

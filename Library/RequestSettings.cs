@@ -1,47 +1,47 @@
 internal sealed class RequestSettings
 {
-    private string _firstValue = null!;
-    private string _secondValue = null!;
-    private bool _flag;
+    private string _mappedMember = null!;
+    private string _originalMember = null!;
+    private bool _matchesAuthEmail;
 
     /// <summary>
-    /// The arguments come in reverse field order. The last argument becomes the first value, and
-    /// the first argument becomes the flag.
+    /// The arguments come in reverse field order. The last argument becomes the mapped member, and
+    /// the first argument becomes the match flag.
     /// </summary>
-    internal RequestSettings(bool flag, string secondValue, string firstValue)
+    internal RequestSettings(bool matchesAuthEmail, string originalMember, string mappedMember)
     {
-        SetFirstValue(firstValue);
-        SetSecondValue(secondValue);
-        SetFlag(flag);
+        SetMappedMember(mappedMember);
+        SetOriginalMember(originalMember);
+        SetMatchesAuthEmail(matchesAuthEmail);
     }
 
-    internal string GetFirstValue()
+    internal string GetMappedMember()
     {
-        return _firstValue;
+        return _mappedMember;
     }
 
-    internal void SetFirstValue(string value)
+    internal void SetMappedMember(string value)
     {
-        _firstValue = value;
+        _mappedMember = value;
     }
 
-    internal string GetSecondValue()
+    internal string GetOriginalMember()
     {
-        return _secondValue;
+        return _originalMember;
     }
 
-    internal void SetSecondValue(string value)
+    internal void SetOriginalMember(string value)
     {
-        _secondValue = value;
+        _originalMember = value;
     }
 
-    internal bool GetFlag()
+    internal bool GetMatchesAuthEmail()
     {
-        return _flag;
+        return _matchesAuthEmail;
     }
 
-    internal void SetFlag(bool value)
+    internal void SetMatchesAuthEmail(bool value)
     {
-        _flag = value;
+        _matchesAuthEmail = value;
     }
 }
