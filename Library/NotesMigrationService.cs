@@ -210,11 +210,11 @@ internal sealed class NotesMigrationService
         return result;
     }
 
-    private static ExportSettings CreateExportSettings(string path, bool flag)
+    private static ExportSettings CreateExportSettings(string path, bool isMailDatabase)
     {
         var settings = new ExportSettings();
         settings.SetLabel(path);
-        settings.SetFlag(flag);
+        settings.SetIsMailDatabase(isMailDatabase);
         return settings;
     }
 

@@ -7,7 +7,7 @@ namespace MelveVia.Migrate.Migration.Notes
     public class ExportSettings
     {
         private string _label;
-        private bool _flag;
+        private bool _isMailDatabase;
 
         public string GetLabel()
         {
@@ -19,9 +19,9 @@ namespace MelveVia.Migrate.Migration.Notes
             _label = label;
         }
 
-        public void SetFlag(bool flag)
+        public void SetIsMailDatabase(bool isMailDatabase)
         {
-            _flag = flag;
+            _isMailDatabase = isMailDatabase;
         }
     }
 }

@@ -77,7 +77,7 @@ namespace MelveVia.Migrate.Migration.Notes
         {
             ExportSettings settings = new ExportSettings();
             settings.SetLabel(path);
-            settings.SetFlag(true);
+            settings.SetIsMailDatabase(true);
             return new NotesMigrationService(_configuration).OpenDatabase(Session, settings, mode, _user.ExportName);
         }
 
