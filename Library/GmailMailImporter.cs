@@ -131,10 +131,10 @@ internal sealed class GmailMailImporter : BackoffRetryBase, IDisposable
 
 			gmailOnError(new GoogleImporterException(exceptionMessage, ae));
 		}
-		catch (Exception ex1)
+		catch (Exception ex)
 		{
-			Logger.Error(ex1, "Unexpected exception processing import. Message is: {ExMessage}", ex1.Message);
-			gmailOnError(new GoogleImporterException($"Unexpected exception processing import. Message is: {ex1.Message}", ex1));
+			Logger.Error(ex, "Unexpected exception processing import. Message is: {ExMessage}", ex.Message);
+			gmailOnError(new GoogleImporterException($"Unexpected exception processing import. Message is: {ex.Message}", ex));
 		}
 	}
 

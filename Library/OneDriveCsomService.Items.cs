@@ -170,7 +170,7 @@ internal sealed partial class OneDriveCsomService : ThrottlingRetryHandler, IOne
                     logger.Error(ex, "Error occured while applying a Sharing Link on type {0}", linkType);
                 }
             }
-            catch (Exception ex1) { logger.Error(ex1, "Error occured while applying a Sharing Link."); }
+            catch (Exception ex) { logger.Error(ex, "Error occured while applying a Sharing Link."); }
         }
     }
 

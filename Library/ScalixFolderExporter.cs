@@ -167,9 +167,9 @@ internal sealed class ScalixFolderExporter
 				{
 					contactExporter.InitializeMessageType();
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					logger.Error<string>(StringTable.GetString(1591311478), ex2.Message);
+					logger.Error<string>(StringTable.GetString(1591311478), ex.Message);
 					continue;
 				}
 				if (contactExporter.MessageType == MessageType.Unknown)
@@ -272,7 +272,7 @@ internal sealed class ScalixFolderExporter
 					{
 						throw;
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 						if (contactExporter.MessageType == MessageType.Contact)
 						{
@@ -283,9 +283,9 @@ internal sealed class ScalixFolderExporter
 							userStats.GroupExportFailure++;
 						}
 						itemResult.Code = ItemResult.RESULT_FAILURE;
-						itemResult.Reason = ex3.Message;
+						itemResult.Reason = ex.Message;
 						itemResult.Save(true);
-						logger.Warn(ex3, StringTable.GetString(1591311194), contactExporter.MessageId);
+						logger.Warn(ex, StringTable.GetString(1591311194), contactExporter.MessageId);
 					}
 				}
 			}
@@ -330,9 +330,9 @@ internal sealed class ScalixFolderExporter
 				{
 					messageExporter.InitializeMessage();
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					logger.Error<string>(StringTable.GetString(1591311478), ex2.Message);
+					logger.Error<string>(StringTable.GetString(1591311478), ex.Message);
 					continue;
 				}
 				if (messageExporter.MessageType == MessageType.Unknown)
@@ -448,7 +448,7 @@ internal sealed class ScalixFolderExporter
 				{
 					throw;
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
 					if (messageExporter.MessageType == MessageType.Email)
 					{
@@ -459,7 +459,7 @@ internal sealed class ScalixFolderExporter
 						userStats.AppointmentExportFailure++;
 					}
 					// Unknown types are never counted here because they continue before this try.
-					ItemExporterBase.SaveItemError(itemResultExport, messageId, messageExporter.MessageType, ex3);
+					ItemExporterBase.SaveItemError(itemResultExport, messageId, messageExporter.MessageType, ex);
 				}
 			}
 		}

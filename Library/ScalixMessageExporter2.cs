@@ -118,9 +118,9 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 			base.AppointmentMessage.IsOwner = (string.IsNullOrEmpty(base.AppointmentMessage.FromAddress) || base.AppointmentMessage.FromAddress.Equals(_user.ExportName, StringComparison.OrdinalIgnoreCase));
 			return true;
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			logger.Warn<string, string>(StringTable.GetString(1591296500), _messageId, ex2.Message);
+			logger.Warn<string, string>(StringTable.GetString(1591296500), _messageId, ex.Message);
 			throw;
 		}
 	}

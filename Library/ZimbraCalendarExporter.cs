@@ -189,9 +189,9 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				// _itemAttachments unset and SetOwner adds none.
 				this._itemAttachments = MimeUtils.GetAttachments(mimeObject);
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192463), this._messageId, ex2.Message);
+				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192463), this._messageId, ex.Message);
 			}
 		}
 		if (string.IsNullOrEmpty(calendarContent))
@@ -201,9 +201,9 @@ internal sealed class ZimbraCalendarExporter : ZimbraItemExporterBase, IMigratio
 				calendarContent = this.DownloadText(null);
 				ZimbraCalendarExporter.Logger.Trace(ResourceStrings.aqt(844192445), Environment.NewLine, calendarContent);
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192146), this._messageId, ex3.Message);
+				ZimbraCalendarExporter.Logger.Warn(ResourceStrings.aqt(844192146), this._messageId, ex.Message);
 				throw;
 			}
 		}

@@ -288,13 +288,13 @@ namespace MelveVia.Migrate.Migration.GroupWise
 							qmsg = (QuickMessage2)quickMessages.Item(i);
 							msg = (Message2)qmsg.Message;
 						}
-						catch (Exception ex63)
+						catch (Exception ex)
 						{
 							_logger.Warn("Unable to get message at position {I}, message is: {MexMessage}",
-								i, ex63.Message);
+								i, ex.Message);
 							ItemResult.SaveMessageError(_configuration, statistics, _userId,
 								string.Format("Unable to get message at position {0}. Is the POA connection still active?",
-								i), ex63, null);
+								i), ex, null);
 							ComObjectReleaseUtil.Release(ref qmsg);
 							ComObjectReleaseUtil.Release(ref msg);
 							continue;
@@ -354,13 +354,13 @@ namespace MelveVia.Migrate.Migration.GroupWise
 						{
 							msg = (Message2)messageList.Item(i);
 						}
-						catch (Exception ex63)
+						catch (Exception ex)
 						{
 							_logger.Warn("Unable to get message at position {I}, message is: {MexMessage}",
-								i, ex63.Message);
+								i, ex.Message);
 							ItemResult.SaveMessageError(_configuration, statistics, _userId,
 								string.Format("Unable to get message at position {0}. Is the POA connection still active?",
-								i), ex63, null);
+								i), ex, null);
 							ComObjectReleaseUtil.Release(ref msg);
 							continue;
 						}
@@ -734,21 +734,21 @@ namespace MelveVia.Migrate.Migration.GroupWise
 						}
 						return;
 					}
-					catch (OutOfMemoryException ex61)
+					catch (OutOfMemoryException ex)
 					{
-						_logger.Error(ex61, "ProcessMessage error");
+						_logger.Error(ex, "ProcessMessage error");
 						// Disposes the built email first to release its memory before the error is
 						// recorded.
 						if (itemExporter != null && itemExporter.EmailMessage != null)
 						{
 							itemExporter.EmailMessage.Dispose();
 						}
-						ProcessError(itemExporter, itemResult, ex61);
+						ProcessError(itemExporter, itemResult, ex);
 						return;
 					}
-					catch (Exception ex62)
+					catch (Exception ex)
 					{
-						ProcessError(itemExporter, itemResult, ex62);
+						ProcessError(itemExporter, itemResult, ex);
 						return;
 					}
 				}

@@ -482,9 +482,9 @@ namespace MelveVia.Migrate.Migration.GroupWise
                         Appointment7 appt7 = (Appointment7)_appointment;
                         internalAppointment.AllDay = appt7.AllDay;
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        _logger.Warn("Unable to set appointment all day flag. Do you have the correct GroupWise version set?. Message is: {AexMessage}", ex2.Message);
+                        _logger.Warn("Unable to set appointment all day flag. Do you have the correct GroupWise version set?. Message is: {AexMessage}", ex.Message);
                     }
                 }
 
