@@ -215,7 +215,7 @@ internal sealed class GmailExporter : IDisposable
     // Any mode other than Email is treated as chat.
     MessageType messageType = mode == MailProcessingMode.Email ? MessageType.Mail : MessageType.Chat;
     GmailExporter.Logger.Debug<string>("Processing individual message of type: {MessageTypeToString}", messageType.ToString());
-    string[] array = new List<string>()
+    string[] headersToRetrieve = new List<string>()
     {
             "Message-ID",
             "Date",
@@ -226,7 +226,7 @@ internal sealed class GmailExporter : IDisposable
             "Bcc"
     }.ToArray();
     Message message;
-    if (!GetMinimalMessage(messageId, mode, array, out Dictionary<string, List<string>> headers, out message))
+    if (!GetMinimalMessage(messageId, mode, headersToRetrieve, out Dictionary<string, List<string>> headers, out message))
       return;
     string depositID = MailMessageUtils.GetHeaderValue(headers, "Message-ID");
     if (string.IsNullOrEmpty(depositID))

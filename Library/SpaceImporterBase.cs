@@ -618,12 +618,12 @@ internal abstract partial class SpaceImporterBase
             // in the cursor, and no link text is added to the message.
             if (preparationResult?.GetAttachmentDataRef() != null)
             {
-                var result2 = new ItemExportState();
-                var result = new UploadState();
-                result.SetAttachmentDataRef(preparationResult.GetAttachmentDataRef());
-                result2.SetCursor(result);
-                result2.SetIsComplete(true);
-                return result2;
+                var exportState = new ItemExportState();
+                var uploadState = new UploadState();
+                uploadState.SetAttachmentDataRef(preparationResult.GetAttachmentDataRef());
+                exportState.SetCursor(uploadState);
+                exportState.SetIsComplete(true);
+                return exportState;
             }
 
             // A document uploaded to Drive is returned as a link, which the caller appends to the

@@ -67,11 +67,11 @@ internal sealed class ZimbraMailExporter : ZimbraItemExporterBase, IMigrationSte
 		ZimbraMailExporter.Logger.Debug(ResourceStrings.aqt(844191809), this._messageId);
 		// The download sits outside the try, so its failure is logged only by DownloadBytes and
 		// not logged a second time here.
-		byte[] array = this.DownloadBytes(null);
+		byte[] mimeBytes = this.DownloadBytes(null);
 		bool result;
 		try
 		{
-			base.EmailMessage.SetFromMimeBytes(array);
+			base.EmailMessage.SetFromMimeBytes(mimeBytes);
 			// When attachments are not migrated they are dropped, and the label is added first so
 			// the change stays visible on the message.
 			if (!this._configuration.MigrateAttachments)
