@@ -289,8 +289,7 @@ internal sealed class GoogleAppointment : IGDataEntryHolder
         aptCreator.GetGoogleEvent().Attendees = new List<EventAttendee>();
 
         #region Support deprovisioning backups
-        bool isDeprovisioningRestoreBackup = configuration.IsDeprovisioningRestoreBackup;
-        if (isDeprovisioningRestoreBackup)
+        if (configuration.IsDeprovisioningRestoreBackup)
         {
             //handle OriginalStartTime. Deprovisioning backup captures both DateTimeRaw
             //(timed exceptions) and Date (all-day exceptions); write whichever was captured.
