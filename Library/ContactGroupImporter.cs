@@ -126,7 +126,7 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
                 Id = annotatedId,
                 DetailedType = MessageType.Group.ToString(),
                 UserId = statusText,
-                Code = 201,
+                Code = ItemResult.RESULT_SUCCESS_EXISTS,
                 Details = $"Title: {annotatedGroupName}",
                 Reason = "Group already exists"
             };
@@ -310,14 +310,14 @@ internal sealed class ContactGroupImporter : BackoffRetryBase
                         continue;
                 }
 
-                br.Code = 200;
+                br.Code = ItemResult.RESULT_SUCCESS;
                 br.Reason = suffix;
             }
             catch (Exception ex)
             {
                 // Any exception, not only API errors, becomes a code 500 with the exception
                 // message as the reason. ProcessResults then decides whether that item is resent.
-                br.Code = 500;
+                br.Code = ItemResult.RESULT_FAILURE;
                 br.Reason = ex.Message;
             }
 

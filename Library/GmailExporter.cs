@@ -184,7 +184,7 @@ internal sealed class GmailExporter : IDisposable
               MaxDegreeOfParallelism = _configuration.GoogleExportThreadCount
             }, message =>
             {
-              if (!itemsBeingProcessed.TryAdd(message.Id, (byte)0))
+              if (!itemsBeingProcessed.TryAdd(message.Id, 0))
               { 
                 GmailExporter.Logger.Debug<string>("Item with Id '{Id}' has already been processed, skipping", message.Id);
               }
@@ -215,7 +215,7 @@ internal sealed class GmailExporter : IDisposable
     // Any mode other than Email is treated as chat.
     MessageType messageType = mode == MailProcessingMode.Email ? MessageType.Mail : MessageType.Chat;
     GmailExporter.Logger.Debug<string>("Processing individual message of type: {MessageTypeToString}", messageType.ToString());
-    string[] array = new List<string>()
+    string[] headersToRetrieve = new List<string>()
     {
             "Message-ID",
             "Date",
@@ -226,7 +226,7 @@ internal sealed class GmailExporter : IDisposable
             "Bcc"
     }.ToArray();
     Message message;
-    if (!GetMinimalMessage(messageId, mode, array, out Dictionary<string, List<string>> headers, out message))
+    if (!GetMinimalMessage(messageId, mode, headersToRetrieve, out Dictionary<string, List<string>> headers, out message))
       return;
     string depositID = MailMessageUtils.GetHeaderValue(headers, "Message-ID");
     if (string.IsNullOrEmpty(depositID))
@@ -378,7 +378,7 @@ internal sealed class GmailExporter : IDisposable
               {
                 // An already-processed record still counts as success, with code 201. Whether it
                 // adds to EmailExportSuccess depends on ShouldCountMailImport.
-                itemResultExport.Code = 201;
+                itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                 itemResultExport.Reason = "Item already exists";
               }
               if (saved)
@@ -423,7 +423,7 @@ internal sealed class GmailExporter : IDisposable
             }
             // Null statistics are passed here because the failure was already counted above under
             // the lock.
-            ItemExporterBase.SaveItemError(itemResultExport, productionDepositId, messageType, ex, (IUserStatistics) null);
+            ItemExporterBase.SaveItemError(itemResultExport, productionDepositId, messageType, ex, null);
           }
           finally
           {

@@ -167,9 +167,9 @@ internal sealed class ScalixFolderExporter
 				{
 					contactExporter.InitializeMessageType();
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					logger.Error<string>(StringTable.GetString(1591311478), ex2.Message);
+					logger.Error<string>(StringTable.GetString(1591311478), ex.Message);
 					continue;
 				}
 				if (contactExporter.MessageType == MessageType.Unknown)
@@ -211,7 +211,7 @@ internal sealed class ScalixFolderExporter
 							{
 								itemResult.DetailedType = MessageType.Group.ToString();
 							}
-							bool flag = true;
+							bool saveResult = true;
 							if (contactExporter.MessageType == MessageType.Contact && user.ProcessContacts && isContact)
 							{
 								if (!contactExporter.ItemHasBeenProcessed(userId))
@@ -225,17 +225,17 @@ internal sealed class ScalixFolderExporter
 									{
 										// A failed conversion saves no result and adds no success
 										// count.
-										flag = false;
+										saveResult = false;
 									}
 								}
 								else
 								{
 									// Code 201 marks an item the exporter reports as already
 									// processed; it still counts as a success.
-									itemResult.Code = 201;
+									itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 									itemResult.Reason = StringTable.GetString(1591311106);
 								}
-								if (flag)
+								if (saveResult)
 								{
 									itemResult.Save(true);
 									userStats.ContactExportSuccess++;
@@ -252,15 +252,15 @@ internal sealed class ScalixFolderExporter
 									}
 									else
 									{
-										flag = false;
+										saveResult = false;
 									}
 								}
 								else
 								{
-									itemResult.Code = 201;
+									itemResult.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 									itemResult.Reason = StringTable.GetString(1591311207);
 								}
-								if (flag)
+								if (saveResult)
 								{
 									itemResult.Save(true);
 									userStats.GroupExportSuccess++;
@@ -272,7 +272,7 @@ internal sealed class ScalixFolderExporter
 					{
 						throw;
 					}
-					catch (Exception ex3)
+					catch (Exception ex)
 					{
 						if (contactExporter.MessageType == MessageType.Contact)
 						{
@@ -282,10 +282,10 @@ internal sealed class ScalixFolderExporter
 						{
 							userStats.GroupExportFailure++;
 						}
-						itemResult.Code = 500;
-						itemResult.Reason = ex3.Message;
+						itemResult.Code = ItemResult.RESULT_FAILURE;
+						itemResult.Reason = ex.Message;
 						itemResult.Save(true);
-						logger.Warn(ex3, StringTable.GetString(1591311194), contactExporter.MessageId);
+						logger.Warn(ex, StringTable.GetString(1591311194), contactExporter.MessageId);
 					}
 				}
 			}
@@ -330,9 +330,9 @@ internal sealed class ScalixFolderExporter
 				{
 					messageExporter.InitializeMessage();
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					logger.Error<string>(StringTable.GetString(1591311478), ex2.Message);
+					logger.Error<string>(StringTable.GetString(1591311478), ex.Message);
 					continue;
 				}
 				if (messageExporter.MessageType == MessageType.Unknown)
@@ -371,7 +371,7 @@ internal sealed class ScalixFolderExporter
 					{
 						itemResultExport.DetailedType = MessageType.Appointment.ToString();
 					}
-					bool flag = true;
+					bool saveResult = true;
 					if (messageExporter.MessageType == MessageType.Email && user.ProcessMail)
 					{
 						if (!messageExporter.ItemHasBeenProcessed(userId))
@@ -386,20 +386,20 @@ internal sealed class ScalixFolderExporter
 								// result and no success count.
 								if (!messageExporter.Save(true))
 								{
-									flag = false;
+									saveResult = false;
 								}
 							}
 							else
 							{
-								flag = false;
+								saveResult = false;
 							}
 						}
 						else
 						{
-							itemResultExport.Code = 201;
+							itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 							itemResultExport.Reason = StringTable.GetString(1591310753);
 						}
-						if (flag)
+						if (saveResult)
 						{
 							itemResultExport.Save(true);
 							userStats.EmailExportSuccess++;
@@ -428,15 +428,15 @@ internal sealed class ScalixFolderExporter
 							}
 							else
 							{
-								flag = false;
+								saveResult = false;
 							}
 						}
 						else
 						{
-							itemResultExport.Code = 201;
+							itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
 							itemResultExport.Reason = StringTable.GetString(1591310724);
 						}
-						if (flag)
+						if (saveResult)
 						{
 							itemResultExport.Save(true);
 							userStats.AppointmentExportSuccess++;
@@ -448,7 +448,7 @@ internal sealed class ScalixFolderExporter
 				{
 					throw;
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
 					if (messageExporter.MessageType == MessageType.Email)
 					{
@@ -459,7 +459,7 @@ internal sealed class ScalixFolderExporter
 						userStats.AppointmentExportFailure++;
 					}
 					// Unknown types are never counted here because they continue before this try.
-					ItemExporterBase.SaveItemError(itemResultExport, messageId, messageExporter.MessageType, ex3);
+					ItemExporterBase.SaveItemError(itemResultExport, messageId, messageExporter.MessageType, ex);
 				}
 			}
 		}

@@ -53,7 +53,7 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 			base.EmailMessage.IsSent = folderType == CalendarKind.SentItems;
 			base.EmailMessage.IsInbox = folderType == CalendarKind.InboxMail;
 			base.EmailMessage.UserId = _userId;
-			((IPersistable)base.EmailMessage).Id = itemIdentifier;
+			base.EmailMessage.Id = itemIdentifier;
 			base.EmailMessage.MessageId = itemIdentifier;
 			_messageId = itemIdentifier;
 			// Sent mail and the folder matching the inbox ID get no folder name; others have a
@@ -118,9 +118,9 @@ internal sealed partial class ScalixMessageExporter2 : ScalixMessageExporter
 			base.AppointmentMessage.IsOwner = (string.IsNullOrEmpty(base.AppointmentMessage.FromAddress) || base.AppointmentMessage.FromAddress.Equals(_user.ExportName, StringComparison.OrdinalIgnoreCase));
 			return true;
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			logger.Warn<string, string>(StringTable.GetString(1591296500), _messageId, ex2.Message);
+			logger.Warn<string, string>(StringTable.GetString(1591296500), _messageId, ex.Message);
 			throw;
 		}
 	}

@@ -377,7 +377,7 @@ internal abstract partial class SpaceImporterBase
             messageIdentifier, spaceName);
         ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics,
             GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName),
-            ImportName, "Already Exists", null, 201);
+            ImportName, "Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
 
         if (internalSpaceMessage.Attachments == null || !internalSpaceMessage.Attachments.Any())
         {
@@ -510,19 +510,19 @@ internal abstract partial class SpaceImporterBase
             if (existingMessage is { Attachment.Count: 0 })
             {
                 ItemResult.SaveOtherImportResult(Configuration, UserStatistics, GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName),
-                    ImportName, "Message Attachment Failed", null, 500);
+                    ImportName, "Message Attachment Failed", null, ItemResult.RESULT_FAILURE);
                 return;
             }
 
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                 GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName,
-                "Message Attachment Already Exists", null, 201);
+                "Message Attachment Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
             return;
         }
 
         ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
             GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName), ImportName,
-            "Message Attachment Already Exists", null, 201);
+            "Message Attachment Already Exists", null, ItemResult.RESULT_SUCCESS_EXISTS);
     }
 
     /// <summary>
@@ -539,9 +539,7 @@ internal abstract partial class SpaceImporterBase
 
             Logger.Debug("Google Chat Attachments Folder being processed :{chatOwner}, FolderId :{folderId}", chatOwner, folder.Id);
 
-            var newFolder = googleServices?.ImportDocument(folder, null, migrationUserStatistics, null, null, chatOwner, false, true, true, isTeamDrive, false, true);
-
-            return newFolder;
+            return googleServices?.ImportDocument(folder, null, migrationUserStatistics, null, null, chatOwner, false, true, true, isTeamDrive, false, true);
         }
     }
 
@@ -566,7 +564,7 @@ internal abstract partial class SpaceImporterBase
                 {
                     ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                             GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                            ImportName, "Message Attachment Created, found in drive mappings", null, 200);
+                            ImportName, "Message Attachment Created, found in drive mappings", null, ItemResult.RESULT_SUCCESS);
 
                     var itemToReturn = new ItemExportState();
                     itemToReturn.SetDocumentRecord(existingDocument);
@@ -579,7 +577,7 @@ internal abstract partial class SpaceImporterBase
             {
                 ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                     GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                    ImportName, "Message Attachment Created, domain wide transfer enabled. Using source id as destination id", null, 200);
+                    ImportName, "Message Attachment Created, domain wide transfer enabled. Using source id as destination id", null, ItemResult.RESULT_SUCCESS);
                 var itemToReturn = new ItemExportState();
                 itemToReturn.SetDocumentRecord(new InternalDocumentRecord() { DestinationId = internalSpaceMessageAttachment.ResourceName });
                 itemToReturn.SetIsComplete(true);
@@ -595,7 +593,7 @@ internal abstract partial class SpaceImporterBase
                 {
                     ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                             GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                            ImportName, Configuration.GMailAdminName + " can not create Shared Drives, attachment will not be migrated", null, 500);
+                            ImportName, Configuration.GMailAdminName + " can not create Shared Drives, attachment will not be migrated", null, ItemResult.RESULT_FAILURE);
                     var document = new ItemExportState();
                     document.SetIsComplete(true);
                     document.SetLastMessage("Missing attachment");
@@ -606,7 +604,7 @@ internal abstract partial class SpaceImporterBase
             {
                 ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                         GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                        ImportName, "Document could not be found via document mappings", null, 500);
+                        ImportName, "Document could not be found via document mappings", null, ItemResult.RESULT_FAILURE);
                 var document = new ItemExportState();
                 document.SetIsComplete(true);
                 document.SetLastMessage("Missing attachment");
@@ -620,12 +618,12 @@ internal abstract partial class SpaceImporterBase
             // in the cursor, and no link text is added to the message.
             if (preparationResult?.GetAttachmentDataRef() != null)
             {
-                var result2 = new ItemExportState();
-                var result = new UploadState();
-                result.SetAttachmentDataRef(preparationResult.GetAttachmentDataRef());
-                result2.SetCursor(result);
-                result2.SetIsComplete(true);
-                return result2;
+                var exportState = new ItemExportState();
+                var uploadState = new UploadState();
+                uploadState.SetAttachmentDataRef(preparationResult.GetAttachmentDataRef());
+                exportState.SetCursor(uploadState);
+                exportState.SetIsComplete(true);
+                return exportState;
             }
 
             // A document uploaded to Drive is returned as a link, which the caller appends to the
@@ -650,7 +648,7 @@ internal abstract partial class SpaceImporterBase
 
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                     GoogleSpacesHelper.BuildRecordId(internalSpaceMessageAttachment.Name, ImportName),
-                    ImportName, failureMessage, null, 500);
+                    ImportName, failureMessage, null, ItemResult.RESULT_FAILURE);
 
             var itemToReturn = new ItemExportState();
             // This branch, unlike the others, marks items as pending.
@@ -694,7 +692,7 @@ internal abstract partial class SpaceImporterBase
 
         ItemResult.SaveChatMessageImportResult(Configuration, UserStatistics,
         GoogleSpacesHelper.BuildRecordId(internalSpaceMessage.Id, ImportName),
-        ImportName, "User '" + email + "' could not be found after address replacements.", null, 500);
+        ImportName, "User '" + email + "' could not be found after address replacements.", null, ItemResult.RESULT_FAILURE);
 
         if (internalSpaceMessage.Attachments == null || !internalSpaceMessage.Attachments.Any())
         {
@@ -705,7 +703,7 @@ internal abstract partial class SpaceImporterBase
         {
             ItemResult.SaveOtherImportResult(Configuration, UserStatistics,
                GoogleSpacesHelper.BuildRecordId(attachment.Name, ImportName),
-               ImportName, "Message Attachment Failed", null, 500);
+               ImportName, "Message Attachment Failed", null, ItemResult.RESULT_FAILURE);
         }
 
         return null;

@@ -263,12 +263,11 @@ namespace MelveVia.Migrate.Migration.GroupWise
             // The REST client uses the admin port, while the trusted login in other methods uses
             // GroupWiseServerPort.
             string url = string.Format(GROUP_WISE_ADMIN_URL, configuration.GroupWiseServerAddress, configuration.GroupWiseAdminPort);
-            var client = RestClientFactory.CreateRestClient(new RestClientOptions(url)
+            return RestClientFactory.CreateRestClient(new RestClientOptions(url)
             {
                 Authenticator = new HttpBasicAuthenticator(configuration.GroupwiseUserName!, configuration.GroupwisePassword!),
                 UserAgent = VersionHelper.GetUserAgent()
             });
-            return client;
         }
 
         /// <summary>
@@ -296,7 +295,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
             RestRequest request = new RestRequest("list/DOMAIN", Method.Get);
             request.AddHeader("Accept", "application/json");
             RestResponse response = client.Execute(request);
-            if ((int)response.StatusCode == 0) // No connectivity
+            if (response.StatusCode == 0) // No connectivity
             {
                 throw new Exception(response.ErrorMessage);
             }
@@ -358,7 +357,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
                     RestResponse<ApiListResponse<ApiUser>> response = client.Execute<ApiListResponse<ApiUser>>(request);
                     // Resource paging does its own status check and accepts only 200, unlike the
                     // 2xx range in ProcessRestException.
-                    if ((int)response.StatusCode == 0) // No connectivity
+                    if (response.StatusCode == 0) // No connectivity
                     {
                         throw new Exception(response.ErrorMessage);
                     }
@@ -401,7 +400,7 @@ namespace MelveVia.Migrate.Migration.GroupWise
         /// </summary>
         private static void ProcessRestException(RestResponse response)
         {
-            if ((int)response.StatusCode == 0) // No connectivity
+            if (response.StatusCode == 0) // No connectivity
             {
                 throw new Exception(response.ErrorMessage);
             }

@@ -88,7 +88,7 @@ namespace MelveVia.Migrate.Migration.Notes
                 // until the cache is cleared.
                 var users = GetAllUsers(false);
                 json = users.Select(ConvertUserToCache).ToList();
-                var users2 = json.Select((x) => { return (Dictionary<string, object>)x.AsDictionary(); }).ToList();
+                var users2 = json.Select((x) => { return x.AsDictionary(); }).ToList();
                 _cache.BulkInsert(users2);
                 Logger.Debug("Loaded and stored {Count} users in the object cache.", json.Count);
 
@@ -506,11 +506,10 @@ namespace MelveVia.Migrate.Migration.Notes
             var json = JsonConvert.SerializeObject(user);
             // Each user is stored as its own row under the users key, with the whole configuration
             // as JSON, including the generated password.
-            var cache = new InternalObjectCache(_configuration, ConfigKeys.UsersCacheKey)
+            return new InternalObjectCache(_configuration, ConfigKeys.UsersCacheKey)
             {
                 Value = json
             };
-            return cache;
         }
     }
 }
