@@ -107,7 +107,7 @@ namespace MelveVia.Migrate.Migration.Core
                     var entries = new List<Dictionary<string, object>>();
                     foreach (var r in res)
                     {
-                        entries.Add((Dictionary<string, object>)r.AsDictionary());
+                        entries.Add(r.AsDictionary());
                     }
                     dbAccess.BulkInsert(entries);
 

@@ -7,7 +7,7 @@ public class SharedUser
     /// <summary>
     /// A new user defaults to read rights when no mask is parsed.
     /// </summary>
-    private int _securityMask = (int) InternalCalendar.RIGHTS_READ;
+    private int _securityMask = InternalCalendar.RIGHTS_READ;
 
     public string? EmailAddress { get; set; }
 

@@ -98,7 +98,7 @@ namespace MelveVia.Migrate.Migration.Core {
           Value = entry.Value
         };
 
-        rows.Add((Dictionary<string, object>)internalValue.AsDictionary());
+        rows.Add(internalValue.AsDictionary());
         insertedCount++;
 
         if (rows.Count >= BatchSize) {

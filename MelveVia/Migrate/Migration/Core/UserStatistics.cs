@@ -143,7 +143,7 @@ namespace MelveVia.Migrate.Migration.Core
         {
             _configuration = configuration; // Store for parallel migration initialization
             // Must come before Load, which dereferences _dbAccess without a null check.
-            _dbAccess = DbAccessFactory.Create(configuration, GetType(), (string?)null, true, forceNonLocal);
+            _dbAccess = DbAccessFactory.Create(configuration, GetType(), null, true, forceNonLocal);
             Load(userId);
         }
         
@@ -159,7 +159,7 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 _configuration = configuration; // Store for parallel migration initialization
                 // Use configuration.SlaveSide instead of createDbAccessors to determine central vs local
-                _dbAccess = DbAccessFactory.Create(configuration, GetType(), (string?)null, true, !configuration.SlaveSide);
+                _dbAccess = DbAccessFactory.Create(configuration, GetType(), null, true, !configuration.SlaveSide);
             }
         }
         
@@ -1653,7 +1653,7 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 // Unknown from the controller is treated as no answer, so the local State is
                 // returned instead.
-                var controllerState = (MigrationState?) ParallelMigrationController?.GetState();
+                var controllerState = ParallelMigrationController?.GetState();
                 if (controllerState != null && controllerState != MigrationState.Unknown)
                 {
                     return controllerState.Value;

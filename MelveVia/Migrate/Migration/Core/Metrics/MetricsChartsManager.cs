@@ -42,7 +42,7 @@ namespace MelveVia.Migrate.Migration.Core.Metrics
 				// same identity apart.
 				var chartName = $"{identity}_{parallelMigrationType}_{DateTime.UtcNow:yyyyMMdd_HHmmss}.html";
 				configuration.LogTrace($"Deleting {identity}_{parallelMigrationType} metric values.");
-				var countResult = (Dictionary<string, object>)dbAccess.ExecuteCustomQuery("SELECT COUNT(*) FROM METRICS", sqlParams);
+				var countResult = dbAccess.ExecuteCustomQuery("SELECT COUNT(*) FROM METRICS", sqlParams);
 				// The count is unboxed directly to long, so the provider must return COUNT(*) as a
 				// 64-bit integer or a cast exception is raised.
 				long count = (long)countResult.FirstOrDefault().Value;

@@ -151,7 +151,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 {
                     ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
                         new[] { new BatchResult(message.Id, 200, ResultConstants.Success, dateString, null) },
-                        messageType, new[] { new ImportMessageBase(message.Id, (long) message.MessageSize) }, _userId, false, false, true);
+                        messageType, new[] { new ImportMessageBase(message.Id, message.MessageSize) }, _userId, false, false, true);
                 }
             }
             catch (Exception ex)
