@@ -76,20 +76,18 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public static void CleanupNamedCacheFiles(string location, string userId, bool useRetryExecuter = false)
         {
-            var cacheLoc = location;
-
             try
             {
                 if (useRetryExecuter)
                 {
                     MelveVia.Migrate.Common.RetryHelper.GetDefault().Execute(() =>
                     {
-                        DeleteFile(cacheLoc);
+                        DeleteFile(location);
                     }, "RETRY: CleanupNamedCacheFiles - Remove File: " + userId);
                 }
                 else
                 {
-                    DeleteFile(cacheLoc);
+                    DeleteFile(location);
                 }
             }
             catch (Exception ex)

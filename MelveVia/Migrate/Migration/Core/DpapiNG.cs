@@ -55,8 +55,7 @@ namespace MelveVia.Migrate.Migration.Core
         {
             if (result != 0)
             {
-                var code = result;
-                throw new InvalidOperationException(code.ToString());
+                throw new InvalidOperationException(result.ToString());
             }
         }
 

@@ -253,8 +253,7 @@ namespace MelveVia.Migrate.Migration.Core
 
             string id = "[TopLevelFolder]";
             string topLevelFolder = MessageLabelHelper.GetReplacedTopLevelFolder(configuration, user);
-            string idBeforeImportName = id;
-            return GenerateFolderId(configuration, user, idBeforeImportName, topLevelFolder, id);
+            return GenerateFolderId(configuration, user, id, topLevelFolder, id);
         }
 
         /// <summary>

@@ -76,13 +76,11 @@ namespace MelveVia.Migrate.Migration.Core
 
         public static void SendTotalStatisticsToRedis(Configuration configuration, string slaveId)
         {
-            var o = configuration;
-            var t = slaveId;
-            var totalStatistics = GetInstance(o);
+            var totalStatistics = GetInstance(configuration);
             // Reloads from the database before publishing, so Redis gets the persisted totals, not
             // just what this process counted in memory.
             totalStatistics.Load();
-            var multex = RedisConnectionHelper.GetCachedConnection(o, "TotalStatisticsManager", null);
+            var multex = RedisConnectionHelper.GetCachedConnection(configuration, "TotalStatisticsManager", null);
             var database = multex.GetDatabase(RedisDatabase.Statistics);
 
             RetryHelper.GetDefault().Execute(() =>
@@ -90,7 +88,7 @@ namespace MelveVia.Migrate.Migration.Core
                 // Each slave writes one field keyed by its id, so sending again overwrites that
                 // slave's previous snapshot instead of adding to it. Repeated sends do not
                 // double-count.
-                return database.HashSet(GetStatisticsKeyFromConfiguration(o), t, JsonConvert.SerializeObject(totalStatistics));
+                return database.HashSet(GetStatisticsKeyFromConfiguration(configuration), slaveId, JsonConvert.SerializeObject(totalStatistics));
             }, "SendStatusToRedis");
         }
 

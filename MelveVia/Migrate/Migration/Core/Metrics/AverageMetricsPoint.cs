@@ -85,8 +85,7 @@ namespace MelveVia.Migrate.Migration.Core.Metrics
 			}
 			_processCpuUsage += processCpuUsage;
 			_machineCpuUsage += machineCpuUsage;
-			var pointsCounter = PointsCounter;
-			IncreasePointCounter(pointsCounter + 1);
+			IncreasePointCounter(PointsCounter + 1);
 		}
 
 		public void Reset()

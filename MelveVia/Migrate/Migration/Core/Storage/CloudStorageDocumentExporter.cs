@@ -369,7 +369,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             string title = SyntheticFolderHelper.BuildSyntheticFolderTitle(document.Title);
             string syntheticDocumentId = BuildIdWithUserId(syntheticFolderId);
             Logger.Debug(el.azs(266209832), syntheticFolderId, document.Id);
-            InternalDocument internalDocument = new InternalDocument(_configuration, _importUserId)
+            InternalDocument syntheticFolder = new InternalDocument(_configuration, _importUserId)
             {
                 Id = syntheticDocumentId,
                 UserId = document.UserId,
@@ -397,7 +397,6 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 FolderNames = (document.FolderNames?.ToList() ?? new List<string>()),
                 InheritedPermissionsDisabled = true
             };
-            InternalDocument syntheticFolder = internalDocument;
             syntheticFolder.Save();
             // Registered so statistics ignore the helper folder, which was not part of the source
             // data.
@@ -413,7 +412,6 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 syntheticFolder.OriginalLocation
             };
             string parentFolderName = document.FolderNames?.FirstOrDefault() ?? string.Empty;
-            InternalDocument targetDocument = document;
             List<string> folderNames;
             // The folder name path gains the synthetic folder's title as its last segment; with no
             // existing name, the title alone is used.
@@ -430,7 +428,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 titleOnly.Add(title);
                 folderNames = titleOnly;
             }
-            targetDocument.FolderNames = folderNames;
+            document.FolderNames = folderNames;
             Logger.Debug(el.azs(266209702), document.Id, syntheticFolderId);
         }
     }

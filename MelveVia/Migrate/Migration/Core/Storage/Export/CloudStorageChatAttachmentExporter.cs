@@ -85,16 +85,12 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Export
             string chatSpaceName, 
             string destinationFolderId)
         {
-            // These copies give the parallel lambda its own locals for this batch.
-            string spaceNameDownload = chatSpaceName;
-            string destinationFolderIdDownload = destinationFolderId;
-
             // Set up Parallel Options
             ParallelOptions actionOptions = new ParallelOptions { MaxDegreeOfParallelism = _configuration.BackupExportThreadCount };
             
             // Batches are processed with at most BackupExportThreadCount workers. An exception in
             // any worker surfaces as an AggregateException from this call.
-            Parallel.ForEach(objects, actionOptions, cObject => { ProcessChatAttachmentObject(cObject, spaceNameDownload, destinationFolderIdDownload); });
+            Parallel.ForEach(objects, actionOptions, cObject => { ProcessChatAttachmentObject(cObject, chatSpaceName, destinationFolderId); });
         }
 
         private void ProcessChatAttachmentObject(

@@ -51,19 +51,17 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre
         protected IList<T> GetListFunction<T>(string functionName, object parameters)
             where T : class
         {
-            var functionCall = functionName;
-            var params1 = parameters;
             // The list is materialised inside the retry, so a failure while reading rows retries
             // the whole call.
             return _retryExecuter.Execute(() =>
                 {
-                    var query = QueryToExecuteFunctionWithReturnedValue(functionCall, params1);
+                    var query = QueryToExecuteFunctionWithReturnedValue(functionName, parameters);
                     using (var connection = CreateConnection())
                     {
                         connection.Open();
-                        return connection.Query<T>(query, param: params1, transaction: null, buffered: true, commandTimeout: null, commandType: null).ToList();
+                        return connection.Query<T>(query, param: parameters, transaction: null, buffered: true, commandTimeout: null, commandType: null).ToList();
                     }
-                }, ExecuteLogInfo(functionCall));
+                }, ExecuteLogInfo(functionName));
         }
 
         /// <summary>
@@ -102,17 +100,15 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre
 
         protected TValue ExecuteFunctionScalar<TValue>(string functionName, object parameters)
         {
-            var functionCall = functionName;
-            var params1 = parameters;
             return _retryExecuter.Execute(() =>
                 {
-                    var query = QueryToExecuteFunctionWithReturnedValue(functionCall, params1);
+                    var query = QueryToExecuteFunctionWithReturnedValue(functionName, parameters);
                     using (var connection = CreateConnection())
                     {
                         connection.Open();
-                        return connection.ExecuteScalar<TValue>(query, param: params1, transaction: null, commandTimeout: null, commandType: null);
+                        return connection.ExecuteScalar<TValue>(query, param: parameters, transaction: null, commandTimeout: null, commandType: null);
                     }
-                }, ExecuteLogInfo(functionCall));
+                }, ExecuteLogInfo(functionName));
         }
 
         protected IDbConnection CreateConnection()

@@ -31,14 +31,12 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre
 
         protected void ExecuteTextQuery(string query, object parameters, string queryTitle)
         {
-            var query1 = query;
-            var params1 = parameters;
             _retryExecuter.Execute(() =>
                 {
                     using (var connection = CreateConnection())
                     {
                         connection.Open();
-                        connection.Execute(query1, params1);
+                        connection.Execute(query, parameters);
                     }
                 }, QueryLogInfo(queryTitle));
         }
@@ -50,7 +48,6 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre
         /// </summary>
         protected void ExecuteInTransaction(Action<IDbConnection, IDbTransaction> work, string queryTitle)
         {
-            var work1 = work;
             _retryExecuter.Execute(() =>
                 {
                     using (var connection = CreateConnection())
@@ -63,7 +60,7 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre
                             {
                                 // Commands inside work must pass this transaction, otherwise
                                 // Npgsql rejects them or they fall outside it.
-                                work1(connection, transaction);
+                                work(connection, transaction);
                                 transaction.Commit();
                                 success = true;
                             }
