@@ -282,22 +282,22 @@ namespace MelveVia.Migrate.Migration.Core
 
                 // A null value is written as an empty attribute so each section always lists every
                 // attributed property.
-                var val2 = rawVal ?? string.Empty;
+                var attributeValue = rawVal ?? string.Empty;
 
                 // A global Sanitize together with the property's Sanitize flag blanks the value,
                 // so the written file does not carry it; Sanitize wins over Encrypt.
                 if (this.Sanitize && attrib.Sanitize)
                 {
-                    val2 = string.Empty;
+                    attributeValue = string.Empty;
                 }
                 else if (attrib.Encrypt)
                 {
-                    // The raw value is passed, not val2, so a null property reaches the encryptor
+                    // The raw value is passed, not attributeValue, so a null property reaches the encryptor
                     // as null rather than as an empty string.
-                    val2 = EncryptString(rawVal);
+                    attributeValue = EncryptString(rawVal);
                 }
 
-                w.WriteAttributeString(prop.Name, val2);
+                w.WriteAttributeString(prop.Name, attributeValue);
             }
         }
 

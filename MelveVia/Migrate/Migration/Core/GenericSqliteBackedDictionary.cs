@@ -488,7 +488,7 @@ namespace MelveVia.Migrate.Migration.Core
         {
             ThrowIf.Argument.IsNull(key, "key");
 
-            bool r = false;
+            bool removed = false;
 
             if (this._shouldCache)
             {
@@ -496,14 +496,14 @@ namespace MelveVia.Migrate.Migration.Core
                 {
                     if (this._cache.Remove(key))
                     {
-                        r = true;
+                        removed = true;
                     }
                 }
             }
 
             // Non-short-circuit OR so the stored copy is deleted even when the cache already held
             // the key; the result is true if either held it.
-            return r | this._dbAccess.Delete(key);
+            return removed | this._dbAccess.Delete(key);
         }
 
         /// <summary>

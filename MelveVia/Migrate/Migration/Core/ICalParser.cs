@@ -909,21 +909,21 @@ namespace MelveVia.Migrate.Migration.Core
             }
 
             // Skips the 12 characters of "DESCRIPTION:".
-            string str = descriptionValue.Substring(12);
+            string descriptionText = descriptionValue.Substring(12);
 
             // Remove any Google Appointment text from the description.
             if (PlatformHelper.IsGoogleImport(this.m_configuration.MigrationPlatformImport))
             {
                 // Google imports add this fixed invitation text, which is removed exactly as
                 // written; any other wording is left in.
-                str = str.Replace(
+                descriptionText = descriptionText.Replace(
                     "Description:\\nPlease make sure you can attend this video conference using Hangouts meet:\\nhttps://meet.google.com/lookup/\\n\\n\\n",
                     string.Empty);
             }
 
             // Escaped CRLF pairs are reduced to single escaped newlines first so Unescape yields
             // one line break for each.
-            this.m_item.TextContent = Unescape(str.Replace("\\r\\n", "\\n").Replace(CalendarConstant.SPLITFORCATEGORIES, "\r\n"));
+            this.m_item.TextContent = Unescape(descriptionText.Replace("\\r\\n", "\\n").Replace(CalendarConstant.SPLITFORCATEGORIES, "\r\n"));
         }
 
         /// <summary>

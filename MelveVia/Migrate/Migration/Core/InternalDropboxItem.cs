@@ -103,9 +103,9 @@ namespace MelveVia.Migrate.Migration.Core
                 // back to the same default used when there is no slash or no path.
                 if ( lastSlashChar != -1 )
                 {
-                    string val = DropboxPathDisplay.Substring( 0,
+                    string parentPath = DropboxPathDisplay.Substring( 0,
                                                  lastSlashChar );
-                    return ( string.IsNullOrEmpty( val ) ? GccLocalization.GetString( 102 ) : val );
+                    return ( string.IsNullOrEmpty( parentPath ) ? GccLocalization.GetString( 102 ) : parentPath );
                 }
 
                 return ( GccLocalization.GetString( 102 ) );

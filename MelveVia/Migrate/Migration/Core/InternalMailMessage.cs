@@ -949,10 +949,10 @@ public class InternalMailMessage : IInternalMailMessage, IDisposable, IPersistab
         string newLabels;
         if (currentLabels != null)
         {
-            string s = (string)currentLabels;
+            string storedLabels = (string)currentLabels;
             // With a stored "A" and sep ",", appending "B" stores "A,B". A null or empty stored
             // value stores just "B", with no leading separator.
-            newLabels = string.IsNullOrEmpty(s) ? labelName : s + sep + labelName;
+            newLabels = string.IsNullOrEmpty(storedLabels) ? labelName : storedLabels + sep + labelName;
         }
         else
         {

@@ -217,18 +217,18 @@ public class MigrationHistoryServerManager
     {
         IDbAccess mdb = DbAccessFactory.Create(configuration, typeof(T), userId, skipLoading: true);
 
-        var l = mdb.GetObjects<T>(new Dictionary<string, object>() { { "UserId", userId } });
+        var entries = mdb.GetObjects<T>(new Dictionary<string, object>() { { "UserId", userId } });
 
-        if (l.Count > 0)
+        if (entries.Count > 0)
         {
             var da = GetRedisConnection(configuration, userId);
             var database = da.GetDatabase(redisDatabase);
 
-            var values = new RedisValue[l.Count];
+            var values = new RedisValue[entries.Count];
 
             int i = 0;
             
-            foreach (var mh in l)
+            foreach (var mh in entries)
             {
                 values[i++] = mh.GetBytes();
             }

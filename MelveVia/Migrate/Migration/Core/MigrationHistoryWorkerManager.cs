@@ -66,9 +66,9 @@ public class MigrationHistoryWorkerManager : IMigrationHistoryWorkerManager
             
             hr = new MigrationHistoryCache(configuration, userId, id) { Hash = hash };
                 
-            var l = StringUtil.SpookyHash64(id);
+            var idHash = StringUtil.SpookyHash64(id);
 
-            ph = new PersistentHistoryItem(configuration, userId, l.ToString())
+            ph = new PersistentHistoryItem(configuration, userId, idHash.ToString())
             {
                 ConfigurationId = configuration.ApplicationName,
                 ItemType = (int)resultType,

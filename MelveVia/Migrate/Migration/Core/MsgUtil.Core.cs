@@ -42,11 +42,11 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 // The RTF bytes are decoded as UTF8 before RTF control words and then groups left
                 // empty are removed.
-                var text = Encoding.UTF8.GetString(ms.BodyRtf);
-                text = ctrlwordpattern.Replace(text, string.Empty);
-                text = emptygrouppattern.Replace(text, string.Empty);
+                var rtfText = Encoding.UTF8.GetString(ms.BodyRtf);
+                rtfText = ctrlwordpattern.Replace(rtfText, string.Empty);
+                rtfText = emptygrouppattern.Replace(rtfText, string.Empty);
 
-                ms.BodyRtf = Encoding.UTF8.GetBytes(text);
+                ms.BodyRtf = Encoding.UTF8.GetBytes(rtfText);
             }
 
             // The HTML body is only derived from RTF when the message has no HTML body of its own.

@@ -41,10 +41,10 @@ namespace MelveVia.Migrate.Migration.Core
             // before the bytes are stored back.
             if (ms.BodyRtf != null && ms.BodyRtf.Length > 0)
             {
-                string s = Encoding.UTF8.GetString(ms.BodyRtf);
-                s = _contentInlineRegex.Replace(s, string.Empty);
-                s = _contentBinaryRegex.Replace(s, string.Empty);
-                ms.BodyRtf = Encoding.UTF8.GetBytes(s);
+                string rtfText = Encoding.UTF8.GetString(ms.BodyRtf);
+                rtfText = _contentInlineRegex.Replace(rtfText, string.Empty);
+                rtfText = _contentBinaryRegex.Replace(rtfText, string.Empty);
+                ms.BodyRtf = Encoding.UTF8.GetBytes(rtfText);
             }
             // An HTML body is derived from the RTF only when no HTML is present, and this uses the
             // RTF after it has been cleaned above.

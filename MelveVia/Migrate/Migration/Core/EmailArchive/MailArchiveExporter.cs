@@ -210,8 +210,8 @@ public partial class MailArchiveExporter : IMailArchiveExporter, IDisposable
     /// </summary>
     private bool ProcessMailMessage(IInternalMailMessage message, string mboxoPath, string folderName, bool checkLabels, bool isChat)
     {
-        string s = isChat ? StandardMessages.CHAT : StandardMessages.EMAIL;
-        logger.Trace("Checking for {0} in archive located at: '{1}'", s, mboxoPath);
+        string messageKind = isChat ? StandardMessages.CHAT : StandardMessages.EMAIL;
+        logger.Trace("Checking for {0} in archive located at: '{1}'", messageKind, mboxoPath);
         message.IsChat = isChat;
         message.IsVault = _configuration.MigrationPlatform == MigrationPlatformExport.Gmail;
         string messageId = message.GetHeaderField(MessageConstants.MESSAGE_ID_HEADER);
@@ -228,7 +228,7 @@ public partial class MailArchiveExporter : IMailArchiveExporter, IDisposable
             }
             else
             {
-                string item = "Required header: 'Message-ID' with value as BootupRequestID<>@UnsecureID is missing in the " + s;
+                string item = "Required header: 'Message-ID' with value as BootupRequestID<>@UnsecureID is missing in the " + messageKind;
                 logger.Warn(item);
                 // With no Message-ID and auto-generation off, the message is recorded as an export
                 // failure with no item id and is not imported.

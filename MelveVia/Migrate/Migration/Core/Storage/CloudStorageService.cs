@@ -401,8 +401,8 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             var list = new List<string>();
             for (var day = from; day <= to; day = day.AddDays(1))
             {
-                var d = BuildMetadataObjectName(userId, domainName, objectType, fileObjectType, day.Year, day.Month, day.Day);
-                list.Add(d);
+                var objectName = BuildMetadataObjectName(userId, domainName, objectType, fileObjectType, day.Year, day.Month, day.Day);
+                list.Add(objectName);
             }
             return list;
         }
@@ -418,9 +418,9 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             {
                 // Only the name part of the user id is kept, joined to the given domain, so the
                 // folder follows the domainName argument.
-                var u = StringUtil.GetEmailNamePart(userId) + ConstantStrings.At + domainName;
+                var userAddress = StringUtil.GetEmailNamePart(userId) + ConstantStrings.At + domainName;
 
-                sbK.AppendFormat("{0}/{1}/", ConstantStrings.USERS, u);
+                sbK.AppendFormat("{0}/{1}/", ConstantStrings.USERS, userAddress);
                 if (objectType != StorageObjectType.None)
                 {
                     // The member's own name: its other spellings (Mailbox for Mail) share the

@@ -28,9 +28,9 @@ namespace MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.SqlServer
         {
             // Returns null when no row matches, and SingleOrDefault throws if the procedure
             // returns more than one row.
-            var o = ExecuteQuerySingle("Pro_AuthData_Read", new { ConnectionId = connectionId, Identifier = identifier });
-            Dup(ref o);
-            return o;
+            var entry = ExecuteQuerySingle("Pro_AuthData_Read", new { ConnectionId = connectionId, Identifier = identifier });
+            Dup(ref entry);
+            return entry;
         }
 
         public IList<AuthDataEntry> GetList(int connectionId)
