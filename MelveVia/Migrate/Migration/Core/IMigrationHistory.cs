@@ -20,7 +20,7 @@ public interface IMigrationHistoryWorkerManager
     /// <summary>
     /// Defaults are a mail item of size 0 with result code 200.
     /// </summary>
-    void SaveHistoryResult(Configuration configuration, string userId, string id, string hash = "", MessageType resultType = MessageType.Mail, long size = 0, int resultCode = 200);
+    void SaveHistoryResult(Configuration configuration, string userId, string id, string hash = "", MessageType resultType = MessageType.Mail, long size = 0, int resultCode = ItemResult.RESULT_SUCCESS);
     bool HadHistoryResult(Configuration configuration, string userId, string id);
     /// <summary>
     /// Also returns the stored hash so the caller can tell whether the item has changed since it

@@ -26,7 +26,7 @@ public class MigrationHistoryWorkerManager : IMigrationHistoryWorkerManager
 
 
     public void SaveHistoryResult(Configuration configuration, string userId, string id, string hash = "",
-        MessageType resultType = MessageType.Mail, long size = 0, int resultCode = 200)
+        MessageType resultType = MessageType.Mail, long size = 0, int resultCode = ItemResult.RESULT_SUCCESS)
     {
         // In multi-server SQLite mode the save runs under the same per-user mutex as SendToRedis,
         // so a push cannot clear rows while they are being written.

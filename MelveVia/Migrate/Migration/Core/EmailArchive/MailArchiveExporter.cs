@@ -905,7 +905,7 @@ public partial class MailArchiveExporter : IMailArchiveExporter, IDisposable
                 }
                 else
                 {
-                    itemResultExport.Code = 201;
+                    itemResultExport.Code = ItemResult.RESULT_SUCCESS_EXISTS;
                     itemResultExport.Reason = message.IsChat ? "Migration already queued for processing migration for exported item" : "Migration in queue already proccessing migration request for exported item";
                 }
 

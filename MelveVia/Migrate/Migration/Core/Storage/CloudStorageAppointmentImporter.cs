@@ -133,7 +133,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage {
               // Result saving is serialised because appointments are imported in parallel.
               lock (_saveResultsLock) {
                 // Items already present are recorded with status 201 and are not uploaded again.
-                ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(appointment.Id, 201, "Already Exists", $"{appointment.StartDate} - {appointment.Title}", null, null) }, MessageType.Appointment, new IImportMessage[] { new ImportMessageBase(appointment.Id, 0L) }, _userId, false, false, true);
+                ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(appointment.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Already Exists", $"{appointment.StartDate} - {appointment.Title}", null, null) }, MessageType.Appointment, new IImportMessage[] { new ImportMessageBase(appointment.Id, 0L) }, _userId, false, false, true);
               }
               return;
             }
@@ -146,7 +146,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage {
             }
 
             lock (_saveResultsLock) {
-              ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(appointment.Id, 200, "OK", null, null, null) }, MessageType.Appointment, new IImportMessage[] { new ImportMessageBase(appointment.Id, 0L) }, _userId, false, false, true);
+              ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new BatchResult[] { new BatchResult(appointment.Id, ItemResult.RESULT_SUCCESS, "OK", null, null, null) }, MessageType.Appointment, new IImportMessage[] { new ImportMessageBase(appointment.Id, 0L) }, _userId, false, false, true);
             }
           }
         }

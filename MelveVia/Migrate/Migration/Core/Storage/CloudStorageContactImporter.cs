@@ -70,7 +70,7 @@ public class CloudStorageContactImporter : CloudStorageImporter
 				{
 					ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
 					[
-						new BatchResult(contact.Id, 201, "Item is already uploaded to S3 in the previous upload cycle.")
+						new BatchResult(contact.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Item is already uploaded to S3 in the previous upload cycle.")
 					], MessageType.Contact, [new ImportMessageBase(contact.Id)],  _userId);
 				}
 				return;
@@ -83,7 +83,7 @@ public class CloudStorageContactImporter : CloudStorageImporter
 				{
 					ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
 					[
-						new BatchResult(contact.Id, 200, "Item uploaded to S3")
+						new BatchResult(contact.Id, ItemResult.RESULT_SUCCESS, "Item uploaded to S3")
 					], MessageType.Contact, [new ImportMessageBase(contact.Id)], _userId);
 				}
 			}
@@ -96,7 +96,7 @@ public class CloudStorageContactImporter : CloudStorageImporter
 			{
 				ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
 				[
-					new BatchResult(contact.Id, 500, ex.Message)
+					new BatchResult(contact.Id, ItemResult.RESULT_FAILURE, ex.Message)
 				], MessageType.Contact, _userId);
 			}
 		}

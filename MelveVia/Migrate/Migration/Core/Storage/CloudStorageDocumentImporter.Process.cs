@@ -72,7 +72,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             {
                 lock (_updateResultsLock)
                 {
-                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, 201, ResultConstants.AlreadyExists, $"Title: {doc.Title}", null) },
+                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, ItemResult.RESULT_SUCCESS_EXISTS, ResultConstants.AlreadyExists, $"Title: {doc.Title}", null) },
                         type, new[] { new ImportMessageBase(doc.Id, 0) }, _userId, false, false, true);
                 }
 
@@ -107,7 +107,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
             lock (_updateResultsLock)
             {
-                _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, 200, ResultConstants.Success, $"Title: {doc.Title}", null) },
+                _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, ItemResult.RESULT_SUCCESS, ResultConstants.Success, $"Title: {doc.Title}", null) },
                     type, new[] { new ImportMessageBase(doc.Id, doc.FileSize) }, _userId, false, false, true);
             }
         }

@@ -381,7 +381,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 {
                     lock (_updateResultsLock)
                     {
-                        _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, 201, "Test Warning on Document folder", "Modified important file to avoid casing sensitivy issue with update/upload.  Please inspect the content at the destination to ensure accurate migration. Prior Title: " + doc.CloudStorageOriginalLocation, null, null) }, MessageType.DocumentFolder, new[] { new ImportMessageBase(doc.Id, 0) }, _userId, false, false, true);
+                        _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Test Warning on Document folder", "Modified important file to avoid casing sensitivy issue with update/upload.  Please inspect the content at the destination to ensure accurate migration. Prior Title: " + doc.CloudStorageOriginalLocation, null, null) }, MessageType.DocumentFolder, new[] { new ImportMessageBase(doc.Id, 0) }, _userId, false, false, true);
                     }
 
                     return;
@@ -424,7 +424,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 {
                     // Failures here are always recorded as DocumentFolder, whether the item is a
                     // folder or not.
-                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, 500, exception.Message, null, null, doc.FailedItemRetry) }, MessageType.DocumentFolder, _userId);
+                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, ItemResult.RESULT_FAILURE, exception.Message, null, null, doc.FailedItemRetry) }, MessageType.DocumentFolder, _userId);
                 }
             }
         }
@@ -441,7 +441,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
                 lock (_updateResultsLock)
                 {
-                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, 500, exception.Message, null, null, doc.FailedItemRetry) }, doc.IsFolder ? MessageType.DocumentFolder : MessageType.PersonalFolderDocument, _userId);
+                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(doc.Id, ItemResult.RESULT_FAILURE, exception.Message, null, null, doc.FailedItemRetry) }, doc.IsFolder ? MessageType.DocumentFolder : MessageType.PersonalFolderDocument, _userId);
                 }
             }
         }

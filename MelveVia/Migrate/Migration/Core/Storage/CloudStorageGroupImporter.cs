@@ -79,12 +79,12 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 if (DIProvider.Resolve<IMigrationHistoryWorkerManager>().HadHistoryResult(_configuration, _userId, group.Id))
                 {
                     Logger.Debug("=== Email exists dedupe only '{0}'", group.Id);
-                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(group.Id, 201, "Message already exists", null, null, null) }, MessageType.Group, new[] { new ImportMessageBase(group.Id, 0) }, _userId, false, false, true);
+                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(group.Id, ItemResult.RESULT_SUCCESS_EXISTS, "Message already exists", null, null, null) }, MessageType.Group, new[] { new ImportMessageBase(group.Id, 0) }, _userId, false, false, true);
                 }
                 else
                 {
                     UpdateStorage(group);
-                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(group.Id, 200, "Metadata written", null, null, null) }, MessageType.Group, new[] { new ImportMessageBase(group.Id, 0) }, _userId, false, false, true);
+                    _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(group.Id, ItemResult.RESULT_SUCCESS, "Metadata written", null, null, null) }, MessageType.Group, new[] { new ImportMessageBase(group.Id, 0) }, _userId, false, false, true);
                     success = true;
                 }
             }
@@ -92,7 +92,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             {
                 // Errors are recorded as a 500 result rather than thrown, so the remaining groups
                 // still run.
-                _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(group.Id, 500, re.Message, null, null, null) }, MessageType.Group, _userId);
+                _ = ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(group.Id, ItemResult.RESULT_FAILURE, re.Message, null, null, null) }, MessageType.Group, _userId);
             }
 
             return success;

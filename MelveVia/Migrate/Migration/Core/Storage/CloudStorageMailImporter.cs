@@ -118,7 +118,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                     lock (_lock)
                     {
                         // Report that the original message was successfully read in, even though we've not actually stored this particular copy
-                        ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(message.Id, 201, ResultConstants.AlreadyExists, dateString, null)},
+                        ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(message.Id, ItemResult.RESULT_SUCCESS_EXISTS, ResultConstants.AlreadyExists, dateString, null)},
                             messageType, new[] { new ImportMessageBase(message.Id, 0) }, _userId, false, false, true);
                     }
 
@@ -150,7 +150,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 lock (_lock)
                 {
                     ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
-                        new[] { new BatchResult(message.Id, 200, ResultConstants.Success, dateString, null) },
+                        new[] { new BatchResult(message.Id, ItemResult.RESULT_SUCCESS, ResultConstants.Success, dateString, null) },
                         messageType, new[] { new ImportMessageBase(message.Id, message.MessageSize) }, _userId, false, false, true);
                 }
             }
@@ -161,7 +161,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 lock (_lock)
                 {
                     ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
-                        new[] { new BatchResult(message.Id, 500, ex.Message, dateString, null, message.FailedItemRetry) },
+                        new[] { new BatchResult(message.Id, ItemResult.RESULT_FAILURE, ex.Message, dateString, null, message.FailedItemRetry) },
                         messageType, _userId);
                 }
             }

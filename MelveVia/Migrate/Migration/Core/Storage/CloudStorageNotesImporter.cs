@@ -57,7 +57,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 if (exists)
                 {
                     ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
-                        new[] { new BatchResult(note.Id, 201, ResultConstants.AlreadyExists, $"Subject: {note.Subject}", null) },
+                        new[] { new BatchResult(note.Id, ItemResult.RESULT_SUCCESS_EXISTS, ResultConstants.AlreadyExists, $"Subject: {note.Subject}", null) },
                         MessageType.Note, new[] { new ImportMessageBase(note.Id, 0) }, _userId, false, false, true
                     );
 
@@ -68,14 +68,14 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 UploadNote(note);
 
                 ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
-                    new[] { new BatchResult(note.Id, 200, ResultConstants.Success, $"Subject: {note.Subject}", null) },
+                    new[] { new BatchResult(note.Id, ItemResult.RESULT_SUCCESS, ResultConstants.Success, $"Subject: {note.Subject}", null) },
                     MessageType.Note, new[] { new ImportMessageBase(note.Id,0) }, _userId, false, false, true
                 );
             }
             catch (Exception ex)
             {
                 ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics,
-                    new[] { new BatchResult(note.Id, 500, ex.Message, $"Subject: {note.Subject}") },
+                    new[] { new BatchResult(note.Id, ItemResult.RESULT_FAILURE, ex.Message, $"Subject: {note.Subject}") },
                     MessageType.Note, _userId);
             }
         }

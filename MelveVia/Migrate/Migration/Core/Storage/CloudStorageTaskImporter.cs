@@ -54,7 +54,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                     {
                         string errorMsg = string.Format(StringCipher.Decipher("lR7AtZRbC0UGifHPsoWl6gDpfrCOGa87K13v2UcFWodRqMHZYJQRKG+pxp58i+CsF25vxB7E6/w7UY4SN3JPGF9H0KGzzUruh3RuuypbV2njE+sXYjxK2OFX2S6a8sUi"), itemEntry.Id, ex.Message);
                         Logger.Warn(ex, errorMsg);
-                        ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(itemEntry.Id, 500, errorMsg) }, MessageType.Task, _userId);
+                        ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(itemEntry.Id, ItemResult.RESULT_FAILURE, errorMsg) }, MessageType.Task, _userId);
                     }
                 }
 
@@ -118,12 +118,12 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                     Logger.Debug(StringCipher.Decipher("V2B0NpjMz+w3it2xNC/gQFWdvWxJGgv0pZW9Cfg8262jCoW0gSXh3fFkcsuhnsQD"), entry.Id);
                     title = string.Format(StringCipher.Decipher("pmJ4apu87D4qnB4qsnZDVU1Ebb6QSpLNzUKhswckEoks0IIYFcl26vu4fkJn8OMJ"), entry.Title);
                     SaveTaskEntry(entry);
-                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(entry.Id, 200, StringCipher.Decipher("s3sYoWunl0YGbzoBJfuQQP3WdE5FAdPyoYS/OqodJ7dovR3IAOD5Um/nyvKH3XWA"), title) }, MessageType.Task, new[] { new ImportMessageBase(entry.Id, 0) }, _userId);
+                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(entry.Id, ItemResult.RESULT_SUCCESS, StringCipher.Decipher("s3sYoWunl0YGbzoBJfuQQP3WdE5FAdPyoYS/OqodJ7dovR3IAOD5Um/nyvKH3XWA"), title) }, MessageType.Task, new[] { new ImportMessageBase(entry.Id, 0) }, _userId);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warn(ex, string.Format(StringCipher.Decipher("4xG5ABqJDROlCnnH224bw3wQTvlba07WfkOde1GF5ppj2KSRi6fVxkYJ1/Do2M7d"), ex.Message));
-                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(entry.Id, 500, ex.Message, title) }, MessageType.Task, _userId);
+                    ItemResultsHelper.ProcessResults(_configuration, _dbAccess, _userStatistics, new[] { new BatchResult(entry.Id, ItemResult.RESULT_FAILURE, ex.Message, title) }, MessageType.Task, _userId);
                 }
 
                 if (entry.Children != null && entry.Children.Count > 0)

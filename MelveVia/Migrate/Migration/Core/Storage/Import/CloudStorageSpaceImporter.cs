@@ -155,7 +155,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
                             _configuration,
                             _dbAccess,
                             _userStatistics,
-                            new[] { new BatchResult(spaceInternalMessage.Id, 201, "No Changes to translate") },
+                            new[] { new BatchResult(spaceInternalMessage.Id, ItemResult.RESULT_SUCCESS_EXISTS, "No Changes to translate") },
                             MessageType.GoogleSpace,
                             new IImportMessage[] { new ImportMessageBase(spaceInternalMessage.Id, 0) },
                             _userId);
@@ -171,7 +171,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
                         _configuration,
                         _dbAccess,
                         _userStatistics,
-                        new[] { new BatchResult(spaceInternalMessage.Id, 200, "Migration Successful") },
+                        new[] { new BatchResult(spaceInternalMessage.Id, ItemResult.RESULT_SUCCESS, "Migration Successful") },
                         MessageType.GoogleSpace,
                         new IImportMessage[] { new ImportMessageBase(spaceInternalMessage.Id, 0) },
                         _userId);
@@ -185,7 +185,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
                         _configuration,
                         _dbAccess,
                         _userStatistics,
-                        new[] { new BatchResult(spaceInternalMessage.Id, 500, ex.Message) },
+                        new[] { new BatchResult(spaceInternalMessage.Id, ItemResult.RESULT_FAILURE, ex.Message) },
                         MessageType.GoogleSpace,
                         _userId);
                 }
