@@ -367,7 +367,7 @@ namespace MelveVia.Migrate.Migration.Core
 
             if (success)
             {
-                if (ShouldCountMailImport(jobType, 201))
+                if (ShouldCountMailImport(jobType, ItemResult.RESULT_SUCCESS_EXISTS))
                 {
                     statistics.EmailExportSuccess++;
                     statistics.EmailImportSuccess++;

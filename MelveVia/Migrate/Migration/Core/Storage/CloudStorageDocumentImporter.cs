@@ -319,7 +319,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
                     // FailedItemRetry is carried into the result so the retry state of the item is
                     // kept.
-                    BatchResult[] failures = [new(doc.Id, 500, exception.Message, null, null, doc.FailedItemRetry)];
+                    BatchResult[] failures = [new(doc.Id, ItemResult.RESULT_FAILURE, exception.Message, null, null, doc.FailedItemRetry)];
 
                     lock (_updateResultsLock)
                     {
