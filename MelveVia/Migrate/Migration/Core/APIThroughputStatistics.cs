@@ -810,11 +810,10 @@ namespace MelveVia.Migrate.Migration.Core
 
             string key = direction == APIThroughputStateType.Import ? el.azs(266285726) : el.azs(266285736);
 
-            int count = this._dbAccess.Count(new List<MelveVia.Migrate.Common.Database.DbConstraint>()
+            return this._dbAccess.Count(new List<MelveVia.Migrate.Common.Database.DbConstraint>()
             {
                 new MelveVia.Migrate.Common.Database.DbConstraint(){ Name = key, Value = state.ToString() }
             });
-            return count;
         }
 
         /// <summary>

@@ -340,11 +340,10 @@ namespace MelveVia.Migrate.Migration.Core
 
         private IOrganizer SetOrganizer(InternalAppointment appointment)
         {
-            var organizer = new Organizer(string.Format("mailto:{0}", appointment.FromAddress))
+            return new Organizer(string.Format("mailto:{0}", appointment.FromAddress))
             {
                 CommonName = appointment.FromName ?? appointment.FromAddress
             };
-            return organizer;
         }
 
         private IList<IRecurrencePattern> SetRecurrenceRules(string recurranceRule)
