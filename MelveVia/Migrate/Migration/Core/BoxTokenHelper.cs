@@ -233,9 +233,9 @@ namespace MelveVia.Migrate.Migration.Core
                 throw new ArgumentException("Input too big", nameof(x));
             }
 
-            var array = new byte[length];
-            Array.Copy(xBytes, 0, array, length - xBytes.Length, xBytes.Length);
-            return array;
+            var padded = new byte[length];
+            Array.Copy(xBytes, 0, padded, length - xBytes.Length, xBytes.Length);
+            return padded;
         }
     }
 }

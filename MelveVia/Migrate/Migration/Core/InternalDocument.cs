@@ -923,10 +923,10 @@ namespace MelveVia.Migrate.Migration.Core
         /// The list must not be null when a top-level folder is configured, since Count is read
         /// first.
         /// </summary>
-        private static bool IsTopLevelFolderAndToReplace(Configuration c, List<string> o)
+        private static bool IsTopLevelFolderAndToReplace(Configuration configuration, List<string> parentIds)
         {
-            return !string.IsNullOrEmpty(c.SharePointTopLevelFolder) && (o.Count == 0 || o.Contains(Defaults.TOP_LEVEL_PARENT_FOLDER_ID_STRING) ||
-                o.Contains(string.Empty));
+            return !string.IsNullOrEmpty(configuration.SharePointTopLevelFolder) && (parentIds.Count == 0 || parentIds.Contains(Defaults.TOP_LEVEL_PARENT_FOLDER_ID_STRING) ||
+                parentIds.Contains(string.Empty));
         }
 
         /// <summary>

@@ -67,11 +67,11 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
-        private static void ClearStatisticsFromRedis(Configuration o)
+        private static void ClearStatisticsFromRedis(Configuration configuration)
         {
-            var multex = RedisConnectionHelper.GetCachedConnection(o, "TotalStatisticsManager", null);
+            var multex = RedisConnectionHelper.GetCachedConnection(configuration, "TotalStatisticsManager", null);
             var database = multex.GetDatabase(RedisDatabase.Statistics);
-            database.KeyDelete(GetStatisticsKeyFromConfiguration(o));
+            database.KeyDelete(GetStatisticsKeyFromConfiguration(configuration));
         }
 
         public static void SendTotalStatisticsToRedis(Configuration configuration, string slaveId)
@@ -92,9 +92,9 @@ namespace MelveVia.Migrate.Migration.Core
             }, "SendStatusToRedis");
         }
 
-        private static string GetStatisticsKeyFromConfiguration(Configuration o)
+        private static string GetStatisticsKeyFromConfiguration(Configuration configuration)
         {
-            return o.ApplicationName + "_statistics";
+            return configuration.ApplicationName + "_statistics";
         }
 
         public static TotalStatistics GetStatisticsFromRedis(Configuration configuration)

@@ -358,8 +358,8 @@ namespace MelveVia.Migrate.Migration.Core
         {
             if (WorkerOptions.IsRestarted && !string.IsNullOrEmpty(WorkerOptions.SkipId))
             {
-                var obj = new InternalSkipItem(_configuration, _user.ImportName, WorkerOptions.SkipId) { Value = "Failed" };
-                obj.Save(true);
+                var skipItem = new InternalSkipItem(_configuration, _user.ImportName, WorkerOptions.SkipId) { Value = "Failed" };
+                skipItem.Save(true);
             }
             foreach (var skip in DbAccessFactory.Create(_configuration, typeof(InternalSkipItem), _user.ImportName, true, false, false).GetEntries(nameof(InternalSkipItem), _user.ImportName)
                 .Select(c =>

@@ -455,10 +455,10 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             ThrowIf.Argument.IsEmpty(objectName);
             // The object's own Load is tried first; the cached listing, looked up by original id,
             // is used only after Init has built it.
-            var obj = new InternalCloudStorageObject(Configuration, UserConfiguration!.ImportName!);
-            if (obj.Load(objectName))
+            var storageObject = new InternalCloudStorageObject(Configuration, UserConfiguration!.ImportName!);
+            if (storageObject.Load(objectName))
             {
-                return obj;
+                return storageObject;
             }
             if (!string.IsNullOrEmpty(originalId) && _dbAccess != null)
             {
