@@ -44,10 +44,10 @@ public static partial class FailedItemHelper
    public static string GetTotalSupportedFailedItemsCount()
    {
       StringBuilder sb = new StringBuilder("Displaying count of failed items that were found");
-      foreach (var str in _supportedStaticFailedItems)
+      foreach (var itemName in _supportedStaticFailedItems)
       {
          // Each entry ends with " +", so the entries read as a sum.
-         sb.Append($"\n\t '{str}' +");
+         sb.Append($"\n\t '{itemName}' +");
       }
       // TrimEnd('+') removes only the last entry's plus, e.g. "... property' +" becomes "...
       // property' ".
@@ -57,9 +57,9 @@ public static partial class FailedItemHelper
    public static string GetSupportedFailedItems()
    {
       StringBuilder sb = new StringBuilder("Displaying failed items that were found (");
-      foreach (var str in _supportedStaticFailedItems)
+      foreach (var itemName in _supportedStaticFailedItems)
       {
-         sb.Append($"'{str}', ");
+         sb.Append($"'{itemName}', ");
       }
       var failedItem = sb.ToString();
       // Drops the ", " after the last entry. This relies on the list holding at least one entry.
