@@ -1035,7 +1035,7 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public void Save(string fileName)
         {
-            string temp = null;
+            string backupFileName = null;
             // Failures while making the backup are swallowed, so a save still goes ahead without a
             // restore point when the temp folder or copy is unavailable.
             try
@@ -1047,8 +1047,8 @@ namespace MelveVia.Migrate.Migration.Core
                     {
                         Directory.CreateDirectory(tempFolder);
                     }
-                    temp = StorageContext.GetTempFileName(ApplicationName);
-                    File.Copy(fileName, temp, true);
+                    backupFileName = StorageContext.GetTempFileName(ApplicationName);
+                    File.Copy(fileName, backupFileName, true);
                 }
             }
             catch (Exception)
@@ -1066,13 +1066,13 @@ namespace MelveVia.Migrate.Migration.Core
             }
             catch
             {
-                // Restore only runs when a backup was actually taken; temp stays null when the
+                // Restore only runs when a backup was actually taken; backupFileName stays null when the
                 // file did not exist or the copy step failed.
                 try
                 {
-                    if (temp != null && File.Exists(temp))
+                    if (backupFileName != null && File.Exists(backupFileName))
                     {
-                        File.Copy(temp, fileName, true);
+                        File.Copy(backupFileName, fileName, true);
                     }
                 }
                 catch (Exception)

@@ -127,16 +127,16 @@ namespace MelveVia.Migrate.Migration.Core
                         DateTime exDate = GetInternalTime(deletedInstanceDate);
                         // Deleted instance dates are stored as midnight, so the item start time is
                         // added; a 09:30 start gives date plus 570 minutes.
-                        var temp = exDate.Date.AddMinutes(item.StartDate.Hour * 60 + item.StartDate.Minute);
-                        recurrenceString.Append(ICalHelper.GetZTime(temp));
+                        var exDateWithTime = exDate.Date.AddMinutes(item.StartDate.Hour * 60 + item.StartDate.Minute);
+                        recurrenceString.Append(ICalHelper.GetZTime(exDateWithTime));
                     }
                     else
                     {
                         // We need to combine the Date part from the the deleted instance date with the Time part of the
                         // start date of the item.
                         DateTime exDate = GetInternalTime(deletedInstanceDate);
-                        var temp = exDate.Date.AddMinutes(item.StartDate.Hour * 60 + item.StartDate.Minute);
-                        recurrenceString.Append(ICalHelper.GetZTime(temp));
+                        var exDateWithTime = exDate.Date.AddMinutes(item.StartDate.Hour * 60 + item.StartDate.Minute);
+                        recurrenceString.Append(ICalHelper.GetZTime(exDateWithTime));
                     }
 
                     // Set after the first value so that dates are comma separated with no leading

@@ -81,19 +81,19 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Validation
             {
                 // new calculation of item path
                 // is not supported for source Exchange.
-                int temp = 0;
+                int rootFolderLength = 0;
                 // With MigrateTopFolder set, the root folder name stays in the relative path;
                 // otherwise it is cut off together with its prefix.
                 if (!ri.MigrateTopFolder)
                 {
-                    temp = replacedRootFolder.Length;
+                    rootFolderLength = replacedRootFolder.Length;
                 }
                 int idx = replacedPath.IndexOf(replacedRootFolder);
                 // The bound check keeps Substring in range, for example root "a/b" at index 0 in
                 // "a/b/c" leaves "c" after the TrimStart.
-                if (idx > -1 && idx + temp <= replacedPath.Length)
+                if (idx > -1 && idx + rootFolderLength <= replacedPath.Length)
                 {
-                    relativePath = replacedPath.Substring(idx + temp).TrimStart('/');
+                    relativePath = replacedPath.Substring(idx + rootFolderLength).TrimStart('/');
                 }
 
                 string lastSegment = replacedRootFolder.Split(new string[] { @"/" }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
