@@ -96,13 +96,13 @@ namespace MelveVia.Migrate.Migration.Core
         /// </summary>
         public new object Clone()
         {
-            var ret = (InternalAppointment)MemberwiseClone();
+            var clone = (InternalAppointment)MemberwiseClone();
 
-            ret.ToList = new List<string>(ToList);
-            ret.CcList = new List<string>(CcList);
-            ret.ResourceList = new List<string>(ResourceList);
+            clone.ToList = new List<string>(ToList);
+            clone.CcList = new List<string>(CcList);
+            clone.ResourceList = new List<string>(ResourceList);
 
-            return ret;
+            return clone;
         }
 
         #region Members

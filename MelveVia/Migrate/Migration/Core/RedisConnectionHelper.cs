@@ -171,16 +171,16 @@ namespace MelveVia.Migrate.Migration.Core
         {
             if (string.IsNullOrEmpty(constr)) return constr;
 
-            var ret = constr;
+            var sanitized = constr;
             int index = constr.IndexOf("password", StringComparison.OrdinalIgnoreCase);
 
             if (index > -1)
             {
                 int appIndex = constr.IndexOf(",", index);
                 // index + 9 keeps "password" plus one separator character.
-                ret = (appIndex == -1) ? ret = ret.Substring(0, index + 9) + "*******" : ret = ret.Substring(0, index + 9) + "*******" + ret.Substring(appIndex);
+                sanitized = (appIndex == -1) ? sanitized = sanitized.Substring(0, index + 9) + "*******" : sanitized = sanitized.Substring(0, index + 9) + "*******" + sanitized.Substring(appIndex);
             }
-            return ret;
+            return sanitized;
         }
     }
 }

@@ -235,7 +235,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 jsonMetaData["ContentLocation"] = contentObjectName;
             }
 
-            var ret = new CloudStorageContentReferences
+            var references = new CloudStorageContentReferences
             {
                 HashedId = idHash,
                 Json = new CloudStorageContentReference
@@ -249,7 +249,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
 
             if (hasContent)
             {
-                ret.File = new CloudStorageContentReference
+                references.File = new CloudStorageContentReference
                 {
                     ObjectName = contentObjectName,
                     Uri = _storageService.GetCloudStorageContentUrl(contentObjectName),
@@ -258,7 +258,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                 };
             }
 
-            return ret;
+            return references;
         }
 
         private string GetContentType(string inContentType)
