@@ -67,22 +67,20 @@ namespace MelveVia.Migrate.Migration.Core
             }
         }
 
-        private static void ClearStatisticsFromRedis(Configuration o)
+        private static void ClearStatisticsFromRedis(Configuration configuration)
         {
-            var multex = RedisConnectionHelper.GetCachedConnection(o, "TotalStatisticsManager", null);
+            var multex = RedisConnectionHelper.GetCachedConnection(configuration, "TotalStatisticsManager", null);
             var database = multex.GetDatabase(RedisDatabase.Statistics);
-            database.KeyDelete(GetStatisticsKeyFromConfiguration(o));
+            database.KeyDelete(GetStatisticsKeyFromConfiguration(configuration));
         }
 
         public static void SendTotalStatisticsToRedis(Configuration configuration, string slaveId)
         {
-            var o = configuration;
-            var t = slaveId;
-            var totalStatistics = GetInstance(o);
+            var totalStatistics = GetInstance(configuration);
             // Reloads from the database before publishing, so Redis gets the persisted totals, not
             // just what this process counted in memory.
             totalStatistics.Load();
-            var multex = RedisConnectionHelper.GetCachedConnection(o, "TotalStatisticsManager", null);
+            var multex = RedisConnectionHelper.GetCachedConnection(configuration, "TotalStatisticsManager", null);
             var database = multex.GetDatabase(RedisDatabase.Statistics);
 
             RetryHelper.GetDefault().Execute(() =>
@@ -90,13 +88,13 @@ namespace MelveVia.Migrate.Migration.Core
                 // Each slave writes one field keyed by its id, so sending again overwrites that
                 // slave's previous snapshot instead of adding to it. Repeated sends do not
                 // double-count.
-                return database.HashSet(GetStatisticsKeyFromConfiguration(o), t, JsonConvert.SerializeObject(totalStatistics));
+                return database.HashSet(GetStatisticsKeyFromConfiguration(configuration), slaveId, JsonConvert.SerializeObject(totalStatistics));
             }, "SendStatusToRedis");
         }
 
-        private static string GetStatisticsKeyFromConfiguration(Configuration o)
+        private static string GetStatisticsKeyFromConfiguration(Configuration configuration)
         {
-            return o.ApplicationName + "_statistics";
+            return configuration.ApplicationName + "_statistics";
         }
 
         public static TotalStatistics GetStatisticsFromRedis(Configuration configuration)
@@ -118,55 +116,55 @@ namespace MelveVia.Migrate.Migration.Core
                 {
                     // JsonIgnore on the derived properties means only raw counters travel; totals
                     // and percentages are recomputed from the merged sums.
-                    var tmp = JsonConvert.DeserializeObject<TotalStatistics>(value.Value);
+                    var serverTotals = JsonConvert.DeserializeObject<TotalStatistics>(value.Value);
                     // Every counter must be listed here. A field missing from this list is
                     // silently dropped from the multi-server total.
-                    result.AppointmentExportFailure = result.AppointmentExportFailure + tmp.AppointmentExportFailure;
-                    result.AppointmentExportSuccess = result.AppointmentExportSuccess + tmp.AppointmentExportSuccess;
-                    result.AppointmentImportFailure = result.AppointmentImportFailure + tmp.AppointmentImportFailure;
-                    result.AppointmentImportSuccess = result.AppointmentImportSuccess + tmp.AppointmentImportSuccess;
-                    result.ContactExportFailure = result.ContactExportFailure + tmp.ContactExportFailure;
-                    result.ContactExportSuccess = result.ContactExportSuccess + tmp.ContactExportSuccess;
-                    result.ContactImportFailure = result.ContactImportFailure + tmp.ContactImportFailure;
-                    result.ContactImportSuccess = result.ContactImportSuccess + tmp.ContactImportSuccess;
-                    result.DocumentExportFailure = result.DocumentExportFailure + tmp.DocumentExportFailure;
-                    result.DocumentExportSuccess = result.DocumentExportSuccess + tmp.DocumentExportSuccess;
-                    result.DocumentImportFailure = result.DocumentImportFailure + tmp.DocumentImportFailure;
-                    result.DocumentImportSuccess = result.DocumentImportSuccess + tmp.DocumentImportSuccess;
-                    result.EmailExportFailure = result.EmailExportFailure + tmp.EmailExportFailure;
-                    result.EmailExportSuccess = result.EmailExportSuccess + tmp.EmailExportSuccess;
-                    result.EmailImportFailure = result.EmailImportFailure + tmp.EmailImportFailure;
-                    result.EmailImportSuccess = result.EmailImportSuccess + tmp.EmailImportSuccess;
-                    result.GroupExportFailure = result.GroupExportFailure + tmp.GroupExportFailure;
-                    result.GroupExportSuccess = result.GroupExportSuccess + tmp.GroupExportSuccess;
-                    result.GroupImportFailure = result.GroupImportFailure + tmp.GroupImportFailure;
-                    result.GroupImportSuccess = result.GroupImportSuccess + tmp.GroupImportSuccess;
-                    result.NoteExportFailure = result.NoteExportFailure + tmp.NoteExportFailure;
-                    result.NoteExportSuccess = result.NoteExportSuccess + tmp.NoteExportSuccess;
-                    result.NoteImportFailure = result.NoteImportFailure + tmp.NoteImportFailure;
-                    result.NoteImportSuccess = result.NoteImportSuccess + tmp.NoteImportSuccess;
-                    result.OtherExportFailure = result.OtherExportFailure + tmp.OtherExportFailure;
-                    result.OtherExportSuccess = result.OtherExportSuccess + tmp.OtherExportSuccess;
-                    result.OtherImportFailure = result.OtherImportFailure + tmp.OtherImportFailure;
-                    result.OtherImportSuccess = result.OtherImportSuccess + tmp.OtherImportSuccess;
-                    result.TaskExportFailure = result.TaskExportFailure + tmp.TaskExportFailure;
-                    result.TaskExportSuccess = result.TaskExportSuccess + tmp.TaskExportSuccess;
-                    result.TaskImportFailure = result.TaskImportFailure + tmp.TaskImportFailure;
-                    result.TaskImportSuccess = result.TaskImportSuccess + tmp.TaskImportSuccess;
-                    result.GroupMemberExportSuccess = result.GroupMemberExportSuccess + tmp.GroupMemberExportSuccess;
-                    result.GroupMemberExportFailure = result.GroupMemberExportFailure + tmp.GroupMemberExportFailure;
-                    result.GroupMemberImportSuccess = result.GroupMemberImportSuccess + tmp.GroupMemberImportSuccess;
-                    result.GroupMemberImportFailure = result.GroupMemberImportFailure + tmp.GroupMemberImportFailure;
-                    result.ChatMessageExportSuccess = result.ChatMessageExportSuccess + tmp.ChatMessageExportSuccess;
-                    result.ChatMessageExportFailure = result.ChatMessageExportFailure + tmp.ChatMessageExportFailure;
-                    result.ChatMessageImportSuccess = result.ChatMessageImportSuccess + tmp.ChatMessageImportSuccess;
-                    result.ChatMessageImportFailure = result.ChatMessageImportFailure + tmp.ChatMessageImportFailure;
-                    result.SiteMetadataExportSuccess = result.SiteMetadataExportSuccess + tmp.SiteMetadataExportSuccess;
-                    result.SiteMetadataExportFailure = result.SiteMetadataExportFailure + tmp.SiteMetadataExportFailure;
-                    result.SiteMetadataImportSuccess = result.SiteMetadataImportSuccess + tmp.SiteMetadataImportSuccess;
-                    result.SiteMetadataImportFailure = result.SiteMetadataImportFailure + tmp.SiteMetadataImportFailure;
-                    result.SizeExported = result.SizeExported + tmp.SizeExported;
-                    result.SizeImported = result.SizeImported + tmp.SizeImported;
+                    result.AppointmentExportFailure = result.AppointmentExportFailure + serverTotals.AppointmentExportFailure;
+                    result.AppointmentExportSuccess = result.AppointmentExportSuccess + serverTotals.AppointmentExportSuccess;
+                    result.AppointmentImportFailure = result.AppointmentImportFailure + serverTotals.AppointmentImportFailure;
+                    result.AppointmentImportSuccess = result.AppointmentImportSuccess + serverTotals.AppointmentImportSuccess;
+                    result.ContactExportFailure = result.ContactExportFailure + serverTotals.ContactExportFailure;
+                    result.ContactExportSuccess = result.ContactExportSuccess + serverTotals.ContactExportSuccess;
+                    result.ContactImportFailure = result.ContactImportFailure + serverTotals.ContactImportFailure;
+                    result.ContactImportSuccess = result.ContactImportSuccess + serverTotals.ContactImportSuccess;
+                    result.DocumentExportFailure = result.DocumentExportFailure + serverTotals.DocumentExportFailure;
+                    result.DocumentExportSuccess = result.DocumentExportSuccess + serverTotals.DocumentExportSuccess;
+                    result.DocumentImportFailure = result.DocumentImportFailure + serverTotals.DocumentImportFailure;
+                    result.DocumentImportSuccess = result.DocumentImportSuccess + serverTotals.DocumentImportSuccess;
+                    result.EmailExportFailure = result.EmailExportFailure + serverTotals.EmailExportFailure;
+                    result.EmailExportSuccess = result.EmailExportSuccess + serverTotals.EmailExportSuccess;
+                    result.EmailImportFailure = result.EmailImportFailure + serverTotals.EmailImportFailure;
+                    result.EmailImportSuccess = result.EmailImportSuccess + serverTotals.EmailImportSuccess;
+                    result.GroupExportFailure = result.GroupExportFailure + serverTotals.GroupExportFailure;
+                    result.GroupExportSuccess = result.GroupExportSuccess + serverTotals.GroupExportSuccess;
+                    result.GroupImportFailure = result.GroupImportFailure + serverTotals.GroupImportFailure;
+                    result.GroupImportSuccess = result.GroupImportSuccess + serverTotals.GroupImportSuccess;
+                    result.NoteExportFailure = result.NoteExportFailure + serverTotals.NoteExportFailure;
+                    result.NoteExportSuccess = result.NoteExportSuccess + serverTotals.NoteExportSuccess;
+                    result.NoteImportFailure = result.NoteImportFailure + serverTotals.NoteImportFailure;
+                    result.NoteImportSuccess = result.NoteImportSuccess + serverTotals.NoteImportSuccess;
+                    result.OtherExportFailure = result.OtherExportFailure + serverTotals.OtherExportFailure;
+                    result.OtherExportSuccess = result.OtherExportSuccess + serverTotals.OtherExportSuccess;
+                    result.OtherImportFailure = result.OtherImportFailure + serverTotals.OtherImportFailure;
+                    result.OtherImportSuccess = result.OtherImportSuccess + serverTotals.OtherImportSuccess;
+                    result.TaskExportFailure = result.TaskExportFailure + serverTotals.TaskExportFailure;
+                    result.TaskExportSuccess = result.TaskExportSuccess + serverTotals.TaskExportSuccess;
+                    result.TaskImportFailure = result.TaskImportFailure + serverTotals.TaskImportFailure;
+                    result.TaskImportSuccess = result.TaskImportSuccess + serverTotals.TaskImportSuccess;
+                    result.GroupMemberExportSuccess = result.GroupMemberExportSuccess + serverTotals.GroupMemberExportSuccess;
+                    result.GroupMemberExportFailure = result.GroupMemberExportFailure + serverTotals.GroupMemberExportFailure;
+                    result.GroupMemberImportSuccess = result.GroupMemberImportSuccess + serverTotals.GroupMemberImportSuccess;
+                    result.GroupMemberImportFailure = result.GroupMemberImportFailure + serverTotals.GroupMemberImportFailure;
+                    result.ChatMessageExportSuccess = result.ChatMessageExportSuccess + serverTotals.ChatMessageExportSuccess;
+                    result.ChatMessageExportFailure = result.ChatMessageExportFailure + serverTotals.ChatMessageExportFailure;
+                    result.ChatMessageImportSuccess = result.ChatMessageImportSuccess + serverTotals.ChatMessageImportSuccess;
+                    result.ChatMessageImportFailure = result.ChatMessageImportFailure + serverTotals.ChatMessageImportFailure;
+                    result.SiteMetadataExportSuccess = result.SiteMetadataExportSuccess + serverTotals.SiteMetadataExportSuccess;
+                    result.SiteMetadataExportFailure = result.SiteMetadataExportFailure + serverTotals.SiteMetadataExportFailure;
+                    result.SiteMetadataImportSuccess = result.SiteMetadataImportSuccess + serverTotals.SiteMetadataImportSuccess;
+                    result.SiteMetadataImportFailure = result.SiteMetadataImportFailure + serverTotals.SiteMetadataImportFailure;
+                    result.SizeExported = result.SizeExported + serverTotals.SizeExported;
+                    result.SizeImported = result.SizeImported + serverTotals.SizeImported;
                 }
                 catch (Exception ex)
                 {

@@ -401,8 +401,8 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             var list = new List<string>();
             for (var day = from; day <= to; day = day.AddDays(1))
             {
-                var d = BuildMetadataObjectName(userId, domainName, objectType, fileObjectType, day.Year, day.Month, day.Day);
-                list.Add(d);
+                var objectName = BuildMetadataObjectName(userId, domainName, objectType, fileObjectType, day.Year, day.Month, day.Day);
+                list.Add(objectName);
             }
             return list;
         }
@@ -418,9 +418,9 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             {
                 // Only the name part of the user id is kept, joined to the given domain, so the
                 // folder follows the domainName argument.
-                var u = StringUtil.GetEmailNamePart(userId) + ConstantStrings.At + domainName;
+                var userAddress = StringUtil.GetEmailNamePart(userId) + ConstantStrings.At + domainName;
 
-                sbK.AppendFormat("{0}/{1}/", ConstantStrings.USERS, u);
+                sbK.AppendFormat("{0}/{1}/", ConstantStrings.USERS, userAddress);
                 if (objectType != StorageObjectType.None)
                 {
                     // The member's own name: its other spellings (Mailbox for Mail) share the
@@ -455,10 +455,10 @@ namespace MelveVia.Migrate.Migration.Core.Storage
             ThrowIf.Argument.IsEmpty(objectName);
             // The object's own Load is tried first; the cached listing, looked up by original id,
             // is used only after Init has built it.
-            var obj = new InternalCloudStorageObject(Configuration, UserConfiguration!.ImportName!);
-            if (obj.Load(objectName))
+            var storageObject = new InternalCloudStorageObject(Configuration, UserConfiguration!.ImportName!);
+            if (storageObject.Load(objectName))
             {
-                return obj;
+                return storageObject;
             }
             if (!string.IsNullOrEmpty(originalId) && _dbAccess != null)
             {
