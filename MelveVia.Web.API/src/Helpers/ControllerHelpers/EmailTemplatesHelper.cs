@@ -83,7 +83,7 @@ public class EmailTemplatesHelper : IEmailTemplatesHelper
 			if (model != null)
 			{
 				model.Enable = !model.Enable;
-				_emailNotificationsManager.Update(model);
+				_emailNotificationsManager.Update((EmailNotificationModel)model);
 
                 await _emailNotificationsService.ReloadEmailTemplate(model.Id);
 

@@ -277,7 +277,7 @@ public class ScheduleMigrationHelper : IScheduleMigrationHelper
             }
 
             //We create json which will contain required information to launch scheduled migration
-            var userContextData = _userInfoProvider.CurrentUser.UserContext;
+            var userContextData = _userInfoProvider.CurrentUser.UserContext as UserContext;
             // Scheduled runs need the caller's user context stored in the schedule data; any other
             // context type is rejected.
             if (userContextData is null)
@@ -605,9 +605,9 @@ public class ScheduleMigrationHelper : IScheduleMigrationHelper
             // Apart from IncompatibleConfiguration, each entry in Data adds one extra
             // IncompatibleConfiguration-section error, each with the message for the main error
             // code; Data must be a Dictionary<string, object> or the cast throws.
-            if (migrationValidationResult.ErrorCode is not MigrationValidationErrorCode.IncompatibleConfiguration && migrationValidationResult.Data.Any())
+            if (migrationValidationResult.ErrorCode is not MigrationValidationErrorCode.IncompatibleConfiguration && ((Dictionary<string, object>)migrationValidationResult.Data).Any())
             {
-                foreach (var error in migrationValidationResult.Data)
+                foreach (var error in (Dictionary<string, object>)migrationValidationResult.Data)
                 {
                     errors.Add(new ConfigurationError()
                     {
@@ -642,11 +642,11 @@ public class ScheduleMigrationHelper : IScheduleMigrationHelper
             case MigrationValidationErrorCode.IncompatibleConfiguration:
                 // IncompatibleConfiguration reads a list under "TargetIncompatibilities" and joins
                 // it with commas, so a list of A and B gives the resource text followed by "A, B".
-                var incompatibleConfig = migrationValidationResult.Data
+                var incompatibleConfig = ((Dictionary<string, object>)migrationValidationResult.Data)
                     .Get<List<string>>("TargetIncompatibilities");
                 return Resource.IncompatiblePlatformTarget + string.Join(", ", incompatibleConfig);
             case MigrationValidationErrorCode.NotRecommendedVersion:
-                var version = migrationValidationResult.Data.Get<int>("Version");
+                var version = ((Dictionary<string, object>)migrationValidationResult.Data).Get<int>("Version");
                 return $"{version}: It is recommended that you upgrade to the latest version";
             default:
                 return Resource.ErrorNotHandledString;

@@ -146,8 +146,8 @@ public partial class StatisticsHelper(
             throw new DatabaseException();
         }
 
-        var migrateState = summaryBytes.State;
-        var stopReason = summaryBytes.StopReason;
+        var migrateState = (MigrationProcessState) summaryBytes.State;
+        var stopReason = (StopReason) summaryBytes.StopReason;
 
         var totalStats = mappingService.Map<TotalStatisticArchiveEntry, TotalMigrationStatisticsDto>(archiveMigration.TotalStatistic);
         totalStats.MigrationState = migrateState;
