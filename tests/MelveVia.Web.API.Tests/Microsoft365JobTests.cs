@@ -7,6 +7,7 @@ using MelveVia.Migrate.Migration.Core.OAuth.Microsoft;
 using MelveVia.Migrate.Migration.Core.OAuth.MicrosoftGraph;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 using MelveVia.Migrate.Migration.Microsoft;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.DependencyInjection;
 using Npgsql;
 using ObbeNo.Domain.ConfigurationManagment;
@@ -54,7 +55,7 @@ namespace MelveVia.Web.API.Tests
 
             var link = new Uri(await client.GetStringAsync($"/api/Microsoft365Connections/oauth2/{id}?microsoftGraphClientIdDelegated=0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11&redirectBase=https://portal.example"));
             var query = HttpUtility.ParseQueryString(link.Query);
-            var state = JsonDocument.Parse(query["state"]!).RootElement;
+            var state = JsonDocument.Parse(StateProtector().Unprotect(JsonSerializer.Deserialize<string>(query["state"]!)!)).RootElement;
 
             Assert.Equal("/contoso.example/oauth2/v2.0/authorize", link.AbsolutePath);
             Assert.Equal("0b5b4c1e-6a39-4b8e-9d6c-2a1f0f9e6d11", query["client_id"]);
@@ -103,6 +104,18 @@ namespace MelveVia.Web.API.Tests
             Assert.NotEmpty(token.RefreshToken);
             Assert.Equal("https://graph.microsoft.com/.default", token.Scope);
             Assert.Contains("validation failed.The authorization code was not issued to this client", refused);
+        }
+
+        [PostgresFact]
+        public async Task A_callback_with_a_state_the_link_did_not_make_is_refused()
+        {
+            var client = await _host.SignedIn();
+            var id = await Connection(client, "Made-up state");
+            var state = Uri.EscapeDataString(JsonSerializer.Serialize(new { ConnectionId = id, UserId = Guid.NewGuid(), RedirectBase = "https://portal.example" }));
+
+            var page = await _host.CreateClient().GetStringAsync($"/api/Microsoft365Connections/callback?code=made-up&state={state}");
+
+            Assert.Contains("The sign-in link is invalid or has expired.", page);
         }
 
         [PostgresFact]
@@ -194,6 +207,9 @@ namespace MelveVia.Web.API.Tests
                 await Task.Delay(100);
             }
         }
+
+        // What the links protect their state with.
+        private IDataProtector StateProtector() => _host.Services.GetRequiredService<IDataProtectionProvider>().CreateProtector(nameof(MelveVia.Web.API.Models.MicrosoftAdDelegatedOAuth2StateModel));
 
         // A client that calls back as the migration service does, with its own token.
         private HttpClient Service()

@@ -17,14 +17,15 @@ namespace MelveVia.Web.API.Controllers.Connections;
 public class Microsoft365ConnectionsController : Microsoft365ConnectionsControllerBase<Microsoft365SettingsParams, ConnectionDetailsOfficeModel, Microsoft365ConnectionSettingsDto>
 {
     /// <summary>
-    /// The extra Azure AD, browser event and user info services are required only by
+    /// The extra Azure AD, browser event, user info and data protection services are required only by
     /// Microsoft365ConnectionsControllerBase. They are passed straight through, and this class adds
     /// no behaviour of its own.
     /// </summary>
     public Microsoft365ConnectionsController(IPlatformConnectionService<Microsoft365SettingsParams, ConnectionDetailsOfficeModel> platformConnectionService,
         IPlatformConnectionFilesManager platformConnectionFilesManager, IMappingService mappingService, IAuditManager auditManager,
-        ObbeNo.Domain.AzureActiveDirectory.IAzureAdService azureAdService, MelveVia.Grpc.Common.Interfaces.IWebEventsToBrowser webEventsToBrowser, ObbeNo.Common.User.IUserInfoProvider userInfoProvider)
-        : base(platformConnectionService, platformConnectionFilesManager, mappingService, auditManager, azureAdService, webEventsToBrowser, userInfoProvider)
+        ObbeNo.Domain.AzureActiveDirectory.IAzureAdService azureAdService, MelveVia.Grpc.Common.Interfaces.IWebEventsToBrowser webEventsToBrowser, ObbeNo.Common.User.IUserInfoProvider userInfoProvider,
+        Microsoft.AspNetCore.DataProtection.IDataProtectionProvider dataProtectionProvider)
+        : base(platformConnectionService, platformConnectionFilesManager, mappingService, auditManager, azureAdService, webEventsToBrowser, userInfoProvider, dataProtectionProvider)
     {
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Mvc;
 using ObbeNo.Common.User;
 using ObbeNo.Domain.AzureActiveDirectory;
@@ -21,6 +22,7 @@ using MelveVia.Web.API.Extensions;
 using MelveVia.Web.API.Filters;
 using MelveVia.Web.API.Helpers.ExceptionTypes;
 using MelveVia.Web.API.Models;
+using System.Security.Cryptography;
 using System.Text.Json;
 
 namespace MelveVia.Web.API.Controllers.Connections;
@@ -40,6 +42,7 @@ public abstract class Microsoft365ConnectionsControllerBase<
     private readonly IAzureAdService _azureAdService;
     private readonly IWebEventsToBrowser _webEventsToBrowser;
     private readonly IUserInfoProvider _userInfoProvider;
+    private readonly IDataProtector _stateProtector;
 
     protected Microsoft365ConnectionsControllerBase(
         IPlatformConnectionService<TMicrosoft365SettingsParams, TConnectionDetailsMicrosoft365> platformConnectionService,
@@ -48,11 +51,13 @@ public abstract class Microsoft365ConnectionsControllerBase<
         IAuditManager auditManager,
         IAzureAdService azureAdService,
         IWebEventsToBrowser webEventsToBrowser,
-        IUserInfoProvider userInfoProvider) : base(platformConnectionService, platformConnectionFilesManager, mappingService, auditManager)
+        IUserInfoProvider userInfoProvider,
+        IDataProtectionProvider dataProtectionProvider) : base(platformConnectionService, platformConnectionFilesManager, mappingService, auditManager)
     {
         _azureAdService = azureAdService ?? throw new ArgumentNullException(nameof(azureAdService));
         _webEventsToBrowser = webEventsToBrowser ?? throw new ArgumentNullException(nameof(webEventsToBrowser));
         _userInfoProvider = userInfoProvider ?? throw new ArgumentNullException(nameof(userInfoProvider));
+        _stateProtector = dataProtectionProvider?.CreateProtector(nameof(MicrosoftAdDelegatedOAuth2StateModel)) ?? throw new ArgumentNullException(nameof(dataProtectionProvider));
     }
 
     /// <summary>
@@ -195,7 +200,9 @@ public abstract class Microsoft365ConnectionsControllerBase<
         oauthStateModel.RedirectBase = ResolveRedirectBase(redirectBase);
 
         var authLink = oauthStateModel.RedirectBase + Url.Action(nameof(CallBack))!;
-        var authorizationCodeUri = _azureAdService.GenerateOAuth2Link(connectionId, microsoftGraphClientIdDelegated, authLink, oauthStateModel);
+        // The state is protected, so that the anonymous callback takes only a connection and user
+        // that this action named.
+        var authorizationCodeUri = _azureAdService.GenerateOAuth2Link(connectionId, microsoftGraphClientIdDelegated, authLink, _stateProtector.Protect(JsonSerializer.Serialize(oauthStateModel)));
 
         return Ok(authorizationCodeUri);
     }
@@ -242,9 +249,10 @@ public abstract class Microsoft365ConnectionsControllerBase<
         {
             try
             {
-                oauthStateModel = JsonSerializer.Deserialize<MicrosoftAdDelegatedOAuth2StateModel>(state);
+                // The link carries the protected state as the JSON string it was given.
+                oauthStateModel = JsonSerializer.Deserialize<MicrosoftAdDelegatedOAuth2StateModel>(_stateProtector.Unprotect(JsonSerializer.Deserialize<string>(state) ?? string.Empty));
             }
-            catch (JsonException)
+            catch (Exception ex) when (ex is JsonException or CryptographicException)
             {
                 // Invalid or tampered state — treat as a missing state and fail the callback.
             }

@@ -6,6 +6,7 @@ using ObbeNo.Domain.Connections.ParameterModels;
 using ObbeNo.Domain.Interfaces;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Migrate.Common.Mappers;
+using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Mvc;
 using MelveVia.Web.API.Attributes;
 using MelveVia.Web.API.DTO.Connections;
@@ -24,7 +25,8 @@ public class Microsoft365OnlineArchiveConnectionsController : Microsoft365Connec
         IAuditManager auditManager,
         IAzureAdService azureAdService,
         IWebEventsToBrowser webEventsToBrowser,
-        IUserInfoProvider userInfoProvider) : base(platformConnectionService, platformConnectionFilesManager, mappingService, auditManager, azureAdService, webEventsToBrowser, userInfoProvider)
+        IUserInfoProvider userInfoProvider,
+        IDataProtectionProvider dataProtectionProvider) : base(platformConnectionService, platformConnectionFilesManager, mappingService, auditManager, azureAdService, webEventsToBrowser, userInfoProvider, dataProtectionProvider)
     {
     }
 }
