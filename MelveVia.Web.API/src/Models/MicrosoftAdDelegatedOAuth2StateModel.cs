@@ -12,7 +12,7 @@ namespace MelveVia.Web.API.Models
         public string VerificationToken { get; set; } = string.Empty;
 
         /// <summary>
-        /// SignalR connection id.
+        /// Platform connection id whose delegated token the callback fetches.
         /// </summary>
         public int ConnectionId { get; set; }
 
