@@ -88,6 +88,21 @@ namespace MelveVia.Web.API.Tests
         }
 
         [PostgresFact]
+        public async Task A_rotated_refresh_token_still_refreshes_at_once_but_not_days_later()
+        {
+            var cookie = WebApiHost.RefreshCookie(await _host.LogIn(_host.CreateClient(), WebApiHost.AdminLogin, WebApiHost.AdminPassword));
+
+            var rotated = await Refresh(cookie);
+            var racing = await Refresh(cookie);
+            _host.Execute($"UPDATE \"RefreshTokens\" SET \"Revoked\" = now() - interval '2 days' WHERE \"Token\" = '{Uri.UnescapeDataString(cookie)}'");
+            var replayed = await Refresh(cookie);
+
+            Assert.Equal(HttpStatusCode.OK, rotated.StatusCode);
+            Assert.Equal(HttpStatusCode.OK, racing.StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, replayed.StatusCode);
+        }
+
+        [PostgresFact]
         public async Task Hub_tokens_open_no_api_action()
         {
             var admin = await _host.SignedIn();
@@ -105,6 +120,13 @@ namespace MelveVia.Web.API.Tests
             var client = await _host.SignedIn("fay@example.com", "Fay-Passw0rd-12");
 
             Assert.Equal(HttpStatusCode.Forbidden, (await client.GetAsync("/api/AdminUser/get-users")).StatusCode);
+        }
+
+        private async Task<HttpResponseMessage> Refresh(string cookie)
+        {
+            var refresh = new HttpRequestMessage(HttpMethod.Post, "/api/Account/refresh-token");
+            refresh.Headers.Add("Cookie", "refreshToken=" + cookie);
+            return await _host.CreateClient().SendAsync(refresh);
         }
 
         private async Task<string> AddUser(string login, string password)

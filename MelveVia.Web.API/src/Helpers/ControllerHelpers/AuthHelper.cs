@@ -37,6 +37,10 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         private static readonly ConcurrentDictionary<Guid, SemaphoreSlim> _userSessionLocks
             = new ConcurrentDictionary<Guid, SemaphoreSlim>();
 
+        // How long a rotated refresh token still yields its replacement: long enough for refreshes
+        // racing with the same token, not for one presented again later.
+        private const int RefreshTokenGracePeriodMinutes = 1;
+
         public AuthHelper(
             UserManager<UserEntry> userManager,
             IJwtUtils jwtUtils,
@@ -585,10 +589,9 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 return false;
             }
             
-            // Check if we're within grace period (refresh expiration time)
+            // Check if we're within grace period
             var gracePeriodMinutes = GetGracePeriodMinutes();
-            // Example: with a setting of 10080 minutes, a token revoked at 12:00 on one day stays
-            // usable until 12:00 seven days later.
+            // Example: a token revoked at 12:00 stays usable until 12:01.
             var graceExpires = refreshToken.Revoked.Value.AddMinutes(gracePeriodMinutes);
             return graceExpires > DateTime.UtcNow;
         }
@@ -683,15 +686,11 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         }
 
         /// <summary>
-        /// Get grace period in minutes from configuration.
-        /// Grace period equals refresh token expiration time.
+        /// Get grace period in minutes.
         /// </summary>
         private int GetGracePeriodMinutes()
         {
-            // A missing setting reads as 0, which makes the grace period end at the moment of
-            // revocation. In that case revoked tokens are never reused and are pruned straight
-            // away.
-            return _config.GetValue<int>("_refreshTokensExpiration");
+            return RefreshTokenGracePeriodMinutes;
         }
 
         /// <summary>
