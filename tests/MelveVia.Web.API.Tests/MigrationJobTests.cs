@@ -230,4 +230,28 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
                 new Microsoft.IdentityModel.Tokens.SigningCredentials(new Microsoft.IdentityModel.Tokens.SymmetricSecurityKey(provider.GetSecretKey()) { KeyId = provider.GetKeyId() }, Microsoft.IdentityModel.Tokens.SecurityAlgorithms.HmacSha256)));
         }
     }
+
+    // Readiness scans of the started web API without the migration service, which it cannot reach.
+    public class MigrationJobWithoutServiceTests(WebApiHost host) : IClassFixture<WebApiHost>
+    {
+        [PostgresFact]
+        public async Task A_readiness_scan_the_service_cannot_start_fails_and_leaves_the_batch_free_for_another_start()
+        {
+            var client = await host.SignedIn();
+            var batchId = host.AddBatch(ConfigurationUtils.SerializeConfiguration(new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.GoogleAppsMigration,
+                MigrationPlatformImport = MigrationPlatformImport.Office365,
+                ExchangeWsDomainName = "example.com"
+            }, Guid.Empty));
+
+            var started = await client.PostAsJsonAsync("/api/MigrationReadiness/start-scan", new { configurationId = batchId });
+            var state = await client.GetFromJsonAsync<JsonElement>($"/api/MigrationReadiness/get-state?configurationId={batchId}");
+            var again = await client.PostAsJsonAsync("/api/MigrationReadiness/start-scan", new { configurationId = batchId });
+
+            Assert.Equal(HttpStatusCode.BadRequest, started.StatusCode);
+            Assert.Equal(50, state.GetProperty("status").GetInt32());
+            Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
+        }
+    }
 }

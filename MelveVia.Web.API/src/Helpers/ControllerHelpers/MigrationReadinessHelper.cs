@@ -393,12 +393,13 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
         {
             // The Pending entry is written before the remote call so concurrent StartScan calls
             // see the scan as running.
-            _readinessRepository.Insert(new MigrationReadinessEntry()
+            var entry = new MigrationReadinessEntry()
             {
                 ConfigurationId = configId,
                 ImportDomain = _configurationProvider.GetConfiguration(configId, true).ImportDomain,
                 Status = MigrationReadinessStatus.Pending
-            });
+            };
+            _readinessRepository.Insert(entry);
 
             var request = new MigrationReadinessScanRequest()
             {
@@ -407,7 +408,21 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 ConfigurationId = configId,
                 CustomerId = _userInfoProvider.CurrentUser.CustomerId,
             };
-            _primaryMigrationService.StartMigrationReadinessScan(request);
+            try
+            {
+                _primaryMigrationService.StartMigrationReadinessScan(request).GetAwaiter().GetResult();
+            }
+            catch
+            {
+                // The scan never started: the entry ends Failed, as a failed scan leaves it, so
+                // the batch is not taken for running and can be scanned again.
+                entry.Status = MigrationReadinessStatus.Failed;
+                entry.Warnings |= MigrationReadinessWarning.ScanError;
+                entry.IsCompleted = true;
+                entry.CompletedDate = DateTime.UtcNow;
+                _readinessRepository.Update(entry);
+                throw;
+            }
         }
 
         private void StopReadinessScanRemote(Guid configId)
