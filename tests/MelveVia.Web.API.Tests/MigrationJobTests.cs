@@ -253,5 +253,15 @@ INSERT INTO ArchiveParallelStatistics (ArchiveId, UserId, ParallelMigrationType,
             Assert.Equal(50, state.GetProperty("status").GetInt32());
             Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
         }
+
+        [PostgresFact]
+        public async Task A_readiness_scan_stop_the_service_cannot_take_is_reported_as_failed()
+        {
+            var client = await host.SignedIn();
+
+            var stopped = await client.PostAsJsonAsync("/api/MigrationReadiness/stop-scan", new { configurationId = host.AddBatch() });
+
+            Assert.Equal(HttpStatusCode.BadRequest, stopped.StatusCode);
+        }
     }
 }

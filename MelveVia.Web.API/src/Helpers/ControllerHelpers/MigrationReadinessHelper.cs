@@ -433,7 +433,7 @@ namespace MelveVia.Web.API.Helpers.ControllerHelpers
                 ConfigurationId = configId,
                 CustomerId = _userInfoProvider.CurrentUser.CustomerId,
             };
-            _primaryMigrationService.StopMigrationReadinessScan(request);
+            _primaryMigrationService.StopMigrationReadinessScan(request).GetAwaiter().GetResult();
         }
     }
 }
