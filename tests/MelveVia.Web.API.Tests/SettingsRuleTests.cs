@@ -34,6 +34,20 @@ namespace MelveVia.Web.API.Tests
         }
 
         [Fact]
+        public void Metadata_hides_the_oracle_communications_passwords()
+        {
+            var settings = new OracleCommunicationsExportAdvancedSettingsDto { TestPassword = "test-secret", ContactsPassword = "contacts-secret", CalendarPassword = "calendar-secret" };
+
+            var metadata = _resolver.GenerateSettings(settings, new OracleCommunicationsExportAdvancedSettingsDto(), SettingsType.Source, MigrationPlatformExport.OracleCommunications, MigrationPlatformImport.GoogleApps);
+
+            Assert.All(new[] { "testPassword", "contactsPassword", "calendarPassword" }, key =>
+            {
+                Assert.Equal(string.Empty, metadata[key].Value);
+                Assert.True(metadata[key].IsSecretSet);
+            });
+        }
+
+        [Fact]
         public void Enum_settings_offer_their_members_as_choices_and_ranges_come_from_the_setting()
         {
             var settings = new GeneralAdvancedSettingsDto { CollectCpuUsageInterval = 10 };

@@ -2,6 +2,7 @@ using System.Text.Json.Serialization;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Web.API.Attributes;
+using ObbeNo.Domain.Attributes;
 using ObbeNo.Domain.ConfigurationModels.Domain;
 
 namespace MelveVia.Web.API.DTO.ConfigurationSettings.Source;
@@ -29,6 +30,7 @@ public class OracleCommunicationsExportAdvancedSettingsDto
     [DomainSettingsMap(nameof(OracleCommunicationsExportAdvanced.TestName))]
     public string? TestName { get; set; }
 
+    [WriteOnlySecret]
     [DomainSettingsMap(nameof(OracleCommunicationsExportAdvanced.TestPassword))]
     public string? TestPassword { get; set; }
 
@@ -62,6 +64,7 @@ public class OracleCommunicationsExportAdvancedSettingsDto
     [DomainSettingsMap(nameof(OracleCommunicationsExportAdvanced.ContactsUsername))]
     public string? ContactsUsername { get; set; }
 
+    [WriteOnlySecret]
     [DomainSettingsMap(nameof(OracleCommunicationsExportAdvanced.ContactsPassword))]
     public string? ContactsPassword { get; set; }
 
@@ -74,6 +77,7 @@ public class OracleCommunicationsExportAdvancedSettingsDto
     [DomainSettingsMap(nameof(OracleCommunicationsExportAdvanced.CalendarUsername))]
     public string? CalendarUsername { get; set; }
 
+    [WriteOnlySecret]
     [DomainSettingsMap(nameof(OracleCommunicationsExportAdvanced.CalendarPassword))]
     public string? CalendarPassword { get; set; }
 
