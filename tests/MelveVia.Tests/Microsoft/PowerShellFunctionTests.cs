@@ -1,5 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Management.Automation.Runspaces;
+using System.Threading;
+using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Migrate.Migration.PowerShell;
@@ -68,6 +73,33 @@ namespace MelveVia.Tests.Microsoft
 
             Assert.True(result.Success);
             Assert.Empty(result.Result);
+        }
+
+        private sealed class SameThreadInvoker : ISynchronizeInvoke
+        {
+            public bool InvokeRequired => false;
+            public IAsyncResult BeginInvoke(Delegate method, object[] args) => Task.FromResult(method.DynamicInvoke(args));
+            public object EndInvoke(IAsyncResult result) => ((Task<object>)result).Result;
+            public object Invoke(Delegate method, object[] args) => method.DynamicInvoke(args);
+        }
+
+        // A command that does not end in Out-Default gets it appended; its items reach it as
+        // pipeline input, not as a binding error each.
+        [Fact]
+        public void A_command_run_by_the_pipeline_executor_hands_its_items_to_the_default_outputter()
+        {
+            using var runspace = RunspaceFactory.CreateRunspace(InitialSessionState.CreateDefault2());
+            runspace.Open();
+            var errors = new List<object>();
+            using var ended = new ManualResetEventSlim();
+            var executor = new PipelineExecutor(runspace, new SameThreadInvoker(), "'a', 'b'");
+            executor.OnErrorReady += (_, data) => errors.AddRange(data);
+            executor.OnDataEnd += _ => ended.Set();
+
+            executor.Start();
+
+            Assert.True(ended.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Empty(errors);
         }
     }
 }

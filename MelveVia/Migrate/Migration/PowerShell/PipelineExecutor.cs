@@ -51,7 +51,6 @@ public class PipelineExecutor
         {
             // Add the default outputter to the end of the pipe
             Command cmd = new Command("Out-Default");
-            cmd.Parameters.Add("InputObject");
             _pipe.Commands.Add(cmd);
         }
 		
