@@ -478,13 +478,13 @@ namespace MelveVia.Migrate.Migration.SharePoint
                     _sharePointOnPremiseAdministratorPasswordExport,
                     false, 0, _sharePointOnPremiseDomainName);
 
-                if (userCollectionDetailsData.Contains("UsersInRolesTable"))
+                if (userCollectionDetailsData.Contains("UsersInRolesTable") && userCollectionDetailsData.Contains("searchGroups"))
                 {
                     var doc = new HtmlDocument();
                     doc.LoadHtml(userCollectionDetailsData);
 
-                    // The check above looks for "UsersInRolesTable", but the rows are read from
-                    // the searchGroups table.
+                    // The check above looks for "UsersInRolesTable" and for the searchGroups
+                    // table, which the rows are read from.
                     var rows = doc.DocumentNode
                         .SelectSingleNode("//table[@id='searchGroups']")
                         .SelectNodes("tr");
@@ -533,7 +533,7 @@ namespace MelveVia.Migrate.Migration.SharePoint
                 _webRequestHelper.MakeGetRequest($"{_configuration.SharePointOnPremiseCentralAdministrationUrlExport}{ConstantUtility.SiteUrlFromSiteCollection}{id}{ConstantUtility._Layouts15AdminaspxPageOListSiteCollectionFeatures}",
                     string.Empty, _sharePointOnPremiseAdministratorUserExport,
                     _sharePointOnPremiseAdministratorPasswordExport, false, 0, _sharePointOnPremiseDomainName);
-            if (!string.IsNullOrEmpty(data) && data.Contains("rscol"))
+            if (!string.IsNullOrEmpty(data) && data.Contains("rscol") && data.Contains("searchGroups"))
             {
                 var doc = new HtmlDocument();
                 doc.LoadHtml(data);
