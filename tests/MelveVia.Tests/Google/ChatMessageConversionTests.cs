@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Google.Apis.HangoutsChat.v1.Data;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Google.Import.Spaces;
@@ -68,6 +69,31 @@ namespace MelveVia.Tests.Google
         public void Chat_markup_is_valid_only_when_its_markers_pair_up_outside_code_blocks(string text, bool valid)
         {
             Assert.Equal(valid, TeamsToGoogleChatConverter.ValidateGoogleChatFormat(text));
+        }
+
+        // An announcement space sets four permissions and leaves the collaboration-only ones
+        // unset; only the set ones that differ from the existing space go into the update mask.
+        [Fact]
+        public void A_permission_update_masks_only_the_changed_settings_its_space_type_sets()
+        {
+            InternalSpace.InternalPermissionSetting Setting(bool members) => new() { ManagersAllowed = true, MembersAllowed = members };
+            PermissionSetting Current() => new() { ManagersAllowed = true, MembersAllowed = true };
+            var wanted = new InternalSpace.InternalPermissionSettings
+            {
+                ManageMembersAndGroups = Setting(false), ModifySpaceDetails = Setting(false), ToggleHistory = Setting(false),
+                UseAtMentionAll = Setting(false), ManageApps = Setting(false), ManageWebhooks = Setting(false),
+                ReplyMessages = Setting(true), PostMessages = Setting(false),
+            };
+            var current = new PermissionSettings
+            {
+                ManageMembersAndGroups = Current(), ModifySpaceDetails = Current(), ToggleHistory = Current(),
+                UseAtMentionAll = Current(), ManageApps = Current(), ManageWebhooks = Current(), ReplyMessages = Current(),
+            };
+
+            var update = GoogleChatSpacePermissionHelper.CreatePermissionOnlyUpdateSpace(wanted, "spaces/AAA", current);
+
+            Assert.Equal("permissionSettings.manageMembersAndGroups,permissionSettings.modifySpaceDetails,permissionSettings.toggleHistory",
+                update.UpdateMaskString);
         }
     }
 }

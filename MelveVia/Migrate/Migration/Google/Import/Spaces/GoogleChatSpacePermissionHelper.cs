@@ -334,12 +334,12 @@ namespace MelveVia.Migrate.Migration.Google.Import.Spaces
         /// </summary>
         public static bool HasPermissionChanged(ApiPermissionSetting? current, ApiPermissionSetting? target)
         {
-            // Two missing settings count as unchanged, while one missing and one present counts as
-            // a change.
-            if (current == null && target == null)
+            // A setting the target leaves unset is not updated, so it counts as unchanged; one
+            // missing on the current side and present on the target counts as a change.
+            if (target == null)
                 return false;
                 
-            if (current == null || target == null)
+            if (current == null)
                 return true;
                 
             return current.ManagersAllowed != target.ManagersAllowed || 
