@@ -704,7 +704,7 @@ internal sealed partial class TeamsService : GraphBaseService, ITeamsService
                 AdditionalData = new Dictionary<string, object>()
                 {
                     { "template@odata.bind", "https://graph.microsoft.com/v1.0/teamsTemplates('standard')" },
-                    { "team@odata.bind", "https://graph.microsoft.com/v1.0/groups('" }
+                    { "@microsoft.graph.teamCreationMode", "migration" }
                 }
             };
 

@@ -1,17 +1,26 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Migrate.Migration.Core.OneDriveSharePoint;
 using MelveVia.Migrate.Migration.Microsoft.Interfaces;
+using MelveVia.Migrate.Migration.Microsoft.Service;
 using MelveVia.Migrate.Migration.SharePoint.Common;
 using MelveVia.Migrate.Migration.SharePoint.O365Group;
 using MelveVia.Migrate.Migration.SharePoint.O365Group.Interfaces;
 using MelveVia.Migrate.Migration.SharePoint.O365Group.TeamsMetadata;
 using Microsoft.Graph.Models;
+using Microsoft.Kiota.Abstractions.Authentication;
 using Xunit;
+using BackupRestoreTests = MelveVia.Tests.Storage.BackupRestoreTests;
 
 namespace MelveVia.Tests.SharePoint
 {
@@ -19,6 +28,8 @@ namespace MelveVia.Tests.SharePoint
     // message carries (reply, quoted author, rehydration footer), the state list
     // on the group site that maps source ids to destination ids, and the admin's temporary access
     // to a group it does not own.
+    // The Graph services register the statistics manager in the global DIProvider.
+    [Collection("DIProvider")]
     public class TeamsTests
     {
         // Answers each call by the method's name from a table; records every call it gets.
@@ -46,6 +57,36 @@ namespace MelveVia.Tests.SharePoint
             var recorder = (Answering)(object)proxy;
             recorder.Answers = answers ?? new();
             return (proxy, recorder);
+        }
+
+        // Answers the Graph client's requests in place of the service; records each request and
+        // its body.
+        private sealed class GraphReplies : HttpMessageHandler
+        {
+            public Func<HttpRequestMessage, HttpResponseMessage> Reply { get; set; }
+
+            public List<(string Request, string Body)> Requests { get; } = new();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                Requests.Add(($"{request.Method} {request.RequestUri.PathAndQuery}", request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken)));
+                return Reply(request);
+            }
+        }
+
+        private static HttpResponseMessage Json(string json) => new(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+
+        // One of the Graph services, made by its own constructor on a Graph service whose
+        // application client sends its requests to the replies.
+        private static T GraphServiceOn<T>(GraphReplies replies, string serviceTypeName)
+        {
+            BackupRestoreTests.RegisterStatistics();
+            var (resolver, _) = Fake<IGraphConfigurationResolver>();
+            var graph = new GraphService(resolver);
+            typeof(GraphService).GetField("<Application>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)!
+                .SetValue(graph, new global::Microsoft.Graph.GraphServiceClient(new HttpClient(replies), new AnonymousAuthenticationProvider()));
+            typeof(GraphService).GetField("_configurationResolver", BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(graph, resolver);
+            return (T)Activator.CreateInstance(typeof(GraphService).Assembly.GetType(serviceTypeName, true)!, resolver, graph);
         }
 
         [Fact]
@@ -177,6 +218,28 @@ namespace MelveVia.Tests.SharePoint
             O365GroupHelper.CheckAddAdminOwnerMemberGroup(args);
             Assert.Equal(2, groupCalls.Calls.Count);
             O365GroupHelper.PermissionsToRemove.RemoveAll(p => p.GroupId == groupId);
+        }
+
+        [Fact]
+        public void A_team_is_created_in_migration_mode_and_gives_its_id_and_mail()
+        {
+            var teamId = Guid.NewGuid();
+            var replies = new GraphReplies
+            {
+                Reply = request => request.Method == HttpMethod.Post
+                    ? new HttpResponseMessage(HttpStatusCode.Accepted) { Headers = { Location = new Uri($"/teams('{teamId}')/operations('op-1')", UriKind.Relative) } }
+                    : Json($"{{\"id\":\"{teamId}\",\"mail\":\"design@contoso.test\"}}")
+            };
+            var teams = GraphServiceOn<ITeamsService>(replies, "TeamsService");
+
+            Assert.Equal(teamId.ToString(), teams.CreateTeamInMigrationMode(new DateTimeOffset(2020, 3, 14, 11, 22, 17, TimeSpan.Zero), "Design", out var email));
+            Assert.Equal("design@contoso.test", email);
+
+            var created = JsonDocument.Parse(replies.Requests[0].Body).RootElement;
+            Assert.Equal("POST /v1.0/teams", replies.Requests[0].Request);
+            Assert.Equal("migration", created.GetProperty("@microsoft.graph.teamCreationMode").GetString());
+            Assert.Equal("https://graph.microsoft.com/v1.0/teamsTemplates('standard')", created.GetProperty("template@odata.bind").GetString());
+            Assert.DoesNotContain(created.EnumerateObject(), p => p.Value.ValueKind == JsonValueKind.String && p.Value.GetString().EndsWith("('"));
         }
     }
 }
