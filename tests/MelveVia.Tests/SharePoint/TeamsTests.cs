@@ -221,6 +221,19 @@ namespace MelveVia.Tests.SharePoint
         }
 
         [Fact]
+        public void A_shared_channel_is_created_as_a_shared_one_and_an_unknown_type_stays_unknown()
+        {
+            var replies = new GraphReplies { Reply = _ => Json("""{"id":"c9","displayName":"Board","membershipType":"shared"}""") };
+            var teams = GraphServiceOn<ITeamsService>(replies, "TeamsService");
+
+            var channel = teams.CreateChannel(Guid.NewGuid(), new ChannelModel { DisplayName = "Board", MembershipType = "shared", ChannelMembers = [] }, false, null);
+
+            Assert.Equal("shared", JsonDocument.Parse(replies.Requests.Single().Body).RootElement.GetProperty("membershipType").GetString());
+            Assert.Equal(("c9", "Shared"), (channel.Id, channel.MembershipType));
+            Assert.Equal(ChannelMembershipType.UnknownFutureValue, global::MelveVia.Migrate.Migration.Microsoft.O365GroupHelper.GetChannelType("unknownFutureValue"));
+        }
+
+        [Fact]
         public void A_team_is_created_in_migration_mode_and_gives_its_id_and_mail()
         {
             var teamId = Guid.NewGuid();

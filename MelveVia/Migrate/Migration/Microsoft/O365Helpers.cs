@@ -115,13 +115,11 @@ namespace MelveVia.Migrate.Migration.Microsoft
             }
             else if (membershipType.Equals("unknownFutureValue", StringComparison.OrdinalIgnoreCase))
             {
-                // The mapping is deliberately preserved as written. Callers depend on these exact
-                // value pairs, so changes must be made together with them.
-                return ChannelMembershipType.Shared;
+                return ChannelMembershipType.UnknownFutureValue;
             }
             else if (membershipType.Equals("shared", StringComparison.OrdinalIgnoreCase))
             {
-                return ChannelMembershipType.Standard;
+                return ChannelMembershipType.Shared;
             }
             else
             {
