@@ -221,7 +221,7 @@ namespace MelveVia.Tests.SharePoint
         }
 
         [Fact]
-        public void A_shared_channel_is_created_as_a_shared_one_and_an_unknown_type_stays_unknown()
+        public void A_shared_or_standard_channel_is_created_as_such_and_an_unknown_type_stays_unknown()
         {
             var replies = new GraphReplies { Reply = _ => Json("""{"id":"c9","displayName":"Board","membershipType":"shared"}""") };
             var teams = GraphServiceOn<ITeamsService>(replies, "TeamsService");
@@ -231,6 +231,10 @@ namespace MelveVia.Tests.SharePoint
             Assert.Equal("shared", JsonDocument.Parse(replies.Requests.Single().Body).RootElement.GetProperty("membershipType").GetString());
             Assert.Equal(("c9", "Shared"), (channel.Id, channel.MembershipType));
             Assert.Equal(ChannelMembershipType.UnknownFutureValue, global::MelveVia.Migrate.Migration.Microsoft.O365GroupHelper.GetChannelType("unknownFutureValue"));
+
+            // The team import asks for every other channel as a standard one.
+            teams.CreateChannel(Guid.NewGuid(), new ChannelModel { DisplayName = "Plans", MembershipType = "standard", ChannelMembers = [] }, false, null);
+            Assert.Equal("standard", JsonDocument.Parse(replies.Requests.Last().Body).RootElement.GetProperty("membershipType").GetString());
         }
 
         [Fact]

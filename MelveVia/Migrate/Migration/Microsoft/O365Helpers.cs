@@ -102,7 +102,7 @@ namespace MelveVia.Migrate.Migration.Microsoft
         /// Gets the channel type that corresponds to the specified membership type.
         /// </summary>
         /// <param name="membershipType">The membership type identifier for which to determine the channel type. Valid values are "private",
-        /// "shared", and "unknownFutureValue".</param>
+        /// "shared", "standard" and "unknownFutureValue".</param>
         /// <returns>A <see cref="ChannelMembershipType"/> value representing the type of channel associated with the provided
         /// membership type.</returns>
         public static ChannelMembershipType GetChannelType(string membershipType)
@@ -121,9 +121,13 @@ namespace MelveVia.Migrate.Migration.Microsoft
             {
                 return ChannelMembershipType.Shared;
             }
+            else if (membershipType.Equals("standard", StringComparison.OrdinalIgnoreCase))
+            {
+                return ChannelMembershipType.Standard;
+            }
             else
             {
-                // Any value other than the three listed throws, including "standard".
+                // Any value other than the four listed throws.
                 throw new ArgumentException("Invalid membership type for private channel.");
             }
         }
