@@ -617,9 +617,9 @@ sealed class ExchangeItemMapper : AttachmentCollector
         {
             if (mailMessage.MailFlagStatus.Equals(MailFlagStatus.FollowUp))
             {
-                // Outgoing status is Complete even though the source status is FollowUp, unlike
-                // CreateExchangeMessage, which converts the status.
-                message.FlagStatus = MailMessageFlagStatus.Complete;
+                // The status is converted, as in CreateExchangeMessage, so a follow-up stays
+                // marked.
+                message.FlagStatus = mailMessage.MailFlagStatus.ConvertEnum<MailMessageFlagStatus>();
                 message.FlagCompleteTime = mailMessage.FlagCompleteTime;
             }
         }

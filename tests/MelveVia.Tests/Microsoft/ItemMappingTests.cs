@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.ExchangeWS;
+using MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver;
 using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using Xunit;
+using Answering = MelveVia.Tests.SharePoint.TeamsTests.Answering;
 using ExchangeImportance = Independentsoft.Exchange.Importance;
 
 namespace MelveVia.Tests.Microsoft
@@ -61,6 +64,26 @@ namespace MelveVia.Tests.Microsoft
             Assert.Equal("Red & Blue", item.Element(t + "Categories").Element(t + "String").Value);
             Assert.Equal("High", item.Element(t + "Importance").Value);
             Assert.Equal("1", item.Element(t + "ExtendedProperty").Element(t + "Value").Value);
+        }
+
+        [Fact]
+        public void An_open_follow_up_task_is_uploaded_still_flagged()
+        {
+            var service = DispatchProxy.Create<IAuthenticatedService, Answering>();
+            ((Answering)(object)service).Answers = new();
+            var task = new InternalMailMessage
+            {
+                Id = "task-1", IsTask = true, MailFlagStatus = MailFlagStatus.FollowUp,
+                Rfc822Message = Encoding.ASCII.GetBytes("Subject: call back\r\n\r\nbody")
+            };
+            var mapper = typeof(MailMessage).Assembly.GetType("ExchangeItemMapper", true)!.GetMethod("CreateExchangeWsMailMessage")!;
+
+            var message = (MailMessage)mapper.Invoke(null, new object[]
+            {
+                service, new Configuration(false), new Independentsoft.Exchange.FolderId("AAMkTasks", "CK1"), new UserConfiguration { ImportName = "alice" }, task
+            });
+
+            Assert.Equal(MailMessageFlagStatus.Marked, message.FlagStatus);
         }
     }
 }
