@@ -204,13 +204,13 @@ internal sealed partial class CalendarImporter : ImportJobBase
         {
             return CalendarPermissionReadAccess.FullDetails;
         }
-        else if ((user.SecurityMask & InternalCalendar.RIGHTS_FREE_BUSY) == InternalCalendar.RIGHTS_FREE_BUSY)
-        {
-            return CalendarPermissionReadAccess.TimeOnly;
-        }
         else if ((user.SecurityMask & InternalCalendar.RIGHTS_FREE_BUSY_DETAIL) == InternalCalendar.RIGHTS_FREE_BUSY_DETAIL)
         {
             return CalendarPermissionReadAccess.TimeAndSubjectAndLocation;
+        }
+        else if ((user.SecurityMask & InternalCalendar.RIGHTS_FREE_BUSY) == InternalCalendar.RIGHTS_FREE_BUSY)
+        {
+            return CalendarPermissionReadAccess.TimeOnly;
         }
         else
         {

@@ -11,6 +11,7 @@ using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using Xunit;
 using Answering = MelveVia.Tests.SharePoint.TeamsTests.Answering;
+using CalendarPermissionReadAccess = Independentsoft.Exchange.CalendarPermissionReadAccess;
 using ExchangeImportance = Independentsoft.Exchange.Importance;
 
 namespace MelveVia.Tests.Microsoft
@@ -84,6 +85,17 @@ namespace MelveVia.Tests.Microsoft
             });
 
             Assert.Equal(MailMessageFlagStatus.Marked, message.FlagStatus);
+        }
+
+        [Fact]
+        public void A_calendar_share_holding_both_free_busy_rights_keeps_subject_and_location()
+        {
+            var map = typeof(MailMessage).Assembly.GetType("CalendarImporter", true)!.GetMethod("MapReadAccessFromRights", BindingFlags.NonPublic | BindingFlags.Static)!;
+            CalendarPermissionReadAccess Read(int mask) => (CalendarPermissionReadAccess)map.Invoke(null, new object[] { new SharedUser { SecurityMask = mask } });
+
+            Assert.Equal(CalendarPermissionReadAccess.TimeAndSubjectAndLocation, Read(InternalCalendar.RIGHTS_FREE_BUSY | InternalCalendar.RIGHTS_FREE_BUSY_DETAIL));
+            Assert.Equal(CalendarPermissionReadAccess.TimeOnly, Read(InternalCalendar.RIGHTS_FREE_BUSY));
+            Assert.Equal(CalendarPermissionReadAccess.FullDetails, Read(InternalCalendar.RIGHTS_READ | InternalCalendar.RIGHTS_FREE_BUSY_DETAIL));
         }
     }
 }
