@@ -238,6 +238,25 @@ namespace MelveVia.Tests.SharePoint
         }
 
         [Fact]
+        public void The_latest_messages_of_a_chat_are_as_many_as_asked_for_and_older_pages_are_not_read()
+        {
+            // Four pages of two messages, newest first; each but the last links to the next.
+            var replies = new GraphReplies();
+            replies.Reply = _ =>
+            {
+                var page = replies.Requests.Count;
+                var next = page < 4 ? $",\"@odata.nextLink\":\"https://graph.microsoft.com/v1.0/chats/c1/messages?$skiptoken={page + 1}\"" : "";
+                return Json($"{{\"value\":[{{\"id\":\"m{2 * page - 1}\"}},{{\"id\":\"m{2 * page}\"}}]{next}}}");
+            };
+            var chats = GraphServiceOn<IChatsService>(replies, "MelveVia.Migrate.Migration.Microsoft.Service.ChatService");
+
+            var messages = chats.GetLatestChatMessages("c1", 3);
+
+            Assert.Equal(["m1", "m2", "m3"], messages.Select(m => m.Id));
+            Assert.Equal(2, replies.Requests.Count);
+        }
+
+        [Fact]
         public void A_team_is_created_in_migration_mode_and_gives_its_id_and_mail()
         {
             var teamId = Guid.NewGuid();

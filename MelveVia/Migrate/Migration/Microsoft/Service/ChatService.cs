@@ -123,15 +123,14 @@ namespace MelveVia.Migrate.Migration.Microsoft.Service
                     config.Options = [GraphService.RetryHandlerOption(nameof(GraphService.Delegated.Chats) + chatId, 10)];
                     config.QueryParameters.Top = top;
                 }));
-                // The first response seeds the page iterator, which follows next links until every
-                // page is read, so more than "top" messages can be returned; top only sets the
-                // page size.
+                // The first response seeds the page iterator, which follows next links only until
+                // "top" messages are read, so no more than "top" messages are returned.
                 var iterator = PageIterator<ChatMessage, ChatMessageCollectionResponse>.CreatePageIterator(GraphService.Application, response!, chat =>
                 {
                     chatMessages.Add(chat);
-                    // Returning true keeps the iterator going; returning false would stop after
-                    // the current item.
-                    return true;
+                    // Returning true keeps the iterator going; returning false stops after the
+                    // current item.
+                    return chatMessages.Count < top;
                 });
                 TaskHelper.ExecuteSyncTask(() => iterator.IterateAsync());
             }
