@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.ExchangeWS;
+using MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver;
 using MelveVia.Migrate.Migration.Microsoft.Helpers;
 using MelveVia.Migrate.Migration.Microsoft.Models;
 using Xunit;
+using Answering = MelveVia.Tests.SharePoint.TeamsTests.Answering;
+using CalendarPermissionReadAccess = Independentsoft.Exchange.CalendarPermissionReadAccess;
 using ExchangeImportance = Independentsoft.Exchange.Importance;
 
 namespace MelveVia.Tests.Microsoft
@@ -61,6 +65,37 @@ namespace MelveVia.Tests.Microsoft
             Assert.Equal("Red & Blue", item.Element(t + "Categories").Element(t + "String").Value);
             Assert.Equal("High", item.Element(t + "Importance").Value);
             Assert.Equal("1", item.Element(t + "ExtendedProperty").Element(t + "Value").Value);
+        }
+
+        [Fact]
+        public void An_open_follow_up_task_is_uploaded_still_flagged()
+        {
+            var service = DispatchProxy.Create<IAuthenticatedService, Answering>();
+            ((Answering)(object)service).Answers = new();
+            var task = new InternalMailMessage
+            {
+                Id = "task-1", IsTask = true, MailFlagStatus = MailFlagStatus.FollowUp,
+                Rfc822Message = Encoding.ASCII.GetBytes("Subject: call back\r\n\r\nbody")
+            };
+            var mapper = typeof(MailMessage).Assembly.GetType("ExchangeItemMapper", true)!.GetMethod("CreateExchangeWsMailMessage")!;
+
+            var message = (MailMessage)mapper.Invoke(null, new object[]
+            {
+                service, new Configuration(false), new Independentsoft.Exchange.FolderId("AAMkTasks", "CK1"), new UserConfiguration { ImportName = "alice" }, task
+            });
+
+            Assert.Equal(MailMessageFlagStatus.Marked, message.FlagStatus);
+        }
+
+        [Fact]
+        public void A_calendar_share_holding_both_free_busy_rights_keeps_subject_and_location()
+        {
+            var map = typeof(MailMessage).Assembly.GetType("CalendarImporter", true)!.GetMethod("MapReadAccessFromRights", BindingFlags.NonPublic | BindingFlags.Static)!;
+            CalendarPermissionReadAccess Read(int mask) => (CalendarPermissionReadAccess)map.Invoke(null, new object[] { new SharedUser { SecurityMask = mask } });
+
+            Assert.Equal(CalendarPermissionReadAccess.TimeAndSubjectAndLocation, Read(InternalCalendar.RIGHTS_FREE_BUSY | InternalCalendar.RIGHTS_FREE_BUSY_DETAIL));
+            Assert.Equal(CalendarPermissionReadAccess.TimeOnly, Read(InternalCalendar.RIGHTS_FREE_BUSY));
+            Assert.Equal(CalendarPermissionReadAccess.FullDetails, Read(InternalCalendar.RIGHTS_READ | InternalCalendar.RIGHTS_FREE_BUSY_DETAIL));
         }
     }
 }
