@@ -26,7 +26,7 @@ public partial class PrimaryMigrationServiceClient : BaseServiceClient, IPrimary
         // A null item throws ArgumentNullException before any request is sent.
         EnsureArg.IsNotNull(requestParam);
 
-        await GrpcServiceExecuter.ExecuteAsync(StopMigrationItemCore,
+        await GrpcServiceExecuter.ExecuteAsync(async item => await migrationServiceClient.ProvideItemToMigrateAsync(GrpcModelsMapper.ToGrpcModel(item), CallOptions),
             requestParam, BuildActionInfo(nameof(AddItemsToMigrateAsync)));
     }
 
