@@ -135,9 +135,9 @@ namespace MelveVia.Migrate.Common
             if (!string.IsNullOrEmpty(fileName))
             {
                 // Strips the long-path prefix that BuildConnectionString adds, so the delete works
-                // on the plain path. The literal is verbatim, so the prefix is six characters,
-                // which is why Substring(6) is used.
-                var file = fileName.StartsWith(@"\\\\?\") ? fileName?.Substring(6) : fileName;
+                // on the plain path. The literal is verbatim, so the prefix is four characters,
+                // which is why Substring(4) is used.
+                var file = fileName.StartsWith(@"\\?\") ? fileName?.Substring(4) : fileName;
                 fileName = file;
             }
 
@@ -196,7 +196,7 @@ namespace MelveVia.Migrate.Common
 
                 // Every SQLite data source on Windows gets the long-path prefix, and
                 // GetSqliteDataSourceFileLocation removes it again; other systems have no such prefix.
-                _connectionStringHelper.AddOrUpdate("data source", (OperatingSystem.IsWindows() ? @"\\\\?\" : "") + dataSource);
+                _connectionStringHelper.AddOrUpdate("data source", (OperatingSystem.IsWindows() ? @"\\?\" : "") + dataSource);
             }
 
             return _connectionStringHelper.GetConnectionString();

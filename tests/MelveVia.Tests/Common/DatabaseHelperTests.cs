@@ -32,7 +32,7 @@ namespace MelveVia.Tests.Common
             string dataFolder = folders.GetDataFolder("app");
             Directory.CreateDirectory(dataFolder);
             string file = dataFolder + "app.db3";
-            var saver = new DbSchemaSaver<SQLiteConnection, SQLiteCommand>("Data Source=" + @"\\\\?\" + file, "app", folders);
+            var saver = new DbSchemaSaver<SQLiteConnection, SQLiteCommand>("Data Source=" + @"\\?\" + file, "app", folders);
 
             Assert.False(saver.DatabaseExists());
             saver.CreateDatabase();
