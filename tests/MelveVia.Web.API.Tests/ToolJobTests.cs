@@ -277,17 +277,20 @@ namespace MelveVia.Web.API.Tests
                 var shown = await client.GetFromJsonAsync<JsonElement>("/api/RemoteConnection/get-centralised-logging-connection");
                 Assert.True(shown.GetProperty("cloudLoggingEnabled").GetBoolean());
                 Assert.Equal(connectionId, shown.GetProperty("platformConnectionEntry").GetProperty("id").GetInt32());
-                // The link is the account's, signed for the support access: it lists the storage's
-                // containers, the logging container among them, and writes into them.
+                // The link is the logging container's, signed for the support access: it lists and
+                // reads the logs the service uploaded there, until logging is disabled.
                 Assert.Equal(link.AbsoluteUri, shown.GetProperty("cloudLoggingUrl").GetString());
                 Assert.Equal($"127.0.0.1:{ToolsHost.BlobPort}", link.Authority);
-                var support = new Azure.Storage.Blobs.BlobServiceClient(link);
-                Assert.Contains("service-logs", support.GetBlobContainers().Select(c => c.Name));
-                await support.GetBlobContainerClient("service-logs").UploadBlobAsync("support.txt", BinaryData.FromString("read"));
+                await new Azure.Storage.Blobs.BlobContainerClient(new Uri($"http://127.0.0.1:{ToolsHost.BlobPort}/devstoreaccount1/service-logs"),
+                    new Azure.Storage.StorageSharedKeyCredential("devstoreaccount1", "Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==")).UploadBlobAsync("service.log", BinaryData.FromString("log"));
+                var support = new Azure.Storage.Blobs.BlobContainerClient(link);
+                Assert.Equal(new[] { "service.log" }, support.GetBlobs().Select(b => b.Name));
+                Assert.Equal("log", (await support.GetBlobClient("service.log").DownloadContentAsync()).Value.Content.ToString());
 
                 var disabled = await client.PostAsJsonAsync("/api/RemoteConnection/enable-centralised-logging", new { enabled = false });
 
                 Assert.Equal(HttpStatusCode.OK, disabled.StatusCode);
+                Assert.Throws<Azure.RequestFailedException>(() => support.GetBlobs().ToList());
                 Assert.False((await client.GetFromJsonAsync<JsonElement>("/api/RemoteConnection/get-centralised-logging-connection")).GetProperty("cloudLoggingEnabled").GetBoolean());
                 host.Execute($"DELETE FROM PlatformConnections WHERE Id = {connectionId}");
             }

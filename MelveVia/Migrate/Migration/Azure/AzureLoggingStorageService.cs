@@ -9,16 +9,18 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.AzureUtils;
 using NLog;
 using System;
+using System.Linq;
 
 namespace MelveVia.Migrate.Migration.Azure
 {
     /// <summary>
-    /// Provides the import-side blob container used for logs and issues account-level access links
-    /// for it.
+    /// Provides the import-side blob container used for logs and issues access links for it, limited
+    /// to that container.
     /// </summary>
     public class AzureLoggingStorageService : ILoggingStorageService
     {
         private static readonly Logger Log = LogManager.GetLogger(nameof(AzureLoggingStorageService));
+        private const string SupportPolicyId = "support";
 
         private readonly string _accountKey;
         private readonly string _accountName;
@@ -106,41 +108,47 @@ namespace MelveVia.Migrate.Migration.Azure
         }
 
         /// <summary>
-        /// Returns a link for the whole account's blob service, valid for 31 days from now, with
-        /// read, write and list rights on the service, its containers and blobs. It is not limited
-        /// to this container.
+        /// Returns a link for this container, valid for 31 days from now, with read and list rights
+        /// on its blobs. The rights and expiry are a stored access policy of the container, which
+        /// RemoveSupportPolicy deletes to revoke the link.
         /// </summary>
         public string AddPolicy()
         {
             Log.Trace("Add Policy  to blob {0}", _containerName);
             var credential = new StorageSharedKeyCredential(_accountName, _accountKey);
 
-            var sasBuilder = new AccountSasBuilder
+            // The container's other policies and its public access level are kept.
+            var accessPolicy = _container.GetAccessPolicy().Value;
+            var identifiers = accessPolicy.SignedIdentifiers.Where(i => i.Id != SupportPolicyId).ToList();
+            identifiers.Add(new BlobSignedIdentifier
             {
-                Services = AccountSasServices.Blobs,
-                ExpiresOn = DateTimeOffset.UtcNow.AddDays(31),
-                ResourceTypes = AccountSasResourceTypes.Service |
-                                AccountSasResourceTypes.Container |
-                                AccountSasResourceTypes.Object
+                Id = SupportPolicyId,
+                AccessPolicy = new BlobAccessPolicy { PolicyExpiresOn = DateTimeOffset.UtcNow.AddDays(31), Permissions = "rl" }
+            });
+            _container.SetAccessPolicy(accessPolicy.BlobPublicAccess, identifiers);
+
+            var sasBuilder = new BlobSasBuilder
+            {
+                BlobContainerName = _containerName,
+                Resource = "c",
+                Identifier = SupportPolicyId
             };
 
-            sasBuilder.SetPermissions(AccountSasPermissions.Read |
-                                      AccountSasPermissions.Write |
-                                      AccountSasPermissions.List);
-
-
             var sasQueryParameters = sasBuilder.ToSasQueryParameters(credential);
-            var sasUri = new Uri($"{AzureClientHelper.BuildBlobEndpoint(_azureEnvironment, _accountName)}?{sasQueryParameters}");
+            var sasUri = new Uri($"{AzureClientHelper.BuildBlobEndpoint(_azureEnvironment, _accountName)}/{_containerName}?{sasQueryParameters}");
 
             Log.Trace("Policy added for Blob {0}", _containerName);
             return sasUri.ToString();
         }
 
         /// <summary>
-        /// Intentionally empty; account links cannot be revoked individually and simply expire.
+        /// Deletes the container's stored access policy that AddPolicy's link is signed with, which
+        /// revokes the link.
         /// </summary>
         public void RemoveSupportPolicy()
         {
+            var accessPolicy = _container.GetAccessPolicy().Value;
+            _container.SetAccessPolicy(accessPolicy.BlobPublicAccess, accessPolicy.SignedIdentifiers.Where(i => i.Id != SupportPolicyId));
         }
 
         public BlobContainerClient CreateContainer()
