@@ -3,6 +3,7 @@ using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
 using MelveVia.Grpc.Common.Utils;
 using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core;
 using NLog;
 using ObbeNo.DataAccess;
 using ObbeNo.DataAccess.Repositories.Interfaces;
@@ -75,6 +76,16 @@ public sealed partial class MigrationServiceController2 : IServiceController
       requestedVersion = Version.Parse(targetVersion);
       if (currentVersion >= requestedVersion) {
         logger.Warn(StringResolver.GetString(1124919391), currentVersion, requestedVersion);
+        upgrading = false;
+        return;
+      }
+      // The installer is taken only from the origin (scheme, host and port) of the installer
+      // address that the global settings hold.
+      var settings = new GlobalSettings(connectionFactory.ConnectionString, connectionFactory.DatabaseProvider);
+      settings.Load();
+      if (!Uri.TryCreate(settings.InstallerUrl, UriKind.Absolute, out var settingsUrl) ||
+          Uri.Compare(new Uri(installerUrl), settingsUrl, UriComponents.SchemeAndServer, UriFormat.UriEscaped, StringComparison.OrdinalIgnoreCase) != 0) {
+        logger.Warn("The installer address {0} is not on the origin of the global settings' installer address {1}", installerUrl, settings.InstallerUrl);
         upgrading = false;
         return;
       }

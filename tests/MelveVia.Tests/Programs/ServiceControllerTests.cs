@@ -8,6 +8,7 @@ using MelveVia.Grpc.Clients.Services;
 using MelveVia.Grpc.Common.Configs;
 using MelveVia.Grpc.Common.Interfaces;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Migrate.Common;
 using MelveVia.Tests.DataAccess;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
@@ -162,6 +163,13 @@ namespace MelveVia.Tests.Programs
 
             // The running version (the build carries none: 0.0.0.0) is not older than this one.
             await controller.Client.Upgrade(url, "0.0.0.0");
+            Assert.Equal(0, requests);
+            Assert.NotEqual((short)MigrationServiceState.Upgrade, controller.State);
+
+            // The installer address that the global settings hold is on this server; an address on
+            // another port is not taken.
+            new MelveVia.Migrate.Migration.Core.GlobalSettings(controller.Database.ConnectionString, DatabaseProvider.Postgre) { InstallerUrl = url + "MelveVia-Migrate-1.0.exe" }.Save();
+            await controller.Client.Upgrade($"http://127.0.0.1:{ServiceControllerProcess.FreePort()}/installer/", "1.0");
             Assert.Equal(0, requests);
             Assert.NotEqual((short)MigrationServiceState.Upgrade, controller.State);
 
