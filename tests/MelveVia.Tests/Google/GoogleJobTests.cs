@@ -6,6 +6,11 @@ using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.Interfaces;
 using DocumentFormat.OpenXml.Packaging;
 using MelveVia.Migrate.Migration.Google;
+using MelveVia.Migrate.Migration.Google.Vault;
+using MelveVia.Migrate.Common;
+using MelveVia.Migrate.Migration.Core.Enums;
+using MelveVia.Tests.DataAccess;
+using Dapper;
 using MelveVia.Migrate.Migration.Google.LinkParser;
 using MelveVia.Migrate.Migration.MigrationWorker.Core.Utils;
 using Microsoft.Extensions.DependencyInjection;
@@ -290,6 +295,26 @@ namespace MelveVia.Tests.Google
             var statistics = Run(new Google(batch).Account, batch, user);
 
             Assert.Equal(2, statistics.AppointmentExportSuccess);
+        }
+
+        [PostgresFact]
+        public void The_SQL_Vault_semaphores_on_a_PostgreSQL_database_take_their_slot_in_that_database()
+        {
+            using var database = new PostgresDatabase();
+            var configuration = new Configuration
+            {
+                DatabaseProvider = DatabaseProvider.Postgre, SqlConnectionString = database.ConnectionString, ExportGoogleServiceAccountEmail = "vault@project.example",
+                GoogleVaultSemaphoreDatastoreMethod = GoogleVaultSemaphoreDatastoreMethod.SQLServer, GoogleVaultExportConcurrentExportLimit = 2
+            };
+
+            // The SQL manager, and the one the factory gives for the SQL Server method (which runs
+            // as PostgreSql), each take one export slot.
+            Assert.Single(new VaultSemaphoreManagerSQL(configuration).GetSemaphoreLocks(VaultRequestType.Export));
+            Assert.Single(VaultSemaphoreManagerFactory.GetVaultSemaphoreManager(configuration).GetSemaphoreLocks(VaultRequestType.Export));
+
+            using var connection = database.ConnectionFactory.CreateConnection();
+            Assert.Equal(2, connection.QuerySingle<int>(@"SELECT ""CurrentCount"" FROM ""DistributedSemaphore"" WHERE ""Name"" = @name",
+                new { name = VaultSemaphoreManagerPostgreSql.BuildLockNames("vault@project.example").exportName }));
         }
 
         [Fact]

@@ -23,7 +23,8 @@ public static class VaultSemaphoreManagerFactory
 
         return configuration.GoogleVaultSemaphoreDatastoreMethod switch
         {
-            Enums.GoogleVaultSemaphoreDatastoreMethod.PostgreSql or Enums.GoogleVaultSemaphoreDatastoreMethod.PostgreSqlKeyStore
+            // SQLServer is no longer supported and is treated as PostgreSql (see its member).
+            Enums.GoogleVaultSemaphoreDatastoreMethod.PostgreSql or Enums.GoogleVaultSemaphoreDatastoreMethod.PostgreSqlKeyStore or Enums.GoogleVaultSemaphoreDatastoreMethod.SQLServer
                 => new VaultSemaphoreManagerPostgreSql(configuration),
 
             Enums.GoogleVaultSemaphoreDatastoreMethod.Redis => new VaultSemaphoreManagerRedis(configuration),

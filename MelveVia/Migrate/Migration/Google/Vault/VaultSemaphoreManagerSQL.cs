@@ -6,6 +6,7 @@ using System.Data.Common;
 
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.Core.PostgreSql;
 
 using Microsoft.Data.SqlClient;
 
@@ -36,9 +37,14 @@ namespace MelveVia.Migrate.Migration.Google.Vault {
 			}
 			else {
 				// For the non SQL Server provider the string is only passed through an
-				// NpgsqlConnection to read it back; that connection is never opened.
+				// NpgsqlConnection to read it back; that connection is never opened. The
+				// semaphores are then PostgreSQL's, as VaultSemaphoreManagerPostgreSql builds them.
 				var builder = new NpgsqlConnection(configuration.SqlConnectionString);
 				_connectionString = builder.ConnectionString;
+				_semaphoreMatter = new PgDistributedSemaphore("Global\\GoogleVaultMatterSemaphore-" + serviceAccountEmailSha1, 60, () => new NpgsqlConnectionWrapper(_connectionString), 10);
+				_semaphoreExport = new PgDistributedSemaphore("Global\\GoogleVaultExportSemaphore-" + serviceAccountEmailSha1,
+					configuration.GoogleVaultExportConcurrentExportLimit, () => new NpgsqlConnectionWrapper(_connectionString), 10);
+				return;
 			}
 
 			// The matter semaphore is capped at 60 concurrent holders. An infinite keepalive
