@@ -278,7 +278,7 @@ namespace MelveVia.Web.API.Tests
                 Assert.True(shown.GetProperty("cloudLoggingEnabled").GetBoolean());
                 Assert.Equal(connectionId, shown.GetProperty("platformConnectionEntry").GetProperty("id").GetInt32());
                 // The link is the logging container's, signed for the support access: it lists and
-                // reads the logs the service uploaded there, until logging is disabled.
+                // reads the logs put there, until logging is disabled.
                 Assert.Equal(link.AbsoluteUri, shown.GetProperty("cloudLoggingUrl").GetString());
                 Assert.Equal($"127.0.0.1:{ToolsHost.BlobPort}", link.Authority);
                 await new Azure.Storage.Blobs.BlobContainerClient(new Uri($"http://127.0.0.1:{ToolsHost.BlobPort}/devstoreaccount1/service-logs"),
