@@ -309,6 +309,8 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
             Assert.Contains("bert@example.com", statistics);
             Assert.Equal(["ItemResultExport-anna@example.com.csv", "ItemResultExport-bert@example.com.csv"], zip.Entries.Select(e => e.Name).Where(n => n.StartsWith("ItemResultExport-")).Order());
             var archiveFolder = new MelveVia.Migrate.Migration.Core.Windows.StorageLocationManager.WindowsStorageLocationManager().GetArchivesFolder(archiveId);
+            // The report's files go into the archive after the report is saved.
+            service.WaitFor(() => Directory.Exists(archiveFolder) && Directory.GetFiles(archiveFolder).Length == zip.Entries.Count, "the archive's files");
             Assert.Equal(zip.Entries.Select(e => e.Name).Order(), Directory.GetFiles(archiveFolder).Select(Path.GetFileName).Order());
             Directory.Delete(archiveFolder, true);
             connection.Execute($"DROP DATABASE \"{configurationId}\" WITH (FORCE)");
