@@ -422,7 +422,8 @@ VALUES (@projectId, true, 3, 'ops@example.com; lead@example.com', 'Schedule of {
 
             // Its PowerShell scripts are not in the repository, so the first step fails: the pair
             // is Idle again, with no completion date.
-            service.WaitFor(() => service.Output.Contains("Co-existence of gmail.example.com_example.com failed"), "the set-up to end");
+            service.WaitFor(() => service.Output.Contains("Co-existence of gmail.example.com_example.com failed")
+                && connection.ExecuteScalar<int>("SELECT Status FROM OfficeCoExistence WHERE Id = 'gmail.example.com_example.com'") == 0, "the set-up to end");
             Assert.Equal((0, (DateTime?)null), connection.QuerySingle<(int, DateTime?)>("SELECT Status, CompletedOn FROM OfficeCoExistence WHERE Id = 'gmail.example.com_example.com'"));
 
             await client.StopOfficeCoExistenceProcess(new StopOfficeCoExistence { ConfigurationId = configurationId });
