@@ -16,12 +16,12 @@ public class StreamUtils
             throw new ArgumentException("content is null or empty");
         }
 
+        using var ms = new MemoryStream(content, 0, content.Length, true, true);
+
         while (true)
         {
             try
             {
-                using var ms = new MemoryStream(content, 0, content.Length, true, true);
-
                 stream.CopyTo(ms);
 
                 content = ms.GetBuffer();
@@ -31,7 +31,8 @@ public class StreamUtils
             catch
             {
                 // Retries on any exception until the counter passes 5. A stream that has already
-                // been partly read is not rewound before the next attempt.
+                // been partly read is not rewound: the next attempt goes on writing where the
+                // copied bytes end.
                 if (++retryCount > 5)
                 {
                     throw;

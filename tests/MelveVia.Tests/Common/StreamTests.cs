@@ -111,6 +111,38 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void A_copy_into_a_fixed_array_that_fails_midway_goes_on_where_it_stopped()
+        {
+            // As the stub rehydrator copies a message out of its zip entry, a stream that cannot
+            // be rewound: a read fails after the first block, and the retry reads on.
+            byte[] data = new byte[10_000];
+            new Random(5).NextBytes(data);
+            byte[] content = new byte[data.Length];
+
+            StreamUtils.CopyStreamToFixedSizeByteArray(new FailingOnceStream(data), ref content);
+
+            Assert.Equal(data, content);
+        }
+
+        private sealed class FailingOnceStream(byte[] data) : MemoryStream(data)
+        {
+            private bool failed;
+
+            public override bool CanSeek => false;
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                if (Position > 0 && !failed)
+                {
+                    failed = true;
+                    throw new IOException("read failed");
+                }
+
+                return base.Read(buffer, offset, Math.Min(count, 1000));
+            }
+        }
+
+        [Fact]
         public void Stored_secrets_decrypt_only_with_their_key()
         {
             string protectedText = StringUtil.EncStr("token-123", "key1" + Guid.Empty);
