@@ -437,7 +437,7 @@ public static partial class StringUtil
         using (var reader = GetReader(value))
         {
             reader.MoveToContent();
-            while (reader.Read())
+            do
             {
                 if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals(name))
                 {
@@ -449,7 +449,7 @@ public static partial class StringUtil
 
                     return textContent;
                 }
-            }
+            } while (reader.Read());
         }
 
         return string.Empty;
@@ -460,13 +460,13 @@ public static partial class StringUtil
         using (var reader = GetReader(value))
         {
             reader.MoveToContent();
-            while (reader.Read())
+            do
             {
                 if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals(name))
                 {
                     return reader.ReadOuterXml();
                 }
-            }
+            } while (reader.Read());
         }
 
         return string.Empty;
@@ -478,7 +478,7 @@ public static partial class StringUtil
         {
             reader.MoveToContent();
             var elements = new List<string>();
-            while (reader.Read())
+            do
             {
                 if (reader.NodeType != XmlNodeType.Element)
                 {
@@ -490,7 +490,7 @@ public static partial class StringUtil
                     var outerXml = reader.ReadOuterXml();
                     elements.Add(outerXml);
                 }
-            }
+            } while (reader.Read());
 
             return elements;
         }

@@ -72,6 +72,16 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void An_element_is_found_by_name_also_when_it_is_the_root()
+        {
+            // As the Scalix exporter reads a member's display name out of a member's XML.
+            string xml = "<?xml version=\"1.0\"?><DisplayName> Sales </DisplayName>";
+
+            Assert.Equal("Sales", StringUtil.GetElementValue(xml, "DisplayName"));
+            Assert.Equal("<DisplayName> Sales </DisplayName>", StringUtil.GetElementXml(xml, "DisplayName"));
+        }
+
+        [Fact]
         public void Recurrence_parts_give_null_for_missing_keys_and_drop_malformed_parts()
         {
             var parts = ICalHelper.GetRecurrenceParts("FREQ=WEEKLY;BYDAY=MO,WE;COUNT=3;BROKEN", ';');
