@@ -977,7 +977,7 @@ public static partial class StringUtil
         }
 
         // handle utf-8 enc
-        regex = new Regex(@"\?utf-8\?B\?.*\?", RegexOptions.IgnoreCase);
+        regex = new Regex(@"=\?utf-8\?B\?(.*?)\?=", RegexOptions.IgnoreCase);
 
         {
             var matches = regex.Matches(input);
@@ -986,8 +986,7 @@ public static partial class StringUtil
                 targetCharset = "utf-8";
                 foreach (Match match in matches)
                 {
-                    var bytes = Convert.FromBase64String(match.Groups[0].Value.Replace("?utf-8?B?", "")
-                        .Replace("?UTF-8?B?", "").Replace("?", ""));
+                    var bytes = Convert.FromBase64String(match.Groups[1].Value);
 
                     var label = Encoding.UTF8.GetString(bytes);
                     input = input.Replace(match.Groups[0].Value, label);

@@ -72,6 +72,16 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void A_quoted_printable_text_part_decodes_its_utf8_encoded_words()
+        {
+            static string PlainText(string body) => MelveVia.Migrate.Migration.Core.MimeUtils.GetMimePlainText(Encoding.UTF8.GetBytes(
+                "Content-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: quoted-printable\r\n\r\n" + body), null);
+
+            Assert.Equal("Organizer: J\u00f6rg", PlainText("Organizer: =?utf-8?B?SsO2cmc=?="));
+            Assert.Equal("J\u00f6rg and Anna", PlainText("=?utf-8?B?SsO2cmc=?= and =?UTF-8?B?QW5uYQ==?="));
+        }
+
+        [Fact]
         public void An_element_is_found_by_name_also_when_it_is_the_root()
         {
             // As the Scalix exporter reads a member's display name out of a member's XML.
