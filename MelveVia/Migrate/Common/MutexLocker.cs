@@ -36,8 +36,8 @@ namespace MelveVia.Migrate.Common
         public static string GetDomainDbMutexName(string domain)
         {
             ThrowIf.Argument.IsEmpty(domain, nameof(domain));
-            // Lower-casing the domain gives one mutex per domain whatever its case. The backslash
-            // in the prefix becomes "_" once the name is sanitized.
+            // Lower-casing the domain gives one mutex per domain whatever its case. The "Global\"
+            // prefix is kept when the name is sanitized, so the mutex is shared by every session.
             return "Global\\DomainDb_" + domain.ToLowerInvariant();
         }
 
@@ -49,8 +49,8 @@ namespace MelveVia.Migrate.Common
             }
             T response;
             int retryTime = 0;
-            // Sanitizing turns every slash and backslash into "_". That includes any "Global\"
-            // prefix, so callers should not count on that prefix surviving.
+            // Sanitizing turns every slash and backslash into "_", except the backslash of a
+            // "Global\" prefix, which keeps the mutex shared by every session.
             mutexName = SanitizeMutexName(mutexName);
             using (Mutex mutex = Create(mutexName))
             {
@@ -164,9 +164,10 @@ namespace MelveVia.Migrate.Common
 
         private static string SanitizeMutexName(string input)
         {
-            input = input.Replace('\\', '_');
+            string prefix = input.StartsWith(@"Global\", StringComparison.Ordinal) ? @"Global\" : string.Empty;
+            input = input.Substring(prefix.Length).Replace('\\', '_');
             input = input.Replace('/', '_');
-            return input;
+            return prefix + input;
         }
     }
 }

@@ -1,10 +1,12 @@
 using System;
+using System.Threading;
 using MelveVia.Migrate.Common;
 using Xunit;
 
 namespace MelveVia.Tests.Common
 {
-    // Every database call and most service calls run through the retry executer.
+    // Every database call and most service calls run through the retry executer; the locks that
+    // processes share wait through the same retry waiter.
     public class RetryTests
     {
         private static IRetryExecuter Executer(int retries) =>
@@ -44,6 +46,16 @@ namespace MelveVia.Tests.Common
             Assert.Equal(3, calls);
             Assert.Equal(2, errors.Errors.Count);
             Assert.Same(errors, thrown.Data["RetryErrorsData"]);
+        }
+
+        [Fact]
+        public void A_lock_named_Global_is_the_mutex_that_every_session_shares()
+        {
+            // As GoogleAdminService names its cache lock. On Linux, as on Windows, only a "Global\"
+            // name is one mutex for all login sessions; any other name is one per session.
+            string name = @"Global\CTS-UserGroupCacheMutex-" + Guid.NewGuid().ToString("N") + ".example";
+
+            Assert.True(MutexLocker.LockAndExecute(() => Mutex.TryOpenExisting(name, out _), name, 1000));
         }
 
         [Fact]
