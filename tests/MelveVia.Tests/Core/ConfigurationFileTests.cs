@@ -53,6 +53,17 @@ namespace MelveVia.Tests.Core
         }
 
         [Fact]
+        public void A_group_entry_keeps_the_names_its_group_type_keeps()
+        {
+            var configuration = new Configuration { MigrationPlatform = MigrationPlatformExport.Office365, MigrationPlatformImport = MigrationPlatformImport.Office365 };
+            var team = new InternalSystemGroup { Id = "Sales@contoso.com", ImportId = "Sales Team", ExportUserType = UserType.MicrosoftTeam, ImportUserType = UserType.MicrosoftTeam };
+
+            var user = new UserConfiguration(configuration, team);
+
+            Assert.Equal(("Sales@contoso.com", "Sales Team", UserType.MicrosoftTeam), (user.ExportName, user.ImportName, user.ObjectType));
+        }
+
+        [Fact]
         public void A_file_naming_a_platform_that_is_not_supported_is_turned_down()
         {
             var saved = new Configuration { ApplicationName = "app-2", MigrationPlatform = MigrationPlatformExport.GroupWise2014 };

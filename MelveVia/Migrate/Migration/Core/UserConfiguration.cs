@@ -113,17 +113,16 @@ namespace MelveVia.Migrate.Migration.Core
                 tempExportObjectType = groupItem.ExportUserType;
             }
 
-            // ExportObjectType and ObjectType are assigned only after the names, so the name
-            // setters see the default User types. This means the names are cleaned by the User
-            // rules, not by the group types chosen above.
-            ExportName = groupItem.Id;
-            ImportName = groupItem.ImportId;
-            GivenName = groupItem.Name;
-            FamilyName = groupItem.Description;
+            // ExportObjectType and ObjectType are assigned before the names, so the name setters
+            // clean the names by the group types chosen above, not by the default User rules.
             ExportObjectType = tempExportObjectType;
             // This constructor dereferences _spcConfiguration without a null check, so the
             // configuration passed in must not be null.
             ObjectType = tempUserObjectType;
+            ExportName = groupItem.Id;
+            ImportName = groupItem.ImportId;
+            GivenName = groupItem.Name;
+            FamilyName = groupItem.Description;
         }
 
         /// <summary>
