@@ -44,7 +44,7 @@ public partial class MigrationServiceImplementation : MigrationService.Migration
         EnsureArg.IsNotNull(request, nameof(request));
         EnsureArg.IsNotNull(context, nameof(context));
 
-        return await GetServiceExecuter().ExecuteAsync(SkipItemMigrationAsync, request, BuildErrorMessage(nameof(ProvideItemToMigrate)));
+        return await GetServiceExecuter().ExecuteAsync(MigrateItemAsync, request, BuildErrorMessage(nameof(ProvideItemToMigrate)));
     }
 
     /// <inheritdoc/>
