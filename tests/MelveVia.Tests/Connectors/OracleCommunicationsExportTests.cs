@@ -213,5 +213,36 @@ namespace MelveVia.Tests.Connectors
             Assert.Equal(("PUT", "{\"a\":1}"), (seen[1].Method, seen[1].Body));
             Assert.Equal(3, seen.Count);
         }
+
+        [Fact]
+        public void A_request_that_fails_with_a_server_error_is_sent_again_and_its_second_answer_returned()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            var bodies = new List<string>();
+            var serving = Task.Run(() =>
+            {
+                for (var i = 0; i < 2; i++)
+                {
+                    var context = http.GetContext();
+                    using var reader = new StreamReader(context.Request.InputStream);
+                    bodies.Add(reader.ReadToEnd());
+                    context.Response.StatusCode = i == 0 ? 500 : 200;
+                    var answer = Encoding.UTF8.GetBytes("answer " + i);
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            });
+            var helper = new OracleCommunicationsWebRequestHelper(new Configuration(false), "admin", "s3cret");
+
+            Assert.Equal("answer 1", helper.Execute("cards", $"http://127.0.0.1:{port}/rest/addressbook", "PUT", "application/json", "{\"a\":1}"));
+            Assert.True(serving.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { "{\"a\":1}", "{\"a\":1}" }, bodies);
+        }
     }
 }

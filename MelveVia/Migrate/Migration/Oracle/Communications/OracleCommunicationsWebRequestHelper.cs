@@ -33,38 +33,41 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
 
         public string Execute(string actionInfo, string url, Dictionary<string, string> queryStringParams, string method, string contentType = null, string payLoad = null)
         {
-            if (WebRequest.Create(url + _QueryString(queryStringParams)) is not HttpWebRequest request)
+            return _executer.Execute(() =>
             {
-                return null;
-            }
+                if (WebRequest.Create(url + _QueryString(queryStringParams)) is not HttpWebRequest request)
+                {
+                    return null;
+                }
 
-            if (!_configuration.ValidateSSLCertificates)
-            {
-                request.ServerCertificateValidationCallback = (_, _, _, _) => true;
-            }
+                if (!_configuration.ValidateSSLCertificates)
+                {
+                    request.ServerCertificateValidationCallback = (_, _, _, _) => true;
+                }
 
-            request.Headers.Add(Constants.OracleHttpAuthHeader, _basicAuthHeaderAdmin);
-            request.UserAgent = VersionHelper.GetUserAgent();
-            request.PreAuthenticate = true;
-            request.Method = method;
-            request.KeepAlive = true;
+                request.Headers.Add(Constants.OracleHttpAuthHeader, _basicAuthHeaderAdmin);
+                request.UserAgent = VersionHelper.GetUserAgent();
+                request.PreAuthenticate = true;
+                request.Method = method;
+                request.KeepAlive = true;
 
-            if (!string.IsNullOrEmpty(contentType))
-            {
-                request.ContentType = contentType;
-            }
+                if (!string.IsNullOrEmpty(contentType))
+                {
+                    request.ContentType = contentType;
+                }
 
-            if (payLoad != null)
-            {
-                _AddPayloadToHttpRequest(payLoad, request);
-            }
+                if (payLoad != null)
+                {
+                    _AddPayloadToHttpRequest(payLoad, request);
+                }
 
-            if (_logger.IsTraceEnabled)
-            {
-                _logger.Trace("{Mode} Http Request {@Url} => {@Payload}", request.Method, request.RequestUri, payLoad);
-            }
+                if (_logger.IsTraceEnabled)
+                {
+                    _logger.Trace("{Mode} Http Request {@Url} => {@Payload}", request.Method, request.RequestUri, payLoad);
+                }
 
-            return _ProcessWebRequest(request, actionInfo);
+                return _ProcessWebRequest(request, actionInfo);
+            }, actionInfo, null, false);
         }
 
         private void _AddPayloadToHttpRequest(string payload, WebRequest request)
@@ -97,39 +100,36 @@ namespace MelveVia.Migrate.Migration.Oracle.Communications
 
         private string _ProcessWebRequest(WebRequest request, string info)
         {
-            return _executer.Execute(() =>
+            try
             {
-                try
+                using var response = request.GetResponse() as HttpWebResponse;
+                if (!new[] { HttpStatusCode.OK, HttpStatusCode.Created, HttpStatusCode.Accepted, HttpStatusCode.MultiStatus }.Contains(response.StatusCode))
                 {
-                    using var response = request.GetResponse() as HttpWebResponse;
-                    if (!new[] { HttpStatusCode.OK, HttpStatusCode.Created, HttpStatusCode.Accepted, HttpStatusCode.MultiStatus }.Contains(response.StatusCode))
-                    {
-                        return _ProcessError(request, response.StatusCode, null);
-                    }
-
-                    string content;
-                    using (var streamReader = new StreamReader(response.GetResponseStream() ?? throw new InvalidOperationException()))
-                    {
-                        content = streamReader.ReadToEnd();
-                    }
-
-                    if (_logger.IsTraceEnabled)
-                    {
-                        _logger.Trace("{Mode} Received Http Response {@Url} => {@Payload}", request.Method, request.RequestUri, content);
-                    }
-
-                    return content;
+                    return _ProcessError(request, response.StatusCode, null);
                 }
-                catch (WebException ex)
+
+                string content;
+                using (var streamReader = new StreamReader(response.GetResponseStream() ?? throw new InvalidOperationException()))
                 {
-                    if (ex.Response is not HttpWebResponse response)
-                    {
-                        throw ex;
-                    }
-
-                    return _ProcessError(request, response.StatusCode, ex);
+                    content = streamReader.ReadToEnd();
                 }
-            }, info, null, false);
+
+                if (_logger.IsTraceEnabled)
+                {
+                    _logger.Trace("{Mode} Received Http Response {@Url} => {@Payload}", request.Method, request.RequestUri, content);
+                }
+
+                return content;
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response is not HttpWebResponse response)
+                {
+                    throw ex;
+                }
+
+                return _ProcessError(request, response.StatusCode, ex);
+            }
         }
 
         private string _ProcessError(WebRequest request, HttpStatusCode statusCode, WebException ex)
