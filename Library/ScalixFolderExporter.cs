@@ -119,7 +119,7 @@ internal sealed class ScalixFolderExporter
 			string tempResult;
 			try
 			{
-				tempResult = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
+				tempResult = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration, user), configuration.ScalixPassword, true, 0);
 				// The task items are parsed and logged but not converted or recorded.
 				list = GetItemElements(tempResult);
 				logger.Debug<List<string>>(list);
@@ -144,7 +144,7 @@ internal sealed class ScalixFolderExporter
 			logger.Debug<string>(StringTable.GetString(1591311505), pageUrl);
 			try
 			{
-				string tempResult = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
+				string tempResult = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration, user), configuration.ScalixPassword, true, 0);
 				list = GetItemElements(tempResult);
 			}
 			catch (Exception ex)
@@ -305,7 +305,7 @@ internal sealed class ScalixFolderExporter
 			List<string> list;
 			try
 			{
-				pageXml = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration), configuration.ScalixPassword, true, 0);
+				pageXml = webRequestHelper.MakeGetRequest(pageUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(configuration, user), configuration.ScalixPassword, true, 0);
 				if (configuration.TraceScalixFolderRequests)
 				{
 					logger.Debug<string>(StringTable.GetString(1591311077), pageXml);

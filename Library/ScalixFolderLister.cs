@@ -72,9 +72,9 @@ internal sealed class ScalixFolderLister
 	{
 		// A fresh GUID is appended to each request URL, so every request URL is unique.
 		string requestUrl = folderListUrl + StringTable.GetString(1591310808) + Guid.NewGuid();
-		logger.Debug<string, string>(StringTable.GetString(1591310645), requestUrl, ScalixUserExporter.BuildApiUsername(exportConfiguration));
+		logger.Debug<string, string>(StringTable.GetString(1591310645), requestUrl, ScalixUserExporter.BuildApiUsername(exportConfiguration, user));
 		string tempResult = null;
-		tempResult = new WebRequestHelper(exportConfiguration).MakeGetRequest(requestUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(exportConfiguration), exportConfiguration.ScalixPassword, true, 0);
+		tempResult = new WebRequestHelper(exportConfiguration).MakeGetRequest(requestUrl, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(exportConfiguration, user), exportConfiguration.ScalixPassword, true, 0);
 		ParseFolderList(tempResult);
 	}
 

@@ -80,7 +80,7 @@ internal class ScalixMessageExporter : ItemExporterBase
 
         // Both requests use the service account credentials. An empty reply is treated as a
         // failure.
-        var listing = requestHelper.MakeGetRequest(message, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration), _configuration.ScalixPassword, true, 0, null);
+        var listing = requestHelper.MakeGetRequest(message, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration, _user), _configuration.ScalixPassword, true, 0, null);
         if (string.IsNullOrEmpty(listing))
             throw new ScalixExporterException(StringTable.GetString(1591312130));
 
@@ -118,7 +118,7 @@ internal class ScalixMessageExporter : ItemExporterBase
         if (log.IsDebugEnabled)
             log.Debug(StringTable.GetString(1591312013), _messageId, itemUri);
 
-        itemContent = requestHelper.MakeGetRequest(itemUri, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration), _configuration.ScalixPassword, true, 0, null);
+        itemContent = requestHelper.MakeGetRequest(itemUri, StringTable.GetString(1591312159), ScalixUserExporter.BuildApiUsername(_configuration, _user), _configuration.ScalixPassword, true, 0, null);
         if (string.IsNullOrEmpty(itemContent))
             throw new ScalixExporterException(StringTable.GetString(1591311935));
 

@@ -12,10 +12,6 @@ namespace MelveVia.Migrate.Migration.Scalix
 {
     public class ScalixUserExporter : UserExporterBase
     {
-        /// <summary>
-        /// Static, so every exporter instance shares the name set by the last TestConnection call.
-        /// </summary>
-        private static string _scalixUsernameApi;
         private string _userExportName;
 
 
@@ -33,11 +29,10 @@ namespace MelveVia.Migrate.Migration.Scalix
         /// <summary>
         /// Build API username for Scalix authentication
         /// </summary>
-        internal static string BuildApiUsername(Configuration m_configuration)
+        internal static string BuildApiUsername(Configuration m_configuration, UserConfiguration user)
         {
-            // Uses the export name stored by the most recent TestConnection, not the one for the
-            // current user.
-            return m_configuration.ScalixUsername + ":SMTP:" + _scalixUsernameApi;
+            // Uses the export name of the user whose mailbox is being read.
+            return m_configuration.ScalixUsername + ":SMTP:" + user.ExportName;
         }
 
         protected override void ProcessAccountFailedItems(IUserStatistics statistics)
@@ -59,12 +54,10 @@ namespace MelveVia.Migrate.Migration.Scalix
         public void TestConnection(UserConfiguration user)
         {
             _user = user;
-            // Must be set before BuildApiUsername, which reads it.
-            _scalixUsernameApi = _user.ExportName;
 
             // The ping goes to the user's own toolkit path and logs in as the configured user on
             // behalf of the export name.
-            new WebRequestHelper(_configuration).MakeGetRequest(GetDefaultUrl() + "/user-details", "ping", BuildApiUsername(_configuration), _configuration.ScalixPassword, true, 3, null);
+            new WebRequestHelper(_configuration).MakeGetRequest(GetDefaultUrl() + "/user-details", "ping", BuildApiUsername(_configuration, _user), _configuration.ScalixPassword, true, 3, null);
         }
 
 
