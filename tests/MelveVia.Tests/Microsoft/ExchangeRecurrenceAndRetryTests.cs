@@ -9,6 +9,7 @@ using MelveVia.Migrate.Migration.ExchangeWS.ServiceResolver;
 using Xunit;
 using DayOfWeek = Independentsoft.Exchange.DayOfWeek;
 using ExchangeService = MelveVia.Migrate.Migration.ExchangeWS.ExchangeService;
+using RecurrenceParser = MelveVia.Migrate.Migration.Core.RecurrenceParser;
 
 namespace MelveVia.Tests.Microsoft
 {
@@ -60,6 +61,28 @@ namespace MelveVia.Tests.Microsoft
             var pattern = new WeeklyRecurrencePattern { Interval = 2, Days = new List<DayOfWeek> { DayOfWeek.Monday, DayOfWeek.Wednesday } };
 
             Assert.Equal("INTERVAL=2;BYDAY=MO,WE;", ExchangeICalHelper.BuildICalFromRecurrence(pattern));
+        }
+
+        [Fact]
+        public void A_recurrence_blobs_day_mask_counts_from_sunday_in_the_rule()
+        {
+            // MS-OXOCAL's pattern: weekly (or monthly on the nth day) with a day mask whose lowest
+            // bit is Sunday, ending after 10 occurrences.
+            static byte[] Blob(ushort patternType, byte days, params uint[] nth)
+            {
+                var stream = new System.IO.MemoryStream();
+                var writer = new System.IO.BinaryWriter(stream);
+                foreach (ushort value in new ushort[] { 0x3004, 0x3004, (ushort)(patternType == 1 ? 0x200B : 0x200C), patternType, 0 }) writer.Write(value);
+                foreach (uint value in new uint[] { 0, 1, 0 }) writer.Write(value);
+                writer.Write(new byte[] { days, 0, 0, 0 });
+                foreach (uint value in nth.Concat(new uint[] { 0x2022, 10, 0, 0, 0, 0, 0 })) writer.Write(value);
+                return stream.ToArray();
+            }
+            var appointment = new MelveVia.Migrate.Migration.Core.InternalAppointment { StartDate = Start, EndDate = Start.AddHours(1) };
+            string Rule(byte[] blob) => new MelveVia.Migrate.Migration.Core.ExchangeWebDavICalHelper().BuildICalRecurrence(appointment, new RecurrenceParser().ParseRecurrence(blob), false, false);
+
+            Assert.Contains("RRULE:FREQ=WEEKLY;INTERVAL=1;BYDAY=WE,SU;COUNT=10", Rule(Blob(1, RecurrenceParser.ptnWeekSunday | RecurrenceParser.ptnWeekWednesday)));
+            Assert.Contains("RRULE:FREQ=MONTHLY;INTERVAL=1;BYDAY=TU;BYSETPOS=2;COUNT=10", Rule(Blob(3, RecurrenceParser.ptnWeekTuesday, 2)));
         }
 
         [Fact]

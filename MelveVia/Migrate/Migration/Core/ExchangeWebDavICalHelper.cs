@@ -212,55 +212,55 @@ namespace MelveVia.Migrate.Migration.Core
         }
 
         /// <summary>
-        /// Bit 0x01 is Monday up to 0x40 for Sunday; the first match writes the BYDAY prefix and
-        /// later matches are comma separated.
+        /// Bit 0x01 is Sunday, 0x02 Monday up to 0x40 for Saturday (RecurrenceParser's ptnWeek
+        /// values); the first match writes the BYDAY prefix and later matches are comma separated.
         /// </summary>
         private static void AddValuesByWeek(byte dayOfWeek, StringBuilder recurrenceString)
         {
             string separator = IcsConstants.FreqByDay;
-            if ((dayOfWeek & 0x01) != 0)
+            if ((dayOfWeek & 0x02) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsMonday);
                 separator = ",";
             }
 
-            if ((dayOfWeek & 0x02) != 0)
+            if ((dayOfWeek & 0x04) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsTuesday);
                 separator = ",";
             }
 
-            if ((dayOfWeek & 0x04) != 0)
+            if ((dayOfWeek & 0x08) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsWednesday);
                 separator = ",";
             }
 
-            if ((dayOfWeek & 0x08) != 0)
+            if ((dayOfWeek & 0x10) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsThursday);
                 separator = ",";
             }
 
-            if ((dayOfWeek & 0x10) != 0)
+            if ((dayOfWeek & 0x20) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsFriday);
                 separator = ",";
             }
 
-            if ((dayOfWeek & 0x20) != 0)
+            if ((dayOfWeek & 0x40) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsSaturday);
                 separator = ",";
             }
 
-            if ((dayOfWeek & 0x40) != 0)
+            if ((dayOfWeek & 0x01) != 0)
             {
                 recurrenceString.Append(separator);
                 recurrenceString.Append(IcsConstants.IcsSunday);
