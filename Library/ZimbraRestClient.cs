@@ -147,7 +147,7 @@ internal sealed class ZimbraRestClient
             _token.RefreshDelegateAuthToken();
         }           
         
-        result += "auth=co" + _token.GetDelegateAuthToken();
+        result += "auth=qp&zauthtoken=" + _token.GetDelegateAuthToken();
 
         return result;
     }

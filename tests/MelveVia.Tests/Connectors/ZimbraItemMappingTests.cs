@@ -126,6 +126,47 @@ namespace MelveVia.Tests.Connectors
                 ZimbraAcl.GetPermissions("rwif"));
         }
 
+        // A REST download carries the delegate's token as Zimbra's token parameter; the server
+        // refuses any other request.
+        [Fact]
+        public void A_rest_download_names_the_delegates_token_for_the_server()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            using var server = new System.Net.HttpListener();
+            server.Prefixes.Add($"http://127.0.0.1:{port}/");
+            server.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                while (server.IsListening)
+                {
+                    System.Net.HttpListenerContext context;
+                    try { context = server.GetContext(); } catch { return; }
+                    var request = context.Request;
+                    string answer = request.HttpMethod == "POST"
+                        ? $@"<soap:Envelope xmlns:soap=""http://www.w3.org/2003/05/soap-envelope""><soap:Body><AuthResponse xmlns=""urn:zimbraAdmin""><authToken>admin-token</authToken></AuthResponse>"
+                            + @"<DelegateAuthResponse xmlns=""urn:zimbraAdmin""><authToken>ann-token</authToken></DelegateAuthResponse></soap:Body></soap:Envelope>"
+                        : request.QueryString["auth"] == "qp" && request.QueryString["zauthtoken"] == "ann-token" ? "BEGIN:VCALENDAR" : null;
+                    context.Response.StatusCode = answer == null ? 401 : 200;
+                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(answer ?? string.Empty));
+                    context.Response.Close();
+                }
+            });
+            var configuration = new Configuration(false)
+            {
+                ZimbraServerAddress = "127.0.0.1", ZimbraSOAPPort = port, ZimbraSoapConnectionProtocol = ConnectionProtocol.HTTP,
+                ZimbraAdminName = "admin@example.com", ZimbraAdminPassword = "secret", GMailTimeout = 30000,
+            };
+            var token = new ZimbraToken(configuration, "ann@example.com");
+            object client = Activator.CreateInstance(typeof(ZimbraFolder).Assembly.GetType("ZimbraRestClient", true), token, configuration);
+
+            var text = client.GetType().GetMethod("GetText").Invoke(client, new object[] { $"http://127.0.0.1:{port}/home/ann@example.com/Calendar?fmt=ics" });
+
+            Assert.Equal("BEGIN:VCALENDAR", text);
+        }
+
         // The sender renews its tokens when the fault's code says the token expired or is missing.
         [Fact]
         public void A_soap_fault_gives_its_reason_and_its_code_and_other_bodies_are_kept_whole()
