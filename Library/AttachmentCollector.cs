@@ -16,9 +16,9 @@ internal class AttachmentCollector : ImportMessageBase
     }
 
     /// <summary>
-    /// Copies source attachments onto dest. A size overrun is rethrown; any other failure is logged
-    /// and swallowed, leaving dest with whatever was added before the error (nothing, since adding
-    /// happens last).
+    /// Copies source attachments onto dest. A size overrun or any other failure is logged and
+    /// rethrown, so the item fails instead of being migrated without its attachments; dest is left
+    /// with whatever was added before the error (nothing, since adding happens last).
     /// </summary>
     protected static void AppendAttachments(Configuration _configuration, Item sourceItem, ExchangeService targetService,
         ExchangeCategoryManager categoryManager, string importName, IHasAttachments dest)
@@ -62,6 +62,7 @@ internal class AttachmentCollector : ImportMessageBase
         catch (Exception ex)
         {
             Logger.Warn(ex, "ExchangeCommon.ProcessAttachments - Exception processing attachments: [{0}]", ex.Message);
+            throw;
         }
     }
 

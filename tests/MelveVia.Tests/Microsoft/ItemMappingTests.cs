@@ -88,6 +88,32 @@ namespace MelveVia.Tests.Microsoft
         }
 
         [Fact]
+        public void An_exchange_task_whose_attachments_cannot_be_fetched_fails_instead_of_going_without_them()
+        {
+            var service = DispatchProxy.Create<IAuthenticatedService, Answering>();
+            ((Answering)(object)service).Answers = new()
+            {
+                ["GetAttachments"] = _ => throw new Independentsoft.Exchange.ServiceRequestException("The mailbox store is unavailable.", ExchangeService.ErrorMailboxStoreUnavailable),
+            };
+            var exchange = new ExchangeService(new ExchangeServiceConfiguration { Service = service, MaxWait = 0, UserEmail = "alice@example.com" }, null);
+            var task = new Independentsoft.Exchange.Task { Subject = "Report" };
+            task.Attachments.Add(new Independentsoft.Exchange.AttachmentInfo { Id = "task-1:1", Name = "figures.xlsx" });
+            var root = System.IO.Directory.CreateTempSubdirectory("exchange-task").FullName;
+            var configuration = new Configuration(false)
+            {
+                ApplicationName = Guid.NewGuid().ToString(), StorageLocation = MelveVia.Migrate.Common.StorageLocation.OtherFolder, StorageLocationFolder = root,
+                MigrationPlatformImport = MigrationPlatformImport.ExchangeOffice365,
+            };
+            FolderStructure.CreateRequiredFolders(configuration, false);
+            var convert = typeof(MailMessage).Assembly.GetType("TaskConverter", true)!.GetMethod("ConvertTaskToInternalTask")!;
+
+            var error = Assert.Throws<TargetInvocationException>(() => convert.Invoke(null, new object[] { configuration, task, exchange, null, "alice", string.Empty }));
+
+            Assert.Contains(ExchangeService.ErrorMailboxStoreUnavailable, error.InnerException!.Message);
+            System.IO.Directory.Delete(root, true);
+        }
+
+        [Fact]
         public void A_calendar_share_holding_both_free_busy_rights_keeps_subject_and_location()
         {
             var map = typeof(MailMessage).Assembly.GetType("CalendarImporter", true)!.GetMethod("MapReadAccessFromRights", BindingFlags.NonPublic | BindingFlags.Static)!;
