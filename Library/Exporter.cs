@@ -42,8 +42,8 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
     public override void ExportItem(Appointment appointment, IUserStatistics userStatistics, Folder folder, string calendarName)
     {
         ItemResultExport result;
-        // The key comes from the PST entry id, while ConvertAppointment sets the stored Id from
-        // appointment.Id, so the two keys can differ.
+        // The key comes from the PST entry id; ConvertAppointment stores the item under the same
+        // key, so the existence check below finds an item saved by an earlier run.
         var itemKey = BuildItemKey(Convert.ToBase64String(appointment.EntryId), _userId);
         Log.Debug<string>(StringTable.GetString(2053071841), itemKey);
 
@@ -163,7 +163,7 @@ internal sealed class AppointmentExporter : ItemExporter<Appointment>
     {
         var appointmentItem = new InternalAppointment(_configuration, userId)
         {
-            Id = BuildItemKey(appointment.Id.ToString(), userId),
+            Id = BuildItemKey(Convert.ToBase64String(appointment.EntryId), userId),
             Title = !string.IsNullOrEmpty(appointment.Subject) ? appointment.Subject : appointment.ToString()
         };
 
