@@ -139,10 +139,10 @@ namespace MelveVia.Migrate.Migration.Core
 				catch (Exception e)
 				{
 					Interlocked.Increment(ref _syncFailures);
-					_docRecords.Clear();
-					// The whole bag replaces the pending list, so previously failed records are
-					// retried along with the new ones next time.
-					_docRecords.AddRange(recordBag);
+					// The bag's records that are not pending yet join the pending list, so previously
+					// failed records are kept even when the failure came before they were added to
+					// the bag, and all are retried next time.
+					_docRecords.AddRange(recordBag.Except(_docRecords));
 					_logger.Warn("Synchronizing with document records failed with {Count} records due {Message}", recordBag.Count, e.Message);
 					if (final)
 					{
