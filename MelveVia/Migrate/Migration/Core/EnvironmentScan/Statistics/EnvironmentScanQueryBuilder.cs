@@ -90,22 +90,21 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics
         {
             var queryBuilder = new StringBuilder();
 
-            // In this method each SqlExpression call passes the column's own name as the fallback
-            // text. A NULL value therefore comes back as the literal column name, such as
-            // "[ExportUsers].[UserGUID]", rather than as a real placeholder.
-            queryBuilder.Append($@"SELECT {SqlExpression(@"[ExportUsers].[UserGUID]", @"[ExportUsers].[UserGUID]")}");
+            // As in EmailSummaryQuery, a NULL text column comes back as its placeholder, a NULL
+            // total as 0, and the id columns as they are.
+            queryBuilder.Append($@"SELECT [ExportUsers].[UserGUID]");
             queryBuilder.Append(", ");
-            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[UserName]", @"[ExportUsers].[UserName]")} ");
+            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[UserName]", EnvNullValue.UserNameNullValue)} ");
             queryBuilder.Append(", ");
-            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Email]", @"[ExportUsers].[Email]")} ");
+            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Email]", EnvNullValue.UserNameNullValue)} ");
             queryBuilder.Append(", ");
-            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Department]", @"[ExportUsers].[Department]")} ");
+            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Department]", EnvNullValue.DepartmentNullValue)} ");
             queryBuilder.Append(", ");
-            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Title]", @"[ExportUsers].[Title]")} ");
+            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Title]", EnvNullValue.TitleNullValue)} ");
             queryBuilder.Append(", ");
-            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Manager]", @"[ExportUsers].[Manager]")} ");
+            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[Manager]", EnvNullValue.ManagerNullValue)} ");
             queryBuilder.Append(", ");
-            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ManagerEmail]", @"[ExportUsers].[ManagerEmail]")} ");
+            queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ManagerEmail]", EnvNullValue.ManagerEmailNullValue)} ");
             queryBuilder.Append(", ");
             // PreferredLanguage is not run through a null fallback. Instead, every double-quote
             // character in the value is replaced with the language placeholder text, and a NULL
@@ -119,73 +118,73 @@ namespace MelveVia.Migrate.Migration.Core.EnvironmentScan.Statistics
                 case EnvironmentScanReportType.SharePoint:
                 case EnvironmentScanReportType.SharepointOneDrive:
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalItemsCount]", @"[ExportUsers].[TotalItemsCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalItemsCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalFoldersCount]", @"[ExportUsers].[TotalFoldersCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalFoldersCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalFilesCount]", @"[ExportUsers].[TotalFilesCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalFilesCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalFileErrorsCount]", @"[ExportUsers].[TotalFileErrorsCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalFileErrorsCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalFileErrorsPercentage]", @"[ExportUsers].[TotalFileErrorsPercentage]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalFileErrorsPercentage], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalMappingErrorsCount]", @"[ExportUsers].[TotalMappingErrorsCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalMappingErrorsCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ShortestItemPath]", @"[ExportUsers].[ShortestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ShortestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[LongestItemPath]", @"[ExportUsers].[LongestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[LongestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ScanContinuousErrors]", @"[ExportUsers].[ScanContinuousErrors]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ScanContinuousErrors], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalUnsupportedCharacterErrorCount]", @"[ExportUsers].[TotalUnsupportedCharacterErrorCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalUnsupportedCharacterErrorCount], 0) ");
                     break;
                 case EnvironmentScanReportType.GoogleDrive:
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ShortestItemPath]", @"[ExportUsers].[ShortestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ShortestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[LongestItemPath]", @"[ExportUsers].[LongestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[LongestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[AppId]", @"[ExportUsers].[AppId]")} ");
+                    queryBuilder.Append($@"[ExportUsers].[AppId] ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ClientAppInstanceId]", @"[ExportUsers].[ClientAppInstanceId]")} ");
+                    queryBuilder.Append($@"[ExportUsers].[ClientAppInstanceId] ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[NewGuid]", @"[ExportUsers].[NewGuid]")} ");
+                    queryBuilder.Append($@"[ExportUsers].[NewGuid] ");
                     break;
                 case EnvironmentScanReportType.Dropbox:
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalItemsCount]", @"[ExportUsers].[TotalItemsCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalItemsCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalFoldersCount]", @"[ExportUsers].[TotalFoldersCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalFoldersCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalFilesCount]", @"[ExportUsers].[TotalFilesCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalFilesCount], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ShortestItemPath]", @"[ExportUsers].[ShortestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ShortestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[LongestItemPath]", @"[ExportUsers].[LongestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[LongestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ScanContinuousErrors]", @"[ExportUsers].[ScanContinuousErrors]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ScanContinuousErrors], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalUnsupportedCharacterErrorCount]", @"[ExportUsers].[TotalUnsupportedCharacterErrorCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalUnsupportedCharacterErrorCount], 0) ");
                     break;
                 case EnvironmentScanReportType.FileSystem:
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ShortestItemPath]", @"[ExportUsers].[ShortestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ShortestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[LongestItemPath]", @"[ExportUsers].[LongestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[LongestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ScanContinuousErrors]", @"[ExportUsers].[ScanContinuousErrors]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ScanContinuousErrors], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalUnsupportedCharacterErrorCount]", @"[ExportUsers].[TotalUnsupportedCharacterErrorCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalUnsupportedCharacterErrorCount], 0) ");
                     break;
                 case EnvironmentScanReportType.Box:
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ShortestItemPath]", @"[ExportUsers].[ShortestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ShortestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[LongestItemPath]", @"[ExportUsers].[LongestItemPath]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[LongestItemPath], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[ScanContinuousErrors]", @"[ExportUsers].[ScanContinuousErrors]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[ScanContinuousErrors], 0) ");
                     queryBuilder.Append(", ");
-                    queryBuilder.Append($@"{SqlExpression(@"[ExportUsers].[TotalUnsupportedCharacterErrorCount]", @"[ExportUsers].[TotalUnsupportedCharacterErrorCount]")} ");
+                    queryBuilder.Append($@"COALESCE([ExportUsers].[TotalUnsupportedCharacterErrorCount], 0) ");
                     break;
             }
 
