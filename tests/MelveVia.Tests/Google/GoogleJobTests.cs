@@ -362,5 +362,52 @@ namespace MelveVia.Tests.Google
                 Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", null);
             }
         }
+
+        // A Google Cloud Storage import of ann's items, as the worker's import monitor runs it, into
+        // the bucket of the storage stand-in on the given port.
+        private (Configuration, UserConfiguration) StorageImport(int port, Action<UserConfiguration> items)
+        {
+            var configuration = Connections(MigrationPlatformExport.Google, MigrationPlatformImport.GoogleCloudStorageImport);
+            configuration.GoogleCloudStorageBucketNameImport = "archive-bucket";
+            configuration.GoogleCloudStorageDomainNameImport = "archive.example";
+            configuration.GoogleCloudStorageServiceAccountEmailImport = "archiver@project.example";
+            var user = new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann" };
+            items(user);
+            configuration.UserConfigurations.Add(user);
+            Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", $"http://127.0.0.1:{port}");
+            return Worker(configuration, "ann");
+        }
+
+        private string[] Bucket() => Directory.GetFiles(Path.Combine(_root, "storage", "b", "archive-bucket"), "*", SearchOption.AllDirectories);
+
+        [Fact]
+        public void A_storage_import_whose_key_could_not_be_read_when_a_kind_began_reads_it_when_the_kind_is_asked_again()
+        {
+            var port = ServiceControllerProcess.FreePort();
+            using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", port);
+            try
+            {
+                var (configuration, user) = StorageImport(port, u => u.ProcessCalendar = true);
+                // The calendar that the export stored for her.
+                new InternalCalendar(configuration, "ann") { Id = "team-calendar", Name = "Team" }.Save();
+                var statistics = new UserStatistics();
+                using var monitor = new ImportMonitorFactory().GetImportMonitor(configuration, user, statistics, false);
+
+                // The service account's keys are out of reach when her calendars begin, and back
+                // when they are asked again.
+                var keys = new[] { "key.json", "key.p12" }.Select(k => Path.Combine(_root, k)).ToArray();
+                Array.ForEach(keys, k => File.Move(k, k + ".away"));
+                Assert.ThrowsAny<Exception>(() => monitor.ProcessCalendar(statistics));
+                Array.ForEach(keys, k => File.Move(k + ".away", k));
+                monitor.ProcessCalendar(statistics);
+
+                Assert.Contains(Bucket(), o => o.Contains("Calendars"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", null);
+            }
+        }
+
     }
 }

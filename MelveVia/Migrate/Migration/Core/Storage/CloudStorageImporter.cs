@@ -28,8 +28,8 @@ namespace MelveVia.Migrate.Migration.Core.Storage
         protected readonly CloudStorageService _storageService;
         protected readonly IDbAccess _dbAccess;
         /// <summary>
-        /// Guards Init so that storage initialisation runs at most once per instance, even under
-        /// concurrent calls.
+        /// Guards Init so that storage initialisation succeeds at most once per instance, even under
+        /// concurrent calls; a failed one runs again on the next call.
         /// </summary>
         private readonly object _initLock = new object();
         private readonly string _backupRunId;
@@ -75,11 +75,11 @@ namespace MelveVia.Migrate.Migration.Core.Storage
                     {
                         _userStatistics.Status = "Initialising";
                         _storageService.Init();
+                        _isInitialised = true;
                     }
                     finally
                     {
                         _userStatistics.Status = userStatus;
-                        _isInitialised = true;
                     }
                 }
             }
