@@ -294,6 +294,38 @@ namespace MelveVia.Tests.Storage
             Assert.Equal(content.DestinationHash, intact.DestinationContentHash);
         }
 
+        [Fact]
+        public void An_archived_mail_restored_in_deprovisioning_mode_keeps_its_downloaded_content_for_the_import()
+        {
+            var root = Directory.CreateTempSubdirectory("restore").FullName;
+            var configuration = new Configuration(false) { ApplicationName = Guid.NewGuid().ToString(), StorageLocation = StorageLocation.OtherFolder, StorageLocationFolder = root };
+            configuration.InitStorageContext();
+            configuration.Deprovisioning.Enabled = true;
+            Directory.CreateDirectory(configuration.StorageContext.GetTempFolder(configuration.ApplicationName));
+            var content = Encoding.UTF8.GetBytes("Subject: Minutes\r\n\r\nAgreed.\r\n");
+            // As the storage services download a raw object: into an encrypted file of the name they are given.
+            var storage = Proxy<ICloudStorageService>.Create((_, args) =>
+            {
+                var raw = new HashedRfc822CryptoStreamWrapper((string)args[2], FileHashType.None, FileHashType.None, false);
+                raw.Stream.Write(content);
+                ((Rfc822CryptoStream)raw.Stream).CompleteWrite();
+                return raw;
+            });
+            var mail = new InternalMailMessage { Id = "m1", MessageId = "<m1@source.test>" };
+
+            // The content step that the mail restore hands to SaveMail for each backed-up mail.
+            CloudStorageMailExporter.SetMessageContent(true, configuration, storage, "contents/m1", mail);
+
+            // The mail importer reads the message's content back from that file with its key.
+            using (var stream = MailMessageUtils.GetDataStream(configuration, mail))
+            {
+                var read = new MemoryStream();
+                stream.CopyTo(read);
+                Assert.Equal(content, read.ToArray());
+            }
+            Directory.Delete(root, true);
+        }
+
         // As UserExporterBase.Process hands the user and the import monitor to the account step;
         // the storage service is the one each backup platform's exporter opens.
         private sealed class Backup(Configuration configuration, IBackupDependencyFactory factory) : BackupUserExporter(configuration, factory)

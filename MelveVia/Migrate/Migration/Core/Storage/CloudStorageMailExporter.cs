@@ -254,9 +254,9 @@ public class CloudStorageMailExporter : CloudStorageExporter
                     _logger.Trace("Source hash does match target hash: {hash}", mail.Md5Hash);
                 }
 
-                // The backing file is set to be deleted, and the AES IV, key and random block are
-                // kept on the message for later use.
-                rfc822Stream.BackingFileOperation = BackingFileOperation.Delete;
+                // The backing file is kept when the stream is disposed, and the AES IV, key and
+                // random block are kept on the message to read it back later.
+                rfc822Stream.BackingFileOperation = BackingFileOperation.Persist;
                 mail.StoreIVBytes = rfc822Stream.Aes.IV;
                 mail.StoreKeyBytes = rfc822Stream.Aes.Key;
                 mail.StoreRandomValue = rfc822Stream.RandomBlock;
