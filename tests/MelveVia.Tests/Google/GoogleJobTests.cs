@@ -9,6 +9,7 @@ using MelveVia.Migrate.Migration.Google;
 using MelveVia.Migrate.Migration.Google.Vault;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.Enums;
+using MelveVia.Migrate.Migration.Core.InternalObjects;
 using MelveVia.Tests.DataAccess;
 using Dapper;
 using MelveVia.Migrate.Migration.Google.LinkParser;
@@ -409,5 +410,31 @@ namespace MelveVia.Tests.Google
             }
         }
 
+        [Fact]
+        public void A_space_stored_for_a_storage_import_is_uploaded_and_leaves_her_pending_spaces()
+        {
+            var port = ServiceControllerProcess.FreePort();
+            using var storage = new LocalApiServer(new LocalStorageApi(), "storage.googleapis.com", port);
+            try
+            {
+                var (configuration, user) = StorageImport(port, u => u.ProcessChannels = true);
+                // The space that the export stored for her.
+                new InternalSpace(configuration, "ann") { Id = "space-1", SourceId = "spaces/AAAA", Name = "Planning" }.Save();
+                var statistics = new UserStatistics();
+                using var monitor = new ImportMonitorFactory().GetImportMonitor(configuration, user, statistics, false);
+
+                monitor.CheckImport("space-1", 0, statistics, MessageType.Channel);
+                monitor.ProcessStoredIds(statistics, MessageType.Channel);
+
+                Assert.Contains(Bucket(), o => o.Contains("GoogleSpaces"));
+                // As every importer does with an item it has imported, the space leaves the ones
+                // stored for her.
+                Assert.False(new InternalSpace(configuration, "ann").Load("space-1"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STORAGE_EMULATOR_HOST", null);
+            }
+        }
     }
 }

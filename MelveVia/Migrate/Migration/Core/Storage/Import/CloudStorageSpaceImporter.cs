@@ -41,7 +41,7 @@ namespace MelveVia.Migrate.Migration.Core.Storage.Import
         #region Public Constructors
 
         public CloudStorageSpaceImporter(Configuration configuration, UserConfiguration userConfiguration, IUserStatistics userStatistics, CloudStorageService storageService)
-        : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.Contacts, typeof(InternalContact))
+        : base(configuration, userConfiguration, userStatistics, storageService, StorageObjectType.GoogleSpaces, typeof(InternalSpace))
         {
             _internalObjectLoader = new InternalObjectLoader();
         }
