@@ -294,6 +294,21 @@ namespace MelveVia.Tests.Storage
             Assert.Equal(content.DestinationHash, intact.DestinationContentHash);
         }
 
+        [Fact]
+        public void A_readiness_check_of_an_Amazon_destination_reports_its_domain_and_users_as_destination_data()
+        {
+            // The destination's collector as the readiness scan takes it from the factory, and the
+            // message the scan stores once the users are read (S3 is not reached here).
+            var configuration = new Configuration(false) { MigrationPlatformImport = MigrationPlatformImport.AmazonStorage };
+            var collector = new ObbeNo.ToolsService.DomainItems.DomainItemsCollectorFactory(Proxy<MelveVia.Migrate.Migration.Core.Groups.IGroupExporterHelperFactory>.Create(),
+                Proxy<MelveVia.Migrate.Migration.Core.PowerShell.IPowerShellExecuterFactory>.Create(), Proxy<MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces.IRepositoryFactory>.Create())
+                .Create(configuration, PlatformType.Destination, CancellationToken.None);
+
+            var message = collector.FormatResultMessageFunc(new MelveVia.Migrate.Common.MigrationReadiness.DomainItemsResult { Domain = "dest.test", Users = new HashSet<string> { "ann", "bob" } });
+
+            Assert.Equal(string.Format(ObbeNo.Localization.MigrationReadinessTests.DestinationData_Success, "dest.test", 2), message);
+        }
+
         // As UserExporterBase.Process hands the user and the import monitor to the account step;
         // the storage service is the one each backup platform's exporter opens.
         private sealed class Backup(Configuration configuration, IBackupDependencyFactory factory) : BackupUserExporter(configuration, factory)

@@ -54,7 +54,7 @@ namespace MelveVia.Migrate.Migration.Amazon
             return string.Format(
                 _platformType == PlatformType.Source ?
                     ObbeNo.Localization.MigrationReadinessTests.SourceData_Success :
-                    ObbeNo.Localization.MigrationReadinessTests.Text_GettingDestinationData,
+                    ObbeNo.Localization.MigrationReadinessTests.DestinationData_Success,
                 domainItems.Domain,
                 domainItems.Users.Count);
         }
