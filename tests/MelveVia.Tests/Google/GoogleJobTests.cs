@@ -297,6 +297,27 @@ namespace MelveVia.Tests.Google
             Assert.Equal(2, statistics.AppointmentExportSuccess);
         }
 
+        [Fact]
+        public void A_directory_failure_while_checking_a_user_is_an_error_and_not_cached_as_a_missing_user()
+        {
+            var configuration = GoogleToGoogle("admin", "ann");
+            configuration.GMailRetryCount = 0;
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann" });
+            var (batch, _) = Worker(configuration, "ann");
+            var admin = GoogleAdminServiceFactory.GetAdminService(batch, "dest.example", "admin@dest.example", false);
+
+            // While one record of the destination's directory can't be read, every lookup there
+            // fails as the directory's server fails (not a 404).
+            var unreadable = Path.Combine(_root, "directory", "users", "unreadable.json");
+            File.WriteAllText(unreadable, "{");
+            Assert.Equal(UserCheckState.Error, admin.UserExists("ann"));
+            Assert.False(admin.UserExistsAndNotSuspendedCached("ann", "ann"));
+
+            File.Delete(unreadable);
+            Assert.True(admin.UserExistsAndNotSuspendedCached("ann", "ann"));
+            Assert.Equal(UserCheckState.DoesNotExist, admin.UserExists("nobody"));
+        }
+
         [PostgresFact]
         public void The_SQL_Vault_semaphores_on_a_PostgreSQL_database_take_their_slot_in_that_database()
         {

@@ -947,14 +947,14 @@ public class GoogleAdminService : ServiceBase
                 }
 
                 // A 404 is listed with ReturnBehaviour.Throw; the resulting exception is caught
-                // below and returned as null, the same as any other failure.
+                // below and returned as null. Any other failure is thrown to the caller.
                 return directoryService.Users.Get(userName).ExecuteWithRetry(
                     _configuration,
                     new List<HttpStatusCode> { HttpStatusCode.NotFound },
                     ReturnBehaviour.Throw,
                     callerMemberName: nameof(GetUser));
             }
-            catch (Exception ex)
+            catch (GoogleApiException ex) when (ex.HttpStatusCode == HttpStatusCode.NotFound)
             {
                 Logger.Warn("Exception getting user email. Message is {ExMessage}", ex.Message);
                 return null;
@@ -1001,8 +1001,8 @@ public class GoogleAdminService : ServiceBase
                         if (user1 == null)
                         {
                             Logger.Debug("User for {UserName} not found or some other problem: {Domain}", userName, domain);
-                            // A lookup failure of any kind, not only a missing user, is recorded
-                            // as not found.
+                            // Only a user the directory does not know gets here; any other lookup
+                            // failure is thrown and returns false below without being recorded.
                             s.SuspendedItems.Add(userName, userName + " Not Found in " + domain);
                         }
                         else if (user1.Suspended.HasValue && user1.Suspended.Value)
