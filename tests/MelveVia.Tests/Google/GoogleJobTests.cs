@@ -7,6 +7,7 @@ using MelveVia.Migrate.Migration.Core.Interfaces;
 using DocumentFormat.OpenXml.Packaging;
 using MelveVia.Migrate.Migration.Google;
 using MelveVia.Migrate.Migration.Google.Vault;
+using MelveVia.Migrate.Migration.Google.Export;
 using MelveVia.Migrate.Common;
 using MelveVia.Migrate.Migration.Core.Enums;
 using MelveVia.Tests.DataAccess;
@@ -316,6 +317,30 @@ namespace MelveVia.Tests.Google
             File.Delete(unreadable);
             Assert.True(admin.UserExistsAndNotSuspendedCached("ann", "ann"));
             Assert.Equal(UserCheckState.DoesNotExist, admin.UserExists("nobody"));
+        }
+
+        [Fact]
+        public void An_exported_form_is_read_from_its_start_with_its_page_and_responses()
+        {
+            var configuration = GoogleToGoogle("admin", "ann");
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann" });
+            var (batch, _) = Worker(configuration, "ann");
+            // Her form in the Forms stand-in, with one response.
+            var forms = LocalStore.For(new Uri("https://forms.googleapis.com/"), "forms");
+            forms.Write(new[] { "forms", "form-1" }, Newtonsoft.Json.Linq.JObject.Parse(
+                "{\"formId\":\"form-1\",\"info\":{\"title\":\"Lunch\",\"documentTitle\":\"Lunch\"},\"items\":[{\"title\":\"Dish\",\"questionItem\":{\"question\":{\"questionId\":\"q1\",\"textQuestion\":{}}}}]}"));
+            forms.Write(new[] { "forms", "form-1", "responses", "r1" }, Newtonsoft.Json.Linq.JObject.Parse(
+                "{\"responseId\":\"r1\",\"answers\":{\"q1\":{\"questionId\":\"q1\",\"textAnswers\":{\"answers\":[{\"value\":\"Soup\"}]}}}}"));
+
+            var document = new InternalDocument { Id = "form-1" };
+            using var stream = GoogleFormExporter.ExportForm(batch, document, "ann@source.example", "form-1");
+
+            // As an importer reads it: from where the stream stands.
+            var content = new MemoryStream();
+            stream.CopyTo(content);
+            using var zip = new System.IO.Compression.ZipArchive(content);
+            Assert.Contains(zip.Entries, e => e.Name == "Lunch (Responses).csv");
+            Assert.Contains(zip.Entries, e => e.Name.EndsWith(".html"));
         }
 
         [PostgresFact]

@@ -36,8 +36,9 @@ public static class GoogleFormExporter
         _logger.Trace("{ResponseCount} responses returned for form '{FormId}'.", responses.Responses?.Count ?? 0, formId);
         var fileStream = ExportForm(configuration, form, responses);
         // The hash is taken over a copy of the archive, so this reads the returned stream to its
-        // end; the stream is not rewound here before it is returned.
+        // end; the stream is rewound before it is returned.
         document.DestinationContentHash = GetDestinationContentHash(configuration, fileStream, document.Id);
+        fileStream.Seek(0, SeekOrigin.Begin);
         return fileStream;
     }
 
