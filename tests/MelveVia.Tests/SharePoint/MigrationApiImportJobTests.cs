@@ -172,6 +172,32 @@ namespace MelveVia.Tests.SharePoint
             Assert.Equal(new DateTime(2024, 3, 1, 9, 0, 0), (DateTime)item["Created"]!);
         }
 
+        [Fact]
+        public void A_job_log_that_could_not_be_read_is_archived_whole_when_it_is_added_again()
+        {
+            // The attempt's archive as MigrationApiResultsProcessor makes it, and a job log it
+            // downloaded, which another program holds open alone at first.
+            var folder = Directory.CreateDirectory(Path.Combine(_root, "logs")).FullName;
+            var log = Path.Combine(folder, "download.tmp");
+            File.WriteAllText(log, "Job ended with 0 errors.");
+            string zipPath;
+            using (var archiver = new MigrationApiLogFileArchiver(folder, "Batch", "alice", "2024-06-03-10-00-00"))
+            {
+                zipPath = archiver.ZipFilePath;
+                using (File.Open(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    Assert.ThrowsAny<IOException>(() => archiver.AddLogFile(log, "job-1_Import.log"));
+                }
+
+                archiver.AddLogFile(log, "job-1_Import.log");
+            }
+
+            using var zip = System.IO.Compression.ZipFile.OpenRead(zipPath);
+            var entry = Assert.Single(zip.Entries);
+            Assert.Equal("Job ended with 0 errors.", new StreamReader(entry.Open()).ReadToEnd());
+            Assert.False(File.Exists(log));
+        }
+
         // Reads a package as the export's manifest reader does (ManifestReaderBase: the user and
         // group map, the SPObjects of each manifest) and keeps what it read. The export's own
         // reader, ManifestReaderExport, keeps each item in the batch's store, which 021's

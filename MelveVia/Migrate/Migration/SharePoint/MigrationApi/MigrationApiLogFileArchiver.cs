@@ -128,6 +128,11 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
         {
             OpenArchiveForWriters();
 
+            // FileShare.ReadWrite lets the file be read while another process still has it open
+            // for writing. It is opened before the archive is changed, so a file that can't be
+            // read leaves no entry behind and its name free for a retry.
+            using var sourceStream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+
             if (_zipArchiveMode == ZipArchiveMode.Update)
             {
                 // In Update mode, deleting the old entry first means a repeated name replaces the
@@ -145,9 +150,6 @@ namespace MelveVia.Migrate.Migration.SharePoint.MigrationApi
                 .CreateEntry(entryName, CompressionLevel.Optimal)
                 .Open();
 
-            // FileShare.ReadWrite lets the file be read while another process still has it open
-            // for writing.
-            using var sourceStream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             sourceStream.CopyTo(entryStream);
         }
 
