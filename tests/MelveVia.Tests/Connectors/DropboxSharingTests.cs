@@ -6,6 +6,8 @@ using Dropbox.Api.Sharing;
 using MelveVia.Migrate.Migration.Core;
 using MelveVia.Migrate.Migration.Core.SqlDatabase.Repositories.Postgre;
 using MelveVia.Migrate.Migration.Dropbox;
+using MelveVia.Migrate.Migration.Dropbox.Export;
+using MelveVia.Migrate.Migration.Dropbox.Interfaces;
 using MelveVia.Migrate.Migration.Dropbox.Services;
 using Xunit;
 
@@ -74,6 +76,41 @@ namespace MelveVia.Tests.Connectors
             var budget = Assert.Single(scan.Files, f => f.PathLower == "/budget.txt");
             Assert.True(budget.HasExplicitSharedMembers);
             Assert.Contains(budget.Users, u => u.User.MemberEmail == "carol@contoso.com" && u.AccessType.Tag == viewer);
+        }
+
+        [Fact]
+        public void A_scan_whose_member_lookup_for_a_shared_folder_fails_fails_instead_of_leaving_the_folder_out()
+        {
+            Directory.CreateDirectory(Path.Combine(_team, "members", "alice@contoso.com", "Projects"));
+            Directory.CreateDirectory(Path.Combine(_team, "members", "bob@contoso.com"));
+            File.WriteAllText(Path.Combine(_team, "members", "alice@contoso.com", "budget.txt"), "budget");
+            File.WriteAllText(Path.Combine(_team, "team-admins"), "bob@contoso.com\n");
+            File.WriteAllText(Path.Combine(_team, "sharing"), "members/alice@contoso.com/Projects\teditor\tbob@contoso.com\n");
+            var configuration = new Configuration
+            {
+                MigrationPlatform = MigrationPlatformExport.DropboxImport,
+                DropboxAdminEmailExport = "bob@contoso.com",
+                DropboxDomain = "contoso.com",
+                DropboxTeamMemberFileAccessTokenExport = _team,
+                DropboxAuthorisationCodeExport = string.Empty,
+                DropboxTimeoutExport = 100000,
+                ApplicationName = Guid.NewGuid().ToString(),
+            };
+            // The batch's folders, where its token cache is kept.
+            FolderStructure.CreateRequiredFolders(configuration, true);
+            var args = new DropboxServiceInitArgs(configuration, "alice@contoso.com", new RepositoryFactoryPostgre(), UserType.SharedDrive);
+            // Dropbox's service, whose member listing of the shared folder fails (it is unavailable).
+            var sdk = new DropboxServiceFactory().CreateDropboxSdkService(args);
+            var failing = MelveVia.Tests.Storage.BackupRestoreTests.Proxy<IDropboxSdkService>.Create((method, a) =>
+            {
+                if (method.Name == nameof(IDropboxSdkService.ListFolderMembers)) throw new global::Dropbox.Api.HttpException(503);
+                try { return method.Invoke(sdk, a); }
+                catch (System.Reflection.TargetInvocationException e) { throw e.InnerException!; }
+            });
+            var reader = new DropboxServiceReader(args, failing);
+            reader.SetUp(args);
+
+            Assert.Throws<DropboxExporterException>(() => reader.EnvironmentScan(new ListFolderArg(string.Empty, true), true));
         }
 
         private static string Tag(AccessLevel access) => DropboxHelper.GetScopeFromAccessLevel(access);

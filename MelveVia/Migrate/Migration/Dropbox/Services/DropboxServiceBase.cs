@@ -427,6 +427,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
             catch (Exception ex)
             {
                 Logger.Error(ex, "Problem encountered while creating list of top level files and folders within root folder: {0}", ex.Message);
+                throw;
             }
         }
 
