@@ -404,7 +404,10 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
                         }
                     }
 
-                    environmentScanResults.Folders.Add(new DropboxEnvironmentScanFolderItem { Entry = entry, Metadata = metadata });
+                    lock (_locker)
+                    {
+                        environmentScanResults.Folders.Add(new DropboxEnvironmentScanFolderItem { Entry = entry, Metadata = metadata });
+                    }
                 }
                 else if (DropboxHelper.FILE_METADATA.Equals(entry.Tag))
                 {
