@@ -404,7 +404,10 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
                         }
                     }
 
-                    environmentScanResults.Folders.Add(new DropboxEnvironmentScanFolderItem { Entry = entry, Metadata = metadata });
+                    lock (_locker)
+                    {
+                        environmentScanResults.Folders.Add(new DropboxEnvironmentScanFolderItem { Entry = entry, Metadata = metadata });
+                    }
                 }
                 else if (DropboxHelper.FILE_METADATA.Equals(entry.Tag))
                 {
@@ -427,6 +430,7 @@ namespace MelveVia.Migrate.Migration.Dropbox.Services
             catch (Exception ex)
             {
                 Logger.Error(ex, "Problem encountered while creating list of top level files and folders within root folder: {0}", ex.Message);
+                throw;
             }
         }
 
