@@ -326,12 +326,15 @@ namespace MelveVia.Tests.Storage
             Directory.Delete(root, true);
         }
 
-        [Fact]
-        public void A_readiness_check_of_an_Amazon_destination_reports_its_domain_and_users_as_destination_data()
+        [Theory]
+        [InlineData(MigrationPlatformImport.AmazonStorage)]
+        [InlineData(MigrationPlatformImport.AzureStorage)]
+        [InlineData(MigrationPlatformImport.GoogleCloudStorage)]
+        public void A_readiness_check_of_a_storage_destination_reports_its_domain_and_users_as_destination_data(MigrationPlatformImport destination)
         {
             // The destination's collector as the readiness scan takes it from the factory, and the
-            // message the scan stores once the users are read (S3 is not reached here).
-            var configuration = new Configuration(false) { MigrationPlatformImport = MigrationPlatformImport.AmazonStorage };
+            // message the scan stores once the users are read (the storage is not reached here).
+            var configuration = new Configuration(false) { MigrationPlatformImport = destination };
             var collector = new ObbeNo.ToolsService.DomainItems.DomainItemsCollectorFactory(Proxy<MelveVia.Migrate.Migration.Core.Groups.IGroupExporterHelperFactory>.Create(),
                 Proxy<MelveVia.Migrate.Migration.Core.PowerShell.IPowerShellExecuterFactory>.Create(), Proxy<MelveVia.Migrate.Migration.Core.SqlDatabase.Interfaces.IRepositoryFactory>.Create())
                 .Create(configuration, PlatformType.Destination, CancellationToken.None);

@@ -44,12 +44,12 @@ namespace MelveVia.Migrate.Migration.Azure
 
         protected override string FormatResultMessage(DomainItemsResult domainItems)
         {
-            // The source side uses a success message while the destination side uses a different
-            // text; both receive the domain and the user count as format arguments.
+            // Each side uses its own success message; both receive the domain and the user count as
+            // format arguments.
             return string.Format(
                 _platformType == PlatformType.Source
                     ? MigrationReadinessTests.SourceData_Success
-                    : MigrationReadinessTests.Text_GettingDestinationData,
+                    : MigrationReadinessTests.DestinationData_Success,
                 domainItems.Domain, domainItems.Users.Count);
         }
 

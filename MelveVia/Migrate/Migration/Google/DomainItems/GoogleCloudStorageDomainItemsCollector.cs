@@ -62,15 +62,14 @@ public class GoogleCloudStorageDomainItemsCollector : BaseDomainItemsCollector
     }
 
     /// <summary>
-    /// The source side uses the success text and the destination side uses the "getting destination
-    /// data" text. Both are formatted with the domain and the user count.
+    /// Each side uses its own success text. Both are formatted with the domain and the user count.
     /// </summary>
     protected override string FormatResultMessage(DomainItemsResult domainItems)
     {
         return string.Format(
             _platformType == PlatformType.Source
                 ? MigrationReadinessTests.SourceData_Success
-                : MigrationReadinessTests.Text_GettingDestinationData,
+                : MigrationReadinessTests.DestinationData_Success,
             domainItems.Domain,
             domainItems.Users.Count);
     }
