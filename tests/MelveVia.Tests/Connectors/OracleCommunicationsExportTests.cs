@@ -178,13 +178,7 @@ namespace MelveVia.Tests.Connectors
         [Fact]
         public void Requests_carry_the_basic_log_in_and_the_encoded_query_and_a_refused_request_is_not_retried()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            using var http = new HttpListener();
-            http.Prefixes.Add($"http://127.0.0.1:{port}/");
-            http.Start();
+            using var http = LocalServer(out var port);
             var seen = new List<(string Url, string Method, string Authorization, string Body)>();
             var serving = Task.Run(() =>
             {
@@ -217,13 +211,7 @@ namespace MelveVia.Tests.Connectors
         [Fact]
         public void A_request_that_fails_with_a_server_error_is_sent_again_and_its_second_answer_returned()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            using var http = new HttpListener();
-            http.Prefixes.Add($"http://127.0.0.1:{port}/");
-            http.Start();
+            using var http = LocalServer(out var port);
             var bodies = new List<string>();
             var serving = Task.Run(() =>
             {
@@ -243,6 +231,19 @@ namespace MelveVia.Tests.Connectors
             Assert.Equal("answer 1", helper.Execute("cards", $"http://127.0.0.1:{port}/rest/addressbook", "PUT", "application/json", "{\"a\":1}"));
             Assert.True(serving.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal(new[] { "{\"a\":1}", "{\"a\":1}" }, bodies);
+        }
+
+        // An HTTP server on a free loopback port, for the request helper to call.
+        private static HttpListener LocalServer(out int port)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            return http;
         }
     }
 }
