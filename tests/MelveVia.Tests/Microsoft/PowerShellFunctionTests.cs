@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Management.Automation.Runspaces;
 using System.Threading;
 using System.Threading.Tasks;
 using MelveVia.Grpc.Common.Models;
 using MelveVia.Grpc.Common.Models.Enums;
+using MelveVia.Migrate.Migration.Core;
+using MelveVia.Migrate.Migration.ExchangeWS;
+using MelveVia.Migrate.Migration.PowerShell.Exchange;
 using MelveVia.Migrate.Migration.PowerShell;
 using Xunit;
+using StorageLocationManager = MelveVia.Migrate.Migration.Core.StorageLocationManager.StorageLocationManager;
 
 namespace MelveVia.Tests.Microsoft
 {
@@ -73,6 +78,27 @@ namespace MelveVia.Tests.Microsoft
 
             Assert.True(result.Success);
             Assert.Empty(result.Result);
+        }
+
+        // The source and the destination tenant each get an app with a certificate named after
+        // that side's domain and platform, so the two certificate files don't overwrite each other.
+        [Fact]
+        public void The_source_and_destination_apps_get_certificates_named_after_their_own_side()
+        {
+            var configuration = new Configuration(false)
+            {
+                MigrationPlatform = MigrationPlatformExport.Office365,
+                MigrationPlatformImport = MigrationPlatformImport.ExchangeOnlineArchive,
+                ExchangeWsDomainNameExport = "fabrikam.com",
+                ExchangeWsDomainName = "contoso.com",
+            };
+            using var service = new ExchangeManagementService("contoso.com", new ExchangePowerShellExecuterFactory(new StorageLocationManager()));
+
+            var source = service.GenerateCreateAzureApplicationScriptParams(true, configuration, Path.GetTempPath());
+            var destination = service.GenerateCreateAzureApplicationScriptParams(false, configuration, Path.GetTempPath());
+
+            Assert.StartsWith("fabrikam.com-", source.CertificateName);
+            Assert.Equal("contoso.com-exchangeonlinearchive-MelveVia", destination.CertificateName);
         }
 
         private sealed class SameThreadInvoker : ISynchronizeInvoke

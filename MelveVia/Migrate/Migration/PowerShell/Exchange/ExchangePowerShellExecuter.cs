@@ -269,8 +269,8 @@ public class ExchangePowerShellExecuter : IPowerShellExecuter, IDisposable
         return new CreateAzureApplicationScriptParams()
         {
             CertificateFolder = certificateFolder ?? _storageLocationManager.GetFilesFolder(configuration.CustomerId, configuration.ApplicationName),
-            CertificateName = configuration.ExchangeWsDomainName + "-" +
-                              (isExport ? configuration.MigrationPlatform.ToString().ToLower() : configuration.MigrationPlatform.ToString().ToLower()) + "-MelveVia",
+            CertificateName = (isExport ? configuration.ExchangeWsDomainNameExport : configuration.ExchangeWsDomainName) + "-" +
+                              (isExport ? configuration.MigrationPlatform.ToString().ToLower() : configuration.MigrationPlatformImport.ToString().ToLower()) + "-MelveVia",
             CertificatePassword = new SecurePasswordGenerator().Generate(30),
             AppName = appName,
             AzureEnvironment = isExport ? configuration.AzureEnvironmentExport : configuration.AzureEnvironment
