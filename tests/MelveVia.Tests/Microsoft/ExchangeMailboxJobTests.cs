@@ -90,6 +90,20 @@ namespace MelveVia.Tests.Microsoft
             Assert.All(new ExchangeWsUserExporter(configuration).ListPublicFolders(), f => Assert.Equal(UserType.GooglePublicFolder, f.ObjectType));
         }
 
+        // Exchange reports a calendar's class as "IPF.Appointment".
+        [Fact]
+        public void A_public_calendar_is_known_by_its_class_in_the_case_the_server_gives()
+        {
+            var service = new Independentsoft.Exchange.Service(_store);
+            var meetings = service.CreateFolder(new Folder("Meetings", "IPF.Appointment"), new StandardFolderId(StandardFolder.PublicFoldersRoot));
+            service.CreateFolder(new Folder("Minutes", "IPF.Note"), meetings);
+
+            var configuration = Settings();
+            configuration.ExchangeWsDirectEWSUrlExport = _store;
+
+            Assert.Equal(new[] { "Meetings" + Path.DirectorySeparatorChar + "Minutes" }, new ExchangeWsUserExporter(configuration).ListPublicFolders().Select(f => f.ExportName));
+        }
+
         [Fact]
         public void The_import_monitor_writes_to_the_users_mailbox_and_groups_through_the_admin()
         {

@@ -234,9 +234,9 @@ namespace MelveVia.Migrate.Migration.ExchangeWS
             {
                 Folder folder = response.Folders[i];
                 UserType type = PlatformHelper.IsGoogleImport(_configuration.MigrationPlatformImport) ? UserType.GooglePublicFolder : UserType.ExchangeWSPublicFolder;
-                // The folder class is compared case-sensitively against "ipf.appointment"; a
+                // The folder class is compared against "ipf.appointment" ignoring case; a
                 // calendar folder becomes a calendar type and is not added to the list itself.
-                if (!string.IsNullOrEmpty(folder.FolderClass) && folder.FolderClass.Equals("ipf.appointment"))
+                if (!string.IsNullOrEmpty(folder.FolderClass) && folder.FolderClass.Equals("ipf.appointment", StringComparison.OrdinalIgnoreCase))
                 {
                     type = UserType.ExchangeWSCalendar;
                 }
