@@ -4,6 +4,7 @@ using DDay.iCal.Serialization;
 using DDay.iCal.Serialization.iCalendar;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -70,7 +71,8 @@ namespace MelveVia.Migrate.Migration.Core
             {
                 Status = SetStatus(task.Status),
                 Location = task.Location,
-                GeographicLocation = new GeographicLocation(task.Location)
+                // The location is free text; only a "latitude;longitude" pair is also a GEO value.
+                GeographicLocation = IsGeographicPosition(task.Location) ? new GeographicLocation(task.Location) : null
             };
             todo.UID = task.CommonId;
             todo.Summary = task.Title;
@@ -377,6 +379,14 @@ namespace MelveVia.Migrate.Migration.Core
             }
 
             return recurrenceTypes;
+        }
+
+        private static bool IsGeographicPosition(string location)
+        {
+            var parts = location?.Split(';');
+            return parts is { Length: 2 }
+                   && double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                   && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out _);
         }
 
         private IList<string> SetResources(List<string> resourceList)
