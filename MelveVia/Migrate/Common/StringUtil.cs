@@ -357,8 +357,8 @@ public static partial class StringUtil
 
     public static byte[] SHA512(string input)
     {
-        using var sha256 = System.Security.Cryptography.SHA256.Create();
-        return sha256.ComputeHash(Encoding.UTF8.GetBytes(input));
+        using var sha512 = System.Security.Cryptography.SHA512.Create();
+        return sha512.ComputeHash(Encoding.UTF8.GetBytes(input));
     }
 
     /// <summary>

@@ -123,5 +123,11 @@ namespace MelveVia.Tests.Common
 
             Assert.Equal("Asia/Calcutta", detail?.OlsonId);
         }
+
+        [Fact]
+        public void A_sha512_hash_is_the_64_byte_sha512_digest()
+        {
+            Assert.Equal(System.Security.Cryptography.SHA512.HashData(Encoding.UTF8.GetBytes("caf\u00e9")), StringUtil.SHA512("caf\u00e9"));
+        }
     }
 }
