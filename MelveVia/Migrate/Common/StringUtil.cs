@@ -259,7 +259,7 @@ public static partial class StringUtil
         var matches = Regex.Matches(timeString, @"[0-9]+[W|H|M|S|D]", RegexOptions.IgnoreCase);
         if (matches.Count > 0)
         {
-            var qualifier = matches[0].Value.Substring(matches[0].Value.Length - 1);
+            var qualifier = matches[0].Value.Substring(matches[0].Value.Length - 1).ToUpperInvariant();
             var timeInt = int.MaxValue;
 
             matches = Regex.Matches(timeString, "[0-9]+", RegexOptions.IgnoreCase);

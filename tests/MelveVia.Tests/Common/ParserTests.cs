@@ -125,6 +125,14 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void A_time_string_with_a_lowercase_unit_gives_its_minutes()
+        {
+            // An alarm trigger as the iCalendar parser hands it over.
+            Assert.Equal(15, StringUtil.ExtractTimeMins("-pt15m"));
+            Assert.Equal(120, StringUtil.ExtractTimeMins("-PT2h"));
+        }
+
+        [Fact]
         public void A_sha512_hash_is_the_64_byte_sha512_digest()
         {
             Assert.Equal(System.Security.Cryptography.SHA512.HashData(Encoding.UTF8.GetBytes("caf\u00e9")), StringUtil.SHA512("caf\u00e9"));
