@@ -1227,8 +1227,8 @@ public static partial class StringUtil
         // List of tags allowed to be kept
         if (tagsToKeep != null && tagsToKeep.Any())
         {
-            // Construct a regex pattern that matches the tags we need to keep as follows: <(?!tag1|tag2...)[^>]+>
-            var tagKeepPart = string.Join("|", tagsToKeep.Select(tag => $"{Regex.Escape(tag)}/"));
+            // Construct a regex pattern that matches the tags we need to keep, opening or closing, as follows: <(?!/?tag1\b|/?tag2\b...)[^>]+>
+            var tagKeepPart = string.Join("|", tagsToKeep.Select(tag => $"/?{Regex.Escape(tag)}\\b"));
 
             // Now let us use it to remove the tags which shouldn't be kept. Java tags are an issue since they can have NO SPACE: <HTML><HEAD><SCRIPT>
             var pattern = @"<(?!" + tagKeepPart + @")[^>]+>";

@@ -133,6 +133,12 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void Stripping_html_keeps_the_tags_asked_for_with_their_closing_tags()
+        {
+            Assert.Equal("Hi <b>there</b> you", StringUtil.StripHtml("<div>Hi <b>there</b> <i>you</i></div>", new System.Collections.Generic.List<string> { "b" }));
+        }
+
+        [Fact]
         public void A_sha512_hash_is_the_64_byte_sha512_digest()
         {
             Assert.Equal(System.Security.Cryptography.SHA512.HashData(Encoding.UTF8.GetBytes("caf\u00e9")), StringUtil.SHA512("caf\u00e9"));
