@@ -60,7 +60,7 @@ public static partial class StringUtil
         @"(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|[\x00-\x08\x0B\x0C\x0E-\x1F\x7F-\x9F\uFEFF\uFFFE\uFFFF]",
         RegexOptions.Compiled);
 
-    private static readonly Regex _removeStyleElementsRegex = new(@"<style(.)+/style>",
+    private static readonly Regex _removeStyleElementsRegex = new(@"<style(.)+?/style>",
         RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
     private static readonly Regex RemoveDoctypeElementRegex =

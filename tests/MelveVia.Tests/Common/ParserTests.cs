@@ -139,6 +139,15 @@ namespace MelveVia.Tests.Common
         }
 
         [Fact]
+        public void Stripping_html_with_two_style_blocks_keeps_the_text_between_them()
+        {
+            // A reply above a forwarded mail that brought its own style block.
+            string html = "<html><head><style>p{margin:0}</style></head><body><p>See below</p><div><style>td{color:red}</style><p>Original</p></div></body></html>";
+
+            Assert.Equal("See below Original", StringUtil.StripHtmlAgility(html));
+        }
+
+        [Fact]
         public void A_sha512_hash_is_the_64_byte_sha512_digest()
         {
             Assert.Equal(System.Security.Cryptography.SHA512.HashData(Encoding.UTF8.GetBytes("caf\u00e9")), StringUtil.SHA512("caf\u00e9"));
