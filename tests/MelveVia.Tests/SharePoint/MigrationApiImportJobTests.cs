@@ -173,6 +173,34 @@ namespace MelveVia.Tests.SharePoint
         }
 
         [Fact]
+        public void A_site_whose_groups_could_not_be_read_fails_the_principal_setup_instead_of_numbering_from_one()
+        {
+            // The site's groups time out, after the CSOM service's own retries.
+            var configuration = new Configuration
+            {
+                ApplicationName = Guid.NewGuid().ToString(),
+                ConfigurationName = "Batch",
+                ExchangeWsDomainName = "contoso.com",
+                ExchangeWsAdminName = "admin@contoso.com",
+                ExchangeWsAdminPassword = "secret",
+                ExchangeWsAuthenticationMethod = ExchangeWSAuthenticationMethod.AzureAppCertificateAuthentication,
+                MicrosoftGraphClientId = "app-1",
+                MicrosoftGraphPfxCertificatePath = "app-1.pfx",
+                SharePointAdminUrl = "https://contoso-admin.sharepoint.com",
+                SharePointOnlineMigrationApi = true,
+            };
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "alice@source.example", ImportName = "alice" });
+            FolderStructure.CreateRequiredFolders(configuration, true);
+            var csom = DispatchProxy.Create<global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IOneDriveCsom, TeamsTests.Answering>();
+            ((TeamsTests.Answering)(object)csom).Answers["GetSiteSharePointGroups"] = _ => throw new System.Net.WebException("The operation has timed out.");
+            var manager = new MicrosoftGraphSharePointUserGroupManager(DispatchProxy.Create<global::MelveVia.Migrate.Migration.Microsoft.Interfaces.IGraphService, TeamsTests.Answering>(),
+                new ConfigurationResolver(configuration, Direction.Import), csom, null, "alice");
+
+            // As MigrationApiImportService.InitialiseInternal sets it up.
+            Assert.Throws<System.Net.WebException>(() => manager.SetAuthenticateUrl("https://contoso.sharepoint.com/sites/team"));
+        }
+
+        [Fact]
         public void A_job_log_that_could_not_be_read_is_archived_whole_when_it_is_added_again()
         {
             // The attempt's archive as MigrationApiResultsProcessor makes it, and a job log it

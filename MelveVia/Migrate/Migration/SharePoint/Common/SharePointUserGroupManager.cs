@@ -81,7 +81,7 @@ public abstract partial class SharePointUserGroupManager
         Logger.Trace("Max user group id: {MaxUserGroupPrincipalId}", _maxUserGroupPrincipalId);
 
         // Set only after both lookups ran, so GetAuthenticateUrl keeps throwing until this call
-        // finishes; failures inside the two lookups are logged, not thrown, and still reach this
+        // finishes; a failure inside the two lookups is logged and thrown, and never reaches this
         // point.
         _authenticateUrl = authenticateUrl;
         _isAuthenticated = true;
@@ -330,6 +330,7 @@ public abstract partial class SharePointUserGroupManager
         catch (Exception ex)
         {
             Logger.Warn(ex, "Exception retrieving site groups for user mapping: {ExceptionMessage}", ex.Message);
+            throw;
         }
     }
 
@@ -388,6 +389,7 @@ public abstract partial class SharePointUserGroupManager
         catch (Exception ex)
         {
             Logger.Warn(ex, "exception retrieving site users for user mapping: {ExceptionMessage}", ex.Message);
+            throw;
         }
     }
 }
