@@ -6,8 +6,9 @@ using Xunit;
 namespace MelveVia.Tests.Common
 {
     // The text formats the jobs read: connection strings (every database), Base64 (cloud storage
-    // hashes, attachments), iCalendar recurrence rules (Exchange calendar import) and the Windows/IANA
-    // time-zone table (calendar migration).
+    // hashes, attachments), iCalendar recurrence rules and alarm times (Exchange calendar import,
+    // Zimbra and Scalix calendars), the Windows/IANA time-zone table (calendar migration), HTML
+    // bodies stripped to text (tasks, contacts, appointments) and the hashes of StringUtil.
     public class ParserTests
     {
         [Fact]
