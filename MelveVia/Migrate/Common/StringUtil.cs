@@ -60,7 +60,7 @@ public static partial class StringUtil
         @"(?<![\uD800-\uDBFF])[\uDC00-\uDFFF]|[\uD800-\uDBFF](?![\uDC00-\uDFFF])|[\x00-\x08\x0B\x0C\x0E-\x1F\x7F-\x9F\uFEFF\uFFFE\uFFFF]",
         RegexOptions.Compiled);
 
-    private static readonly Regex _removeStyleElementsRegex = new(@"<style(.)+/style>",
+    private static readonly Regex _removeStyleElementsRegex = new(@"<style(.)+?/style>",
         RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
     private static readonly Regex RemoveDoctypeElementRegex =
@@ -259,7 +259,7 @@ public static partial class StringUtil
         var matches = Regex.Matches(timeString, @"[0-9]+[W|H|M|S|D]", RegexOptions.IgnoreCase);
         if (matches.Count > 0)
         {
-            var qualifier = matches[0].Value.Substring(matches[0].Value.Length - 1);
+            var qualifier = matches[0].Value.Substring(matches[0].Value.Length - 1).ToUpperInvariant();
             var timeInt = int.MaxValue;
 
             matches = Regex.Matches(timeString, "[0-9]+", RegexOptions.IgnoreCase);
@@ -357,8 +357,8 @@ public static partial class StringUtil
 
     public static byte[] SHA512(string input)
     {
-        using var sha256 = System.Security.Cryptography.SHA256.Create();
-        return sha256.ComputeHash(Encoding.UTF8.GetBytes(input));
+        using var sha512 = System.Security.Cryptography.SHA512.Create();
+        return sha512.ComputeHash(Encoding.UTF8.GetBytes(input));
     }
 
     /// <summary>
@@ -1227,8 +1227,8 @@ public static partial class StringUtil
         // List of tags allowed to be kept
         if (tagsToKeep != null && tagsToKeep.Any())
         {
-            // Construct a regex pattern that matches the tags we need to keep as follows: <(?!tag1|tag2...)[^>]+>
-            var tagKeepPart = string.Join("|", tagsToKeep.Select(tag => $"{Regex.Escape(tag)}/"));
+            // Construct a regex pattern that matches the tags we need to keep, opening or closing, as follows: <(?!/?tag1\b|/?tag2\b...)[^>]+>
+            var tagKeepPart = string.Join("|", tagsToKeep.Select(tag => $"/?{Regex.Escape(tag)}\\b"));
 
             // Now let us use it to remove the tags which shouldn't be kept. Java tags are an issue since they can have NO SPACE: <HTML><HEAD><SCRIPT>
             var pattern = @"<(?!" + tagKeepPart + @")[^>]+>";

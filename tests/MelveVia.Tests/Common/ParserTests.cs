@@ -6,8 +6,9 @@ using Xunit;
 namespace MelveVia.Tests.Common
 {
     // The text formats the jobs read: connection strings (every database), Base64 (cloud storage
-    // hashes, attachments), iCalendar recurrence rules (Exchange calendar import) and the Windows/IANA
-    // time-zone table (calendar migration).
+    // hashes, attachments), iCalendar recurrence rules and alarm times (Exchange calendar import,
+    // Zimbra and Scalix calendars), the Windows/IANA time-zone table (calendar migration), HTML
+    // bodies stripped to text (tasks, contacts, appointments) and the hashes of StringUtil.
     public class ParserTests
     {
         [Fact]
@@ -122,6 +123,35 @@ namespace MelveVia.Tests.Common
             TimeZoneUtil.GetDateFromTzid(ics, new System.DateTime(2024, 3, 4, 9, 0, 0), "Office Time", ref detail);
 
             Assert.Equal("Asia/Calcutta", detail?.OlsonId);
+        }
+
+        [Fact]
+        public void A_time_string_with_a_lowercase_unit_gives_its_minutes()
+        {
+            // An alarm trigger as the iCalendar parser hands it over.
+            Assert.Equal(15, StringUtil.ExtractTimeMins("-pt15m"));
+            Assert.Equal(120, StringUtil.ExtractTimeMins("-PT2h"));
+        }
+
+        [Fact]
+        public void Stripping_html_keeps_the_tags_asked_for_with_their_closing_tags()
+        {
+            Assert.Equal("Hi <b>there</b> you", StringUtil.StripHtml("<div>Hi <b>there</b> <i>you</i></div>", new System.Collections.Generic.List<string> { "b" }));
+        }
+
+        [Fact]
+        public void Stripping_html_with_two_style_blocks_keeps_the_text_between_them()
+        {
+            // A reply above a forwarded mail that brought its own style block.
+            string html = "<html><head><style>p{margin:0}</style></head><body><p>See below</p><div><style>td{color:red}</style><p>Original</p></div></body></html>";
+
+            Assert.Equal("See below Original", StringUtil.StripHtmlAgility(html));
+        }
+
+        [Fact]
+        public void A_sha512_hash_is_the_64_byte_sha512_digest()
+        {
+            Assert.Equal(System.Security.Cryptography.SHA512.HashData(Encoding.UTF8.GetBytes("caf\u00e9")), StringUtil.SHA512("caf\u00e9"));
         }
     }
 }
