@@ -126,16 +126,15 @@ namespace MelveVia.Tests.Connectors
                 ZimbraAcl.GetPermissions("rwif"));
         }
 
-        // A REST download carries the delegate's token as Zimbra's token parameter; the server
-        // refuses any other request.
-        [Fact]
-        public void A_rest_download_names_the_delegates_token_for_the_server()
+        // A loopback Zimbra server: answer gets each request and its body and gives the response
+        // body, or null for a refusal. Logins are answered with a token named after the account.
+        private static System.Net.HttpListener Serve(Func<System.Net.HttpListenerRequest, string, string> answer, out Configuration configuration)
         {
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
             var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            using var server = new System.Net.HttpListener();
+            var server = new System.Net.HttpListener();
             server.Prefixes.Add($"http://127.0.0.1:{port}/");
             server.Start();
             System.Threading.Tasks.Task.Run(() =>
@@ -145,26 +144,62 @@ namespace MelveVia.Tests.Connectors
                     System.Net.HttpListenerContext context;
                     try { context = server.GetContext(); } catch { return; }
                     var request = context.Request;
-                    string answer = request.HttpMethod == "POST"
-                        ? $@"<soap:Envelope xmlns:soap=""http://www.w3.org/2003/05/soap-envelope""><soap:Body><AuthResponse xmlns=""urn:zimbraAdmin""><authToken>admin-token</authToken></AuthResponse>"
-                            + @"<DelegateAuthResponse xmlns=""urn:zimbraAdmin""><authToken>ann-token</authToken></DelegateAuthResponse></soap:Body></soap:Envelope>"
-                        : request.QueryString["auth"] == "qp" && request.QueryString["zauthtoken"] == "ann-token" ? "BEGIN:VCALENDAR" : null;
-                    context.Response.StatusCode = answer == null ? 401 : 200;
-                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(answer ?? string.Empty));
+                    string body = new System.IO.StreamReader(request.InputStream).ReadToEnd();
+                    var account = System.Text.RegularExpressions.Regex.Match(body, @"<account by=""name"">([^@<]*)").Groups[1].Value;
+                    string response = body.Contains("<AuthRequest")
+                        ? Envelope(@"<AuthResponse xmlns=""urn:zimbraAdmin""><authToken>admin-token</authToken></AuthResponse>")
+                        : body.Contains("<DelegateAuthRequest")
+                            ? Envelope($@"<DelegateAuthResponse xmlns=""urn:zimbraAdmin""><authToken>{account}-token</authToken></DelegateAuthResponse>")
+                            : answer(request, body);
+                    context.Response.StatusCode = response == null ? 401 : 200;
+                    context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(response ?? string.Empty));
                     context.Response.Close();
                 }
             });
-            var configuration = new Configuration(false)
+            configuration = new Configuration(false)
             {
                 ZimbraServerAddress = "127.0.0.1", ZimbraSOAPPort = port, ZimbraSoapConnectionProtocol = ConnectionProtocol.HTTP,
                 ZimbraAdminName = "admin@example.com", ZimbraAdminPassword = "secret", GMailTimeout = 30000,
             };
+            return server;
+        }
+
+        private static string Envelope(string body) =>
+            $@"<soap:Envelope xmlns:soap=""http://www.w3.org/2003/05/soap-envelope""><soap:Body>{body}</soap:Body></soap:Envelope>";
+
+        // A REST download carries the delegate's token as Zimbra's token parameter; the server
+        // refuses any other request.
+        [Fact]
+        public void A_rest_download_names_the_delegates_token_for_the_server()
+        {
+            using var server = Serve((request, body) =>
+                request.QueryString["auth"] == "qp" && request.QueryString["zauthtoken"] == "ann-token" ? "BEGIN:VCALENDAR" : null, out var configuration);
+            var port = configuration.ZimbraSOAPPort;
             var token = new ZimbraToken(configuration, "ann@example.com");
             object client = Activator.CreateInstance(typeof(ZimbraFolder).Assembly.GetType("ZimbraRestClient", true), token, configuration);
 
             var text = client.GetType().GetMethod("GetText").Invoke(client, new object[] { $"http://127.0.0.1:{port}/home/ann@example.com/Calendar?fmt=ics" });
 
             Assert.Equal("BEGIN:VCALENDAR", text);
+        }
+
+        // The server's search knows the item types "message", "appointment", "task" and "contact";
+        // it leaves "f" out of an item without flags.
+        [Fact]
+        public void A_contacts_folder_searches_for_contacts_and_reads_them()
+        {
+            using var server = Serve((request, body) => Envelope($@"<SearchResponse xmlns=""{Mail}"" more=""0"">"
+                + (body.Contains(@"types=""contact""") ? @"<cn id=""301"" d=""1583712000000"" l=""7""><a n=""firstName"">Ann</a></cn>" : "")
+                + "</SearchResponse>"), out var configuration);
+            var service = new ZimbraService(new ZimbraToken(configuration, "ann@example.com"), configuration);
+            var folder = new ZimbraFolder(configuration) { FolderType = BasicFolderType.Contacts, FolderId = "7" };
+            var args = new object[] { service, 0, 0L, 0L, @"inid:""7""", true };
+
+            var items = (IEnumerable<ZimbraItem>)typeof(ZimbraFolder).GetMethod("FetchItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(folder, args);
+
+            var contact = Assert.Single(items);
+            Assert.Equal(("301", MessageType.Contact), (contact.Id, contact.MessageType));
+            Assert.False((bool)args[5]);
         }
 
         // The sender renews its tokens when the fault's code says the token expired or is missing.

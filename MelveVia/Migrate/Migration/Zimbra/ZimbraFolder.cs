@@ -195,7 +195,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
                 case BasicFolderType.Contacts:
                 case BasicFolderType.RecoverableItems:
                 case BasicFolderType.VirtualSharedContactItems:
-                    return "cn";
+                    return "contact";
                 default:
                     return null;
             }
@@ -278,15 +278,16 @@ namespace MelveVia.Migrate.Migration.Zimbra
         private ZimbraItem GetZimbraItem(ZimbraService service, XElement message, string messageElementType)
         {
             // When "s" does not parse, the size is the UTF-8 byte count of the item XML; for
-            // example 1,024 ASCII characters give 1024.
+            // example 1,024 ASCII characters give 1024. The server leaves "f" out of an item
+            // without flags, which reads as read, unflagged and of normal priority.
             long size;
             return new ZimbraItem
             {
                 Id = message.GetStringAttribute("id"),
                 Uid = (messageElementType.Equals("m")) ? GetContactUid(message) : message.GetStringAttribute("uid"),
-                IsRead = !message.GetStringAttribute("f").Contains("u"),
-                IsFlagged = message.GetStringAttribute("f").Contains("f"),
-                IsHighPriority = message.GetStringAttribute("f").Contains("!"),
+                IsRead = !(message.GetStringAttribute("f") ?? string.Empty).Contains("u"),
+                IsFlagged = (message.GetStringAttribute("f") ?? string.Empty).Contains("f"),
+                IsHighPriority = (message.GetStringAttribute("f") ?? string.Empty).Contains("!"),
                 Subject = message.Element("su") != null ? message.Element("su").Value : null,
                 Date = Common.DateTimeUtility.EpochTime.AddMilliseconds(long.Parse(message.GetStringAttribute("d"))),
                 MessageType = GetMessageType(message, messageElementType),

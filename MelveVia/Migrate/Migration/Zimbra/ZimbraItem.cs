@@ -20,8 +20,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
         public const string ITEM_TASK = "task";
 
         /// <summary>
-        /// Item type names as used in search requests; note that contacts are also searched as "cn"
-        /// in GetFolderItemType.
+        /// Item type names as used in search requests.
         /// </summary>
         public const string ITEM_TYPE_MESSAGE = "message";
         public const string ITEM_TYPE_APPOINTMENT = "appointment";
