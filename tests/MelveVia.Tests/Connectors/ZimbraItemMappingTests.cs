@@ -202,6 +202,32 @@ namespace MelveVia.Tests.Connectors
             Assert.False((bool)args[5]);
         }
 
+        // Tag ids belong to one mailbox: the same id names another tag in another account's mailbox.
+        [Fact]
+        public void Each_account_reads_its_own_tag_names_and_a_failed_tag_request_is_made_again()
+        {
+            int annTagRequests = 0;
+            using var server = Serve((request, body) =>
+            {
+                if (body.Contains("<authToken>ann-token</authToken>") && ++annTagRequests == 1) return "Service Unavailable";
+                return Envelope($@"<GetTagResponse xmlns=""{Mail}""><tag id=""5"" name=""{(body.Contains("ann-token") ? "Red" : "Blue")}""/></GetTagResponse>");
+            }, out var configuration);
+            configuration.ZimbraCategories = true;
+            string page = Envelope($@"<SearchResponse xmlns=""{Mail}"" more=""0""><m id=""257"" f="""" d=""0"" l=""2"" t=""5""><su>Budget</su></m></SearchResponse>");
+            Func<List<string>> Reader(string account)
+            {
+                var service = new ZimbraService(new ZimbraToken(configuration, account + "@example.com"), configuration);
+                var folder = new ZimbraFolder(configuration) { FolderType = BasicFolderType.Inbox };
+                bool more = false;
+                return () => folder.ParseFolderInfo(service, page, "m", ref more).Single().Tags;
+            }
+            var ann = Reader("ann");
+
+            Assert.Throws<System.Xml.XmlException>(() => ann());
+            Assert.Equal(new[] { "Red" }, ann());
+            Assert.Equal(new[] { "Blue" }, Reader("bob")());
+        }
+
         // The sender renews its tokens when the fault's code says the token expired or is missing.
         [Fact]
         public void A_soap_fault_gives_its_reason_and_its_code_and_other_bodies_are_kept_whole()

@@ -27,10 +27,10 @@ namespace MelveVia.Migrate.Migration.Zimbra
         private string _folderPath;
         private string _encodedPath;
         /// <summary>
-        /// Static, so the tag id-to-name map is shared by every folder and loaded once per process,
+        /// The tag id-to-name map of the account this folder is read as, loaded once per folder,
         /// on the first item that carries tags.
         /// </summary>
-        private static Dictionary<string, string> _tags;
+        private Dictionary<string, string> _tags;
         private Configuration _configuration;
 
         /// <summary>
@@ -325,15 +325,17 @@ namespace MelveVia.Migrate.Migration.Zimbra
 
             if (_tags == null)
             {
-                _tags = new Dictionary<string, string>();
+                var tagMap = new Dictionary<string, string>();
 
                 // The tag map is filled from a single request; an id that appears twice in that
-                // response makes Add throw.
+                // response makes Add throw. It is kept only once filled, so a failed request is
+                // made again for the next item.
                 XDocument doc = XDocument.Parse(service.FetchSoapResponse(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress)));
                 foreach (var tag in doc.Descendants(ZimbraXmlNamespace + "tag"))
                 {
-                    _tags.Add(tag.GetStringAttribute("id"), tag.GetStringAttribute("name"));
+                    tagMap.Add(tag.GetStringAttribute("id"), tag.GetStringAttribute("name"));
                 }
+                _tags = tagMap;
             }
 
             // Tag ids come comma separated, for example "12,15"; an id not in the map is skipped,
