@@ -712,8 +712,10 @@ namespace MelveVia.Migrate.Migration.GroupWise
 							{
 								if (itemExporter.ProcessAppointmentMessage(calendarType))
 								{
-									// Here the return value of Save is ignored.
-									itemExporter.Save(true);
+									if (!itemExporter.Save(true))
+									{
+										saveResult = false;
+									}
 								}
 								else
 								{

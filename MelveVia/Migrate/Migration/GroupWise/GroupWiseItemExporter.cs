@@ -1551,9 +1551,8 @@ namespace MelveVia.Migrate.Migration.GroupWise
                                         && this._user.ProcessCalendar 
                                         && !processor.ItemHasBeenProcessed(this._userId))
                                     {
-                                        if (processor.ProcessAppointmentMessage(CalendarType.MainCalendar))
+                                        if (processor.ProcessAppointmentMessage(CalendarType.MainCalendar) && processor.Save(true, null))
                                         {
-                                            processor.Save(true, null);
                                             itemResult.Save(true);
                                             userStatistics.AppointmentExportSuccess++;
                                         }
