@@ -27,10 +27,10 @@ namespace MelveVia.Migrate.Migration.Zimbra
         private string _folderPath;
         private string _encodedPath;
         /// <summary>
-        /// Static, so the tag id-to-name map is shared by every folder and loaded once per process,
+        /// The tag id-to-name map of the account this folder is read as, loaded once per folder,
         /// on the first item that carries tags.
         /// </summary>
-        private static Dictionary<string, string> _tags;
+        private Dictionary<string, string> _tags;
         private Configuration _configuration;
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace MelveVia.Migrate.Migration.Zimbra
                 case BasicFolderType.Contacts:
                 case BasicFolderType.RecoverableItems:
                 case BasicFolderType.VirtualSharedContactItems:
-                    return "cn";
+                    return "contact";
                 default:
                     return null;
             }
@@ -278,15 +278,16 @@ namespace MelveVia.Migrate.Migration.Zimbra
         private ZimbraItem GetZimbraItem(ZimbraService service, XElement message, string messageElementType)
         {
             // When "s" does not parse, the size is the UTF-8 byte count of the item XML; for
-            // example 1,024 ASCII characters give 1024.
+            // example 1,024 ASCII characters give 1024. The server leaves "f" out of an item
+            // without flags, which reads as read, unflagged and of normal priority.
             long size;
             return new ZimbraItem
             {
                 Id = message.GetStringAttribute("id"),
                 Uid = (messageElementType.Equals("m")) ? GetContactUid(message) : message.GetStringAttribute("uid"),
-                IsRead = !message.GetStringAttribute("f").Contains("u"),
-                IsFlagged = message.GetStringAttribute("f").Contains("f"),
-                IsHighPriority = message.GetStringAttribute("f").Contains("!"),
+                IsRead = !(message.GetStringAttribute("f") ?? string.Empty).Contains("u"),
+                IsFlagged = (message.GetStringAttribute("f") ?? string.Empty).Contains("f"),
+                IsHighPriority = (message.GetStringAttribute("f") ?? string.Empty).Contains("!"),
                 Subject = message.Element("su") != null ? message.Element("su").Value : null,
                 Date = Common.DateTimeUtility.EpochTime.AddMilliseconds(long.Parse(message.GetStringAttribute("d"))),
                 MessageType = GetMessageType(message, messageElementType),
@@ -324,15 +325,17 @@ namespace MelveVia.Migrate.Migration.Zimbra
 
             if (_tags == null)
             {
-                _tags = new Dictionary<string, string>();
+                var tagMap = new Dictionary<string, string>();
 
                 // The tag map is filled from a single request; an id that appears twice in that
-                // response makes Add throw.
+                // response makes Add throw. It is kept only once filled, so a failed request is
+                // made again for the next item.
                 XDocument doc = XDocument.Parse(service.FetchSoapResponse(ZimbraSoap.GetSoapUrl(_configuration, _configuration.ZimbraServerAddress)));
                 foreach (var tag in doc.Descendants(ZimbraXmlNamespace + "tag"))
                 {
-                    _tags.Add(tag.GetStringAttribute("id"), tag.GetStringAttribute("name"));
+                    tagMap.Add(tag.GetStringAttribute("id"), tag.GetStringAttribute("name"));
                 }
+                _tags = tagMap;
             }
 
             // Tag ids come comma separated, for example "12,15"; an id not in the map is skipped,
