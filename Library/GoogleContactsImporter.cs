@@ -517,13 +517,13 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
     }
 
     /// <summary>
-    /// Rebuilds the contacts from the stored records, so every retried contact is a create
-    /// (Operation 0) and carries no address-book group. The backoff wait runs before the resend.
+    /// Resends the contacts of the sent batch whose ids are to be retried, as they were sent: with
+    /// their operation, destination entry and groups. The backoff wait runs before the resend.
     /// </summary>
-    private bool RetryContacts(List<string> contactIds, IDbAccess dbAccess,
+    private bool RetryContacts(List<string> contactIds, GoogleContact[] sentContacts, IDbAccess dbAccess,
                             IUserStatistics userStatistics, string domain, bool sendIndividually)
     {
-        var contacts = this.LoadContacts(contactIds);
+        var contacts = sentContacts.Where(c => contactIds.Contains(c.Guid)).ToList();
         this.ApplyBackoff();
         
         return this.SendContacts(contacts.ToArray(), dbAccess, userStatistics, domain, sendIndividually);
@@ -715,7 +715,7 @@ internal sealed class GoogleContactsImporter : BackoffRetryBase
 
             // Recursion: the retry goes back through SendContacts, so its result, not this batch's
             // success, is what the caller gets.
-            return this.RetryContacts(retryIds, dbAccess, userStatistics, domain, sendIndividually);
+            return this.RetryContacts(retryIds, contacts, dbAccess, userStatistics, domain, sendIndividually);
         }
 
     }
