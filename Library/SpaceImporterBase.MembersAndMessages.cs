@@ -128,9 +128,10 @@ internal abstract partial class SpaceImporterBase
                 return;
             }
 
+            // The text without a sender note: ImportMessage adds the one note the message gets.
             var message = new Message
             {
-                Text = MessageBuilder.BuildMessageText(internalSpaceMessage, service.IsBot),
+                Text = MessageBuilder.BuildMessageText(internalSpaceMessage, false),
                 CreateTimeRaw = DateTimeUtility.ConvertDateTimeOffsetToTimestamp(internalSpaceMessage.CreatedDateTime ?? DateTimeUtility.EpochTime)
             };
 

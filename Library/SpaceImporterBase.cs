@@ -787,8 +787,8 @@ internal abstract partial class SpaceImporterBase
                         firstAttachment = true;
                     }
                     text.AppendLine(result.GetLastMessage());
-                    // The text, including the sender note, is written back only when at least one
-                    // attachment produced a link line.
+                    // The text so far, including the sender note, is written back here; the
+                    // conversion below writes the whole text again.
                     googleMessageObject.Text = text.ToString();
                 }
 
@@ -804,19 +804,17 @@ internal abstract partial class SpaceImporterBase
                 }
             }
         }
+
+        // Mention and custom emoji conversion runs on the whole text, sender note and attachment
+        // links included, for messages with and without attachments, and writes it to the message.
+        if (isExternalUser)
+        {
+            var textConverted = EmojiNameValidator.ConvertCustomEmojisToText(text.ToString());
+            googleMessageObject.Text = GoogleSpacesHelper.ConvertUserMentions(textConverted, ExportUserEmailIds, UserEmailIds, Configuration, true);
+        }
         else
         {
-            // Mention and custom emoji conversion runs only in this branch, for messages without
-            // attachments.
-            if (isExternalUser)
-            {
-                var textConverted = EmojiNameValidator.ConvertCustomEmojisToText(text.ToString());
-                googleMessageObject.Text = GoogleSpacesHelper.ConvertUserMentions(textConverted, ExportUserEmailIds, UserEmailIds, Configuration, true);
-            }
-            else
-            {
-                googleMessageObject.Text = GoogleSpacesHelper.ConvertUserMentions(text.ToString(), ExportUserEmailIds, UserEmailIds, Configuration, false);
-            }
+            googleMessageObject.Text = GoogleSpacesHelper.ConvertUserMentions(text.ToString(), ExportUserEmailIds, UserEmailIds, Configuration, false);
         }
 
         // Quoting is set only for senders posting as themselves. It uses the destination name and

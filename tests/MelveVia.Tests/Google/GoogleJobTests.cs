@@ -410,6 +410,36 @@ namespace MelveVia.Tests.Google
             }
         }
 
+        [Fact]
+        public void A_group_chat_message_from_a_sender_without_a_destination_account_names_its_sender_once()
+        {
+            var configuration = GoogleToGoogle("admin", "ann");
+            configuration.UserConfigurations.Add(new UserConfiguration(configuration) { ExportName = "ann", ImportName = "ann", ProcessChannels = true });
+            var (batch, user) = Worker(configuration, "ann");
+            // Her group chat with bob, who has no account at the destination, and his message in it.
+            new InternalSpace(batch, "ann")
+            {
+                Id = "space-1", SourceId = "spaces/GROUP", SpaceType = SpaceType.GROUP_CHAT,
+                Members = { new InternalSpaceMember { Email = "ann@source.example" }, new InternalSpaceMember { Email = "bob@source.example" } },
+            }.Save();
+            new InternalSpaceMessage(batch, "ann")
+            {
+                Id = "spaces/GROUP/messages/m1", SourceId = "spaces/GROUP", Sender = "bob@source.example", Text = "Lunch at noon?",
+                Type = SpaceUserTypeEnum.HUMAN,
+            }.Save();
+            var statistics = new UserStatistics();
+            using var monitor = new ImportMonitorFactory().GetImportMonitor(batch, user, statistics, false);
+
+            monitor.CheckImport("space-1", 0, statistics, MessageType.GoogleSpace);
+            monitor.ProcessStoredIds(statistics, MessageType.GoogleSpace);
+
+            var chat = LocalStore.For(new Uri("https://chat.googleapis.com/"), "chat");
+            var space = Assert.Single(chat.List(new[] { "spaces" }));
+            var message = Assert.Single(chat.List(((string)space["name"]).Split('/').Append("messages")));
+            var text = ((string)message["text"]).Replace("\r\n", "\n");
+            Assert.Equal("*Original sender: bob@source.example*\n\nLunch at noon?", text.TrimEnd('\n'));
+        }
+
         // A Google Cloud Storage import of ann's items, as the worker's import monitor runs it, into
         // the bucket of the storage stand-in on the given port.
         private (Configuration, UserConfiguration) StorageImport(int port, Action<UserConfiguration> items)
